@@ -1,0 +1,5 @@
+namespace ZENLELIO.MTB.Config
+{
+	// Delegate declarations
+	public delegate void AdminPriviledgesChangedHandler(bool hasAdminPriviledges);
+}

@@ -1,0 +1,5 @@
+namespace ZENLELIO.MTB.Config
+{
+	// Delegate declaration
+	public delegate void PriviledgesChangedHandler(bool hasPriviledges);
+}

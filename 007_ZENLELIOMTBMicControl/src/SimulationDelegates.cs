@@ -1,0 +1,9 @@
+using ZENLELIO.MTB.Simulation.HardwareAccess;//MTBSimulation.dl
+
+namespace ZENLELIO.MTB.MicControl
+{
+	/// <summary>
+	/// Defines a delegate signature for the data available event.
+	/// </summary>
+	public delegate void OnDataAvailableHandler(string data);
+}

@@ -1,0 +1,53 @@
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Kernel;
+using ZENLELIO.MTB.Kernel.DevId;
+using ZENLELIO.MTB.Kernel.DevId.Can29;
+using ZENLELIO.MTB.MicControl.PlugIn;
+
+namespace ZENLELIO.MTB.MicControl
+{
+	//*******************************************************************************
+	/// <summary>
+	/// Implementierung einer CAN-29-LED-Reflected-Light-Lamp für Aquila
+	/// </summary>
+	public class MTBCtrlRLLEDLampAquila : MTBCtrlLampCan29Stands, IMTBRLHalogenLamp
+	{
+		#region Constructor
+
+		/// <summary>
+		/// LED reflected-light lamp exposed through the halogen lamp interface, so callers that
+		/// expect a halogen lamp can drive it unchanged.
+		/// </summary>
+		public MTBCtrlRLLEDLampAquila(MTBCtrlDevice device)
+			: base(device)
+		{
+			// The lamp type picks the reflected-light path; setting it wrong would address the
+			// transmitted-light lamp instead.
+			this.m_LampType = MTBLampType.RefLight;
+		}
+
+		#endregion
+	}
+
+	//*******************************************************************************
+	/// <summary>
+	/// Implementierung einer CAN-29-LED-Transmitted-Light-Lamp für Aquila
+	/// </summary>
+	public class MTBCtrlTLLEDLampAquila : MTBCtrlLampCan29Stands, IMTBTLHalogenLamp
+	{
+		#region Constructor
+
+		/// <summary>
+		/// LED transmitted-light lamp, also exposed through the halogen lamp interface.
+		/// </summary>
+		public MTBCtrlTLLEDLampAquila(MTBCtrlDevice device)
+			: base(device)
+		{
+			this.m_LampType = MTBLampType.TransLight;
+		}
+
+		#endregion
+	}
+
+
+}

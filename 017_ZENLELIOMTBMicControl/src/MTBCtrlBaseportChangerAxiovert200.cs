@@ -1,0 +1,23 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+using ZENLELIO.MTB.Api.Helper;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Axiovert 200 Basisportumschalter 
+    /// </summary>
+    public class MTBCtrlBaseportChangerAxiovert200 : MTBCtrlBaseportChangerAxioPlanVert 
+    {
+        
+        /// <summary>
+        /// Axiovert 200 Basisportumschalter 
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlBaseportChangerAxiovert200(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Axiovert 200 Zwischenvergrößerungsrevolver
+    /// </summary>
+    public class MTBCtrlOptovarChangerAxiovert200 : MTBCtrlOptovarChangerAxioPlanVert 
+    {
+
+        /// <summary>
+        /// Axiovert 200 Zwischenvergrößerungsrevolver
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlOptovarChangerAxiovert200(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+using ZENLELIO.MTB.Api.Helper;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Filterschieber im Auflicht (RLExtFilter)
+    /// </summary>
+    public class MTBCtrlRLExtFilterWheelChangerAxiovert200 : MTBCtrlRLExtFilterWheelChangerAxioPlanVert 
+    {
+
+        /// <summary>
+        /// Filterschieber im Auflicht (RLExtFilter)
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlRLExtFilterWheelChangerAxiovert200(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Einzelner Verschluß (RL)
+    /// </summary>
+    public class MTBCtrlRLShutterAxiovert200 : MTBCtrlRLShutterAxioPlanVert 
+    {
+
+        /// <summary>
+        /// Einzelner Verschluß (RL)
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlRLShutterAxiovert200(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+    }
+}

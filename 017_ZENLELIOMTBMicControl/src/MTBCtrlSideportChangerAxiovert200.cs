@@ -1,0 +1,23 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+using ZENLELIO.MTB.Api.Helper;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Axiovert 200 Seitenportumschalter 
+    /// </summary>
+    public class MTBCtrlSideportChangerAxiovert200 : MTBCtrlSideportChangerAxioPlanVert 
+    {
+
+        /// <summary>
+        /// Axiovert 200 Seitenportumschalter 
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlSideportChangerAxiovert200(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using log4net;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Communication;
+using ZENLELIO.MTB.Api.Helper;
+using ZENLELIO.MTB.Tool;
+
+namespace ZENLELIO.MTB.MicControl
+{
+   /// <summary>
+   /// AV200 Halogenlampe im Durchlicht 
+   /// </summary>
+    public class MTBCtrlTLHalogenLampAxiovert200 : MTBCtrlHalogenLampAxioPlanVert, IMTBTLHalogenLamp
+    {
+        #region Konstruktoren
+        
+        /// <summary>
+        /// AV200 Halogenlampe im Durchlicht 
+        /// </summary>
+        /// <param name="device"></param>
+        public MTBCtrlTLHalogenLampAxiovert200(MTBCtrlDevice device) :
+            base(device)
+        {
+        }
+
+        #endregion
+
+    }
+}

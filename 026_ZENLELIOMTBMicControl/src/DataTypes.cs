@@ -1,0 +1,6 @@
+using ZENLELIO.MTB.Api;
+using Log = log4net.ILog;
+
+namespace ZENLELIO.MTB.MicControl
+{
+}

@@ -1,0 +1,27 @@
+using BelbeNia;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB;
+
+namespace ZENLELIO.MTB.MicControl
+{
+	/// <summary>
+	/// Summary for MTBCtrlDoorChangerPollux.
+	/// </summary>
+	public class MTBCtrlDoorChangerPollux : MTBCtrlCan29StandAloneChanger
+	{
+		#region constructor and destructor
+
+		/// <summary>Initializes a new instance of the MTBCtrlDoorChangerPollux class.</summary>
+		/// <param name="device">The MTBCtrlDevice device.</param>
+		public MTBCtrlDoorChangerPollux(MTBCtrlDevice device)
+			: base(device)
+		{
+            // for the filter changers in fluorescence columns we have to use a special 
+            // algorithm for the component monitoring because of the special hardware
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FluorescenceColumn;
+        }
+
+		#endregion constructor and destructor
+
+	}
+}

@@ -1,0 +1,32 @@
+using ZENLELIO.MTB.Api;
+using MTB.Utils;
+using MTB.Utils.Logging;
+using MTBDriver.Can29;
+
+namespace ZENLELIO.MTB.MicControl
+{
+	/// <summary>
+	/// LED lamp for the vitro model that is always active, with no on/off, 3200K or remote support
+	/// and a fixed transport light path.
+	/// </summary>
+	public class MTBCtrlRGBLEDVitro : MTBCtrlCan29StandAloneLamp
+	{
+
+		#region Constructor
+		/// <summary>
+		/// Uses the stand-alone component with multiple client monitoring enabled.
+		/// </summary>
+		public MTBCtrlRGBLEDVitro(MTBCtrlDevice device)
+			: base(device)
+		{
+			m_BaseCan29StandAloneComponent.UseMultipleClientMonitoring = true;
+			m_LightPathLocation = MTBLightPathLocations.LPL_TRANSPORT;
+			m_LampType = MTBLampType.LAMP_LED;
+			m_Has3200K = false;
+			m_HasOnOff = false;
+			m_HasRemote = false;
+			m_IsActive = true;
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,23 @@
+using ZENLELIO.MTB.Api;
+using MTBDriver.Can29.Messages;
+using MTBDriver.Can29;
+using MTB.Utils.Logging;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Vitro class for the stage
+    /// </summary>
+    public class MTBCtrlStageVitro : MTBCtrlStageTango
+    {
+        #region Constructor
+        /// <summary>
+        /// Adds no behaviour of its own; all stage handling comes from the Tango stage base class.
+        /// </summary>
+        public MTBCtrlStageVitro(MTBCtrlDevice device)
+            : base(device)
+        {
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using Can29;
+
+namespace ZENLELIO.MTB.MicControl
+{
+    /// <summary>
+    /// Trigger device that adds nothing to the base CAN device.
+    /// </summary>
+    public class MTBCtrlTriggerDeviceVitro :
+    MTBCtrlCan29Device
+    {
+        public MTBCtrlTriggerDeviceVitro(MTBCtrlRoot root)
+            :base(root)
+        {
+        }
+    }
+}
