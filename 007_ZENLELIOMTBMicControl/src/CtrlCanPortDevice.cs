@@ -273,7 +273,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch( Exception e )
 			{
-				throw( new MTBException( MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.MTBCtrlInitError, e, "Device \"" + Name + "\"" ));
+				throw( new MTBException( MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "Device \"" + Name + "\"" ));
 			}
 
 			// The port fields are parsed before the base class initialises, so everything that
@@ -397,7 +397,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 			// A command is sent only if the device is reachable or controllable. Otherwise, and
 			// for an empty message, false is returned without touching the port.
-			if( (Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None )
+			if( (Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None )
 				return false;
 
 			return m_CanPort.Send(message, m_CanProcID);			
@@ -575,9 +575,9 @@ namespace ZENLELIO.MTB.MicControl
 
         public MTBOnOff GetMappingOnOff()
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             // While the owner focus is monitoring, the cached value is returned without reading
             // the hardware. Otherwise every call reads the hardware and may raise the change
@@ -593,35 +593,35 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingOnOff(MTBOnOff onOff)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             return SetMappingOnOffCmd(onOff);
         }
 
         public bool SetMappingOnOff(string clientID, MTBOnOff onOff)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return SetMappingOnOffCmd(onOff);
         }
 
         public MTBFocusMappingMode GetMappingMode()
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (!m_OwnerFocus.IsMonitoring)
             {
@@ -634,26 +634,26 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingMode(MTBFocusMappingMode mappingMode)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             return SetMappingModeCmd(mappingMode);
         }
 
         public bool SetMappingMode(string clientID, MTBFocusMappingMode mappingMode)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return SetMappingModeCmd(mappingMode);
         }
@@ -667,9 +667,9 @@ namespace ZENLELIO.MTB.MicControl
         {
             get 
             {
-                if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+                if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
                 {
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
                 return ReadMappingPositionListLength(); 
             }
@@ -677,9 +677,9 @@ namespace ZENLELIO.MTB.MicControl
 
         public ArrayList GetMappingPositionList(string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             ArrayList unscaledList = ReadMappingPositionList();
             ArrayList list = new ArrayList();
@@ -704,13 +704,13 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingPositionList(ArrayList list, string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             // After the lock check, the server identity is used, so the client lock check in the
             // overload does not reject the server's own call.
@@ -719,13 +719,13 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingPositionList(string clientID, ArrayList list, string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             // Entries are cut at the first one whose position or focus value equals
@@ -774,9 +774,9 @@ namespace ZENLELIO.MTB.MicControl
 
         public Double[] GetMappingPositionListEntry(int index, string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             // The index is checked against the hardware maximum read in InitFromHardware, so this
             // returns the end marker until that method has run.
@@ -790,13 +790,13 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingPositionListEntry(int index, Double[] entry, string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             // Uses the server identity, as SetMappingPositionList does.
             return SetMappingPositionListEntry("MTBServer", index, entry, unit);
@@ -804,13 +804,13 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMappingPositionListEntry(string clientID, int index, Double[] entry, string unit)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             // An index out of range is rejected here with false instead of being passed on to the
             // hardware command.
@@ -833,52 +833,52 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool ClearMappingPositionList()
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             return ClearMappingPositionListCmd();
         }
 
         public bool ClearMappingPositionList(string clientID)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return ClearMappingPositionListCmd();
         }
 
         public bool ActivateFocusMap()
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlIsLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
             return ActivateFocusMapCmd();
         }
 
         public bool ActivateFocusMap(string clientID)
         {
-            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.Reachable | MTBCtrlAccessibility.Controllable)) == MTBCtrlAccessibility.None)
+            if ((m_OwnerFocus.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlNotOnline);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (m_OwnerFocus.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return ActivateFocusMapCmd();
         }

@@ -266,7 +266,7 @@ namespace ZENLELIO.MTB.MicControl
       // rejects the call.
       if (m_OwnerAxis.IsLocked)
         throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                               MTBExceptionCode.NotLocked);
+                               MTBExceptionCode.Locked);
 
       return this.SetAxisAnalogControlOnOffCmd(onOff);
     }
@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
       // Prüfung, ob die entsprechende Achse frei / durch den aktuellen Client gelockt ist
       if (m_OwnerAxis.IsLocked)
         throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                               MTBExceptionCode.NotLocked);
+                               MTBExceptionCode.Locked);
 
       // Example: 12.3456 times 1000 is 12345.6, which rounds to 12346. Precision beyond three
       // decimals is lost. Math.Round uses banker's rounding, so 0.0005 becomes 0.

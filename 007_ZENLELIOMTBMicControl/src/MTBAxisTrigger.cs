@@ -358,7 +358,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // call internal method
             return SetTriggerModeCmd(triggerMode, cmdSetMode, timeout);
         }
@@ -367,7 +367,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // call internal method
             return SetTriggerModeCmd(triggerMode, cmdSetMode, -1);
         }    // SetTriggerMode
@@ -405,7 +405,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             int i;
             Int32[] aInt = new Int32[list.Length];
@@ -453,7 +453,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // Out-of-range indexes are refused after the lock check. This means a caller that is
             // not the lock owner gets an exception even for a bad index.
             if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
@@ -477,7 +477,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // call internal method
             return ClearTriggerPositionListCmd();
         }    // ClearTriggerPositionList
@@ -500,7 +500,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // call internal method
             return SetTriggerPositionListPointerCmd(pointer);
         }    // SetTriggerPositionListPointer
@@ -532,7 +532,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             Int32 unscaledStartPosition = m_OwnerAxis.PositionScales[unit].GetADValue(startPosition);
             // The step size goes through the same position conversion as the absolute start
@@ -560,7 +560,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // test the lock state for the given client
             if (m_OwnerAxis.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ClientNotLockOwner);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             // call internal method
             return SetTriggerStepNumberCmd(stepNumber);
         }    // SetTriggerStepNumber

@@ -88,8 +88,8 @@ namespace ZENLELIO.MTB.MicControl
         public MTBTriggerMode GetTriggerMode()
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // While the component is monitoring, the cached mode is returned with no hardware
             // access. Otherwise the hardware is read, listeners are notified of any change, and
@@ -127,12 +127,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerMode(MTBTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The timeout is in milliseconds and is passed on unchanged. -1 means wait until the
             // command completes.
@@ -152,12 +152,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerMode(MTBTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Without a timeout argument, the command waits without limit (-1).
             return SetTriggerModeCmd(triggerMode, cmdSetMode, -1);
@@ -181,12 +181,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerMode(string clientID, MTBTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Unlike the overloads without a client ID, this one only rejects a lock held by
             // another client, so the lock owner can still set the mode.
@@ -207,12 +207,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerMode(string clientID, MTBTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Same as the timed client overload, but with an unlimited wait (-1).
             return SetTriggerModeCmd(triggerMode, cmdSetMode, -1);
@@ -421,8 +421,8 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 // in case the component is not controllable
-                if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+                if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 // Unlike the maximum length, the current length is read from the hardware on every
                 // access and is never cached.
@@ -438,12 +438,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool ClearTriggerPositionList()
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The clear is refused when the component is locked by anyone, including the caller.
             // The clientID overload lets the lock owner clear it.
@@ -459,12 +459,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool ClearTriggerPositionList(string clientID)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Only a lock held by a different client blocks this call.
             return ClearTriggerPositionListCmd();
@@ -477,8 +477,8 @@ namespace ZENLELIO.MTB.MicControl
         public int GetTriggerPositionListPointer()
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Reading needs only a controllable component. Locks are not checked for reads.
             return ReadTriggerPositionListPointer();
@@ -493,12 +493,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerPositionListPointer(int pointer)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The pointer value goes to the hardware command unvalidated. The shown code makes no
             // range check against the list length.
@@ -515,12 +515,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerPositionListPointer(string clientID, int pointer)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // The lock owner identified by clientID may move the pointer. Any other client gets
             // WRONG_LOCKING_ID.
@@ -534,8 +534,8 @@ namespace ZENLELIO.MTB.MicControl
         public int GetTriggerStepNumber()
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Like the other getters, this reads the hardware every time and ignores locks.
             return ReadTriggerStepNumber();
@@ -549,12 +549,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerStepNumber(int stepNumber)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The step number goes to the hardware command unchecked. Any lock blocks this
             // overload.
@@ -571,12 +571,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetTriggerStepNumber(string clientID, int stepNumber)
         {
             // in case the component is not controllable
-            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerComponent.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // in case the component is locked
             if (m_OwnerComponent.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Only a lock held by a different client blocks this call.
             return SetTriggerStepNumberCmd(stepNumber);

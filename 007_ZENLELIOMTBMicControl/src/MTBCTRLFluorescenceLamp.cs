@@ -77,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// SetLevelCmd() must return immediately. 
 		/// </para> 
 		/// <para>
-		/// If mode specifies MTBCmdSetModes.Sync or MTBCmdSetModes.AsyncConfirmed SetLevelCmd() 
+		/// If mode specifies MTBCmdSetModes.Synchronous or MTBCmdSetModes.AsyncConfirmed SetLevelCmd() 
 		/// has to wait until the fluorescence or illumination shutter has been actually set
 		/// or the commans has been timed out. 
 		/// </para> 
@@ -122,7 +122,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// immediately. 
 		/// </para> 
 		/// <para>
-		/// If mode specifies MTBCmdSetModes.Sync SetLevelPositionCmd() has to wait until 
+		/// If mode specifies MTBCmdSetModes.Synchronous SetLevelPositionCmd() has to wait until 
 		/// the sub device of the parent fluorescence or illumination shutter 
 		/// has been actually positioned or the commans has been timed out. 
 		/// </para> 

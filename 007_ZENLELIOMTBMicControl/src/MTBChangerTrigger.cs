@@ -51,7 +51,7 @@ namespace ZENLELIO.MTB.MicControl {
 		#region IMTBChangerTrigger
 		public short[] GetTriggerPositionList() {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			return ReadTriggerPositionList();
 		}
 
@@ -61,9 +61,9 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		public bool SetTriggerPositionList(short[] list) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			int idx;
 			short[] usedList = new short[list.Length];
@@ -86,16 +86,16 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		public bool SetTriggerPositionList(string clientID, short[] list) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return SetTriggerPositionList(list);
 		}
 
 		public short GetTriggerPositionListEntry(int index) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			// An out-of-range index returns the end marker without asking the device.
 			if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
 				return Int16.MinValue;
@@ -105,9 +105,9 @@ namespace ZENLELIO.MTB.MicControl {
 
 		public bool SetTriggerPositionListEntry(int index, short entry) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
 				return false;
@@ -116,9 +116,9 @@ namespace ZENLELIO.MTB.MicControl {
 		}
 		public bool SetTriggerPositionListEntry(string clientID, int index, short entry) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 			if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
 				return false;
 
@@ -130,22 +130,22 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		public bool GetTriggerStepDefinition(out short startPosition, out short stepSize, out int numOfSteps) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			return ReadTriggerStepDefinition(out startPosition, out stepSize, out numOfSteps);
 		}
 		public bool SetTriggerStepDefinition(short startPosition, short stepSize, int numOfSteps) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			return SetTriggerStepDefinitionCmd(startPosition, stepSize, numOfSteps);
 		}
 		public bool SetTriggerStepDefinition(string clientID, short startPosition, short stepSize, int numOfSteps) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			if (m_OwnerChanger.IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return SetTriggerStepDefinitionCmd(startPosition, stepSize, numOfSteps);
 		}

@@ -95,7 +95,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public double[] GetTriggerPositionList(string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             int[] unscaledValues = ReadTriggerPositionList(MTBTriggerMode.focusTrigger);
 
             double[] tempList = new double[unscaledValues.Length];
@@ -111,9 +111,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionList(double[] list, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return SetTriggerPositionList("MTBServer", list, unit);
         }
 
@@ -124,9 +124,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionList(string clientID, double[] list, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             int[] unscaledValues;
             int idx;
             unscaledValues = new int[list.Length];
@@ -157,7 +157,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public double GetTriggerPositionListEntry(int index, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
                 return Convert.ToDouble(m_UndefinedListValue);
 
@@ -170,9 +170,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionListEntry(int index, double entry, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return SetTriggerPositionListEntry("MTBServer", index, entry, unit);
         }
         /// <summary>
@@ -180,9 +180,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionListEntry(string clientID, int index, double entry, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
                 return false;
@@ -197,7 +197,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool GetTriggerStepDefinition(out double startPosition, out double stepSize, string unit, out int numOfSteps) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             int us_startPosition;
             int us_stepSize;
 
@@ -209,9 +209,9 @@ namespace ZENLELIO.MTB.MicControl {
 
         public bool SetTriggerStepDefinition(double startPosition, double stepSize, string unit, int numOfSteps) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return SetTriggerStepDefinition("MTBServer", startPosition, stepSize, unit, numOfSteps);
         }
 
@@ -221,9 +221,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerStepDefinition(string clientID, double startPosition, double stepSize, string unit, int numOfSteps) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             int us_startPosition = m_OwnerContinual.PositionScales[unit].GetADValue(startPosition);
             int us_stepSize = m_OwnerContinual.PositionScales[unit].GetADValue(stepSize);
@@ -235,7 +235,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool GetTriggerPositionListPointerLimits(out int lowerLimitIndex, out int upperLimitIndex) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             return ReadTriggerPositionListPointerLimits(out lowerLimitIndex, out upperLimitIndex);
         }
@@ -246,25 +246,25 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionListPointerLimits(int lowerLimitIndex, int upperLimitIndex) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetTriggerPositionListPointerLimitsCmd(lowerLimitIndex, upperLimitIndex);
         }
 
         public bool SetTriggerPositionListPointerLimits(string clientID, int lowerLimitIndex, int upperLimitIndex) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetTriggerPositionListPointerLimitsCmd(lowerLimitIndex, upperLimitIndex);
         }
 
         public bool GetTriggerStepNumberLimits(out int lowerLimitStep, out int upperLimitStep) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             return ReadTriggerStepNumberLimits(out lowerLimitStep, out upperLimitStep);
         }
@@ -275,18 +275,18 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerStepNumberLimits(int lowerLimitStep, int upperLimitStep) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetTriggerStepNumberLimitsCmd(lowerLimitStep, upperLimitStep);
         }
 
         public bool SetTriggerStepNumberLimits(string clientID, int lowerLimitStep, int upperLimitStep) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetTriggerStepNumberLimitsCmd(lowerLimitStep, upperLimitStep);
         }
@@ -296,7 +296,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool GetTriggerOutWindowLimits(out double lowerLimit, out double upperLimit, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             int us_lowerLimit;
             int us_upperLimit;
 
@@ -308,18 +308,18 @@ namespace ZENLELIO.MTB.MicControl {
 
         public bool SetTriggerOutWindowLimits(double lowerLimit, double upperLimit, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetTriggerOutWindowLimits("MTBServer", lowerLimit, upperLimit, unit);
         }
 
         public bool SetTriggerOutWindowLimits(string clientID, double lowerLimit, double upperLimit, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             int us_lowerLimit = m_OwnerContinual.PositionScales[unit].GetADValue(lowerLimit);
             int us_upperLimit = m_OwnerContinual.PositionScales[unit].GetADValue(upperLimit);
@@ -333,7 +333,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public double[] GetTriggerPositionList(MTBTriggerMode mode, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             int[] unscaledValues = ReadTriggerPositionList(mode);
 
             double[] tempList = new double[unscaledValues.Length];
@@ -345,9 +345,9 @@ namespace ZENLELIO.MTB.MicControl {
 
         public bool SetTriggerPositionList(MTBTriggerMode mode, double[] list, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return SetTriggerPositionList("MTBServer", mode, list, unit);
         }
 
@@ -357,9 +357,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionList(string clientID, MTBTriggerMode mode, double[] list, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             int[] unscaledValues;
             int idx;
@@ -384,7 +384,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public double GetTriggerPositionListEntry(MTBTriggerMode mode, int index, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
                 return Convert.ToDouble(m_UndefinedListValue);
 
@@ -394,9 +394,9 @@ namespace ZENLELIO.MTB.MicControl {
 
         public bool SetTriggerPositionListEntry(MTBTriggerMode mode, int index, double entry, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.errLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return SetTriggerPositionListEntry("MTBServer", mode, index, entry, unit);
         }
 
@@ -405,9 +405,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// </summary>
         public bool SetTriggerPositionListEntry(string clientID, MTBTriggerMode mode, int index, double entry, string unit) {
             if ((m_OwnerContinual.Accessibility & AccessRights.readOnly) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.errAccessDenied);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerContinual.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.errWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             if ((index < 0) || (index >= m_MaxTriggerPositionListLength))
                 return false;

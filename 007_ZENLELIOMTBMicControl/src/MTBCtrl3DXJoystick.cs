@@ -156,7 +156,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                                       MTBExceptionCode.ConfigCorrupted, 
+                                       MTBExceptionCode.ErrConfigFile, 
                                        ex, 
                                        new object[] { "3DXJoystick \"" + Name + "\"" });
             }
@@ -181,7 +181,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                                       MTBExceptionCode.InitFromHWFailed,
+                                       MTBExceptionCode.ControlWareMissMatch,
                                        ex);
             }
 

@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception exc)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "Aperture \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "Aperture \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

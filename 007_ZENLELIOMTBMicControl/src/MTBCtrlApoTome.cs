@@ -346,7 +346,7 @@ namespace ZENLELIO.MTB.MicControl
 					return (false);
 
 				// busy or physical busy
-				return ((m_IsBusy != TriBool.Off) || m_Focus.IsBusy || m_Phase.IsBusy);
+				return ((m_IsBusy != BusyState.NotBusy) || m_Focus.IsBusy || m_Phase.IsBusy);
 			}
 		}
 
@@ -368,7 +368,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 					throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-						MTBExceptionCode.ErrNotControllable);
+						MTBExceptionCode.NotControllable);
 
 				// Without monitoring, each get reads the hardware. The event is raised before the
 				// cache is updated, so the change is detected against the old state.
@@ -419,12 +419,12 @@ namespace ZENLELIO.MTB.MicControl
 				return (false);
 			if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					MTBExceptionCode.ErrNotControllable);
+					MTBExceptionCode.NotControllable);
 			// This overload has no client ID, so any lock blocks it. The clientID overload only
 			// rejects locks held by other clients.
 			if (IsLocked)
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-					MTBExceptionCode.ErrLocked);
+					MTBExceptionCode.Locked);
 
 			return (SWTriggerCmd());
 		}
@@ -439,10 +439,10 @@ namespace ZENLELIO.MTB.MicControl
 				return (false);
 			if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					MTBExceptionCode.ErrNotControllable);
+					MTBExceptionCode.NotControllable);
 			if (IsLockedForOtherClient(clientID))
 				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-					MTBExceptionCode.ErrWrongLockingID);
+					MTBExceptionCode.WrongLockingID);
 
 			return (SWTriggerCmd());
 		}
@@ -472,7 +472,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 					throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-						MTBExceptionCode.ErrNotControllable);
+						MTBExceptionCode.NotControllable);
 
 				if (!IsMonitoring)
 				{
@@ -509,13 +509,13 @@ namespace ZENLELIO.MTB.MicControl
 				// Without a trigger, channel 1 and Rising are reported. These differ from
 				// ReadHWTriggerProperties' base defaults of 0 and High.
 				channel = 1;
-				condition = MTBTriggerEdgeDetection.Rising;
+				condition = MTBTriggerEdgeDetection.MTB_TRIGGER_EDGE_RISING;
 
 				return;
 			}
 			if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					MTBExceptionCode.ErrNotControllable);
+					MTBExceptionCode.NotControllable);
 
 			ReadHWTriggerProperties(out channel, out condition);
 		}
@@ -530,10 +530,10 @@ namespace ZENLELIO.MTB.MicControl
 				return (false);
 			if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					MTBExceptionCode.ErrNotControllable);
+					MTBExceptionCode.NotControllable);
 			if (IsLocked)
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-					MTBExceptionCode.ErrLocked);
+					MTBExceptionCode.Locked);
 
 			return (SetHWTriggerPropertiesCmd(channel, condition));
 		}
@@ -548,10 +548,10 @@ namespace ZENLELIO.MTB.MicControl
 				return (false);
 			if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					MTBExceptionCode.ErrNotControllable);
+					MTBExceptionCode.NotControllable);
 			if (IsLockedForOtherClient(clientID))
 				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-					MTBExceptionCode.ErrWrongLockingID);
+					MTBExceptionCode.WrongLockingID);
 
 			return (SetHWTriggerPropertiesCmd(channel, condition));
 		}

@@ -449,7 +449,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // This uses the cached m_Period in 0.1 s. That cache is refreshed only by the Period
@@ -463,7 +463,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Seconds are converted to 0.1 s units and truncated by the cast, for example 2.57 s
@@ -477,7 +477,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // While monitoring, the cached values are returned without reading the hardware.
@@ -507,7 +507,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 if (!IsMonitoring)
@@ -529,7 +529,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 // Seconds are truncated to 0.1 s units, for example 1.25 s becomes 12. The command
@@ -544,7 +544,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // A timeout of -1 is handed on by every overload that takes no timeout.
@@ -557,7 +557,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             return FocusNowCmd(mode, timeout);
@@ -571,7 +571,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 // This is read once and cached afterwards. Later values arrive only if other code
@@ -592,7 +592,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (!IsMonitoring)
@@ -615,14 +615,14 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The overloads without a client ID refuse while any lock is held. The overloads with
             // a client ID refuse only when another client holds the lock.
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetOperationModeCmd(mode);
@@ -634,13 +634,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetOperationModeCmd(mode);
@@ -652,7 +652,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (!IsMonitoring)
@@ -675,12 +675,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetSpecimenTypeCmd(specimenType);
@@ -692,13 +692,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetSpecimenTypeCmd(specimenType);
@@ -712,7 +712,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 if (!IsMonitoring)
@@ -738,12 +738,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetFocusPositionOffsetForCurrentPositionCmd(mode, -1);
@@ -755,12 +755,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetFocusPositionOffsetForCurrentPositionCmd(mode, timeout);
@@ -772,13 +772,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetFocusPositionOffsetForCurrentPositionCmd(mode, -1);
@@ -790,13 +790,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetFocusPositionOffsetForCurrentPositionCmd(mode, timeout);
@@ -808,12 +808,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             // The offset is converted from the given unit into the raw value of the focus axis,
@@ -828,12 +828,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetFocusPositionOffsetCmd(m_Focus.PositionScales[unit].GetADValue(offset), mode, timeout);
@@ -845,13 +845,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetFocusPositionOffsetCmd(m_Focus.PositionScales[unit].GetADValue(offset), mode, -1);
@@ -863,13 +863,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetFocusPositionOffsetCmd(m_Focus.PositionScales[unit].GetADValue(offset), mode, timeout);
@@ -881,7 +881,7 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (!IsMonitoring)
@@ -904,12 +904,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             // This locked check matches the other setters. Stop refuses while any lock is held
@@ -923,12 +923,12 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return StopCmd(mode, timeout);
@@ -940,13 +940,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return StopCmd(mode, -1);
@@ -958,13 +958,13 @@ namespace ZENLELIO.MTB.MicControl
                 ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
             {
                 //not accessible, not in supporting mode
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             //check locking identity
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ComponentWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return StopCmd(mode, timeout);
@@ -978,7 +978,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 if (!IsMonitoring)
@@ -1000,7 +1000,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((m_Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None))
                 {
                     //not accessible, not in supporting mode
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 // The setter does not update m_MountingAngle. The getter refreshes it when not

@@ -687,7 +687,7 @@ namespace ZENLELIO.MTB.MicControl
                     m_ContinualSpeedScales.InitFromXML(subNode, ref m_ContinualSpeedDefaultUnit);
                     // check default scale
                     if (m_ContinualSpeedScales.Count == 0)
-                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ConfigFile, m_ID);
+                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ErrConfigFile, m_ID);
 
                     // The a/d range for speed comes from the default unit's scale only. Other
                     // units are converted to a/d and checked against this range.
@@ -706,7 +706,7 @@ namespace ZENLELIO.MTB.MicControl
                     m_ContinualStartSpeedScales.InitFromXML(subNode, ref m_ContinualStartSpeedDefaultUnit);
                     // check default scale
                     if (m_ContinualStartSpeedScales.Count == 0)
-                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ConfigFile, m_ID);
+                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ErrConfigFile, m_ID);
 
                     m_MinContinualStartSpeedADValue = m_ContinualStartSpeedScales[m_ContinualStartSpeedDefaultUnit].MinADValue;
                     m_MaxContinualStartSpeedADValue = m_ContinualStartSpeedScales[m_ContinualStartSpeedDefaultUnit].MaxADValue;
@@ -717,7 +717,7 @@ namespace ZENLELIO.MTB.MicControl
                     m_ContinualAccelerationScales.InitFromXML(subNode, ref m_ContinualAccelerationDefaultUnit);
                     // check default scale
                     if (m_ContinualAccelerationScales.Count == 0)
-                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ConfigFile, m_ID);
+                        throw new MTBException(MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ErrConfigFile, m_ID);
 
                     m_MinContinualAccelerationADValue = m_ContinualAccelerationScales[m_ContinualAccelerationDefaultUnit].MinADValue;
                     m_MaxContinualAccelerationADValue = m_ContinualAccelerationScales[m_ContinualAccelerationDefaultUnit].MaxADValue;
@@ -842,11 +842,11 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasOnOff)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             // This overload refuses any lock, including the caller's own. The clientID overload
             // below rejects only a lock held by another client.
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetOnOffCmd(onOff);
         }
@@ -855,7 +855,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasOnOff)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -869,7 +869,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasOnOff)
                 return MTBOnOff.On;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // While monitoring runs, m_OnOff is kept up to date by the monitoring thread, so the
             // device is read only when it is not running.
@@ -905,9 +905,9 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_CalibrationModes & calMode) == MTBCalibrationModes.None)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return CalibrateCmd(calMode, cmdMode, timeout);
         }
@@ -919,9 +919,9 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_CalibrationModes & calMode) == MTBCalibrationModes.None)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return CalibrateCmd(calMode, cmdMode, -1);
         }
@@ -934,7 +934,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_CalibrationModes & calMode) == MTBCalibrationModes.None)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -945,7 +945,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_CalibrationModes & calMode) == MTBCalibrationModes.None)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -966,9 +966,9 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasLoadWork) 
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetLoadWorkCmd(lwType, mode, timeout);
         }
@@ -980,9 +980,9 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasLoadWork) 
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetLoadWorkCmd(lwType, mode, -1);
         }
@@ -991,7 +991,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasLoadWork) 
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1002,7 +1002,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasLoadWork) 
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1015,7 +1015,7 @@ namespace ZENLELIO.MTB.MicControl
         public MTBLoadWorkPosition GetLoadWork()
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!IsMonitoring)	// no monitoring running
             {
@@ -1045,9 +1045,9 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             int adValue = m_PositionScales[unit].GetADValue(limit);			// convert scaled limit to a/d-limit
             // The side is flipped after conversion, so with a simulated inverted direction an
@@ -1063,7 +1063,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1080,7 +1080,7 @@ namespace ZENLELIO.MTB.MicControl
         public double GetSWLimit(bool upper, string unit)		// read current value of upper or lower software limit
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			// After this flip, the read, the event and the returned cache all refer to the device
 			// side; OnSWLimitChanged flips the side again before telling subscribers.
 			if (m_InvertDirectionSimulated < 0)	// reverse if direction is inverted
@@ -1119,9 +1119,9 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // With a simulated inverted direction the opposite device limit is switched, keeping
             // callers in the inverted frame.
@@ -1136,7 +1136,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1154,7 +1154,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_InvertDirectionSimulated < 0)	// reverse if direction is inverted
                 upper = !upper;
 
@@ -1184,9 +1184,9 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetMeasurementPosition(double position, string unit)
         {
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Conversion uses the position scale of the given unit; the device only receives a/d
             // values.
@@ -1198,7 +1198,7 @@ namespace ZENLELIO.MTB.MicControl
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             int adValue = m_PositionScales[unit].GetADValue(position);	// convert scaled position to resolution
             return SetMeasurementPositionCmd(adValue);
@@ -1206,7 +1206,7 @@ namespace ZENLELIO.MTB.MicControl
         public double GetMeasurementPosition(string unit) // get measurement position
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// Outside monitoring the device is read and the cache refreshed; during monitoring
 			// DoStatusMonitoring keeps m_MeasurementPosition current.
@@ -1229,9 +1229,9 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetMeasurementOrigin(double origin, string unit) // set measurement origin
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             int adValue = m_PositionScales[unit].GetADValue(origin);		// convert scaled origin to resolution
             return SetMeasurementOriginCmd(adValue);
@@ -1239,7 +1239,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetMeasurementOrigin(string clientID, double origin, string unit) // set measurement origin
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1249,7 +1249,7 @@ namespace ZENLELIO.MTB.MicControl
         public double GetMeasurementOrigin(string unit)	// get measurement origin
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// Read, fire, then store, matching the order OnMeasurementOriginChanged depends on.
 			if(!IsMonitoring)	// no monitoring running
@@ -1277,7 +1277,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 if (!IsMonitoring)	// no monitoring running
                 {
@@ -1312,9 +1312,9 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasHandwheelOnOff)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetHandwheelOnOffCmd(onOff);
         }
@@ -1323,7 +1323,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasHandwheelOnOff)
                 return false;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
@@ -1337,7 +1337,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_HasHandwheelOnOff)
                 return MTBOnOff.On;
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!IsMonitoring)	// no monitoring running
             {
@@ -1400,7 +1400,7 @@ namespace ZENLELIO.MTB.MicControl
         public double GetContinualSpeed(string unit)
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             int speed = ReadContinualSpeed();
             OnContinualSpeedChanged(speed);
@@ -1416,9 +1416,9 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetContinualSpeed(double continualSpeed, string unit)	// set continual speed
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             int speed = m_ContinualSpeedScales[unit].GetADValue(continualSpeed);
             if (speed < m_MinContinualSpeedADValue || speed > m_MaxContinualSpeedADValue)
@@ -1437,7 +1437,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetContinualSpeed(string clientID, double continualSpeed, string unit)	// set continual speed
         {
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             int speed = m_ContinualSpeedScales[unit].GetADValue(continualSpeed);
@@ -1464,7 +1464,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             int startSpeed = ReadContinualStartSpeed();
             OnContinualStartSpeedChanged(startSpeed);
@@ -1480,9 +1480,9 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The a/d bounds both stay 0 if the start speed scales were never loaded, so only a
             // value converting to exactly 0 passes.
@@ -1503,7 +1503,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             int startSpeed = m_ContinualStartSpeedScales[unit].GetADValue(continualSpeed);
@@ -1529,7 +1529,7 @@ namespace ZENLELIO.MTB.MicControl
                 return 0;
             }
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             int ccel = ReadContinualAcceleration();
             OnContinualAccelerationChanged(ccel);
@@ -1545,9 +1545,9 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.DeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The value is converted to a/d and checked against the bounds of the default
             // acceleration scale.
@@ -1567,7 +1567,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             if ((m_Accessibility & (MTBCtrlLocalAccess.Write | MTBCtrlLocalAccess.Exclusive)) == MTBCtrlLocalAccess.None)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.DeviceNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             int ccel = m_ContinualAccelerationScales[unit].GetADValue(continualAcceleration);

@@ -246,7 +246,7 @@ namespace ZENLELIO.MTB.MicControl
 			    case MTBMotorization.MotorNonTurret:
 				    // A changer with a motor that is not a turret cannot be set through this
 				    // method.
-				    throw new MTBException(MTBResource.Instance.GetResString("errPositionSet"), MTBExceptionCode.PositionSet);
+				    throw new MTBException(MTBResource.Instance.GetResString("errPositionSet"), MTBExceptionCode.CannotExecute);
 			    case MTBMotorization.MotorTurret:
 			    default:
 				    // Motorized turrets return true here and nothing is moved; an override is
@@ -385,7 +385,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFile, ex,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex,
                     new object[] { "Changer \"" + Name + "\"" });
             }
 
@@ -431,7 +431,7 @@ namespace ZENLELIO.MTB.MicControl
                     }
                     catch (Exception ex)
                     {
-                        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFile, ex,
+                        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex,
                             new object[] { "ChangerElements \"" + Name + "\"" });
                     }
                 }
@@ -496,7 +496,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errInitChangerElements"), MTBExceptionCode.ConfigFile, ex,
+                throw new MTBException(MTBResource.Instance.GetResString("errInitChangerElements"), MTBExceptionCode.ErrConfigFile, ex,
                     new object[] { Name });
             }
         }

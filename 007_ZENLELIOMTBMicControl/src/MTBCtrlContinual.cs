@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <param name="device">Reference to the device control</param>
     public MTBCtrlContinual(MTBCtrlDevice device):base(device)
     {
-      m_IsOnLimit       = MTBLimits.NoLimits;
+      m_IsOnLimit       = MTBLimits.None;
       m_PositionScales  = new MTBScales();
       m_PositionDefaultUnit  = String.Empty;
       m_InvertDirectionSimulated = 1;
@@ -233,8 +233,8 @@ namespace ZENLELIO.MTB.MicControl
       // maximum.
       if ( m_InvertDirectionSimulated < 0 )
       { // invert limit position
-        if      ( limit == MTBLimits.MaxReached ) limit = MTBLimits.MinReached;
-        else if ( limit == MTBLimits.MinReached ) limit = MTBLimits.MaxReached;
+        if      ( limit == MTBLimits.Upper ) limit = MTBLimits.Lower;
+        else if ( limit == MTBLimits.Lower ) limit = MTBLimits.Upper;
       }
 
       if ( MTBHWLimitReachedEvent != null)
@@ -288,7 +288,7 @@ namespace ZENLELIO.MTB.MicControl
       // The return value tells whether a blocking family update is needed.
       switch ( m_Motorization )
       {
-        case MTBMotorization.NotMotorized:
+        case MTBMotorization.None:
         {
           // Der sendet keinen Befehl (Position könnte auch manuell verstellt sein)
           // Also nehmen wir sie, wie sie ist:
@@ -555,7 +555,7 @@ namespace ZENLELIO.MTB.MicControl
 							(m_InvertDirectionSimulated == -1) );
         // MTB-775 Exception might be an irreperable setup problem. Do not ignore.
         if ( m_PositionScales.Count == 0 ) 
-          throw new MTBException( MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.ConfigFileDataMissing, m_ID);
+          throw new MTBException( MTBResource.Instance.GetResString("errDefaultScale"), MTBExceptionCode.DRVScaleMissing, m_ID);
 
 				// The AD range is taken from the default unit, so m_PositionDefaultUnit must name
 				// an existing scale once InitFromXML has filled it in.
@@ -576,7 +576,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any parse error, including the missing-scale exception above, is wrapped as a
 				// ConfigFileParseFailure that names this unit.
-				throw new MTBException( MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileParseFailure,
+				throw new MTBException( MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
           ex1, "Continual \"" + this.Name + "\"");
 			}
 
@@ -716,7 +716,7 @@ namespace ZENLELIO.MTB.MicControl
     {
       // Either read or write access is enough to query or move. Only a client with neither is
       // rejected.
-      if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+      if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -742,7 +742,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>True, wenn verstellt wurde</returns>
 		public virtual bool SetPosition( string clientID, double position, string unit, MTBCmdSetModes mode )
 		{
-      if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+      if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -750,7 +750,7 @@ namespace ZENLELIO.MTB.MicControl
 			// ID refuse whenever any lock is held.
 			if ( this.IsLockedForOtherClient(clientID) )
       {
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
       }
 
       int posADValue = GetPositionADValue( position, unit, mode );
@@ -770,13 +770,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>True, wenn verstellt wurde</returns>
 		public virtual bool SetPosition( string clientID, double position, string unit, MTBCmdSetModes mode, int timeout )
 		{
-      if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+      if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
 			if ( this.IsLockedForOtherClient(clientID) )
       {
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
       }
 
       int posADValue = GetPositionADValue( position, unit, mode );
@@ -794,7 +794,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>True, wenn verstellt wurde</returns>
     public virtual bool SetPosition( double position, string unit, MTBCmdSetModes mode )
     {
-      if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+      if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -818,7 +818,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>True, wenn verstellt wurde</returns>
     public virtual bool SetPosition( double position, string unit, MTBCmdSetModes mode, int timeout )
     {
-      if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+      if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -872,7 +872,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns></returns>
 		public virtual double GetTargetPosition( string unit )
 		{
-			if ( ( m_Accessibility & ( MTBAccessibility.Writable | MTBAccessibility.Readable ) ) == 0 )
+			if ( ( m_Accessibility & ( MTBAccessibility.Simulated | MTBAccessibility.Available ) ) == 0 )
 			{ // Client hat keine Berechtigung !
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}

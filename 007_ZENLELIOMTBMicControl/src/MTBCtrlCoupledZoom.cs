@@ -160,7 +160,7 @@ namespace ZENLELIO.MTB.MicControl
                 // Every failure above is reported as one configuration-file error that names this
                 // component, with the original exception as the inner exception.
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.ConfigurationFile, ex, "CoupledZoom \"" + this.Name + "\"");
+                    MTBExceptionCode.ErrConfigFile, ex, "CoupledZoom \"" + this.Name + "\"");
             }
 
             if (toCompare != null)
@@ -289,12 +289,12 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_Accessibility & MTBComponentAccess.ReadWrite) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                    MTBExceptionCode.FunctionNotAllowed);
+                    MTBExceptionCode.NotControllable);
             }
             if (IsLocked)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                    MTBExceptionCode.WrongLockingState);
+                    MTBExceptionCode.Locked);
             }
             return SetZoomCouplingCmd(onOff, mode, timeout);
         }
@@ -317,12 +317,12 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_Accessibility & MTBComponentAccess.ReadWrite) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                    MTBExceptionCode.FunctionNotAllowed);
+                    MTBExceptionCode.NotControllable);
             }
             if (IsLocked)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                    MTBExceptionCode.WrongLockingState);
+                    MTBExceptionCode.Locked);
             }
             // A timeout of -1 is passed to mean that no timeout was given.
             return SetZoomCouplingCmd(onOff, mode, -1);
@@ -349,7 +349,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_Accessibility & MTBComponentAccess.ReadWrite) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                    MTBExceptionCode.FunctionNotAllowed);
+                    MTBExceptionCode.NotControllable);
             }
             // Unlike the overloads without a client ID, this one allows the call while the
             // component is locked by the same client.
@@ -379,7 +379,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_Accessibility & MTBComponentAccess.ReadWrite) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                    MTBExceptionCode.FunctionNotAllowed);
+                    MTBExceptionCode.NotControllable);
             }
             if (IsLockedForOtherClient(clientID))
             {
@@ -397,7 +397,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((m_Accessibility & MTBComponentAccess.ReadWrite) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                    MTBExceptionCode.FunctionNotAllowed);
+                    MTBExceptionCode.NotControllable);
             }
             // While monitoring, the cached value is returned without a hardware read, because
             // monitoring is expected to keep it up to date.

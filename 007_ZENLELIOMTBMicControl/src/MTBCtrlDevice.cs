@@ -587,7 +587,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 m_bIsExternal = false;
                 m_bSim = false;
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileError, e, new object[] { "Device \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new object[] { "Device \"" + Name + "\"" });
             }
 
             // External devices load no components from the configuration.
@@ -626,7 +626,7 @@ namespace ZENLELIO.MTB.MicControl
                         }
                         catch (Exception e)
                         {
-                            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileError, e, new object[] { "Components \"" + Name + "\"" });
+                            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new object[] { "Components \"" + Name + "\"" });
                         }
                     }
                 }

@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception exc)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "DichroicBeamSplitter \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "DichroicBeamSplitter \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

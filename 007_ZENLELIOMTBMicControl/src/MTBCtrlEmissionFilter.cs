@@ -112,7 +112,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception exc)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "EmissionFilter \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "EmissionFilter \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

@@ -113,7 +113,7 @@ namespace ZENLELIO.MTB.MicControl
 				// Any lookup or parse failure above is rethrown as a config format error naming
 				// this element, with the original as inner exception.
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "ExcitationFilter \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "ExcitationFilter \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

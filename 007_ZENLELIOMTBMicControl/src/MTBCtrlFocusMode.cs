@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception exc)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "FocusMode \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "FocusMode \""+Name+"\"");
 			}
 
 			// in case of no previous model exists
@@ -232,7 +232,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception exc)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "HalfPupilOpeningAngle \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "HalfPupilOpeningAngle \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

@@ -205,7 +205,7 @@ namespace ZENLELIO.MTB.MicControl
         public MTBOnOff GetStabilizePeriodicallyOnOff(out MTBFocusStabilizer2ResultType reason)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // While monitoring runs, the monitor keeps m_Reason and m_OnOff current, so the cached
@@ -233,7 +233,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 // check for serial corruption
-                if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+                if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                     throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 // 255 lies outside the valid range 0 to 100 and is treated as "not read yet";
@@ -254,7 +254,7 @@ namespace ZENLELIO.MTB.MicControl
         public MTBFocusStabilizer2OperationMode GetOperationMode()
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Same rule as for periodic stabilization: the device is read only when monitoring is
@@ -279,7 +279,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetOperationMode(MTBFocusStabilizer2OperationMode mode)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Without a client ID, any lock blocks the change; the overload with a client ID lets
@@ -299,7 +299,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetOperationMode(string clientID, MTBFocusStabilizer2OperationMode mode)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Only a lock held by another client blocks this; the client that holds the lock may
@@ -318,7 +318,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Stop(MTBCmdSetModes mode)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // A timeout of -1 means the stop waits with no time limit.
@@ -338,7 +338,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Stop(MTBCmdSetModes mode, int timeout)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Same as the overload without a timeout, except the caller's timeout in ms is passed
@@ -359,7 +359,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Stop(string clientID, MTBCmdSetModes mode)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // The owner of the lock may stop; a lock held by another client throws.
@@ -380,7 +380,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Stop(string clientID, MTBCmdSetModes mode, int timeout)
         {
             // check for serial corruption
-            if ((m_Accessibility & (MTBComponentAccessibility.IsControllable1 | MTBComponentAccessibility.IsControllable2)) == 0)
+            if ((m_Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Lock check by client, then the stop is passed on with the given timeout.

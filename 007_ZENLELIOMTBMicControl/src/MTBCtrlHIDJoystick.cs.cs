@@ -370,7 +370,7 @@ namespace ZENLELIO.MTB.MicControl
 
             m_ButtonActionIds = new List<string>();
 
-            FocusMode = MTBFocusMode.MTBFOCUSMODE_FINE;
+            FocusMode = MTBFocusMode.Fine;
 
             m_MagnificationFactorsZ = new double[8] { 1, 1, 1, 1, 1, 1, 1, 1 };
             m_MagnificationFactorsXY = new double[8] { 1, 1, 1, 1, 1, 1, 1, 1 };
@@ -487,7 +487,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                                                      MTBExceptionCode.XERR_BAD_CONFIG_FILE,
+                                                      MTBExceptionCode.ErrConfigFile,
                                                       ex,
                                                       new object[] { "HIDJoystick \"" + this.Name + "\"" });
             }
@@ -604,7 +604,7 @@ namespace ZENLELIO.MTB.MicControl
                 {
                     ConfigurationHasChanged = true;
                     TraceConfigChanged("Connect to communication port", "failed to connect", "HID Joystick");
-                    OnMTBError(MTBExceptionCode.XERR_INIT_OBJECT, MTBResource.Instance.GetResString("errInitFromHW"));
+                    OnMTBError(MTBExceptionCode.ControlWareMissMatch, MTBResource.Instance.GetResString("errInitFromHW"));
                     return false;
                 }
 
@@ -625,7 +625,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.XERR_INIT_OBJECT, ex);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
             }
             return true;
         }
@@ -870,7 +870,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // pressedButton - 1 turns the 1-based button number into the 0-based key index
                 // that InitFromHardware labels with SetKeyLabelCmd.
-                m_MicroscopeManager.ExecuteVirtualKeyCmd(pressedButton - 1, MTBCmdSetModes.MTBCMDSETNONE, -1);
+                m_MicroscopeManager.ExecuteVirtualKeyCmd(pressedButton - 1, MTBCmdSetModes.Default, -1);
             }
 
             // The mask is copied by value so that the caller's object can be reused without

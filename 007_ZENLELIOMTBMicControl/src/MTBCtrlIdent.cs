@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Name can still be null if the failure came before the display name was set; the
                 // concatenation then shows empty quotes.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileError, exc, "Ident \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, exc, "Ident \"" + Name + "\"");
             }
             // Only the unique name is compared, and the flag is only ever raised here, never
             // cleared.

@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception e)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigurationFile, e, new string[] { "ImmersionState \"" + this.Name + "\"" });
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new string[] { "ImmersionState \"" + this.Name + "\"" });
 			}
 
 			// Comparing is skipped once a change has already been flagged, so the flag is never

@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				if (((Byte)m_Accessibility & (Byte)MTBControl.AccessRightMask) == 0)
 					throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-						MTBExceptionCode.ErrNotControllable);
+						MTBExceptionCode.NotControllable);
 
 				// While monitoring, the cached value is kept current elsewhere, so no read is
 				// issued. Otherwise each get queries the hardware.

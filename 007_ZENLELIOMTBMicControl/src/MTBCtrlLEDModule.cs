@@ -33,7 +33,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception e)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigurationFile, e, new string[] { "LEDModule \"" + this.Name + "\"" });
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new string[] { "LEDModule \"" + this.Name + "\"" });
 			}
 			if ((toCompare != null) && (ConfigurationHasChanged == false))
 			{

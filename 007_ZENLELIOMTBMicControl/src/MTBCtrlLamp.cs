@@ -388,7 +388,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception exc)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrorInConfigFile, exc, "Lamp \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, exc, "Lamp \"" + Name + "\"");
             }
 
             // The comparison is skipped once a difference is already known. toCompare must be an
@@ -536,8 +536,8 @@ namespace ZENLELIO.MTB.MicControl
             // The check order is accessibility, then active, then capability, then lock. A missing
             // capability returns false without an exception, but only after the first two checks
             // have passed.
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -548,7 +548,7 @@ namespace ZENLELIO.MTB.MicControl
             // This overload has no client ID, so any lock blocks it, including one held by the
             // caller.
             if (IsLocked)                                       // exception, if device is locked
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eDeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return Set3200KCmd(onOff, mode, timeout);
         }
@@ -556,8 +556,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Set3200K(MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -566,7 +566,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if (IsLocked)                                       // exception, if device is locked
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eDeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Omitting the timeout passes -1 down to the command.
             return Set3200KCmd(onOff, mode, -1);
@@ -575,8 +575,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Set3200K(string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -587,7 +587,7 @@ namespace ZENLELIO.MTB.MicControl
             // With a client ID, only a lock held by a different client blocks the call. The owner
             // of the lock may proceed.
             if (IsLockedForOtherClient(clientID))               // exception, if the component is locked for a different client
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eWrongLockingId);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return Set3200KCmd(onOff, mode, timeout);
         }
@@ -595,8 +595,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Set3200K(string clientID, MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -605,7 +605,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if (IsLockedForOtherClient(clientID))               // exception, if the component is locked for a different client
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eWrongLockingId);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Omitting the timeout passes -1 down to the command.
             return Set3200KCmd(onOff, mode, -1);
@@ -616,8 +616,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Reading also requires one of the read-write flags. A component without either flag
             // rejects even this getter.
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)                // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)                // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -643,8 +643,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public virtual bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -654,7 +654,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // This overload has no client ID, so any lock rejects the call.
             if (IsLocked)                                       // exception, if device is locked
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eDeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetOnOffCmd(onOff, mode, timeout);
         }
@@ -662,8 +662,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public virtual bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -672,7 +672,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if (IsLocked)                                       // exception, if device is locked
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eDeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Omitting the timeout passes -1 down to the command.
             return SetOnOffCmd(onOff, mode, -1);
@@ -681,8 +681,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public virtual bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -692,7 +692,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only a lock held by another client blocks the call.
             if (IsLockedForOtherClient(clientID))               // exception, if the component is locked for a different client
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eWrongLockingId);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetOnOffCmd(onOff, mode, timeout);
         }
@@ -700,8 +700,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public virtual bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -710,7 +710,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             if (IsLockedForOtherClient(clientID))               // exception, if the component is locked for a different client
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eWrongLockingId);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             // Omitting the timeout passes -1 down to the command.
             return SetOnOffCmd(onOff, mode, -1);
@@ -719,8 +719,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public MTBOnOff GetOnOff()
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)                // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)                // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -745,8 +745,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetRemote(MTBOnOff onOff)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -756,7 +756,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // This overload has no client ID, so any lock rejects the call.
             if (IsLocked)                                       // exception, if device is locked
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eDeviceLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetRemoteCmd(onOff);
         }
@@ -764,8 +764,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetRemote(string clientID, MTBOnOff onOff)
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)              // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)              // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
@@ -775,7 +775,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only a lock held by another client blocks the call.
             if (IsLockedForOtherClient(clientID))               // exception, if the component is locked for a different client
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eWrongLockingId);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetRemoteCmd(onOff);
         }
@@ -783,8 +783,8 @@ namespace ZENLELIO.MTB.MicControl
 
         public MTBOnOff GetRemote()
         {
-            if ((m_Accessibility & (MTBAccessibility.ReadWriteSome | MTBAccessibility.ReadWriteAll)) == 0)                // exception, if not controllable
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.eNotControllable);
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)                // exception, if not controllable
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (!m_IsActive)                // exception, if device is not "Active"
                 throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);

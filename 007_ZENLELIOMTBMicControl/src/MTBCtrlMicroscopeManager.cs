@@ -829,7 +829,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			catch(Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.XMLFileError, ex, "MTBCtrlMicroscopeManager");
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "MTBCtrlMicroscopeManager");
 			}
 
 			// Sub-device parameters are read only after the base configuration and the light
@@ -1020,7 +1020,7 @@ namespace ZENLELIO.MTB.MicControl
 				// The value must be a defined member of the enum type; it is not checked against
 				// the modes in m_LightManagerModes.
 				if (!Enum.IsDefined(m_LightManagerModes.GetType(), value))
-					throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.CommandNotPossible, new[] { MTBResource.Instance.GetResString("lmModeNotAvailable") });
+					throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ERR_COMMAND_FAILED, new[] { MTBResource.Instance.GetResString("lmModeNotAvailable") });
 				SetLightManagerModeCmd(value);
 			}
 		}
@@ -1104,7 +1104,7 @@ namespace ZENLELIO.MTB.MicControl
 				// The value must be a defined member of the enum type; it is not checked against
 				// the modes in m_ContrastManagerModes.
 				if (!Enum.IsDefined(m_ContrastManagerModes.GetType(), value))
-					throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ModeNotAvailable, new[] { MTBResource.Instance.GetResString("cmModeNotAvailable") });
+					throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ERR_COMMAND_FAILED, new[] { MTBResource.Instance.GetResString("cmModeNotAvailable") });
 				SetContrastManagerModeCmd(value);
 			}
 		}

@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
 		    catch (Exception ex)
 		    {
 			    throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), 
-				    MTBExceptionCode.ConfigFile,ex,
+				    MTBExceptionCode.ErrConfigFile,ex,
 					new object[] {"ObjectiveChanger \"" + Name + "\""});
 		    }
 

@@ -136,7 +136,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception ex)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.BaseXMLInitFailed,
+					MTBExceptionCode.ErrConfigFile,
 					ex,
 					new Object[] {"Reflector \""+ Name + "\""}
 				);

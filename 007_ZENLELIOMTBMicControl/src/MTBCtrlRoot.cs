@@ -168,7 +168,7 @@ namespace ZENLELIO.MTB.MicControl
             m_DevicesControllable = new ArrayList();
             foreach (IMTBDevice dev in m_Devices)
             {
-                if ((dev.Accessibility & (MTBAccessibility.Control | MTBAccessibility.Scan))!= 0)
+                if ((dev.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated))!= 0)
                 {
                     m_DevicesControllable.Add(dev);
                 }
@@ -283,7 +283,7 @@ namespace ZENLELIO.MTB.MicControl
             if (subnodes == null)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.BaseXMLInitFailed,
+                    MTBExceptionCode.ErrConfigFile,
                     null,
                     new Object[] {"Devices \""+ Name + "\""}
                 );
@@ -323,7 +323,7 @@ namespace ZENLELIO.MTB.MicControl
                 catch(Exception ex)
                 {
                     throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                        MTBExceptionCode.BaseXMLInitFailed,
+                        MTBExceptionCode.ErrConfigFile,
                         ex,
                         new Object[] {"Devices \"" + Name + "\""}
                     );
@@ -564,7 +564,7 @@ namespace ZENLELIO.MTB.MicControl
             IMTBComponent compo = GetComponentFullConfig(ID);
             // Components without Control or Scan access are hidden from this lookup, though the
             // full-config lookup still finds them.
-            if (compo != null && (compo.Accessibility & (MTBAccessibility.Control | MTBAccessibility.Scan)) == 0)
+            if (compo != null && (compo.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
             {
                 return null;
             }

@@ -304,7 +304,7 @@ namespace ZENLELIO.MTB.MicControl
 				// Any failure above, including a missing child or attribute, is rethrown as a
 				// config format error naming this element.
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.CFGFile_Wrong_Format, exc, "SpectralInfluencer \""+Name+"\"");
+					MTBExceptionCode.ErrConfigFile, exc, "SpectralInfluencer \""+Name+"\"");
 			}
 
 			// in case of no previous model exists

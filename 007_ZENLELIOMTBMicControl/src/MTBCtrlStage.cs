@@ -169,7 +169,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Any failure in the block above, including a missing class or a failed cast, is
                 // wrapped with the stage name, so the faulty configuration entry can be found.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileParseError,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
                     ex, "Stage \"" + Name + "\"");
             }
 
@@ -280,9 +280,9 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Both axes are started asynchronously so they move at the same time, and the
             // synchronous wait, if any, is done once for the whole stage.
-            bool result = m_XAxis.SetPositionCmd(xPosition, MTBCmdSetModes.Asynchronous, timeout);
+            bool result = m_XAxis.SetPositionCmd(xPosition, MTBCmdSetModes.Async, timeout);
             // The |= here means the result is true if either axis accepted the command.
-            result |= m_YAxis.SetPositionCmd(yPosition, MTBCmdSetModes.Asynchronous, timeout);
+            result |= m_YAxis.SetPositionCmd(yPosition, MTBCmdSetModes.Async, timeout);
 
             // wait for axis synced ?
             bool syncFinished = true;
@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // The same access check is made by every public entry point. A stage that is neither
             // readable nor controllable throws instead of returning a value.
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // When monitoring is on, the cached positions are kept up to date by the monitor.
@@ -401,13 +401,13 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful, else false (lock status problem or general I/O problem)</returns>
         public bool SetPosition(double xPosition, double yPosition, string unit, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // This overload has no client ID, so any lock blocks it, including a lock held by the
             // caller.
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Each axis converts the requested value into its own device units, so the two axes
             // may use different scales for the same unit.
@@ -428,11 +428,11 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful, else false (lock status problem or general I/O problem)</returns>
         public bool SetPosition(double xPosition, double yPosition, string unit, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             int xPos = m_XAxis.GetPositionADValue(xPosition, unit, mode);
             int yPos = m_YAxis.GetPositionADValue(yPosition, unit, mode);
@@ -453,7 +453,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetPosition(string clientID, double xPosition, double yPosition, string unit, MTBCmdSetModes mode, int timeout)
         {
 
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Only a lock held by another client blocks this overload. The client that holds the
@@ -480,7 +480,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetPosition(string clientID, double xPosition, double yPosition, string unit, MTBCmdSetModes mode)
         {
 
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))
@@ -503,11 +503,11 @@ namespace ZENLELIO.MTB.MicControl
         /// (no reaction of controller or general I/O problem))</returns>
         public bool Move(double xMoveSpeed, double yMoveSpeed, string unit)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // The direction and the size of the speed are split apart because the scale converts
             // magnitudes only. The sign is applied again to the device value. For example, -2.5
@@ -535,7 +535,7 @@ namespace ZENLELIO.MTB.MicControl
         /// (no reaction of controller or general I/O problem))</returns>
         public bool Move(string clientID, double xMoveSpeed, double yMoveSpeed, string unit)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))
@@ -557,11 +557,11 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful, else false (general I/O problem)</returns>
         public bool Stop()
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ComponentLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             // StopCmd returns false without sending a command when the stage is not controllable
             // by motor.
             return StopCmd();
@@ -573,7 +573,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful, else false (general I/O problem)</returns>
         public bool Stop(string clientID)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))

@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileParseError,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
                     ex, "StageAxis \"" + Name + "\"");
             }
 
@@ -221,15 +221,15 @@ namespace ZENLELIO.MTB.MicControl
 			// An axis is at the load position only when it sits on the limit chosen in the
 			// configuration. The limit is checked before the pending move, so an axis that has
 			// reached that limit reports Load even while a load/work move is flagged.
-			if (m_LoadPosition == LoadPosition.PositiveLimit && m_IsOnLimit == MTBLimits.AtPositiveLimit)
-				return MTBLoadWorkPosition.Load;
-			if (m_LoadPosition == LoadPosition.NegativeLimit && m_IsOnLimit == MTBLimits.AtNegativeLimit)
-				return MTBLoadWorkPosition.Load;
+			if (m_LoadPosition == LoadPosition.PositiveLimit && m_IsOnLimit == MTBLimits.Upper)
+				return MTBLoadWorkPosition.LOAD;
+			if (m_LoadPosition == LoadPosition.NegativeLimit && m_IsOnLimit == MTBLimits.Lower)
+				return MTBLoadWorkPosition.LOAD;
 
             if (m_LoadWorkMovePending)
                 return MTBLoadWorkPosition.Moving;
                 
-            return MTBLoadWorkPosition.Work;
+            return MTBLoadWorkPosition.WORK;
         }
         #endregion
 

@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="unit">algebraic unit of the magnification value</param>
         public double GetVignettingFreeLimit(string unit)
         {
-            if ((m_Accessibility & (MTBAccessibility.Readable | MTBAccessibility.Controllable)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // A zoom without a limit returns 0.0 in every unit and does not read the hardware.

@@ -171,8 +171,8 @@ namespace ZENLELIO.MTB.MicControl
 
     public bool Move(double moveSpeed, string unit)
     {
-      if ((m_Accessibility & (MTBCtrlAccessibility.AccessibleByClient |
-                              MTBCtrlAccessibility.AccessibleBySelf)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                              MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBException.E_MTB_EXECUTION_REJECTED);
       if (IsLocked)
@@ -200,8 +200,8 @@ namespace ZENLELIO.MTB.MicControl
 
     public bool Move(string clientID, double moveSpeed, string unit)
     {
-      if ((m_Accessibility & (MTBCtrlAccessibility.AccessibleByClient |
-                              MTBCtrlAccessibility.AccessibleBySelf)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                              MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBException.E_MTB_EXECUTION_REJECTED);
       if (IsLockedForOtherClient(clientID))
@@ -224,7 +224,7 @@ namespace ZENLELIO.MTB.MicControl
 
     public bool Stop()
     {
-      if ((m_Accessibility & (MTBCtrlAccessibility.AccessibleByClient | MTBCtrlAccessibility.AccessibleBySelf)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBException.E_MTB_EXECUTION_REJECTED);
       if (IsLocked)
         throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBException.E_NOTLOCKED);
@@ -233,7 +233,7 @@ namespace ZENLELIO.MTB.MicControl
     }
     public bool Stop(string clientID)
     {
-      if ((m_Accessibility & (MTBCtrlAccessibility.AccessibleByClient | MTBCtrlAccessibility.AccessibleBySelf)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBException.E_MTB_EXECUTION_REJECTED);
       if (IsLockedForOtherClient(clientID))
         throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBException.E_WRONGLOCKINGID);

@@ -239,9 +239,9 @@ namespace ZENLELIO.MTB.MicControl
             // Passes if the manager has either the Owned or the Controllable flag; it throws only
             // when both are absent.
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return CreateImmersionCmd(mode);
         }
 
@@ -252,7 +252,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool CreateImmersion(string clientID, MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             return CreateImmersionCmd(mode);
@@ -263,16 +263,16 @@ namespace ZENLELIO.MTB.MicControl
         public bool RemoveImmersion(MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return RemoveImmersionCmd(mode);
         }
 
         public bool RemoveImmersion(string clientID, MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             return RemoveImmersionCmd(mode);
@@ -284,7 +284,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Reading state requires the same access as issuing commands.
                 if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 // While the manager is monitoring, the cached value is kept current by the
                 // monitoring path; otherwise the hardware is read here, which also raises the
                 // change event when the value differs.
@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 // Without auto immersion the getter always reports Off and never reads hardware,
                 // regardless of the cached field.
                 if (!m_HasAutoImmersion)
@@ -315,7 +315,7 @@ namespace ZENLELIO.MTB.MicControl
             set
             {
                 if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 // Setting is silently ignored, not rejected, when auto immersion is unsupported.
                 if (!m_HasAutoImmersion)
                     return;
@@ -334,7 +334,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 if (!m_OwnerMicroscopeManager.IsMonitoring)
                     UpdateImmersionPrimed(ReadImmersionPrimed());
                 return m_ImmersionPrimed;
@@ -347,16 +347,16 @@ namespace ZENLELIO.MTB.MicControl
         public bool PrimeImmersion(MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return PrimeImmersionCmd(mode);
         }
 
         public bool PrimeImmersion(string clientID, MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             return PrimeImmersionCmd(mode);
@@ -365,16 +365,16 @@ namespace ZENLELIO.MTB.MicControl
         public bool StopPrimeImmersion()
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return StopPrimeImmersionCmd();
         }
 
         public bool StopPrimeImmersion(string clientID)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             return StopPrimeImmersionCmd();
@@ -387,16 +387,16 @@ namespace ZENLELIO.MTB.MicControl
         public bool RenewImmersion(MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             return RenewImmersionCmd(mode);
         }
 
         public bool RenewImmersion(string clientID, MTBCmdSetModes mode)
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             return RenewImmersionCmd(mode);
@@ -407,7 +407,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 if ((m_OwnerMicroscopeManager.Accessibility & (MTBElementAccessibility.Owned | MTBElementAccessibility.Controllable)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ElemNotControllable);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 if (!m_OwnerMicroscopeManager.IsMonitoring)
                     UpdateImmersionWorkingState(ReadImmersionWorkingState());
                 return m_ImmersionWorkingState;

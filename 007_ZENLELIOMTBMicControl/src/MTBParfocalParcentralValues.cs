@@ -444,10 +444,10 @@ namespace ZENLELIO.MTB.MicControl
         {
             // The component must carry at least one of the Lockable or Writeable bits. A component
             // with neither rejects every write.
-            if ((m_OwnerMicroscopeManager.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerMicroscopeManager.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             if (m_OwnerMicroscopeManager.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.COMPONENT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             // Missing positions or an empty value array return false without sending anything to
             // the hardware.
             if (componentPositions == null || componentPositions.Length < 1 || values == null || values.Length < 1)
@@ -493,12 +493,12 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Is true, if the value was set successfully. Otherwise the value is false. </returns>
         public bool SetValues(string clientID, int[] componentPositions, double[] values, string focusUnit, string xAxisUnit, string yAxisUnit)
         {
-            if ((m_OwnerMicroscopeManager.Accessibility & (MTBAccessibility.Lockable | MTBAccessibility.Writeable)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ATTEMPT_ON_NONSETPROPERTY);
+            if ((m_OwnerMicroscopeManager.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             // This overload only rejects a lock held by a different client, then passes the call
             // to the overload above.
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WRONG_LOCKING_ID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetValues(componentPositions, values, focusUnit, xAxisUnit, yAxisUnit);
         }

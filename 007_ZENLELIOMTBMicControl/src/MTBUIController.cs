@@ -306,7 +306,7 @@ namespace ZENLELIO.MTB.MicControl
       // This overload has no client ID, so any existing lock rejects the call.
       if (m_OwnerMicroscopeManager.IsLocked)
         throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                               MTBExceptionCode.NotLocked);
+                               MTBExceptionCode.Locked);
 
       int deviceDialog = this.ConvertToDeviceDialog(dialog);
       // A dialog with no device equivalent is refused with false rather than an exception.
@@ -395,7 +395,7 @@ namespace ZENLELIO.MTB.MicControl
       // This overload has no client ID, so any existing lock rejects the call.
       if (m_OwnerMicroscopeManager.IsLocked)
         throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-                               MTBExceptionCode.NotLocked);
+                               MTBExceptionCode.Locked);
 
       int devicePopup = this.ConvertToDevicePopup(popup);
       // A popup with no device equivalent is refused with false rather than an exception.

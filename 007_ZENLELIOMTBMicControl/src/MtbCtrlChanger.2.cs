@@ -612,7 +612,7 @@ namespace ZENLELIO.MTB.MicControl
 					if (Enum.TryParse(sSwitch.TrimEnd(new char[] { ' ', ',' }), true, out MTBLightPathLocations enumResult))
 						m_State = enumResult;
 					else
-						m_State = MTBLightPathLocations.ReflectedLight;
+						m_State = MTBLightPathLocations.Reflected;
 				}
 			}
 			catch (Exception ex)

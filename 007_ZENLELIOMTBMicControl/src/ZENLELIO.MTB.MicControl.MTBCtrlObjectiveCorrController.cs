@@ -353,7 +353,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Either the read bit or the write bit is enough to pass this check, including for the
             // setters.
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             List<string> modeIDs = new List<string>(m_ModeStorage.Keys);
@@ -363,7 +363,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public string GetMode()
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             return m_CurrentModeID;
@@ -371,11 +371,11 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMode(string modeID)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBMicControl_Locked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             if (String.IsNullOrEmpty(modeID))
                 return false;
@@ -392,7 +392,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetMode(string clientID, string modeID)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // This passes when the controller is unlocked or when it is locked by clientID.
@@ -416,7 +416,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public string[] GetParameterIDs()
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             List<string> parameterIDs = new List<string>(m_ModeStorage[m_CurrentModeID].Parameters.Keys);
@@ -426,7 +426,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool GetParameterDefinition(String parameterID, out string unit, out double minFullRangeValue, out double maxFullRangeValue, out double minRecommendedRangeValue, out double maxRecommendedRangeValue, out double defaultValue)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // The out values are filled before any early return, so callers get MinValue bounds
@@ -458,7 +458,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public double GetParameterValue(String parameterID)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (String.IsNullOrEmpty(parameterID))
@@ -472,11 +472,11 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetParameterValue(string parameterID, double value)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBMicControl_Locked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // "MTBServer" is used as the client id, the same value ClientID reports, so lock
             // checks treat these calls as coming from the server itself.
@@ -485,7 +485,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetParameterValue(string clientID, string parameterID, double value)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))
@@ -517,7 +517,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public double GetWorkingDistance()
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             return m_ModeStorage[m_CurrentModeID].GetWorkingDistance();
@@ -529,18 +529,18 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool ApplyParameters(MTBCmdSetModes cmdSetMode)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBMicControl_Locked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return ApplyParameters("MTBServer", cmdSetMode);
         }
 
         public bool ApplyParameters(string clientID, MTBCmdSetModes cmdSetMode)
         {
-            if ((m_Accessibility & (MTBAccessibility.MTBAccessibilityRead | MTBAccessibility.MTBAccessibilityWrite)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))

@@ -1,0 +1,81 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ZENLELIO.MTB.Api
+{
+	public enum MTBExceptionCode
+	{
+		MTB_E_INVALIDCLIENTID = unchecked((int)0x80041002),
+		ErrConfigFile = unchecked((int)0x80041003),
+		WrongLockingID = unchecked((int)0x80041007),
+		Locked = unchecked((int)0x80041008),
+		AlreadyLocked = unchecked((int)0x80041009),
+		DRVScaleMissing = unchecked((int)0x8004100E),
+		ControlWareMissMatch = unchecked((int)0x80041020),
+		NotControllable = unchecked((int)0x80041036),
+		eComponentNotActive = unchecked((int)0x80041040),
+		ClientNotAvailable = unchecked((int)0x80041041),
+		ERR_COMMAND_FAILED = unchecked((int)0x80041042),
+		CannotExecute = unchecked((int)0x80041043),
+		ElementChange = unchecked((int)0x80041044),
+		FinishInitError = unchecked((int)0x80041045),
+		DescriptorWriteSession = unchecked((int)0x80041046),
+		DescriptorDataType = unchecked((int)0x80041047),
+		MonitoringFinish = unchecked((int)0x80041048),
+		MTB_E_CONFIGINVALID = unchecked((int)0x80041049),
+		ErrRangeChange = unchecked((int)0x8004104A),
+		DataNotFound = unchecked((int)0x8004104B),
+		MTBMic_ObjectiveCorrControllerRange = unchecked((int)0x8004104C),
+		InternalError = unchecked((int)0x8004104D),
+		XMLParse = unchecked((int)0x8004104E),
+		MTBCtrlCommandError = unchecked((int)0x8004104F)
+	}
+
+	[Serializable]
+	public class MTBException : Exception
+	{
+		public const MTBExceptionCode E_XMLFILE = MTBExceptionCode.DRVScaleMissing;
+		public const MTBExceptionCode E_XMLFILE_FORMAT = MTBExceptionCode.ErrConfigFile;
+		public const MTBExceptionCode E_MTB_EXECUTION_REJECTED = MTBExceptionCode.NotControllable;
+		public const MTBExceptionCode E_NOTLOCKED = MTBExceptionCode.Locked;
+		public const MTBExceptionCode E_WRONGLOCKINGID = MTBExceptionCode.WrongLockingID;
+		public const MTBExceptionCode MTB_CONFIGURATION_ERROR = MTBExceptionCode.ErrConfigFile;
+		public const MTBExceptionCode MTB_E_DEVCFGFILE_ELEM_MISSING = unchecked((MTBExceptionCode)0x8004100D);
+		public const MTBExceptionCode MTB_E_DEVCFGFILE_LOADERROR = MTBExceptionCode.ErrConfigFile;
+		public const MTBExceptionCode MTB_E_DEVINIT_FAIL = MTBExceptionCode.ControlWareMissMatch;
+		public const MTBExceptionCode MTB_E_INVALID_OPERATION = MTBExceptionCode.NotControllable;
+		public const MTBExceptionCode MTB_E_NOT_SUCCESS = MTBExceptionCode.Locked;
+		public const MTBExceptionCode MTB_E_WRONG_CLIENT_ID = MTBExceptionCode.WrongLockingID;
+
+		private readonly int m_ErrorCode;
+
+		public MTBException(string message, MTBExceptionCode code, params object[] args)
+			: this(message, code, (Exception)null, args)
+		{
+		}
+
+		public MTBException(string message, MTBExceptionCode code, Exception inner, params object[] args)
+			: base(args == null || args.Length == 0 ? message : message + " (" + string.Join(", ", args) + ")", inner)
+		{
+			m_ErrorCode = (int)code;
+			HResult = m_ErrorCode;
+		}
+
+		protected MTBException(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+			m_ErrorCode = info.GetInt32("ErrorCode");
+		}
+
+		public int ErrorCode
+		{
+			get { return m_ErrorCode; }
+		}
+
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("ErrorCode", m_ErrorCode);
+		}
+	}
+}
