@@ -6,6 +6,7 @@ namespace ZENLELIO.MTB.Api
 	public enum MTBExceptionCode
 	{
 		MTB_E_INVALIDCLIENTID = unchecked((int)0x80041002),
+		CanCommunication = unchecked((int)0x80041011),
 		ErrConfigFile = unchecked((int)0x80041003),
 		WrongLockingID = unchecked((int)0x80041007),
 		Locked = unchecked((int)0x80041008),
