@@ -532,7 +532,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 						
 			// get calibration table
-			MTBCalibScalingTable table = (MTBCalibScalingTable) this.m_PositionScales[unit];
+			MTBScale table = this.m_PositionScales[unit];
 
 			// get user position
 			return(table.GetScaledValue(this.m_LevelPositions[level-1]));

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 
 #endregion
 

@@ -66,6 +66,14 @@ namespace ZENLELIO.MTB.MicControl
             m_AvailableCmdSetModes["CALIBRATE"]		= MTBCmdSetModes.Interrupt;
             m_AvailableCmdSetModes["SETLOADWORK"]	= MTBCmdSetModes.Interrupt;
         }
+
+        /// <summary>
+        /// Stage axis made by MTBCtrlStage: axisNum is 1 for x, 2 for y.
+        /// </summary>
+        public MTBCtrlAxis(MTBCtrlDevice device, int axisNum)
+            : this(device)
+        {
+        }
         #region firing of events
         /// <summary>
         /// Fires only on a real change: the new value is compared with m_OnOff, so callers must

@@ -5,7 +5,6 @@ using System.Xml;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
 
-using ZENLELIO.MTB.Kernel;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -7,9 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.CANProxy;
-using ZENLELIO.MTB.MTBCommon;
-using ZENLELIO.MTB.MTBSimulation;
 
 namespace ZENLELIO.MTB.MicControl
 {

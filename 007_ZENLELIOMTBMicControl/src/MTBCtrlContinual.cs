@@ -11,7 +11,6 @@ using log4net;
 using ZENLELIO;
 using ZENLELIO.MTB;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.ErrorHandling;
 
 namespace ZENLELIO.MTB.MicControl
 {

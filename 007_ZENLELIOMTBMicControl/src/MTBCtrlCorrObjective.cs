@@ -3,7 +3,6 @@ using System.Xml;
 using System.Reflection;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

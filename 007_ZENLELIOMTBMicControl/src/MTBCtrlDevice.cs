@@ -475,6 +475,22 @@ namespace ZENLELIO.MTB.MicControl
             return null;
         }
 
+        /// <summary>
+        /// ReadDescriptorCmd that returns null instead of throwing; timeout is the caller's default
+        /// and stays as it is.
+        /// </summary>
+        public object TryReadDescriptorCmd(bool permanent, ushort blockID, ushort entryID, ref int timeout)
+        {
+            try
+            {
+                return ReadDescriptorCmd(permanent, blockID, entryID);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         protected void OnDescriptorChanged(bool permanent, ushort blockID, ushort entryID, object data)
         {
             Type dataType = data.GetType();
@@ -895,6 +911,14 @@ namespace ZENLELIO.MTB.MicControl
         public IMTBComponent GetComponentFullConfig(string ID)
         {
             return (IMTBComponent)m_Components[ID];
+        }
+
+        /// <summary>
+        /// The component's controller, whatever its accessibility; null if the ID is unknown.
+        /// </summary>
+        public MTBCtrlComponent GetComponentCtrl(string ID)
+        {
+            return (MTBCtrlComponent)m_Components[ID];
         }
 
         public int GetComponentCountFullConfig()

@@ -5,9 +5,6 @@ using System.Runtime.Remoting;
 using System.Diagnostics;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.CANProxy;
-using ZENLELIO.MTB.MTBAppl;
-using ZENLELIO.MTB.MTBSimulation;
 
 namespace ZENLELIO.MTB.MicControl
 {

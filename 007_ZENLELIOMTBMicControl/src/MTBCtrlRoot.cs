@@ -610,6 +610,14 @@ namespace ZENLELIO.MTB.MicControl
             return compo;
         }
 
+        /// <summary>
+        /// The component's controller from the device that has it, whatever its accessibility.
+        /// </summary>
+        public MTBCtrlComponent GetComponentCtrl(string ID)
+        {
+            return (MTBCtrlComponent)GetComponentFullConfig(ID);
+        }
+
         public event ZENLELIO.MTB.Api.MTBRootConfigChangedHandler MTBConfigChanged;
 		
         public string GetServiceHistoryXML()

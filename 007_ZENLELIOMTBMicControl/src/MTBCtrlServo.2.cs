@@ -1,6 +1,5 @@
 using System;
 using ZENLELIO.MTB.Api;
-using MTBSimulation;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -31,6 +31,14 @@ namespace ZENLELIO.MTB.MicControl
             m_LoadPosition = LoadPosition.PositiveLimit;
             m_WorkPosition = int.MinValue;
         }
+
+        /// <summary>
+        /// Made by MTBCtrlStage: axisNum is 1 for x, 2 for y.
+        /// </summary>
+        public MTBCtrlStageAxis(MTBCtrlDevice device, int axisNum)
+            : this(device)
+        {
+        }
         #endregion
 
         #region IMTBAxis Overridings

@@ -3,9 +3,7 @@ using System.Security.Permissions;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicAdmin;
 
-using ZENLELIO.MTB.Kernel;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -15,6 +15,11 @@ namespace ZENLELIO.MTB.MicControl
         #region constants and fields
 
         /// <summary>
+        /// monitoring status of a device whose main controller monitors it
+        /// </summary>
+        public const int MainCtrlActiv = 1;
+
+        /// <summary>
         /// the logger instance
         /// </summary>
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

@@ -1,5 +1,3 @@
-using ZENLELIO.MTB.Simulation.HardwareAccess;//MTBSimulation.dl
-
 namespace ZENLELIO.MTB.MicControl
 {
 	/// <summary>

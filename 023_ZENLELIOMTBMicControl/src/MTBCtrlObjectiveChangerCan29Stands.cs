@@ -361,7 +361,7 @@ namespace ZENLELIO.MTB.MicControl
 				magnParams.TotalMagnification = totalMagn;
 				// The aperture is replaced, not combined, because only one objective is in the
 				// light path at a time.
-				magnParams.NumericalAperture = newAperture;
+				magnParams.ObjectiveNumericalAperture = newAperture;
 				// total magnification has altered
 				base.UpdateTotalMagnification(magnParams);
 			}
@@ -386,7 +386,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			
 			magnParams.TotalMagnification = magnParams.TotalMagnification * optovarMagnification;
-			magnParams.NumericalAperture = newAperture;
+			magnParams.ObjectiveNumericalAperture = newAperture;
 
 			base.UpdateTotalMagnification(magnParams);				
 		}

@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
 					double totalMag = m_MagnificationParameters.TotalMagnification / mag1 * mag2;
 					MagnificationParameters magnParams = m_MagnificationParameters;
 					magnParams.TotalMagnification = totalMag;
-					magnParams.NumericalAperture = apt2;
+					magnParams.ObjectiveNumericalAperture = apt2;
 					magnParams.ObjectiveMagnification = mag2;
 					base.UpdateTotalMagnification(magnParams);
 				}
@@ -264,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
 				double totalMag = m_MagnificationParameters.TotalMagnification / mag1 * mag2;
 				MagnificationParameters magnParams = m_MagnificationParameters;
 				magnParams.TotalMagnification = totalMag;
-				magnParams.NumericalAperture = apt2;
+				magnParams.ObjectiveNumericalAperture = apt2;
 				magnParams.ObjectiveMagnification = mag2;
 				base.UpdateTotalMagnification(magnParams); 
 			}
@@ -293,7 +293,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Update total magnification
 			magnParams.TotalMagnification = magnParams.TotalMagnification * objMagn;
-			magnParams.NumericalAperture = apt;
+			magnParams.ObjectiveNumericalAperture = apt;
 			magnParams.ObjectiveMagnification = objMagn;
 
 			base.UpdateTotalMagnification(magnParams);

@@ -31,6 +31,8 @@ namespace ZENLELIO.MTB.ClientLayer {
 
         static MTBConnectionCenter m_ConnectionCenterSingleton;
 
+        public static readonly System.Diagnostics.TraceSwitch MTBTraceSwitch = new System.Diagnostics.TraceSwitch("MTBTraceSwitch", "MTB kernel trace");
+
         System.Timers.Timer     m_HeartbeatTimer;
 
 

@@ -999,6 +999,36 @@ namespace ZENLELIO.MTB.ConfigControl
 		}
 
 		/// <summary>
+		/// Frees the CAN ports and monitors of a client that has gone (their keys start with its
+		/// ID), counting as ReleaseCanServer(Monitor) does; port 0 and monitor 0 are kept.
+		/// </summary>
+		private void DisposeCanPorts(string clientID)
+		{
+			foreach (Hashtable table in new Hashtable[] { m_CanPorts, m_CanPortMonitors })
+			{
+				if (table == null)
+					continue;
+				foreach (string index in new ArrayList(table.Keys))
+				{
+					if (!index.StartsWith(clientID))
+						continue;
+					if (table == m_CanPorts)
+						m_CanPort0References--;
+					else
+						m_CanPortMonitor0References--;
+					if (index == m_CanPort0ID || index == m_CanPortMonitor0ID)
+						continue;
+					object portOrMonitor = table[index];
+					if (portOrMonitor is BelbeNia.Port)
+						((BelbeNia.Port)portOrMonitor).Disconnect(0);
+					if (portOrMonitor != null && Marshal.IsComObject(portOrMonitor))
+						while (Marshal.ReleaseComObject(portOrMonitor) > 0);
+					table.Remove(index);
+				}
+			}
+		}
+
+		/// <summary>
 		/// CZCan monitor events
 		/// </summary>
 		/// <param name="MonMode"></param>
