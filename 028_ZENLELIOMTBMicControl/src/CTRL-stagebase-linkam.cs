@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using Preh.BusProtocol;
-using MTBTool;
 using ZENLELIO.MTB.Api;
 using System.Runtime.CompilerServices;
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 using BelbeNia;
 using log4net;
-using MTBTool;
 using ZENLELIO.MTB.Api;
 
 //DG4

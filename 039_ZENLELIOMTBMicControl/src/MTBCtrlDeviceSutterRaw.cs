@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using System.Xml;
 using log4net;
-using MTBTool;
 using ZENLELIO.MTB.Api;
 using System.Globalization;
 
