@@ -1,6 +1,5 @@
 using System;
 using MTBBaseCtrl;
-using MTBControl;
 using log4net;
 using System.Reflection;
 using ZENLELIO.MTB.Api;

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
 using MTBBaseCtrl;
-using MTBControl;
 using log4net;
 using System.Reflection;
 using ZENLELIO.MTB.Api;

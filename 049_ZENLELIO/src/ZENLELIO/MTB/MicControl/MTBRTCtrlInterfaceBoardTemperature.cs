@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using MTBControl;
 using MTBRTApi = ZENLELIO.MTB.Api;
 using log4net;
 using System.Reflection;

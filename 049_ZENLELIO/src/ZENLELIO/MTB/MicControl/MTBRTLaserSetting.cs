@@ -5,7 +5,6 @@ using MTBRTSim=ZENLELIO.MTB.Simulation;
 using MTBBaseCtrl;
 using MTBBaseCtrl.Config;
 using log4net;
-using MTBControl;
 
 namespace ZENLELIO.MTB.MicControl
 {
