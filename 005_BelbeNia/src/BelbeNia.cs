@@ -85,6 +85,7 @@ namespace BelbeNia
     [ComVisible(false)]
     public delegate void _IPortEvents_ReceivedCharEventHandler([In] short c);
 
+#if BELBENIA_COM // COM-only coclass; without COM, stubs/BelbeNia/SimulationClass.cs serves the name
     /// <summary>
     /// A COM coclass; creating it activates the registered server. Its methods are
     /// runtime-implemented externs, so they have no managed bodies.
@@ -108,4 +109,5 @@ namespace BelbeNia
         [DispId(11), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern bool Disconnect();
     }
+#endif
 }

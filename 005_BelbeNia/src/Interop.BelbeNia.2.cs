@@ -458,6 +458,11 @@ namespace BelbeNia {
         CZCom_PortType_USB = 4,
         
         CZCom_PortType_HID = 5,
+        
+        /// <summary>
+        /// No port configured (device PortType "None"); not a server value, so outside 0..5.
+        /// </summary>
+        CZCom_PortType_None = -1,
     }
     
     /// <summary>

@@ -12,7 +12,7 @@ namespace BelbeNia
 	[Guid("63120782-B930-4C88-A109-16C8389B12CB")]
 	[TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
 	[ComImport]
-	public interface IPort
+	public partial interface IPort
 	{
 		/// <summary>
 		/// The getter returns a BSTR, but the setter takes a VARIANT, so the property cannot be

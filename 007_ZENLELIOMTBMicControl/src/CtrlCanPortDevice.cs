@@ -68,7 +68,7 @@ namespace ZENLELIO.MTB.MicControl
 			// The -1 values below mean "not configured". They stay -1 unless the XML supplies a
 			// value.
 			m_IsControllableDevice = true;
-			m_PortType = CZCom_PortType.CZCom_PortNone;
+			m_PortType = CZCom_PortType.CZCom_PortType_None;
 			m_PortAddr = "";
 			m_CanPort = new PortClass();
             m_CanNodeAddress = -1;
@@ -127,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// Whether the device is controllable depends only on the port type, so a device configured
 		/// with port type "None" is never controllable.
 		/// </summary>
-		public override bool IsControllableDevice { get { return (PortType != CZCom_PortType.CZCom_PortNone); } }
+		public override bool IsControllableDevice { get { return (PortType != CZCom_PortType.CZCom_PortType_None); } }
 
         public int BusSelect
         {
@@ -197,7 +197,7 @@ namespace ZENLELIO.MTB.MicControl
 				switch( strNode )
 				{
                     case "RS232": 
-                        m_PortType = CZCom_PortType.CZCom_PortCOM;
+                        m_PortType = CZCom_PortType.CZCom_PortType_RS232;
 					    m_PortBaud = Int32.Parse( str2 );
                         if (strRS232Settings.Length > 0)
                         {
@@ -249,23 +249,23 @@ namespace ZENLELIO.MTB.MicControl
                         m_RTSCTS = Boolean.Parse(strRTSCTS);
                         break;
                     case "USB": 
-                        m_PortType = CZCom_PortType.CZCom_PortUSB;
+                        m_PortType = CZCom_PortType.CZCom_PortType_USB;
                         m_RTSCTS = Boolean.Parse(strRTSCTS);		// PortBaud wird nicht gebraucht, wohl aber PortAddr
                         m_PortAddr = str2;
                         break;
                     case "USBHID": 
-                        m_PortType = CZCom_PortType.CZCom_PortUSBHID;
+                        m_PortType = CZCom_PortType.CZCom_PortType_HID;
                         m_RTSCTS = Boolean.Parse(strRTSCTS);		// PortBaud wird nicht gebraucht, wohl aber PortAddr
                         m_PortAddr = str2;
                         break;
                     // Ethernet does not read RTSCTS, so m_RTSCTS keeps its earlier value, which is
                     // true right after construction.
                     case "Ethernet":
-                        m_PortType = CZCom_PortType.CZCom_PortTCPIP;
+                        m_PortType = CZCom_PortType.CZCom_PortType_Ethernet;
                         m_PortAddr = str2;
                         break;
                     case "None":
-                        m_PortType = CZCom_PortType.CZCom_PortNone;
+                        m_PortType = CZCom_PortType.CZCom_PortType_None;
                         break;
                     default: 
                         throw new Exception("Invalid port type");
@@ -326,7 +326,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			bool flag;
             ConnectedPortNo = 0;
-            if (m_PortType == CZCom_PortType.CZCom_PortCOM)
+            if (m_PortType == CZCom_PortType.CZCom_PortType_RS232)
             {
                 // COM ports connect with the baud rate. All other port types connect with the
                 // address string.
@@ -341,7 +341,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!flag || !m_CanPort.IsConnected || !m_CanPort.IsConnectionReady)
 			{
                 // USB-Ports 
-                if (m_PortType == CZCom_PortType.CZCom_PortUSB)
+                if (m_PortType == CZCom_PortType.CZCom_PortType_USB)
                 {
                     MTBCtrlRoot root = Root;
                     int[] alternativeUSBProductIDs = root.Configuration.GetAlternativeUSBProductIDs(ConfiguredPortNo);

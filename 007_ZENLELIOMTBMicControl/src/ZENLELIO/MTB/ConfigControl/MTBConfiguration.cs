@@ -988,7 +988,7 @@ namespace ZENLELIO.MTB.ConfigControl
 				return;		// canport0 will be always held in memory
 			}
 
-			BelbeNia.Monitor monitor = (BelbeNia.Monitor)m_CanPortMonitors[index];
+			BelbeNia.MonitorClass monitor = (BelbeNia.MonitorClass)m_CanPortMonitors[index];
 
 			if (monitor != null)
 			{

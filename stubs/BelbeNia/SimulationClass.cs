@@ -1,0 +1,16 @@
+// Stand-in for the CAN communication server's simulation coclass BelbeNia.SimulationClass (COM
+// server, not available here; its [ComImport] declaration is in 005 BelbeNia.cs). It keeps the
+// simulation mode it is given; with no server behind it, Connect and HIDConnect answer false.
+using System;
+
+namespace BelbeNia
+{
+	public class SimulationClass : MarshalByRefObject, Simulation
+	{
+		public CZCom_SimulationMode SimulationMode { get; set; }
+
+		public bool Connect(CZCom_PortType PortType, int PortNbr, string IPAddr) { return false; }
+		public bool Disconnect() { return true; }
+		public bool HIDConnect(int VendorID, int ProductID) { return false; }
+	}
+}
