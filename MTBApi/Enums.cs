@@ -130,7 +130,8 @@ namespace ZENLELIO.MTB.Api
 	public enum MTBMonitorMessageSource
 	{
 		MTB = 0,
-		Server = 1
+		Server = 1,
+		Client = 2
 	}
 
 	public enum MTBMonitorMessageTypes
