@@ -61,4 +61,22 @@ namespace BelbeNia
 		event _IMonitorEvents_MonitorMessageEventHandler MonitorMessage;
 		event _IMonitorEvents_MonitorPIDEventHandler MonitorPID;
 	}
+
+	/// <summary>Serial parity setting of an RS-232 port (the serial device control values).</summary>
+	public enum PORT_PARITY_Enum
+	{
+		NOPARITY = 0,
+		ODDPARITY = 1,
+		EVENPARITY = 2,
+		MARKPARITY = 3,
+		SPACEPARITY = 4
+	}
+
+	/// <summary>Serial stop-bit setting of an RS-232 port.</summary>
+	public enum PORT_STOPBITS_Enum
+	{
+		ONESTOPBIT = 0,
+		ONE5STOPBITS = 1,
+		TWOSTOPBITS = 2
+	}
 }

@@ -935,6 +935,68 @@ namespace ZENLELIO.MTB.ConfigControl
 
 		#region CanClient
 
+		/// <summary>
+		/// Hands the client a CAN server port; the first one is port 0 and is kept for the server's life.
+		/// </summary>
+		public object GetCanServer(string clientID, out string instanceID)
+		{
+			if (!m_MTBClientMgr.Contains(clientID))
+			{
+				throw new MTBException(MTBResource.Instance.GetResString("errClientNotExists"), unchecked((MTBExceptionCode)0x80041002), clientID);
+			}
+
+			if (m_CanPorts == null)
+				m_CanPorts = new Hashtable();
+
+			m_CanPort0References++;
+			instanceID = Guid.NewGuid().ToString();
+			string index = clientID + instanceID;
+
+			BelbeNia.PortClass port = new BelbeNia.PortClass();
+			port.Error += new BelbeNia._IPortEvents_ErrorEventHandler(CanPortError);
+			port.ErrorDescription += new BelbeNia._IPortEvents_ErrorDescriptionEventHandler(CanPortErrorDescription);
+			port.ErrorNumber += new BelbeNia._IPortEvents_ErrorNumberEventHandler(CanPortErrorNumber);
+			port.ReceivedCANMessageSync += new BelbeNia._IPortEvents_ReceivedCANMessageSyncEventHandler(CanPortReceivedCANMessageSync);
+			port.ReceivedCANMessage += new BelbeNia._IPortEvents_ReceivedCANMessageEventHandler(CanPortReceivedCANMessage);
+			port.ReceivedSync += new BelbeNia._IPortEvents_ReceivedSyncEventHandler(CanPortReceivedSync);
+			port.Received += new BelbeNia._IPortEvents_ReceivedEventHandler(CanPortReceived);
+			port.ReceivedChar += new BelbeNia._IPortEvents_ReceivedCharEventHandler(CanPortReceivedChar);
+
+			if (m_CanPort0ID == String.Empty)
+				m_CanPort0ID = index;
+			m_CanPorts[index] = port;
+			return port;
+		}
+
+		/// <summary>
+		/// Hands the client a CAN bus monitor; the first one is monitor 0 and is kept.
+		/// </summary>
+		public object GetCanServerMonitor(string clientID, out string instanceID)
+		{
+			if (!m_MTBClientMgr.Contains(clientID))
+			{
+				throw new MTBException(MTBResource.Instance.GetResString("errClientNotExists"), unchecked((MTBExceptionCode)0x80041002), clientID);
+			}
+
+			if (m_CanPortMonitors == null)
+				m_CanPortMonitors = new Hashtable();
+
+			m_CanPortMonitor0References++;
+			instanceID = Guid.NewGuid().ToString();
+			string index = clientID + instanceID;
+
+			BelbeNia.MonitorClass monitor = new BelbeNia.MonitorClass();
+			monitor.MonitorASCII += new BelbeNia._IMonitorEvents_MonitorASCIIEventHandler(MonitorASCII);
+			monitor.MonitorMessage += new BelbeNia._IMonitorEvents_MonitorMessageEventHandler(MonitorMessage);
+			monitor.MonitorPID += new BelbeNia._IMonitorEvents_MonitorPIDEventHandler(MonitorPID);
+			monitor.MonitorRawData += new BelbeNia._IMonitorEvents_MonitorRawDataEventHandler(MonitorRawData);
+
+			if (m_CanPortMonitor0ID == String.Empty)
+				m_CanPortMonitor0ID = index;
+			m_CanPortMonitors[index] = monitor;
+			return monitor;
+		}
+
 		public void ReleaseCanServer(string clientID, string instanceID)
 		{
 			// Does client exists
