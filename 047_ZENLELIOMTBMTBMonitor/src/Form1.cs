@@ -844,14 +844,14 @@ namespace ZENLELIO.MTB.MTBMonitor
 
 		private void m_Monitor_MonitorMessage(CZCom_MonitorMode MonMode, short PortNbr, string stTime, CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short CmdSubNbr, short sPID, object vData)
 		{
-			MonitorMessage msg = new MonitorMessage(1, MonMode, PortNbr, stTime, MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, CmdSubNbr, sPID, vData);
+			MonitorMessage msg = new MonitorMessage(1, MonMode, PortNbr, stTime, (MessageType)MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, CmdSubNbr, sPID, vData);
 			m_MsgList.Add(msg);
 		}
 
 		private void m_MTBMonitor_MTBMonitorMessageEvent(IDictionary message)
 		{
 			// MTBMonitor event
-			CZCom_MonitorMode monMode = CZCom_MonitorMode.CZCom_Mon_Rx;
+			CZCom_MonitorMode monMode = CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg;
 			MonitorMessage msg;
 			if ((MTBMonitorMessageSource)message["Source"] == MTBMonitorMessageSource.MTB)
 			{
@@ -860,7 +860,7 @@ namespace ZENLELIO.MTB.MTBMonitor
 			else
 			{
 				if ((MTBMonitorMessageSource)message["Source"] == MTBMonitorMessageSource.Server)
-					monMode = CZCom_MonitorMode.CZCom_Mon_Tx;
+					monMode = CZCom_MonitorMode.CZCom_MonitorMode_SendMsg;
 				StringBuilder strMessage = new StringBuilder();
 				strMessage.Append("(");
 				strMessage.Append((string)message["Parameters"]);
@@ -876,7 +876,7 @@ namespace ZENLELIO.MTB.MTBMonitor
 
 		private void AddDummyMessage(string text, int colIdx)
 		{
-			MonitorMessage msg = new MonitorMessage(colIdx, CZCom_MonitorMode.CZCom_Mon_Off, 0, System.DateTime.Now.ToString("HH:mm:ss.fff"), MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 0, text);
+			MonitorMessage msg = new MonitorMessage(colIdx, CZCom_MonitorMode.CZCom_MonitorMode_Nothing, 0, System.DateTime.Now.ToString("HH:mm:ss.fff"), MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 0, text);
 			m_MsgList.Add(msg);
 		}
 
@@ -964,7 +964,7 @@ namespace ZENLELIO.MTB.MTBMonitor
 			byte[] dummyData = new byte[] {0x01, 0x02, 0x03, 0x04, 0x05};
 			System.DateTime dtStart = System.DateTime.Now;
 			for (int nr = 0; nr < 1000000; nr++)
-				m_Monitor_MonitorMessage(CZCom_MonitorMode.CZCom_Mon_Rx, 153, "00:00:00.000", CZCom_MessageType.CZCom_MessageType_Info_0, 170, 187, (short)(nr%10), (short)(nr/10%256), 238, 255, dummyData);
+				m_Monitor_MonitorMessage(CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg, 153, "00:00:00.000", CZCom_MessageType.CZCom_MessageType_Info_0, 170, 187, (short)(nr%10), (short)(nr/10%256), 238, 255, dummyData);
 			System.DateTime dtEnd = System.DateTime.Now;
 			System.TimeSpan ts = dtEnd.Subtract(dtStart);
 			AddDummyMessage(ts.TotalMilliseconds.ToString() + " ms", 3);

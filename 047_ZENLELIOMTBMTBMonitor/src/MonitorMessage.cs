@@ -338,11 +338,11 @@ namespace ZENLELIO.MTB.MTBMonitor
             // Modes other than In and Out print no arrow.
             switch (m_MonMode)
             {
-                case CZCom_MonitorMode.CZCom_MonitorMode_In:
+                case CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg:
                     sb.Append("->");
                     break;
 
-                case CZCom_MonitorMode.CZCom_MonitorMode_Out:
+                case CZCom_MonitorMode.CZCom_MonitorMode_SendMsg:
                     sb.Append("<-");
                     break;
             }
@@ -457,11 +457,11 @@ namespace ZENLELIO.MTB.MTBMonitor
 
             switch (m_MonMode)
             {
-                case CZCom_MonitorMode.CZCom_MonitorMode_In:
+                case CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg:
                     sb.Append("->");
                     break;
 
-                case CZCom_MonitorMode.CZCom_MonitorMode_Out:
+                case CZCom_MonitorMode.CZCom_MonitorMode_SendMsg:
                     sb.Append("<-");
                     break;
             }
