@@ -190,6 +190,7 @@ namespace ZENLELIO.MTB.Api
 		string GetConfigurationNames(out string[] configurationNames, out string[] microscopeNames);
 		object GetRTConfiguration();
 		object GetCanServer(string clientID, out string instanceID);
+		object GetCanServerMonitor(string clientID, out string instanceID);
 	}
 
 	public interface IMTBEventSink

@@ -91,9 +91,6 @@ namespace ZENLELIO.MTB.Api
 		public IMTBUtil GetUtil(string ID) { return m_Server.GetUtil(ID); }
 		public IMTBMonitor GetMTBMonitor(string ID) { return m_Server.GetMTBMonitor(ID); }
 
-		public void OnMTBConnectionPossible() { m_Server.OnMTBConnectionPossible(); }
-		public void OnMTBConfigMismatch(Array componentNames) { m_Server.OnMTBConfigMismatch(componentNames); }
-		public void OnLoggingLevelChanged(MTBLoggingLevel newLoggingLevel) { m_Server.OnLoggingLevelChanged(newLoggingLevel); }
 
 		public MTBLoggingLevel LoggingLevel
 		{

@@ -67,7 +67,7 @@ namespace ZENLELIO.MTB.Api
 	/// </summary>
 	public class MTBMonitorEventSink : MTBEventSinkBase
 	{
-		public event MTBMonitorEventHandler MTBMonitorMessageEvent;
+		public event MTBMonitorMessageHandler MTBMonitorMessageEvent;
 
 		public void OnMTBMonitorMessageEvent(IDictionary message)
 		{

@@ -28,6 +28,8 @@ namespace BelbeNia {
         
         CZCom_State_USB_Suspended = 10,
         
+        CZCom_Error_MaxWarning = 16,
+        
         /// <summary>
         /// Codes 17 to 40 reject a single setting. The open-time group below repeats some of them
         /// with 256 added, for example 17 to 273, 18 to 274 and 19 to 275.
@@ -355,6 +357,8 @@ namespace BelbeNia {
     /// are kept equal so that one message kind can be compared with one filter bit.
     /// </summary>
     public enum CZCom_MessageType {
+        
+        CZCom_MessageType_Info_0 = 0,
         
         CZCom_MessageType_CAN11 = 1,
         

@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
             return null;
         }
 
-        public event MTBMonitorMessageEventHandler MTBMonitorMessageEvent;
+        public event MTBMonitorMessageHandler MTBMonitorMessageEvent;
 
         /// <summary>
         /// True while a monitor client listens.
@@ -69,10 +69,10 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public void SendMessage(IDictionary message)
         {
-            MTBMonitorMessageEventHandler handlers = MTBMonitorMessageEvent;
+            MTBMonitorMessageHandler handlers = MTBMonitorMessageEvent;
             if (handlers == null)
                 return;
-            foreach (MTBMonitorMessageEventHandler handler in handlers.GetInvocationList())
+            foreach (MTBMonitorMessageHandler handler in handlers.GetInvocationList())
             {
                 ThreadPool.QueueUserWorkItem(delegate
                 {

@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MTBMonitor
 					m_MTBMonitor = m_MTBConnection.GetMTBMonitor(m_ClientID);
 					m_MonitorEventSink = new MTBMonitorEventSink();
 					m_MonitorEventSink.ClientID = m_ClientID;
-					m_MonitorEventSink.MTBMonitorMessageEvent += new MTBMonitorEventHandler(m_MTBMonitor_MTBMonitorMessageEvent);
+					m_MonitorEventSink.MTBMonitorMessageEvent += new MTBMonitorMessageHandler(m_MTBMonitor_MTBMonitorMessageEvent);
 				}
 				catch (Exception ex)
 				{
@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.MTBMonitor
 			{
 				MTBMonitorASCIIEventHandler ascii = new MTBMonitorASCIIEventHandler(m_ConfigurationEventSink.OnMonitorASCIIEvent);
 				MTBMonitorMessageEventHandler message = new MTBMonitorMessageEventHandler(m_ConfigurationEventSink.OnMonitorMessageEvent);
-				MTBMonitorEventHandler mtb = new MTBMonitorEventHandler(m_MonitorEventSink.OnMTBMonitorMessageEvent);
+				MTBMonitorMessageHandler mtb = new MTBMonitorMessageHandler(m_MonitorEventSink.OnMTBMonitorMessageEvent);
 				if (on)
 				{
 					m_MTBConfig.MonitorASCIIEvent += ascii;
