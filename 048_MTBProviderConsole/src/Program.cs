@@ -53,10 +53,14 @@ namespace MTBProviderConsole
 					channelPropertiesIpc["authorizedGroup"]	= "Everyone";
 					channelPropertiesIpc["typeFilterLevel"] = "Full";
 
-					IClientChannelSinkProvider clientProv	= new BinaryClientFormatterSinkProvider( channelPropertiesIpc, null );
+					// The formatters get only their own key: Mono refuses the channel's keys there.
+					Hashtable formatterPropertiesIpc	= new Hashtable();
+					formatterPropertiesIpc["typeFilterLevel"] = "Full";
+
+					IClientChannelSinkProvider clientProv	= new BinaryClientFormatterSinkProvider( formatterPropertiesIpc, null );
 					clientProv.Next							= new MonitorClientSinkProvider( null, null );
 
-					IServerChannelSinkProvider serverProv	= new BinaryServerFormatterSinkProvider( channelPropertiesIpc, null );
+					IServerChannelSinkProvider serverProv	= new BinaryServerFormatterSinkProvider( formatterPropertiesIpc, null );
 					serverProv.Next							= new MonitorServerSinkProvider( null, null );
 
 					UniqueRemotingIpcChannel		ipcChannel	= new UniqueRemotingIpcChannel( channelPropertiesIpc, clientProv, serverProv );
