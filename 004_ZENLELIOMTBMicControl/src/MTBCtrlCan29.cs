@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace ZENLELIO.MTB.MicControl
 {
-	public class MTBCtrlCan29Device : MTBCtrlDevice
+	public class MTBCtrlCan29Device : MTBCtrlCanPortDevice
 	{
 		// For Multi answers
 		private ArrayList				m_MultipleAnswers		=	new			ArrayList();
@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected int					m_CanBIOSNodeAddress					;
 
-		public MTBCtrlCan29Device	()
+		public MTBCtrlCan29Device	( MTBCtrlRoot root ) : base( root )
 		{
 		}
 		

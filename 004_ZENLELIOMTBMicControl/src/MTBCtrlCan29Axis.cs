@@ -1,8 +1,6 @@
 using System;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.ClientBase;
 using BelbeNia;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -11,6 +9,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29Axis : MTBCtrlAxis
 	{
+		public MTBCtrlCan29Axis(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		/// <summary>
 		/// Defines return value type of a method.
 		/// </summary>

@@ -1,7 +1,5 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.ClientBase;
 using BelbeNia;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -10,6 +8,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29Changer : MTBCtrlChanger
 	{
+		public MTBCtrlCan29Changer(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Handling of incoming can messages
 
 		/// <summary>

@@ -1,5 +1,3 @@
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 
@@ -11,6 +9,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29CoupledZoom : MTBCtrlCoupledZoom
 	{
+		public MTBCtrlCan29CoupledZoom(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Internal functions
 
 		/// <summary>

@@ -1,5 +1,3 @@
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Xml;
 
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 
@@ -16,6 +14,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29FluorescenceLamp : MTBCtrlFluorescenceLamp
 	{
+		public MTBCtrlCan29FluorescenceLamp(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Internal fields
 
 		int m_Status;
@@ -185,7 +187,7 @@ namespace ZENLELIO.MTB.MicControl
                     this.UpdateSettled(m_Position);
                     // Releases any caller blocked in DoSynchronous after a move.
                     m_SettledEvent.Set();
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 }
             }
         }
@@ -232,7 +234,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception e)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.Config, e, new object[] { "Can29FluorescenceLamp \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new object[] { "Can29FluorescenceLamp \"" + Name + "\"" });
             }
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
 			{
@@ -283,7 +285,7 @@ namespace ZENLELIO.MTB.MicControl
 				m_ConfigurationHasChanged = true;
 				throw new MTBException(
 					MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.FailedInit, 
+					MTBExceptionCode.ControlWareMissMatch, 
 					exception);
 			}
             UpdateIsWarmingUp();

@@ -1,7 +1,5 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.ClientBase;
 using BelbeNia;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -10,6 +8,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29IncubationSensor : MTBCtrlIncubationSensor
 	{
+		public MTBCtrlCan29IncubationSensor(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Handling of incoming can messages
 
 		/// <summary>

@@ -1,5 +1,3 @@
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 
@@ -11,6 +9,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29Lamp : MTBCtrlLamp
 	{
+		public MTBCtrlCan29Lamp(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Internal functions
 
 		protected virtual void AnalyseMessage(BelbeNia.CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
@@ -61,11 +63,11 @@ namespace ZENLELIO.MTB.MicControl
             
             // Leaving a limit reports false together with the limit that was left, which is why
             // m_IsOnLimit is read before it is reset.
-            if (m_IsOnLimit != MTBLimits.noLimit)
+            if (m_IsOnLimit != MTBLimits.None)
             {
                 this.OnHWLimitReached(false, m_IsOnLimit);
             }
-            m_IsOnLimit = MTBLimits.noLimit;
+            m_IsOnLimit = MTBLimits.None;
         }
 	}
 }

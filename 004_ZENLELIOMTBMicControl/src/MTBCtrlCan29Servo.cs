@@ -1,8 +1,6 @@
 using System;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.ClientBase;
 using BelbeNia;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -11,6 +9,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29Servo : MTBCtrlServo
 	{
+		public MTBCtrlCan29Servo(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Handling of incoming can messages
 
 		/// <summary>

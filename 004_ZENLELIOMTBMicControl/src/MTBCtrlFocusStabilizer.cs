@@ -3,9 +3,7 @@ using System.Diagnostics;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 using System.Threading;
-using ZENLELIO.MTB.ClientBase;
 using ZENLELIO.MTB.ClientLayer;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -721,7 +719,7 @@ namespace ZENLELIO.MTB.MicControl
 				// Any exception is wrapped as an InitFromHardwareFailed error, and the
 				// configuration is flagged as changed.
 				m_ConfigurationHasChanged = true;
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.InitFromHardwareFailed, e);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, e);
 			}
 			return true;
 		}

@@ -374,6 +374,79 @@ namespace ZENLELIO.MTB.MicControl
             return flag;
 		}
 
+        /// <summary>The handlers of this device and its components hooked to the port's receive events.</summary>
+        private ArrayList m_CanHandlers = new ArrayList();
+
+        /// <summary>Opens the port: process IDs, port settings, connect, receive events to the components.</summary>
+        public override bool Connect()
+        {
+            if (!base.Connect())
+                return false;
+            if (m_PortType == CZCom_PortType.CZCom_PortType_None)
+                return true;
+            m_CanProcID = m_CanPort.GetProcID();
+            m_ProcessIDs = new ProcessIDs(m_CanPort);
+            if (m_DataBits != -1)
+                m_CanPort.DataBits = (short)m_DataBits;
+            if (m_Parity != -1)
+                m_CanPort.Parity = (sbyte)m_Parity;
+            if (m_StopBits != -1)
+                m_CanPort.StopBits = (short)m_StopBits;
+            m_CanPort.bHandshake = m_RTSCTS;
+            int connectedPortNo;
+            if (!ConnectToPort(m_PortNo, out connectedPortNo))
+            {
+                // The device stays in the configuration, but it is not available.
+                m_Accessibility &= ~(MTBAccessibility.Available | MTBAccessibility.Simulated);
+                TraceConfigChanged("Connect to communication port", "port not connected", m_UniqueName);
+                return false;
+            }
+            m_CanPort.Error += new _IPortEvents_ErrorEventHandler(OnCanError);
+            ArrayList targets = new ArrayList(m_Components.Values);
+            targets.Insert(0, this);
+            foreach (object target in targets)
+            {
+                HookCanHandler(target, "OnCanMessageReceived", typeof(_IPortEvents_ReceivedCANMessageEventHandler));
+                HookCanHandler(target, "OnCanMessageReceivedSync", typeof(_IPortEvents_ReceivedCANMessageSyncEventHandler));
+            }
+            return true;
+        }
+
+        private void HookCanHandler(object target, string methodName, Type handlerType)
+        {
+            MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (method == null || method.GetParameters().Length != 8)
+                return;
+            Delegate handler = Delegate.CreateDelegate(handlerType, target, method);
+            if (handler is _IPortEvents_ReceivedCANMessageEventHandler)
+                m_CanPort.ReceivedCANMessage += (_IPortEvents_ReceivedCANMessageEventHandler)handler;
+            else
+                m_CanPort.ReceivedCANMessageSync += (_IPortEvents_ReceivedCANMessageSyncEventHandler)handler;
+            m_CanHandlers.Add(handler);
+        }
+
+        /// <summary>Closes the port and gives the process IDs back.</summary>
+        public override bool Disconnect()
+        {
+            if (m_CanProcID != 0)
+            {
+                foreach (Delegate handler in m_CanHandlers)
+                {
+                    if (handler is _IPortEvents_ReceivedCANMessageEventHandler)
+                        m_CanPort.ReceivedCANMessage -= (_IPortEvents_ReceivedCANMessageEventHandler)handler;
+                    else
+                        m_CanPort.ReceivedCANMessageSync -= (_IPortEvents_ReceivedCANMessageSyncEventHandler)handler;
+                }
+                m_CanHandlers.Clear();
+                m_CanPort.Error -= new _IPortEvents_ErrorEventHandler(OnCanError);
+                m_CanPort.Disconnect(m_CanProcID);
+                m_ProcessIDs.ReleaseToServer();
+                m_CanPort.ReleaseProcID(m_CanProcID);
+                m_CanProcID = 0;
+            }
+            return base.Disconnect();
+        }
+
         /// <summary>
         /// 由can发生器调用
         /// </summary>

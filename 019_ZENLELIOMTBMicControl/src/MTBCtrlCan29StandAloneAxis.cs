@@ -55,7 +55,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CorrectionOffset = 0;
             // Starts signaled so that a wait with no calibration running does not block.
             m_CalibSyncEvent = new ManualResetEvent(true);
-            m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+            m_SWLimitDisabling = MTBLimits.None;
             m_HasSWLimitEvent = false;
             m_DeviceMeasurementOrigin = 0;
             m_Calibrating = 0;
@@ -143,24 +143,24 @@ namespace ZENLELIO.MTB.MicControl
                             swlimitpos = UseOffset(swlimitpos, MTBCtrlContinual.UseOffsetReturn.External);
                             if (cmdSubNr == 0x08)
                             {
-                                if (m_SWLimitDisabling == MTBLimits.MTB_LIMIT_UPPER)
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                if (m_SWLimitDisabling == MTBLimits.Upper)
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 else
                                 {
                                     OnSWLimitChanged(true, swlimitpos);
                                     m_UpperSWLimit = swlimitpos;
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 }
                             }
                             else
                             {
-                                if (m_SWLimitDisabling == MTBLimits.MTB_LIMIT_LOWER)
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                if (m_SWLimitDisabling == MTBLimits.Lower)
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 else
                                 {
                                     OnSWLimitChanged(false, swlimitpos);
                                     m_LowerSWLimit = swlimitpos;
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 }
                             }
                             break;
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (((MTBCtrlCanPortDevice)m_Device).CanProcIDs.RequestedForClient(m_ID))
                     return;
                 UpdateSettled(m_Position);
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 SettledEvent.Set();
             }
         }
@@ -212,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         private void CheckCalibration(bool force)
         {
-            if (m_CalibrationModes == MTBCalibrationModes.MTB_CAL_NONE && !m_UseCalibrationValue)
+            if (m_CalibrationModes == MTBCalibrationModes.None && !m_UseCalibrationValue)
                 return;
             if (IsMonitoring && !force)
                 return;
@@ -228,7 +228,7 @@ namespace ZENLELIO.MTB.MicControl
             bool lowerkey = (m_BaseCan29AxisComponent.Status >> 11 & 1) == 1;
 
             int posdiff = 0;
-            MTBCalibrationModes calmode = MTBCalibrationModes.MTB_CAL_NONE;
+            MTBCalibrationModes calmode = MTBCalibrationModes.None;
 
             // The sign of m_InvertDirectionSimulated decides which mode and which device value
             // apply. A lower key alone uses the upper value, and an upper key alone uses the lower
@@ -264,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public int ReadCalibrationValue(bool lowerLimit)
         {
-            if (m_Motorization == MTBMotorization.NONE)
+            if (m_Motorization == MTBMotorization.None)
                 return 0;
 
             object responseData;
@@ -343,8 +343,8 @@ namespace ZENLELIO.MTB.MicControl
             CalibrationData calData = (CalibrationData)calibrationData;
             m_CalibSyncEvent.WaitOne(60000, false);
             Unlock("MTBServer");
-            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.External), MTBCmdSetModes.ASYNCHRON, -1) == false)
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.External), MTBCmdSetModes.Async, -1) == false)
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             Interlocked.Exchange(ref m_Calibrating, 0);
             OnCalibrationChanged(calData.CalMode);
             m_CalibrationMode = calData.CalMode;
@@ -356,9 +356,9 @@ namespace ZENLELIO.MTB.MicControl
             // codes raise nothing here.
             if (error == 31)
             {
-                if (m_IsOnLimit != MTBLimits.MTB_LIMIT_NONE)
+                if (m_IsOnLimit != MTBLimits.None)
                     OnHWLimitReached(true, m_IsOnLimit);
-                else if (m_IsOnSWLimit != MTBLimits.MTB_LIMIT_NONE)
+                else if (m_IsOnSWLimit != MTBLimits.None)
                     OnSWLimitReached(true, m_IsOnSWLimit);
             }
         }
@@ -467,7 +467,7 @@ namespace ZENLELIO.MTB.MicControl
                 ConfigurationHasChanged = true;
                 throw new MTBException(
                         MTBResource.Instance.GetResString("errInitFromHW"),
-                        MTBExceptionCode.INIT_FROM_HARDWARE,
+                        MTBExceptionCode.ControlWareMissMatch,
                         ex);
             }
 
@@ -551,7 +551,7 @@ namespace ZENLELIO.MTB.MicControl
             int position = 0;
 
             // axis without motorization is not read from the device
-            if (m_Motorization == MTBMotorization.NONE)
+            if (m_Motorization == MTBMotorization.None)
                 return m_Position;
 
             object responseData;
@@ -757,7 +757,7 @@ namespace ZENLELIO.MTB.MicControl
                         // move axis to old  position (with calibrated offset)
                         res = SetPositionCmd(UseOffset(startPosition, MTBCtrlContinual.UseOffsetReturn.External), cmdMode, timeout);
                         if (!res)
-                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                         Interlocked.Exchange(ref m_Calibrating, 0);
 
                         OnCalibrationChanged(calMode);
@@ -865,9 +865,9 @@ namespace ZENLELIO.MTB.MicControl
             {
                 limit = ((upper) ? m_MaxPositionADValue : m_MinPositionADValue);
                 if (upper)
-                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_UPPER;
+                    m_SWLimitDisabling = MTBLimits.Upper;
                 else
-                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_LOWER;
+                    m_SWLimitDisabling = MTBLimits.Lower;
             }
             if (SetSWLimitCmd(upper, limit) == false)
                 return false;
@@ -945,13 +945,13 @@ namespace ZENLELIO.MTB.MicControl
             byte[] dummy = { (byte)m_CanID };
             if (SendReadMessage(0x18, 0x5F, 0xA0,
                 dummy, out data) == false)
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
 
             // Any non-zero byte 1 counts as ON; a failed read gives OFF.
             if (((byte[])data)[1] > 0)
-                return MTBOnOff.ON;
+                return MTBOnOff.On;
             
-            return MTBOnOff.OFF;
+            return MTBOnOff.Off;
         }
 
         /// <summary>
@@ -991,14 +991,14 @@ namespace ZENLELIO.MTB.MicControl
             object data;
             byte[] dummy ={ (byte)m_CanID };
             if (SendReadMessage(0x18, 0x5F, 0x52, dummy, out data) == false)
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
 
             // The raw byte is cached so that SetHandwheelOnOffCmd can keep the mode bit.
             m_HandwheelOnOffOriginal = ((byte[])data)[1];
             if ((m_HandwheelOnOffOriginal & 1) > 0)
-                return MTBOnOff.ON;
+                return MTBOnOff.On;
 
-            return MTBOnOff.OFF;
+            return MTBOnOff.Off;
         }
 
         protected override bool SetHandwheelOnOffCmd(MTBOnOff onOff)
@@ -1008,7 +1008,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_HandwheelOnOffOriginal == 0x00)
                 ReadHandwheelOnOff();
             // Change only the 1-Bit On/Off, keep the 2-Bit Mode ON/OFF
-            byte modulOnOff = (byte)((byte)(m_HandwheelOnOffOriginal & 0xFE | (onOff == MTBOnOff.ON ? (int)1 : (int)0)));
+            byte modulOnOff = (byte)((byte)(m_HandwheelOnOffOriginal & 0xFE | (onOff == MTBOnOff.On ? (int)1 : (int)0)));
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, modulOnOff);
             bool result = SendMessage(0x19, 0x5F, 0x52, ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);
             base.OnHandwheelOnOffChanged(onOff);

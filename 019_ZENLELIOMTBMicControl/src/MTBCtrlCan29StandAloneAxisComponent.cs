@@ -114,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
 					else
 					{
 						//This mtb component is already locked by someone else
-						throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.COMPONENT_ALREADY_LOCKED);
+						throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
 					}
 				}
 				if (false == isMainCtrl && false == isMTBServer)
@@ -124,7 +124,7 @@ namespace ZENLELIO.MTB.MicControl
 					if (m_MTBCtrlComponent.MTBClientMgr != null && false == m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
 					{
 						//Client is not available
-						throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.CLIENT_NOT_AVAILABLE, clientID);
+						throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
 					}
 				}
 			}
@@ -235,7 +235,7 @@ namespace ZENLELIO.MTB.MicControl
             // position is read after the pause, not when the settle bit changed.
             Thread.Sleep(250);
             ((MTBCtrlComponent)(object)m_MTBCtrlComponent).UpdateSettled(((MTBCtrlContinual)(object)m_MTBCtrlComponent).Position);
-            m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NOTBUSY);
+            m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy);
             // The flag is cleared only after the position and busy state are reported. A settle
             // edge seen during the pause or the report queues nothing new.
             Interlocked.Exchange(ref m_SettlingActive, 0);
@@ -275,27 +275,27 @@ namespace ZENLELIO.MTB.MicControl
                 // reports false with the limit that was left.
                 if ((status >> 7 & 0x0001) == 0x0001)
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.UpperLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.Upper)
                     {
-                        ctrlContinual.OnHWLimitReached(true, MTBLimits.UpperLimit);
+                        ctrlContinual.OnHWLimitReached(true, MTBLimits.Upper);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.UpperLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.Upper;
                 }
                 else if ((status >> 6 & 0x0001) == 0x0001)
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.LowerLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.Lower)
                     {
-                        ctrlContinual.OnHWLimitReached(true, MTBLimits.LowerLimit);
+                        ctrlContinual.OnHWLimitReached(true, MTBLimits.Lower);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.LowerLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.Lower;
                 }
                 else
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.NoLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.None)
                     {
                         ctrlContinual.OnHWLimitReached(false, ctrlContinual.IsOnHWLimit);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.NoLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.None;
                 }
                 #endregion
             }
@@ -309,27 +309,27 @@ namespace ZENLELIO.MTB.MicControl
                 // the hardware limits.
                 if ((status >> 5 & 0x0001) == 0x0001)
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.UpperLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.Upper)
                     {
-                        ctrlAxis.OnSWLimitReached(true, MTBLimits.UpperLimit);
+                        ctrlAxis.OnSWLimitReached(true, MTBLimits.Upper);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.UpperLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.Upper;
                 }
                 else if ((status >> 4 & 0x0001) == 0x0001)
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.LowerLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.Lower)
                     {
-                        ctrlAxis.OnSWLimitReached(true, MTBLimits.LowerLimit);
+                        ctrlAxis.OnSWLimitReached(true, MTBLimits.Lower);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.LowerLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.Lower;
                 }
                 else
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.NoLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.None)
                     {
                         ctrlAxis.OnSWLimitReached(false, ctrlAxis.IsOnSWLimit);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.NoLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.None;
                 }
                 #endregion
             }

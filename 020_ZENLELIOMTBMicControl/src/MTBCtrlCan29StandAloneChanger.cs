@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			int pos = position;
-			if ((mode & MTBCmdSetModes.RELATIVE) != 0)
+			if ((mode & MTBCmdSetModes.Relative) != 0)
 			{
 				// While a target is pending, relative steps add to that target rather than to the
 				// possibly still moving current position, so chained relative commands accumulate.

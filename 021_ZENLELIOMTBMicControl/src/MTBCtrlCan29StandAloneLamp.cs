@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.MicControl
             // Settled position, idle busy state and the settled event are set in this order, so a
             // waiter released by m_SettledEvent already sees both.
             UpdateSettled(this.Position);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 
@@ -197,7 +197,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 // Any failure is reported as a configuration-file error that names this component.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "Can29StandAloneLamp \"" + Name + '\"');
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Can29StandAloneLamp \"" + Name + '\"');
             }
         }
         #endregion

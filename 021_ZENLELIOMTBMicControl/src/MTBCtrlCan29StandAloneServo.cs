@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Settled, idle and the settled event are set in this order, so a released waiter sees
 			// the final state.
 			UpdateSettled(this.Position);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -153,7 +153,7 @@ namespace ZENLELIO.MTB.MicControl
                             if (data.Length > 3 && (data[3] & 0xf0) > 0)
                             {
                                 m_SettledEvent.Set();
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             }
                             else
                             {
@@ -207,7 +207,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch(Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "Can29StandAloneServo \"" + Name  + '\"');
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Can29StandAloneServo \"" + Name  + '\"');
 			}
 		}
 		#endregion

@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Settled, idle and the settled event are set in this order, so a released waiter sees
 			// the final state.
 			UpdateSettled(this.Position);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -198,7 +198,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch(Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "HXPLamp \"" + Name  + '\"');
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "HXPLamp \"" + Name  + '\"');
 			}
 		}
 		#endregion

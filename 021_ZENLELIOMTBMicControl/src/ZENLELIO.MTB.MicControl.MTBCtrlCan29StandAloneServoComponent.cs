@@ -3,7 +3,6 @@ using System.Threading;
 using System.Reflection;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.BasicDataTypes;
 using ZENLELIO.MTB.MicControl;
 using BelbeNia;
 

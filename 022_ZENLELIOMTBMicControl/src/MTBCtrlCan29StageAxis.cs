@@ -88,7 +88,7 @@ namespace ZENLELIO.MTB.MicControl
                 // rethrown as an init failure that keeps the original error.
                 ConfigurationHasChanged = true;
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                    (MTBExceptionCode)MTBExceptionCode.MTBDeviceInitFromHWFailed, e);
+                    (MTBExceptionCode)MTBExceptionCode.ControlWareMissMatch, e);
             }
 
             return true;
