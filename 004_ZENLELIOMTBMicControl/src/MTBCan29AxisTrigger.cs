@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Check if TriggerMode cmd... reply...
             if ((msg[0] == m_OwnerAxis.CanID || msg[0] == 0 || msg[0] == 1) &&
-                 msgType == CZCom_MessageType.MsgType_Reply && sourceAddr == m_OwnerAxis.Device.CanNodeAddress &&
+                 msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == m_OwnerAxis.Device.CanNodeAddress &&
                  cmdNr == m_CmdNr)
             {
                 switch (cmdClass)

@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only answers addressed to 0x10 from this device's own node are collected; everything
 			// else on the bus is ignored here.
-			if ( msgType != CZCom_MessageType.CZCom_MT_Answer || destAddr != 0x10 || sourceAddr != (short)m_CanNodeAddress)
+			if ( msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || destAddr != 0x10 || sourceAddr != (short)m_CanNodeAddress)
 				return;
 
 			switch ( cmdClass)
@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			m_MultipleAnswers.Clear();
 
-			if ( !m_CanPort.SendMessage(	CZCom_MessageType.CZCom_MT_Answer,
+			if ( !m_CanPort.SendMessage(	CZCom_MessageType.CZCom_MessageType_CAN29,
 											destAddr,
 											sourceAddr,
 											cmdClass,
@@ -293,7 +293,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			try
 			{
-				m_CanPort.SendMessage(CZCom_MessageType.CZCom_MT_Answer, (short)CanNodeAddress, 0x10, 0x1B, 0x15, 0x1F, CanProcID, null);
+				m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)CanNodeAddress, 0x10, 0x1B, 0x15, 0x1F, CanProcID, null);
 			} catch {}
 
 			m_DescriptorLocked = false;

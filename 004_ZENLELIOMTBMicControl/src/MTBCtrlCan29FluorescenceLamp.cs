@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.MicControl
 			// eventData[0] selects the target: 1 and 2 are the level slots, and ReadLevel uses 3
 			// for the active level.
 			if ((eventData != null) && (eventData[0] >= 0) && (eventData[0] <= 3) &&
-				(msgType == BelbeNia.CZCom_MessageType.CZ_MSG_RESPONSE) &&
+				(msgType == BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29) &&
 				(sourceAddr == m_Device.CanNodeAddress))
 			{
 				if ((cmdNr == 0x51) || (cmdNr == 0xA0))
@@ -274,7 +274,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// A failed status read marks the configuration as changed and fails the init
 					// without throwing.
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					base.TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
@@ -282,7 +282,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 			catch (Exception exception)
 			{
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				throw new MTBException(
 					MTBResource.Instance.GetResString("errInitFromHW"),
 					MTBExceptionCode.ControlWareMissMatch, 
@@ -310,7 +310,7 @@ namespace ZENLELIO.MTB.MicControl
                 for (byte i = 0; i < 3; i++)
                 {
                     data = MTBTool.ConvertCan29Data(new object[] { (byte)0, (byte)m_Device.CanNodeAddress, i });
-                    okMessage = ((BelbeNia.IPort)m_Device.CanPort).SendMessage(BelbeNia.CZCom_MessageType.CZ_MSG_RESPONSE, 0x19, 0x10, 0x19, 160, 0x30, m_Device.CanProcID, data);
+                    okMessage = ((BelbeNia.IPort)m_Device.CanPort).SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, 0x19, 0x10, 0x19, 160, 0x30, m_Device.CanProcID, data);
                     if (!okMessage)
                     {
                         return false;

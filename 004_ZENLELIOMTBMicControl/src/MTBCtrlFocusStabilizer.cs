@@ -389,7 +389,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only extended specific answers from this device's node that carry the stabilizer
 			// command number are processed.
-			if (!specPos || !(msgType == CZCom_MessageType.MT_SPECIFIC_CMD_EXT_ANSWER && sourceAddr == (short) m_Device.CanNodeAddress && cmdNr == (short) CommandClass.StabilizerCommand))
+			if (!specPos || !(msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == (short) m_Device.CanNodeAddress && cmdNr == (short) CommandClass.StabilizerCommand))
 				return;
 
 			switch(cmdClass)
@@ -709,7 +709,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// A communication failure marks the configuration as changed so initialization
 					// can be retried.
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
@@ -718,7 +718,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any exception is wrapped as an InitFromHardwareFailed error, and the
 				// configuration is flagged as changed.
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, e);
 			}
 			return true;

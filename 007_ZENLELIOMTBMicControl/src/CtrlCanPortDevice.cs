@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
             m_BusSelect = -1;
 		}
         /// <summary>can节点地址</summary>
-		public int CanNodeAddress
+		public override int CanNodeAddress
 		{
 			get { return m_CanNodeAddress; }
 		}
@@ -92,18 +92,18 @@ namespace ZENLELIO.MTB.MicControl
 			get { return m_SimulationDevice; }
 		}
 
-        public short CanProcID
+        public override short CanProcID
         {
             get { return m_CanProcID; }
         }
 
-        public ProcessIDs CanProcIDs
+        public override ProcessIDs CanProcIDs
         {
             get { return m_ProcessIDs; }
         }
 		
 		/// <summary>返回Can端口 (装置存在的情况下) </summary>
-		public Port CanPort
+		public override Port CanPort
 		{
 			get { return m_CanPort; }
 		}

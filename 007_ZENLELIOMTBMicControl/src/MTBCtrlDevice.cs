@@ -1,4 +1,5 @@
 using System;
+using BelbeNia;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,6 +88,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             get { return null; }
         }
+
+        /// <summary>The CAN port of a port device (MTBCtrlCanPortDevice); none here.</summary>
+        public virtual Port CanPort { get { return null; } }
+        public virtual int CanNodeAddress { get { return -1; } }
+        public virtual short CanProcID { get { return 0; } }
+        public virtual ProcessIDs CanProcIDs { get { return null; } }
 
         public virtual bool IsControllableDevice
         {

@@ -86,7 +86,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only messages from this device's node with command number 0x5F are handled. The
             // constructor passes the same number to the component.
-            if (msgType != CZCom_MessageType.CZCOM_MSG_TYPE_CAN || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0x5F)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0x5F)
                 return;
             switch (cmdClass)
             {
@@ -528,7 +528,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((timeout > 0) ? timeout : m_SyncTimeout) + 100, new ProcessIDTimeoutFunc(OnCompleted),
                     m_ID, userPosition);
                 byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, GetPositionMoveMode(mode), position);
-                if (((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+                if (((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                     (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress,
                     (short)0x10, 0x19, 0x5F,
                     (m_IsLocked ? (short)0x12 : (short)0x02),
@@ -585,7 +585,7 @@ namespace ZENLELIO.MTB.MicControl
                 mcmd = 8;
 
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, mcmd, speed);
-            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10,
                 (short)(withCompletion ? 0x19 : 0x1B), 0x5F,
                 (m_IsLocked ? (short)0x14 : (short)0x04),
@@ -731,7 +731,7 @@ namespace ZENLELIO.MTB.MicControl
                     // The axis stays locked for "MTBServer" while calibrating. It is unlocked on a
                     // send failure, after the synchronous wait, or in CalibrationReturn.
                     Lock("MTBServer");
-                    res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+                    res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                         (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10, 0x19,
                         (short)0x5F, callData, ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);
 
@@ -823,7 +823,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             limit = UseOffset(limit, MTBCtrlContinual.UseOffsetReturn.Internal);
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, limit);
-            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN, 
+            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10, 0x19, (short)0x5F,
                 (upper ? (short)0x08 : (short)0x09),
                 ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);

@@ -60,7 +60,7 @@ namespace ZENLELIO.MTB.MicControl
             // Start and stop send the same frame except for the second byte, 0x12 here and 0x00 in
             // StopMonitoring.
             data = new byte[] { (byte)this.m_MTBCtrlComponent.CanID, 0x12, 0x00, this.m_MTBCtrlComponent.MonitoringInterval, 0x10, (byte)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID };
-            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.czCOMMANDACK, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
+            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
             {
                 return false;
             }
@@ -73,7 +73,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             object data;
             data = new byte[] { (byte)this.m_MTBCtrlComponent.CanID, 0x00, 0x00, this.m_MTBCtrlComponent.MonitoringInterval, 0x10, (byte)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID };
-            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.czCOMMANDACK, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
+            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
             {
                 return false;
             }

@@ -152,7 +152,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (msgData[0] != m_CanID)
 				return;
 
-			if ((msgType != CZCom_MessageType.CZMSG_CAN_DATA) ||
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29) ||
 				(sourceAddr != (short)m_Device.CanNodeAddress) ||
 				(cmdNr != (short)CmdG29ChangerStandAlone.Settings))
 				return;
@@ -415,7 +415,7 @@ namespace ZENLELIO.MTB.MicControl
 			// While locked, the XyPositioning subcommand is used. AnalyseMessage handles replies
 			// to both subcommands.
 			if (!m_Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)ECanCmdClasses.CMDC_DRIVEC,

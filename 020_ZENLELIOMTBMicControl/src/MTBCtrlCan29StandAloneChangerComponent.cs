@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 			
 			if (!m_MTBCtrlComponent.Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_MTBCtrlComponent.Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)27,
@@ -206,7 +206,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 						
 			if (!m_MTBCtrlComponent.Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_MTBCtrlComponent.Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)27,

@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Check that we have received the expected message
-            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MsgTypeCAN_29bit ||
+            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != (short)MTBCan29ServoCommands.StatusRqInfo)
             {
@@ -324,7 +324,7 @@ namespace ZENLELIO.MTB.MicControl
             // OnCompleted's wait.
             m_BaseCan29StandAloneComponent.StatusMotorMovingClearedEvent.Reset();
             // Send SET_POSITION to servo with CID and position value
-            bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+            bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC, (short)MTBCan29ServoCommands.MoveRqCmd,
                 (short)MTBCan29ServoCommands.StatusRqInfo, (short)(m_IsLocked ? (int)MTBCan29ServoCommands.SubLRQ + (int)MTBCan29ServoCommands.SubPOS : (int)MTBCan29ServoCommands.SubPOS),
                 processId, MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (ushort)position }));

@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Check that we have received the expected message
-            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MsgTypeCAN_29bit ||
+            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != (short)MTBCan29ServoCommands.StatusRqInfo)
             {
@@ -347,7 +347,7 @@ namespace ZENLELIO.MTB.MicControl
 			// wait.
 			m_BaseCan29StandAloneComponent.StatusMotorMovingClearedEvent.Reset();
 			// Send SET_POSITION to servo with CID and position value
-			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC, (short)MTBCan29ServoCommands.MoveRqCmd,
 				(short)MTBCan29ServoCommands.StatusRqInfo, (short)(m_IsLocked ? (int)MTBCan29ServoCommands.SubLRQ + (int)MTBCan29ServoCommands.SubPOS : (int)MTBCan29ServoCommands.SubPOS),
 				processId, MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (ushort)position }));
@@ -420,7 +420,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			// Speed goes out as a signed 16-bit value, so it has to lie within -32768..32767. This
 			// send uses the device's shared process ID, not a requested one.
-			return ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+			return ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC,
 				(short)(withCompletion ? MTBCan29ServoCommands.MoveRqCmd : MTBCan29ServoCommands.MoveCmd),
 				(short)MTBCan29ServoCommands.StatusRqInfo,

@@ -83,7 +83,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		data[3] = m_MTBCtrlComponent.MonitoringInterval;
 		data[4] = 16;					// <16> positioning state on arrival in position
 		data[5] = (byte)Device.CanProcID;
-		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Command, (short)Device.CanNodeAddress, 
+		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress, 
 											(short)CZCOMServerLib.CZCOM_NodeType.CZCOM_NODE_ECU, (short)CZCOMServerLib.CZCOM_CMDID.CZCAN_CMD_EXT, this.m_CmdNr, 
 											(short)CZCOMServerLib.CAN29_CMD.CAN29_CMD_MONITORING_SUBSCRIPTION, Device.CanProcID, data);
 	}									
@@ -103,7 +103,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		data[3] = this.m_MTBCtrlComponent.MonitoringInterval;
 		data[4] = 16;					// <16> positioning state on arrival in position
 		data[5] = (byte)Device.CanProcID;
-		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Command, (short)Device.CanNodeAddress, 
+		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress, 
 											(short)CZCOMServerLib.CZCOM_NodeType.CZCOM_NODE_ECU, (short)CZCOMServerLib.CZCOM_CMDID.CZCAN_CMD_EXT, this.m_CmdNr, 
 											(short)CZCOMServerLib.CAN29_CMD.CAN29_CMD_MONITORING_SUBSCRIPTION, Device.CanProcID, data);
 	}									
@@ -280,8 +280,8 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			// An AutoResetEvent releases one waiter and then resets itself.
 			this.m_StatusMotorMovingClearedEvent.Set();
 			// A component still busy settling keeps its busy state, which is cleared elsewhere.
-			if ((this.m_MTBCtrlComponent.IsBusyState & MTBCtrlIsBusyState.MTBCtrlIsBusyStateBusySettling) == 0) {
-				this.m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, MTBCtrlIsBusyState.MTBCtrlIsBusyStateNo);
+			if ((this.m_MTBCtrlComponent.IsBusyState & BusyState.Busy) == 0) {
+				this.m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy);
 			}
 		}
 		// This must run after the comparison so the next call compares against this status.
