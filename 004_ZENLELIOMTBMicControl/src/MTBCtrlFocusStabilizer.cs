@@ -13,6 +13,9 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29FocusStabilizer : MTBCtrlFocusStabilizer
 	{
+		public MTBCtrlCan29FocusStabilizer(MTBCtrlDevice device) : base(device)
+		{
+		}
 
 		/// <summary>
 		/// Reads the periodic-stabilization state and the reason it last changed. On a failed read
@@ -662,7 +665,7 @@ namespace ZENLELIO.MTB.MicControl
 						break;
 				}
 				sMsg = string.Format(sMsg, (m_Error & 0xff));
-				OnMTBError((int)ex, sMsg);
+				OnMTBError(ex, sMsg);
 			}
 		}
 

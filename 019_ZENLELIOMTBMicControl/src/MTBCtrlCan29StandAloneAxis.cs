@@ -181,7 +181,7 @@ namespace ZENLELIO.MTB.MicControl
             // Every message that passes the filters is forwarded, including the ones handled
             // above.
             if (m_Trigger != null)
-                ((MTBCan29AxisTrigger)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr,
+                ((MTBCan29AxisTrigger)(object)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr,
                                                                 cmdClass, cmdNr, cmdSubNr, PID, message);
 
             if (m_AnalogControl != null)
@@ -376,7 +376,7 @@ namespace ZENLELIO.MTB.MicControl
                 // The trigger component is created only when status bit 22 is set.
                 hasTrigger = ((status >> 22 & 1) == 1);
                 if (hasTrigger)
-                    m_Trigger = new MTBCan29AxisTrigger(this, (short)0x5F, (short)0x30);
+                    m_Trigger = (MTBContinualTrigger)(object)new MTBCan29AxisTrigger(this, (short)0x5F, (short)0x30);
             }
             return hasTrigger;
         }

@@ -391,7 +391,7 @@ namespace ZENLELIO.MTB.MicControl
 							(short)CmdSubG29DriveC.Monitoring,
 							cmdData,
 							out data,
-							device.CanProcID))
+							device.CanProcID, 0))
                 {
                     return false;
                 }

@@ -129,7 +129,7 @@ namespace ZENLELIO.MTB
             return (short)ConvertCan29Data(data, offset, typeof(short));
         }
 
-        public static ushort ConvertCan29UShort(byte[] data, int offset)
+        public static ushort ConvertCan29UShort(this byte[] data, int offset)
         {
             return (ushort)ConvertCan29Data(data, offset, typeof(ushort));
         }
