@@ -165,7 +165,7 @@ namespace ZENLELIO.MTB.MicControl
 
                 if (!m_MotorWasRunning && m_MotorIsRunning)
                 {
-                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Tracking);
+                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
                     m_CheckActiveLevel = true;
                 }
             }
@@ -548,7 +548,7 @@ namespace ZENLELIO.MTB.MicControl
             if (positionLevel1 != positionLevel2)
             {
                 m_SettledEvent.Reset();
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             }
 
             byte[] data;
@@ -634,7 +634,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (level == m_ActualLevel)
             {
                 m_SettledEvent.Reset();
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			}
             else
             {

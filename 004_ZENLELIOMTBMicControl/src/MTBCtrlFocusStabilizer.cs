@@ -84,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
 		protected override bool StabilizeNowCmd(MTBCmdSetModes mode, int timeout)
 		{
 			byte[] sendData = MTBTool.ConvertCan29Data((byte)m_CanID);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Starting);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			m_SettledEvent.Reset();
 			if (!this.SendMessage((short)CanAddresses.CZCFZ,
 							(short)CommandClass.StabilizerCommand,
@@ -116,7 +116,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				return noData;
 			}
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Starting);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			byte[] sendData;
 			if (data == null)
 			{
@@ -516,7 +516,7 @@ namespace ZENLELIO.MTB.MicControl
 							// The settled event releases waiting synchronous callers, and busy is
 							// set to Completed whether or not an error occurred.
 							m_SettledEvent.Set();
-							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Completed);
+							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 							break;
 						}
 						case(FcsCommandID.StabilizeNow):
@@ -534,7 +534,7 @@ namespace ZENLELIO.MTB.MicControl
 								// Error, for instance focus locking error
 								ProcessStatus();
 							m_SettledEvent.Set();
-							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Completed);
+							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 							break;
 						}
 						default:
@@ -627,7 +627,7 @@ namespace ZENLELIO.MTB.MicControl
 			// set.
 			bool busy = ((m_Status & (ushort)CanFcsStatusBits.STATEBUSY) == (ushort)CanFcsStatusBits.STATEBUSY);
 			bool initActive = ((m_Status & (ushort)CanFcsStatusBits.INITACTIVE) == (ushort)CanFcsStatusBits.INITACTIVE);
-			m_Device.UpdateComponentIsBusy(this.m_ID, (busy || initActive) ? BusyState.Running : BusyState.Completed);
+			m_Device.UpdateComponentIsBusy(this.m_ID, (busy || initActive) ? BusyState.Busy : BusyState.NotBusy);
 			if (m_Error != 0)
 			{
 				string sMsg; MTBExceptionCode ex;

@@ -594,7 +594,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // MOVING is added only for a non-zero speed; speed 0 does not clear it here.
                 if (speed != 0)
-                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.MOVING);
+                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
             }
             return res;
         }
@@ -727,7 +727,7 @@ namespace ZENLELIO.MTB.MicControl
                     // Kept in device coordinates, so converting it back after the new offset
                     // arrives gives the matching user position under the new offset.
                     int startPosition = UseOffset(m_Position, MTBCtrlContinual.UseOffsetReturn.Internal);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.CALIBRATING);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                     // The axis stays locked for "MTBServer" while calibrating. It is unlocked on a
                     // send failure, after the synchronous wait, or in CalibrationReturn.
                     Lock("MTBServer");

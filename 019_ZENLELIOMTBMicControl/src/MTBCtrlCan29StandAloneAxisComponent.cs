@@ -257,7 +257,7 @@ namespace ZENLELIO.MTB.MicControl
                     // Settle edges are not checked while the component is busy on the device.
                     // m_ProcessedStatus is still updated at the end, so an edge seen then never
                     // queues a report later.
-                    if ((((MTBCtrlBase)m_MTBCtrlComponent).IsBusyState & BusyState.BUSYONDEVICE) != BusyState.BUSYONDEVICE)
+                    if ((((MTBCtrlBase)m_MTBCtrlComponent).IsBusyState & BusyState.Busy) != BusyState.Busy)
                     {
                         bool settled = ((status >> 2 & 0x0001) == 0) ? true : false;
                         bool lastSettled = ((m_ProcessedStatus >> 2 & 0x0001) == 0) ? true : false;

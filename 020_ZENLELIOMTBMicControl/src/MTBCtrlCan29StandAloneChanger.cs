@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			UpdateSettled(Position);
 
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NOT);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
 			m_SettledEvent.Set();
 		}

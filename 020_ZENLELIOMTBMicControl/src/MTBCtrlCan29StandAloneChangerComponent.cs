@@ -468,9 +468,9 @@ namespace ZENLELIO.MTB.MicControl
 
                 m_StatusMotorMovingClearedEvent.Set();
                 // Busy is cleared here only if BUSY_WITHOUT_LED is not set.
-                if ((m_MTBCtrlComponent.IsBusyState & BusyState.BUSY_WITHOUT_LED) == 0)
+                if ((m_MTBCtrlComponent.IsBusyState & BusyState.Busy) == 0)
                 {
-                    m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NOT );
+                    m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy );
                 }
 			}
 

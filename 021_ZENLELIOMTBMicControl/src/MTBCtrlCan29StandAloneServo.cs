@@ -415,7 +415,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (speed != 0)
 			{
 				// Set axis busy
-				m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Moving);
+				m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
 			}
 			
 			// Speed goes out as a signed 16-bit value, so it has to lie within -32768..32767. This

@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // When going idle, the axis clears its own state before the stage is told. When
                 // going busy, the stage is told first.
-                if (value == BusyState.None)
+                if (value == BusyState.NotBusy)
                 {
                     base.IsBusyState = value;
                     m_Stage.UpdateBusy(value);
@@ -124,7 +124,7 @@ namespace ZENLELIO.MTB.MicControl
             // The stage sees this axis as idle while it takes the settled position. Afterwards the
             // previous state is restored, and the stage is updated again.
             BusyState busyState = IsBusyState;
-            IsBusyState = BusyState.None;
+            IsBusyState = BusyState.NotBusy;
 
             m_Stage.UpdateSettled();
             
