@@ -1,20 +1,6 @@
-// Interfaces of the contract ZENLELIO.MTB.Api used by the stand-alone CAN29 parts (020).
+// Constants of the CAN29 protocols used by the stand-alone CAN29 parts (004, 019-021) and by the
+// simulated firmware (stubs/MTBSimulation).
 using System;
-
-namespace ZENLELIO.MTB.Api
-{
-	public interface IMTBShutter : IMTBChanger
-	{
-		bool Expose(int exposeTime, MTBCmdSetModes mode);
-		bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout);
-		bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode);
-		bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout);
-	}
-
-	public interface IMTBFilterChanger : IMTBChanger
-	{
-	}
-}
 
 namespace ZENLELIO.MTB.Api
 {

@@ -178,7 +178,7 @@ namespace ZENLELIO.MTB.MicControl
 			// byte 3 holds the data type, and 0 there means no data. Payload starts at byte 4.
 			if (!result || (MTBTool.ConvertCan29Short(myData, 0) != descriptorID) || (myData[2] != descriptorNr) || (myData[3] == 0))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.MTBUndefinedError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
+				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.InternalError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
 			}
 
 			// With no dataType the raw reply array is returned, header included.
@@ -242,7 +242,7 @@ namespace ZENLELIO.MTB.MicControl
 			// value is treated as failure.
 			if (!result || (MTBTool.ConvertCan29Short((byte[])data, 0) != 0x0000))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.MTBUndefinedError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
+				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.InternalError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
 			}
 			return;
 		}

@@ -79,15 +79,15 @@ namespace ZENLELIO.MTB.MicControl
 			// chosen.
 			byte moveMode = 0;
 			// Look for the first up to 2 bits and combine them with CAN29 move mode bits.
-			if(((mode) & MTBCmdSetModes.WaitUntilReady) == MTBCmdSetModes.WaitUntilReady)
+			if(((mode) & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
 			{
 				moveMode= (byte)CanPositionMoveMode.WaitWithReturn;
 			}
-			else if(((mode) & MTBCmdSetModes.ExecuteAsync) == MTBCmdSetModes.ExecuteAsync)
+			else if(((mode) & MTBCmdSetModes.Async) == MTBCmdSetModes.Async)
 			{
 				moveMode= (byte)CanPositionMoveMode.ReturnNoWait;
 			}
-			else if(((mode) & MTBCmdSetModes.WaitUntilCompleted) == MTBCmdSetModes.WaitUntilCompleted)
+			else if(((mode) & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
 			{
 				moveMode= (byte)CanPositionMoveMode.WaitNoReturn;
 			}

@@ -489,7 +489,7 @@ namespace ZENLELIO.MTB.MicControl
             short posIn = 0;
 
             //return the cached position if it has no motorization
-            if (m_Motorization == MTBMotorization.NoMotor)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }

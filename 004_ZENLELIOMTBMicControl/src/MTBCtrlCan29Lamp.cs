@@ -42,22 +42,22 @@ namespace ZENLELIO.MTB.MicControl
             // in both counts as the max limit.
             if (MTBTool.IsInRange(position, m_MaxPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.maxLimit)
+                if (m_IsOnLimit != MTBLimits.Upper)
                 {
-                    this.OnHWLimitReached(true, MTBLimits.maxLimit);
+                    this.OnHWLimitReached(true, MTBLimits.Upper);
                 }
                 // The state is stored even when it is unchanged, and the early return skips the
                 // release check below.
-                m_IsOnLimit = MTBLimits.maxLimit;
+                m_IsOnLimit = MTBLimits.Upper;
                 return;
             }
             if (MTBTool.IsInRange(position, m_MinPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.minLimit)
+                if (m_IsOnLimit != MTBLimits.Lower)
                 {
-                    this.OnHWLimitReached(true, MTBLimits.minLimit);
+                    this.OnHWLimitReached(true, MTBLimits.Lower);
                 }
-                m_IsOnLimit = MTBLimits.minLimit;
+                m_IsOnLimit = MTBLimits.Lower;
                 return;
             }
             

@@ -65,29 +65,29 @@ namespace ZENLELIO.MTB.MicControl
 			base.UpdatePosition(position);
 			if (MTBTool.IsInRange(position, m_MaxPositionADValue, m_MaxADDeviation))
 			{
-				if (m_IsOnLimit != MTBLimits.MTBUpperHWPosLimit)
+				if (m_IsOnLimit != MTBLimits.Upper)
 				{
-					OnHWLimitReached(true, MTBLimits.MTBUpperHWPosLimit);
+					OnHWLimitReached(true, MTBLimits.Upper);
 				}
-				m_IsOnLimit = MTBLimits.MTBUpperHWPosLimit;
+				m_IsOnLimit = MTBLimits.Upper;
 			}
 			else if (MTBTool.IsInRange(position, m_MinPositionADValue, m_MaxADDeviation))
 			{
-				if (m_IsOnLimit != MTBLimits.MTBLowerHWPosLimit)
+				if (m_IsOnLimit != MTBLimits.Lower)
 				{
-					OnHWLimitReached(true, MTBLimits.MTBLowerHWPosLimit);
+					OnHWLimitReached(true, MTBLimits.Lower);
 				}
-				m_IsOnLimit = MTBLimits.MTBLowerHWPosLimit;
+				m_IsOnLimit = MTBLimits.Lower;
 			}
 			else
 			{
 				// On leaving a limit, the event reports the limit that was left, with the reached
 				// flag set to false. The old m_IsOnLimit value is passed before it is overwritten.
-				if (m_IsOnLimit != MTBLimits.MTBNoLimitReached)
+				if (m_IsOnLimit != MTBLimits.None)
 				{
 					OnHWLimitReached(false, m_IsOnLimit);
 				}
-				m_IsOnLimit = MTBLimits.MTBNoLimitReached;
+				m_IsOnLimit = MTBLimits.None;
 			}
 		}
 

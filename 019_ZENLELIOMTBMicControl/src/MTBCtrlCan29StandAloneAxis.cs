@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
                             break;
                         case 0x02: // actual position event
                             int pos = MTBTool.ConvertCan29Long(data, 1);
-                            pos = UseOffset(pos, MTBCtrlContinual.UseOffsetReturn.External);
+                            pos = UseOffset(pos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             UpdatePosition(pos);
                             break;
                     }
@@ -120,7 +120,7 @@ namespace ZENLELIO.MTB.MicControl
                             }
                             ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID(PID);
                             int act_pos = MTBTool.ConvertCan29Long(data, 2);
-                            act_pos = UseOffset(act_pos, MTBCtrlContinual.UseOffsetReturn.External);
+                            act_pos = UseOffset(act_pos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             UpdatePosition(act_pos);
                             // If the ID is still marked as requested for this client, completion
                             // is not reported here. This early return also skips forwarding to the
@@ -140,7 +140,7 @@ namespace ZENLELIO.MTB.MicControl
                         case 0x08: // upper SW limit
                         case 0x09: // lower SW limit
                             int swlimitpos = MTBTool.ConvertCan29Long(data, 1);
-                            swlimitpos = UseOffset(swlimitpos, MTBCtrlContinual.UseOffsetReturn.External);
+                            swlimitpos = UseOffset(swlimitpos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             if (cmdSubNr == 0x08)
                             {
                                 if (m_SWLimitDisabling == MTBLimits.Upper)
@@ -343,7 +343,7 @@ namespace ZENLELIO.MTB.MicControl
             CalibrationData calData = (CalibrationData)calibrationData;
             m_CalibSyncEvent.WaitOne(60000, false);
             Unlock("MTBServer");
-            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.External), MTBCmdSetModes.Async, -1) == false)
+            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.UserValue), MTBCmdSetModes.Async, -1) == false)
                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             Interlocked.Exchange(ref m_Calibrating, 0);
             OnCalibrationChanged(calData.CalMode);
@@ -407,7 +407,7 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 catch (Exception ex)
                 {
-                    MTBExceptionCode errcode = MTBExceptionCode.MTB_CONFIG_FILE;
+                    MTBExceptionCode errcode = MTBExceptionCode.ErrConfigFile;
                     throw new MTBException(
                         MTBResource.Instance.GetResString("errConfigFile"),
                         errcode,
@@ -504,7 +504,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Converted before clamping; the clamping below only affects the target and the
             // comparison, while UseOffset clamps the device value itself.
-            int position = UseOffset(userPosition, MTBCtrlContinual.UseOffsetReturn.Internal);
+            int position = UseOffset(userPosition, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
 
             // check limits
             if (userPosition > m_MaxPositionADValue)
@@ -560,7 +560,7 @@ namespace ZENLELIO.MTB.MicControl
                 (short)0x10, (short)0x18, 0x5F, (short)2, cmddata2, out responseData, ((MTBCtrlCanPortDevice)m_Device).CanProcID) == false)
                 return -1;
             position = MTBTool.ConvertCan29Long((byte[])responseData, 1);
-            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.External);
+            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.UserValue);
             return position;
         }
 
@@ -726,7 +726,7 @@ namespace ZENLELIO.MTB.MicControl
                     m_CalibSyncEvent.Reset();
                     // Kept in device coordinates, so converting it back after the new offset
                     // arrives gives the matching user position under the new offset.
-                    int startPosition = UseOffset(m_Position, MTBCtrlContinual.UseOffsetReturn.Internal);
+                    int startPosition = UseOffset(m_Position, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
                     m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                     // The axis stays locked for "MTBServer" while calibrating. It is unlocked on a
                     // send failure, after the synchronous wait, or in CalibrationReturn.
@@ -755,7 +755,7 @@ namespace ZENLELIO.MTB.MicControl
                             return false;
                         }
                         // move axis to old  position (with calibrated offset)
-                        res = SetPositionCmd(UseOffset(startPosition, MTBCtrlContinual.UseOffsetReturn.External), cmdMode, timeout);
+                        res = SetPositionCmd(UseOffset(startPosition, MTBCtrlContinual.UseOffsetReturn.UserValue), cmdMode, timeout);
                         if (!res)
                             m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                         Interlocked.Exchange(ref m_Calibrating, 0);
@@ -821,7 +821,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         protected override bool SetSWLimitCmd(bool upper, int limit)
         {
-            limit = UseOffset(limit, MTBCtrlContinual.UseOffsetReturn.Internal);
+            limit = UseOffset(limit, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, limit);
             bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10, 0x19, (short)0x5F,
@@ -849,7 +849,7 @@ namespace ZENLELIO.MTB.MicControl
                 return m_MinPositionADValue;
 
             int position = MTBTool.ConvertCan29Long((byte[])data, 1);
-            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.External);
+            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.UserValue);
             return position;
         }
 
@@ -965,7 +965,7 @@ namespace ZENLELIO.MTB.MicControl
             int resultPosition = originalValue;
             switch (returnType)
             {
-                case MTBCtrlContinual.UseOffsetReturn.Internal:
+                case MTBCtrlContinual.UseOffsetReturn.DeviceValue:
                     resultPosition = originalValue + (m_PositionOffset + m_CorrectionOffset);
                     if (resultPosition > m_MaxPositionADValue)
                         resultPosition = m_MaxPositionADValue;
@@ -973,7 +973,7 @@ namespace ZENLELIO.MTB.MicControl
                         resultPosition = m_MinPositionADValue;                        
                     break;
 
-                case MTBCtrlContinual.UseOffsetReturn.External:
+                case MTBCtrlContinual.UseOffsetReturn.UserValue:
                     if (originalValue > m_MaxPositionADValue)
                         originalValue = m_MaxPositionADValue;
                     else if (originalValue < m_MinPositionADValue)

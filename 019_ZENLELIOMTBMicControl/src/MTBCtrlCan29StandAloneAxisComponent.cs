@@ -130,8 +130,8 @@ namespace ZENLELIO.MTB.MicControl
 			}
             // The bus lock message is sent only when the accessibility flags include LOCKED or
             // INITIALIZE, and never for MainCtrl. MTBServer does send it.
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_LOCKED) == MTBAccessibilityEnum.MTB_ACC_LOCKED)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_INITIALIZE) == MTBAccessibilityEnum.MTB_ACC_INITIALIZE))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
+                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
                 && false == isMainCtrl)
             {
                 //Lock
@@ -168,8 +168,8 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 				}
 			}
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_LOCKED) == MTBAccessibilityEnum.MTB_ACC_LOCKED)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_INITIALIZE) == MTBAccessibilityEnum.MTB_ACC_INITIALIZE))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
+                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
                 && false == isMainCtrl)
             {
                 //Unlock
@@ -360,13 +360,13 @@ namespace ZENLELIO.MTB.MicControl
                         break;
                     case 0x0D: //Not implemented
 						errorText = string.Format(MTBResource.Instance.GetResString("errCommandNotAllowed"), data);
-						exceptionCode = MTBExceptionCode.COMMAND_NOT_ALLOWED;
+						exceptionCode = MTBExceptionCode.CannotExecute;
 						break;
                     default:
                         // Unknown codes are shown as two hex digits, for example 0x0A becomes
                         // "0A".
                         errorText = string.Format(MTBResource.Instance.GetResString("errCan29"), errorCode.ToString("X2"));
-                        exceptionCode = MTBExceptionCode.CAN29_ERROR;
+                        exceptionCode = MTBExceptionCode.CanCommunication;
                         break;
                 }
                 m_MTBCtrlComponent.OnMTBError(exceptionCode, errorText.ToString());

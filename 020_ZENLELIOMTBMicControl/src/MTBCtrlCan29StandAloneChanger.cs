@@ -446,7 +446,7 @@ namespace ZENLELIO.MTB.MicControl
 			int pos = -1;
 
 			// not motorized - no position available
-			if (m_Motorization == MTBMotorization.NOT)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
 
 			object data;

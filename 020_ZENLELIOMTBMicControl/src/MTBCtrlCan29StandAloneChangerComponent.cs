@@ -131,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
 				return true;
 			}
 
-			if (MTBMotorization.NOT == m_MTBCtrlComponent.Motorization)
+			if (MTBMotorization.None == m_MTBCtrlComponent.Motorization)
 				return false;
 
             // Any type other than Version1, including NotUsed, sends the six-byte
@@ -182,7 +182,7 @@ namespace ZENLELIO.MTB.MicControl
 				return true;
 			}
 
-			if (MTBMotorization.NOT == m_MTBCtrlComponent.Motorization)
+			if (MTBMotorization.None == m_MTBCtrlComponent.Motorization)
 				return false;
 
             short monitoringState;
@@ -256,7 +256,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// The hardware lock is sent only for coarse or fine accessibility, and never for
 			// "MainCtrl". Its result is not checked, and the local state is set either way.
-			if (MTBCtrlAccessibility.NO != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.COARSE | MTBCtrlAccessibility.FINE)))
+			if (MTBCtrlAccessibility.None != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)))
 			{
 				if (!lockByCtrl)
 				{
@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 			}
 
-			if (MTBCtrlAccessibility.NO != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.COARSE | MTBCtrlAccessibility.FINE)))
+			if (MTBCtrlAccessibility.None != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)))
 			{
 				if (!unlockByCtrl)
 				{
@@ -338,7 +338,7 @@ namespace ZENLELIO.MTB.MicControl
 			status = 0;
 
 			// not motorized - no position available
-			if (m_MTBCtrlComponent.Motorization == MTBMotorization.NOT)
+			if (m_MTBCtrlComponent.Motorization == MTBMotorization.None)
 				return false;
 
 			object data;
@@ -374,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
             status = 0;
 
 			// not motorized - no position available
-			if (m_MTBCtrlComponent.Motorization == MTBMotorization.NOT)
+			if (m_MTBCtrlComponent.Motorization == MTBMotorization.None)
 				return false;
 
             object data;

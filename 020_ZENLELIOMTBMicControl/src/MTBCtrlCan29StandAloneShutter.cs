@@ -25,7 +25,7 @@ namespace ZENLELIO.MTB.MicControl
             m_OpenPos = -1;
 
             // Expose only offers waiting until the move is no longer busy.
-            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.SetAndWaitBusy;
+            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Wait;
         }
    
         /// <summary>
@@ -76,7 +76,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // check usage of wait till busy
-            if ((mode & MTBCmdSetModes.SetAndWaitBusy) == MTBCmdSetModes.SetAndWaitBusy)
+            if ((mode & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
             {
                 // convert ms into ticks
                 exposeTime *= 10000;
@@ -143,8 +143,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBMotCtrlElementAccessibility.Reserved |
-                MTBMotCtrlElementAccessibility.Blocked)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available |
+                MTBAccessibility.Simulated)) == 0)
             {
                 // Not controllable unless the changer is reserved or blocked for access control.
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
@@ -168,8 +168,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBMotCtrlElementAccessibility.Reserved |
-                MTBMotCtrlElementAccessibility.Blocked)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available |
+                MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
@@ -191,8 +191,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBMotCtrlElementAccessibility.Reserved |
-                MTBMotCtrlElementAccessibility.Blocked)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available |
+                MTBAccessibility.Simulated)) == 0)
             {
                 // Same accessibility rule as the overloads without a client ID.
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
@@ -216,8 +216,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBMotCtrlElementAccessibility.Reserved |
-                MTBMotCtrlElementAccessibility.Blocked)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available |
+                MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);

@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Without a motor the position cannot change on its own, so the cached value is
             // returned with no bus traffic.
-            if (m_Motorization == MTBMotorization.Off)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }

@@ -43,10 +43,10 @@ namespace ZENLELIO.MTB.MicControl
 			// StatusRqInfo: the message filter, the reads and the sends.
 			this.m_BaseCan29StandAloneComponent = new MTBCtrlCan29StandAloneChangerComponent(this, CmdNrHXP);
 			// Set in the constructor, before InitFromHardware can start monitoring.
-			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Partial;
+			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version1;
 			// Fixed properties of this light source: epi tube path, HXP type, no 3200K, no on/off
 			// and no remote. It counts as active from construction.
-			this.m_LightPathLocation = MTBLightPathLocations.EpiTube;
+			this.m_LightPathLocation = MTBLightPathLocations.Reflected;
 			this.m_LampType = MTBLampType.TypeLampHXP;
 			this.m_Has3200K = false;
 			this.m_HasOnOff = false;
@@ -349,7 +349,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// Without a motor the cached position is returned without bus traffic.
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}

@@ -73,7 +73,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		byte[] data = null;
 
 		// The main control client never subscribes, so it reports success without sending.
-		if (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID) {
+		if (clientID == "MainCtrl") {
 			return true;
 		}
 		data = new byte[6];				
@@ -92,7 +92,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 	public bool StopMonitoring(string clientID) {
 		byte[] data = null;
 
-		if (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID) {
+		if (clientID == "MainCtrl") {
 			return true;
 		}
 		data = new byte[6];				
@@ -117,7 +117,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			log.Debug("Lock ID " + clientID);
 		}
 
-		bool mainCtrlClient = (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID);
+		bool mainCtrlClient = (clientID == "MainCtrl");
 				
 		// Locked case: the main control client always succeeds, the current owner gets false with
 		// no state change, and any other client throws.
@@ -135,7 +135,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBCtrlError.MTB0402_MIC_CLIENT_NOT_AVAILABLE, new object[] {clientID});
 			}
 			// hardware lock at axis
-			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.MTBCtrlAccessibilityLocalRemote | MTBCtrlAccessibility.MTBCtrlAccessibilityRemote)) != 0 && !mainCtrlClient) {
+			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.LocalControl | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 				// lock axis
 				data = new byte[2];
 				data[0] = (byte)this.m_MTBCtrlComponent.CanID;
@@ -166,7 +166,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			log.Debug("Unlock ID " + clientID);
 		}
 
-		bool mainCtrlClient = (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID);
+		bool mainCtrlClient = (clientID == "MainCtrl");
 
 		// The main control client may unlock regardless of owner. Any other client may unlock only
 		// its own lock, otherwise false is returned and nothing changes.
@@ -174,7 +174,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			return false;
 		}
 		// hardware unlock at axis
-		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.MTBCtrlAccessibilityLocalRemote | MTBCtrlAccessibility.MTBCtrlAccessibilityRemote)) != 0 && !mainCtrlClient) {
+		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.LocalControl | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 			// unlock axis
 			data = new byte[2];
 			data[0] = (byte)m_MTBCtrlComponent.CanID;
@@ -296,7 +296,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		// Any exception from resource lookup, formatting or OnMTBError is swallowed, so this error
 		// callback never throws back to the caller.
 		try {
-			switch (errorCode) {
+			switch ((CZCOMServerLib.CAN29_EVENT)errorCode) {
 				case CZCOMServerLib.CAN29_EVENT.CAN29_EVENT_NO_INDEX_FOUND: {
 					errorMsg = string.Format(MTBResource.Instance.GetResString("errNoIndexFound"), data);
 					mtbExceptionCode = MTBCtrlError.MTB1073_MIC_AXIS_CAN_NO_INDEX_FOUND;

@@ -24,7 +24,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CalibrationMode = MTBCalibrationModes.Disabled;
 
             m_HasLoadWork = false;
-            m_LoadWorkType = MTBLoadWorkPosition.Undefined;
+            m_LoadWorkType = MTBLoadWorkPosition.None;
 
             // Both software limits exist and are enabled, but start at zero until real limit
             // values are set.
@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.MicControl
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
 
-            m_IsOnSWLimit = MTBLimits.Off;
+            m_IsOnSWLimit = MTBLimits.None;
             m_IsUpperSWLimitEnabled = true;
             m_IsLowerSWLimitEnabled = true;
 
@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Bits 2 and 3 are independent flags added on top of the selection; for example,
             // Use_AA with Mod_Abs gives 2 | 4 = 6.
-            if ((mode & MTBCmdSetModes.Mod_Abs) == MTBCmdSetModes.Mod_Abs)
+            if ((mode & MTBCmdSetModes.Default) == MTBCmdSetModes.Default)
             {
                 modeValue |= 4;
             }
