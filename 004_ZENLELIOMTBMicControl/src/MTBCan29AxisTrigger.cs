@@ -121,7 +121,7 @@ namespace ZENLELIO.MTB.MicControl
             // Values not listed here are sent as 0 (off).
             switch (mtbTriggerMode)
             {
-                case MTBAxisTriggerMode.triggerOff:
+                case MTBAxisTriggerMode.None:
                     return 0;
                 case MTBAxisTriggerMode.triggerOutput:
                     return 1;
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
             switch (deviceTriggerMode)
             {
                 case 0:
-                    return MTBAxisTriggerMode.triggerOff;
+                    return MTBAxisTriggerMode.None;
                 case 1:
                     return MTBAxisTriggerMode.triggerOutput;
                 case 2:
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
                 case 3:
                     return MTBAxisTriggerMode.triggerStepDevicedriven;
                 default:
-                    return MTBAxisTriggerMode.triggerOff;
+                    return MTBAxisTriggerMode.None;
 
             }
         }
@@ -179,7 +179,7 @@ namespace ZENLELIO.MTB.MicControl
             // A failed read reports triggerOff, so callers cannot tell "off" apart from a failed
             // read.
             if (result == false)
-                return MTBAxisTriggerMode.triggerOff;
+                return MTBAxisTriggerMode.None;
             return (DeviceToMTBTriggerMode(((byte[])(msg))[1]));
         }
 

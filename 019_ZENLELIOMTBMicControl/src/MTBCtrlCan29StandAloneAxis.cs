@@ -235,23 +235,23 @@ namespace ZENLELIO.MTB.MicControl
             // value. With neither key set the mode is MTB_CAL_NONE and the offset becomes 0.
             if (upperkey & lowerkey)
             {
-                calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                calmode = MTBCalibrationModes.LowerLimit;
                 posdiff = (m_InvertDirectionSimulated < 0) ? DeviceUpperHWLimitOffset : DeviceLowerHWLimitOffset;
             }
             else if (lowerkey)
             {
                 if (m_InvertDirectionSimulated < 0)
-                    calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                    calmode = MTBCalibrationModes.LowerLimit;
                 else
-                    calmode = MTBCalibrationModes.MTB_CAL_UPPER;
+                    calmode = MTBCalibrationModes.UpperLimit;
                 posdiff = DeviceUpperHWLimitOffset;
             }
             else if (upperkey)
             {
                 if (m_InvertDirectionSimulated > 0)
-                    calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                    calmode = MTBCalibrationModes.LowerLimit;
                 else
-                    calmode = MTBCalibrationModes.MTB_CAL_UPPER;
+                    calmode = MTBCalibrationModes.UpperLimit;
                 posdiff = DeviceLowerHWLimitOffset;
             }
 
@@ -712,10 +712,10 @@ namespace ZENLELIO.MTB.MicControl
                     return false; // calibration already running
 
                 // with HW-limitswitches
-                if (calMode == MTBCalibrationModes.MTB_CAL_LOWER || calMode == MTBCalibrationModes.MTB_CAL_UPPER)
+                if (calMode == MTBCalibrationModes.LowerLimit || calMode == MTBCalibrationModes.UpperLimit)
                 {
                     short callData;
-                    if (calMode == MTBCalibrationModes.MTB_CAL_LOWER)
+                    if (calMode == MTBCalibrationModes.LowerLimit)
                         callData = (short)((m_InvertDirectionSimulated > 0) ? 0x19 : 0x18);
                     else
                         callData = (short)((m_InvertDirectionSimulated < 0) ? 0x19 : 0x18);

@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
                     case 0x12: //Cancel
                         // The data object is inserted into the resource text as format argument 0.
                         errorText = string.Format(MTBResource.Instance.GetResString("errPositioningCommandAborted"), data);
-                        exceptionCode = MTBExceptionCode.POSITIONING_CMD_ABORTED;
+                        exceptionCode = MTBExceptionCode.PositioningCommandAborted;
                         break;
                     case 0x0D: //Not implemented
 						errorText = string.Format(MTBResource.Instance.GetResString("errCommandNotAllowed"), data);

@@ -21,7 +21,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CalibrationModes = MTBCalibrationModes.Enabled |
                                  MTBCalibrationModes.InductiveByFirstLimit |
                                  MTBCalibrationModes.InductiveByDistance;
-            m_CalibrationMode = MTBCalibrationModes.Disabled;
+            m_CalibrationMode = MTBCalibrationModes.None;
 
             m_HasLoadWork = false;
             m_LoadWorkType = MTBLoadWorkPosition.None;
