@@ -111,6 +111,18 @@ namespace ZENLELIO.MTB.Api
 		public const MTBExceptionCode E_HARD_CANBUS = (MTBExceptionCode)0x05;
 	}
 
+	/// <summary>Error codes of the stand-alone CAN29 servos (021).</summary>
+	public static class MTBCtrlError
+	{
+		public const MTBExceptionCode MTB0401_MIC_COMPONENT_ALREADY_LOCKED = MTBExceptionCode.AlreadyLocked;
+		public const MTBExceptionCode MTB0402_MIC_CLIENT_NOT_AVAILABLE = MTBExceptionCode.ClientNotAvailable;
+		public const MTBExceptionCode MTB1041_MIC_AXIS_CAN_ERROR_DEFAULT = MTBExceptionCode.CanCommunication;
+		public const MTBExceptionCode MTB1042_MIC_AXIS_CAN_DEVICE_NOT_INITIALIZED = unchecked((MTBExceptionCode)0x80041061);
+		public const MTBExceptionCode MTB1044_MIC_AXIS_CAN_COMMAND_NOT_ALLOWED = MTBExceptionCode.CannotExecute;
+		public const MTBExceptionCode MTB1046_MIC_AXIS_CAN_POSITIONING_COMMAND_ABORTED = unchecked((MTBExceptionCode)0x80041062);
+		public const MTBExceptionCode MTB1073_MIC_AXIS_CAN_NO_INDEX_FOUND = unchecked((MTBExceptionCode)0x80041063);
+	}
+
 	/// <summary>Focus stabilizer protocol (004).</summary>
 	public enum CanAddresses
 	{

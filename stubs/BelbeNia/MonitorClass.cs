@@ -1,7 +1,8 @@
 // Stand-in for the CAN communication server's bus monitor coclass BelbeNia.MonitorClass (COM
-// server, not available here). It offers the monitor events; with no server behind it nothing
-// is monitored, so they are never raised.
+// server, not available here). It sees every message that goes over the simulated bus
+// (SimulatedBus.cs) and raises MonitorMessage and MonitorASCII for it.
 using System;
+using System.Text;
 
 namespace BelbeNia
 {
@@ -11,5 +12,37 @@ namespace BelbeNia
 		public event _IMonitorEvents_MonitorRawDataEventHandler MonitorRawData;
 		public event _IMonitorEvents_MonitorMessageEventHandler MonitorMessage;
 		public event _IMonitorEvents_MonitorPIDEventHandler MonitorPID;
+
+		public MonitorClass()
+		{
+			SimulatedBus.AddMonitor(this);
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		internal void Show(CZCom_MonitorMode mode, short portNo, CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data)
+		{
+			_IMonitorEvents_MonitorMessageEventHandler message = MonitorMessage;
+			_IMonitorEvents_MonitorASCIIEventHandler ascii = MonitorASCII;
+			try
+			{
+				if (message != null)
+					message(mode, portNo, DateTime.Now.ToString("HH:mm:ss.fff"), msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data);
+				if (ascii != null)
+				{
+					StringBuilder text = new StringBuilder(String.Format("{0:X2}>{1:X2} {2:X2} {3:X2} {4:X2} [{5}]", sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid));
+					if (data is byte[])
+						text.Append(" " + BitConverter.ToString((byte[])data).Replace('-', ' '));
+					ascii(mode, portNo, CZCom_Error.CZCom_Error_NoError, text.ToString());
+				}
+			}
+			catch
+			{
+				// a monitor client that went away must not disturb the bus
+			}
+		}
 	}
 }

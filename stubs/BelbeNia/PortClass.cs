@@ -1,8 +1,11 @@
 // Stand-in for the CAN communication server's port coclass BelbeNia.PortClass (COM server, not
-// available here; its [ComImport] declaration is 005 Interop.BelbeNia.5.cs). No server runs behind
-// it: the port keeps the settings it is given, hands out process IDs, never opens, and every
-// send or request answers false.
+// available here; its [ComImport] declaration is 005 Interop.BelbeNia.5.cs). The port keeps the
+// settings it is given and hands out process IDs; it opens when a simulated device is attached to
+// its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
+// device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
+// the send) and ReceivedCANMessage (later ones). Other requests answer false (nobody answers).
 using System;
+using System.Collections;
 
 namespace BelbeNia
 {
@@ -11,6 +14,7 @@ namespace BelbeNia
 		private string m_Address = "";
 		private short m_LastProcID;
 		private short m_LockProcID;
+		private ISimulatedNode m_Node;
 
 		public event _IPortEvents_ReceivedCharEventHandler ReceivedChar;
 		public event _IPortEvents_ReceivedEventHandler Received;
@@ -35,14 +39,23 @@ namespace BelbeNia
 		public int SyncTimeOut { get; set; }
 		public string IPAddress { get { return m_Address; } }
 		public string USBProductName { get { return m_Address; } }
-		public bool IsConnected { get { return false; } }
-		public bool IsConnectionReady { get { return false; } }
+		public bool IsConnected { get { return m_Node != null; } }
+		public bool IsConnectionReady { get { return m_Node != null; } }
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
 
 		public void set_IPAddress(object pVal) { m_Address = Convert.ToString(pVal); }
 		public bool get_IsRS232PortAvailable(int PortNbr) { return false; }
 		public short GetProcID() { return ++m_LastProcID; }
 		public bool ReleaseProcID(short sPID) { return true; }
-		public bool Disconnect(short sPID) { return true; }
+		public bool Disconnect(short sPID)
+		{
+			m_Node = null;
+			return true;
+		}
 
 		public bool LockPort(short sPID)
 		{
@@ -66,7 +79,7 @@ namespace BelbeNia
 
 		public bool Connect(short sPID, CZCom_PortType portType, int PortNbr, object Addr_Baudr) { return ConnectSync(sPID, portType, PortNbr, Addr_Baudr); }
 
-		/// <summary>Keeps the settings; the port does not open (no CAN server).</summary>
+		/// <summary>Keeps the settings; opens if a simulated device is attached to the port.</summary>
 		public bool ConnectSync(short sPID, CZCom_PortType portType, int PortNbr, object Addr_Baudr)
 		{
 			if (portType != CZCom_PortType.CZCom_PortType_Unchanged)
@@ -82,26 +95,82 @@ namespace BelbeNia
 			{
 				m_Address = (string)Addr_Baudr;
 			}
-			return false;
+			m_Node = SimulatedBus.Find(PortType, PortNumber);
+			return m_Node != null;
+		}
+
+		/// <summary>
+		/// Sends a CAN29 message to the device on the port. Answers given during the send are
+		/// collected in answers (null: raised as ReceivedCANMessageSync), later ones are raised as
+		/// ReceivedCANMessage.
+		/// </summary>
+		private bool Deliver(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short subNr, short pid, object data, ArrayList answers)
+		{
+			ISimulatedNode node = m_Node;
+			if (node == null)
+				return false;
+			ArrayList during = new ArrayList();
+			bool sending = true;
+			SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_SendMsg_ASCII, PortNumber, msgType, destAddr, sourceAddr, cmdClass, cmdNbr, subNr, pid, data);
+			node.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNbr, subNr, pid, data,
+				delegate(CZCom_MessageType t, short d, short s, short c, short n, short sn, short p, object v)
+				{
+					SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg_ASCII, PortNumber, t, d, s, c, n, sn, p, v);
+					lock (during)
+					{
+						if (sending)
+						{
+							during.Add(new object[] { t, d, s, c, n, sn, p, v });
+							return;
+						}
+					}
+					_IPortEvents_ReceivedCANMessageEventHandler handler = ReceivedCANMessage;
+					if (handler != null)
+						handler(t, d, s, c, n, sn, p, v);
+				});
+			lock (during)
+			{
+				sending = false;
+			}
+			foreach (object[] m in during)
+			{
+				if (answers != null && answers.Count == 0)
+				{
+					answers.Add(m[7]);
+					continue;
+				}
+				_IPortEvents_ReceivedCANMessageSyncEventHandler handler = ReceivedCANMessageSync;
+				if (handler != null)
+					handler((CZCom_MessageType)m[0], (short)m[1], (short)m[2], (short)m[3], (short)m[4], (short)m[5], (short)m[6], m[7]);
+			}
+			return true;
 		}
 
 		public bool SendChar(short c) { return false; }
 		public bool Send(object var, short sPID) { return false; }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
-		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return false; }
+		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return Deliver(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, null); }
 		public bool SendMessageSync(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
 		public bool SendSubbus(short SubbusAddr, object var, short sPID) { return false; }
 		public bool SendSyncSubbus(short SubbusAddr, object var, int lTimeOut, short sPID) { return false; }
-		public bool SendMessageSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return false; }
+		public bool SendMessageSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return SendMessage(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData); }
 		public bool SendMessageSyncSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short Cmdass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
 		public bool SendReadCan11(string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
 		public bool SendReadCan11Msg(short DestAddr, short SourceAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
 		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
 		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
 		public bool SendReadCan29(object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
-		public bool SendReadCan29Msg(short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadCan29Msg(short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut)
+		{
+			ArrayList answers = new ArrayList();
+			pReadData = null;
+			if (!Deliver(CZCom_MessageType.CZCom_MessageType_CAN29, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, answers) || answers.Count == 0)
+				return false;
+			pReadData = answers[0];
+			return true;
+		}
 		public bool SendReadCan29Subbus(short SubbusAddr, object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
-		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
 		public int SearchUSBDevices() { return 0; }
 		public bool UpdateUsedProperties() { return false; }
 		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }

@@ -1,6 +1,7 @@
 // Stand-in for the CAN communication server's simulation coclass BelbeNia.SimulationClass (COM
 // server, not available here; its [ComImport] declaration is in 005 BelbeNia.cs). It keeps the
-// simulation mode it is given; with no server behind it, Connect and HIDConnect answer false.
+// simulation mode it is given; Connect succeeds when a simulated device is attached to the port
+// on the in-process bus (SimulatedBus.cs). HID devices are not simulated.
 using System;
 
 namespace BelbeNia
@@ -9,7 +10,7 @@ namespace BelbeNia
 	{
 		public CZCom_SimulationMode SimulationMode { get; set; }
 
-		public bool Connect(CZCom_PortType PortType, int PortNbr, string IPAddr) { return false; }
+		public bool Connect(CZCom_PortType PortType, int PortNbr, string IPAddr) { return SimulatedBus.Find(PortType, PortNbr) != null; }
 		public bool Disconnect() { return true; }
 		public bool HIDConnect(int VendorID, int ProductID) { return false; }
 	}
