@@ -1,6 +1,8 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): no real firmware can be had
 // here. A simulated device keeps its port settings, its identity from the configuration's
-// <Simulation> node and the simulated components the kernel hands it.
+// <Simulation> node and the simulated components the kernel hands it; while the simulation runs
+// it sits on the CAN-server stand-in's bus (BelbeNia.SimulatedBus) at its port type and number,
+// and passes what is sent there to its components.
 using System;
 using System.Collections;
 using System.Xml;
@@ -9,7 +11,7 @@ using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.Simulation
 {
-	public class MTBSimBase : IMTBSimDevice
+	public class MTBSimBase : IMTBSimDevice, ISimulatedNode
 	{
 		protected CZCom_PortType m_PortType;
 		protected int m_PortNo;
@@ -36,9 +38,18 @@ namespace ZENLELIO.MTB.Simulation
 			m_Settings = node;
 		}
 
+		/// <summary>A value of the <Simulation> node, null if it has none.</summary>
+		protected string Setting(string name)
+		{
+			if (m_Settings == null || m_Settings[name] == null)
+				return null;
+			return m_Settings[name].InnerText;
+		}
+
 		public virtual void StartSimulation()
 		{
 			m_Running = true;
+			SimulatedBus.Attach(m_PortType, m_PortNo, this);
 		}
 
 		public virtual void AddComponent(object component)
@@ -46,10 +57,48 @@ namespace ZENLELIO.MTB.Simulation
 			m_Components.Add(component);
 		}
 
+		/// <summary>A message sent to the device's port: each component takes what concerns it.</summary>
+		public virtual void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			foreach (object component in m_Components.ToArray())
+			{
+				if (component is MTBSimCan29Component)
+					((MTBSimCan29Component)component).Receive(destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data as byte[], reply);
+			}
+		}
+
 		public virtual void Dispose()
 		{
 			m_Running = false;
+			SimulatedBus.Detach(m_PortType, m_PortNo, this);
 			m_Components.Clear();
+		}
+	}
+
+	/// <summary>
+	/// A stand-alone CAN29 node: answers the identity requests (class 0x18, number 2) from the
+	/// <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
+	/// BIOSDate, CPUType), everything else goes to its components.
+	/// </summary>
+	public class MTBSimCan29Device : MTBSimBase
+	{
+		private static readonly string[] s_Identity = { null, null, null, null, "CPUType", "BIOSVersion", "BIOSDate", "ApplicationVersion", "ApplicationDate", "ApplicationName", "BIOSName" };
+
+		public MTBSimCan29Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			if (cmdClass == 0x18 && cmdNr == 2)
+			{
+				string value = (subNr >= 0 && subNr < s_Identity.Length && s_Identity[subNr] != null) ? Setting(s_Identity[subNr]) : null;
+				if (value != null)
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
+				return;
+			}
+			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
 }
