@@ -17,6 +17,7 @@ namespace ZENLELIO.MTB.Api
 		public const MTBAccessibility None = 0;
 		public const MTBAccessibility HardwareControl = MTBAccessibility.Available;
 		public const MTBAccessibility LocalControl = MTBAccessibility.Simulated;
+		public const MTBAccessibility ReadWrite = MTBAccessibility.ReadWrite;
 	}
 
 	public static class MTBComponentAccessibility
@@ -24,6 +25,7 @@ namespace ZENLELIO.MTB.Api
 		public const MTBAccessibility None = 0;
 		public const MTBAccessibility Monitorable = MTBAccessibility.Available;
 		public const MTBAccessibility SimulationIndependentControllable = MTBAccessibility.Simulated;
+		public const MTBAccessibility Full = MTBAccessibility.ReadWrite;
 	}
 
 	public static class MTBElementAccessibility

@@ -306,13 +306,14 @@ namespace ZENLELIO.MTB.Api
 		short CalibrationWavelength { get; }
 		short Wavelength { get; }
 		void Uninitialize();
+		T GetFeature<T>() where T : IMTBRTLaserBeamFeature;
 	}
 
 	public interface IMTBRTLaserBeamFeature
 	{
 	}
 
-	public interface IMTBRTLaserBeamOnOff
+	public interface IMTBRTLaserBeamOnOff : IMTBRTLaserBeamFeature
 	{
 	}
 
@@ -389,6 +390,13 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTLaserModuleSetting
 	{
+		bool GetLineOnOff(string lineID, out MTBOnOff onOff);
+		void SetLineOnOff(string lineID, MTBOnOff onOff);
+		bool GetLineIntensity(string lineID, out double intensity);
+		void SetLineIntensity(string lineID, double intensity);
+		IMTBRTLaserModuleSetting Clone();
+		string GetXmlString();
+		void InitFromXmlString(string xmlString);
 	}
 
 	public interface IMTBRTLaserMonitorDiode : IMTBContinual
@@ -398,12 +406,14 @@ namespace ZENLELIO.MTB.Api
 		int Transimpedanz { get; set; }
 	}
 
-	public interface IMTBRTLaserPort
+	public interface IMTBRTLaserPort : IMTBComponent
 	{
+		IMTBRTLaserLine[] LaserLines { get; }
 	}
 
-	public interface IMTBRTLaserWavelengthTuner
+	public interface IMTBRTLaserWavelengthTuner : IMTBRTLaserBeamFeature
 	{
+		double GetPosition(string unit);
 	}
 
 	public interface IMTBRTLens
@@ -447,8 +457,13 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBRTPortController
+	public interface IMTBRTPortController : IMTBComponent
 	{
+		string[] PortKeys { get; }
+		void GetDigitalPort(string portKey, out IMTBRTDigitalPort port);
+		void GetRtWrapperManager(out IMTBRTCtrlRTWrapperManager wrapperManager);
+		bool SetPortValue(string portKey, object newValue);
+		object GetPortValue(string portKey);
 	}
 
 	public interface IMTBRTPortExpander
