@@ -6,21 +6,15 @@ namespace ZENLELIO.MTB.Api
 	public enum MTBAOTFControlMode
 	{
 		Auto = 0,
-		Hardware = 1,
-		Manual = 2,
-		SW = 3
+		Manual = 1
 	}
 
 	public enum MTBAOTFFunctions
 	{
-		AOTF_CSUShutter = 0,
-		AOTF_FRAPShutter = 1,
-		AOTF_TIRFShutter = 2,
-		FUNC_CSU = 3,
-		FUNC_FRAP = 4,
-		FUNC_NONE = 5,
-		FUNC_TIRF = 6,
-		None = 7
+		None = 0,
+		AOTF_TIRFShutter = 1,
+		AOTF_FRAPShutter = 2,
+		AOTF_CSUShutter = 3
 	}
 
 	public enum MTBFluorescenceLEDOperationMode
@@ -40,9 +34,9 @@ namespace ZENLELIO.MTB.Api
 
 	public enum MTBLambdaDGRingBufferTriggerMode
 	{
-		MTBLambdaDGRingBufferTriggerModeImmediatePhotopath = 0,
-		MTBLambdaDGRingBufferTriggerModeNone = 1,
-		MTBLambdaDGRingBufferTriggerModePhotopath = 2
+		MTBLambdaDGRingBufferTriggerModeNone = 0,
+		MTBLambdaDGRingBufferTriggerModePhotopath = 1,
+		MTBLambdaDGRingBufferTriggerModeImmediatePhotopath = 2
 	}
 
 	public enum MTBLEDArrayContrastType

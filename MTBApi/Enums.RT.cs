@@ -51,8 +51,8 @@ namespace ZENLELIO.MTB.Api
 	[Flags]
 	public enum MTBRTLaserStates
 	{
-		MaskNotBusy = 0x01,
-		None = 0x02
+		None = 0,
+		MaskNotBusy = 0x01
 	}
 
 	public enum MTBRTPortPollingFrequency
@@ -112,23 +112,21 @@ namespace ZENLELIO.MTB.Api
 
 	public enum MTBRTTriggerMode
 	{
+		Invalid = -1,
 		Frame = 0,
 		Input = 1,
 		InputOutput = 2,
-		Invalid = 3,
-		Line = 4,
-		Output = 5,
-		Stack = 6,
-		StartGrabbingBackup = 7
+		Line = 3,
+		Output = 4,
+		Stack = 5,
+		StartGrabbingBackup = 6
 	}
 
 	public enum MTBRTValidationResult
 	{
-		DriverUpdateNecessary = 0,
-		Failure = 1,
-		NotPossible = 2,
-		Ok = 3,
-		Success = 4
+		Ok = 0,
+		NotPossible = 1,
+		DriverUpdateNecessary = 2
 	}
 
 	public enum RtInterfaceType

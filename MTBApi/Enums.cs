@@ -183,7 +183,10 @@ namespace ZENLELIO.MTB.Api
 		MTBLoadWorkLeft = 5,
 		MTBRight = 6,
 		Rear = 7,
-		eBothWork = 8
+		eBothWork = 8,
+		Lower = 9,
+		Upper = 10,
+		FOCUS = 11
 	}
 
 	public enum MTBMotorization

@@ -609,6 +609,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBObjectiveChanger : IMTBChanger
 	{
+		new string GetUniqueNameFromName(string name);
 		bool HasOilStop { get; }
 		bool OilStopActive { get; }
 		event MTBObjectiveChangerOilStopChangedHandler MTBOilStopChangedEvent;
@@ -668,6 +669,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBReflectorChanger : IMTBChanger
 	{
+		new string GetUniqueNameFromName(string name);
 	}
 
 	public interface IMTBServo : IMTBMove
