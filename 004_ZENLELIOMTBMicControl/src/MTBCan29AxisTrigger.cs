@@ -203,7 +203,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // A negative timeout means the axis's SyncTimeout is used. When the wait times out,
             // true is still returned; only a failed send gives false.
-            if ((cmdSetMode & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
+            if ((cmdSetMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                 m_CompletionEvent.WaitOne(timeout < 0 ? m_OwnerAxis.SyncTimeout : timeout);
 
             return true;

@@ -87,7 +87,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				moveMode= (byte)CanPositionMoveMode.ReturnNoWait;
 			}
-			else if(((mode) & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
+			else if(((mode) & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
 			{
 				moveMode= (byte)CanPositionMoveMode.WaitNoReturn;
 			}

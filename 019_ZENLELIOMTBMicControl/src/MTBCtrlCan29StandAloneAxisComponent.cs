@@ -360,13 +360,13 @@ namespace ZENLELIO.MTB.MicControl
                         break;
                     case 0x0D: //Not implemented
 						errorText = string.Format(MTBResource.Instance.GetResString("errCommandNotAllowed"), data);
-						exceptionCode = MTBExceptionCode.CannotExecute;
+						exceptionCode = MTBExceptionCode.RemoteCommandNoCommandsAllowed;
 						break;
                     default:
                         // Unknown codes are shown as two hex digits, for example 0x0A becomes
                         // "0A".
                         errorText = string.Format(MTBResource.Instance.GetResString("errCan29"), errorCode.ToString("X2"));
-                        exceptionCode = MTBExceptionCode.CanCommunication;
+                        exceptionCode = MTBExceptionCode.Can29Error;
                         break;
                 }
                 m_MTBCtrlComponent.OnMTBError(exceptionCode, errorText.ToString());

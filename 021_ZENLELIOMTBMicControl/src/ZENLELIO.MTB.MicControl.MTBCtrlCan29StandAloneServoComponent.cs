@@ -135,7 +135,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBCtrlError.MTB0402_MIC_CLIENT_NOT_AVAILABLE, new object[] {clientID});
 			}
 			// hardware lock at axis
-			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.LocalControl | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
+			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 				// lock axis
 				data = new byte[2];
 				data[0] = (byte)this.m_MTBCtrlComponent.CanID;
@@ -174,7 +174,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			return false;
 		}
 		// hardware unlock at axis
-		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.LocalControl | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
+		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 			// unlock axis
 			data = new byte[2];
 			data[0] = (byte)m_MTBCtrlComponent.CanID;
