@@ -1,0 +1,133 @@
+using System;
+using System.Diagnostics;
+using System.Xml;
+using Xunit;
+using ZENLELIO.MTB.Api;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Issue 5: the CAN29 devices of the shipped configuration run in simulation on the CAN-server
+    /// and firmware stand-ins, driven from a client in another process.
+    /// </summary>
+    public class CanDeviceTests
+    {
+        [Fact]
+        public void ChangerMovesToPosition3WithChangedAndSettledEvents()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string clientID;
+                IMTBChanger changer = (IMTBChanger)run.Login(out clientID).GetComponent("MTBFilterChanger");
+                ChangerEventSink sink = new ChangerEventSink();
+                sink.ClientID = clientID;
+                changer.MTBPositionChangedEvent += new MTBChangerPositionChangedHandler(sink.OnPositionChanged);
+                changer.MTBPositionSettledEvent += new MTBChangerPositionSettledHandler(sink.OnPositionSettled);
+
+                Assert.True(changer.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, changer.Position);
+                Assert.True(sink.Changed.WaitOne(5000));
+                Assert.True(sink.Settled.WaitOne(5000));
+                Assert.Equal(3, sink.ChangedTo);
+                Assert.Equal(3, sink.SettledAt);
+            }
+        }
+
+        [Fact]
+        public void FocusMovesToTargetInMicrometres()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string clientID;
+                IMTBContinual focus = (IMTBContinual)run.Login(out clientID).GetComponent("MTBFocus");
+
+                Assert.True(focus.SetPosition(clientID, 1234.5, "µm", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(1234.5, focus.GetPosition("µm"), 1);
+            }
+        }
+
+        [Fact]
+        public void LampLevelIsSet()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string clientID;
+                IMTBLamp lamp = (IMTBLamp)run.Login(out clientID).GetComponent("MTBRLHalogenLamp");
+
+                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(40, lamp.GetPosition("%"), 1);
+            }
+        }
+
+        [Fact]
+        public void ShutterOpensAndCloses()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string clientID;
+                IMTBShutter shutter = (IMTBShutter)run.Login(out clientID).GetComponent("MTBRLShutter");
+
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, shutter.Position);
+                Assert.True(shutter.SetPosition(clientID, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, shutter.Position);
+            }
+        }
+
+        [Fact]
+        public void SecondClientCannotMoveComponentLockedByFirst()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string first, second;
+                IMTBChanger mine = (IMTBChanger)run.Login(out first).GetComponent("MTBFilterChanger");
+                IMTBChanger theirs = (IMTBChanger)run.Login(out second).GetComponent("MTBFilterChanger");
+                Assert.True(mine.Lock(first));
+
+                bool moved;
+                try
+                {
+                    moved = theirs.SetPosition(second, (short)2, MTBCmdSetModes.Synchronous);
+                }
+                catch (MTBException)
+                {
+                    moved = false;
+                }
+
+                Assert.False(moved);
+                Assert.Equal(1, theirs.Position);
+                Assert.True(mine.SetPosition(first, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, mine.Position);
+            }
+        }
+
+        [Fact]
+        public void DeviceWhosePortDoesNotConnectIsNotAvailable()
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            using (CanServerRun run = new CanServerRun(delegate(XmlDocument doc)
+            {
+                // a real (not simulated) focus on a port where no device answers
+                XmlElement device = (XmlElement)doc.SelectSingleNode("//Device[@Name='Can29Focus']").Clone();
+                device.SetAttribute("Name", "Can29FocusAbsent");
+                device.SetAttribute("PortNo", "9");
+                device["SimulationMode"].InnerText = "false";
+                device.RemoveChild(device["Components"]);
+                doc.SelectSingleNode("//Devices").AppendChild(device);
+            }))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+
+                Assert.NotNull(root.GetDeviceFullConfig("Can29FocusAbsent"));
+                for (int i = 0; i < root.GetDeviceCount(); i++)
+                    Assert.NotEqual("Can29FocusAbsent", root.GetDevice(i).Name);
+                Assert.NotNull(root.GetComponent("MTBFocus"));
+            }
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60));
+        }
+    }
+}

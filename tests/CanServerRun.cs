@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Xml;
+using ZENLELIO.MTB.Api;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Starts the server as the program is started (mono bin/MTBProviderConsole.exe, working dir bin,
+    /// stdin kept open, stopped with Enter) against a temporary copy of bin/ and CommonAppData/.
+    /// The server inherits this process's temp directory, where the IPC sockets live.
+    /// </summary>
+    public sealed class CanServerRun : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "mtbcan_" + Path.GetRandomFileName());
+        private readonly Process m_Server;
+
+        public CanServerRun(Action<XmlDocument> editConfiguration = null)
+        {
+            string bin = Path.GetDirectoryName(Path.GetDirectoryName(typeof(CanServerRun).Assembly.Location));
+            Copy(bin, Path.Combine(Root, "bin"));
+            Copy(Path.Combine(Path.GetDirectoryName(bin), "CommonAppData"), Path.Combine(Root, "CommonAppData"));
+            if (editConfiguration != null)
+            {
+                string file = Path.Combine(Root, "CommonAppData", "Active Configuration.xml");
+                XmlDocument doc = new XmlDocument();
+                doc.Load(file);
+                editConfiguration(doc);
+                doc.Save(file);
+            }
+            ProcessStartInfo info = new ProcessStartInfo("mono", "MTBProviderConsole.exe");
+            info.WorkingDirectory = Path.Combine(Root, "bin");
+            info.UseShellExecute = false;
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            m_Server = Process.Start(info);
+            string line;
+            while ((line = m_Server.StandardOutput.ReadLine()) != null && !line.StartsWith("Hit <enter>"))
+                Assert(!line.StartsWith("Not possible"), line);
+            Assert(line != null, "server ended");
+            new Thread(delegate() { m_Server.StandardOutput.ReadToEnd(); }) { IsBackground = true }.Start();
+        }
+
+        private static void Assert(bool ok, string message)
+        {
+            if (!ok)
+                throw new InvalidOperationException("MTB server: " + message);
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                if (Path.GetFileName(dir) != "tests")
+                    Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        /// <summary>Logs a client in and returns its root.</summary>
+        public IMTBRoot Login(out string clientID)
+        {
+            MTBConnection connection = new MTBConnection();
+            connection.Login("en", out clientID);
+            connection.Init(clientID);
+            return connection.GetRoot(clientID);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                m_Server.StandardInput.WriteLine();
+                if (!m_Server.WaitForExit(20000))
+                    m_Server.Kill();
+            }
+            finally
+            {
+                Directory.Delete(Root, true);
+            }
+        }
+    }
+
+    /// <summary>Client sink for changer events, called back by the server.</summary>
+    public class ChangerEventSink : MTBEventSinkBase
+    {
+        public readonly ManualResetEvent Changed = new ManualResetEvent(false);
+        public readonly ManualResetEvent Settled = new ManualResetEvent(false);
+        public short ChangedTo;
+        public short SettledAt;
+
+        public void OnPositionChanged(short position)
+        {
+            ChangedTo = position;
+            Changed.Set();
+        }
+
+        public void OnPositionSettled(short position)
+        {
+            SettledAt = position;
+            Settled.Set();
+        }
+    }
+}
