@@ -19,7 +19,7 @@ namespace MTB.Tests
 
         public CanServerRun(Action<XmlDocument> editConfiguration = null)
         {
-            string bin = Path.GetDirectoryName(Path.GetDirectoryName(typeof(CanServerRun).Assembly.Location));
+            string bin = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             Copy(bin, Path.Combine(Root, "bin"));
             Copy(Path.Combine(Path.GetDirectoryName(bin), "CommonAppData"), Path.Combine(Root, "CommonAppData"));
             if (editConfiguration != null)
