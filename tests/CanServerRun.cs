@@ -22,6 +22,8 @@ namespace MTB.Tests
             string bin = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             Copy(bin, Path.Combine(Root, "bin"));
             Copy(Path.Combine(Path.GetDirectoryName(bin), "CommonAppData"), Path.Combine(Root, "CommonAppData"));
+            // the server resolves the client's event sinks by their type
+            File.Copy(typeof(CanServerRun).Assembly.Location, Path.Combine(Root, "bin", "MTB.Tests.dll"));
             if (editConfiguration != null)
             {
                 string file = Path.Combine(Root, "CommonAppData", "Active Configuration.xml");
@@ -30,6 +32,9 @@ namespace MTB.Tests
                 editConfiguration(doc);
                 doc.Save(file);
             }
+            // The device exchange file of the ThreadMessaging stand-in outlives a server that did not
+            // end cleanly; only one server runs at a time here, so an old one is stale.
+            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             ProcessStartInfo info = new ProcessStartInfo("mono", "MTBProviderConsole.exe");
             info.WorkingDirectory = Path.Combine(Root, "bin");
             info.UseShellExecute = false;

@@ -248,10 +248,10 @@ namespace ZENLELIO.MTB.Simulation
 			m_Position = minAD;
 		}
 
-		/// <summary>Bit 1024: moving.</summary>
+		/// <summary>Bits 1-2: motorization; bit 1024: moving.</summary>
 		private ushort Status
 		{
-			get { return (ushort)(m_Moving ? 1024 : 0); }
+			get { return (ushort)(((m_Motorization & 3) << 1) | (m_Moving ? 1024 : 0)); }
 		}
 
 		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
