@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Check if TriggerMode cmd... reply...
             if ((msg[0] == m_OwnerAxis.CanID || msg[0] == 0 || msg[0] == 1) &&
-                 msgType == CZCom_MessageType.MsgType_Reply && sourceAddr == m_OwnerAxis.Device.CanNodeAddress &&
+                 msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == m_OwnerAxis.Device.CanNodeAddress &&
                  cmdNr == m_CmdNr)
             {
                 switch (cmdClass)
@@ -121,7 +121,7 @@ namespace ZENLELIO.MTB.MicControl
             // Values not listed here are sent as 0 (off).
             switch (mtbTriggerMode)
             {
-                case MTBAxisTriggerMode.triggerOff:
+                case MTBAxisTriggerMode.None:
                     return 0;
                 case MTBAxisTriggerMode.triggerOutput:
                     return 1;
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
             switch (deviceTriggerMode)
             {
                 case 0:
-                    return MTBAxisTriggerMode.triggerOff;
+                    return MTBAxisTriggerMode.None;
                 case 1:
                     return MTBAxisTriggerMode.triggerOutput;
                 case 2:
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
                 case 3:
                     return MTBAxisTriggerMode.triggerStepDevicedriven;
                 default:
-                    return MTBAxisTriggerMode.triggerOff;
+                    return MTBAxisTriggerMode.None;
 
             }
         }
@@ -179,7 +179,7 @@ namespace ZENLELIO.MTB.MicControl
             // A failed read reports triggerOff, so callers cannot tell "off" apart from a failed
             // read.
             if (result == false)
-                return MTBAxisTriggerMode.triggerOff;
+                return MTBAxisTriggerMode.None;
             return (DeviceToMTBTriggerMode(((byte[])(msg))[1]));
         }
 
@@ -203,7 +203,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // A negative timeout means the axis's SyncTimeout is used. When the wait times out,
             // true is still returned; only a failed send gives false.
-            if ((cmdSetMode & MTBCmdSetModes.WaitForCompletion) == MTBCmdSetModes.WaitForCompletion)
+            if ((cmdSetMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                 m_CompletionEvent.WaitOne(timeout < 0 ? m_OwnerAxis.SyncTimeout : timeout);
 
             return true;

@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace ZENLELIO.MTB.MicControl
 {
-	public class MTBCtrlCan29Device : MTBCtrlDevice
+	public class MTBCtrlCan29Device : MTBCtrlCanPortDevice
 	{
 		// For Multi answers
 		private ArrayList				m_MultipleAnswers		=	new			ArrayList();
@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected int					m_CanBIOSNodeAddress					;
 
-		public MTBCtrlCan29Device	()
+		public MTBCtrlCan29Device	( MTBCtrlRoot root ) : base( root )
 		{
 		}
 		
@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only answers addressed to 0x10 from this device's own node are collected; everything
 			// else on the bus is ignored here.
-			if ( msgType != CZCom_MessageType.CZCom_MT_Answer || destAddr != 0x10 || sourceAddr != (short)m_CanNodeAddress)
+			if ( msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || destAddr != 0x10 || sourceAddr != (short)m_CanNodeAddress)
 				return;
 
 			switch ( cmdClass)
@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			m_MultipleAnswers.Clear();
 
-			if ( !m_CanPort.SendMessage(	CZCom_MessageType.CZCom_MT_Answer,
+			if ( !m_CanPort.SendMessage(	CZCom_MessageType.CZCom_MessageType_CAN29,
 											destAddr,
 											sourceAddr,
 											cmdClass,
@@ -178,7 +178,7 @@ namespace ZENLELIO.MTB.MicControl
 			// byte 3 holds the data type, and 0 there means no data. Payload starts at byte 4.
 			if (!result || (MTBTool.ConvertCan29Short(myData, 0) != descriptorID) || (myData[2] != descriptorNr) || (myData[3] == 0))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.MTBUndefinedError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
+				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.InternalError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
 			}
 
 			// With no dataType the raw reply array is returned, header included.
@@ -242,7 +242,7 @@ namespace ZENLELIO.MTB.MicControl
 			// value is treated as failure.
 			if (!result || (MTBTool.ConvertCan29Short((byte[])data, 0) != 0x0000))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.MTBUndefinedError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
+				throw new MTBException(MTBResource.Instance.GetResString("errDescriptor"), MTBExceptionCode.InternalError, descriptorID.ToString("X"), descriptorNr.ToString("X"));
 			}
 			return;
 		}
@@ -293,7 +293,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			try
 			{
-				m_CanPort.SendMessage(CZCom_MessageType.CZCom_MT_Answer, (short)CanNodeAddress, 0x10, 0x1B, 0x15, 0x1F, CanProcID, null);
+				m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)CanNodeAddress, 0x10, 0x1B, 0x15, 0x1F, CanProcID, null);
 			} catch {}
 
 			m_DescriptorLocked = false;

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Xml;
 
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 
@@ -16,6 +14,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29FluorescenceLamp : MTBCtrlFluorescenceLamp
 	{
+		public MTBCtrlCan29FluorescenceLamp(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Internal fields
 
 		int m_Status;
@@ -46,7 +48,7 @@ namespace ZENLELIO.MTB.MicControl
 			// eventData[0] selects the target: 1 and 2 are the level slots, and ReadLevel uses 3
 			// for the active level.
 			if ((eventData != null) && (eventData[0] >= 0) && (eventData[0] <= 3) &&
-				(msgType == BelbeNia.CZCom_MessageType.CZ_MSG_RESPONSE) &&
+				(msgType == BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29) &&
 				(sourceAddr == m_Device.CanNodeAddress))
 			{
 				if ((cmdNr == 0x51) || (cmdNr == 0xA0))
@@ -163,7 +165,7 @@ namespace ZENLELIO.MTB.MicControl
 
                 if (!m_MotorWasRunning && m_MotorIsRunning)
                 {
-                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Tracking);
+                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
                     m_CheckActiveLevel = true;
                 }
             }
@@ -185,7 +187,7 @@ namespace ZENLELIO.MTB.MicControl
                     this.UpdateSettled(m_Position);
                     // Releases any caller blocked in DoSynchronous after a move.
                     m_SettledEvent.Set();
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 }
             }
         }
@@ -232,7 +234,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception e)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.Config, e, new object[] { "Can29FluorescenceLamp \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, new object[] { "Can29FluorescenceLamp \"" + Name + "\"" });
             }
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
 			{
@@ -272,7 +274,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// A failed status read marks the configuration as changed and fails the init
 					// without throwing.
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					base.TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
@@ -280,10 +282,10 @@ namespace ZENLELIO.MTB.MicControl
             }
 			catch (Exception exception)
 			{
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				throw new MTBException(
 					MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.FailedInit, 
+					MTBExceptionCode.ControlWareMissMatch, 
 					exception);
 			}
             UpdateIsWarmingUp();
@@ -308,7 +310,7 @@ namespace ZENLELIO.MTB.MicControl
                 for (byte i = 0; i < 3; i++)
                 {
                     data = MTBTool.ConvertCan29Data(new object[] { (byte)0, (byte)m_Device.CanNodeAddress, i });
-                    okMessage = ((BelbeNia.IPort)m_Device.CanPort).SendMessage(BelbeNia.CZCom_MessageType.CZ_MSG_RESPONSE, 0x19, 0x10, 0x19, 160, 0x30, m_Device.CanProcID, data);
+                    okMessage = ((BelbeNia.IPort)m_Device.CanPort).SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, 0x19, 0x10, 0x19, 160, 0x30, m_Device.CanProcID, data);
                     if (!okMessage)
                     {
                         return false;
@@ -487,7 +489,7 @@ namespace ZENLELIO.MTB.MicControl
             short posIn = 0;
 
             //return the cached position if it has no motorization
-            if (m_Motorization == MTBMotorization.NoMotor)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }
@@ -546,7 +548,7 @@ namespace ZENLELIO.MTB.MicControl
             if (positionLevel1 != positionLevel2)
             {
                 m_SettledEvent.Reset();
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             }
 
             byte[] data;
@@ -632,7 +634,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (level == m_ActualLevel)
             {
                 m_SettledEvent.Reset();
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			}
             else
             {

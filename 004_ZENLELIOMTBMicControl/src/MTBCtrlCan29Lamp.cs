@@ -1,5 +1,3 @@
-using MTBApi;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
 
@@ -11,6 +9,10 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29Lamp : MTBCtrlLamp
 	{
+		public MTBCtrlCan29Lamp(MTBCtrlDevice device) : base(device)
+		{
+		}
+
 		#region Internal functions
 
 		protected virtual void AnalyseMessage(BelbeNia.CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
@@ -40,32 +42,32 @@ namespace ZENLELIO.MTB.MicControl
             // in both counts as the max limit.
             if (MTBTool.IsInRange(position, m_MaxPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.maxLimit)
+                if (m_IsOnLimit != MTBLimits.Upper)
                 {
-                    this.OnHWLimitReached(true, MTBLimits.maxLimit);
+                    this.OnHWLimitReached(true, MTBLimits.Upper);
                 }
                 // The state is stored even when it is unchanged, and the early return skips the
                 // release check below.
-                m_IsOnLimit = MTBLimits.maxLimit;
+                m_IsOnLimit = MTBLimits.Upper;
                 return;
             }
             if (MTBTool.IsInRange(position, m_MinPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.minLimit)
+                if (m_IsOnLimit != MTBLimits.Lower)
                 {
-                    this.OnHWLimitReached(true, MTBLimits.minLimit);
+                    this.OnHWLimitReached(true, MTBLimits.Lower);
                 }
-                m_IsOnLimit = MTBLimits.minLimit;
+                m_IsOnLimit = MTBLimits.Lower;
                 return;
             }
             
             // Leaving a limit reports false together with the limit that was left, which is why
             // m_IsOnLimit is read before it is reset.
-            if (m_IsOnLimit != MTBLimits.noLimit)
+            if (m_IsOnLimit != MTBLimits.None)
             {
                 this.OnHWLimitReached(false, m_IsOnLimit);
             }
-            m_IsOnLimit = MTBLimits.noLimit;
+            m_IsOnLimit = MTBLimits.None;
         }
 	}
 }

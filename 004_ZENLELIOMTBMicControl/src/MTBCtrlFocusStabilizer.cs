@@ -3,9 +3,7 @@ using System.Diagnostics;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 using System.Threading;
-using ZENLELIO.MTB.ClientBase;
 using ZENLELIO.MTB.ClientLayer;
-using MTBApi;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -15,6 +13,9 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlCan29FocusStabilizer : MTBCtrlFocusStabilizer
 	{
+		public MTBCtrlCan29FocusStabilizer(MTBCtrlDevice device) : base(device)
+		{
+		}
 
 		/// <summary>
 		/// Reads the periodic-stabilization state and the reason it last changed. On a failed read
@@ -83,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
 		protected override bool StabilizeNowCmd(MTBCmdSetModes mode, int timeout)
 		{
 			byte[] sendData = MTBTool.ConvertCan29Data((byte)m_CanID);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Starting);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			m_SettledEvent.Reset();
 			if (!this.SendMessage((short)CanAddresses.CZCFZ,
 							(short)CommandClass.StabilizerCommand,
@@ -115,7 +116,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				return noData;
 			}
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Starting);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			byte[] sendData;
 			if (data == null)
 			{
@@ -391,7 +392,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only extended specific answers from this device's node that carry the stabilizer
 			// command number are processed.
-			if (!specPos || !(msgType == CZCom_MessageType.MT_SPECIFIC_CMD_EXT_ANSWER && sourceAddr == (short) m_Device.CanNodeAddress && cmdNr == (short) CommandClass.StabilizerCommand))
+			if (!specPos || !(msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == (short) m_Device.CanNodeAddress && cmdNr == (short) CommandClass.StabilizerCommand))
 				return;
 
 			switch(cmdClass)
@@ -515,7 +516,7 @@ namespace ZENLELIO.MTB.MicControl
 							// The settled event releases waiting synchronous callers, and busy is
 							// set to Completed whether or not an error occurred.
 							m_SettledEvent.Set();
-							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Completed);
+							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 							break;
 						}
 						case(FcsCommandID.StabilizeNow):
@@ -533,7 +534,7 @@ namespace ZENLELIO.MTB.MicControl
 								// Error, for instance focus locking error
 								ProcessStatus();
 							m_SettledEvent.Set();
-							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Completed);
+							m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 							break;
 						}
 						default:
@@ -626,7 +627,7 @@ namespace ZENLELIO.MTB.MicControl
 			// set.
 			bool busy = ((m_Status & (ushort)CanFcsStatusBits.STATEBUSY) == (ushort)CanFcsStatusBits.STATEBUSY);
 			bool initActive = ((m_Status & (ushort)CanFcsStatusBits.INITACTIVE) == (ushort)CanFcsStatusBits.INITACTIVE);
-			m_Device.UpdateComponentIsBusy(this.m_ID, (busy || initActive) ? BusyState.Running : BusyState.Completed);
+			m_Device.UpdateComponentIsBusy(this.m_ID, (busy || initActive) ? BusyState.Busy : BusyState.NotBusy);
 			if (m_Error != 0)
 			{
 				string sMsg; MTBExceptionCode ex;
@@ -664,7 +665,7 @@ namespace ZENLELIO.MTB.MicControl
 						break;
 				}
 				sMsg = string.Format(sMsg, (m_Error & 0xff));
-				OnMTBError((int)ex, sMsg);
+				OnMTBError(ex, sMsg);
 			}
 		}
 
@@ -711,7 +712,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// A communication failure marks the configuration as changed so initialization
 					// can be retried.
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
@@ -720,8 +721,8 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any exception is wrapped as an InitFromHardwareFailed error, and the
 				// configuration is flagged as changed.
-				m_ConfigurationHasChanged = true;
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.InitFromHardwareFailed, e);
+				ConfigurationHasChanged = true;
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, e);
 			}
 			return true;
 		}

@@ -55,7 +55,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CorrectionOffset = 0;
             // Starts signaled so that a wait with no calibration running does not block.
             m_CalibSyncEvent = new ManualResetEvent(true);
-            m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+            m_SWLimitDisabling = MTBLimits.None;
             m_HasSWLimitEvent = false;
             m_DeviceMeasurementOrigin = 0;
             m_Calibrating = 0;
@@ -86,7 +86,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only messages from this device's node with command number 0x5F are handled. The
             // constructor passes the same number to the component.
-            if (msgType != CZCom_MessageType.CZCOM_MSG_TYPE_CAN || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0x5F)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0x5F)
                 return;
             switch (cmdClass)
             {
@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
                             break;
                         case 0x02: // actual position event
                             int pos = MTBTool.ConvertCan29Long(data, 1);
-                            pos = UseOffset(pos, MTBCtrlContinual.UseOffsetReturn.External);
+                            pos = UseOffset(pos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             UpdatePosition(pos);
                             break;
                     }
@@ -120,7 +120,7 @@ namespace ZENLELIO.MTB.MicControl
                             }
                             ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID(PID);
                             int act_pos = MTBTool.ConvertCan29Long(data, 2);
-                            act_pos = UseOffset(act_pos, MTBCtrlContinual.UseOffsetReturn.External);
+                            act_pos = UseOffset(act_pos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             UpdatePosition(act_pos);
                             // If the ID is still marked as requested for this client, completion
                             // is not reported here. This early return also skips forwarding to the
@@ -140,27 +140,27 @@ namespace ZENLELIO.MTB.MicControl
                         case 0x08: // upper SW limit
                         case 0x09: // lower SW limit
                             int swlimitpos = MTBTool.ConvertCan29Long(data, 1);
-                            swlimitpos = UseOffset(swlimitpos, MTBCtrlContinual.UseOffsetReturn.External);
+                            swlimitpos = UseOffset(swlimitpos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                             if (cmdSubNr == 0x08)
                             {
-                                if (m_SWLimitDisabling == MTBLimits.MTB_LIMIT_UPPER)
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                if (m_SWLimitDisabling == MTBLimits.Upper)
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 else
                                 {
                                     OnSWLimitChanged(true, swlimitpos);
                                     m_UpperSWLimit = swlimitpos;
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 }
                             }
                             else
                             {
-                                if (m_SWLimitDisabling == MTBLimits.MTB_LIMIT_LOWER)
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                if (m_SWLimitDisabling == MTBLimits.Lower)
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 else
                                 {
                                     OnSWLimitChanged(false, swlimitpos);
                                     m_LowerSWLimit = swlimitpos;
-                                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_NONE;
+                                    m_SWLimitDisabling = MTBLimits.None;
                                 }
                             }
                             break;
@@ -181,7 +181,7 @@ namespace ZENLELIO.MTB.MicControl
             // Every message that passes the filters is forwarded, including the ones handled
             // above.
             if (m_Trigger != null)
-                ((MTBCan29AxisTrigger)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr,
+                ((MTBCan29AxisTrigger)(object)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr,
                                                                 cmdClass, cmdNr, cmdSubNr, PID, message);
 
             if (m_AnalogControl != null)
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (((MTBCtrlCanPortDevice)m_Device).CanProcIDs.RequestedForClient(m_ID))
                     return;
                 UpdateSettled(m_Position);
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 SettledEvent.Set();
             }
         }
@@ -212,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         private void CheckCalibration(bool force)
         {
-            if (m_CalibrationModes == MTBCalibrationModes.MTB_CAL_NONE && !m_UseCalibrationValue)
+            if (m_CalibrationModes == MTBCalibrationModes.None && !m_UseCalibrationValue)
                 return;
             if (IsMonitoring && !force)
                 return;
@@ -228,30 +228,30 @@ namespace ZENLELIO.MTB.MicControl
             bool lowerkey = (m_BaseCan29AxisComponent.Status >> 11 & 1) == 1;
 
             int posdiff = 0;
-            MTBCalibrationModes calmode = MTBCalibrationModes.MTB_CAL_NONE;
+            MTBCalibrationModes calmode = MTBCalibrationModes.None;
 
             // The sign of m_InvertDirectionSimulated decides which mode and which device value
             // apply. A lower key alone uses the upper value, and an upper key alone uses the lower
             // value. With neither key set the mode is MTB_CAL_NONE and the offset becomes 0.
             if (upperkey & lowerkey)
             {
-                calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                calmode = MTBCalibrationModes.LowerLimit;
                 posdiff = (m_InvertDirectionSimulated < 0) ? DeviceUpperHWLimitOffset : DeviceLowerHWLimitOffset;
             }
             else if (lowerkey)
             {
                 if (m_InvertDirectionSimulated < 0)
-                    calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                    calmode = MTBCalibrationModes.LowerLimit;
                 else
-                    calmode = MTBCalibrationModes.MTB_CAL_UPPER;
+                    calmode = MTBCalibrationModes.UpperLimit;
                 posdiff = DeviceUpperHWLimitOffset;
             }
             else if (upperkey)
             {
                 if (m_InvertDirectionSimulated > 0)
-                    calmode = MTBCalibrationModes.MTB_CAL_LOWER;
+                    calmode = MTBCalibrationModes.LowerLimit;
                 else
-                    calmode = MTBCalibrationModes.MTB_CAL_UPPER;
+                    calmode = MTBCalibrationModes.UpperLimit;
                 posdiff = DeviceLowerHWLimitOffset;
             }
 
@@ -264,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public int ReadCalibrationValue(bool lowerLimit)
         {
-            if (m_Motorization == MTBMotorization.NONE)
+            if (m_Motorization == MTBMotorization.None)
                 return 0;
 
             object responseData;
@@ -343,8 +343,8 @@ namespace ZENLELIO.MTB.MicControl
             CalibrationData calData = (CalibrationData)calibrationData;
             m_CalibSyncEvent.WaitOne(60000, false);
             Unlock("MTBServer");
-            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.External), MTBCmdSetModes.ASYNCHRON, -1) == false)
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+            if (SetPositionCmd(UseOffset(calData.StartPosition, MTBCtrlContinual.UseOffsetReturn.UserValue), MTBCmdSetModes.Async, -1) == false)
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             Interlocked.Exchange(ref m_Calibrating, 0);
             OnCalibrationChanged(calData.CalMode);
             m_CalibrationMode = calData.CalMode;
@@ -356,9 +356,9 @@ namespace ZENLELIO.MTB.MicControl
             // codes raise nothing here.
             if (error == 31)
             {
-                if (m_IsOnLimit != MTBLimits.MTB_LIMIT_NONE)
+                if (m_IsOnLimit != MTBLimits.None)
                     OnHWLimitReached(true, m_IsOnLimit);
-                else if (m_IsOnSWLimit != MTBLimits.MTB_LIMIT_NONE)
+                else if (m_IsOnSWLimit != MTBLimits.None)
                     OnSWLimitReached(true, m_IsOnSWLimit);
             }
         }
@@ -376,7 +376,7 @@ namespace ZENLELIO.MTB.MicControl
                 // The trigger component is created only when status bit 22 is set.
                 hasTrigger = ((status >> 22 & 1) == 1);
                 if (hasTrigger)
-                    m_Trigger = new MTBCan29AxisTrigger(this, (short)0x5F, (short)0x30);
+                    m_Trigger = (MTBContinualTrigger)(object)new MTBCan29AxisTrigger(this, (short)0x5F, (short)0x30);
             }
             return hasTrigger;
         }
@@ -407,7 +407,7 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 catch (Exception ex)
                 {
-                    MTBExceptionCode errcode = MTBExceptionCode.MTB_CONFIG_FILE;
+                    MTBExceptionCode errcode = MTBExceptionCode.ErrConfigFile;
                     throw new MTBException(
                         MTBResource.Instance.GetResString("errConfigFile"),
                         errcode,
@@ -467,7 +467,7 @@ namespace ZENLELIO.MTB.MicControl
                 ConfigurationHasChanged = true;
                 throw new MTBException(
                         MTBResource.Instance.GetResString("errInitFromHW"),
-                        MTBExceptionCode.INIT_FROM_HARDWARE,
+                        MTBExceptionCode.ControlWareMissMatch,
                         ex);
             }
 
@@ -504,7 +504,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Converted before clamping; the clamping below only affects the target and the
             // comparison, while UseOffset clamps the device value itself.
-            int position = UseOffset(userPosition, MTBCtrlContinual.UseOffsetReturn.Internal);
+            int position = UseOffset(userPosition, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
 
             // check limits
             if (userPosition > m_MaxPositionADValue)
@@ -528,7 +528,7 @@ namespace ZENLELIO.MTB.MicControl
                     ((timeout > 0) ? timeout : m_SyncTimeout) + 100, new ProcessIDTimeoutFunc(OnCompleted),
                     m_ID, userPosition);
                 byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, GetPositionMoveMode(mode), position);
-                if (((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+                if (((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                     (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress,
                     (short)0x10, 0x19, 0x5F,
                     (m_IsLocked ? (short)0x12 : (short)0x02),
@@ -551,7 +551,7 @@ namespace ZENLELIO.MTB.MicControl
             int position = 0;
 
             // axis without motorization is not read from the device
-            if (m_Motorization == MTBMotorization.NONE)
+            if (m_Motorization == MTBMotorization.None)
                 return m_Position;
 
             object responseData;
@@ -560,7 +560,7 @@ namespace ZENLELIO.MTB.MicControl
                 (short)0x10, (short)0x18, 0x5F, (short)2, cmddata2, out responseData, ((MTBCtrlCanPortDevice)m_Device).CanProcID) == false)
                 return -1;
             position = MTBTool.ConvertCan29Long((byte[])responseData, 1);
-            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.External);
+            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.UserValue);
             return position;
         }
 
@@ -585,7 +585,7 @@ namespace ZENLELIO.MTB.MicControl
                 mcmd = 8;
 
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, mcmd, speed);
-            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10,
                 (short)(withCompletion ? 0x19 : 0x1B), 0x5F,
                 (m_IsLocked ? (short)0x14 : (short)0x04),
@@ -594,7 +594,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // MOVING is added only for a non-zero speed; speed 0 does not clear it here.
                 if (speed != 0)
-                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.MOVING);
+                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
             }
             return res;
         }
@@ -712,10 +712,10 @@ namespace ZENLELIO.MTB.MicControl
                     return false; // calibration already running
 
                 // with HW-limitswitches
-                if (calMode == MTBCalibrationModes.MTB_CAL_LOWER || calMode == MTBCalibrationModes.MTB_CAL_UPPER)
+                if (calMode == MTBCalibrationModes.LowerLimit || calMode == MTBCalibrationModes.UpperLimit)
                 {
                     short callData;
-                    if (calMode == MTBCalibrationModes.MTB_CAL_LOWER)
+                    if (calMode == MTBCalibrationModes.LowerLimit)
                         callData = (short)((m_InvertDirectionSimulated > 0) ? 0x19 : 0x18);
                     else
                         callData = (short)((m_InvertDirectionSimulated < 0) ? 0x19 : 0x18);
@@ -726,12 +726,12 @@ namespace ZENLELIO.MTB.MicControl
                     m_CalibSyncEvent.Reset();
                     // Kept in device coordinates, so converting it back after the new offset
                     // arrives gives the matching user position under the new offset.
-                    int startPosition = UseOffset(m_Position, MTBCtrlContinual.UseOffsetReturn.Internal);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.CALIBRATING);
+                    int startPosition = UseOffset(m_Position, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                     // The axis stays locked for "MTBServer" while calibrating. It is unlocked on a
                     // send failure, after the synchronous wait, or in CalibrationReturn.
                     Lock("MTBServer");
-                    res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN,
+                    res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                         (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10, 0x19,
                         (short)0x5F, callData, ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);
 
@@ -755,9 +755,9 @@ namespace ZENLELIO.MTB.MicControl
                             return false;
                         }
                         // move axis to old  position (with calibrated offset)
-                        res = SetPositionCmd(UseOffset(startPosition, MTBCtrlContinual.UseOffsetReturn.External), cmdMode, timeout);
+                        res = SetPositionCmd(UseOffset(startPosition, MTBCtrlContinual.UseOffsetReturn.UserValue), cmdMode, timeout);
                         if (!res)
-                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
+                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                         Interlocked.Exchange(ref m_Calibrating, 0);
 
                         OnCalibrationChanged(calMode);
@@ -821,9 +821,9 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         protected override bool SetSWLimitCmd(bool upper, int limit)
         {
-            limit = UseOffset(limit, MTBCtrlContinual.UseOffsetReturn.Internal);
+            limit = UseOffset(limit, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, limit);
-            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_CAN, 
+            bool res = ((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)0x10, 0x19, (short)0x5F,
                 (upper ? (short)0x08 : (short)0x09),
                 ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);
@@ -849,7 +849,7 @@ namespace ZENLELIO.MTB.MicControl
                 return m_MinPositionADValue;
 
             int position = MTBTool.ConvertCan29Long((byte[])data, 1);
-            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.External);
+            position = UseOffset(position, MTBCtrlContinual.UseOffsetReturn.UserValue);
             return position;
         }
 
@@ -865,9 +865,9 @@ namespace ZENLELIO.MTB.MicControl
             {
                 limit = ((upper) ? m_MaxPositionADValue : m_MinPositionADValue);
                 if (upper)
-                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_UPPER;
+                    m_SWLimitDisabling = MTBLimits.Upper;
                 else
-                    m_SWLimitDisabling = MTBLimits.MTB_LIMIT_LOWER;
+                    m_SWLimitDisabling = MTBLimits.Lower;
             }
             if (SetSWLimitCmd(upper, limit) == false)
                 return false;
@@ -945,13 +945,13 @@ namespace ZENLELIO.MTB.MicControl
             byte[] dummy = { (byte)m_CanID };
             if (SendReadMessage(0x18, 0x5F, 0xA0,
                 dummy, out data) == false)
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
 
             // Any non-zero byte 1 counts as ON; a failed read gives OFF.
             if (((byte[])data)[1] > 0)
-                return MTBOnOff.ON;
+                return MTBOnOff.On;
             
-            return MTBOnOff.OFF;
+            return MTBOnOff.Off;
         }
 
         /// <summary>
@@ -965,7 +965,7 @@ namespace ZENLELIO.MTB.MicControl
             int resultPosition = originalValue;
             switch (returnType)
             {
-                case MTBCtrlContinual.UseOffsetReturn.Internal:
+                case MTBCtrlContinual.UseOffsetReturn.DeviceValue:
                     resultPosition = originalValue + (m_PositionOffset + m_CorrectionOffset);
                     if (resultPosition > m_MaxPositionADValue)
                         resultPosition = m_MaxPositionADValue;
@@ -973,7 +973,7 @@ namespace ZENLELIO.MTB.MicControl
                         resultPosition = m_MinPositionADValue;                        
                     break;
 
-                case MTBCtrlContinual.UseOffsetReturn.External:
+                case MTBCtrlContinual.UseOffsetReturn.UserValue:
                     if (originalValue > m_MaxPositionADValue)
                         originalValue = m_MaxPositionADValue;
                     else if (originalValue < m_MinPositionADValue)
@@ -991,14 +991,14 @@ namespace ZENLELIO.MTB.MicControl
             object data;
             byte[] dummy ={ (byte)m_CanID };
             if (SendReadMessage(0x18, 0x5F, 0x52, dummy, out data) == false)
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
 
             // The raw byte is cached so that SetHandwheelOnOffCmd can keep the mode bit.
             m_HandwheelOnOffOriginal = ((byte[])data)[1];
             if ((m_HandwheelOnOffOriginal & 1) > 0)
-                return MTBOnOff.ON;
+                return MTBOnOff.On;
 
-            return MTBOnOff.OFF;
+            return MTBOnOff.Off;
         }
 
         protected override bool SetHandwheelOnOffCmd(MTBOnOff onOff)
@@ -1008,7 +1008,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_HandwheelOnOffOriginal == 0x00)
                 ReadHandwheelOnOff();
             // Change only the 1-Bit On/Off, keep the 2-Bit Mode ON/OFF
-            byte modulOnOff = (byte)((byte)(m_HandwheelOnOffOriginal & 0xFE | (onOff == MTBOnOff.ON ? (int)1 : (int)0)));
+            byte modulOnOff = (byte)((byte)(m_HandwheelOnOffOriginal & 0xFE | (onOff == MTBOnOff.On ? (int)1 : (int)0)));
             byte[] data = MTBTool.ConvertCan29Data((byte)m_CanID, modulOnOff);
             bool result = SendMessage(0x19, 0x5F, 0x52, ((MTBCtrlCanPortDevice)m_Device).CanProcID, data);
             base.OnHandwheelOnOffChanged(onOff);

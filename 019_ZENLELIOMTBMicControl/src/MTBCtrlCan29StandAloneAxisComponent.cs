@@ -60,7 +60,7 @@ namespace ZENLELIO.MTB.MicControl
             // Start and stop send the same frame except for the second byte, 0x12 here and 0x00 in
             // StopMonitoring.
             data = new byte[] { (byte)this.m_MTBCtrlComponent.CanID, 0x12, 0x00, this.m_MTBCtrlComponent.MonitoringInterval, 0x10, (byte)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID };
-            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.czCOMMANDACK, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
+            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
             {
                 return false;
             }
@@ -73,7 +73,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             object data;
             data = new byte[] { (byte)this.m_MTBCtrlComponent.CanID, 0x00, 0x00, this.m_MTBCtrlComponent.MonitoringInterval, 0x10, (byte)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID };
-            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.czCOMMANDACK, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
+            if (!((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (Int16)((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x1B, this.m_CmdNr, 0x1F, ((MTBCtrlCanPortDevice)this.m_MTBCtrlComponent.Device).CanProcID, data))
             {
                 return false;
             }
@@ -114,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
 					else
 					{
 						//This mtb component is already locked by someone else
-						throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.COMPONENT_ALREADY_LOCKED);
+						throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
 					}
 				}
 				if (false == isMainCtrl && false == isMTBServer)
@@ -124,14 +124,14 @@ namespace ZENLELIO.MTB.MicControl
 					if (m_MTBCtrlComponent.MTBClientMgr != null && false == m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
 					{
 						//Client is not available
-						throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.CLIENT_NOT_AVAILABLE, clientID);
+						throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
 					}
 				}
 			}
             // The bus lock message is sent only when the accessibility flags include LOCKED or
             // INITIALIZE, and never for MainCtrl. MTBServer does send it.
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_LOCKED) == MTBAccessibilityEnum.MTB_ACC_LOCKED)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_INITIALIZE) == MTBAccessibilityEnum.MTB_ACC_INITIALIZE))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
+                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
                 && false == isMainCtrl)
             {
                 //Lock
@@ -168,8 +168,8 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 				}
 			}
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_LOCKED) == MTBAccessibilityEnum.MTB_ACC_LOCKED)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibilityEnum.MTB_ACC_INITIALIZE) == MTBAccessibilityEnum.MTB_ACC_INITIALIZE))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
+                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
                 && false == isMainCtrl)
             {
                 //Unlock
@@ -235,7 +235,7 @@ namespace ZENLELIO.MTB.MicControl
             // position is read after the pause, not when the settle bit changed.
             Thread.Sleep(250);
             ((MTBCtrlComponent)(object)m_MTBCtrlComponent).UpdateSettled(((MTBCtrlContinual)(object)m_MTBCtrlComponent).Position);
-            m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NOTBUSY);
+            m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy);
             // The flag is cleared only after the position and busy state are reported. A settle
             // edge seen during the pause or the report queues nothing new.
             Interlocked.Exchange(ref m_SettlingActive, 0);
@@ -257,7 +257,7 @@ namespace ZENLELIO.MTB.MicControl
                     // Settle edges are not checked while the component is busy on the device.
                     // m_ProcessedStatus is still updated at the end, so an edge seen then never
                     // queues a report later.
-                    if ((((MTBCtrlBase)m_MTBCtrlComponent).IsBusyState & BusyState.BUSYONDEVICE) != BusyState.BUSYONDEVICE)
+                    if ((((MTBCtrlBase)m_MTBCtrlComponent).IsBusyState & BusyState.Busy) != BusyState.Busy)
                     {
                         bool settled = ((status >> 2 & 0x0001) == 0) ? true : false;
                         bool lastSettled = ((m_ProcessedStatus >> 2 & 0x0001) == 0) ? true : false;
@@ -275,27 +275,27 @@ namespace ZENLELIO.MTB.MicControl
                 // reports false with the limit that was left.
                 if ((status >> 7 & 0x0001) == 0x0001)
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.UpperLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.Upper)
                     {
-                        ctrlContinual.OnHWLimitReached(true, MTBLimits.UpperLimit);
+                        ctrlContinual.OnHWLimitReached(true, MTBLimits.Upper);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.UpperLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.Upper;
                 }
                 else if ((status >> 6 & 0x0001) == 0x0001)
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.LowerLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.Lower)
                     {
-                        ctrlContinual.OnHWLimitReached(true, MTBLimits.LowerLimit);
+                        ctrlContinual.OnHWLimitReached(true, MTBLimits.Lower);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.LowerLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.Lower;
                 }
                 else
                 {
-                    if (ctrlContinual.IsOnHWLimit != MTBLimits.NoLimit)
+                    if (ctrlContinual.IsOnHWLimit != MTBLimits.None)
                     {
                         ctrlContinual.OnHWLimitReached(false, ctrlContinual.IsOnHWLimit);
                     }
-                    ctrlContinual.IsOnHWLimit = MTBLimits.NoLimit;
+                    ctrlContinual.IsOnHWLimit = MTBLimits.None;
                 }
                 #endregion
             }
@@ -309,27 +309,27 @@ namespace ZENLELIO.MTB.MicControl
                 // the hardware limits.
                 if ((status >> 5 & 0x0001) == 0x0001)
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.UpperLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.Upper)
                     {
-                        ctrlAxis.OnSWLimitReached(true, MTBLimits.UpperLimit);
+                        ctrlAxis.OnSWLimitReached(true, MTBLimits.Upper);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.UpperLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.Upper;
                 }
                 else if ((status >> 4 & 0x0001) == 0x0001)
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.LowerLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.Lower)
                     {
-                        ctrlAxis.OnSWLimitReached(true, MTBLimits.LowerLimit);
+                        ctrlAxis.OnSWLimitReached(true, MTBLimits.Lower);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.LowerLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.Lower;
                 }
                 else
                 {
-                    if (ctrlAxis.IsOnSWLimit != MTBLimits.NoLimit)
+                    if (ctrlAxis.IsOnSWLimit != MTBLimits.None)
                     {
                         ctrlAxis.OnSWLimitReached(false, ctrlAxis.IsOnSWLimit);
                     }
-                    ctrlAxis.IsOnSWLimit = MTBLimits.NoLimit;
+                    ctrlAxis.IsOnSWLimit = MTBLimits.None;
                 }
                 #endregion
             }
@@ -356,17 +356,17 @@ namespace ZENLELIO.MTB.MicControl
                     case 0x12: //Cancel
                         // The data object is inserted into the resource text as format argument 0.
                         errorText = string.Format(MTBResource.Instance.GetResString("errPositioningCommandAborted"), data);
-                        exceptionCode = MTBExceptionCode.POSITIONING_CMD_ABORTED;
+                        exceptionCode = MTBExceptionCode.PositioningCommandAborted;
                         break;
                     case 0x0D: //Not implemented
 						errorText = string.Format(MTBResource.Instance.GetResString("errCommandNotAllowed"), data);
-						exceptionCode = MTBExceptionCode.COMMAND_NOT_ALLOWED;
+						exceptionCode = MTBExceptionCode.RemoteCommandNoCommandsAllowed;
 						break;
                     default:
                         // Unknown codes are shown as two hex digits, for example 0x0A becomes
                         // "0A".
                         errorText = string.Format(MTBResource.Instance.GetResString("errCan29"), errorCode.ToString("X2"));
-                        exceptionCode = MTBExceptionCode.CAN29_ERROR;
+                        exceptionCode = MTBExceptionCode.Can29Error;
                         break;
                 }
                 m_MTBCtrlComponent.OnMTBError(exceptionCode, errorText.ToString());

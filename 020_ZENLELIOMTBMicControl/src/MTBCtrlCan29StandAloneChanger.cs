@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			UpdateSettled(Position);
 
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NOT);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
 			m_SettledEvent.Set();
 		}
@@ -152,7 +152,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (msgData[0] != m_CanID)
 				return;
 
-			if ((msgType != CZCom_MessageType.CZMSG_CAN_DATA) ||
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29) ||
 				(sourceAddr != (short)m_Device.CanNodeAddress) ||
 				(cmdNr != (short)CmdG29ChangerStandAlone.Settings))
 				return;
@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			int pos = position;
-			if ((mode & MTBCmdSetModes.RELATIVE) != 0)
+			if ((mode & MTBCmdSetModes.Relative) != 0)
 			{
 				// While a target is pending, relative steps add to that target rather than to the
 				// possibly still moving current position, so chained relative commands accumulate.
@@ -415,7 +415,7 @@ namespace ZENLELIO.MTB.MicControl
 			// While locked, the XyPositioning subcommand is used. AnalyseMessage handles replies
 			// to both subcommands.
 			if (!m_Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)ECanCmdClasses.CMDC_DRIVEC,
@@ -446,7 +446,7 @@ namespace ZENLELIO.MTB.MicControl
 			int pos = -1;
 
 			// not motorized - no position available
-			if (m_Motorization == MTBMotorization.NOT)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
 
 			object data;

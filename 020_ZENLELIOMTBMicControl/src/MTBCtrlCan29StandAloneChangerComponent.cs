@@ -131,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
 				return true;
 			}
 
-			if (MTBMotorization.NOT == m_MTBCtrlComponent.Motorization)
+			if (MTBMotorization.None == m_MTBCtrlComponent.Motorization)
 				return false;
 
             // Any type other than Version1, including NotUsed, sends the six-byte
@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 			
 			if (!m_MTBCtrlComponent.Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_MTBCtrlComponent.Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)27,
@@ -182,7 +182,7 @@ namespace ZENLELIO.MTB.MicControl
 				return true;
 			}
 
-			if (MTBMotorization.NOT == m_MTBCtrlComponent.Motorization)
+			if (MTBMotorization.None == m_MTBCtrlComponent.Motorization)
 				return false;
 
             short monitoringState;
@@ -206,7 +206,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 						
 			if (!m_MTBCtrlComponent.Device.CanPort.SendMessage(
-				CZCom_MessageType.CZMSG_CAN_COMMAND,
+				CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)m_MTBCtrlComponent.Device.CanNodeAddress,
 				(short)CmdBasic.GENERIC_AID,
 				(short)27,
@@ -256,7 +256,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// The hardware lock is sent only for coarse or fine accessibility, and never for
 			// "MainCtrl". Its result is not checked, and the local state is set either way.
-			if (MTBCtrlAccessibility.NO != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.COARSE | MTBCtrlAccessibility.FINE)))
+			if (MTBCtrlAccessibility.None != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)))
 			{
 				if (!lockByCtrl)
 				{
@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 			}
 
-			if (MTBCtrlAccessibility.NO != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.COARSE | MTBCtrlAccessibility.FINE)))
+			if (MTBCtrlAccessibility.None != (m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)))
 			{
 				if (!unlockByCtrl)
 				{
@@ -338,7 +338,7 @@ namespace ZENLELIO.MTB.MicControl
 			status = 0;
 
 			// not motorized - no position available
-			if (m_MTBCtrlComponent.Motorization == MTBMotorization.NOT)
+			if (m_MTBCtrlComponent.Motorization == MTBMotorization.None)
 				return false;
 
 			object data;
@@ -374,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
             status = 0;
 
 			// not motorized - no position available
-			if (m_MTBCtrlComponent.Motorization == MTBMotorization.NOT)
+			if (m_MTBCtrlComponent.Motorization == MTBMotorization.None)
 				return false;
 
             object data;
@@ -391,7 +391,7 @@ namespace ZENLELIO.MTB.MicControl
 							(short)CmdSubG29DriveC.Monitoring,
 							cmdData,
 							out data,
-							device.CanProcID))
+							device.CanProcID, 0))
                 {
                     return false;
                 }
@@ -468,9 +468,9 @@ namespace ZENLELIO.MTB.MicControl
 
                 m_StatusMotorMovingClearedEvent.Set();
                 // Busy is cleared here only if BUSY_WITHOUT_LED is not set.
-                if ((m_MTBCtrlComponent.IsBusyState & BusyState.BUSY_WITHOUT_LED) == 0)
+                if ((m_MTBCtrlComponent.IsBusyState & BusyState.Busy) == 0)
                 {
-                    m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NOT );
+                    m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy );
                 }
 			}
 

@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.MicControl
             // Settled position, idle busy state and the settled event are set in this order, so a
             // waiter released by m_SettledEvent already sees both.
             UpdateSettled(this.Position);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 
@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Check that we have received the expected message
-            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MsgTypeCAN_29bit ||
+            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != (short)MTBCan29ServoCommands.StatusRqInfo)
             {
@@ -197,7 +197,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 // Any failure is reported as a configuration-file error that names this component.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "Can29StandAloneLamp \"" + Name + '\"');
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Can29StandAloneLamp \"" + Name + '\"');
             }
         }
         #endregion
@@ -324,7 +324,7 @@ namespace ZENLELIO.MTB.MicControl
             // OnCompleted's wait.
             m_BaseCan29StandAloneComponent.StatusMotorMovingClearedEvent.Reset();
             // Send SET_POSITION to servo with CID and position value
-            bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+            bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC, (short)MTBCan29ServoCommands.MoveRqCmd,
                 (short)MTBCan29ServoCommands.StatusRqInfo, (short)(m_IsLocked ? (int)MTBCan29ServoCommands.SubLRQ + (int)MTBCan29ServoCommands.SubPOS : (int)MTBCan29ServoCommands.SubPOS),
                 processId, MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (ushort)position }));
@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Without a motor the position cannot change on its own, so the cached value is
             // returned with no bus traffic.
-            if (m_Motorization == MTBMotorization.Off)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }

@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Settled, idle and the settled event are set in this order, so a released waiter sees
 			// the final state.
 			UpdateSettled(this.Position);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Check that we have received the expected message
-            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MsgTypeCAN_29bit ||
+            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != (short)MTBCan29ServoCommands.StatusRqInfo)
             {
@@ -153,7 +153,7 @@ namespace ZENLELIO.MTB.MicControl
                             if (data.Length > 3 && (data[3] & 0xf0) > 0)
                             {
                                 m_SettledEvent.Set();
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             }
                             else
                             {
@@ -207,7 +207,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch(Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "Can29StandAloneServo \"" + Name  + '\"');
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Can29StandAloneServo \"" + Name  + '\"');
 			}
 		}
 		#endregion
@@ -347,7 +347,7 @@ namespace ZENLELIO.MTB.MicControl
 			// wait.
 			m_BaseCan29StandAloneComponent.StatusMotorMovingClearedEvent.Reset();
 			// Send SET_POSITION to servo with CID and position value
-			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC, (short)MTBCan29ServoCommands.MoveRqCmd,
 				(short)MTBCan29ServoCommands.StatusRqInfo, (short)(m_IsLocked ? (int)MTBCan29ServoCommands.SubLRQ + (int)MTBCan29ServoCommands.SubPOS : (int)MTBCan29ServoCommands.SubPOS),
 				processId, MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (ushort)position }));
@@ -376,7 +376,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// Without a motor the cached position is returned without bus traffic.
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}
@@ -415,12 +415,12 @@ namespace ZENLELIO.MTB.MicControl
 			if (speed != 0)
 			{
 				// Set axis busy
-				m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Moving);
+				m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
 			}
 			
 			// Speed goes out as a signed 16-bit value, so it has to lie within -32768..32767. This
 			// send uses the device's shared process ID, not a requested one.
-			return ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+			return ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC,
 				(short)(withCompletion ? MTBCan29ServoCommands.MoveRqCmd : MTBCan29ServoCommands.MoveCmd),
 				(short)MTBCan29ServoCommands.StatusRqInfo,

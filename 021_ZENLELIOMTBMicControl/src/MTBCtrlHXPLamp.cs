@@ -43,10 +43,10 @@ namespace ZENLELIO.MTB.MicControl
 			// StatusRqInfo: the message filter, the reads and the sends.
 			this.m_BaseCan29StandAloneComponent = new MTBCtrlCan29StandAloneChangerComponent(this, CmdNrHXP);
 			// Set in the constructor, before InitFromHardware can start monitoring.
-			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Partial;
+			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version1;
 			// Fixed properties of this light source: epi tube path, HXP type, no 3200K, no on/off
 			// and no remote. It counts as active from construction.
-			this.m_LightPathLocation = MTBLightPathLocations.EpiTube;
+			this.m_LightPathLocation = MTBLightPathLocations.Reflected;
 			this.m_LampType = MTBLampType.TypeLampHXP;
 			this.m_Has3200K = false;
 			this.m_HasOnOff = false;
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Settled, idle and the settled event are set in this order, so a released waiter sees
 			// the final state.
 			UpdateSettled(this.Position);
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -114,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Check that we have received the expected message
-            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MsgTypeCAN_29bit ||
+            if (data[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != CmdNrHXP)
             {
@@ -198,7 +198,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch(Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.SetProperty, ex, "HXPLamp \"" + Name  + '\"');
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "HXPLamp \"" + Name  + '\"');
 			}
 		}
 		#endregion
@@ -321,7 +321,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Reset before sending, so only a status after this move ends OnCompleted's wait.
 			m_BaseCan29StandAloneComponent.StatusMotorMovingClearedEvent.Reset();
 			// Send SET_POSITION to servo with CID and position value
-			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MsgTypeCAN_29bit,
+			bool ok = ((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
 				(short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)CZCan29Addr.CANADDR_MSC, (short)MTBCan29ServoCommands.MoveRqCmd,
 				CmdNrHXP, (short)(m_IsLocked ? (int)MTBCan29ServoCommands.SubLRQ + (int)MTBCan29ServoCommands.SubPOS : (int)MTBCan29ServoCommands.SubPOS),
 				processId, MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (ushort)position }));
@@ -349,7 +349,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// Without a motor the cached position is returned without bus traffic.
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Reflection;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.BasicDataTypes;
 using ZENLELIO.MTB.MicControl;
 using BelbeNia;
 
@@ -74,7 +73,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		byte[] data = null;
 
 		// The main control client never subscribes, so it reports success without sending.
-		if (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID) {
+		if (clientID == "MainCtrl") {
 			return true;
 		}
 		data = new byte[6];				
@@ -84,7 +83,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		data[3] = m_MTBCtrlComponent.MonitoringInterval;
 		data[4] = 16;					// <16> positioning state on arrival in position
 		data[5] = (byte)Device.CanProcID;
-		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Command, (short)Device.CanNodeAddress, 
+		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress, 
 											(short)CZCOMServerLib.CZCOM_NodeType.CZCOM_NODE_ECU, (short)CZCOMServerLib.CZCOM_CMDID.CZCAN_CMD_EXT, this.m_CmdNr, 
 											(short)CZCOMServerLib.CAN29_CMD.CAN29_CMD_MONITORING_SUBSCRIPTION, Device.CanProcID, data);
 	}									
@@ -93,7 +92,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 	public bool StopMonitoring(string clientID) {
 		byte[] data = null;
 
-		if (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID) {
+		if (clientID == "MainCtrl") {
 			return true;
 		}
 		data = new byte[6];				
@@ -104,7 +103,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		data[3] = this.m_MTBCtrlComponent.MonitoringInterval;
 		data[4] = 16;					// <16> positioning state on arrival in position
 		data[5] = (byte)Device.CanProcID;
-		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Command, (short)Device.CanNodeAddress, 
+		return Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress, 
 											(short)CZCOMServerLib.CZCOM_NodeType.CZCOM_NODE_ECU, (short)CZCOMServerLib.CZCOM_CMDID.CZCAN_CMD_EXT, this.m_CmdNr, 
 											(short)CZCOMServerLib.CAN29_CMD.CAN29_CMD_MONITORING_SUBSCRIPTION, Device.CanProcID, data);
 	}									
@@ -118,7 +117,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			log.Debug("Lock ID " + clientID);
 		}
 
-		bool mainCtrlClient = (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID);
+		bool mainCtrlClient = (clientID == "MainCtrl");
 				
 		// Locked case: the main control client always succeeds, the current owner gets false with
 		// no state change, and any other client throws.
@@ -136,7 +135,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBCtrlError.MTB0402_MIC_CLIENT_NOT_AVAILABLE, new object[] {clientID});
 			}
 			// hardware lock at axis
-			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.MTBCtrlAccessibilityLocalRemote | MTBCtrlAccessibility.MTBCtrlAccessibilityRemote)) != 0 && !mainCtrlClient) {
+			if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 				// lock axis
 				data = new byte[2];
 				data[0] = (byte)this.m_MTBCtrlComponent.CanID;
@@ -167,7 +166,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			log.Debug("Unlock ID " + clientID);
 		}
 
-		bool mainCtrlClient = (clientID == MTBClientMgr.MAIN_CTRL_CLIENTID);
+		bool mainCtrlClient = (clientID == "MainCtrl");
 
 		// The main control client may unlock regardless of owner. Any other client may unlock only
 		// its own lock, otherwise false is returned and nothing changes.
@@ -175,7 +174,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			return false;
 		}
 		// hardware unlock at axis
-		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.MTBCtrlAccessibilityLocalRemote | MTBCtrlAccessibility.MTBCtrlAccessibilityRemote)) != 0 && !mainCtrlClient) {
+		if ((m_MTBCtrlComponent.Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.HardwareControl)) != 0 && !mainCtrlClient) {
 			// unlock axis
 			data = new byte[2];
 			data[0] = (byte)m_MTBCtrlComponent.CanID;
@@ -281,8 +280,8 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 			// An AutoResetEvent releases one waiter and then resets itself.
 			this.m_StatusMotorMovingClearedEvent.Set();
 			// A component still busy settling keeps its busy state, which is cleared elsewhere.
-			if ((this.m_MTBCtrlComponent.IsBusyState & MTBCtrlIsBusyState.MTBCtrlIsBusyStateBusySettling) == 0) {
-				this.m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, MTBCtrlIsBusyState.MTBCtrlIsBusyStateNo);
+			if ((this.m_MTBCtrlComponent.IsBusyState & BusyState.Busy) == 0) {
+				this.m_MTBCtrlComponent.Device.UpdateComponentIsBusy(m_MTBCtrlComponent.ID, BusyState.NotBusy);
 			}
 		}
 		// This must run after the comparison so the next call compares against this status.
@@ -297,7 +296,7 @@ public class MTBCtrlCan29StandAloneServoComponent {	// to get use of same CAN29 
 		// Any exception from resource lookup, formatting or OnMTBError is swallowed, so this error
 		// callback never throws back to the caller.
 		try {
-			switch (errorCode) {
+			switch ((CZCOMServerLib.CAN29_EVENT)errorCode) {
 				case CZCOMServerLib.CAN29_EVENT.CAN29_EVENT_NO_INDEX_FOUND: {
 					errorMsg = string.Format(MTBResource.Instance.GetResString("errNoIndexFound"), data);
 					mtbExceptionCode = MTBCtrlError.MTB1073_MIC_AXIS_CAN_NO_INDEX_FOUND;
