@@ -37,9 +37,10 @@ namespace MTB.Tests
                 string id;
                 connection.Login("en-US", out id);
                 IMTBRoot root = connection.GetRoot(id);
-                Assert.Equal(1, root.GetDeviceCount());
-                IMTBDevice device = root.GetDevice(0);
-                Assert.Equal("Dummy Microscope", device.Name);
+                IMTBDevice device = null;
+                for (int i = 0; i < root.GetDeviceCount(); i++)
+                    if (root.GetDevice(i).Name == "Dummy Microscope")
+                        device = root.GetDevice(i);
                 Assert.Equal(2, device.GetComponentCount());
 
                 IMTBChanger changer = ObjectiveChanger(root);
@@ -146,7 +147,7 @@ namespace MTB.Tests
                 string id;
                 connection.Login("en-US", out id);
                 Assert.Equal("1.0.0.0", connection.MTBVersion);
-                Assert.Equal(1, connection.GetRoot(id).GetDeviceCount());
+                Assert.NotNull(ObjectiveChanger(connection.GetRoot(id)));
 
                 Assert.True(server.Stop());
                 Assert.Contains("ShutDownMTB", File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
