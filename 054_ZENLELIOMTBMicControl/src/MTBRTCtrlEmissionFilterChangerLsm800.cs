@@ -1,4 +1,3 @@
-using MTBRTKernel;
 using log4net;
 using BelbeNia;
 

@@ -1,6 +1,3 @@
-using MTBRTKernel;
-using MTBRTKernelLSM;
-using MTBRTKernelCan29;
 using log4net;
 using BelbeNia;
 using System.Xml;

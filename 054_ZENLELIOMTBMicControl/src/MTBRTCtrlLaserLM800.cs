@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using MTBRTKernel;
 using log4net;
 using BelbeNia;
 using System.Xml;
-using MTBRTKernelLSM;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl

@@ -1,9 +1,7 @@
 using System;
-using MTBRTKernel;
 using log4net;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using MTBRTKernelCan29;
 
 namespace ZENLELIO.MTB.MicControl
 {

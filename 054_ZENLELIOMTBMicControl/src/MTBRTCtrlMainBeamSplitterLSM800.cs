@@ -1,4 +1,3 @@
-using MTB.BL.Diagnostics;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl

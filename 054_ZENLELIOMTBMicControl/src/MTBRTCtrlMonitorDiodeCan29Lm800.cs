@@ -1,5 +1,3 @@
-using MTB.BL.Can29;
-using MTB.BL.Diagnostics;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -1,4 +1,3 @@
-using MTB.BL.Diagnostics;
 
 namespace ZENLELIO.MTB.MicControl
 {

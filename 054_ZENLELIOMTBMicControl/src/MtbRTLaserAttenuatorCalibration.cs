@@ -1,4 +1,3 @@
-using MTB.BL.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -6,8 +6,6 @@ using System.Reflection;
 using log4net;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
-using ZENLELIO.MTB.Kernel;
 
 namespace ZENLELIO.MTB.MicControl
 {

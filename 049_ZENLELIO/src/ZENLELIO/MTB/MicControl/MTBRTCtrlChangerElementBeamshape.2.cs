@@ -1,13 +1,8 @@
 using log4net;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Simulation;
-using ZENLELIO.MTB.Api.Vector;
-using ZENLELIO.MTB.Api.Collections;
 
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicSimulation;
-using ZENLELIO.MTB.MicTool;
 
 
 

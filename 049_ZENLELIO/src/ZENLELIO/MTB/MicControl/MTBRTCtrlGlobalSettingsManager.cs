@@ -1,5 +1,4 @@
 using System;
-using MTBBaseCtrl;
 using log4net;
 using System.Reflection;
 using ZENLELIO.MTB.Api;

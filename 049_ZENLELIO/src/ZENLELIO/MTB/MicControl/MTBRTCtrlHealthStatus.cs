@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
-using MTBBaseCtrl;
 using log4net;
 using System.Reflection;
 using ZENLELIO.MTB.Api;

@@ -10,7 +10,6 @@ using log4net;
 using System.Xml;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

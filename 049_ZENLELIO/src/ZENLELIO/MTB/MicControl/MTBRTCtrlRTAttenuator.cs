@@ -5,9 +5,6 @@ using System.Xml;
 using System.Xml.Linq;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.MicDev.RTWrapper;
-using ZENLELIO.MTB.MicControl.Service;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -3,9 +3,6 @@ using System.Linq;
 using log4net;
 using log4net.Repository.Hierarchy;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.MicDev.RTWrapper;
-using ZENLELIO.MTB.MicControl.Service;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -4,7 +4,6 @@ using MTBApi = ZENLELIO.MTB.Api;
 using Interop.RTWrapperLib;
 using MTBPALCOMM = Interop.RTWrapperLib;
 using System.Threading;
-using ZENLELIO.MTB.LogManagement;
 using System.Xml.Serialization;
 using log4net;
 using System.Reflection;

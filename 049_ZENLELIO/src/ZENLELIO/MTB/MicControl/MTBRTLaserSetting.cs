@@ -1,9 +1,6 @@
 using System;
-using MTBBaseCtrl.LightControl;
 using MTBRTApi=ZENLELIO.MTB.Api;
 using MTBRTSim=ZENLELIO.MTB.Simulation;
-using MTBBaseCtrl;
-using MTBBaseCtrl.Config;
 using log4net;
 
 namespace ZENLELIO.MTB.MicControl

@@ -374,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
 
           // The hardware tree is locked for configuration only while the first board is added, and
           // the finally block always sets it back to local driver configuration.
-          m_RTHardwareTree.LockHardwareTree((uint)enumHardwareTreeLockStatus.eLockConfigTree);
+          m_RTHardwareTree.LockHardwareTree((int)enumHardwareTreeLockStatus.eLockConfigTree);
           try
           {
             this.UseResync = useResync;
@@ -390,7 +390,7 @@ namespace ZENLELIO.MTB.MicControl
           }
           finally
           {
-            m_RTHardwareTree.LockHardwareTree((uint)enumHardwareTreeLockStatus.eLocalDriverConfiguration);
+            m_RTHardwareTree.LockHardwareTree((int)enumHardwareTreeLockStatus.eLocalDriverConfiguration);
           }
 
           m_RtSystemIsConnected = true;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.SystemConfiguration;
-using ZENLELIO.MTB.Tool;
 using Interop.RTServerLib;
 using log4net;
 using MTBRTCtrlRTWrapperManager = ZENLELIO.MTB.MicControl.MTBRTCtrlRTWrapperManager;
