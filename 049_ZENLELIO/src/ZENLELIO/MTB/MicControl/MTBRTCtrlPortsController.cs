@@ -12,7 +12,7 @@ namespace ZENLELIO.MTB.MicControl
     /// Holds the device's I/O ports keyed by port key; all access to the port table goes through
     /// m_SyncObject, except the public getters and Dispose.
     /// </summary>
-    public class MTBRTCtrlPortsController : MTBCtrlComponent, IMTBRTPortControllerManagement
+    public class MTBRTCtrlPortsController : MTBCtrlComponent, IMTBRTPortControllerManagement, IMTBRTPortController
     {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
