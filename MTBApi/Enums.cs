@@ -203,7 +203,8 @@ namespace ZENLELIO.MTB.Api
 		None = 0,
 		NotInUse = 1,
 		TransmittedLight = 2,
-		Reflected = 4
+		Reflected = 4,
+		Internal = 8
 	}
 
 	public enum MTBLifePeriodWarningLevel
@@ -251,7 +252,8 @@ namespace ZENLELIO.MTB.Api
 
 	public enum MTBLampType
 	{
-		Unknown = 0
+		Unknown = 0,
+		Laser = 1
 	}
 
 	public enum MTBDirection

@@ -305,6 +305,7 @@ namespace ZENLELIO.MTB.Api
 	{
 		short CalibrationWavelength { get; }
 		short Wavelength { get; }
+		T GetFeature<T>() where T : IMTBRTLaserBeamFeature;
 		void Uninitialize();
 	}
 
@@ -312,7 +313,7 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBRTLaserBeamOnOff
+	public interface IMTBRTLaserBeamOnOff : IMTBRTLaserBeamFeature
 	{
 	}
 
@@ -389,6 +390,12 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTLaserModuleSetting
 	{
+		void SetLineOnOff(string laserLineID, MTBOnOff onOff);
+		void SetLineIntensity(string laserLineID, double intensity);
+		bool GetLineOnOff(string laserLineID, out MTBOnOff onOff);
+		bool GetLineIntensity(string laserLineID, out double intensity);
+		string GetXmlString();
+		void InitFromXmlString(string xmlString);
 	}
 
 	public interface IMTBRTLaserMonitorDiode : IMTBContinual
@@ -398,12 +405,14 @@ namespace ZENLELIO.MTB.Api
 		int Transimpedanz { get; set; }
 	}
 
-	public interface IMTBRTLaserPort
+	public interface IMTBRTLaserPort : IMTBComponent
 	{
+		IMTBRTLaserLine[] LaserLines { get; }
 	}
 
-	public interface IMTBRTLaserWavelengthTuner
+	public interface IMTBRTLaserWavelengthTuner : IMTBRTLaserBeamFeature
 	{
+		double GetPosition(string unit);
 	}
 
 	public interface IMTBRTLens
@@ -449,6 +458,8 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTPortController
 	{
+		bool SetPortValue(string portKey, object newValue);
+		object GetPortValue(string portKey);
 	}
 
 	public interface IMTBRTPortExpander

@@ -29,7 +29,8 @@ namespace ZENLELIO.MTB.Api
 		MTBMic_ObjectiveCorrControllerRange = unchecked((int)0x8004104C),
 		InternalError = unchecked((int)0x8004104D),
 		XMLParse = unchecked((int)0x8004104E),
-		MTBCtrlCommandError = unchecked((int)0x8004104F)
+		MTBCtrlCommandError = unchecked((int)0x8004104F),
+		ErrRtTemperatureCriticallyHot = unchecked((int)0x80041050)
 	}
 
 	[Serializable]
@@ -49,6 +50,11 @@ namespace ZENLELIO.MTB.Api
 		public const MTBExceptionCode MTB_E_WRONG_CLIENT_ID = MTBExceptionCode.WrongLockingID;
 
 		private readonly int m_ErrorCode;
+
+		public MTBException(string message)
+			: this(message, MTBExceptionCode.InternalError)
+		{
+		}
 
 		public MTBException(string message, MTBExceptionCode code, params object[] args)
 			: this(message, code, (Exception)null, args)

@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.MicControl
             // A changed configuration loses write access before base finishing runs.
             if (ConfigurationHasChanged)
             {
-                m_Accessibility &= ~MTBAccessibility.WriteConfiguration;
+                m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
             }
             // The laser module's runtime configuration is finished only after base finishing
             // succeeds.

@@ -78,7 +78,7 @@ namespace ZENLELIO.MTB.MicControl
             // the rest of the finish runs.
             if (ConfigurationHasChanged)
             {
-                m_Accessibility &= ~MTBAccessibility.WriteConfiguration;
+                m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
             }
             if (LaserModule != null)
             {

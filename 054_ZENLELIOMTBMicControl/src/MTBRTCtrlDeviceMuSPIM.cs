@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
             // A changed configuration is made read-only before base finishing.
             if (ConfigurationHasChanged)
             {
-                m_Accessibility &= ~MTBAccessibility.WriteConfiguration;
+                m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
             }
             // Runtime configuration of the laser module is applied only if base finishing
             // succeeded.

@@ -540,8 +540,8 @@ namespace ZENLELIO.MTB.MicControl
       // Check order: not controllable if the line or the module lacks both read and write, then
       // not active, then lock. With no client ID any lock blocks; with one, only a lock held by
       // another client blocks.
-      if ((line.Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0 ||
-        (m_Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0)
+      if ((line.Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0 ||
+        (m_Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0)
       {
         string msg = MTBResource.Instance.GetResString("errNotControllable");
         throw new MTBException(msg, MTBExceptionCode.DeviceInvalid);
@@ -549,7 +549,7 @@ namespace ZENLELIO.MTB.MicControl
       if (!line.IsActive)
       {
         string msg = MTBResource.Instance.GetResString("errNotActive");
-        throw new MTBException(msg, MTBExceptionCode.NotActive);
+        throw new MTBException(msg, MTBExceptionCode.eComponentNotActive);
       }
       if (String.IsNullOrEmpty(clientID))
       {
@@ -557,7 +557,7 @@ namespace ZENLELIO.MTB.MicControl
           this.IsLocked)
         {
           string msg = MTBResource.Instance.GetResString("errLocked");
-          throw new MTBException(msg, MTBExceptionCode.DeviceLocked);
+          throw new MTBException(msg, MTBExceptionCode.Locked);
         }
       }
       else
@@ -566,7 +566,7 @@ namespace ZENLELIO.MTB.MicControl
           this.IsLockedForOtherClient(clientID))
         {
           string msg = MTBResource.Instance.GetResString("errWrongLockingID");
-          throw new MTBException(msg, MTBExceptionCode.WrongLockID);
+          throw new MTBException(msg, MTBExceptionCode.WrongLockingID);
         }
       }
       // Realtime mode refuses the command with false instead of an exception, after all checks
@@ -596,8 +596,8 @@ namespace ZENLELIO.MTB.MicControl
     public override bool SetLinePosition(MTBRTCtrlLaserLine line, string clientID,
       double position, string unit, MTBCmdSetModes mode, int timeout)
     {
-      if ((line.Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0 ||
-        (m_Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0)
+      if ((line.Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0 ||
+        (m_Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0)
       {
         string msg = MTBResource.Instance.GetResString("errNotControllable");
         throw new MTBException(msg, MTBExceptionCode.DeviceInvalid);
@@ -605,14 +605,14 @@ namespace ZENLELIO.MTB.MicControl
       if (!line.IsActive)
       {
         string msg = MTBResource.Instance.GetResString("errNotActive");
-        throw new MTBException(msg, MTBExceptionCode.NotActive);
+        throw new MTBException(msg, MTBExceptionCode.eComponentNotActive);
       }
       if (String.IsNullOrEmpty(clientID))
       {
         if (line.IsLocked || this.IsLocked)
         {
           string msg = MTBResource.Instance.GetResString("errLocked");
-          throw new MTBException(msg, MTBExceptionCode.DeviceLocked);
+          throw new MTBException(msg, MTBExceptionCode.Locked);
         }
       }
       else
@@ -620,7 +620,7 @@ namespace ZENLELIO.MTB.MicControl
         if (line.IsLockedForOtherClient(clientID) || this.IsLockedForOtherClient(clientID))
         {
           string msg = MTBResource.Instance.GetResString("errWrongLockingID");
-          throw new MTBException(msg, MTBExceptionCode.WrongLockID);
+          throw new MTBException(msg, MTBExceptionCode.WrongLockingID);
         }
       }
       if (m_InRealtimeMode)
@@ -653,8 +653,8 @@ namespace ZENLELIO.MTB.MicControl
     public override bool SetLaserOnOff(MTBRTCtrlLaser laser,
       string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
     {
-      if ((laser.Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0 ||
-        (m_Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0)
+      if ((laser.Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0 ||
+        (m_Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) == 0)
       {
         string msg = MTBResource.Instance.GetResString("errNotControllable");
         throw new MTBException(msg, MTBExceptionCode.DeviceInvalid);
@@ -670,7 +670,7 @@ namespace ZENLELIO.MTB.MicControl
           this.IsLocked)
         {
           string msg = MTBResource.Instance.GetResString("errLocked");
-          throw new MTBException(msg, MTBExceptionCode.DeviceLocked);
+          throw new MTBException(msg, MTBExceptionCode.Locked);
         }
       }
       else
@@ -679,7 +679,7 @@ namespace ZENLELIO.MTB.MicControl
           this.IsLockedForOtherClient(clientID))
         {
           string msg = MTBResource.Instance.GetResString("errWrongLockingID");
-          throw new MTBException(msg, MTBExceptionCode.WrongLockID);
+          throw new MTBException(msg, MTBExceptionCode.WrongLockingID);
         }
       }
       if (m_InRealtimeMode)

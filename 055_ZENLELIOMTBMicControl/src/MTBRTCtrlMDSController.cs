@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
                 {
                     // Any failure aborts reading with a config error and leaves later slots null.
                     // This includes a compared controller with fewer channels.
-                    throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigError, ex, "MDSController");
+                    throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "MDSController");
                 }
 
 

@@ -408,7 +408,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
 							MTBResource.Instance.GetResString("errConfigFile"),
-							MTBExceptionCode.LoadConfigFileFailed, ex,
+							MTBExceptionCode.ErrConfigFile, ex,
 							new object[] { "AOTFChannelMDS \"" + this.Name + "\"" });
             }
             // A changed line id or frequency range against the previous configuration requires a

@@ -241,7 +241,14 @@ namespace Interop.RTWrapperLib
 		eUserPortPCIeG1DigIoGroup3IsOutput = 128,
 		eUserPortPCIeG1DigIoGroup4IsOutput = 256,
 		eUserPortPCIeG1DacOnRearPort = 512,
-		eUserPortPCIeG1AdcOnRearPort = 1024
+		eUserPortPCIeG1AdcOnRearPort = 1024,
+		eUserPortPCIeG1AddToLsm = 2048,
+		eUserPortPCIeG1DacOnFrontPort = 4096,
+		eUserPortPCIeG1FastAdc = 8192,
+		/// <summary>
+		/// An input group is a group whose IsOutput bit is clear.
+		/// </summary>
+		eUserPortPCIeG1DigIoGroup3IsInput = 0
 	}
 
 	/// <summary>

@@ -1105,7 +1105,7 @@ namespace ZENLELIO.MTB.MicControl
         }
         catch (Exception e)
         {
-          throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBResults.MTB_RESULT_ERROR_INTERNAL_XML_PARAMETER_UNKNOWN, e, "MTBRTCtrlAOTF");
+          throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "MTBRTCtrlAOTF");
         }
 
       }
@@ -1133,7 +1133,7 @@ namespace ZENLELIO.MTB.MicControl
         }
         catch (Exception e)
         {
-          throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBResults.MTB_RESULT_ERROR_INTERNAL_XML_PARAMETER_UNKNOWN, e, "MTBRTCtrlAOTF");
+          throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "MTBRTCtrlAOTF");
         }
 
       }
@@ -1166,7 +1166,7 @@ namespace ZENLELIO.MTB.MicControl
           }
           catch (Exception e)
           {
-            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBResults.MTB_RESULT_ERROR_INTERNAL_XML_PARAMETER_UNKNOWN, e, "MTBRTCtrlAOTF");
+            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "MTBRTCtrlAOTF");
           }
         }
       }
@@ -1199,7 +1199,7 @@ namespace ZENLELIO.MTB.MicControl
           }
           catch (Exception e)
           {
-            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBResults.MTB_RESULT_ERROR_INTERNAL_XML_PARAMETER_UNKNOWN, e, "MTBRTCtrlAOTF");
+            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "MTBRTCtrlAOTF");
           }
         }
       }
@@ -1334,7 +1334,7 @@ namespace ZENLELIO.MTB.MicControl
         if( busy )
         {
           // Only a busy state is written here. An idle result leaves m_IsBusy unchanged.
-          m_IsBusy = BusyState.BUSY;
+          m_IsBusy = BusyState.Busy;
         }
 
         return busy;

@@ -349,7 +349,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException (
                     MTBResource.Instance.GetResString ("errConfigFile"),
-                    MTBExceptionCode.InvalidConfigurationFile, exc, 
+                    MTBExceptionCode.ErrConfigFile, exc, 
                     new Object[] { "AOTFChannel \"" + Name + "\"" });
             }
 
@@ -376,7 +376,7 @@ namespace ZENLELIO.MTB.MicControl
                 catch (Exception e)
                 {
                     throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"),
-                                            MTBExceptionCode.InvalidConfigurationFile, e,
+                                            MTBExceptionCode.ErrConfigFile, e,
                                             new Object[] { "MTBRTCtrlAOTF" });
                 }
             }
@@ -399,7 +399,7 @@ namespace ZENLELIO.MTB.MicControl
                 catch (Exception e)
                 {
                     throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"),
-                                            MTBExceptionCode.InvalidConfigurationFile, e,
+                                            MTBExceptionCode.ErrConfigFile, e,
                                             new Object[] { "MTBRTCtrlAOTF" });
                 }
             }

@@ -141,7 +141,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException (
                     MTBResource.Instance.GetResString ("errConfigFile"),
-                    MTBExceptionCode.InvalidConfigurationFile, exc, 
+                    MTBExceptionCode.ErrConfigFile, exc, 
                     new Object[] { "LaserLines \"" + Name + "\"" });
             }
             // Only a BeamID change is checked here, and only if nothing has already marked the

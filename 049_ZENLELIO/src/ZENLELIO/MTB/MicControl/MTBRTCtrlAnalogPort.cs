@@ -75,7 +75,7 @@ namespace ZENLELIO.MTB.MicControl
         // Any failure reading the two elements, including a missing PortKey or Controller element
         // giving a null node, becomes a configuration structure error.
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-          MTBExceptionCode.XMLStructError, ex, "lAnalogChannelBMCM \"" + Name + "\"");
+          MTBExceptionCode.ErrConfigFile, ex, "lAnalogChannelBMCM \"" + Name + "\"");
       }
       // check if our configuration has changed
       if ((toCompare != null) && (ConfigurationHasChanged == false))
@@ -168,7 +168,7 @@ namespace ZENLELIO.MTB.MicControl
       // since this is an analog  port, notify the port value changes of the associated contiguous device
       OnPositionSettled(m_Position);
       m_SettledPosition = m_Position;
-      m_Device.UpdateComponentIsBusy(m_ID, BusyState.Done);
+      m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
       return ret;
     }
     #endregion

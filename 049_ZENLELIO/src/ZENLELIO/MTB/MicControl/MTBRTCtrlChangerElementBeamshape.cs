@@ -39,7 +39,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException (
                     MTBResource.Instance.GetResString ("errConfigFile"),
-                    MTBExceptionCode.InvalidConfigurationFile, exc,
+                    MTBExceptionCode.ErrConfigFile, exc,
                     new Object[] { "BeamshapeCircle \"" + Name + "\"" });
             }
 
@@ -97,7 +97,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException (
                     MTBResource.Instance.GetResString ("errConfigFile"),
-                    MTBExceptionCode.InvalidConfigurationFile, exc,
+                    MTBExceptionCode.ErrConfigFile, exc,
                     new Object[] { "BeamshapeRectangle \"" + Name + "\"" });
             }
 
@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.InvalidConfigurationFile, exc,
+                    MTBExceptionCode.ErrConfigFile, exc,
                     new Object[] { "BeamshapeRectangle \"" + Name + "\"" });
             }
 

@@ -65,7 +65,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception ex)
 			{
-				throw new MTBRTApi.MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBRTApi.MTBExceptionCode.ErrTag, ex, new object[] { "Digital port \"" + Name + "\"" });
+				throw new MTBRTApi.MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBRTApi.MTBExceptionCode.ErrConfigFile, ex, new object[] { "Digital port \"" + Name + "\"" });
 			}
 
 

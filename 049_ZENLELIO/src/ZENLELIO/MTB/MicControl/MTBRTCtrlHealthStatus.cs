@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// Any failure to load, create or configure a sensor aborts configuration with
 					// a tag error.
-					throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrTag, ex, new object[] { "MTBRTCtrlHealthStatus" });
+					throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new object[] { "MTBRTCtrlHealthStatus" });
 				}
 			}
 		}
@@ -226,7 +226,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				try
 				{
-					if ((sensor.Accessibility & ComponentAccessibility.ControlAllowed) == ComponentAccessibility.None)
+					if ((sensor.Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None)
 						continue;
 
 					string unit = sensor.GetPositionUnit(0);
@@ -285,7 +285,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 try
                 {
-                    if ((component.Accessibility & ComponentAccessibility.ControlAllowed) == ComponentAccessibility.None)
+                    if ((component.Accessibility & MTBComponentAccessibility.SimulationIndependentControllable) == MTBComponentAccessibility.None)
                         continue;
 
                     pubStatusList.Add(component);

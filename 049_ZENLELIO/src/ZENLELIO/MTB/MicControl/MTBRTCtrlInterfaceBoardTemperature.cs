@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// A malformed Boolean or number raises a configuration tag error.
 				throw new MTBRTApi.MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBRTApi.MTBExceptionCode.ErrTag, ex, new object[] { "MTBRTCtrlInterfaceBoardTemperature \"" + this.Name + "\"" });
+					MTBRTApi.MTBExceptionCode.ErrConfigFile, ex, new object[] { "MTBRTCtrlInterfaceBoardTemperature \"" + this.Name + "\"" });
 			}
 
 			if (toCompare != null)

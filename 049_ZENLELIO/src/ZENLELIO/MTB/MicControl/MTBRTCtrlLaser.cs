@@ -71,8 +71,8 @@ namespace ZENLELIO.MTB.MicControl
                 // A shutter only counts when it is writable or exchangeable; a read-only shutter
                 // leaves HasShutter false even when one is assigned.
                 return ((null != m_Shutter) &&
-                        ((MTBAccessibility.Write == (m_Shutter.Accessibility & MTBAccessibility.Write)) ||
-                         (MTBAccessibility.Exchangable == (m_Shutter.Accessibility & MTBAccessibility.Exchangable))));
+                        (((MTBAccessibility.Available|MTBAccessibility.Simulated) == (m_Shutter.Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated))) ||
+                         ((MTBAccessibility.Available|MTBAccessibility.Simulated) == (m_Shutter.Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)))));
             }
         }
 
@@ -219,7 +219,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public virtual void OnStatusSettled()
         {
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Free);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 
@@ -334,7 +334,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigSaveError, ex, "Laser \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Laser \"" + Name + "\"");
             }
 
             if (null != previousVersion)
@@ -435,7 +435,7 @@ namespace ZENLELIO.MTB.MicControl
                         }
                         catch (Exception ex)
                         {
-                            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigSaveError, ex, "Components \"" + Name + "\"");
+                            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Components \"" + Name + "\"");
                         }
                     }
 
@@ -471,7 +471,7 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 catch (Exception ex)
                 {
-                    throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigSaveError, ex, "Laser \"" + Name + "\"");
+                    throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "Laser \"" + Name + "\"");
                 }
 
             }

@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.MicControl
                 // Busy means any flag in MaskNotBusy is set. The device busy state and the busy
                 // event are updated only on a real state change.
                 bool isBusy = ((m_State & MTBRTLaserStates.MaskNotBusy) != 0);
-                m_Device.UpdateComponentIsBusy(ID, isBusy ? BusyState.Busy : BusyState.Free);
+                m_Device.UpdateComponentIsBusy(ID, isBusy ? BusyState.Busy : BusyState.NotBusy);
                 OnMTBBusyChanged(isBusy);
             }
         }
@@ -131,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigSaveError, ex, "LaserBeam \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "LaserBeam \"" + Name + "\"");
             }
 
             // check for changed configuration 

@@ -50,15 +50,15 @@ namespace ZENLELIO.MTB.MicControl
       m_Has3200K = false;
       m_HasOnOff = true;
       m_HasRemote = false;
-      m_3200K = MTBOnOff.Unknown;
-      m_OnOff = MTBOnOff.Unknown;
+      m_3200K = MTBOnOff.Invalid;
+      m_OnOff = MTBOnOff.Invalid;
       m_Remote = MTBOnOff.On;
       m_LightPathLocation = MTBLightPathLocations.Internal;
       m_IsActive = true;  // Always active!
       m_LampType = MTBLampType.Laser;
       LaserModule = null;
       m_Beam = null;
-      m_OnOff = MTBOnOff.Unknown;
+      m_OnOff = MTBOnOff.Invalid;
       // A zero floor means intensities reported by the laser module are stored unchanged unless
       // MinIntensity is raised later.
       MinIntensity = 0.0;
@@ -163,7 +163,7 @@ namespace ZENLELIO.MTB.MicControl
       // While a command is in progress the forced notifications are used. Otherwise the plain
       // variants run, which are fed the old m_Position and m_OnOff for comparison because those
       // fields are only written afterwards.
-      if (IsBusyState != BusyState.Idle)
+      if (IsBusyState != BusyState.NotBusy)
       {
         OnPositionChangedForced(intensityAD);
         OnOnOffChangedForced(onOff);
@@ -187,7 +187,7 @@ namespace ZENLELIO.MTB.MicControl
     {
       OnPositionSettledRaw(m_Position);
       m_SettledPosition = m_Position;
-      m_Device.UpdateComponentIsBusy(ID, BusyState.Idle);
+      m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
     }
     #endregion Handling of status from AOTF line's status
 
@@ -312,7 +312,7 @@ namespace ZENLELIO.MTB.MicControl
       // If Init found no laser, a second search runs through the laser module's own laser list.
       // This search requires LaserModule to be non-null whenever read or write access is
       // configured.
-      if ((m_Accessibility & (MTBAccessibility.ReadAccess | MTBAccessibility.WriteAccess)) != 0 &&
+      if ((m_Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) != 0 &&
         LaserID == null)
       {
         // The outer condition on LaserID ends the search after the first match, because the break
@@ -323,7 +323,7 @@ namespace ZENLELIO.MTB.MicControl
           {
             if (LaserModule.Lasers[i].LaserBeams[j].ID == BeamID)
             {
-              Laser = LaserModule.Lasers[i];
+              Laser = (MTBRTCtrlLaser)LaserModule.Lasers[i];
               LaserID = LaserModule.Lasers[i].ID;
               break;
             }

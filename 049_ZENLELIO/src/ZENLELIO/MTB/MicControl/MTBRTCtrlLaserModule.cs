@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool HasMainShutter
 		{
-			get { return (m_MainShutter != null) && ((m_MainShutter.Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) != 0); }
+			get { return (m_MainShutter != null) && ((m_MainShutter.Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) != 0); }
 		}
 
 		public IMTBRTLaserModuleShutter MainShutter
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (log.IsDebugEnabled)
 				log.Debug("FinishRuntimeConfiguration - MTBRTCtrlLaserModule");
 
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) != 0)
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) != 0)
 			{
 				// Ports whose configuration changed are dropped here; the counter falls by one per
 				// dropped port while the array keeps its old length until it is compacted below.
@@ -296,7 +296,7 @@ namespace ZENLELIO.MTB.MicControl
 				if (doFire)
 				{
 					m_SettledEvent.Reset();
-					m_Device.UpdateComponentIsBusy(ID, BusyState.Starting);
+					m_Device.UpdateComponentIsBusy(ID, BusyState.Busy);
 				}
 			}
 
@@ -443,7 +443,7 @@ namespace ZENLELIO.MTB.MicControl
 			for (int i = 0; i < m_CtrlLaserLines.Count; i++)
 				m_CtrlLaserLines.ElementAt(i).Value.OnStatusSettled();
 
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -454,21 +454,21 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// A line is controllable only if both the line and this module allow read or control
 			// access.
-			if (((line.Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				|| ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0))
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if (((line.Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				|| ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0))
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			if (!line.IsActive)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.cMTBErrorNotConnectedOrNotReadyOrNotInitialized);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
 
 			// check locking
 			if (string.IsNullOrEmpty(clientID))
 			{
 				if (line.IsLocked || IsLocked)
-					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			else if (line.IsLockedForOtherClient(clientID) || IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			// Single changes are refused while realtime mode is active; this is reported by
 			// returning false rather than by an exception.
@@ -483,7 +483,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// The line is marked busy before queueing so that its state shows the pending change
 			// even if the call returns before execution.
-			line.Device.UpdateComponentIsBusy(line.ID, BusyState.Starting);
+			line.Device.UpdateComponentIsBusy(line.ID, BusyState.Busy);
 
 			bool success = QueueCommand(setting, mode, timeout);
 
@@ -496,21 +496,21 @@ namespace ZENLELIO.MTB.MicControl
 		public virtual bool SetLinePosition(MTBRTCtrlLaserLine line, string clientID,
 			double position, string unit, MTBCmdSetModes mode, int timeout)
 		{
-			if (((line.Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				|| ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0))
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if (((line.Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				|| ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0))
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			if (!line.IsActive)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.cMTBErrorNotConnectedOrNotReadyOrNotInitialized);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotActive"), MTBExceptionCode.eComponentNotActive);
 
 			// check locking
 			if (string.IsNullOrEmpty(clientID))
 			{
 				if (line.IsLocked || IsLocked)
-					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			else if (line.IsLockedForOtherClient(clientID) || IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			if (m_InRealtimeMode)
 				return (false);
@@ -543,9 +543,9 @@ namespace ZENLELIO.MTB.MicControl
 		public virtual bool SetLaserOnOff(MTBRTCtrlLaser laser, string clientID,
 			MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
 		{
-			if (((laser.Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				|| ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0))
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if (((laser.Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				|| ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0))
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check whether laser has on/off capability
 			if (!laser.HasOnOff)
@@ -555,10 +555,10 @@ namespace ZENLELIO.MTB.MicControl
 			if (string.IsNullOrEmpty(clientID))
 			{
 				if (laser.IsLocked || IsLocked)
-					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			else if (laser.IsLockedForOtherClient(clientID) || IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			if (m_InRealtimeMode)
 				return (false);
@@ -571,7 +571,7 @@ namespace ZENLELIO.MTB.MicControl
 			// HasOnOff marks that this partial laser setting carries an on/off value to merge.
 			setting.HasOnOff = true;
 
-			laser.Device.UpdateComponentIsBusy(laser.ID, BusyState.Starting);
+			laser.Device.UpdateComponentIsBusy(laser.ID, BusyState.Busy);
 
 			bool success = QueueCommand(setting, mode, timeout);
 
@@ -584,18 +584,18 @@ namespace ZENLELIO.MTB.MicControl
 		public virtual bool SetShutterState(IMTBRTLaserModuleShutter shutter, string clientID,
 			bool open, MTBCmdSetModes mode, int timeout)
 		{
-			if (((shutter.Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				|| ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0))
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if (((shutter.Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				|| ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0))
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (string.IsNullOrEmpty(clientID))
 			{
 				if (shutter.IsLocked || IsLocked)
-					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+					throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			else if (((MTBCtrlComponent)shutter).IsLockedForOtherClient(clientID) || IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			if (m_InRealtimeMode)
 				return (false);
@@ -638,7 +638,7 @@ namespace ZENLELIO.MTB.MicControl
 			MTBRTLaserShutterSetting shutterSetting = laser.LaserShutter.CreateDefaultSetting();
 			shutterSetting.IsOpen = open;
 
-			((MTBCtrlComponent)laser.LaserShutter).Device.UpdateComponentIsBusy(laser.Shutter.ID, BusyState.Starting);
+			((MTBCtrlComponent)laser.LaserShutter).Device.UpdateComponentIsBusy(laser.Shutter.ID, BusyState.Busy);
 
 			bool success = QueueCommand(shutterSetting, mode, timeout);
 
@@ -665,7 +665,7 @@ namespace ZENLELIO.MTB.MicControl
 			MTBRTLaserShutterSetting shutterSetting = m_MainShutter.CreateDefaultSetting();
 			shutterSetting.IsOpen = open;
 
-			((MTBCtrlComponent)m_MainShutter).Device.UpdateComponentIsBusy(m_MainShutter.ID, BusyState.Starting);
+			((MTBCtrlComponent)m_MainShutter).Device.UpdateComponentIsBusy(m_MainShutter.ID, BusyState.Busy);
 
 			bool success = QueueCommand(shutterSetting, mode, timeout);
 
@@ -1055,7 +1055,7 @@ namespace ZENLELIO.MTB.MicControl
 					catch (Exception ex)
 					{
 						throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), 
-							MTBExceptionCode.cMTBErrorConfigurationFile, ex, "MTBRTCtrlLaserModule");
+							MTBExceptionCode.ErrConfigFile, ex, "MTBRTCtrlLaserModule");
 					}
 				}
 			}
@@ -1094,7 +1094,7 @@ namespace ZENLELIO.MTB.MicControl
 				catch (Exception ex)
 				{
 					throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-						MTBExceptionCode.cMTBErrorConfigurationFile, ex, "LVDS Dirac LaserOnOffSwitches");
+						MTBExceptionCode.ErrConfigFile, ex, "LVDS Dirac LaserOnOffSwitches");
 				}
 			}
 		}
@@ -1215,7 +1215,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!base.FinishInitialization())
 				return (false);
 
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) != 0)
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) != 0)
 			{
 				for (int i = 0; i < m_LaserOnOffSwitches.Count; i++)
 					m_LaserOnOffSwitches[i].FinishInitialization();
@@ -1256,48 +1256,48 @@ namespace ZENLELIO.MTB.MicControl
 
 		public virtual bool SwitchAllLinesOff(MTBCmdSetModes mode)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			return (SwitchAllLinesOffCmd(mode, -1));
 		}
 
 		public virtual bool SwitchAllLinesOff(MTBCmdSetModes mode, int Timeout)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			return (SwitchAllLinesOffCmd(mode, Timeout));
 		}
 
 		public virtual bool SwitchAllLinesOff(string clientID, MTBCmdSetModes mode)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return (SwitchAllLinesOffCmd(mode, -1));
 		}
 
 		public virtual bool SwitchAllLinesOff(string clientID, MTBCmdSetModes mode, int Timeout)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return (SwitchAllLinesOffCmd(mode, Timeout));
 		}
@@ -1339,12 +1339,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool StartInteractiveSequence(IMTBRTLaserModuleSetting[] laserModuleSettings)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1355,12 +1355,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool StartInteractiveSequence(string clientID, IMTBRTLaserModuleSetting[] laserModuleSettings)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1374,12 +1374,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Execute(IMTBRTLaserModuleSetting laserModuleSetting, MTBCmdSetModes mode)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1405,12 +1405,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Execute(string clientID, IMTBRTLaserModuleSetting laserModuleSetting, MTBCmdSetModes mode)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1434,12 +1434,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Execute(IMTBRTLaserModuleSetting laserModuleSetting, MTBCmdSetModes mode, int Timeout)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1463,12 +1463,12 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Execute(string clientID, IMTBRTLaserModuleSetting laserModuleSetting, MTBCmdSetModes mode, int Timeout)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			// in realtime mode setting not allowed
 			if (m_InRealtimeMode)
@@ -1492,48 +1492,48 @@ namespace ZENLELIO.MTB.MicControl
 
 		public virtual bool StartRealtimeMode(object startSetting)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			return (StartRealtimeModeCmd(startSetting));
 		}
 
 		public virtual bool StartRealtimeMode(string clientID, object startSetting)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return (StartRealtimeModeCmd(startSetting));
 		}
 
 		public virtual bool StopRealtimeMode()
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.cMTBClientLockedAccessDenied);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			return (StopRealtimeModeCmd());
 		}
 
 		public virtual bool StopRealtimeMode(string clientID)
 		{
-			if ((Accessibility & (MTBComponentAccessibility.Read | MTBComponentAccessibility.Control)) == 0)
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.cMTBErrorFeatureNotImplemented);
+			if ((Accessibility & (MTBComponentAccessibility.Monitorable | MTBComponentAccessibility.SimulationIndependentControllable)) == 0)
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// check locking
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.cMTBClientLockedWrongClientId);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			return (StopRealtimeModeCmd());
 		}

@@ -200,9 +200,9 @@ namespace ZENLELIO.MTB.MicControl
                 // last set.
                 if ((m_LastSetTime == DateTime.MinValue) || (DateTime.UtcNow.Subtract(m_LastSetTime).TotalMilliseconds >= m_SettlingTime))
                 {
-                    m_IsBusy = BusyState.Ready;
+                    m_IsBusy = BusyState.NotBusy;
                 }
-                return m_IsBusy != BusyState.Ready;
+                return m_IsBusy != BusyState.NotBusy;
             }
         }
 

@@ -109,7 +109,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.XmlError, ex, "LaserOnOffSwitch \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "LaserOnOffSwitch \"" + Name + "\"");
             }
 
             if ((toCompare != null) && !ConfigurationHasChanged)
@@ -266,9 +266,9 @@ namespace ZENLELIO.MTB.MicControl
             {
                 if ((m_LastSetTime == DateTime.MinValue) || (DateTime.UtcNow.Subtract(m_LastSetTime).TotalMilliseconds >= m_SettlingTime))
                 {
-                    m_IsBusy = BusyState.Ready;
+                    m_IsBusy = BusyState.NotBusy;
                 }
-                return m_IsBusy != BusyState.Ready;
+                return m_IsBusy != BusyState.NotBusy;
             }
         }
 

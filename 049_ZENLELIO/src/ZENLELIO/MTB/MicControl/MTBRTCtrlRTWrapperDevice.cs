@@ -489,7 +489,7 @@ namespace ZENLELIO.MTB.MicControl
                 Log.Error($"{this}OnDeviceDetectionDoneEvent() hardware \"{LvdsConfig.ConfiguredDeviceName}\" not found in device list of rt system => hardware is not available!");
 
                 // reset accessability flags:
-                m_Accessibility &= ~(MTBAccessibility.Exist | MTBAccessibility.ExistAsDefault);
+                m_Accessibility &= ~((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated));
                 ConfigurationHasChanged = true;
             }
         }

@@ -2616,7 +2616,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             try
             {
-                GlobalSettings.SetWaitMode(mode);
+                GlobalSettings.SetWaitMode((enumRtWaitMode)mode);
             }
             catch (Exception e)
 
@@ -2650,7 +2650,7 @@ namespace ZENLELIO.MTB.MicControl
             try
             {
                 // The flag enum is passed as its plain int value.
-                GlobalSettings.ConfigureEvent(eventSource, index, timeInterval, (int)eventActionFlags, actionReportMarker);
+                GlobalSettings.ConfigureEvent((enumRtEventSource)eventSource, index, timeInterval, (int)eventActionFlags, actionReportMarker);
             }
             catch (Exception e)
             {
@@ -2702,7 +2702,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Polling is disabled before the manager is shut down. The field is cleared so the
                 // next successful build creates a fresh manager.
-                pollingManager.PollingFrequency = MTBRTPortPollingFrequency.Disabled;
+                pollingManager.PollingFrequency = MTBRTPortPollingFrequency.Off;
                 pollingManager.Uninitialze();
                 pollingManager = null;
             }
@@ -3173,7 +3173,7 @@ namespace ZENLELIO.MTB.MicControl
                                 int divPSType = -1;
 
                                 Log.Debug("Adding detectorgroup: Index: " + i + "; Type: " + rtDetectorGroup.DetectorType + "; Data: " + rtDetectorGroup.LvdsDataMode + "; RtId: \"" + rtDetectorGroup.RtId + "\"");
-                                RTHardwareTree.RtDetectorGroupsAddDetectorGroup(i, rtDetectorGroup.DetectorType, detectors.Length, ref detectors, (int)-1, (int)-1, pulseSamples.Length, ref pulseSamples, (int)divPSType, (int)rtDetectorGroup.PipelineDelay, (int)rtDetectorGroup.LvdsDataMode);
+                                RTHardwareTree.RtDetectorGroupsAddDetectorGroup(i, (enumRtDetectorGroupType)rtDetectorGroup.DetectorType, detectors.Length, ref detectors, (int)-1, (int)-1, pulseSamples.Length, ref pulseSamples, (int)divPSType, (int)rtDetectorGroup.PipelineDelay, (int)rtDetectorGroup.LvdsDataMode);
                                 rtDetectorGroup.Index = (uint)i;
                                 rtDetectorGroup.AsynchCtrl = AsynchCtrl;
                                 i++;

@@ -252,7 +252,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (ret)
 			{
 				//only if interface device is available refresh UserData
-				if ((m_Device.Accessibility & Accessibility.NotAvailable) == 0)
+				if ((m_Device.Accessibility & MTBApi.MTBAccessibility.Available) != 0)
 				{
 					m_RTWrapper = MTBRTCtrlRTWrapperManager.Instance.RTWrapper;
 					// Subscribing here and not in the constructor ties marker delivery to a device
@@ -570,7 +570,7 @@ namespace ZENLELIO.MTB.MicControl
 				}
 
 				// The action flags enum is passed to the scan job as a plain integer.
-				m_RtScanJob.ConfigureEvent(EventSource, Index, StackNumber, StackNumberRepeat, TimeInterval, (int)EventActionFlags, ActionTimeInterval, ActionTriggerOutArraySize, ref ActionTriggerOutArray, TriggerPosition, ActionReportMarker, ScanJob, Task, lSoftwareTrigger, InterruptMode, eTriggerPort, TriggerCommand );
+				m_RtScanJob.ConfigureEvent((enumRtEventSource)EventSource, Index, StackNumber, StackNumberRepeat, TimeInterval, (int)EventActionFlags, ActionTimeInterval, ActionTriggerOutArraySize, ref ActionTriggerOutArray, TriggerPosition, ActionReportMarker, ScanJob, Task, lSoftwareTrigger, (enumRtScanJobInterruptMode)InterruptMode, (enumTriggerPort)eTriggerPort, TriggerCommand );
 			}
 		}
 
@@ -626,7 +626,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (m_RtScanJob != null)
 			{
-				m_RtScanJob.SetAdcAcquisitionMode(Adc, Mode);
+				m_RtScanJob.SetAdcAcquisitionMode(Adc, (enumRtAdcAcquisitionMode)Mode);
 			}
 		}
 
@@ -722,7 +722,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (m_RtScanJob != null)
 			{
-				m_RtScanJob.SetLineDataProcessing(Mode, BytesPerSample, RightShift, Count);
+				m_RtScanJob.SetLineDataProcessing((enumRtDataProcessingMode)Mode, BytesPerSample, RightShift, Count);
 			}
 		}
 
@@ -846,7 +846,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					throw new ArgumentException( "Size of all arrays must be equal to 'ArraySize'!" );
 				}
-				m_RtScanJob.SetScanLine(Mode, ArraySize, ref tempX, ref tempY, ref tempZ);
+				m_RtScanJob.SetScanLine((enumRtScanLineMode)Mode, ArraySize, ref tempX, ref tempY, ref tempZ);
 			}
 		}
 
@@ -918,7 +918,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (m_RtScanJob != null)
 			{
-				m_RtScanJob.SetSpeedOptimizationMode(ModeX, ModeY, ModeZ);
+				m_RtScanJob.SetSpeedOptimizationMode((enumRtScanOptimizationMode)ModeX, (enumRtScanOptimizationMode)ModeY, (enumRtScanOptimizationMode)ModeZ);
 			}
 		}
 
@@ -966,7 +966,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if( m_RtScanJob != null )
 			{
-				m_RtScanJob.StartScan( InterruptMode, Marker );
+				m_RtScanJob.StartScan( (enumRtScanJobInterruptMode)InterruptMode, Marker );
 			}
 		}
 
@@ -974,7 +974,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (m_RtScanJob != null)
 			{
-				m_RtScanJob.StartScanOnDemand(InterruptMode, Marker);
+				m_RtScanJob.StartScanOnDemand((enumRtScanJobInterruptMode)InterruptMode, Marker);
 			}
 
 		}

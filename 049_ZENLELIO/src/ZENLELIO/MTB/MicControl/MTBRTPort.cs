@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					log.Error("MTBRTPort::PollingFrequency: port '" + this.PortKey +
 					    "' failed because this.PortDevice == null!");
-					return (ZENLELIO.MTB.Api.MTBRTPortPollingFrequency.Undefined);
+					return (ZENLELIO.MTB.Api.MTBRTPortPollingFrequency.Unknown);
 				}
 
 				return (this.PortDevice.GetPollingFrequency(this.PortKey));

@@ -28,6 +28,9 @@ namespace ZENLELIO.MTB.MicControl
         private static Dictionary<ZiIOChannelPollingFrequency, MTBRTPortPollingFrequency> m_PollingFrequencys =
             new Dictionary<ZiIOChannelPollingFrequency, MTBRTPortPollingFrequency>();
 
+        private ZiIOChannelsManager m_IOChannelsManager;
+        private MTBRTCtrlPortsController m_Controller;
+
         /// <summary>
         /// Returned as a constant because, as the remark says, it is needed before the realtime
         /// server is initialised, so it must not depend on anything set up in the constructor or in
@@ -58,12 +61,12 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Each server value maps to exactly one port value, so the reverse search in
                 // ConvertMTBRTPollingFrequencyToRTServerPollingFrequency finds at most one match.
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyOff, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyOff);
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencySlow, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencySlow);
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyNormal, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyNormal);
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyFast, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyFast);
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyRealtime, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyRealtime);
-                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyUnknown, MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyUnknown);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyOff, MTBRTPortPollingFrequency.Off);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencySlow, MTBRTPortPollingFrequency.Low);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyNormal, MTBRTPortPollingFrequency.Normal);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyFast, MTBRTPortPollingFrequency.High);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyRealtime, MTBRTPortPollingFrequency.High);
+                m_PollingFrequencys.Add(ZiIOChannelPollingFrequency.ziIOChannelPollingFrequencyUnknown, MTBRTPortPollingFrequency.Unknown);
             }
         }
 
@@ -103,7 +106,7 @@ namespace ZENLELIO.MTB.MicControl
             // TryGetValue sets resultValue to default(MTBRTPortPollingFrequency) when the key is
             // missing. On a miss the result is therefore that default, not the Unknown assigned
             // here. A miss only happens for numeric values outside the six mapped members.
-            MTBRTPortPollingFrequency resultValue = MTBRTPortPollingFrequency.ziIOChannelPollingFrequencyUnknown;
+            MTBRTPortPollingFrequency resultValue = MTBRTPortPollingFrequency.Unknown;
             m_PollingFrequencys.TryGetValue(frequency, out resultValue);
             return resultValue;
         }
@@ -404,11 +407,18 @@ namespace ZENLELIO.MTB.MicControl
             if (null == m_Controller)
             {
                 // Caution: do not localize config strings
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigurationFile, "Device \"" + Name + "\" : Component \"MTBRTPortsController\" missing");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, "Device \"" + Name + "\" : Component \"MTBRTPortsController\" missing");
             }
 
             // Call parent initialization
             base.Init();
+
+            // the RT server is connected by base.Init(): take its io channels and follow their values
+            m_IOChannelsManager = RTServer != null ? RTServer.IOChannelsManager : null;
+            if (null != m_IOChannelsManager)
+            {
+                m_IOChannelsManager.ValuesChanged += OnValuesChanged;
+            }
 
         }
 
@@ -457,21 +467,21 @@ namespace ZENLELIO.MTB.MicControl
                     foreach (string key in inKeys)
                     {
                         if (key != string.Empty)
-                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.TypeDigital, key, false);
+                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, key, false);
                     }
                     // 3b. digital in
                     string[] outKeys = m_IOChannelsManager.GetAllChannelKeysOfType(ZiIOChannelType.ziIOChannelTypeDigitalIn);
                     foreach (string key in outKeys)
                     {
                         if (key != string.Empty)
-                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.TypeDigital, key, true);
+                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, key, true);
                     }
                     // 3c. analog out
                     string[] analogOutKeys = m_IOChannelsManager.GetAllChannelKeysOfType(ZiIOChannelType.ziIOChannelTypeAnalogOut);
                     foreach (string key in analogOutKeys)
                     {
                         if (key != string.Empty)
-                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.TypeAnalog, key, false);
+                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Analog, key, false);
                     }
                     // 3d. analog in
                     string[] analogInKeys = m_IOChannelsManager.GetAllChannelKeysOfType(ZiIOChannelType.ziIOChannelTypeAnalogIn);
@@ -480,7 +490,7 @@ namespace ZENLELIO.MTB.MicControl
                     foreach (string key in analogInKeys)
                     {
                         if (key != string.Empty)
-                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.TypeAnalog, key, true);
+                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Analog, key, true);
                     }
 
                     // initialization path over this call

@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
       // malformed config file.
       m_Controller = (MTBRTCtrlPortsController)GetComponentFullConfig("MTBRTPortsController");
       if (m_Controller == null)
-        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileMalformed,
+        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
                                new object[] { string.Concat("Device \"", Name, "\" : Component \"MTBRTPortsController\" missing") });
 
       base.Init();
@@ -194,7 +194,7 @@ namespace ZENLELIO.MTB.MicControl
             if (rtIoTrigger != null)
               // SVB config is only valid for RT triggers.
             {
-              ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.MTBRTPortTypeTrigger, objectPair.Key,
+              ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, objectPair.Key,
                                    rtIoTrigger.PortMode != RTWrapperInterop.enumRtIOPortMode.eRtIOPortMode_Out &&
                                    rtIoTrigger.PortMode != RTWrapperInterop.enumRtIOPortMode.eRtIOPortMode_InOut);
 
@@ -202,8 +202,8 @@ namespace ZENLELIO.MTB.MicControl
               if (miCoIF != null && !miCoIF.HasChannelWithKey(objectPair.Key))
               {
                 ((IZiMicoIF)miCoIF).AddChannel(objectPair.Key, rtIoTrigger.PortMode == RTWrapperInterop.enumRtIOPortMode.eRtIOPortMode_Out || rtIoTrigger.PortMode == RTWrapperInterop.enumRtIOPortMode.eRtIOPortMode_InOut
-                                             ? ZiIOChannelType.ziIOChannelTypeDOutput
-                                             : ZiIOChannelType.ziIOChannelTypeDInput, (int)rtIoTrigger.Index, (int)rtIoTrigger.Port.Index,
+                                             ? ZiIOChannelType.ziIOChannelTypeDigitalOut
+                                             : ZiIOChannelType.ziIOChannelTypeDigitalIn, (int)rtIoTrigger.Index, (int)rtIoTrigger.Port.Index,
                                  rtIoTrigger.Mask, false,
                                  true);
                 // If the channel cannot be fetched, the error is logged and the port stays
@@ -221,7 +221,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             else if (rtIoObject is MTBRTCtrlRTWrapperManager.RtIoSwitch)
             {
-              ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.MTBRTPortTypeTrigger, objectPair.Key, false);
+              ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, objectPair.Key, false);
             }
           }
         }
@@ -241,7 +241,7 @@ namespace ZENLELIO.MTB.MicControl
       if (!base.FinishInitialization()) return false;
 
       // Components are pruned only when the device may be changed in LS or on the system.
-      if ((m_Accessibility & (MTBAccessibility.ChangeInLS | MTBAccessibility.ChangeOnSys)) != 0)
+      if ((m_Accessibility & ((MTBAccessibility.Available|MTBAccessibility.Simulated) | (MTBAccessibility.Available|MTBAccessibility.Simulated))) != 0)
       {
         // Now remove all components that are not used.
         var compToDelete = new ArrayList();
@@ -285,7 +285,7 @@ namespace ZENLELIO.MTB.MicControl
       base.OnInterfaceBoardDetectionDone(sender, e);
 
       MTBRTRTSConnection.IInterfaceBoard interfaceBoard = default(MTBRTRTSConnection.IInterfaceBoard);
-      if (RTWrapperManager.GetInterfaceBoardInfo(LvdsConfig.ConfiguredInterfaceBoardNumber, ref interfaceBoard))
+      if (RTWrapperManager.GetInterfaceBoardInfo(LvdsConfig.ConfiguredInterfaceBoardNumber, out interfaceBoard))
       {
         if (interfaceBoard.InterfaceBoardType == RTWrapperInterop.enumInterfaceType.eInterfaceCardbusLVD)
         {
@@ -314,7 +314,7 @@ namespace ZENLELIO.MTB.MicControl
           // The board is not an InterfaceCardbusLVD, so all hardware accessibility bits are
           // cleared. The port key map is not built, so the port get and set methods find no
           // objects.
-          m_Accessibility &= ~MTBAccessibility.AllHardware;
+          m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
           ConfigurationHasChanged = true;
         }
       }
@@ -322,7 +322,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         // No board info could be read for the configured board number. This is handled the same
         // way as a wrong board type.
-        m_Accessibility &= ~MTBAccessibility.AllHardware;
+        m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
         ConfigurationHasChanged = true;
       }
     }

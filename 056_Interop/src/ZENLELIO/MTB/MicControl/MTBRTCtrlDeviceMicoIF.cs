@@ -113,7 +113,7 @@ namespace ZENLELIO.MTB.MicControl
             m_Controller = (MTBRTCtrlPortsController)GetComponentFullConfig("MTBRTPortsController");
             if (m_Controller == null)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigurationError,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
                     new object[] { "Device \"" + Name + "\" : Component \"MTBRTPortsController\" missing" });
             }
 
@@ -243,7 +243,7 @@ namespace ZENLELIO.MTB.MicControl
                         if (rtTrigger != null)
                         {
                             // add port to port controller
-                            m_Controller.AddPort(MTBRTPort.MTBRTPortType.Digital, pair.Key, rtTrigger.PortMode != enumRtIOPortMode.eRtIOPortMode_Out && rtTrigger.PortMode != enumRtIOPortMode.eRtIOPortMode_InOut);
+                            ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, pair.Key, rtTrigger.PortMode != enumRtIOPortMode.eRtIOPortMode_Out && rtTrigger.PortMode != enumRtIOPortMode.eRtIOPortMode_InOut);
 
                             // add channel to server side we need to add it
                             if (micoIfCard != null)
@@ -277,7 +277,7 @@ namespace ZENLELIO.MTB.MicControl
                             if (rtDac != null)
                             {
                                 // add port to port controller
-                                m_Controller.AddPort(MTBRTPort.MTBRTPortType.Analog, pair.Key, false);
+                                ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Analog, pair.Key, false);
 
                                 // add channel to server side we need to add it
                                 if (micoIfCard != null)
@@ -294,7 +294,7 @@ namespace ZENLELIO.MTB.MicControl
                                 if (rtAdc != null)
                                 {
                                     // add port to port controller
-                                    m_Controller.AddPort(MTBRTPort.MTBRTPortType.Analog, pair.Key, true); // ADC is exclusively an input port
+                                    ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Analog, pair.Key, true); // ADC is exclusively an input port
 
                                     // add channel to server side we need to add it
                                     if (micoIfCard != null)
@@ -308,7 +308,7 @@ namespace ZENLELIO.MTB.MicControl
                                 else if (rtObject is MTBRTCtrlRTWrapperManager.RtIoSwitch)
                                 {
                                     // add port to port controller
-                                    m_Controller.AddPort(MTBRTPort.MTBRTPortType.Digital, pair.Key, false); // this is never a input port, but usefull for testing
+                                    ((IMTBRTPortControllerManagement)m_Controller).AddPort(MTBRTPort.MTBRTPortType.Digital, pair.Key, false); // this is never a input port, but usefull for testing
                                 }
                             }
                         }
@@ -336,7 +336,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // remove all non configured components out of the assembly
-            if ((m_Accessibility & MTBAccessibility.ReadWrite) != 0)
+            if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) != 0)
             {
                 // cleanup complete config
 
@@ -390,10 +390,10 @@ namespace ZENLELIO.MTB.MicControl
             // there must always be at least one interface board
             MTBRTRTSConnection.IInterfaceBoard firstBoard = default(MTBRTRTSConnection.IInterfaceBoard);
             // just adding to map (see implementation)
-            RTWrapperManager.GetInterfaceBoardInfo(0, ref firstBoard);
+            RTWrapperManager.GetInterfaceBoardInfo(0, out firstBoard);
 
             // we will only accept the configured board number here
-            if (RTWrapperManager.GetInterfaceBoardInfo(LvdsConfig.ConfiguredInterfaceBoardNumber, ref firstBoard))
+            if (RTWrapperManager.GetInterfaceBoardInfo(LvdsConfig.ConfiguredInterfaceBoardNumber, out firstBoard))
             {
                 if (Log.IsDebugEnabled)
                 {
@@ -413,7 +413,7 @@ namespace ZENLELIO.MTB.MicControl
                     Log.Error(String.Concat(this, "OnInterfaceBoardConnectionDone(): ", errMsg));
 
                     // remove accessibility
-                    m_Accessibility &= ~MTBAccessibility.ReadWrite;
+                    m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
                     ConfigurationHasChanged = true;
                 }
             }
@@ -423,7 +423,7 @@ namespace ZENLELIO.MTB.MicControl
                 Log.Error(String.Concat(this, "OnInterfaceBoardConnectionDone(): ", errMsg));
 
                 // remove accessibility
-                m_Accessibility &= ~MTBAccessibility.ReadWrite;
+                m_Accessibility &= ~(MTBAccessibility.Available|MTBAccessibility.Simulated);
                 ConfigurationHasChanged = true;
             }
         }
@@ -719,7 +719,7 @@ namespace ZENLELIO.MTB.MicControl
                         newPortKey = portKey;
                     }
 
-                    m_Controller.OnValueChanged(newPortKey, newValue, timeStamp);
+                    ((IMTBRTPortControllerManagement)m_Controller).OnValueChanged(newPortKey, newValue, timeStamp);
                 }
             }
         }
