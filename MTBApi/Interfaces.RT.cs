@@ -305,8 +305,8 @@ namespace ZENLELIO.MTB.Api
 	{
 		short CalibrationWavelength { get; }
 		short Wavelength { get; }
-		T GetFeature<T>() where T : IMTBRTLaserBeamFeature;
 		void Uninitialize();
+		T GetFeature<T>() where T : IMTBRTLaserBeamFeature;
 	}
 
 	public interface IMTBRTLaserBeamFeature
@@ -390,10 +390,11 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTLaserModuleSetting
 	{
-		void SetLineOnOff(string laserLineID, MTBOnOff onOff);
-		void SetLineIntensity(string laserLineID, double intensity);
-		bool GetLineOnOff(string laserLineID, out MTBOnOff onOff);
-		bool GetLineIntensity(string laserLineID, out double intensity);
+		bool GetLineOnOff(string lineID, out MTBOnOff onOff);
+		void SetLineOnOff(string lineID, MTBOnOff onOff);
+		bool GetLineIntensity(string lineID, out double intensity);
+		void SetLineIntensity(string lineID, double intensity);
+		IMTBRTLaserModuleSetting Clone();
 		string GetXmlString();
 		void InitFromXmlString(string xmlString);
 	}
@@ -456,8 +457,11 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBRTPortController
+	public interface IMTBRTPortController : IMTBComponent
 	{
+		string[] PortKeys { get; }
+		void GetDigitalPort(string portKey, out IMTBRTDigitalPort port);
+		void GetRtWrapperManager(out IMTBRTCtrlRTWrapperManager wrapperManager);
 		bool SetPortValue(string portKey, object newValue);
 		object GetPortValue(string portKey);
 	}

@@ -20,6 +20,13 @@ namespace ZENLELIO.MTB.Api
 		public bool GetLineOnOff(string laserLineID, out MTBOnOff onOff) { return m_OnOff.TryGetValue(laserLineID, out onOff); }
 		public bool GetLineIntensity(string laserLineID, out double intensity) { return m_Intensity.TryGetValue(laserLineID, out intensity); }
 
+		public IMTBRTLaserModuleSetting Clone()
+		{
+			MTBRTLaserModuleSetting clone = new MTBRTLaserModuleSetting();
+			clone.InitFromXmlString(GetXmlString());
+			return clone;
+		}
+
 		public string GetXmlString()
 		{
 			XElement root = new XElement("LaserModuleSetting");

@@ -8,7 +8,7 @@ namespace ZENLELIO.MTB.MicControl
 	/// Complete setting of a laser module inside the kernel: its lines, lasers, AOTFs and main
 	/// shutter. Key tells queued settings apart.
 	/// </summary>
-	public class MTBRTLaserModuleSetting : IMTBRTLaserModuleSetting, ICloneable
+	public class MTBRTLaserModuleSetting : IMTBRTLaserModuleSetting
 	{
 		public string Key;
 		public SortedList<string, MTBRTLaserLineSetting> LineSettings = new SortedList<string, MTBRTLaserLineSetting>();
@@ -21,7 +21,7 @@ namespace ZENLELIO.MTB.MicControl
 			get { return MainShutter != null; }
 		}
 
-		public virtual object Clone()
+		public virtual IMTBRTLaserModuleSetting Clone()
 		{
 			MTBRTLaserModuleSetting clone = new MTBRTLaserModuleSetting();
 			clone.Key = Key;
