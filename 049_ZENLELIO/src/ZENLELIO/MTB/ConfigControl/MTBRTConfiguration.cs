@@ -91,9 +91,9 @@ namespace ZENLELIO.MTB.ConfigControl
             {
                 Log.Warn("Connect(): Exception occurred during searching installed interface cards: " + ex.Message);
 
-                // An exception while querying WMI fails Connect outright and skips the controller
-                // fallback.
-                return false;
+                // WMI is not implemented everywhere (Mono): an exception while querying it is
+                // treated like no known card found.
+                interfaceType = RtInterfaceType.RtInterfaceType_Controller;
             }
 
             if(RtInterfaceType.RtInterfaceType_Unknown == interfaceType)
