@@ -5,7 +5,7 @@ namespace ZENLELIO.MTB.MicControl
     /// MTBRTCtrlImagingDevice LSM 800
     /// </summary>
     ///
-    public class MTBRTCtrlLSM800ImagingDevice : MTB.BL.Kernel.MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTLSM800
+    public class MTBRTCtrlLSM800ImagingDevice : MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTLSM800
     {
         /// <summary>
         /// MTBRTCtrlImagingDevice Constructor

@@ -5,7 +5,7 @@ namespace ZENLELIO.MTB.MicControl
     /// MTBRTCtrlMuSPIMImagingDevice
     /// </summary>
     ///
-    public class MTBRTCtrlMuSPIMImagingDevice : MTB.BL.Kernel.MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTMuSPIM
+    public class MTBRTCtrlMuSPIMImagingDevice : MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTMuSPIM
     {
         /// <summary>
         /// MTBRTCtrlMuSPIMImagingDevice Constructor

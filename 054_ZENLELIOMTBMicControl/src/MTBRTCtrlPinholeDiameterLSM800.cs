@@ -37,7 +37,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         /// <param name="node">The XML node.</param>
         /// <param name="toCompare"></param>
-        public override void InitFromXML(System.Xml.XmlNode node, MTB.BL.Kernel.MTBCtrlIdent toCompare)
+        public override void InitFromXML(System.Xml.XmlNode node, MTBCtrlIdent toCompare)
         {
             base.InitFromXML(node, toCompare);
 

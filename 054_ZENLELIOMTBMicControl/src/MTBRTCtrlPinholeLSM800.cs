@@ -10,7 +10,6 @@ namespace ZENLELIO.MTB.MicControl
 
   using ZENLELIO.MTB.Api;
   using ZENLELIO.MTB.MicControl.Calibration;
-  using ZENLELIO.MTB.Tool;
 
   ///<summary>
   /// Klasse zum Ansteuern des Pinhole
