@@ -78,7 +78,7 @@ namespace ZENLELIO.MTB.Api
 		bool SetTriggerChannel(byte triggerChannelNumber);
 	}
 
-	public interface IMTBFluorescenceLEDControl
+	public interface IMTBFluorescenceLEDControl : IMTBComponent
 	{
 		event MTBFluorescenceLEDControlInvertTriggerSignalChangedHandler MTBInvertTriggerSignalChangedEvent;
 		event MTBFluorescenceLEDControlOperationModeChangedHandler MTBOperationModeChangedEvent;
@@ -101,7 +101,6 @@ namespace ZENLELIO.MTB.Api
 	public interface IMTBFluorescenceLEDShutter : IMTBChanger
 	{
 		event MTBFluorescenceLEDShutterTriggerChannelChangedHandler MTBTriggerChannelChangedEvent;
-		void CloseShutter(object param);
 		bool Expose(int exposeTime, MTBCmdSetModes mode);
 		bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout);
 		bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode);
@@ -200,7 +199,6 @@ namespace ZENLELIO.MTB.Api
 		bool IsRingBufferModeActivated { get; }
 		MTBLambdaDGRingBufferTriggerMode RingBufferTriggerMode { get; set; }
 		bool ConvertToTriggerPositionListEntry(short shutterPosition, short attenuatorPosition, short excitationChangerPosition, out byte triggerPositionListEntry);
-		void FinishStopTriggerBufferMode(object param);
 		bool GetTriggerPositionList(out short[] shutterPositions, out short[] attenuatorPositions, out short[] excitationChangerPositions);
 		bool GetTriggerPositionListEntry(int index, out short shutterPosition, out short attenuatorPosition, out short excitationChangerPosition);
 		bool HasStrobe();
@@ -209,7 +207,6 @@ namespace ZENLELIO.MTB.Api
 		bool SetTriggerPositionList(string clientID, short[] shutterPositions, short[] attenuatorPositions, short[] excitationChangerPositions);
 		bool SetTriggerPositionListEntry(int index, short shutterPosition, short attenuatorPosition, short excitationChangerPosition);
 		bool SetTriggerPositionListEntry(string clientID, int index, short shutterPosition, short attenuatorPosition, short excitationChangerPosition);
-		void WaitStopTriggerBufferMode(object param);
 	}
 
 	public interface IMTBLaserLine : IMTBLamp
@@ -266,7 +263,6 @@ namespace ZENLELIO.MTB.Api
 		MTBAOTFControlMode ControlMode { get; }
 		int NumberOfAOTFs { get; }
 		object SyncObject { get; }
-		bool ScanChannelStatusResponse(string response);
 		bool SetControlMode(MTBAOTFControlMode controlMode);
 		bool SetControlMode(string clientID, MTBAOTFControlMode controlMode);
 	}
@@ -302,7 +298,7 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBPulseGenerator
+	public interface IMTBPulseGenerator : IMTBComponent
 	{
 		short NumberOfPulseGenerators { get; }
 		void GetPulseGeneratorDefinition(byte portNumber, out uint pulseInterval, out uint pulseDuration, out ushort pulseCount);
@@ -370,7 +366,7 @@ namespace ZENLELIO.MTB.Api
 		bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout);
 	}
 
-	public interface IMTBSlideScanner
+	public interface IMTBSlideScanner : IMTBComponent
 	{
 		event MTBSlideScannerPositionChangedHandler MTBPositionChangedEvent;
 		event MTBSlideScannerSlotLEDStateChangedHandler MTBSlotLEDStateChangedEvent;
@@ -401,7 +397,6 @@ namespace ZENLELIO.MTB.Api
 		bool GetSlideAvailable(short slideIndex);
 		MTBSlideScannerTrayWorkingState GetWorkingState();
 		bool SetWorkingState(MTBSlideScannerTrayWorkingState state);
-		void Update(MTBSlideScannerTrayType type, bool isLoaded, short maxNumOfSlides, short numOfSlides, bool[] slidesAvailable);
 	}
 
 	public interface IMTBSlideScannerTrayChanger : IMTBChanger
@@ -416,7 +411,7 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBToposcopeTrigger
+	public interface IMTBToposcopeTrigger : IMTBComponent
 	{
 		event MTBToposcopeTriggerModeChangedHandler MTBToposcopeTriggerModeChangedEvent;
 		MTBToposcopeTriggerMode TriggerMode { get; }

@@ -17,7 +17,6 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTAnalogUserPort : IMTBContinual
 	{
-		void PortValueChanged();
 	}
 
 	public interface IMTBRTBeamshape : IMTBChangerElement
@@ -192,7 +191,6 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTDigitalUserPort : IMTBChanger
 	{
-		void PortValueChanged();
 	}
 
 	public interface IMTBRTGlobalSettings
@@ -290,10 +288,8 @@ namespace ZENLELIO.MTB.Api
 		TimeSpan RemainingWarmUpTime { get; }
 		IMTBShutter Shutter { get; }
 		DateTime WarmUpFinishTime { get; }
-		void FinishWarmingUp(object param);
 		int GetLaserEnableTime();
 		MTBOnOff GetOnOff();
-		bool InternalSetOnOff(MTBOnOff onOff);
 		bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode, int timeout);
 		bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode);
 		bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout);
@@ -373,19 +369,8 @@ namespace ZENLELIO.MTB.Api
 		MTBRTValidationResult Validate(IMTBRTLaserModuleSetting[] laserModuleSettings);
 	}
 
-	public interface IMTBRTLaserModuleLM800
+	public interface IMTBRTLaserModuleLM800 : IMTBRTLaserModule
 	{
-		bool AbortTask(int taskIdx);
-		bool GetAllPropertiesOfTask(int taskIdx, out string[] taskProperties);
-		bool GetErrorDescriptionFromId(uint errorId, out string errorDescription);
-		object GetLockObject();
-		bool GetPropertyValue(int taskIdx, string property, out string value);
-		int GetTaskCount();
-		bool GetTaskStatus(int taskIdx, out int percent);
-		bool ReplyUserInteraction(int taskIdx, uint interactionId, string interactionReply);
-		bool SetPropertyValue(int taskIdx, string property, string value);
-		bool SetupProcessNotification(int taskIdx, MTBRTCanTaskNotification switchOffMask);
-		bool StartTask(int taskIdx);
 	}
 
 	public interface IMTBRTLaserModuleSetting
@@ -421,7 +406,7 @@ namespace ZENLELIO.MTB.Api
 		double FocalDistance { get; }
 	}
 
-	public interface IMTBRTLSM800
+	public interface IMTBRTLSM800 : IMTBComponent
 	{
 	}
 
@@ -438,7 +423,7 @@ namespace ZENLELIO.MTB.Api
 	{
 	}
 
-	public interface IMTBRTMuSPIM
+	public interface IMTBRTMuSPIM : IMTBComponent
 	{
 	}
 
