@@ -8,8 +8,7 @@ namespace ZENLELIO.MTB.Api
 		On = 1,
 		off_Impossible = 2,
 		on_Impossible = 3,
-		Invalid = 4,
-
+		Invalid = 4
 	}
 
 	[Flags]
@@ -213,11 +212,11 @@ namespace ZENLELIO.MTB.Api
 	[Flags]
 	public enum MTBLightManagerModes
 	{
+		None = 0,
 		Auto = 0x01,
 		DISCOVERY = 0x2,
 		Fixed3200K = 0x4,
 		LIGHT_COMBINED = 0x8,
-		None = 0x10,
 		OBJ_ON_OFF = 0x20,
 		REFLECTED_LIGHT = 0x40,
 		REFL_ON_OFF = 0x80,
@@ -243,6 +242,7 @@ namespace ZENLELIO.MTB.Api
 	[Flags]
 	public enum MTBContrastManagerContrastMethods
 	{
+		None = 0,
 		Transmitted = 0x01,
 		ContrastBright = 0x2,
 		ContrastDark = 0x4,
@@ -253,8 +253,7 @@ namespace ZENLELIO.MTB.Api
 		ContrastFRDic = 0x80,
 		ContrastFRPol = 0x100,
 		ContrastPhase = 0x200,
-		ContrastPol = 0x400,
-		None = 0x800
+		ContrastPol = 0x400
 	}
 
 	[Flags]
