@@ -111,6 +111,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBFocus : IMTBAxis, IMTBContinualSpeed
 	{
+		IMTBFocusMapping Mapping { get; }
 	}
 
 	public interface IMTBFocusModeChanger : IMTBChanger
@@ -133,6 +134,7 @@ namespace ZENLELIO.MTB.Api
 	{
 		event MTBIncubationChannelNameChangedHandler MTBNameChangedEvent;
 		event MTBIncubationChannelOnOffChangedHandler MTBOnOffChangedEvent;
+		MTBOnOff OnOff { get; set; }
 		MTBOnOff GetOnOff();
 		bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode, int timeout);
 		bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode);

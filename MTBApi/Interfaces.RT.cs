@@ -42,6 +42,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTCanCalibrationTask
 	{
+		event MTBRTCanTaskNotificationHandler OnTaskNotification;
 		bool AbortTask(int taskIdx);
 		bool GetAllPropertiesOfTask(int taskIdx, out string[] taskProperties);
 		bool GetErrorDescriptionFromId(uint errorId, out string errorDescription);
@@ -68,6 +69,8 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTCtrlRTWrapperManager
 	{
+		event MarkerReceivedHandler OnMarkerReceivedEvent;
+		event EventHandler OnMicoIfHsTemperatureEmergency;
 		event EventHandler DeviceDetectionDone;
 		event EventHandler HardwareBuildDoneEvent;
 		event EventHandler HardwareTreePrepareBuildEvent;
@@ -99,8 +102,8 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTCtrlScanJobManager : IMTBComponent
 	{
+		event MarkerReceivedHandler OnMarkerReceivedEvent;
 		long BaseClock { get; }
-		RtInterfaceType InterfaceType { get; }
 		double TimeStamp { get; }
 		void Cleanup();
 		void CleanupAdcBuffers();
@@ -263,6 +266,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTInterfaceBoardInformation : IMTBComponent
 	{
+		RtInterfaceType InterfaceType { get; }
 	}
 
 	public interface IMTBRTIoPort
@@ -386,6 +390,7 @@ namespace ZENLELIO.MTB.Api
 
 	public interface IMTBRTLaserMonitorDiode : IMTBContinual
 	{
+		event MTBRTMonitorDiodeTransimpedanzChangedHandler OnTransimpedanzChangedEvent;
 		int MaximumTransimpedanz { get; }
 		int MinimumTransimpedanz { get; }
 		int Transimpedanz { get; set; }
