@@ -119,7 +119,7 @@ namespace ZENLELIO.MTB.MicControl
       {
          get {
             // Throws unless the component has control or monitoring access.
-            if ((m_Accessibility & (ComponentAccessibilityState.Control | ComponentAccessibilityState.Monitoring)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // While monitoring, status events keep the cached value current, so no read is needed.

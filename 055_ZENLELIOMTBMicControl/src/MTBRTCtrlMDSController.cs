@@ -36,7 +36,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_DeviceMDS = (MTBRTCtrlDeviceMDS)device;
             m_SyncObject = new object();
-            m_ControlMode = MTBAOTFControlMode.Hardware;
+            m_ControlMode = MTBAOTFControlMode.Manual;
             m_Channels = null;
             m_InitFromHardwareDone = false;
         }
@@ -119,7 +119,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_InitFromHardwareDone)
                 return true;
 
-            bool ret = SetControlModeCmd(MTBAOTFControlMode.SW, true);
+            bool ret = SetControlModeCmd(MTBAOTFControlMode.Auto, true);
             if (!ret)
             {
                 this.ConfigurationHasChanged = true;
@@ -148,7 +148,7 @@ namespace ZENLELIO.MTB.MicControl
         private bool SetControlModeCmd(MTBAOTFControlMode controlMode, bool forced)
         {
             string cmd = "";
-            if (controlMode == MTBAOTFControlMode.SW)
+            if (controlMode == MTBAOTFControlMode.Auto)
             {
                 cmd = "i0";
             }
@@ -227,7 +227,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 lock (m_SyncObject)
                 {
-                    MTBAOTFControlMode controlMode = value == 0 ? MTBAOTFControlMode.SW : MTBAOTFControlMode.Hardware;
+                    MTBAOTFControlMode controlMode = value == 0 ? MTBAOTFControlMode.Auto : MTBAOTFControlMode.Manual;
                     // The event fires only on a real change and runs while m_SyncObject is held.
                     if (controlMode != m_ControlMode)
                     {

@@ -374,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
 
       if( CanUseChannelAllocation(startSetting, laserModuleSetting))
       {
-        return MTBRTValidationResult.Success;
+        return MTBRTValidationResult.Ok;
       }
       else
       {
@@ -398,7 +398,7 @@ namespace ZENLELIO.MTB.MicControl
       if (m_fixedChannelAllocation != null)
       {
         resultingChannelAllocation = new SortedList<string, int>(m_fixedChannelAllocation);
-        return MTBRTValidationResult.Success;
+        return MTBRTValidationResult.Ok;
       }
       resultingChannelAllocation = new SortedList<string, int>();
 
@@ -424,7 +424,7 @@ namespace ZENLELIO.MTB.MicControl
         }
       }
 
-      MTBRTValidationResult result = MTBRTValidationResult.Success;
+      MTBRTValidationResult result = MTBRTValidationResult.Ok;
       // ReSharper disable once PossibleNullReferenceException
       if( enabledLines.Count < m_AOTFChannels.Count )
       {
@@ -841,7 +841,7 @@ namespace ZENLELIO.MTB.MicControl
       // Otherwise the recomputed allocation replaces all channel ids, and lines left out get 0.
       if( CanUseChannelAllocation( startSetting, requestedSetting ) )
       {
-        result = MTBRTValidationResult.Success;
+        result = MTBRTValidationResult.Ok;
       }
       else
       {

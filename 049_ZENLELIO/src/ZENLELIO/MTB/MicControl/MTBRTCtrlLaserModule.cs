@@ -850,7 +850,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected virtual bool StartInteractiveSequenceCmd(IMTBRTLaserModuleSetting[] laserModuleSettings)
 		{
-			return (Validate(laserModuleSettings) != MTBRTValidationResult.Failure);
+			return (Validate(laserModuleSettings) != MTBRTValidationResult.NotPossible);
 		}
 
 		protected virtual bool StartRealtimeModeCmd(object startSetting)
