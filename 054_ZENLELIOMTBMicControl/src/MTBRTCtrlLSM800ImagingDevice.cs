@@ -1,4 +1,3 @@
-using MTB.BL.Diagnostics;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -6,7 +5,7 @@ namespace ZENLELIO.MTB.MicControl
     /// MTBRTCtrlImagingDevice LSM 800
     /// </summary>
     ///
-    public class MTBRTCtrlLSM800ImagingDevice : MTB.BL.Kernel.MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTLSM800
+    public class MTBRTCtrlLSM800ImagingDevice : MTBCtrlComponent, ZENLELIO.MTB.Api.IMTBRTLSM800
     {
         /// <summary>
         /// MTBRTCtrlImagingDevice Constructor

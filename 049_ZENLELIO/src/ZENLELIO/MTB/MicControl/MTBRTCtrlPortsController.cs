@@ -5,9 +5,6 @@ using System.Xml;
 using log4net;
 using log4net.Repository.Hierarchy;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.MicDev.RTWrapper;
-using ZENLELIO.MTB.MicControl.Service;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -15,7 +12,7 @@ namespace ZENLELIO.MTB.MicControl
     /// Holds the device's I/O ports keyed by port key; all access to the port table goes through
     /// m_SyncObject, except the public getters and Dispose.
     /// </summary>
-    public class MTBRTCtrlPortsController : MTBCtrlComponent, IMTBRTPortControllerManagement
+    public class MTBRTCtrlPortsController : MTBCtrlComponent, IMTBRTPortControllerManagement, IMTBRTPortController
     {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
