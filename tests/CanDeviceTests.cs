@@ -129,5 +129,25 @@ namespace MTB.Tests
             }
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60));
         }
+
+        [Fact]
+        public void CanMonitorSeesSentAndReceivedMessages()
+        {
+            using (CanServerRun run = new CanServerRun())
+            {
+                string clientID, instanceID;
+                IMTBChanger changer = (IMTBChanger)run.Login(out clientID).GetComponent("MTBFilterChanger");
+                IMTBConfiguration configuration = run.Connection.GetConfiguration(clientID);
+                CanMonitorSink sink = new CanMonitorSink();
+                sink.ClientID = clientID;
+                configuration.MonitorMessageEvent += new MTBMonitorMessageEventHandler(sink.OnMonitorMessage);
+                Assert.NotNull(configuration.GetCanServerMonitor(clientID, out instanceID));
+
+                Assert.True(changer.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+
+                Assert.True(sink.Sent.WaitOne(5000));
+                Assert.True(sink.Received.WaitOne(5000));
+            }
+        }
     }
 }

@@ -65,10 +65,13 @@ namespace MTB.Tests
                     Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
+        /// <summary>The connection of the last client logged in.</summary>
+        public MTBConnection Connection;
+
         /// <summary>Logs a client in and returns its root.</summary>
         public IMTBRoot Login(out string clientID)
         {
-            MTBConnection connection = new MTBConnection();
+            MTBConnection connection = Connection = new MTBConnection();
             connection.Login("en", out clientID);
             connection.Init(clientID);
             return connection.GetRoot(clientID);
@@ -107,6 +110,21 @@ namespace MTB.Tests
         {
             SettledAt = position;
             Settled.Set();
+        }
+    }
+
+    /// <summary>Client sink for the CAN bus monitor of the server configuration.</summary>
+    public class CanMonitorSink : MTBEventSinkBase
+    {
+        public readonly ManualResetEvent Sent = new ManualResetEvent(false);
+        public readonly ManualResetEvent Received = new ManualResetEvent(false);
+
+        public void OnMonitorMessage(object monMode, short portNbr, string stTime, object msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short cmdSubNbr, short sPID, object vData)
+        {
+            if (monMode.ToString().Contains("SendMsg"))
+                Sent.Set();
+            if (monMode.ToString().Contains("ReceiveMsg"))
+                Received.Set();
         }
     }
 }
