@@ -10,6 +10,7 @@ namespace MTB.Tests
     /// Issue 5: the CAN29 devices of the shipped configuration run in simulation on the CAN-server
     /// and firmware stand-ins, driven from a client in another process.
     /// </summary>
+    [Collection("MTB server")]
     public class CanDeviceTests
     {
         [Fact]

@@ -10,6 +10,7 @@ namespace MTB.Tests
     /// <summary>
     /// Starts the server as the program is started (mono bin/MTBProviderConsole.exe, working dir bin,
     /// stdin kept open, stopped with Enter) against a temporary copy of bin/ and CommonAppData/.
+    /// One server at a time (one IPC port name): tests using it belong to the collection "MTB server".
     /// The server inherits this process's temp directory, where the IPC sockets live.
     /// </summary>
     public sealed class CanServerRun : IDisposable
