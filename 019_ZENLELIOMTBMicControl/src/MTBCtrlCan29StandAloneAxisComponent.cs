@@ -130,8 +130,8 @@ namespace ZENLELIO.MTB.MicControl
 			}
             // The bus lock message is sent only when the accessibility flags include LOCKED or
             // INITIALIZE, and never for MainCtrl. MTBServer does send it.
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBCtrlAccessibility.HardwareControl) == MTBCtrlAccessibility.HardwareControl)
+                || ((m_MTBCtrlComponent.Accessibility & MTBCtrlAccessibility.LocalControl) == MTBCtrlAccessibility.LocalControl))
                 && false == isMainCtrl)
             {
                 //Lock
@@ -168,8 +168,8 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 				}
 			}
-            if ((((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Available) == MTBAccessibility.Available)
-                || ((m_MTBCtrlComponent.Accessibility & MTBAccessibility.Simulated) == MTBAccessibility.Simulated))
+            if ((((m_MTBCtrlComponent.Accessibility & MTBCtrlAccessibility.HardwareControl) == MTBCtrlAccessibility.HardwareControl)
+                || ((m_MTBCtrlComponent.Accessibility & MTBCtrlAccessibility.LocalControl) == MTBCtrlAccessibility.LocalControl))
                 && false == isMainCtrl)
             {
                 //Unlock

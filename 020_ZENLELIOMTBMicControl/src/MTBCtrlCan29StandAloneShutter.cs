@@ -143,8 +143,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBAccessibility.Available |
-                MTBAccessibility.Simulated)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 // Not controllable unless the changer is reserved or blocked for access control.
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
@@ -168,8 +168,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBAccessibility.Available |
-                MTBAccessibility.Simulated)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
@@ -191,8 +191,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBAccessibility.Available |
-                MTBAccessibility.Simulated)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 // Same accessibility rule as the overloads without a client ID.
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
@@ -216,8 +216,8 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // check if changer is enabled for access control
-            if ((m_Accessibility & (MTBAccessibility.Available |
-                MTBAccessibility.Simulated)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl |
+                MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
