@@ -1023,7 +1023,7 @@ namespace ZENLELIO.MTB.ConfigControl
 				// The port is disconnected before the COM object is released.
 				port.Disconnect(0);
 
-				while (Marshal.IsComObject(port) && Marshal.ReleaseComObject(port) > 0);
+				while(Marshal.IsComObject(port) && Marshal.ReleaseComObject(port) > 0);
 			}
 
 			// An unknown key yields null from the Hashtable and makes Remove a no-op. Releasing
@@ -1054,7 +1054,7 @@ namespace ZENLELIO.MTB.ConfigControl
 
 			if (monitor != null)
 			{
-				while (Marshal.IsComObject(monitor) && Marshal.ReleaseComObject(monitor) > 0);
+				while(Marshal.IsComObject(monitor) && Marshal.ReleaseComObject(monitor) > 0);
 			}
 
 			m_CanPortMonitors.Remove(index);
@@ -1084,7 +1084,7 @@ namespace ZENLELIO.MTB.ConfigControl
 					if (portOrMonitor is BelbeNia.Port)
 						((BelbeNia.Port)portOrMonitor).Disconnect(0);
 					if (portOrMonitor != null && Marshal.IsComObject(portOrMonitor))
-						while (Marshal.IsComObject(portOrMonitor) && Marshal.ReleaseComObject(portOrMonitor) > 0);
+						while (Marshal.ReleaseComObject(portOrMonitor) > 0);
 					table.Remove(index);
 				}
 			}
