@@ -41,21 +41,6 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
-        /// <summary>
-        /// Starts the server; while another server holds the machine-wide IPC port it retries.
-        /// </summary>
-        static ServerRun StartServer(System.Action<string> prepare = null)
-        {
-            for (int i = 0; ; i++)
-            {
-                var server = new ServerRun(prepare: prepare);
-                if (!server.Output.Contains("Not possible to start") || i == 60)
-                    return server;
-                server.Dispose();
-                System.Threading.Thread.Sleep(2000);
-            }
-        }
-
         static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
@@ -64,7 +49,7 @@ namespace MTB.Tests
         [Fact]
         public void DigitalPortValueSetIsReadBack()
         {
-            using (var server = StartServer(root => WriteConfiguration(root, MicoIFConfiguration)))
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, MicoIFConfiguration)))
             {
                 var connection = new MTBConnection();
                 string id;
@@ -88,7 +73,7 @@ namespace MTB.Tests
         [Fact]
         public void RtAutoConfigurationReportsTheControllerBoards()
         {
-            using (var server = StartServer())
+            using (var server = new ServerRun())
             {
                 var connection = new MTBConnection();
                 string id;

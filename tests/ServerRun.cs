@@ -36,6 +36,9 @@ namespace MTB.Tests
             File.Copy(new Uri(typeof(ServerRun).Assembly.CodeBase).LocalPath, Path.Combine(Root, "bin", "MTB.Tests.dll"), true);
             if (prepare != null)
                 prepare(Root);
+            // The device exchange file of the ThreadMessaging stand-in outlives a server that did not
+            // end cleanly; one server runs at a time here, so an old one is stale.
+            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             if (service)
                 Copy(DataDir, ServiceDataDir);
             string bin = Path.Combine(Root, "bin");
