@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Config.Mtb;
-using ZENLELIO.MTB.Config.Tools;
 using System;
 
 

@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Xml.XPath;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Services;
 
 namespace ZENLELIO.MTB.Config
 {
@@ -24,6 +23,11 @@ namespace ZENLELIO.MTB.Config
 	public interface IWriteConfigCAN29
 	{
 		bool Write(XmlNode node, MTBConfigIOCAN29 io, XPathNavigator mtbComponents);
+	}
+
+	public interface IWriteConfigAquila
+	{
+		bool Write(XmlNode node, MTBConfigIOAquila io, XPathNavigator mtbComponents);
 	}
 
 	public interface IWriteConfigAxioImager

@@ -1,7 +1,6 @@
 using System;
 using System.IO.Ports;
 using System.Globalization;
-using MTBTool.Logging;
 
 namespace ZENLELIO.MTB.Config
 {

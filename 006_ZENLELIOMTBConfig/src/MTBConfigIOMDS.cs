@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using MTB;
 using BelbeNia;
 using Microsoft.Win32;
 using System.IO.Ports;

@@ -5,7 +5,6 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using System.Globalization;
 using BelbeNia;
-using MTB;
 
 namespace ZENLELIO.MTB.Config
 {

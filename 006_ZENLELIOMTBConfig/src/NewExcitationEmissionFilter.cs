@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Rtapi;
 
 namespace ZENLELIO.MTB.Config
 {

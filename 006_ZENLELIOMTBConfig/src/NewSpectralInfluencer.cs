@@ -5,7 +5,6 @@ using System.Xml;
 using System.Globalization;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Services;
 
 namespace ZENLELIO.MTB.Config
 {

@@ -8,6 +8,7 @@ namespace ZENLELIO.MTB.Config
 	{
 		Reflector = 1,
 		Objective = 2,
+		NosePiece = 2,
 		DIC = 3,
 		RL_VirtualFilter = 4,
 		RL_BackFilter = 5,
@@ -52,5 +53,8 @@ namespace ZENLELIO.MTB.Config
 		ExtLampMirror = 50,
 		ExtFilter = 66,
 		Colibri = 80,
+		// No value source for these two: free numbers.
+		AutoFocus = 81,
+		WSBPiezoFocus = 82,
 	}
 }

@@ -7,7 +7,6 @@ using System.Xml.XPath;
 
 using ZENLELIO.MTB.MicControl;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.RTApi;
 
 namespace ZENLELIO.MTB.Config
 {

@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using System.Resources;
 using System.Xml;
 using System.Xml.XPath;
-using MTBConfig;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Exceptions;
 
 namespace ZENLELIO.MTB.Config {
     public class PropCfgFocus_Axioplan2 : PropCfgFocus {

@@ -7,7 +7,6 @@ using System.Xml.XPath;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
 using ZENLELIO.MTB.Config;
-using ZENLELIO.MTB.Cfg.Prop.MicBase;
 using System.Globalization;
 
 namespace ZENLELIO.MTB.Config

@@ -6,7 +6,6 @@ using System.Xml.XPath;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.Config;
-using ZENLELIO.MTB.Cfg.Prop.MicBase;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.Config

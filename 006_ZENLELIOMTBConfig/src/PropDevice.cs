@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
 
-using Zenlelio.Micro.Scan.Interface.MTB;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.DBSession;
 using System.Collections.ObjectModel;
 using System.Globalization;
 

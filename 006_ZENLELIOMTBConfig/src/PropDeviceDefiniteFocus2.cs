@@ -6,11 +6,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Devices;
-using ZENLELIO.MTB.Api.Connection;
-using ZENLELIO.MTB.Api.Configuration;
-using ZENLELIO.MTB.Api.Configuration.Devices;
-using ZENLELIO.MTB.Config.Can;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.Config

@@ -7,11 +7,6 @@ using BelbeNia;
 using System.Xml.XPath;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Devices;
-using ZENLELIO.MTB.Api.Configuration;
-using ZENLELIO.MTB.Api.Connection;
-using ZENLELIO.MTB.Api.Configuration.Devices;
-using ZENLELIO.MTB.Config.Can;
 
 namespace ZENLELIO.MTB.Config
 {

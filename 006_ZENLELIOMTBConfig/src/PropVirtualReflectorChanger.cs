@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Configuration.Devices;
 
 namespace ZENLELIO.MTB.Config
 {

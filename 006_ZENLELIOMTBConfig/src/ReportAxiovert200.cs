@@ -1,4 +1,3 @@
-using ZENLELIO.MTB.RapidTrace.Api;
 
 namespace ZENLELIO.MTB.Config
 {

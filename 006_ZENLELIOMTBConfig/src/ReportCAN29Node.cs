@@ -3,8 +3,6 @@ using System.Text;
 using System.Xml;
 using System.Globalization;
 
-using ZENLELIO.MTB.Query;
-using ZENLELIO.MTB.API;
 
 namespace ZENLELIO.MTB.Config
 {

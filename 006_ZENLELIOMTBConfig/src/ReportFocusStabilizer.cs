@@ -1,5 +1,3 @@
-using ZENLELIO.MTB.Query;
-using ZENLELIO.MTB.API;
 
 
 namespace ZENLELIO.MTB.Config

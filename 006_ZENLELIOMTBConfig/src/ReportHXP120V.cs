@@ -1,9 +1,6 @@
 using System;
 using System.Text;
 
-using ZENLELIO.MTB.Query;
-using ZENLELIO.MTB.API;
-using MTBRTApi;
 
 namespace ZENLELIO.MTB.Config
 {

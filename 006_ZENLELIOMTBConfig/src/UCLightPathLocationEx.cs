@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
-using ZENLELIO.MTB.Hardware;
 
 namespace ZENLELIO.MTB.Config
 {

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml;
 using ZENLELIO.MTB.MicControl;
 
-using ZENLELIO.MTB.UI;
 using ZENLELIO.MTB.Api;
 using System.Xml.XPath;
 

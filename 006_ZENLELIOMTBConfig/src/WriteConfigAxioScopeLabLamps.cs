@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 using System.Windows.Forms;
-using MTBApi;
 using System.Globalization;
 
 namespace ZENLELIO.MTB.Config

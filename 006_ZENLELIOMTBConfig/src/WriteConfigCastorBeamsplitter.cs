@@ -1,5 +1,4 @@
 using BelbeNia;
-using MTB;
 using System;
 using System.Globalization;
 using System.Windows.Forms;

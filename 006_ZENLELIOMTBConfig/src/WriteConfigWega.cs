@@ -4,11 +4,6 @@ using System;
 using System.Xml;
 using System.Globalization;
 using BelbeNia;
-using ZENLELIO.MTB.Cln.Project.Client.IO;
-using ZENLELIO.MTB.Cln.Project.Client.IO.CAN29;
-using ZENLELIO.MTB.Cln.Project.Client.IO.Descriptor;
-using ZENLELIO.MTB.Sys.EA;
-using ZENLELIO.MTB.Sys.Tools;
 
 #endregion
 

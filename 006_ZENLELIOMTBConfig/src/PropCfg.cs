@@ -1,0 +1,150 @@
+using System;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.XPath;
+using BelbeNia;
+using ZENLELIO.MTB.Api;
+
+namespace ZENLELIO.MTB.Config
+{
+	/// <summary>
+	/// Base of the online device pages: Read fetches the settings from the device of the ancestor
+	/// Device node, Save writes them back. The port is held only while reading or saving.
+	/// </summary>
+	public class PropCfg : PropBase
+	{
+		protected IPort m_port;
+		protected short m_procID;
+		protected Panel panelCfgControls;
+		protected Button CfgRead;
+		protected Button CfgSave;
+
+		public PropCfg()
+		{
+			this.panelCfgControls = new Panel();
+			this.CfgRead = new Button();
+			this.CfgSave = new Button();
+			this.groupBoxBase.SuspendLayout();
+			this.panelCfgControls.Dock = DockStyle.Fill;
+			this.panelCfgControls.Enabled = false;
+			this.panelCfgControls.Name = "panelCfgControls";
+			this.CfgRead.Text = "Read";
+			this.CfgRead.Dock = DockStyle.Bottom;
+			this.CfgRead.Name = "CfgRead";
+			this.CfgRead.Click += new EventHandler(this.CfgRead_Click);
+			this.CfgSave.Text = "Save";
+			this.CfgSave.Dock = DockStyle.Bottom;
+			this.CfgSave.Enabled = false;
+			this.CfgSave.Name = "CfgSave";
+			this.CfgSave.Click += new EventHandler(this.CfgSave_Click);
+			this.groupBoxBase.Controls.Add(this.panelCfgControls);
+			this.groupBoxBase.Controls.Add(this.CfgSave);
+			this.groupBoxBase.Controls.Add(this.CfgRead);
+			this.groupBoxBase.ResumeLayout(false);
+		}
+
+		public PropCfg(TreeNode configTreeNode, XmlNode configurationXmlNode, XPathNavigator componentsXmlNode,
+			XmlNode userComponentsXmlNode, IMTBConfiguration MTBConfiguration)
+			: this()
+		{
+			this.configTreeNode = configTreeNode;
+			this.configurationXmlNode = configurationXmlNode;
+			this.userComponentsXmlNode = userComponentsXmlNode;
+			this.MTBConfiguration = MTBConfiguration;
+			this.componentsXmlNode = componentsXmlNode;
+			if (configTreeNode != null)
+			{
+				this.groupBoxBase.Text = configTreeNode.Text;
+			}
+		}
+
+		protected string PropertyPageName
+		{
+			get { return groupBoxBase.Text; }
+		}
+
+		/// <summary>
+		/// Called with the port open, before the settings are read.
+		/// </summary>
+		protected virtual void Init()
+		{
+		}
+
+		protected virtual void ReadSettings()
+		{
+		}
+
+		protected virtual void SaveSettings()
+		{
+		}
+
+		private void OpenPort()
+		{
+			XmlNode device = configurationXmlNode;
+			while (device != null && device.Name != "Device")
+			{
+				device = device.ParentNode;
+			}
+			m_port = new MTBConfigCanServerCache().GetPort(device, out m_procID);
+		}
+
+		private void ClosePort()
+		{
+			if (m_port != null)
+			{
+				MTBConfigCanServerCache canServer = new MTBConfigCanServerCache();
+				canServer.ReleasePort(m_port);
+				canServer.CloseUnusedPorts();
+				m_port = null;
+			}
+		}
+
+		private void CfgRead_Click(object sender, EventArgs e)
+		{
+			Cursor.Current = Cursors.WaitCursor;
+			try
+			{
+				OpenPort();
+				Init();
+				ReadSettings();
+				panelCfgControls.Enabled = true;
+				CfgSave.Enabled = true;
+			}
+			catch (Exception ex)
+			{
+				panelCfgControls.Enabled = false;
+				CfgSave.Enabled = false;
+				ErrorMessageBox.Show(new Exception(MTBConfigResource.GetResString("Exception.CfgReadFailed"), ex));
+			}
+			finally
+			{
+				ClosePort();
+				Cursor.Current = Cursors.Default;
+			}
+		}
+
+		private void CfgSave_Click(object sender, EventArgs e)
+		{
+			if (MessageBox.Show(MTBConfigResource.GetResString("PropCfg.SaveQuestion"), PropertyPageName,
+				MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			{
+				return;
+			}
+			Cursor.Current = Cursors.WaitCursor;
+			try
+			{
+				OpenPort();
+				SaveSettings();
+			}
+			catch (Exception ex)
+			{
+				ErrorMessageBox.Show(ex);
+			}
+			finally
+			{
+				ClosePort();
+				Cursor.Current = Cursors.Default;
+			}
+		}
+	}
+}
