@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.Config
                     try
                     {
                         CZCom_PortType portType = connection.PortType;
-                        if (portType == CZCom_PortType.CZCom_ePortSerial)
+                        if (portType == CZCom_PortType.CZCom_PortType_RS232)
                         {
                             port = resources.GetPort(
                                 connection.PortType,
@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.Config
                                 false,
                                 out procId,
                                 "8,n,1",
-                                CZCom_FormatFilter.CZCom_efAscii, (sbyte)10);
+                                CZCom_FormatFilter.CZCom_FormatFilter_String, (sbyte)10);
                         }
                     }
                     catch (Exception)
@@ -63,9 +63,9 @@ namespace ZENLELIO.MTB.Config
                     }
                 }
                 else if (
-                    connections[i].Port.PortType == CZCom_PortType.CZCom_ePortSerial &&
+                    connections[i].Port.PortType == CZCom_PortType.CZCom_PortType_RS232 &&
                     connections[i].Port.Baudrate == (uint)9600 &&
-                    connections[i].Port.FormatFilter == CZCom_FormatFilter.CZCom_efAscii &&
+                    connections[i].Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String &&
                     connections[i].Port.TerminationChar == 10)
                 {
                     port = connections[i].Port;

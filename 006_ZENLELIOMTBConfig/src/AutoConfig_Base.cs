@@ -188,11 +188,11 @@ namespace ZENLELIO.MTB.Config
             }
             // For port types other than COM, TCP and USB the attribute keeps its old value, or
             // stays empty if it was just created.
-            if (port.PortType == CZCom_PortType.CZCom_PortType_Com)
+            if (port.PortType == CZCom_PortType.CZCom_PortType_RS232)
             {
                 n.Attributes["PortBaudAddr"].InnerText = port.Baudrate.ToString(CultureInfo.InvariantCulture);
             }
-            else if (port.PortType == CZCom_PortType.CZCom_PortType_TCP)
+            else if (port.PortType == CZCom_PortType.CZCom_PortType_Ethernet)
             {
                 n.Attributes["PortBaudAddr"].InnerText = port.IPAddress.ToString(CultureInfo.InvariantCulture);
             }

@@ -33,7 +33,7 @@ namespace ZENLELIO.MTB.Config
                         // the next connection is tried.
                         switch (connection.PortType)
                         {
-                            case CZCom_PortType.CZCom_PortType_TCP:
+                            case CZCom_PortType.CZCom_PortType_Ethernet:
                                 port = serverCache.GetPort(connection.PortType, connection.PortNr,
                                                             connection.AddrBaudrate, false, out procId, "");
                                 break;
@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.Config
                                                             connection.AddrBaudrate, false, out procId, "");
                                 break;
 
-                            case CZCom_PortType.CZCom_PortType_Com:
+                            case CZCom_PortType.CZCom_PortType_RS232:
                                 port = serverCache.GetPort(connection.PortType, connection.PortNr,
                                                             (object)9600, true, out procId, "8,n,1");
                                 break;
@@ -106,8 +106,8 @@ namespace ZENLELIO.MTB.Config
         private static String ScanPort(IPort port, Int16 procId, String[] parameters)
         {
             // only scan this port if its format filter is manual or CAN11
-            if (port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Manual ||
-                port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_CAN11)
+            if (port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Nothing ||
+                port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Can11)
             {
                 // scan
                 Int16 id = Int16.Parse(parameters[0], CultureInfo.InvariantCulture);

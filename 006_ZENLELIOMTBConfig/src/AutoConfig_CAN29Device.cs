@@ -35,17 +35,17 @@ namespace ZENLELIO.MTB.Config
                     {
                         switch (conn.PortType)
                         {
-                            case CZCom_PortType.CZCom_PortType_Can:
+                            case CZCom_PortType.CZCom_PortType_CANusb:
                                 // Ports opened here belong to this scan until a device is found;
                                 // otherwise they are released again.
                                 port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID, "");
                                 break;
 
-                            case CZCom_PortType.CZCom_PortType_Tcp:
+                            case CZCom_PortType.CZCom_PortType_Ethernet:
                                 port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID, "");
                                 break;
 
-                            case CZCom_PortType.CZCom_PortType_Serial:
+                            case CZCom_PortType.CZCom_PortType_RS232:
                                 // Serial links are always probed at 57600 baud, 8 data bits, no
                                 // parity, 1 stop bit, whatever the connection's stored rate is.
                                 port = serverCache.GetPort(conn.PortType, conn.PortNr, 57600, false, out procID, "8,n,1");
@@ -107,7 +107,7 @@ namespace ZENLELIO.MTB.Config
             // Only ports filtering CAN 29 frames, or auto-detecting the CAN format, can carry
             // these messages.
             if ((port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can29) &&
-                (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_CanAuto))
+                (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can))
             {
                 return null;
             }
@@ -173,7 +173,7 @@ namespace ZENLELIO.MTB.Config
                             val += "D";
                         }
                     }
-                    else if (val == "ZETT_Application" && port.PortType == CZCom_PortType.CZCom_PortType_Tcp && port.PortNumber == 8198)
+                    else if (val == "ZETT_Application" && port.PortType == CZCom_PortType.CZCom_PortType_Ethernet && port.PortNumber == 8198)
                     {
                         // The used port is pretty specific for CL6000
                         val = "CL6000";

@@ -35,7 +35,7 @@ namespace ZENLELIO.MTB.Config
 
                 // For HID connections the address/baud field holds the vendor ID and the port
                 // number holds the product ID.
-                if (conn.PortType == CZCom_PortType.CZCom_PortType_Hid && (short)conn.AddrBaudrate == vendorId && conn.PortNr == productId)
+                if (conn.PortType == CZCom_PortType.CZCom_PortType_HID && (short)conn.AddrBaudrate == vendorId && conn.PortNr == productId)
                 {
                     if (!conn.IsConnected)
                     {
@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.Config
                         MTBConfigCanServerCache serverCache = new MTBConfigCanServerCache();
 
                         // The port is opened only on a match and stays held by the connection.
-                        conn.Port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID2, "", CZCom_FormatFilter.CZCom_FormatFilter_Hid, 0);
+                        conn.Port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID2, "", CZCom_FormatFilter.CZCom_FormatFilter_HID, 0);
                         conn.ProcID = procID2;
                         conn.IsConnected = true;
                     }

@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.Config
 
                 if (!conn.IsConnected)
                 {
-                    if (conn.PortType != CZCom_PortType.CZCom_PortType_Serial)
+                    if (conn.PortType != CZCom_PortType.CZCom_PortType_RS232)
                     {
                         continue;
                     }
@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.Config
                     {
                         // Unconnected serial ports are probed at 19200 baud, 8,n,1, with plain
                         // framing.
-                        port = serverCache.GetPort(conn.PortType, conn.PortNr, 19200, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_Plain, 0);
+                        port = serverCache.GetPort(conn.PortType, conn.PortNr, 19200, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, 0);
                     }
                     catch (Exception)
                     {
@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.Config
                 }
                 else
                 {
-                    if (conn.Port.PortType != CZCom_PortType.CZCom_PortType_Serial)
+                    if (conn.Port.PortType != CZCom_PortType.CZCom_PortType_RS232)
                     {
                         continue;
                     }
@@ -85,7 +85,7 @@ namespace ZENLELIO.MTB.Config
                     // framing and no termination character; otherwise it is skipped.
                     if ((conn.Port.Baudrate == 19200) || (conn.Port.Baudrate == 9600))
                     {
-                        if ((conn.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Plain) && (conn.Port.TerminationChar == 0))
+                        if ((conn.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String) && (conn.Port.TerminationChar == 0))
                         {
                             port = connections[i].Port;
                             procId = connections[i].ProcID;
@@ -141,7 +141,7 @@ namespace ZENLELIO.MTB.Config
 
                         try
                         {
-                            port = serverCache.GetPort(CZCom_PortType.CZCom_PortType_Serial, deviceMDSPorts[d], 19200, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_Plain, 0);
+                            port = serverCache.GetPort(CZCom_PortType.CZCom_PortType_RS232, deviceMDSPorts[d], 19200, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, 0);
                         }
                         catch (Exception)
                         {

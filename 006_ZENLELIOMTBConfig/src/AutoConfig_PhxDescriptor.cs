@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.Config
             short procId = connections[connectionUsed].ProcID;
 
             if ((port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can29) &&
-                (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_CanAuto))
+                (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can))
             {
                 return string.Empty;
             }

@@ -20,7 +20,7 @@ namespace ZENLELIO.MTB.Config
 
       // Only ports with an ASCII UTF8 or embedded CAN filter can carry these messages; any other
       // port gives an empty result.
-      if (port.FormatFilter != CZCom_FormatFilter.ASCII_UTF8_Filter && port.FormatFilter != CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN)
+      if (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can29 && port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can)
       {
         return "";
       }

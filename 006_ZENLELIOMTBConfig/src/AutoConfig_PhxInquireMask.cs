@@ -49,10 +49,10 @@ namespace ZENLELIO.MTB.Config
         {
             // This reuses the connection picked by an earlier scan, so connectionUsed must already
             // be a valid index.
-            IPort port = connections[connectionUsed].Port;
+            BelbeNia.IPort port = connections[connectionUsed].Port;
             short procId = connections[connectionUsed].ProcID;
             // Non-CAN ports return an empty string, not null, and no message is sent.
-            if (port.FormatFilter != BelbeNia.CZCom_FormatFilter.czcomCANMsgFormat && port.FormatFilter != BelbeNia.CZCom_FormatFilter.czcomCANInplChecksumFormat)
+            if (port.FormatFilter != BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_Can29 && port.FormatFilter != BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_Can)
                 return string.Empty;
 
             // Uid

@@ -71,17 +71,17 @@ namespace ZENLELIO.MTB.Config
                     {
                         switch (connection.PortType)
                         {
-                            case CZCom_PortType.czcomCAN:
+                            case CZCom_PortType.CZCom_PortType_CANusb:
                                 port = portCache.GetPort(connection.PortType, connection.PortNr,
                                     connection.AddrBaudrate, false, out procId, string.Empty);
                                 break;
-                            case CZCom_PortType.czcomCOMMSG:
+                            case CZCom_PortType.CZCom_PortType_USB:
                                 port = portCache.GetPort(connection.PortType, connection.PortNr,
                                     connection.AddrBaudrate, false, out procId, string.Empty);
                                 break;
                             // ASCII ports are always opened at 57600 with "8,n,1", whatever baud
                             // rate the connection holds.
-                            case CZCom_PortType.czcomASCII:
+                            case CZCom_PortType.CZCom_PortType_RS232:
                                 port = portCache.GetPort(connection.PortType, connection.PortNr,
                                     57600, false, out procId, "8,n,1");
                                 break;
@@ -143,7 +143,7 @@ namespace ZENLELIO.MTB.Config
         {
             // Only ports in a CAN message format are queried. Any other port returns null without
             // sending anything.
-            if (port.FormatFilter != CZCom_FormatFilter.czcomCANMsgFormat && port.FormatFilter != CZCom_FormatFilter.czcomCANInplChecksumFormat)
+            if (port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can29 && port.FormatFilter != CZCom_FormatFilter.CZCom_FormatFilter_Can)
                 return null;
 
             // Addresses are tried in order and the first one that answers decides the result, so

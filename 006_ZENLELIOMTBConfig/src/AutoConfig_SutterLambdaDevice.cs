@@ -32,17 +32,17 @@ namespace ZENLELIO.MTB.Config
           // open port with exclusive rights (offline mode)
           try
           {
-            if (connection.PortType == CZCom_PortType.CZCom_PortCom)
-              port = CanServerCache.GetPort(connection.PortType, connection.PortNr, 9600, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FF8N1, 13);
+            if (connection.PortType == CZCom_PortType.CZCom_PortType_RS232)
+              port = CanServerCache.GetPort(connection.PortType, connection.PortNr, 9600, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, 13);
           }
           catch (Exception)
           {
             port = null;
           }
         }
-        else if (connection.Port.PortType == CZCom_PortType.CZCom_PortCom
+        else if (connection.Port.PortType == CZCom_PortType.CZCom_PortType_RS232
                  && connection.Port.Baudrate == 9600
-                 && connection.Port.FormatFilter == CZCom_FormatFilter.CZCom_FF8N1
+                 && connection.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String
                  && connection.Port.TerminationChar == 13)
         {
           port = connections[i].Port;

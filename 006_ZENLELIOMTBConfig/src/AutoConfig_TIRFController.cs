@@ -40,8 +40,8 @@ namespace ZENLELIO.MTB.Config
                         // and termination char 3. Any other port type gets no port and is skipped.
                         switch (portType)
                         {
-                            case CZCom_PortType.czcomASCII:
-                                port = portCache.GetPort(connection.PortType, connection.PortNr, 38400, false, out procId, "8,n,1", CZCom_FormatFilter.czcomASCIIChecksumFormat, (sbyte)3);
+                            case CZCom_PortType.CZCom_PortType_RS232:
+                                port = portCache.GetPort(connection.PortType, connection.PortNr, 38400, false, out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, (sbyte)3);
                                 break;
                         }
                     }
@@ -50,9 +50,9 @@ namespace ZENLELIO.MTB.Config
                         port = null;
                     }
                 }
-                else if((connection.Port.PortType == CZCom_PortType.czcomASCII) &&
+                else if((connection.Port.PortType == CZCom_PortType.CZCom_PortType_RS232) &&
                         (connection.Port.Baudrate == 38400) &&
-                        (connection.Port.FormatFilter == CZCom_FormatFilter.czcomASCIIChecksumFormat) &&
+                        (connection.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String) &&
                         (connection.Port.TerminationChar == 3))
                 {
                     // A connected port is reused only when it has exactly the settings used for

@@ -25,7 +25,7 @@ namespace ZENLELIO.MTB.Config
       for(int j = 0; j < connections.Count ; j++)
       {
         AutoConfigConnection requestedConnection = connections[j];
-        if (requestedConnection.IsConnected && requestedConnection.Port.PortNumber == port && requestedConnection.Port.PortType == CZCom_PortType.CZCom_Port_USB)
+        if (requestedConnection.IsConnected && requestedConnection.Port.PortNumber == port && requestedConnection.Port.PortType == CZCom_PortType.CZCom_PortType_USB)
         {
           //we are in the scan sequence, but did not yet reach this specific port. rescan all
           //USB connections, and search for the specific port.
@@ -47,7 +47,7 @@ namespace ZENLELIO.MTB.Config
         }
         //we are not in the scan sequence (if we did not find the port in the scan sequence, it was not existent
         //at scan time). In this case we create a new connection if possible.
-        else if (requestedConnection.PortNr == port && requestedConnection.PortType == CZCom_PortType.CZCom_Port_USB)
+        else if (requestedConnection.PortNr == port && requestedConnection.PortType == CZCom_PortType.CZCom_PortType_USB)
         {
           MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
           Int16 procId;

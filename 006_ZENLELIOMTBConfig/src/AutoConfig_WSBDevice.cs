@@ -29,13 +29,13 @@ namespace ZENLELIO.MTB.Config
           {
             switch (requestedConnection.PortType)
             {
-              case CZCom_PortType.CZCom_Port_RS232:
+              case CZCom_PortType.CZCom_PortType_RS232:
                 port = cache.GetPort(requestedConnection.PortType, requestedConnection.PortNr, 115200, false,
-                                                    out procId, "8,n,1", CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN_V3, 93);
+                                                    out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, 93);
                 break;
-              case CZCom_PortType.CZCom_Port_USB:
+              case CZCom_PortType.CZCom_PortType_USB:
                 port = cache.GetPort(requestedConnection.PortType, requestedConnection.PortNr, requestedConnection.AddrBaudrate, false,
-                                                  out procId, "", CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN_V3, 93);
+                                                  out procId, "", CZCom_FormatFilter.CZCom_FormatFilter_String, 93);
                 break;
             }
  
@@ -46,7 +46,7 @@ namespace ZENLELIO.MTB.Config
           }
         }
         //We are inside the search sequence, and the connection is already opened.
-        else if (requestedConnection.Port.FormatFilter == CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN_V3 &&
+        else if (requestedConnection.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String &&
           requestedConnection.Port.TerminationChar == 93)
         {
           port = connections[j].Port;

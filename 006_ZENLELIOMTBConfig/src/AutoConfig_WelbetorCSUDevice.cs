@@ -33,9 +33,9 @@ namespace ZENLELIO.MTB.Config
           {
             switch(requestedConnection.PortType)
             {
-              case CZCom_PortType.CZCom_Port_RS232:
+              case CZCom_PortType.CZCom_PortType_RS232:
                 port = cache.GetPort(requestedConnection.PortType, requestedConnection.PortNr, 115200, false,
-                                                    out procId, "8,n,1", CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN_V3, 13);
+                                                    out procId, "8,n,1", CZCom_FormatFilter.CZCom_FormatFilter_String, 13);
                 break;
             }
           }
@@ -45,9 +45,9 @@ namespace ZENLELIO.MTB.Config
           }
         }
         //We are inside the search sequence, and the connection is already opened.
-        else if (requestedConnection.Port.PortType == CZCom_PortType.CZCom_Port_RS232 &&
+        else if (requestedConnection.Port.PortType == CZCom_PortType.CZCom_PortType_RS232 &&
           requestedConnection.Port.Baudrate == 115200 && 
-          requestedConnection.Port.FormatFilter == CZCom_FormatFilter.ASCII_UTF8_Embedded_CAN_V3 &&
+          requestedConnection.Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String &&
           requestedConnection.Port.TerminationChar == 13)
         {
           port = connections[j].Port;

@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.Config
                     try
                     {
                         CZCom_PortType portType = connection.PortType;
-                        if (portType == CZCom_PortType.CZCom_ePortSerial)
+                        if (portType == CZCom_PortType.CZCom_PortType_RS232)
                         {
                             // Same settings as for other devices, except that the termination char
                             // is 19. Reuse below also requires 19.
@@ -59,7 +59,7 @@ namespace ZENLELIO.MTB.Config
                                 false,
                                 out procId,
                                 "8,n,1",
-                                CZCom_FormatFilter.CZCom_efAscii, (sbyte)19);
+                                CZCom_FormatFilter.CZCom_FormatFilter_String, (sbyte)19);
                         }
                     }
                     catch (Exception)
@@ -68,9 +68,9 @@ namespace ZENLELIO.MTB.Config
                     }
                 }
                 else if (
-                    connections[i].Port.PortType == CZCom_PortType.CZCom_ePortSerial &&
+                    connections[i].Port.PortType == CZCom_PortType.CZCom_PortType_RS232 &&
                     connections[i].Port.Baudrate == (uint)9600 &&
-                    connections[i].Port.FormatFilter == CZCom_FormatFilter.CZCom_efAscii &&
+                    connections[i].Port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_String &&
                     connections[i].Port.TerminationChar == 19)
                 {
                     port = connections[i].Port;

@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.Config
 			object Addr_Baudr;
 			bool Handshake = false;
 			string RS232Settings = string.Empty;
-			if(PortType == CZCom_PortType.CZCOM_RS232)
+			if(PortType == CZCom_PortType.CZCom_PortType_RS232)
 			{
 				Addr_Baudr = int.Parse(node.Attributes["PortBaudAddr"].InnerText, CultureInfo.InvariantCulture);
 				Handshake = (node.Attributes["RTSCTS"].InnerText == "true"?true:false);
@@ -248,7 +248,7 @@ namespace ZENLELIO.MTB.Config
 				// Simulation is switched off on this port before the real connect. The loop
 				// releases every COM reference so the helper object holds nothing open.
 				simulation.Connect(PortType, PortNumber, Addr_Baudr.ToString());
-				simulation.SimulationMode = CZCom_SimulationMode.CZCOM_SIM_OFF;
+				simulation.SimulationMode = CZCom_SimulationMode.CZCom_SimulationMode_Nothing;
 				simulation.Disconnect();
 				while(System.Runtime.InteropServices.Marshal.ReleaseComObject(simulation) > 0);
 
@@ -265,7 +265,7 @@ namespace ZENLELIO.MTB.Config
 				if(!NewConnection.Port.ConnectSync(NewConnection.ProcID, PortType, PortNumber, Addr_Baudr))
 				{
 					bool Success = false;
-					if(PortType == CZCom_PortType.CZCOM_USB)
+					if(PortType == CZCom_PortType.CZCom_PortType_USB)
 					{
 						//try alternative USB Product Ids (e.g. if non-NI-DAQmx IOs are to be used with NI-DAQmx IPanels)
 						int[]	AlternativeProductIDs = m_MTBConfiguration.GetAlternativeUSBProductIDs(PortNumber);

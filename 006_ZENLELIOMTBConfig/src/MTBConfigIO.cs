@@ -331,7 +331,7 @@ namespace ZENLELIO.MTB.Config
     }
     public void Write(short destNode, string cmd)
     {
-      if (!this.m_port.SendMessage(CZCom_MessageType.CZCOM_MT_WRITE, destNode, 16, 0, 0, 0, this.m_procID, cmd))
+      if (!this.m_port.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, destNode, 16, 0, 0, 0, this.m_procID, cmd))
       {
         throw new Exception(string.Format(CultureInfo.InvariantCulture, MTBConfigResource.GetResString("Exception.IOWriteError"), new object[]{cmd, destNode}));
       }

@@ -172,7 +172,7 @@ namespace ZENLELIO.MTB.Config
 
         public void Send(short destNode, short cmdClass, short cmdNbr, short cmdSubNbr, byte[] data)
         {
-            if (!m_port.SendMessage(CZCom_MessageType.CZ_CAN29, destNode, 0x10, cmdClass, cmdNbr, cmdSubNbr, m_procID, data))
+            if (!m_port.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, destNode, 0x10, cmdClass, cmdNbr, cmdSubNbr, m_procID, data))
             {
                 string reqString = String.Format(CultureInfo.InvariantCulture, "Can29(Dest: {0:X}, Src: 16, CmdClass: {1:X}, CmdNbr: {2:X}, CmdSubNbr: {3:X},  ProcID: {4:X})", destNode, cmdClass, cmdNbr, cmdSubNbr, m_procID);
 

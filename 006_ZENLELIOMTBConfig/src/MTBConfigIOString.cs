@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.Config
         public void Write(string cmd)
         {
             // Sends cmd without reading a reply; a failed send throws.
-            if (!m_port.SendMessage(CZCom_MessageType.CZ_CANUso, 0, 0, 0, 0, 0, 0, cmd))
+            if (!m_port.SendMessage(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 0, cmd))
                 throw new Exception(String.Format(CultureInfo.InvariantCulture, MTBConfigResource.GetResString("Exception.IOWriteError"), cmd, 0));
         }
     }

@@ -19,26 +19,26 @@ namespace ZENLELIO.MTB.Config
         public static CZCom_PortType GetPortType(string configPortType)
         {
             // Any unknown or null string maps to enm_unknown. The match is case-sensitive.
-            CZCom_PortType portType = CZCom_PortType.enm_unknown;
+            CZCom_PortType portType = CZCom_PortType.CZCom_PortType_None;
 
             switch (configPortType)
             {
                 case "RS232":
-                    portType = CZCom_PortType.enm_rs232;
+                    portType = CZCom_PortType.CZCom_PortType_RS232;
                     break;
 
                 case "Ethernet":
-                    portType = CZCom_PortType.enm_ethernet;
+                    portType = CZCom_PortType.CZCom_PortType_Ethernet;
                     break;
 
                 // "USB" corresponds to enm_MicFA and "USBHID" to enm_MicHC.
                 // GetPortType(CZCom_PortType) maps them back, so both switches must stay in step.
                 case "USB":
-                    portType = CZCom_PortType.enm_MicFA; 
+                    portType = CZCom_PortType.CZCom_PortType_USB; 
                     break;
 
                 case "USBHID":
-                    portType = CZCom_PortType.enm_MicHC;
+                    portType = CZCom_PortType.CZCom_PortType_HID;
                     break;
             }
 
@@ -58,19 +58,19 @@ namespace ZENLELIO.MTB.Config
 
             switch (configPortType)
             {
-                case CZCom_PortType.enm_rs232:
+                case CZCom_PortType.CZCom_PortType_RS232:
                     portType = "RS232";
                     break;
 
-                case CZCom_PortType.enm_ethernet:
+                case CZCom_PortType.CZCom_PortType_Ethernet:
                     portType = "Ethernet";
                     break;
 
-                case CZCom_PortType.enm_MicFA:
+                case CZCom_PortType.CZCom_PortType_USB:
                     portType = "USB";
                     break;
 
-                case CZCom_PortType.enm_MicHC:
+                case CZCom_PortType.CZCom_PortType_HID:
                     portType = "USBHID";
                     break;
             }

@@ -614,9 +614,9 @@ namespace ZENLELIO.MTB.Config
             {
                 // we have (as of v1.1.0.041) a bug in the descriptor: BtnDefault starts at index 16 instead of 0
                 // so we read directly from CAN!
-                byte[] subIndex = ZENLELIO.MTB.MicControl.MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber1 - 16) });
+                byte[] subIndex = MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber1 - 16) });
                 key1 = io.ReadString(PhxNode.Main, 24, 160, 130, subIndex, 500, 1, -1);
-                subIndex = ZENLELIO.MTB.MicControl.MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber2 - 16) });
+                subIndex = MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber2 - 16) });
                 key2 = io.ReadString(PhxNode.Main, 24, 160, 130, subIndex, 500, 1, -1);
             }
             else
@@ -646,7 +646,7 @@ namespace ZENLELIO.MTB.Config
             {
                 // we have (as of v1.1.0.041) a bug in the descriptor: BtnDefault starts at index 16 instead of 0
                 // so we read directly from CAN!
-                byte[] subIndex = ZENLELIO.MTB.MicControl.MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber1 - 16) });
+                byte[] subIndex = MTBTool.ConvertCan29Data(new object[] { (byte)0x00, (byte)0x00, (byte)(entryNumber1 - 16) });
                 key1 = io.ReadString(PhxNode.Main, 24, 160, 130, subIndex, 500, 1, -1);
             }
             else

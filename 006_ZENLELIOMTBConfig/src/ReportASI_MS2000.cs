@@ -12,7 +12,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(System.Xml.XmlNode deviceNode, ref StringBuilder report)
         {
-            bool ret = ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FFN_LF | BelbeNia.CZCom_FormatFilter.CZCom_FFN_CR), (short)(10));
+            bool ret = ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String | BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String), (sbyte)(10));
 
             // Sleep 500 msec, to give interface modules change to answer correctly
             System.Threading.Thread.Sleep(500);

@@ -14,7 +14,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.czcf_Binary, 0);
+            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_Raw, 0);
         }
 
         protected override bool CheckCommunication(XmlNode deviceNode, ref StringBuilder report)

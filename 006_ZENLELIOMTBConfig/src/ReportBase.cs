@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.Config
         /// </summary>
         protected virtual bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.fmCR, 0);
+            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 0);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace ZENLELIO.MTB.Config
                 string rs232Settings = string.Empty;
                 // Only RS232 has a numeric baud rate and handshake settings; for other port types
                 // the same attribute holds an address and is passed on as text.
-                if (type == CZCom_PortType.portRS232)
+                if (type == CZCom_PortType.CZCom_PortType_RS232)
                 {
                     baudrate = Int32.Parse(deviceNode.Attributes["PortBaudAddr"].InnerText, CultureInfo.InvariantCulture);
                     useRts = deviceNode.Attributes["RTSCTS"].InnerText == "true";

@@ -13,7 +13,7 @@ namespace ZENLELIO.MTB.Config
         protected override bool Connect(System.Xml.XmlNode deviceNode, ref StringBuilder report)
         {
             // CR both filters the replies and ends them, matching the "\r" sent with each command.
-            return ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FFN_CR), (short)(13));
+            return ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String), (sbyte)(13));
         }
 
         protected override bool CheckCommunication(System.Xml.XmlNode deviceNode, ref StringBuilder report)

@@ -14,8 +14,8 @@ namespace ZENLELIO.MTB.Config
     {
         private bool AutomaticDetection = true;
         private MTBConfigIOMDS m_io = null;
-        private BelbeNia.CZCom_FormatFilter FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FFN_CR;
-        private BelbeNia.CZCom_PortType portType = BelbeNia.CZCom_PortType.CZCom_Port_VComCOM;
+        private BelbeNia.CZCom_FormatFilter FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String;
+        private BelbeNia.CZCom_PortType portType = BelbeNia.CZCom_PortType.CZCom_PortType_RS232;
 
         private int[] MDSPorts;
         private int portNr;
@@ -53,7 +53,7 @@ namespace ZENLELIO.MTB.Config
 
                 // Only the virtual COM port type is accepted; any other type logs the settings and
                 // fails.
-                if (portType == BelbeNia.CZCom_PortType.CZCom_Port_VComCOM)
+                if (portType == BelbeNia.CZCom_PortType.CZCom_PortType_RS232)
                 {
                     addrBaudr = Int32.Parse(deviceNode.Attributes["PortBaudAddr"].InnerText, CultureInfo.InvariantCulture);
                     bHandshake = (deviceNode.Attributes["RTSCTS"].InnerText == "true") ? true : false;

@@ -12,7 +12,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZFormat_NoCRC, 0x0A);
+            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 0x0A);
         }
 
 

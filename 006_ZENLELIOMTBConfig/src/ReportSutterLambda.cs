@@ -14,7 +14,7 @@ namespace ZENLELIO.MTB.Config
         protected override bool Connect(System.Xml.XmlNode deviceNode, ref StringBuilder report)
         {
             // Lambda replies end with the EOT filter and 13 as the termination character.
-            bool ret = ConnectFunction(deviceNode, ref report, BelbeNia.CZCom_FormatFilter.CZCom_FFN_EOT, 13);
+            bool ret = ConnectFunction(deviceNode, ref report, BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String, 13);
 
             // Sleep 500 msec, to give interface modules change to answer correctly
             System.Threading.Thread.Sleep(500);

@@ -14,7 +14,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.czcf_ASCII, 3);
+            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 3);
         }
 
         protected override bool CheckCommunication(XmlNode deviceNode, ref StringBuilder report)

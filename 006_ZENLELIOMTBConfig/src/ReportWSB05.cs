@@ -16,7 +16,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            bool result = ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZFormat_NoCRC, 0x5D);
+            bool result = ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 0x5D);
             // The 500 ms pause runs whether or not the connect succeeded, so every later command
             // starts after it.
             Thread.Sleep(500);

@@ -15,7 +15,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.czcf_ASCII, 0x0D);
+            return ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 0x0D);
         }
 
         protected override bool CheckCommunication(XmlNode deviceNode, ref StringBuilder report)

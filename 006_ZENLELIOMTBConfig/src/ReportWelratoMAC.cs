@@ -19,7 +19,7 @@ namespace ZENLELIO.MTB.Config
         /// </summary>
         protected override bool Connect(System.Xml.XmlNode deviceNode, ref StringBuilder report)
         {
-            return ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FFN_LF | BelbeNia.CZCom_FormatFilter.CZCom_FFN_CR), (short)(19));
+            return ConnectFunction(deviceNode, ref report, (BelbeNia.CZCom_FormatFilter)(BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String | BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String), (sbyte)(19));
         }
 
         protected override bool CheckCommunication(System.Xml.XmlNode deviceNode, ref StringBuilder report)

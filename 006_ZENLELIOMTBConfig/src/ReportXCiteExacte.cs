@@ -15,7 +15,7 @@ namespace ZENLELIO.MTB.Config
 
         protected override bool Connect(XmlNode deviceNode, ref StringBuilder report)
         {
-            bool validResult = ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZ_XCite, 13);
+            bool validResult = ConnectFunction(deviceNode, ref report, CZCom_FormatFilter.CZCom_FormatFilter_String, 13);
 
             // Pauses half a second after connecting before the caller goes on to talk to the
             // device.

@@ -11,7 +11,7 @@ namespace ZENLELIO.MTB.Config {
         io.LockDescriptor(PhxNode.Main);
 
         int numPos = (int)int.Parse(MTBConfigUtil.GetInnerText(node["NumberOfPositions"]), System.Globalization.CultureInfo.InvariantCulture);
-        byte[] wheelName = ZENLELIO.MTB.MicControl.MTBTool.ConvertCan29Data(new object[] { (byte)2 });
+        byte[] wheelName = MTBTool.ConvertCan29Data(new object[] { (byte)2 });
         int numPosRead = (int)io.ReadShort(PhxNode.Main, 24, 161, 5, wheelName, 500, 1, 3);
 
         if (numPos != numPosRead) {

@@ -27,7 +27,7 @@ namespace ZENLELIO.MTB.Config
                 m_port = portCache.GetPort(node, out m_procID);
                 // A TCP port with number 0x100A is treated as the MicControl port. It is released,
                 // and false is returned without an error message.
-                if (m_port.PortType == CZCom_PortType.CZCOM_PORT_TCP && m_port.PortNumber == 0x100A)
+                if (m_port.PortType == CZCom_PortType.CZCom_PortType_Ethernet && m_port.PortNumber == 0x100A)
                 { // MicControl port
                     portCache.ReleasePort(m_port);
                     return false;

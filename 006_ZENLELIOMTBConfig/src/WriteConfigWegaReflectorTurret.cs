@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.Config
                 
 				byte num = 2;
                 byte[] array = MTBTool.ConvertCan29Data(num);
-                int numPos = io.ReadShort(102, 24, (ushort)80, (byte)8, array, 500, 1, 3);
+                int numPos = io.ReadShort(102, 24, (short)80, (byte)8, array, 500, 1, 3);
 				// A count mismatch stops the write before any position entry has been touched.
 				if (numPositions != numPos)
 				{
