@@ -36,7 +36,7 @@ namespace ZENLELIO.MTB.Config
 					}
 				}
 				cache.CloseUnusedPorts();
-				MTBConfigStatusBar.ShowAction("");
+				MTBConfigStatusBar.ShowAction("statusBarAction.Ready");
 			}
 		}
 
