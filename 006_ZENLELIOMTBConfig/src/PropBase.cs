@@ -48,6 +48,16 @@ namespace ZENLELIO.MTB.Config
 			}
 		}
 
+		/// <summary>
+		/// Root nodes get the main form too; a root without a page class of its own (the
+		/// automatic configuration node) needs nothing of it.
+		/// </summary>
+		public PropBase(TreeNode configTreeNode, XmlNode configurationXmlNode, XPathNavigator componentsXmlNode,
+			XmlNode userComponentsXmlNode, IMTBConfiguration MTBConfiguration, MainForm mainForm)
+			: this(configTreeNode, configurationXmlNode, componentsXmlNode, userComponentsXmlNode, MTBConfiguration)
+		{
+		}
+
 		#region IPropertyPage
 
 		public int IconID
