@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Drives the configuration editor (006) against a server started from a copy of bin/ and the
+    /// shipped CommonAppData, so the server writes the copy.
+    /// </summary>
+    [Collection("MTBServer")]
+    public class MTBConfigTests : IDisposable
+    {
+        readonly string m_Root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        readonly Process m_Server;
+
+        public MTBConfigTests()
+        {
+            string bin = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, ".."));
+            Directory.CreateDirectory(Path.Combine(m_Root, "bin"));
+            Directory.CreateDirectory(Path.Combine(m_Root, "CommonAppData"));
+            foreach (string file in Directory.GetFiles(bin))
+                File.Copy(file, Path.Combine(m_Root, "bin", Path.GetFileName(file)));
+            foreach (string file in Directory.GetFiles(Path.Combine(bin, "..", "CommonAppData")))
+                File.Copy(file, Path.Combine(m_Root, "CommonAppData", Path.GetFileName(file)));
+
+            // A second configuration to switch to.
+            XmlDocument doc = LoadActive();
+            XmlNode second = doc.DocumentElement["MTBConfiguration"].CloneNode(true);
+            second.Attributes["Name"].Value = "Second";
+            doc.DocumentElement.AppendChild(second);
+            doc.Save(ActiveFile);
+
+            m_Server = Mono("MTBProviderConsole.exe");
+            string line;
+            while ((line = m_Server.StandardOutput.ReadLine()) != null && !line.StartsWith("Hit"))
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            m_Server.StandardInput.WriteLine();
+            if (!m_Server.WaitForExit(10000))
+                m_Server.Kill();
+            Directory.Delete(m_Root, true);
+        }
+
+        string ActiveFile
+        {
+            get { return Path.Combine(m_Root, "CommonAppData", "Active Configuration.xml"); }
+        }
+
+        XmlDocument LoadActive()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(ActiveFile);
+            return doc;
+        }
+
+        Process Mono(string exe, string args = "")
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", exe + " " + args);
+            info.WorkingDirectory = Path.Combine(m_Root, "bin");
+            info.UseShellExecute = false;
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(info);
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
+        }
+
+        static void PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(done());
+        }
+
+        static TreeNode Find(TreeNodeCollection nodes, string text)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                if (node.Text.Contains(text))
+                    return node;
+                TreeNode found = Find(node.Nodes, text);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ActivateWithoutWindow()
+        {
+            Process config = Mono("MTBConfig.exe", "-A:Second");
+            Assert.True(config.WaitForExit(60000));
+            Assert.Equal("Second", LoadActive().DocumentElement["ActiveConfiguration"].InnerText);
+        }
+
+        [Fact]
+        public void ShowsTreeAndComponentListAndSaves()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            ListView list = Field<ListView>(form, "compList");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            Assert.Equal("Dummy Microscope", tree.Nodes[1].Text);
+            Assert.Equal("Second", tree.Nodes[2].Text);
+
+            tree.SelectedNode = Find(tree.Nodes, "Plan 10x");
+            Application.DoEvents();
+            Assert.Equal(3, list.Items.Count);
+
+            // Rename the second configuration on its page and apply: the server's file holds it.
+            tree.SelectedNode = tree.Nodes[2];
+            Application.DoEvents();
+            Field<TextBox>(tree.Nodes[2].Tag, "ConfigurationName").Text = "Renamed";
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Renamed']") != null);
+            form.Dispose();
+        }
+    }
+}
