@@ -76,7 +76,10 @@ namespace MTB.Tests
 
         static T Field<T>(object form, string name)
         {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
+            Type type = form.GetType();
+            while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
+                type = type.BaseType;
+            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
         }
 
         static void PumpUntil(Func<bool> done)
@@ -133,6 +136,71 @@ namespace MTB.Tests
             Field<Button>(form, "applyButton").PerformClick();
             PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Renamed']") != null);
             form.Dispose();
+        }
+        [Fact]
+        public void AddsComponentNewActiveAndDeleteConfiguration()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            ListView list = Field<ListView>(form, "compList");
+            PumpUntil(() => tree.Nodes.Count == 3);
+
+            // Replace the first objective by the 40x from the component list.
+            tree.SelectedNode = Find(tree.Nodes[1].Nodes, "Plan 10x");
+            Application.DoEvents();
+            Find(list.Items, "Plan 40x").Selected = true;
+            Field<Button>(form, "addComp").PerformClick();
+            Assert.Null(Find(tree.Nodes[1].Nodes, "Plan 10x"));
+
+            // A new configuration becomes the active one; the second is deleted.
+            TreeNode created = form.AddNewConfiguration("Third");
+            form.DeleteTreeNode(tree.Nodes[2]);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().DocumentElement["ActiveConfiguration"].InnerText == "Third");
+            XmlDocument doc = LoadActive();
+            Assert.Null(doc.SelectSingleNode("//MTBConfiguration[@Name='Second']"));
+            Assert.NotNull(doc.SelectSingleNode("//MTBConfiguration[@Name='Third']"));
+            Assert.Equal(2, doc.SelectNodes("//MTBConfiguration[@Name='Dummy Microscope']//Element[@Name='Objective.Plan40x']").Count);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void UserComponentDialogsAddEntries()
+        {
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            var configuration = connection.GetConfiguration(id);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(configuration.ReadConfiguration());
+
+            // Each dialog reads the user components when it is made, so one after the other.
+            foreach (Func<Form> make in new Func<Form>[] {
+                () => new ZENLELIO.MTB.Config.NewGreyFilter(configuration, doc),
+                () => new ZENLELIO.MTB.Config.NewPiezoFocus(configuration, doc) })
+            {
+                Form dialog = make();
+                dialog.Show();
+                Field<Button>(dialog, "buttonNew").PerformClick();
+                Field<Button>(dialog, "buttonOK").PerformClick();
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+            XmlDocument user = new XmlDocument();
+            user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
+            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='GreyFilter']"));
+            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='UserPiezofocus']"));
+            connection.Logout(id);
+        }
+
+        static ListViewItem Find(ListView.ListViewItemCollection items, string text)
+        {
+            foreach (ListViewItem item in items)
+            {
+                if (item.Text.Contains(text))
+                    return item;
+            }
+            return null;
         }
     }
 }
