@@ -9,7 +9,7 @@ namespace ZENLELIO.MTB.Config
 {
 	/// <summary>
 	/// Base of the online device pages: Read fetches the settings from the device of the ancestor
-	/// Device node, Save writes them back. The port is held only while reading or saving.
+	/// Device node and keeps its port until the page is left; Save writes them back.
 	/// </summary>
 	public class PropCfg : PropBase
 	{
@@ -104,6 +104,7 @@ namespace ZENLELIO.MTB.Config
 			Cursor.Current = Cursors.WaitCursor;
 			try
 			{
+				ClosePort();
 				OpenPort();
 				Init();
 				ReadSettings();
@@ -112,17 +113,17 @@ namespace ZENLELIO.MTB.Config
 			}
 			catch (Exception ex)
 			{
+				ClosePort();
 				panelCfgControls.Enabled = false;
 				CfgSave.Enabled = false;
 				ErrorMessageBox.Show(new Exception(MTBConfigResource.GetResString("Exception.CfgReadFailed"), ex));
 			}
-			finally
-			{
-				ClosePort();
-				Cursor.Current = Cursors.Default;
-			}
+			Cursor.Current = Cursors.Default;
 		}
 
+		/// <summary>
+		/// Save is enabled only after a successful read, which leaves the port open.
+		/// </summary>
 		private void CfgSave_Click(object sender, EventArgs e)
 		{
 			if (MessageBox.Show(MTBConfigResource.GetResString("PropCfg.SaveQuestion"), PropertyPageName,
@@ -133,18 +134,24 @@ namespace ZENLELIO.MTB.Config
 			Cursor.Current = Cursors.WaitCursor;
 			try
 			{
-				OpenPort();
 				SaveSettings();
 			}
 			catch (Exception ex)
 			{
 				ErrorMessageBox.Show(ex);
 			}
-			finally
-			{
-				ClosePort();
-				Cursor.Current = Cursors.Default;
-			}
+			Cursor.Current = Cursors.Default;
+		}
+
+		/// <summary>
+		/// Leaving the page gives the port back; the settings must be read again.
+		/// </summary>
+		public override void deactivate()
+		{
+			ClosePort();
+			panelCfgControls.Enabled = false;
+			CfgSave.Enabled = false;
+			base.deactivate();
 		}
 	}
 }
