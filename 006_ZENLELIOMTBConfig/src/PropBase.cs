@@ -148,8 +148,16 @@ namespace ZENLELIO.MTB.Config
 		{
 		}
 
+		/// <summary>
+		/// Runs once the node and its children are in place (MyChildId set): inserts what the
+		/// catalogue's ChildIdDependant entries give for this child id.
+		/// </summary>
 		public virtual void init()
 		{
+			if (m_configurationXmlNode != null && m_componentsXmlNode != null)
+			{
+				ChildIdDependant.InsertDependancies(m_configurationXmlNode, m_componentsXmlNode);
+			}
 		}
 
 		public virtual void prepareSave()
