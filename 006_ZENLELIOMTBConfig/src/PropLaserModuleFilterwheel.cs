@@ -130,16 +130,16 @@ namespace ZENLELIO.MTB.Config
             string resource_id = null;
             switch (AOTFFunctions)
             {
-                case MTBAOTFFunctions.FUNC_NONE: return AOTFName;
-                case MTBAOTFFunctions.FUNC_TIRF:
+                case MTBAOTFFunctions.None: return AOTFName;
+                case MTBAOTFFunctions.AOTF_TIRFShutter:
                     resource_id = "FRAP.AOTFFunction_TIRF";
                     fallback_name_en = "TIRF";
                     break;
-                case MTBAOTFFunctions.FUNC_FRAP:
+                case MTBAOTFFunctions.AOTF_FRAPShutter:
                     resource_id = "FRAP.AOTFFunction_FRAP";
                     fallback_name_en = "Manipulation";
                     break;
-                case MTBAOTFFunctions.FUNC_CSU:
+                case MTBAOTFFunctions.AOTF_CSUShutter:
                     resource_id = "FRAP.AOTFFunction_CSU";
                     fallback_name_en = "Spinning Disk";
                     break;
