@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.MicControl
         public override bool Send(string message)
         {
             // Sending needs Write or Execute access, and either one is enough.
-            if ((m_Accessibility & (MTBAccessibilityConstants.Write | MTBAccessibilityConstants.Execute)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return false;
             }
@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return m_ApplicationName;
             }
-            if ((m_Accessibility & (MTBAccessibilityConstants.Write | MTBAccessibilityConstants.Execute)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return String.Empty;
             }
@@ -91,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return m_ApplicationVersionString;
             }
-            if ((m_Accessibility & (MTBAccessibilityConstants.Write | MTBAccessibilityConstants.Execute)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return String.Empty;
             }
@@ -158,7 +158,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return m_ApplicationDateString;
             }
-            if ((m_Accessibility & (MTBAccessibilityConstants.Write | MTBAccessibilityConstants.Execute)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return String.Empty;
             }

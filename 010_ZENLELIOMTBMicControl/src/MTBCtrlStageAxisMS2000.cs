@@ -88,30 +88,30 @@ namespace ZENLELIO.MTB.MicControl
             m_CanID = axisNum + 23;
 
             m_HasOnOff = true;
-            m_OnOff = MTBOnOff.MTBOn;
+            m_OnOff = MTBOnOff.On;
             // Three calibration modes are offered. The current mode stays none until a calibration
             // or origin reset succeeds.
-            m_CalibrationModes = MTBCalibrationModes.MTBPositiveLimit |
-                                 MTBCalibrationModes.MTBNegativeLimit |
+            m_CalibrationModes = MTBCalibrationModes.UpperLimit |
+                                 MTBCalibrationModes.LowerLimit |
                                  MTBCalibrationModes.MTBMeasurementOrigin;
-            m_CalibrationMode = MTBCalibrationModes.MTBCalibrationNone;
+            m_CalibrationMode = MTBCalibrationModes.None;
             m_HasLoadWork = false;
             m_LoadWorkType = MTBLoadWorkPosition.MTBLoadWorkLeft;
             m_HasContinualAcceleration = false;
 
             // Both software limits are supported. Their values start at 0 until StartMonitoring
             // reads the real ones from the controller.
-            m_HasSWLimit = MTBLimits.MTBUpperLimit | MTBLimits.MTBLowerLimit;
+            m_HasSWLimit = MTBLimits.Upper | MTBLimits.Lower;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
-            m_IsOnSWLimit = MTBLimits.MTBLimitNone;
+            m_IsOnSWLimit = MTBLimits.None;
 
             m_MeasurementOrigin = 0;
 
-            m_CoordinateDirection = MTBDirection.MTBDirectionUnknown;
+            m_CoordinateDirection = MTBDirection.None;
 
             // Monitoring startup with lower priority.
-            m_MonitoringPriority = MTBMonitoringPriorities.MTBMonitorLightUltrafast;
+            m_MonitoringPriority = MTBMonitoringPriorities.High;
 
             // init sync event for calibration waiting in asychronous mode
             m_CalibSyncEvent = new ManualResetEvent(false);
@@ -172,11 +172,11 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // During calibration the axis is marked MTBCompTesting, and the start of each
                 // calibration move must not replace that with running.
-                if (m_IsBusy != BusyState.MTBCompTesting)
+                if (m_IsBusy != BusyState.Busy)
                 {
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBCompRunning);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 }
-                ChangeMonitoring(MTBMonitoringPriorities.MTBMonitorNormal);
+                ChangeMonitoring(MTBMonitoringPriorities.Normal);
             }
 
             // If both switch bits are set, only the upper switch is handled because of the
@@ -187,43 +187,43 @@ namespace ZENLELIO.MTB.MicControl
                 // an upper limit of 100000 with a deviation of 50 triggers from position 99950 on.
                 if (m_IsUpperSWLimitEnabled && (m_Position >= (m_UpperSWLimit - m_TypADDeviation)))
                 {
-                    OnSWLimitReached(true, MTBLimits.MTBUpperLimit);
-                    m_IsOnSWLimit = MTBLimits.MTBUpperLimit;
+                    OnSWLimitReached(true, MTBLimits.Upper);
+                    m_IsOnSWLimit = MTBLimits.Upper;
                 }
 
                 // The hardware limit event is raised only on entering a limit, not on every status
                 // read while the switch stays active.
-                if (m_IsOnLimit == MTBLimits.MTBLimitNone)
+                if (m_IsOnLimit == MTBLimits.None)
                 {
-                    OnHWLimitReached(true, MTBLimits.MTBUpperLimit);
-                    m_IsOnLimit = MTBLimits.MTBUpperLimit;
+                    OnHWLimitReached(true, MTBLimits.Upper);
+                    m_IsOnLimit = MTBLimits.Upper;
                 }
             }
             else if (minus)
             {
                 if (m_IsLowerSWLimitEnabled && (m_Position <= (m_LowerSWLimit + m_TypADDeviation)))
                 {
-                    OnSWLimitReached(true, MTBLimits.MTBLowerLimit);
-                    m_IsOnSWLimit = MTBLimits.MTBLowerLimit;
+                    OnSWLimitReached(true, MTBLimits.Lower);
+                    m_IsOnSWLimit = MTBLimits.Lower;
                 }
 
-                if (m_IsOnLimit == MTBLimits.MTBLimitNone)
+                if (m_IsOnLimit == MTBLimits.None)
                 {
-                    OnHWLimitReached(true, MTBLimits.MTBLowerLimit);
-                    m_IsOnLimit = MTBLimits.MTBLowerLimit;
+                    OnHWLimitReached(true, MTBLimits.Lower);
+                    m_IsOnLimit = MTBLimits.Lower;
                 }
             }
             else
             {
                 // With neither switch active, any stored limit state is cleared and the matching
                 // "left" events are raised.
-                if (m_IsOnSWLimit != MTBLimits.MTBLimitNone)
+                if (m_IsOnSWLimit != MTBLimits.None)
                 {
                     OnSWLimitReached(false, m_IsOnSWLimit);
-                    m_IsOnSWLimit = MTBLimits.MTBLimitNone;
+                    m_IsOnSWLimit = MTBLimits.None;
                 }
 
-                if (m_IsOnLimit != MTBLimits.MTBLimitNone)
+                if (m_IsOnLimit != MTBLimits.None)
                 {
                     // The calibration position is captured once, at the read where the switch is
                     // first seen released. This must happen before m_IsOnLimit is reset, and
@@ -234,13 +234,13 @@ namespace ZENLELIO.MTB.MicControl
                         m_StoreCalibrationPosition = false;
                     }
                     OnHWLimitReached(false, m_IsOnLimit);
-                    m_IsOnLimit = MTBLimits.MTBLimitNone;
+                    m_IsOnLimit = MTBLimits.None;
                 }
             }
 
             // base.OnOnOffChanged is called on every status read, whether or not the state
             // changed.
-            MTBOnOff enable = homed ? MTBOnOff.MTBOn : MTBOnOff.MTBOff;
+            MTBOnOff enable = homed ? MTBOnOff.On : MTBOnOff.Off;
             base.OnOnOffChanged(enable);
             m_OnOff = enable;
 
@@ -253,7 +253,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Covers a command that left the axis busy without a moving state ever being seen
             // between two reads.
-            if (sb && (m_IsBusy != BusyState.MTBCompFree) && !m_MotorIsMoving && !m_MotorWasMoving)
+            if (sb && (m_IsBusy != BusyState.NotBusy) && !m_MotorIsMoving && !m_MotorWasMoving)
             {
                 FinishMovement();
             }
@@ -302,7 +302,7 @@ namespace ZENLELIO.MTB.MicControl
         private void FinishMovement()
         {
             // change monitoring back to normal priority
-            ChangeMonitoring(MTBMonitoringPriorities.MTBMonitorLightUltrafast);
+            ChangeMonitoring(MTBMonitoringPriorities.High);
 
             // update all data
             DoStatusMonitoring();
@@ -366,8 +366,8 @@ namespace ZENLELIO.MTB.MicControl
             // Repeated requests for normal priority are ignored, so each status read during a move
             // does not call ChangePositionMonitoring again. A switch back to light ultrafast is
             // always passed on.
-            if ((priority == MTBMonitoringPriorities.MTBMonitorNormal)
-                && (m_MonitoringPriority == MTBMonitoringPriorities.MTBMonitorNormal))
+            if ((priority == MTBMonitoringPriorities.Normal)
+                && (m_MonitoringPriority == MTBMonitoringPriorities.Normal))
             {
                 return;
             }
@@ -388,7 +388,7 @@ namespace ZENLELIO.MTB.MicControl
             // Runs on the caller's thread in blocking mode or on a thread-pool thread. The object
             // parameter fits the WaitCallback signature.
             m_SettledEvent.Reset();
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBCompTesting);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             // set state
             Interlocked.Exchange(ref m_Calibrating, 2);
 
@@ -399,7 +399,7 @@ namespace ZENLELIO.MTB.MicControl
             // Negative-limit mode starts in the +1 direction and every other mode in -1, then the
             // sign is multiplied by m_InvertDirectionSimulated. For example, negative limit with
             // an inversion of -1 moves in the -1 direction.
-            int cal = ((MTBCalibrationModes)calMode == MTBCalibrationModes.MTBNegativeLimit) ? 1 : -1;
+            int cal = ((MTBCalibrationModes)calMode == MTBCalibrationModes.LowerLimit) ? 1 : -1;
             cal *= m_InvertDirectionSimulated;
 
             // go to limit and calibrate
@@ -415,7 +415,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // If no end switch is active after the wait, including after a 60 s timeout,
             // calibration ends here.
-            if (m_IsOnLimit == MTBLimits.MTBLimitNone)
+            if (m_IsOnLimit == MTBLimits.None)
             {
                 FinishCalibration(m_ContinualSpeed);
                 return;
@@ -431,7 +431,7 @@ namespace ZENLELIO.MTB.MicControl
             // Backs off 30000 steps in the opposite direction at maximum speed, blocking for up to
             // 20 s.
             if (!SetPositionCmd(m_Position + cal * 30000,
-                         MTBCmdSetModes.MTBBlock, 20000))
+                         MTBCmdSetModes.Synchronous, 20000))
             {
                 FinishCalibration(contspeed);
                 return;
@@ -457,7 +457,7 @@ namespace ZENLELIO.MTB.MicControl
             m_StoreCalibrationPosition = true;
             SetContinualSpeedCmd(200);
             if (!SetPositionCmd(m_Position + cal * 7500,
-                         MTBCmdSetModes.MTBBlock, 20000))
+                         MTBCmdSetModes.Synchronous, 20000))
             {
                 FinishCalibration(contspeed);
                 return;
@@ -468,7 +468,7 @@ namespace ZENLELIO.MTB.MicControl
             SetContinualSpeedCmd(m_MaxContinualSpeedADValue);
             // Drives back to the position the calibration started from.
             SetPositionCmd(posStart,
-                         MTBCmdSetModes.MTBBlock, -1);
+                         MTBCmdSetModes.Synchronous, -1);
 
             // The offset is from the switch-release position to the current position. For example,
             // release at 12000 and current 50000 gives 38000, which is sent as the new value for
@@ -512,7 +512,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 StopMonitoring("MTBCtrlAxisMS2000");
             }
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBCompFree);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             string response;
             if (!((MTBCtrlDeviceMS2000)m_Device).HighLevelSendReadCommand(
-                  string.Format("MC {0}{1}", m_CanID == 24 ? "X" : "Y", onOff == MTBOnOff.MTBOn ? "+" : "-"), out response))
+                  string.Format("MC {0}{1}", m_CanID == 24 ? "X" : "Y", onOff == MTBOnOff.On ? "+" : "-"), out response))
             {
                 return false;
             }
@@ -684,7 +684,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // raise monitoring priority
-            ChangeMonitoring(MTBMonitoringPriorities.MTBMonitorNormal);
+            ChangeMonitoring(MTBMonitoringPriorities.Normal);
 
             // DoSynchronous applies the blocking or non-blocking wait that the mode requests.
             if (!DoSynchronous(mode, timeout))
@@ -733,7 +733,7 @@ namespace ZENLELIO.MTB.MicControl
                 // A continual move is sent as a position move to the travel end in the direction
                 // of the speed's sign.
                 m_Speed = speed;
-                if (!SetPositionCmd(m_TargetPosition, MTBCmdSetModes.MTBStandard, -1))
+                if (!SetPositionCmd(m_TargetPosition, MTBCmdSetModes.Default, -1))
                 {
                     // On failure, the speed and target are reset so no move is shown as pending.
                     m_Speed = 0;
@@ -992,7 +992,7 @@ namespace ZENLELIO.MTB.MicControl
                 }
 
                 // execute calibration
-                if ((cmdMode & MTBCmdSetModes.MTBBlock) == MTBCmdSetModes.MTBBlock)
+                if ((cmdMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                 {
                     DoCalibration(calMode);
                 }

@@ -24,7 +24,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         private void OnCanMessageReceived(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
         {
-            if (msgType != CZCom_MessageType.czcomRESULT)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_HID)
                 return;
             //Save the byte array answerArray
             m_AnswerArray = (byte[])message;
@@ -101,15 +101,15 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Without button control, buttons always report on. A failed read reports off.
             if (!m_HasButtonsOnOff)
-                return MTBOnOff.mtbOn;
+                return MTBOnOff.On;
             byte[] answer;
             if (!SendReadAurox(0x18, 0, out answer))
-                return MTBOnOff.mtbOff;
+                return MTBOnOff.Off;
             // Reply byte 1 equal to 0x01 means on. Any other value is off.
             if (answer[1] == 0x01)
-                return MTBOnOff.mtbOn;
+                return MTBOnOff.On;
             else
-                return MTBOnOff.mtbOff;
+                return MTBOnOff.Off;
         }
 
         /// <summary>Switches the buttons On and Off</summary>
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
                 return true;
 
             // Command 0x27 with 0x01 for on and 0x02 for off.
-            if (!SendAurox(0x27, (onOff == MTBOnOff.mtbOn) ? (byte)0x01 : (byte)0x02))
+            if (!SendAurox(0x27, (onOff == MTBOnOff.On) ? (byte)0x01 : (byte)0x02))
                 return false;
             m_ButtonsOnOff = onOff;
             return true;
@@ -143,7 +143,7 @@ namespace ZENLELIO.MTB.MicControl
                 log.Debug("Connect " + Name);
 
             // The HID format filter must be set before base.Connect runs.
-            m_CanPort.FormatFilter = CZCom_FormatFilter.czcomUSE_HID;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_HID;
 
             // The base result is ignored, so Connect always reports true.
             base.Connect();
@@ -329,7 +329,7 @@ namespace ZENLELIO.MTB.MicControl
             // Byte 9 carries the button state. It is read only with button control, which also
             // needs m_StatusLength above 9.
             if (m_HasButtonsOnOff)
-                m_ButtonsOnOff = ((inBytes[9] == (byte)1) ? MTBOnOff.mtbOn : MTBOnOff.mtbOff);
+                m_ButtonsOnOff = ((inBytes[9] == (byte)1) ? MTBOnOff.On : MTBOnOff.Off);
 			MTBStatusMonitoringDelegate monitFnkt;
 			int monitPos;
 			bool trueInverted, logicOR;

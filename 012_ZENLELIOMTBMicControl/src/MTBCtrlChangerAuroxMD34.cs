@@ -27,7 +27,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (newPosition == m_TargetPosition)
                 {
                     OnSettled(newPosition);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.mtbBusyStateIdle);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
                     //the component was in busy mode
                     m_SettledEvent.Set();
@@ -149,7 +149,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             //Move mode device to position 2 (normal mode) to avoid syncronisation problems
-            SetPositionCmd(2, MTBCmdSetModes.mtbDefault, -1);
+            SetPositionCmd(2, MTBCmdSetModes.Default, -1);
             // The result of the move to 2 is ignored, so init succeeds even if that command is
             // refused.
             return true;

@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.MicControl
 				if ((newPosition == m_TargetPosition) && (oldPosition == newPosition))
 				{
 					OnSettled(newPosition);
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.mtbBusyStateIdle);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
 					//the component was in busy mode
 					m_SettledEvent.Set();
@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// </summary>
 		protected virtual void OnSettled(int position)
 		{
-			ChangePositionMonitoring(MTBMonitoringPriorities.mtbPrimary);
+			ChangePositionMonitoring(MTBMonitoringPriorities.High);
 			UpdateSettled(position);
 		}
 
@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
             //Some changers need to be moved back to the closed position if the onOffChanger was set to OnOff, because otherwise, the new position never would be reached because the reset position can't be left.
             //This is done only, if the changer is positioned on OnOff, because we otherwise would be set in busy state, if both changers are positioned on reset (both are one CAN-message...).
             if ((m_OnOffChanger != null) && (m_OnOffChanger.Position == 2))
-                m_OnOffChanger.SetPositionCmd(1, MTBCmdSetModes.mtbWait, -1);
+                m_OnOffChanger.SetPositionCmd(1, MTBCmdSetModes.Wait, -1);
         }
 
         public override void Init()
@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 
 			// Monitoring stays at additional priority until OnSettled restores primary.
-			ChangePositionMonitoring(MTBMonitoringPriorities.mtbAdditional);
+			ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 
 			if (!DoSynchronous(mode, timeout))
 				return false;
@@ -166,7 +166,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>On controlled component: actual position. Otherwise 0</returns>
 		public override int ReadPosition()
 		{
-			if (m_Motorization == MTBMotorization.mtbNotMotorized)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
             
             byte[] answer;
@@ -202,7 +202,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((((int)m_Accessibility) & 0x06) != 0)
             {
                 //Users other than Users with service rights can not control analysis
-                if (!((MTBCtrlAuroxSD62Device)m_Device).SetButtonsOnOff(MTBOnOff.mtbOff))
+                if (!((MTBCtrlAuroxSD62Device)m_Device).SetButtonsOnOff(MTBOnOff.Off))
                     return false;
             }
             return true;
@@ -217,7 +217,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((((int)m_Accessibility) & 0x06) != 0)
             {
                 //Users other than Users with service rights can not control analysis
-                if (!((MTBCtrlAuroxSD62Device)m_Device).SetButtonsOnOff(MTBOnOff.mtbOn))
+                if (!((MTBCtrlAuroxSD62Device)m_Device).SetButtonsOnOff(MTBOnOff.On))
                     return false;
             }
             return true;

@@ -24,7 +24,7 @@ namespace ZENLELIO.MTB.MicControl
 				if (newPosition == m_TargetPosition)
 				{
 					OnSettled(newPosition);
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.mtbBusyStateIdle);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
 					//the component was in busy mode
 					m_SettledEvent.Set();

@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (newPosition == m_TargetPosition)
                 {
                     OnSettled(newPosition);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.mtbBusyStateIdle);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
                     //the component was in busy mode
                     m_SettledEvent.Set();
@@ -53,7 +53,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// </summary>
 		protected virtual void OnSettled(int position)
 		{
-			ChangePositionMonitoring(MTBMonitoringPriorities.mtbPrimary);
+			ChangePositionMonitoring(MTBMonitoringPriorities.High);
 			UpdateSettled(position);
         }
 
@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 
 			// This stays at additional priority until OnSettled restores primary.
-			ChangePositionMonitoring(MTBMonitoringPriorities.mtbAdditional);
+			ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 
 			// A false result here comes after the command was already sent.
 			if (!DoSynchronous(mode, timeout))
@@ -112,7 +112,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>On controlled component: actual position. Otherwise 0</returns>
 		public override int ReadPosition()
 		{
-			if (m_Motorization == MTBMotorization.mtbNotMotorized)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
             
             byte[] answer;
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((((int)m_Accessibility) & 0x06) != 0)
             {
                 //Users other than Users with service rights can not control analysis
-                if (!((MTBCtrlAuroxMD34Device)m_Device).SetButtonsOnOff(MTBOnOff.mtbOff))
+                if (!((MTBCtrlAuroxMD34Device)m_Device).SetButtonsOnOff(MTBOnOff.Off))
                     return false;
             }
             return true;
@@ -162,7 +162,7 @@ namespace ZENLELIO.MTB.MicControl
             if ((((int)m_Accessibility) & 0x06) != 0)
             {
                 //Users other than Users with service rights can not control analysis
-                if (!((MTBCtrlAuroxMD34Device)m_Device).SetButtonsOnOff(MTBOnOff.mtbOn))
+                if (!((MTBCtrlAuroxMD34Device)m_Device).SetButtonsOnOff(MTBOnOff.On))
                     return false;
             }
             return true;

@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_PositionStatusBit = 0;
 			m_OpenPos = -1;
 
-			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.mtbWait;
+			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Wait;
 		}
 
 		/// <summary>expose</summary>
@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 			}
 
-            if ((((int)mode) & (int)MTBCmdSetModes.mtbWait) == (int)MTBCmdSetModes.mtbWait)
+            if ((((int)mode) & (int)MTBCmdSetModes.Wait) == (int)MTBCmdSetModes.Wait)
             {
                 //synchronous -> change back immediately
                 exposeTime *= 10000;
@@ -110,10 +110,10 @@ namespace ZENLELIO.MTB.MicControl
             // Every Expose overload refuses when accessibility has neither bit of 0x06 set.
             // Overloads without a timeout pass -1 for the default.
             if ((((int)m_Accessibility) & 0x06) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 
             if (this.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.mtbErrLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
                 
             return ExposeCmd(exposeTime, mode, -1);
         }
@@ -121,10 +121,10 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             if ((((int)m_Accessibility) & 0x06) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 
             if (this.IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.mtbErrLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
                 
             return ExposeCmd(exposeTime, mode, timeout);
         }
@@ -132,12 +132,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
             if ((((int)m_Accessibility) & 0x06) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 
             // Client overloads reject only a lock held by another client, not the caller's own
             // lock.
             if (this.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.mtbErrWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
                 
             return ExposeCmd(exposeTime, mode, -1);
         }
@@ -145,10 +145,10 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             if ((((int)m_Accessibility) & 0x06) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 
             if (this.IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.mtbErrWrongLockingID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return ExposeCmd(exposeTime, mode, timeout);
         }

@@ -22,13 +22,13 @@ namespace ZENLELIO.MTB.MicControl
             base.m_PositionStatusBit = 0;
             this.m_OpenPos = -1;
             // Only SyncSend is listed as an available mode for EXPOSE.
-            base.m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.SyncSend;
+            base.m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
         }
 
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
             // Refused when masking with ReadableRemote | ControllableRemote leaves Stable.
-            if ((base.m_Accessibility & (MTBComponentModes.ReadableRemote | MTBComponentModes.ControllableRemote)) == MTBComponentModes.Stable)
+            if ((base.m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode) (-2147217354));
             }
@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((base.m_Accessibility & (MTBComponentModes.ReadableRemote | MTBComponentModes.ControllableRemote)) == MTBComponentModes.Stable)
+            if ((base.m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode) (-2147217354));
             }
@@ -58,7 +58,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
-            if ((base.m_Accessibility & (MTBComponentModes.ReadableRemote | MTBComponentModes.ControllableRemote)) == MTBComponentModes.Stable)
+            if ((base.m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode) (-2147217354));
             }
@@ -71,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((base.m_Accessibility & (MTBComponentModes.ReadableRemote | MTBComponentModes.ControllableRemote)) == MTBComponentModes.Stable)
+            if ((base.m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == MTBCtrlAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode) (-2147217354));
             }
@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return false;
             }
-            if ((mode & MTBCmdSetModes.SyncSend) == MTBCmdSetModes.SyncSend)
+            if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
             {
                 // Milliseconds to 100 ns ticks: 50 ms becomes 500000 ticks.
                 exposeTime *= 0x2710;

@@ -1,8 +1,4 @@
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.MicControl.CZCan11.KernelBus;
-using ZENLELIO.MTB.MicControl.CZCan11.KernelBus.Messages;
-using ZENLELIO.MTB.MicControl.CZCan11.UserBus;
-using ZENLELIO.MTB.MicControl.CZCan11.UserBus.Messages;
 
 namespace ZENLELIO.MTB.MicControl
 {

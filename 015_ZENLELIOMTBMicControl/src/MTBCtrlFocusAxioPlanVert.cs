@@ -8,7 +8,6 @@ using log4net;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.Tool;
 
 #endregion
 namespace ZENLELIO.MTB.MicControl
@@ -62,7 +61,7 @@ namespace ZENLELIO.MTB.MicControl
 			ZMWS_SUSP = 31,
         }
         static private readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-        protected MTBMonitoringPriorities m_MonitoringPriority = MTBMonitoringPriorities.UI;
+        protected MTBMonitoringPriorities m_MonitoringPriority = MTBMonitoringPriorities.High;
         protected bool m_DoPositionChangedMonitoring = false;
         private ManualResetEvent m_CalibSyncEvent = new ManualResetEvent(false); // Event to synchronize calibration
         protected bool m_MovingRelative = false;
@@ -79,19 +78,19 @@ namespace ZENLELIO.MTB.MicControl
             : base(device)
         {
             m_HasOnOff = false;
-            m_OnOff = MTBOnOff.ON;
+            m_OnOff = MTBOnOff.On;
             // Only Absolute and ExpLoad can be requested. The axis starts in Relative until one of
             // them is completed.
             m_CalibrationModes = MTBCalibrationModes.Absolute | MTBCalibrationModes.ExpLoad;
             m_CalibrationMode = MTBCalibrationModes.Relative;
             m_HasLoadWork = true;
-            m_LoadWorkType = MTBLoadWorkPosition.NONE;
-            m_HasSWLimit = MTBLimits.LOWER | MTBLimits.UPPER;
+            m_LoadWorkType = MTBLoadWorkPosition.None;
+            m_HasSWLimit = MTBLimits.Lower | MTBLimits.Upper;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
-            m_IsOnSWLimit = MTBLimits.NONE;
+            m_IsOnSWLimit = MTBLimits.None;
             m_MeasurementOrigin = 0;
-            m_CoordinateDirection = MTBDirection.UP;
+            m_CoordinateDirection = MTBDirection.Positive;
             m_HasContinualAcceleration = true;
             m_HasRelativePositioning = true;
         }
@@ -248,13 +247,13 @@ namespace ZENLELIO.MTB.MicControl
             }
             // Monitoring is raised to Service priority while the axis moves. FinishMovement sets
             // it back to UI.
-            if (m_MonitoringPriority == MTBMonitoringPriorities.UI)
+            if (m_MonitoringPriority == MTBMonitoringPriorities.High)
             {
-                ChangeStatusMonitoring(MTBMonitoringPriorities.Service);
-                m_MonitoringPriority = MTBMonitoringPriorities.Service;
+                ChangeStatusMonitoring(MTBMonitoringPriorities.Normal);
+                m_MonitoringPriority = MTBMonitoringPriorities.Normal;
             }
             // Set device busy
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             // Get position               
             m_DoPositionChangedMonitoring = true;
             // During relative movement some gui components are not enabled taking into account the moving status in DoStatusMonitoring;
@@ -280,8 +279,8 @@ namespace ZENLELIO.MTB.MicControl
 
             m_MovingRelative = false;
 
-            ChangeStatusMonitoring(MTBMonitoringPriorities.UI);
-            m_MonitoringPriority = MTBMonitoringPriorities.UI;
+            ChangeStatusMonitoring(MTBMonitoringPriorities.High);
+            m_MonitoringPriority = MTBMonitoringPriorities.High;
 
             OnSettled(posVal);
         }
@@ -290,8 +289,8 @@ namespace ZENLELIO.MTB.MicControl
         private void ProcessStatus(int status)
         {
             MTBLoadWorkPosition lwpos = MTBLoadWorkPosition.WORK;
-            MTBLimits swlim = MTBLimits.NONE;
-            MTBLimits hwlim = MTBLimits.NONE;
+            MTBLimits swlim = MTBLimits.None;
+            MTBLimits hwlim = MTBLimits.None;
 
 			// Bits 16 to 23 of the status are the work state and bits 0 to 15 are the flags. WORK
 			// and LOAD release the waiting events only on entry, not while the axis stays in that
@@ -317,7 +316,7 @@ namespace ZENLELIO.MTB.MicControl
 					break;
 				case ZmWorkState.ZMWS_GOLOAD:
 				case ZmWorkState.ZMWS_GOWORK:
-					lwpos = MTBLoadWorkPosition.NONE;
+					lwpos = MTBLoadWorkPosition.None;
 					break;
 			}
             // The change is reported before the field is written, so handlers can still read the
@@ -329,16 +328,16 @@ namespace ZENLELIO.MTB.MicControl
 			// If both the lower and upper limit bits are set, only the lower one is reported.
 			if ((flags & ZmStatFlags.ZMSF_LIMDN) == ZmStatFlags.ZMSF_LIMDN)
 			{
-				swlim = MTBLimits.LOWER;
+				swlim = MTBLimits.Lower;
 			}
 			else if ((flags & ZmStatFlags.ZMSF_LIMUP) == ZmStatFlags.ZMSF_LIMUP)
 			{
-				swlim = MTBLimits.UPPER;
+				swlim = MTBLimits.Upper;
 			}
 
-            if (swlim != MTBLimits.NONE)
+            if (swlim != MTBLimits.None)
 			{
-				if (m_IsOnSWLimit == MTBLimits.NONE)
+				if (m_IsOnSWLimit == MTBLimits.None)
 				{
 					OnSWLimitReached(true, swlim);
 					m_IsOnSWLimit = swlim;
@@ -346,10 +345,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			else
 			{
-				if (m_IsOnSWLimit != MTBLimits.NONE)
+				if (m_IsOnSWLimit != MTBLimits.None)
 				{
 					OnSWLimitReached(false, m_IsOnSWLimit);
-					m_IsOnSWLimit = MTBLimits.NONE;
+					m_IsOnSWLimit = MTBLimits.None;
 				}
 			}
 			
@@ -359,50 +358,50 @@ namespace ZENLELIO.MTB.MicControl
 			m_MotorIsMoving = ((ZmStatFlags)status & (ZmStatFlags.ZMSF_MOVING | ZmStatFlags.ZMSF_SETTLE)) != 0;
 			if (m_MotorIsMoving && !m_MotorWasMoving)
 			{
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusy);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			}
 
 			if ((flags & ZmStatFlags.ZMSF_STPDN) == ZmStatFlags.ZMSF_STPDN)
 			{
-				hwlim = MTBLimits.LOWER;
+				hwlim = MTBLimits.Lower;
 			}
 			else if ((flags & ZmStatFlags.ZMSF_STPUP) == ZmStatFlags.ZMSF_STPUP)
 			{
-				hwlim = MTBLimits.UPPER;
+				hwlim = MTBLimits.Upper;
 			}
 			switch (hwlim)
 			{
-				case MTBLimits.UPPER:
+				case MTBLimits.Upper:
 					// The opposite limit is always reported as left before the new one is reported
 					// as reached, so listeners never see both active at once.
-					if (m_IsOnLimit == MTBLimits.LOWER)
+					if (m_IsOnLimit == MTBLimits.Lower)
 					{
-						OnHWLimitReached(false, MTBLimits.LOWER);
-						m_IsOnLimit = MTBLimits.NONE;
+						OnHWLimitReached(false, MTBLimits.Lower);
+						m_IsOnLimit = MTBLimits.None;
                     }
-					if (m_IsOnLimit != MTBLimits.UPPER)
+					if (m_IsOnLimit != MTBLimits.Upper)
 					{
-						OnHWLimitReached(true, MTBLimits.UPPER);
-						m_IsOnLimit = MTBLimits.UPPER;
+						OnHWLimitReached(true, MTBLimits.Upper);
+						m_IsOnLimit = MTBLimits.Upper;
 					}
 					break;
-				case MTBLimits.LOWER:
-					if (m_IsOnLimit == MTBLimits.UPPER)
+				case MTBLimits.Lower:
+					if (m_IsOnLimit == MTBLimits.Upper)
 					{
-						OnHWLimitReached(false, MTBLimits.UPPER);
-						m_IsOnLimit = MTBLimits.NONE;
+						OnHWLimitReached(false, MTBLimits.Upper);
+						m_IsOnLimit = MTBLimits.None;
                     }
-					if (m_IsOnLimit != MTBLimits.LOWER)
+					if (m_IsOnLimit != MTBLimits.Lower)
 					{
-						OnHWLimitReached(true, MTBLimits.LOWER);
-						m_IsOnLimit = MTBLimits.LOWER;
+						OnHWLimitReached(true, MTBLimits.Lower);
+						m_IsOnLimit = MTBLimits.Lower;
 					}
 					break;
-				case MTBLimits.NONE:
-					if (m_IsOnLimit != MTBLimits.NONE)
+				case MTBLimits.None:
+					if (m_IsOnLimit != MTBLimits.None)
 					{
 						OnHWLimitReached(false, m_IsOnLimit);
-						m_IsOnLimit = MTBLimits.NONE;
+						m_IsOnLimit = MTBLimits.None;
 					}
 					break;
 			}
@@ -435,7 +434,7 @@ namespace ZENLELIO.MTB.MicControl
             // Reset before commanding WORK so the second wait blocks until the WORK state or the
             // settle event arrives, not on the earlier signal.
             m_CalibSyncEvent.Reset();
-            SetLoadWorkCmd(MTBLoadWorkPosition.WORK, MTBCmdSetModes.ASynchronous, -1);
+            SetLoadWorkCmd(MTBLoadWorkPosition.WORK, MTBCmdSetModes.Async, -1);
             m_CalibSyncEvent.WaitOne(60000, false);
             OnCalibrationChanged(MTBCalibrationModes.Absolute);
             m_CalibrationMode = MTBCalibrationModes.Absolute;
@@ -506,7 +505,7 @@ namespace ZENLELIO.MTB.MicControl
                     return false;
                 }
                 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusy);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 if (position < 0)
                 {
                     // Negative offsets are sent as 24-bit two's complement: -1 becomes 0xFFFFFF
@@ -560,7 +559,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return false;
             }
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusing); // Very slow movement, no indicator signals.
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy); // Very slow movement, no indicator signals.
             return true;
         }
         //----------------------------------------------------------------
@@ -589,7 +588,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				throw new MTBException(
                     MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.DeviceCommunication);
+                    MTBExceptionCode.CanCommunication);
 			}
 
             // Speed and acceleration are read and written in decimal, unlike the hex positions and
@@ -621,7 +620,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.DeviceCommunication);
+                    MTBExceptionCode.CanCommunication);
             }
 
             return int.Parse((string)answer);
@@ -650,14 +649,14 @@ namespace ZENLELIO.MTB.MicControl
 
             if (!SendReadMessage(0, 0,0, "Zw", out answer, 0))
             {
-                return MTBLoadWorkPosition.NONE;
+                return MTBLoadWorkPosition.None;
             }
             // The reply uses the work-state numbering: 1 is WORK, 4 is LOAD, and everything else
             // is reported as NONE.
             switch (int.Parse((string)answer, NumberStyles.AllowHexSpecifier))
             {
                 case 0:
-                    position = MTBLoadWorkPosition.NONE;
+                    position = MTBLoadWorkPosition.None;
                     break;
                 case 1:
                     position = MTBLoadWorkPosition.WORK;
@@ -666,7 +665,7 @@ namespace ZENLELIO.MTB.MicControl
                     position = MTBLoadWorkPosition.LOAD;
                     break;
                 default:
-                    position = MTBLoadWorkPosition.NONE;
+                    position = MTBLoadWorkPosition.None;
                     break;
             }
             return position;
@@ -773,7 +772,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.DeviceCommunication);
+                    MTBExceptionCode.CanCommunication);
             }
 
 			origin = int.Parse((string)answer, NumberStyles.AllowHexSpecifier);
@@ -825,7 +824,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.DeviceCommunication);
+                    MTBExceptionCode.CanCommunication);
             }
 
 			limit = int.Parse((string)answer, NumberStyles.AllowHexSpecifier);
@@ -868,7 +867,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.DeviceCommunication);
+                    MTBExceptionCode.CanCommunication);
             }
 
 			// Only bit 0x10 of the reply is tested, which is the same flag for both limits.

@@ -3,7 +3,6 @@ using System;
 using BelbeNia;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -38,10 +37,10 @@ namespace ZENLELIO.MTB.MicControl
 
       // Both settings send the same 0040 value that the read-back masks with 0x40. Only the sign
       // differs between on and off.
-      string cmdString = "ZF" + ((onOff == MTBOnOff.ON) ? "+0040" : "-0040");
+      string cmdString = "ZF" + ((onOff == MTBOnOff.On) ? "+0040" : "-0040");
       // A failed send returns silently, so no event is raised and the cached state keeps its old
       // value.
-      if (!dev.CanPort.SendMessage(CZCom_MessageType.CZCOM_DATA_MESSAGE, (short)dev.CanNodeAddress, (short)16, 
+      if (!dev.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)dev.CanNodeAddress, (short)16, 
         (short)0, (short)0, (short)0, dev.CanProcID, cmdString)) return;
       // The event fires before the cache is updated, so handlers still see the previous value in
       // the field.
@@ -63,15 +62,15 @@ namespace ZENLELIO.MTB.MicControl
       string value;
       if (!dev.CanPort.SendReadCan11Msg((short)(dev.CanNodeAddress), (short)16, "ZFc", out value,
         dev.CanProcID))
-        throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.ERR_CAN_COMMUNICATION);
+        throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
       // The reply is parsed as hex and only bit 0x40 decides the state, so other bits are ignored.
       // For example, "C5" gives 0xC5 & 0x40 = 0x40, which reads ON, and "85" reads OFF. A non-hex
       // reply throws FormatException.
       if ((int.Parse(value, System.Globalization.NumberStyles.AllowHexSpecifier) & 0x40) == 0x40)
-        return MTBOnOff.ON;
+        return MTBOnOff.On;
       else
-        return MTBOnOff.OFF;
+        return MTBOnOff.Off;
     }
 
     protected override void SetLightManagerModeCmd(MTBLightManagerModes mode)
@@ -102,7 +101,7 @@ namespace ZENLELIO.MTB.MicControl
           break;
       }
 
-      if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_DATA_MESSAGE, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 
+      if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 
         (short)16, (short)0, (short)0, (short)0, ((MTBCtrlCanPortDevice)m_Device).CanProcID, param)) return;
       this.OnMTBLightManagerModeChangedEvent(mode);
       m_LightManagerMode = mode;
@@ -113,7 +112,7 @@ namespace ZENLELIO.MTB.MicControl
       string path;
       if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendReadCan11Msg((short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)16,
         "Ct12", out path, ((MTBCtrlCanPortDevice)m_Device).CanProcID))
-        throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.ERR_CAN_COMMUNICATION);
+        throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
       // This reply is parsed as decimal, not hex. Codes 1 to 4 mirror the set mapping, and any
       // other code reads as combined light.
       switch (int.Parse(path))
@@ -133,7 +132,7 @@ namespace ZENLELIO.MTB.MicControl
 
     protected override void SetDazzleProtectionOnOffCmd(MTBOnOff onOff)
     {
-      ((MTBCtrlCan11Device)m_Device).WriteParam((Int32)CanProcedureId.TRANSMITTED_LIGHT_COMPONENT_ID, 30, (onOff == MTBOnOff.OFF) ? "00" : "FF");
+      ((MTBCtrlCan11Device)m_Device).WriteParam((Int32)CanProcedureId.TRANSMITTED_LIGHT_COMPONENT_ID, 30, (onOff == MTBOnOff.Off) ? "00" : "FF");
       // This runs only if WriteParam returns normally. "00" is written for OFF and "FF" for ON.
       this.OnMTBDazzleProtectionOnOffChangedEvent(onOff);
       m_DazzleProtectionOnOff = onOff;
@@ -145,9 +144,9 @@ namespace ZENLELIO.MTB.MicControl
       value = ((MTBCtrlCan11Device)m_Device).ReadParam((Int32)CanProcedureId.TRANSMITTED_LIGHT_COMPONENT_ID, 30);
       // Any nonzero value reads as ON, not just FF.
       if (int.Parse(value, System.Globalization.NumberStyles.AllowHexSpecifier) != 0)
-        return MTBOnOff.ON;
+        return MTBOnOff.On;
       else
-        return MTBOnOff.OFF;
+        return MTBOnOff.Off;
     }
   }
 

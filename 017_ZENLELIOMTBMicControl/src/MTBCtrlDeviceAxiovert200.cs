@@ -1,10 +1,5 @@
-using ZENLELIO.MTB.Api.Communication;
-using ZENLELIO.MTB.Api.Auto;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Messages;
-using ZENLELIO.MTB.Api.Helper;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -1,7 +1,5 @@
 using ZENLELIO.MTB.Api;
 using log4net;
-using ZENLELIO.MTB.Api.Communication;
-using ZENLELIO.MTB.Api.Helper;
 
 namespace ZENLELIO.MTB.MicControl 
 {

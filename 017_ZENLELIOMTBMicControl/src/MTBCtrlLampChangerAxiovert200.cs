@@ -1,7 +1,6 @@
 using System;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Communication;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -1,7 +1,6 @@
 using ZENLELIO.MTB.Api;
 using log4net;
 using System.Reflection;
-using ZENLELIO.MTB.Api.Helper;
 namespace ZENLELIO.MTB.MicControl
 {
     /// <summary>

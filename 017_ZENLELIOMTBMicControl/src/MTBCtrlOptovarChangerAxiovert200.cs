@@ -1,6 +1,5 @@
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Communication;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -17,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Overrides the lamp type the base halogen constructor set, so the toolbox treats this
             // as a reflected-light LED lamp while it keeps the shared halogen control behaviour.
-            this.m_LampType = MTBLampType.rl_led;
+            this.m_LampType = MTBLampType.LED;
         }
         #endregion
     }

@@ -1,8 +1,5 @@
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Communication;
-using ZENLELIO.MTB.Api.Helper;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -17,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Replaces the base lamp type after the base constructor runs, so this lamp is
             // reported as a transmitted-light LED lamp through the halogen lamp interface.
-            this.m_LampType = MTBLampType.tl_led;
+            this.m_LampType = MTBLampType.LED;
         }
         #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Xml;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Tool;
 using BelbeNia;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -61,7 +60,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception e)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.XmlInvalidProperty, e, "Can11Axis \"" + Name + "\"");
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "Can11Axis \"" + Name + "\"");
 			}
 
 			// compare with component information from persistent configuration
@@ -268,7 +267,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 
 			// Offline the lock is purely local: base.Lock succeeded and no "M4,0" is sent.
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) != 0) // accessibility
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) != 0) // accessibility
 			{
 				if (!SendMessage(0, 0, 0, m_CommandPrefix + "M4,0"))
 					return false;
@@ -288,7 +287,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 
 			// Offline the unlock is purely local, and no "M4,1" is sent.
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) != 0) // accessibility
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) != 0) // accessibility
 			{
 				if (!SendMessage(0, 0, 0, m_CommandPrefix + "M4,1"))
 					return false;

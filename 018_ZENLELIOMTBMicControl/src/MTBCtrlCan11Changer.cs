@@ -29,7 +29,7 @@ namespace ZENLELIO.MTB.MicControl
 
     protected virtual void OnSettled(int position)
     {
-      ChangePositionMonitoring(MTBMonitoringPriorities.Medium);
+      ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
       UpdateSettled(position);
     }
     #endregion
@@ -267,7 +267,7 @@ namespace ZENLELIO.MTB.MicControl
           if (position == m_TargetPosition)
           {
             OnSettled(position);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
             m_SettledCheckEvent.Set();
           }

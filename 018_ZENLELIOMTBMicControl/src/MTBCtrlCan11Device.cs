@@ -69,16 +69,16 @@ namespace ZENLELIO.MTB.MicControl
 		/// </summary>
 		public void WriteParam(int blockNr, int paramNr, string param)
 		{
-			bool succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX0," + blockNr);
+			bool succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX0," + blockNr);
 
 			if (succ)
-				succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX1," + paramNr);
+				succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX1," + paramNr);
 
 			if (succ)
-				succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX" + param);
+				succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX" + param);
 
 			if (succ)
-				succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX3,3");
+				succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX3,3");
 
 			if (!succ)
 				throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
@@ -101,10 +101,10 @@ namespace ZENLELIO.MTB.MicControl
 			if (!m_CanPort.LockPort(m_CanProcID))
 				throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
-			succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX0," + blockNr);
+			succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX0," + blockNr);
 
 			if (succ)
-				succ = m_CanPort.SendMessage(CZCom_MessageType.Sync, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX1," + paramNr);
+				succ = m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)m_CanNodeAddress, 0x10, 0, 0, 0, m_CanProcID, "AX1," + paramNr);
 
 			if (succ)
 				succ = m_CanPort.SendReadCan11Msg((short)m_CanNodeAddress, 0x10, "Ax", out param, m_CanProcID);
@@ -149,7 +149,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override bool SendRead(string message, out string answer)
 		{
 			// Neither online nor simulated: fails with an empty answer and never touches the port.
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0)
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
 			{
 				answer = string.Empty;
 				return false;
@@ -176,7 +176,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_ApplicationName.Length > 0)
 				return m_ApplicationName;
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0)
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
 				return string.Empty;
 
 			GetApplicationVersion();
@@ -198,7 +198,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_ApplicationVersionString.Length > 0)
 				return m_ApplicationVersionString;
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0) 
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0) 
 				return string.Empty;
 
 			CanPort.SendReadCan11Msg((short)CanNodeAddress, (short)0x10, m_GetApplicationVersionCmdString, out s, CanProcID);
@@ -232,7 +232,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_ApplicationDateString.Length > 0)
 				return m_ApplicationDateString;
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0) 
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0) 
 				return string.Empty;
 
 			if (!CanPort.SendReadCan11Msg((short)CanNodeAddress, (short)0x10, "Ty2", out s, CanProcID))
@@ -271,7 +271,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_BiosVersionString.Length > 0)
 				return m_BiosVersionString;
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0) 
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0) 
 				return string.Empty;
 
 			if (!CanPort.SendReadCan11Msg((short)CanNodeAddress, (short)0x10, "Tv1", out s, CanProcID))
@@ -296,7 +296,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_BiosDateString.Length > 0)
 				return m_BiosDateString;
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0) 
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0) 
 				return string.Empty;
 
 			if (!CanPort.SendReadCan11Msg((short)CanNodeAddress, (short)0x10, "Ty1", out s, CanProcID))
@@ -322,7 +322,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Not cached: every call queries the hardware.
 			string s = "";
 
-			if ((m_Accessibility & (MTBCtrlDeviceAccess.DeviceOnline | MTBCtrlDeviceAccess.DeviceSimulated)) == 0)
+			if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
 				return string.Empty;
 
 			string message;

@@ -1,5 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.CanServer;
 
 
 namespace ZENLELIO.MTB.MicControl

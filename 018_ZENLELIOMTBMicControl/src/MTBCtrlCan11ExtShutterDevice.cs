@@ -1,6 +1,5 @@
 using ZENLELIO.MTB.MicControl;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.CanServer;
 
 namespace ZENLELIO.MTB.MicControl
 {

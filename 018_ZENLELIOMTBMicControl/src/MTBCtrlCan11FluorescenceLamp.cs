@@ -215,7 +215,7 @@ namespace ZENLELIO.MTB.MicControl
 			// again.
 			m_SettledEvent.Reset();
 			
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.busySynchronous);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (!SendMessage(0, 0, 0, cmd))
 				return false;
@@ -284,7 +284,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Editing an inactive level does not move the lamp, so waiting is removed from the
 			// mode.
 			if (level != m_ActualLevel)
-				mode &= ~(MTBCmdSetModes.wait);
+				mode &= ~(MTBCmdSetModes.Wait);
 
 			// Level n is addressed as n + 1. Level 1 with position 300 gives "CV2,300".
 			string cmd = "CV" + (level + 1) + "," + position;

@@ -1,5 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.CanServer;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.MicControl

@@ -4,7 +4,6 @@ using BelbeNia;
 using log4net;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -115,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
 			// is still off.
 			if (onOff == MTBOnOff.Off)
 			{
-				SetOnOffCmd(MTBOnOff.On, MTBCmdSetModes.Sync, 0);
+				SetOnOffCmd(MTBOnOff.On, MTBCmdSetModes.Synchronous, 0);
 
 				// wait some time until lamp is switched on
 				for (int iReady = 0; iReady < 10; iReady++)
@@ -166,7 +165,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Writes the same register as on/off and remote. Bit 2 (value 4) selects 3200K.
 			string message = "CT10," + (onOff == MTBOnOff.On ? "4" : "0");
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.HardwareBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (!SendMessage(0, 0, 0, message))
 				return false;
@@ -193,7 +192,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Inverted like bit 0 of the status mask: "0" switches on and "1" switches off.
 			string message = "CT10," + (onOff == MTBOnOff.On ? "0" : "1");
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.HardwareBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             if (!SendMessage(0, 0, 0, message))
 				return false;
@@ -213,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			string message = "CT10," + (onOff == MTBOnOff.On ? "2" : "0");
 
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.HardwareBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             return SendMessage(0, 0, 0, message);
 		}
@@ -346,7 +345,7 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				// fire settled event if hardware has been initialized with a different position,
 				// after receiving a error result on target position change or if component is not BusyState.None
-				else if (MTBTool.IsOutRange(position, oldPos, m_MaxADDeviation) || IsBusyState == BusyState.HardwareBusy)
+				else if (MTBTool.IsOutRange(position, oldPos, m_MaxADDeviation) || IsBusyState == BusyState.Busy)
                 {
                     if (m_SettledTimer == null)
                     {

@@ -87,7 +87,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception e)
       {
-        throw new ZENLELIO.MTB.Api.MTBException(MTBResource.Instance.GetResString("errConfigFile"), ZENLELIO.MTB.Api.MTBExceptionCode.XMLReadError, e, "Can11ObjectiveChanger \"" + Name + "\"");
+        throw new ZENLELIO.MTB.Api.MTBException(MTBResource.Instance.GetResString("errConfigFile"), ZENLELIO.MTB.Api.MTBExceptionCode.ErrConfigFile, e, "Can11ObjectiveChanger \"" + Name + "\"");
       }
 
 

@@ -96,7 +96,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Raised to settle-delay priority while moving. OnSettledTimer lowers it to
 			// posChgSettled.
-			ChangePositionMonitoring(MTBMonitoringPriorities.posChgSettledDelay);
+			ChangePositionMonitoring(MTBMonitoringPriorities.High);
 
 			if (!DoSynchronous(mode, timeout))
 				return false;
@@ -213,7 +213,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// A non-motorized servo has no readable position. The cached value is returned and no
 			// limit events are raised.
-			if (m_Motorization == MTBMotorization.nonmotorized)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
 
 			object obj;
@@ -226,21 +226,21 @@ namespace ZENLELIO.MTB.MicControl
 			// fire only on transitions, and leaving a limit reports the limit that was left.
 			if (MTBTool.IsInRange(pos, m_MaxPositionADValue, m_MaxADDeviation))
 			{
-				if (m_IsOnLimit != MTBLimits.max)
-					OnHWLimitReached(true, MTBLimits.max);
-				m_IsOnLimit = MTBLimits.max;
+				if (m_IsOnLimit != MTBLimits.Upper)
+					OnHWLimitReached(true, MTBLimits.Upper);
+				m_IsOnLimit = MTBLimits.Upper;
 			}
 			else if (MTBTool.IsInRange(pos, m_MinPositionADValue, m_MaxADDeviation))
 			{
-				if (m_IsOnLimit != MTBLimits.min)
-					OnHWLimitReached(true, MTBLimits.min);
-				m_IsOnLimit = MTBLimits.min;
+				if (m_IsOnLimit != MTBLimits.Lower)
+					OnHWLimitReached(true, MTBLimits.Lower);
+				m_IsOnLimit = MTBLimits.Lower;
 			}
 			else
 			{
-				if (m_IsOnLimit != MTBLimits.none)
+				if (m_IsOnLimit != MTBLimits.None)
 					OnHWLimitReached(false, m_IsOnLimit);
-				m_IsOnLimit = MTBLimits.none;
+				m_IsOnLimit = MTBLimits.None;
 			}
 
 			return pos;
@@ -276,7 +276,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				m_MoveStarted = true;
 				m_VelocityMoveForced = true; // always use velocity as long as motor has not stopped
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.busySynchronous);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			}
 
 			return true;
@@ -422,7 +422,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 
 			// if drive has fixed target position lower the monitoring level
-			ChangePositionMonitoring(MTBMonitoringPriorities.posChgSettled);
+			ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 
 			// raise event, with current position
 			UpdateSettled(m_Position);

@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
       m_SetPositionCmd = "CK";
       m_ReadPositionCmd = "Ck";
       // shutter supports also 'expose' command
-      m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.EXEC_WAIT_FULLY;
+      m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
     }
     
     #region helper...
@@ -74,7 +74,7 @@ namespace ZENLELIO.MTB.MicControl
       }
      
       // now wait expose time
-      if ((mode & MTBCmdSetModes.EXEC_WAIT_FULLY) == MTBCmdSetModes.EXEC_WAIT_FULLY)
+      if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
       {
         // Milliseconds are turned into ticks of 100 ns, so 50 ms becomes 500000 ticks. A value
         // above about 214748 ms overflows int. Zero or a negative value skips the wait.
@@ -147,11 +147,11 @@ namespace ZENLELIO.MTB.MicControl
       // set, the call throws.
       if (((int)m_Accessibility & 6) == 0)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ERR_NOT_CONTROLLABLE);
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
       }
       if (IsLocked)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
       }
 
       // A timeout of -1 is passed on to SetPositionCmd.
@@ -169,11 +169,11 @@ namespace ZENLELIO.MTB.MicControl
     {
       if (((int)m_Accessibility & 6) == 0)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ERR_NOT_CONTROLLABLE);
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
       }
       if (IsLocked)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
       }
 
       return ExposeCmd(exposeTime, mode, timeout);
@@ -190,13 +190,13 @@ namespace ZENLELIO.MTB.MicControl
     {
       if (((int)m_Accessibility & 6) == 0)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ERR_NOT_CONTROLLABLE);
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
       }
       // Unlike the overloads without a client ID, a lock is refused only when another client holds
       // it.
       if (IsLockedForOtherClient(clientID))
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ERR_WRONG_LOCK_ID);
+        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
       }
       return ExposeCmd(exposeTime, mode, -1);
     }
@@ -213,11 +213,11 @@ namespace ZENLELIO.MTB.MicControl
     {
       if (((int)m_Accessibility & 6) == 0)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ERR_NOT_CONTROLLABLE);
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
       }
       if (IsLockedForOtherClient(clientID))
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.ERR_WRONG_LOCK_ID);
+        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
       }
       return ExposeCmd(exposeTime, mode, timeout);
     }

@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
             // Replies end in LF (0x0a) and must be set before the base connects. Commands go out
             // ending in CR.
             m_CanPort.TerminationChar = 0x0a;                 // Julabo termination character is \n
-            m_CanPort.FormatFilter = CZCom_FormatFilter.czCom_StringFilter;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_String;
             return base.Connect();
         }
 
@@ -238,7 +238,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // The device is not queried when it has neither read nor write access.
-            if ((m_Accessibility & (MTBAccessModes.amRead | MTBAccessModes.amWrite)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return string.Empty;
             }
@@ -276,7 +276,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return false;
             }
-            if ((m_Accessibility & (MTBAccessModes.amRead | MTBAccessModes.amWrite)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return false;
             }
@@ -301,7 +301,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return false;
             }
-            if ((m_Accessibility & (MTBAccessModes.amRead | MTBAccessModes.amWrite)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return false;
             }

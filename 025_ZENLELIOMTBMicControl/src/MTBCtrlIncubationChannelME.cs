@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Globalization;
 using System.Reflection;
-using Zenlelio.IRM.Smc.Hardware.Base;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -199,7 +198,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception e)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.MTBCtrlConfigError, e, "IncubationChannelME \"" + Name + "\"");
+        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "IncubationChannelME \"" + Name + "\"");
       }
     }
 
@@ -278,12 +277,12 @@ namespace ZENLELIO.MTB.MicControl
     public bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
     {
       // A channel that is not writable is rejected before the lock is checked.
-      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.WriteOnly)) == 0)
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlReadOnly);
+      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
       // Locked?
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlLockError);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       return SetOnOffCmd(onOff, mode, timeout);
     }
@@ -297,12 +296,12 @@ namespace ZENLELIO.MTB.MicControl
     public bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode)
     {
       // before cccessing hardware or historic values, check mode because of synchronisation
-      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.WriteOnly)) == 0)
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlReadOnly);
+      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
       // Locked?
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTBCtrlLockError);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       // -1 is passed as the timeout when the caller gives none.
       return SetOnOffCmd(onOff, mode, -1);
@@ -319,12 +318,12 @@ namespace ZENLELIO.MTB.MicControl
     public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
     {
       // before cccessing hardware or historic values, check mode because of synchronisation
-      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.WriteOnly)) == 0)
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlReadOnly);
+      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
       // Locked?
       if (IsLockedForOtherClient(clientID))
-        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlLockIDexcept);
+        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
       // Callers that hold the lock are let through; other clients are rejected while it is held.
       return SetOnOffCmd(onOff, mode, timeout);
@@ -340,12 +339,12 @@ namespace ZENLELIO.MTB.MicControl
     public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode)
     {
       // before cccessing hardware or historic values, check mode because of synchronisation
-      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.WriteOnly)) == 0)
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlReadOnly);
+      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
       // Locked?
       if (IsLockedForOtherClient(clientID))
-        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTBCtrlLockIDexcept);
+        throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
       return SetOnOffCmd(onOff, mode, -1);
     }
@@ -357,8 +356,8 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>OnOff.</returns>
     public MTBOnOff GetOnOff()
     {
-      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.WriteOnly)) == 0)
-        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTBCtrlReadOnly);
+      if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
+        throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
       // While monitoring runs, m_OnOff is kept current by the monitoring. Otherwise the hardware
       // is read, which can also raise the change event.

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Reflection;
 using System.Xml;
 using System.Runtime.CompilerServices;
-using Zenlelio.IRM.Smc.Hardware.Base;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -66,7 +65,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception e)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.MTBCtrlConfigError, e, "IncubationTemperatureChannelME \"" + Name + "\"");
+        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "IncubationTemperatureChannelME \"" + Name + "\"");
       }
     }
 
@@ -133,13 +132,13 @@ namespace ZENLELIO.MTB.MicControl
       // The event is reset before the command so that waiters block until DoStatusByteMonitoring
       // sees the state change and sets it again.
       m_SettledEvent.Reset();
-      m_Device.UpdateComponentIsBusy(m_ID, BusyState.MoveToSpecificPosition);
+      m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
       // 1 switches control on and 0 switches it off.
       if (!((MTBCtrlDeviceME)m_Device).SendCmd(String.Format("out_mode_05 {0}", (onOff == MTBOnOff.On ? 1 : 0))))
       {
         // device denies this command, abort!
-        m_Device.UpdateComponentIsBusy(m_ID, BusyState.Off);
+        m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
         return false;
       }
       return DoSynchronous(mode, timeout);
@@ -265,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
           {
             // Only a real change ends the busy state and releases callers waiting on the settled
             // event.
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Off);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
           }
         }
