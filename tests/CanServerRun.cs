@@ -10,6 +10,7 @@ namespace MTB.Tests
     /// <summary>
     /// Starts the server as the program is started (mono bin/MTBProviderConsole.exe, working dir bin,
     /// stdin kept open, stopped with Enter) against a temporary copy of bin/ and CommonAppData/.
+    /// One server at a time (one IPC port name): tests using it belong to the collection "MTB server".
     /// The server inherits this process's temp directory, where the IPC sockets live.
     /// </summary>
     public sealed class CanServerRun : IDisposable
@@ -65,10 +66,13 @@ namespace MTB.Tests
                     Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
+        /// <summary>The connection of the last client logged in.</summary>
+        public MTBConnection Connection;
+
         /// <summary>Logs a client in and returns its root.</summary>
         public IMTBRoot Login(out string clientID)
         {
-            MTBConnection connection = new MTBConnection();
+            MTBConnection connection = Connection = new MTBConnection();
             connection.Login("en", out clientID);
             connection.Init(clientID);
             return connection.GetRoot(clientID);
@@ -107,6 +111,21 @@ namespace MTB.Tests
         {
             SettledAt = position;
             Settled.Set();
+        }
+    }
+
+    /// <summary>Client sink for the CAN bus monitor of the server configuration.</summary>
+    public class CanMonitorSink : MTBEventSinkBase
+    {
+        public readonly ManualResetEvent Sent = new ManualResetEvent(false);
+        public readonly ManualResetEvent Received = new ManualResetEvent(false);
+
+        public void OnMonitorMessage(object monMode, short portNbr, string stTime, object msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short cmdSubNbr, short sPID, object vData)
+        {
+            if (monMode.ToString().Contains("SendMsg"))
+                Sent.Set();
+            if (monMode.ToString().Contains("ReceiveMsg"))
+                Received.Set();
         }
     }
 }
