@@ -36,6 +36,8 @@ namespace BelbeNia
 					StringBuilder text = new StringBuilder(String.Format("{0:X2}>{1:X2} {2:X2} {3:X2} {4:X2} [{5}]", sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid));
 					if (data is byte[])
 						text.Append(" " + BitConverter.ToString((byte[])data).Replace('-', ' '));
+					else if (data is string)
+						text.Append(" " + data);
 					ascii(mode, portNo, CZCom_Error.CZCom_Error_NoError, text.ToString());
 				}
 			}

@@ -3,7 +3,8 @@
 // settings it is given and hands out process IDs; it opens when a simulated device is attached to
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
-// the send) and ReceivedCANMessage (later ones). Other requests answer false (nobody answers).
+// the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
+// with the text as data (message types CAN11, String). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -147,7 +148,7 @@ namespace BelbeNia
 		}
 
 		public bool SendChar(short c) { return false; }
-		public bool Send(object var, short sPID) { return false; }
+		public bool Send(object var, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, sPID, var, null); }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return Deliver(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, null); }
 		public bool SendMessageSync(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
@@ -155,10 +156,21 @@ namespace BelbeNia
 		public bool SendSyncSubbus(short SubbusAddr, object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessageSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return SendMessage(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData); }
 		public bool SendMessageSyncSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short Cmdass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
-		public bool SendReadCan11(string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11Msg(short DestAddr, short SourceAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
+		public bool SendReadCan11(string SendData, out string pReadData, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_CAN11, 0, 0, SendData, out pReadData, sPID); }
+		public bool SendReadCan11Msg(short DestAddr, short SourceAddr, string SendData, out string pReadData, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_CAN11, DestAddr, SourceAddr, SendData, out pReadData, sPID); }
+		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11(SendData, out pReadData, sPID); }
+		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11Msg(DestAddr, SourceAddr, SendData, out pReadData, sPID); }
+
+		/// <summary>A text request (CAN11 or serial string): the first answer is the read result.</summary>
+		private bool SendReadText(CZCom_MessageType msgType, short destAddr, short sourceAddr, string data, out string answer, short pid)
+		{
+			ArrayList answers = new ArrayList();
+			answer = null;
+			if (!Deliver(msgType, destAddr, sourceAddr, 0, 0, 0, pid, data, answers) || answers.Count == 0)
+				return false;
+			answer = answers[0] as string;
+			return true;
+		}
 		public bool SendReadCan29(object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
 		public bool SendReadCan29Msg(short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut)
 		{
@@ -173,7 +185,7 @@ namespace BelbeNia
 		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
 		public int SearchUSBDevices() { return 0; }
 		public bool UpdateUsedProperties() { return false; }
-		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { return SendReadText(CZCom_MessageType.CZCom_MessageType_String, 0, 0, SendData, out pReadData, sPID); }
 		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber) { pPoductId = 0; pName = null; pSerialNumber = null; return false; }
 		public bool SendSyncOutCan11(string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan11Msg(short DestAddr, short SourceAddr, string SendData, short sPID) { return false; }
