@@ -264,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
         public override string GetApplicationName()
         {
             // A fixed name. Nothing is read from the device.
-            m_ApplicationName = "Aurox";
+            m_ApplicationName = m_ApplicationNameDefine;
 
             return m_ApplicationName;
         }

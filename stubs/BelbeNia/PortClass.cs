@@ -4,7 +4,8 @@
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
 // the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
-// with the text as data (message types CAN11, String). Other requests answer false (nobody answers).
+// with the text as data (message types CAN11, String), USB-HID reports as bytes (HID). Other
+// requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -205,7 +206,15 @@ namespace BelbeNia
 		public bool GetFFIFirmwareVersion(int PortNumber, out string pFirmwareVersion) { pFirmwareVersion = null; return false; }
 		public int SearchHidDevices() { return 0; }
 		public bool GetHidDeviceProperties(int Number, out short pVendorId, out short pPoductId, out string pSerialNumber) { pVendorId = 0; pPoductId = 0; pSerialNumber = null; return false; }
-		public bool SendReadHID(object vData, out object pReadData, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadHID(object vData, out object pReadData, int lTimeOut)
+		{
+			ArrayList answers = new ArrayList();
+			pReadData = null;
+			if (!Deliver(CZCom_MessageType.CZCom_MessageType_HID, 0, 0, 0, 0, 0, 0, vData, answers) || answers.Count == 0)
+				return false;
+			pReadData = answers[0];
+			return true;
+		}
 		public bool ReadHID(byte Command, out byte pReadParam, int lTimeOut) { pReadParam = 0; return false; }
 		public bool SetHID(byte Command, byte Param, int lTimeOut) { return false; }
 		public bool SendRawLowLevel(object Command, short sPID) { return false; }
