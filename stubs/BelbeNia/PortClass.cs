@@ -4,8 +4,8 @@
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
 // the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
-// with the text as data (message types CAN11, String), USB-HID reports as bytes (HID). Other
-// requests answer false (nobody answers).
+// with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames and USB-HID
+// reports as bytes (MAC_LOW, HID). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -224,11 +224,19 @@ namespace BelbeNia
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendReadRawHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
-		public bool SendMacHighLevel(string Command, short sPID) { return false; }
+		public bool SendMacLowLevel(object Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_MAC_LOW, 0, 0, 0, 0, 0, sPID, Command, null); }
+		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID)
+		{
+			ArrayList answers = new ArrayList();
+			pAnswer = null;
+			if (!Deliver(CZCom_MessageType.CZCom_MessageType_MAC_LOW, 0, 0, 0, 0, 0, sPID, Command, answers) || answers.Count == 0)
+				return false;
+			pAnswer = answers[0];
+			return true;
+		}
+		public bool SendMacHighLevel(string Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, 0, 0, 0, 0, 0, sPID, Command, null); }
 		public bool SendSyncOutMacHighLevel(string Command, short sPID) { return false; }
-		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
+		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, 0, 0, Command, out pAnswer, sPID); }
 		public bool SendMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendSyncOutMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
