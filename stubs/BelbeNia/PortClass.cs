@@ -3,7 +3,9 @@
 // settings it is given and hands out process IDs; it opens when a simulated device is attached to
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
-// the send) and ReceivedCANMessage (later ones). Other requests answer false (nobody answers).
+// the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
+// with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames and USB-HID
+// reports as bytes (MAC_LOW, HID). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -147,7 +149,7 @@ namespace BelbeNia
 		}
 
 		public bool SendChar(short c) { return false; }
-		public bool Send(object var, short sPID) { return false; }
+		public bool Send(object var, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, sPID, var, null); }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return Deliver(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, null); }
 		public bool SendMessageSync(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
@@ -155,10 +157,21 @@ namespace BelbeNia
 		public bool SendSyncSubbus(short SubbusAddr, object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessageSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return SendMessage(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData); }
 		public bool SendMessageSyncSubbus(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short SubbusAddr, short Cmdass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
-		public bool SendReadCan11(string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11Msg(short DestAddr, short SourceAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
-		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { pReadData = null; return false; }
+		public bool SendReadCan11(string SendData, out string pReadData, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_CAN11, 0, 0, SendData, out pReadData, sPID); }
+		public bool SendReadCan11Msg(short DestAddr, short SourceAddr, string SendData, out string pReadData, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_CAN11, DestAddr, SourceAddr, SendData, out pReadData, sPID); }
+		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11(SendData, out pReadData, sPID); }
+		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11Msg(DestAddr, SourceAddr, SendData, out pReadData, sPID); }
+
+		/// <summary>A text request (CAN11 or serial string): the first answer is the read result.</summary>
+		private bool SendReadText(CZCom_MessageType msgType, short destAddr, short sourceAddr, string data, out string answer, short pid)
+		{
+			ArrayList answers = new ArrayList();
+			answer = null;
+			if (!Deliver(msgType, destAddr, sourceAddr, 0, 0, 0, pid, data, answers) || answers.Count == 0)
+				return false;
+			answer = answers[0] as string;
+			return true;
+		}
 		public bool SendReadCan29(object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
 		public bool SendReadCan29Msg(short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut)
 		{
@@ -173,7 +186,7 @@ namespace BelbeNia
 		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
 		public int SearchUSBDevices() { return 0; }
 		public bool UpdateUsedProperties() { return false; }
-		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { return SendReadText(CZCom_MessageType.CZCom_MessageType_String, 0, 0, SendData, out pReadData, sPID); }
 		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber) { pPoductId = 0; pName = null; pSerialNumber = null; return false; }
 		public bool SendSyncOutCan11(string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan11Msg(short DestAddr, short SourceAddr, string SendData, short sPID) { return false; }
@@ -193,7 +206,15 @@ namespace BelbeNia
 		public bool GetFFIFirmwareVersion(int PortNumber, out string pFirmwareVersion) { pFirmwareVersion = null; return false; }
 		public int SearchHidDevices() { return 0; }
 		public bool GetHidDeviceProperties(int Number, out short pVendorId, out short pPoductId, out string pSerialNumber) { pVendorId = 0; pPoductId = 0; pSerialNumber = null; return false; }
-		public bool SendReadHID(object vData, out object pReadData, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadHID(object vData, out object pReadData, int lTimeOut)
+		{
+			ArrayList answers = new ArrayList();
+			pReadData = null;
+			if (!Deliver(CZCom_MessageType.CZCom_MessageType_HID, 0, 0, 0, 0, 0, 0, vData, answers) || answers.Count == 0)
+				return false;
+			pReadData = answers[0];
+			return true;
+		}
 		public bool ReadHID(byte Command, out byte pReadParam, int lTimeOut) { pReadParam = 0; return false; }
 		public bool SetHID(byte Command, byte Param, int lTimeOut) { return false; }
 		public bool SendRawLowLevel(object Command, short sPID) { return false; }
@@ -203,11 +224,19 @@ namespace BelbeNia
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendReadRawHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
-		public bool SendMacHighLevel(string Command, short sPID) { return false; }
+		public bool SendMacLowLevel(object Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_MAC_LOW, 0, 0, 0, 0, 0, sPID, Command, null); }
+		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID)
+		{
+			ArrayList answers = new ArrayList();
+			pAnswer = null;
+			if (!Deliver(CZCom_MessageType.CZCom_MessageType_MAC_LOW, 0, 0, 0, 0, 0, sPID, Command, answers) || answers.Count == 0)
+				return false;
+			pAnswer = answers[0];
+			return true;
+		}
+		public bool SendMacHighLevel(string Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, 0, 0, 0, 0, 0, sPID, Command, null); }
 		public bool SendSyncOutMacHighLevel(string Command, short sPID) { return false; }
-		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
+		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { return SendReadText(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, 0, 0, Command, out pAnswer, sPID); }
 		public bool SendMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendSyncOutMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
