@@ -1,7 +1,3 @@
-using ZENLELIO.MTB.CAN;
-using ZENLELIO.MTB.CANConstants;
-using ZENLELIO.MTB.MicroControl;
-using ZENLELIO.MTB.CANImp;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.MicControl

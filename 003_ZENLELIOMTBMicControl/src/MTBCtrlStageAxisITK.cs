@@ -21,27 +21,27 @@ namespace ZENLELIO.MTB.MicControl
 
             // The axis cannot be switched on or off, so it is reported as permanently off.
             this.m_HasOnOff = false;
-            this.m_OnOff = MTBOnOff.OFF;
+            this.m_OnOff = MTBOnOff.Off;
 
             // Absolute is the default mode; referenced and unknown are the other modes this axis
             // reports.
-            this.m_CalibrationModes = MTBCalibrationModes.ABSOLUTE | MTBCalibrationModes.REFERENCED | MTBCalibrationModes.UNKNOWN;
-            this.m_CalibrationMode = MTBCalibrationModes.ABSOLUTE;
+            this.m_CalibrationModes = MTBCalibrationModes.Absolute | MTBCalibrationModes.REFERENCED | MTBCalibrationModes.Undefined;
+            this.m_CalibrationMode = MTBCalibrationModes.Absolute;
 
             this.m_HasLoadWork = false;
-            this.m_LoadWorkType = MTBLoadWorkPosition.LOW;
+            this.m_LoadWorkType = MTBLoadWorkPosition.Lower;
 
             // Both software limits are present and enabled; with both at zero until changed, the
             // allowed range is a single point.
-            this.m_HasSWLimit = MTBLimits.UPPER | MTBLimits.LOWER;
+            this.m_HasSWLimit = MTBLimits.Upper | MTBLimits.Lower;
             this.m_UpperSWLimit        = 0;
             this.m_LowerSWLimit        = 0;
-            this.m_IsOnSWLimit         = MTBLimits.NONE;
+            this.m_IsOnSWLimit         = MTBLimits.None;
             this.m_IsUpperSWLimitEnabled = true;
             this.m_IsLowerSWLimitEnabled = true;
 
             this.m_MeasurementOrigin     = 0;
-            this.m_CoordinateDirection   = MTBDirection.FORWARD;
+            this.m_CoordinateDirection   = MTBDirection.Positive;
 
             // Simulated moves run with the direction inversion factor of 1.
             this.m_InvertDirectionSimulated = 1;

@@ -108,7 +108,7 @@ namespace ZENLELIO.MTB.MicControl
       // Channels 0 to 4 inclusive are accepted. Anything else throws before the bus is touched.
       if (channel < 0 || channel > 4)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.MTB_EXP_CODE_HWARE_CODE_ERROR, new object[] {MTBResource.Instance.GetResString("apoTomeHWTriggerChannel")});
+        throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ERR_COMMAND_FAILED, new object[] {MTBResource.Instance.GetResString("apoTomeHWTriggerChannel")});
       }
 
       // Channel is sent before edge. If the channel send fails, the edge is never sent and the old

@@ -1,5 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.LM.LL;
 
 namespace ZENLELIO.MTB.MicControl
 {

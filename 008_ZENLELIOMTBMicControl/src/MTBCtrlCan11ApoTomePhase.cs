@@ -1,6 +1,5 @@
 using System;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.LM.LL;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -122,7 +121,7 @@ namespace ZENLELIO.MTB.MicControl
 			// max; equal min and max is accepted.
 			if ((speed < 0) || (speed > 10) || (minPosition < m_MinPositionADValue) || (minPosition > m_MaxPositionADValue)
 				|| (maxPosition < m_MinPositionADValue) || (maxPosition > m_MaxPositionADValue) || (minPosition > maxPosition))
-				throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.E_APPLICATION_ERROR, new object[] { MTBResource.Instance.GetResString("apoTomeWobbleParameter") });
+				throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ERR_COMMAND_FAILED, new object[] { MTBResource.Instance.GetResString("apoTomeWobbleParameter") });
 
 			// send cmd speed
 			if (!m_Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCOM_WRITE_REQUEST_WAIT_FOR_ANSWER,
@@ -192,7 +191,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// IsLocked?
 			if (IsLocked)
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.E_ACCESS_DENIED);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
 			// transform back to ADValues
 			int cmdMinPos = m_PositionScales.GetByIndex(0).GetADValue(minPosition);
@@ -227,7 +226,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// IsLockedForOtherClient?
 			if (IsLockedForOtherClient(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.E_GET_LOCK_FAILED);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
 			// transform back to ADValues
 			int cmdMinPos = m_PositionScales.GetByIndex(0).GetADValue(minPosition);

@@ -127,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errCommand"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_CONFIG_ERROR,
+          MTBExceptionCode.ERR_COMMAND_FAILED,
           new object[] { MTBResource.Instance.GetResString("apoTomeListToLong") }
         );
       }
@@ -138,7 +138,7 @@ namespace ZENLELIO.MTB.MicControl
         {
           throw new MTBException(
             MTBResource.Instance.GetResString("errCommand"),
-            MTBExceptionCode.MTB_EXP_CODE_HWARE_POSITION_ERROR,
+            MTBExceptionCode.ERR_COMMAND_FAILED,
             new object[] { MTBResource.Instance.GetResString("apoTomeListRange") }
           );
         }
@@ -212,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errCommand"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_STATE_ERROR,
+          MTBExceptionCode.ERR_COMMAND_FAILED,
           new object[] { MTBResource.Instance.GetResString("apoTomePointerInvalid") }
         );
       }
@@ -237,7 +237,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errConfigFile"),
-          MTBExceptionCode.MTB_EXP_CODE_COM_CONFIG_ERROR,
+          MTBExceptionCode.ErrConfigFile,
           ex,
           new object[] { "ApoTomeServo \"" + Name + "\"" }
         );
@@ -278,7 +278,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errLocked"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_LOCKED
+          MTBExceptionCode.Locked
         );
       }
 
@@ -304,7 +304,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errWrongLockingID"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_WRONG_ID
+          MTBExceptionCode.WrongLockingID
         );
       }
 
@@ -343,7 +343,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errLocked"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_LOCKED
+          MTBExceptionCode.Locked
         );
       }
 
@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errWrongLockingID"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_WRONG_ID
+          MTBExceptionCode.WrongLockingID
         );
       }
 

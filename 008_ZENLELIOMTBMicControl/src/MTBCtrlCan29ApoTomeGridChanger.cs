@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.MicControl
 
       if (!IsMonitoring) // Only if the component is not observed, otherwise no reading is done
         if (!m_BaseCan29StandAloneComponent.ReadStatus(out status))
-          return MTBApoTomeOperationState.eUnknown;
+          return MTBApoTomeOperationState.Unknown;
 
       return OperationStateFromStatus(status);
     }
@@ -68,7 +68,7 @@ namespace ZENLELIO.MTB.MicControl
         // Bit 14 set during translation means the element is not settled, so it is reported as not
         // available.
         if ((status & 0x4000) == 0x4000)
-          eOperationState = MTBApoTomeOperationState.eNotAvailable;
+          eOperationState = MTBApoTomeOperationState.Unknown;
       }
       return eOperationState;
     }

@@ -1,7 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DevId;
-using ZENLELIO.MTB.Kernel.DevId.Can29;
 
 namespace ZENLELIO.MTB.MicControl
 {

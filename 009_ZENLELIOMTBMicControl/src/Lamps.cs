@@ -1,8 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DevId;
-using ZENLELIO.MTB.Kernel.DevId.Can29;
-using ZENLELIO.MTB.MicControl.PlugIn;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -43,7 +39,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlTLLEDLampAquila(MTBCtrlDevice device)
 			: base(device)
 		{
-			this.m_LampType = MTBLampType.TransLight;
+			this.m_LampType = MTBLampType.Transmitted;
 		}
 
 		#endregion

@@ -1,8 +1,4 @@
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DevId;
-using ZENLELIO.MTB.Kernel.DevId.Can29;
-using ZENLELIO.MTB.Kernel.DevId.Can29.Hardware;
 using log4net;
 
 namespace ZENLELIO.MTB.MicControl

@@ -3,13 +3,6 @@ using System.Threading;
 using log4net;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Basic;
-using ZENLELIO.MTB.Basic.MathTool;
-using ZENLELIO.MTB.DB;
-using ZENLELIO.MTB.DB.DictDB;
-using ZENLELIO.MTB.DB.TabDB;
-using ZENLELIO.MTBF;
-using ZENLELIO.MTBF.MTB;
 
 namespace ZENLELIO.MTB.MicControl 
 {

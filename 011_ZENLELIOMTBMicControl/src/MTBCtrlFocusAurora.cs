@@ -1,6 +1,5 @@
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Internal;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -42,13 +41,13 @@ namespace ZENLELIO.MTB.MicControl
             micMan = ((MTBCtrlMicroscopeManagerAurora)(m_Device.Root.
                 GetComponentFullConfig("MTBMicroscopeManager")));
 
-            if (micMan.CondenserFocusingOnOff == MTBOnOff.MTBOn)
+            if (micMan.CondenserFocusingOnOff == MTBOnOff.On)
             {
                 // Silence is set before switching off so the hardware's off event does not reach
                 // clients as a user-visible change.
                 micMan.SilentCondenserFocusing = true;
                 bChangedMTBCondenserFocusingOnOff = true;
-                micMan.CondenserFocusingOnOff = MTBOnOff.MTBOff;
+                micMan.CondenserFocusingOnOff = MTBOnOff.Off;
             }
 
             // The restore below runs whether or not calibration started, so a failed start still
@@ -59,7 +58,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Switched back on before silence is lifted, so the on event is also suppressed
                 // and clients never see the temporary off/on pair.
-                micMan.CondenserFocusingOnOff = MTBOnOff.MTBOn;
+                micMan.CondenserFocusingOnOff = MTBOnOff.On;
                 bChangedMTBCondenserFocusingOnOff = false;
                 micMan.SilentCondenserFocusing = false;
             }

@@ -1,6 +1,5 @@
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Internal;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Internal;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -135,8 +134,8 @@ namespace ZENLELIO.MTB.MicControl
                 {		// Send event		
                     // msg[1] carries the state; any value of 1 or more means on. A one-byte
                     // payload would throw here.
-                    MTBOnOff mtb = ((msg[1] >= 1) ? MTBOnOff.MTBOn :
-                        MTBOnOff.MTBOff);
+                    MTBOnOff mtb = ((msg[1] >= 1) ? MTBOnOff.On :
+                        MTBOnOff.Off);
 
                     // Suppressed while a focus calibration toggles the switch, but the state is
                     // still stored below.
@@ -152,8 +151,8 @@ namespace ZENLELIO.MTB.MicControl
                 {		// Send event			
                     // Current feed is inverted on the wire: 0 means on, any nonzero value means
                     // off, matching the set and read commands.
-                    MTBOnOff mtb = ((msg[1] == 0) ? MTBOnOff.MTBOn :
-                        MTBOnOff.MTBOff);
+                    MTBOnOff mtb = ((msg[1] == 0) ? MTBOnOff.On :
+                        MTBOnOff.Off);
 
                     OnMTBCurrentFeedChangedEvent(mtb);
                     m_CurrentFeedOnOff = mtb;
@@ -250,7 +249,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>The actual ContrastMethods.</returns>
         protected override MTBContrastManagerContrastMethods ReadContrastManagerContrastMethods()
         {
-            return MTBContrastManagerContrastMethods.MTBContrastManagerContrastMethodDIC;
+            return MTBContrastManagerContrastMethods.ContrastDic;
         }
 
         /// <summary>
@@ -259,7 +258,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>The actual ContrastManagerContrastMethod.</returns>
         protected override MTBContrastManagerContrastMethods ReadContrastManagerContrastMethod()
         {
-            return MTBContrastManagerContrastMethods.MTBContrastManagerContrastMethodDIC;
+            return MTBContrastManagerContrastMethods.ContrastDic;
         }
 
         /// <summary>
@@ -286,7 +285,7 @@ namespace ZENLELIO.MTB.MicControl
             // for off; the state is stored only when the event returns.
             SendMessage((short)27, (short)0xA0, 
                         (short)0x9E, new byte[] {(byte)m_CanID, 
-                        (onOff == MTBOnOff.MTBOn ? (byte)1 : (byte)0)});
+                        (onOff == MTBOnOff.On ? (byte)1 : (byte)0)});
         }
 
 		/// <summary>Reads CondenserFocusing current state.</summary>
@@ -295,7 +294,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if(!m_HasCondenserFocusing)
 			{
-                return MTBOnOff.MTBOff;
+                return MTBOnOff.Off;
 			}
             
             object message = null;
@@ -305,17 +304,17 @@ namespace ZENLELIO.MTB.MicControl
             if(!SendReadMessage((short)24, (short)0xA0, 
               (short)0x9E, reqMsg, out message, 0))
 			{
-                return MTBOnOff.MTBOff;
+                return MTBOnOff.Off;
 			}
                 
             // Byte 0 of the reply is taken as the node ID echo and byte 1 as the state; any
             // nonzero value means on.
             if(((byte[])message)[1] == 0)
 			{
-                return MTBOnOff.MTBOff;
+                return MTBOnOff.Off;
 			}
                           
-            return MTBOnOff.MTBOn;
+            return MTBOnOff.On;
         }
 
         /// <summary>
@@ -327,7 +326,7 @@ namespace ZENLELIO.MTB.MicControl
             // Inverted encoding: 0 switches the current feed on and 1 switches it off.
             SendMessage((short)27, (short)0xA0, 
                         (short)0x9F, new byte[] {(byte)m_CanID, 
-                        (onOff == MTBOnOff.MTBOn ? (byte)0 : (byte)1)});
+                        (onOff == MTBOnOff.On ? (byte)0 : (byte)1)});
         }
 		
 		/// <summary>Reads CurrentFeed current state.</summary>
@@ -340,17 +339,17 @@ namespace ZENLELIO.MTB.MicControl
             if(!SendReadMessage((short)24, (short)0xA0, 
               (short)0x9F, reqMsg, out message, 0))
 			{
-                return MTBOnOff.MTBOff;
+                return MTBOnOff.Off;
 			}
                 
             // Any nonzero state byte means the current feed is off, the reverse of the condenser
             // focusing encoding.
             if(((byte[])message)[1] != 0)
 			{
-                return MTBOnOff.MTBOff;
+                return MTBOnOff.Off;
 			}
                           
-            return MTBOnOff.MTBOn;
+            return MTBOnOff.On;
         }     
     }
 }

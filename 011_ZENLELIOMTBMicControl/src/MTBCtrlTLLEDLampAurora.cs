@@ -1,6 +1,5 @@
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Internal;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -18,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // The base lamp type is replaced so this transmitted light LED lamp reports as an LED
             // lamp while using the halogen lamp interface.
-            m_LampType = MTBLampType.MTBLEDLamp;
+            m_LampType = MTBLampType.LED;
         }
     }
 }

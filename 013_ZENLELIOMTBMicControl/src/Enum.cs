@@ -1,4 +1,3 @@
-using MTBSimulation;
 using log4net;
 using ZENLELIO.MTB.MicControl;
 

@@ -234,7 +234,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			// RELATIVE MODE.
 			int targetPosition = position;
-			if((mode & MTBCmdSetModes.RELATIVE) != 0)
+			if((mode & MTBCmdSetModes.Relative) != 0)
 			{
 				// Relative steps build on a pending target when there is one, so quick repeated
 				// steps add up instead of all starting from the same current position.

@@ -14,15 +14,15 @@ namespace ZENLELIO.MTB.MicControl
     {
       m_HasOnOff = false;
       m_OnOff = MTBOnOff.On;
-      m_CalibrationModes = MTBCalibrationModes.Off;
-      m_CalibrationMode = MTBCalibrationModes.Off;
+      m_CalibrationModes = MTBCalibrationModes.None;
+      m_CalibrationMode = MTBCalibrationModes.None;
 
       m_HasLoadWork = false;
-      m_LoadWorkType = MTBLoadWorkPosition.LoadPosition;
-      m_HasSWLimit = MTBLimits.Off;
+      m_LoadWorkType = MTBLoadWorkPosition.LOAD;
+      m_HasSWLimit = MTBLimits.None;
       m_UpperSWLimit = 0;
       m_LowerSWLimit = 0;
-      m_IsOnSWLimit = MTBLimits.Off;
+      m_IsOnSWLimit = MTBLimits.None;
       m_IsUpperSWLimitEnabled = false;
       m_IsLowerSWLimitEnabled = false;
       m_MeasurementOrigin = 0;

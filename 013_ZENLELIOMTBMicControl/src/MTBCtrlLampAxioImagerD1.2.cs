@@ -62,7 +62,7 @@ namespace ZENLELIO.MTB.MicControl
 							UpdateSettled(error);
 							//Update BusyState
 							if ((m_IsBusy & BusyState.SettledTimeout) != BusyState.SettledTimeout)
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							break;
 						case 4: //Status
 							int status = 0;
@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
 						//Signal settled
 						m_SettledEvent.Set();
 						//Update BusyState
-						m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+						m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 					}
                     break;
 				case 8:
@@ -174,7 +174,7 @@ namespace ZENLELIO.MTB.MicControl
 					
 					//IsBusy
 					tmp = (value >> 10) & 0x1;
-					m_Device.UpdateComponentIsBusy(m_ID, (tmp == 0x1) ? BusyState.PositionReachedTimeout : BusyState.Idle);
+					m_Device.UpdateComponentIsBusy(m_ID, (tmp == 0x1) ? BusyState.PositionReachedTimeout : BusyState.NotBusy);
 					m_BaseAxioImagerD1Component.ProcessStatus(value, false);
 				}
 				//InitAdapter
@@ -218,7 +218,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			//No motorized unit
-			if (m_Motorization == MTBMotorization.Nothing)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
 			//Motorized
 			object outData;
@@ -239,7 +239,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Broadcast, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
 			{
 				//Update BusyState
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				return false;
 			}
 			return DoSynchronous(mode, timeout);
@@ -253,7 +253,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Broadcast, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
 			{
 				//Update BusyState
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				return false;
 			}
 			return DoSynchronous(mode, timeout);

@@ -15,7 +15,7 @@ namespace ZENLELIO.MTB.MicControl
       : base(device)
     {
 			m_OpenPos = -1;
-			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.BLOCKING;
+			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
     }
 
     #endregion Construction / Destruction
@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
 			// In blocking mode the caller's thread waits out the exposure and then closes the
 			// shutter; otherwise a thread-pool worker does it, and the call returns as soon as the
 			// shutter has been told to open.
-			if( ((int) mode & (int)MTBCmdSetModes.BLOCKING) == (int)MTBCmdSetModes.BLOCKING)
+			if( ((int) mode & (int)MTBCmdSetModes.Synchronous) == (int)MTBCmdSetModes.Synchronous)
 			{
 				// Constant 10,000 is needed to convert milliseconds into Windows ticks.
 				exposeTime *= 10000;
@@ -116,7 +116,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <remarks>Interface-Member</remarks>
 		public bool Expose (int exposeTime, MTBCmdSetModes mode)
 		{
-			if((m_Accessibility & (MTBAccessibility.APPLICATION_WRITEABLE | MTBAccessibility.RESIDENT_WRITEABLE)) == MTBAccessibility.NONE)
+			if((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == MTBAccessibility.None)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode)unchecked((int)0x80041036));
 			}
@@ -137,7 +137,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <remarks>Interface-Member</remarks>
 		public bool Expose (int exposeTime, MTBCmdSetModes mode, int timeout)
 		{
-			if((m_Accessibility & (MTBAccessibility.APPLICATION_WRITEABLE | MTBAccessibility.RESIDENT_WRITEABLE)) == MTBAccessibility.NONE)
+			if((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == MTBAccessibility.None)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode)unchecked((int)0x80041036));
 			}
@@ -158,7 +158,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <remarks>Interface-Member</remarks>
 		public bool Expose (string clientID, int exposeTime, MTBCmdSetModes mode)
 		{
-			if((m_Accessibility & (MTBAccessibility.APPLICATION_WRITEABLE | MTBAccessibility.RESIDENT_WRITEABLE)) == MTBAccessibility.NONE)
+			if((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == MTBAccessibility.None)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode)unchecked((int)0x80041036));
 			}
@@ -180,7 +180,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <remarks>Interface-Member</remarks>
 		public bool Expose (string clientID,int exposeTime, MTBCmdSetModes mode, int timeout)
 		{
-			if((m_Accessibility & (MTBAccessibility.APPLICATION_WRITEABLE | MTBAccessibility.RESIDENT_WRITEABLE)) == MTBAccessibility.NONE)
+			if((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == MTBAccessibility.None)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), (MTBExceptionCode)unchecked((int)0x80041036));
 			}

@@ -1,7 +1,6 @@
 using System;
 using log4net;
 
-using MTBInjection;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 
@@ -17,28 +16,27 @@ namespace ZENLELIO.MTB.MicControl
 		/// Constructor
 		/// </summary>
 		/// <param name="device">Device</param>
-		[Inject]
 		public  MTBCtrlFocusAxioscopeLab(MTBCtrlDevice device) : base(device)
 		{
 			// This stand has no on/off switch for the focus drive, so the on/off state is fixed at
 			// off.
 			m_HasOnOff                  = false;
-			m_OnOff                     = MTBOnOff.MTBOff;
+			m_OnOff                     = MTBOnOff.Off;
 			m_IsInAutoFocus				= false;
-			m_CalibrationModes          = MTBCalibrationModes.MTBCmLL | MTBCalibrationModes.MTBCmRL | MTBCalibrationModes.MTBCmNTL;
-			m_CalibrationMode           = MTBCalibrationModes.MTBCmLL;
+			m_CalibrationModes          = MTBCalibrationModes.LowerLimit | MTBCalibrationModes.UpperLimit | MTBCalibrationModes.MTBCmNTL;
+			m_CalibrationMode           = MTBCalibrationModes.LowerLimit;
 			m_HasLoadWork               = false;
 			m_LoadWorkType              = MTBLoadWorkPosition.MTBRight;
 			// Both software limits are reported as supported and enabled, starting at 0 until they
 			// are configured.
-			m_HasSWLimit				= MTBLimits.MTBLimitBoth;
+			m_HasSWLimit				= MTBLimits.Both;
 			m_UpperSWLimit				= 0;
 			m_LowerSWLimit				= 0;
-			m_IsOnSWLimit				= MTBLimits.MTBLimitNone;
+			m_IsOnSWLimit				= MTBLimits.None;
 			m_IsUpperSWLimitEnabled		= true;
 			m_IsLowerSWLimitEnabled		= true;
 			m_MeasurementOrigin			= 0;
-			m_CoordinateDirection		= MTBDirection.MTBDUp;
+			m_CoordinateDirection		= MTBDirection.Positive;
 			m_InvertDirectionSimulated  = 1;
 			m_HasContinualAcceleration	= true;
 		}
@@ -63,9 +61,9 @@ namespace ZENLELIO.MTB.MicControl
 			byte result = 0;
 			if ((mode & MTBCmdSetModes.MTBCmdModeJog) == MTBCmdSetModes.MTBCmdModeJog)
 				result = 1;
-			else if ((mode & MTBCmdSetModes.MTBCmdModeAbs) == MTBCmdSetModes.MTBCmdModeAbs)
+			else if ((mode & MTBCmdSetModes.Default) == MTBCmdSetModes.Default)
 				result = 2;
-			else if ((mode & MTBCmdSetModes.MTBCmdModeREL) == MTBCmdSetModes.MTBCmdModeREL)
+			else if ((mode & MTBCmdSetModes.Relative) == MTBCmdSetModes.Relative)
 				result = 3;
 			// Trigger and extending are ORed in as separate flags. For example, absolute with
 			// trigger gives 2 | 4 = 6.

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Diagnostics;
 using System.Reflection;
 using log4net;
-using MTBInjection;
 using System.Collections.Generic;
 
 namespace ZENLELIO.MTB.MicControl

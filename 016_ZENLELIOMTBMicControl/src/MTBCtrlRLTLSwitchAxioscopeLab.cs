@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.Schema;
 
 using ZENLELIO.MTB.Api;
-using MTBInjection;
 using BelbeNia;
 using log4net;
 
@@ -94,7 +93,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Without read access there is no ReadPosition call, and the lamp states are left as
             // they are.
-            if ((Accessibility & (MTBCtrlComponentAccessibility.MTBCmpAccReadOnly | MTBCtrlComponentAccessibility.MTBCmpAccReadWrite)) == 0)
+            if ((Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return true;
             }

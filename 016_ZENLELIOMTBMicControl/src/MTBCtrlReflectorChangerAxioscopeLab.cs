@@ -383,7 +383,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any failure at any position aborts the remaining positions. It surfaces as an
 				// MTBException, with the original exception as the inner one.
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.GenericError, ex);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 
 			return true;

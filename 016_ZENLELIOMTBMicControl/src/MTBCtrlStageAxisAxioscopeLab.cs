@@ -15,11 +15,11 @@ namespace ZENLELIO.MTB.MicControl
 			this.m_OnOff = MTBOnOff.On;
 
 			this.m_CalibrationModes = MTBCalibrationModes.Online | MTBCalibrationModes.NoCalibration | MTBCalibrationModes.ExecutingClient;
-			this.m_CalibrationMode = MTBCalibrationModes.NotCalibrated;
+			this.m_CalibrationMode = MTBCalibrationModes.NoCalibration;
 			this.m_HasLoadWork = false;
 			this.m_LoadWorkType = MTBLoadWorkPosition.Rear;
 
-			this.m_HasSWLimit = MTBLimits.UpperLimit | MTBLimits.LowerLimit;
+			this.m_HasSWLimit = MTBLimits.Upper | MTBLimits.Lower;
 			this.m_UpperSWLimit = 0;
 			this.m_LowerSWLimit = 0;
 			this.m_IsOnSWLimit = MTBLimits.None;
@@ -27,7 +27,7 @@ namespace ZENLELIO.MTB.MicControl
 			this.m_IsLowerSWLimitEnabled = true;
 
 			this.m_MeasurementOrigin = 0;
-			this.m_CoordinateDirection = MTBDirection.NotActive;
+			this.m_CoordinateDirection = MTBDirection.None;
 
 			this.m_InvertDirectionSimulated = 1;
 			this.m_HasContinualAcceleration = true;
@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.MicControl
 				ret = 3;
 
 			// Relative and velocity bits are added independently of the coordinate type.
-			if( ( mode & MTBCmdSetModes.RelativeMotion ) == MTBCmdSetModes.RelativeMotion )
+			if( ( mode & MTBCmdSetModes.Relative ) == MTBCmdSetModes.Relative )
 				ret |= 0x04;
 
 

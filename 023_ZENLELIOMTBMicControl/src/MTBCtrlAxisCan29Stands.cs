@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
                             // notification. Completion is delayed on a worker thread so the busy
                             // state is cleared afterwards.
                             if ((m_IsBusy & BusyState.Joystick) != BusyState.Joystick)
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Free);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             else
                                 System.Threading.ThreadPool.QueueUserWorkItem(FinishMovementAsync);
                             break;
@@ -249,7 +249,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (m_Device.CanProcIDs.RequestedForClient(m_ID))
                     return;
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Free);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 m_SettledEvent.Set();
             }
         }
@@ -702,7 +702,7 @@ namespace ZENLELIO.MTB.MicControl
                         // move into calibration position
                         result = SetPositionCmd(UseOffset(targetPos, MTBCtrlCan29Axis.UseOffsetReturn.Back), cmdMode, timeout);
                         if (!result)
-                            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Free);
+                            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                         Interlocked.Exchange(ref m_Calibrating, 0);
                     }
                     else

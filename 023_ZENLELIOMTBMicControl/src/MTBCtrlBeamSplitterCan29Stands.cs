@@ -42,30 +42,30 @@ namespace ZENLELIO.MTB.MicControl {
 
             // Key 17 is used only when it is a string; otherwise the base unique name stays.
             if(descriptors.ContainsKey(17))
-                if(((MTBCan29Descriptor)descriptors[17]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_STRING)
+                if(((MTBCan29Descriptor)descriptors[17]).DataType == MTBCan29Descriptor.DescriptorDataType.StringD)
                     this.m_UniqueName = ((MTBCan29Descriptor)descriptors[17]).StringVal;
             this.m_sName = this.m_BaseInfos.LongName;
             // Keys 38 and 41 are single-byte reflection and transmission values; they must have
             // type MTB_BYTE or they are ignored.
             if(descriptors.ContainsKey(38))
-                if(((MTBCan29Descriptor)descriptors[38]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_BYTE)
+                if(((MTBCan29Descriptor)descriptors[38]).DataType == MTBCan29Descriptor.DescriptorDataType.UByteD)
                     this.m_Refl = ((MTBCan29Descriptor)descriptors[38]).ByteVal;
             // Keys 39/40 and 42/43 are lower and upper bounds, read as WORD into signed shorts, so
             // values above 32767 come out negative.
             if(descriptors.ContainsKey(39))
-                if(((MTBCan29Descriptor)descriptors[39]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[39]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_ReflLow = ((MTBCan29Descriptor)descriptors[39]).ShortVal;
             if(descriptors.ContainsKey(40))
-                if(((MTBCan29Descriptor)descriptors[40]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[40]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_ReflHigh = ((MTBCan29Descriptor)descriptors[40]).ShortVal;
             if(descriptors.ContainsKey(41))
-                if(((MTBCan29Descriptor)descriptors[41]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_BYTE)
+                if(((MTBCan29Descriptor)descriptors[41]).DataType == MTBCan29Descriptor.DescriptorDataType.UByteD)
                     this.m_Transm = ((MTBCan29Descriptor)descriptors[41]).ByteVal;
             if(descriptors.ContainsKey(42))
-                if(((MTBCan29Descriptor)descriptors[42]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[42]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_TransmLow = ((MTBCan29Descriptor)descriptors[42]).ShortVal;
             if(descriptors.ContainsKey(43))
-                if(((MTBCan29Descriptor)descriptors[43]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[43]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_TransmHigh = ((MTBCan29Descriptor)descriptors[43]).ShortVal;
 
             // create entry in usercomponents file

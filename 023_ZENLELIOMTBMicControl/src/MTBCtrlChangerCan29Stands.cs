@@ -4,10 +4,6 @@ using System.Diagnostics;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.CommDomain.CommDef;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DeviceDomain.CommDef;
-using ZENLELIO.MTB.Kernel.Trace;
 #endregion
 
 namespace ZENLELIO.MTB.MicControl
@@ -212,7 +208,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception ex)
 			{
 				m_ConfigurationHasChanged = true;
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.MICInitFromHWFailed, ex);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			return true;
 		}
@@ -290,12 +286,12 @@ namespace ZENLELIO.MTB.MicControl
 		/// Reads the current changer position immediately out of the component.
 		/// Implements MTBCtrlOptical.ReadPosition.
 		/// </summary>
-		protected override int ReadPosition()
+		public override int ReadPosition()
 		{
 			// Returns -1 when the read fails. Unmotorized changers cannot report a position, so
 			// the cached one is returned.
 			short position = -1;
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;		
 			object posRcv;
 			byte[] posCom = { (byte)m_CanID };

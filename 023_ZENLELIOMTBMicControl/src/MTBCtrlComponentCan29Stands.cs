@@ -5,10 +5,6 @@ using System.Threading;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.CommDomain.CommDef;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DeviceDomain.CommDef;
-using ZENLELIO.MTB.Kernel.Trace;
 #endregion
 
 
@@ -118,11 +114,11 @@ namespace ZENLELIO.MTB.MicControl
 				else if (m_MTBCtrlComponent.LockerClientID == clientID)
 					return false;
 				else
-					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.LockAlreadyLocked);
+					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
 			}
 
 			if (!boSendCommand && !m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.LockClientNotAvailable, clientID);
+				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
 
 			m_LockingChanging = true;
 
@@ -431,15 +427,15 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlAxisCan29Stands axisComponent = (MTBCtrlAxisCan29Stands)m_MTBCtrlComponent;
 				if (((status >> API.StatusOnSWLimitMinDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnSWLimit != MTBLimits.Minimum)
-						axisComponent.OnSWLimitReached(true, MTBLimits.Minimum);
-					axisComponent.IsOnSWLimit = MTBLimits.Minimum;
+					if (axisComponent.IsOnSWLimit != MTBLimits.Lower)
+						axisComponent.OnSWLimitReached(true, MTBLimits.Lower);
+					axisComponent.IsOnSWLimit = MTBLimits.Lower;
 				}
 				else if (((status >> API.StatusOnSWLimitMaxDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnSWLimit != MTBLimits.Maximum)
-						axisComponent.OnSWLimitReached(true, MTBLimits.Maximum);
-					axisComponent.IsOnSWLimit = MTBLimits.Maximum;
+					if (axisComponent.IsOnSWLimit != MTBLimits.Upper)
+						axisComponent.OnSWLimitReached(true, MTBLimits.Upper);
+					axisComponent.IsOnSWLimit = MTBLimits.Upper;
 				}
 				else
 				{
@@ -450,31 +446,31 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (((status >> API.StatusOnLoadPositionDeviceBit) & 1) == 1)
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.LoadPosition);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.LoadPosition;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.LOAD);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.LOAD;
 				}
 				else if (((status >> API.StatusOnWorkPositionDeviceBit) & 1) == 1)
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.WorkingPosition);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.WorkingPosition;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.WORK);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.WORK;
 				}
 				else
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.Unknown);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.Unknown;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.None);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.None;
 				}
 
 				if (((status >> API.StatusOnHWLimitMinDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnHWLimit != MTBLimits.Minimum)
-						axisComponent.OnHWLimitReached(true, MTBLimits.Minimum);
-					axisComponent.IsOnHWLimit = MTBLimits.Minimum;
+					if (axisComponent.IsOnHWLimit != MTBLimits.Lower)
+						axisComponent.OnHWLimitReached(true, MTBLimits.Lower);
+					axisComponent.IsOnHWLimit = MTBLimits.Lower;
 				}
 				else if (((status >> API.StatusOnHWLimitMaxDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnHWLimit != MTBLimits.Maximum)
-						axisComponent.OnHWLimitReached(true, MTBLimits.Maximum);
-					axisComponent.IsOnHWLimit = MTBLimits.Maximum;
+					if (axisComponent.IsOnHWLimit != MTBLimits.Upper)
+						axisComponent.OnHWLimitReached(true, MTBLimits.Upper);
+					axisComponent.IsOnHWLimit = MTBLimits.Upper;
 				}
 				else
 				{
@@ -524,7 +520,7 @@ namespace ZENLELIO.MTB.MicControl
 					case API.ErrorCodePositioningAbort:
 						strResour = MTBResource.Instance.GetResString("errPositioningCommandAborted");
 						errMsg = String.Format(strResour, data);                        
-						errCode = MTBExceptionCode.RemoteCommandCommandAborted;
+						errCode = MTBExceptionCode.PositioningCommandAborted;
 						break;
 					case API.ErrorCodeCommandNotLocked:
 						strResour = MTBResource.Instance.GetResString("errCommandNotAllowed");
@@ -535,7 +531,7 @@ namespace ZENLELIO.MTB.MicControl
 						strResour = MTBResource.Instance.GetResString("errCan29");
 						// Unknown codes are shown as two hex digits.
 						errMsg = String.Format(strResour, errorCode.ToString("X2"));
-						errCode = MTBExceptionCode.RemoteCommandCommunicationError;
+						errCode = MTBExceptionCode.CommunicationError;
 						break;
 				}
 				m_MTBCtrlComponent.OnMTBError((int) errCode, errMsg.ToString());

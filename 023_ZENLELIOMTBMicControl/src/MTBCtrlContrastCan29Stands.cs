@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl {
             // otherwise the field keeps its previous value, here the base value for the unique
             // name.
             if(descriptors.ContainsKey(17))
-                if(((MTBCan29Descriptor)descriptors[17]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_STRING)
+                if(((MTBCan29Descriptor)descriptors[17]).DataType == MTBCan29Descriptor.DescriptorDataType.StringD)
                     this.m_UniqueName = ((MTBCan29Descriptor)descriptors[17]).StringVal;
             // The display name always follows the long name from the descriptors, even when that
             // name is null or empty.
@@ -50,23 +50,23 @@ namespace ZENLELIO.MTB.MicControl {
             // aborts construction before the user components entry is written. Trailing spaces and
             // commas are stripped first, so "DIC, " parses as "DIC".
             if(descriptors.ContainsKey(33))
-                if(((MTBCan29Descriptor)descriptors[33]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_STRING)
+                if(((MTBCan29Descriptor)descriptors[33]).DataType == MTBCan29Descriptor.DescriptorDataType.StringD)
                     this.m_ContrastMethod = (MTBContrastTypes)Enum.Parse(typeof(MTBContrastTypes), ((MTBCan29Descriptor)descriptors[33]).StringVal.TrimEnd(' ',','));
             // Keys 34 and 35 are the lower and upper transmission, read as WORD; a missing or
             // mistyped key leaves 0.
             if(descriptors.ContainsKey(34))
-                if(((MTBCan29Descriptor)descriptors[34]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[34]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_TransmLow = ((MTBCan29Descriptor)descriptors[34]).ShortVal;
             if(descriptors.ContainsKey(35))
-                if(((MTBCan29Descriptor)descriptors[35]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_WORD)
+                if(((MTBCan29Descriptor)descriptors[35]).DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)
                     this.m_TransmHigh = ((MTBCan29Descriptor)descriptors[35]).ShortVal;
             // Keys 36 and 37 must have type MTB_INT, yet only the signed byte value is taken, so
             // the shift range is -128 to 127.
             if(descriptors.ContainsKey(36))
-                if(((MTBCan29Descriptor)descriptors[36]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_INT)
+                if(((MTBCan29Descriptor)descriptors[36]).DataType == MTBCan29Descriptor.DescriptorDataType.SByteD)
                     this.m_PixShiftX = ((MTBCan29Descriptor)descriptors[36]).SByteVal;
             if(descriptors.ContainsKey(37))
-                if(((MTBCan29Descriptor)descriptors[37]).DataType == MTBCan29Descriptor.DescriptorDataType.MTB_INT)
+                if(((MTBCan29Descriptor)descriptors[37]).DataType == MTBCan29Descriptor.DescriptorDataType.SByteD)
                     this.m_PixShiftY = ((MTBCan29Descriptor)descriptors[37]).SByteVal;
 
             // create entry in usercomponents file

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Diagnostics;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.Con;
 using ZENLELIO.MTB.Simulation;
 
 namespace ZENLELIO.MTB.MicControl

@@ -29,7 +29,7 @@ namespace ZENLELIO.MTB.MicControl {
             // Key 17 is taken only when it is a string; otherwise m_UniqueName keeps the base
             // value.
             if(descriptors.ContainsKey(17))
-                if(((MTBCan29Descriptor)descriptors[17]).DataType ==  MTBCan29Descriptor.DescriptorDataType.MTB_STRING)
+                if(((MTBCan29Descriptor)descriptors[17]).DataType ==  MTBCan29Descriptor.DescriptorDataType.StringD)
                     this.m_UniqueName = ((MTBCan29Descriptor)descriptors[17]).StringVal;
             // The display name always mirrors the descriptor long name, even when that name is
             // null.

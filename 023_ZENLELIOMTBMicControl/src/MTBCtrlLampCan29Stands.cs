@@ -170,7 +170,7 @@ namespace ZENLELIO.MTB.MicControl {
                 // with this lamp's name attached.
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.InvalidXMLConfiguration, 
+                    MTBExceptionCode.ErrConfigFile, 
                     e,
                     "LampCan29Stands \"" + this.Name + "\"");
             }
@@ -256,7 +256,7 @@ namespace ZENLELIO.MTB.MicControl {
                 m_ConfigurationHasChanged = true;
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errInitFromHW"),
-                    MTBExceptionCode.NoConnection, e);
+                    MTBExceptionCode.ControlWareMissMatch, e);
             }
 
             return true;

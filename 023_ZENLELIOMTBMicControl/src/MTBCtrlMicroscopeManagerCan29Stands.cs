@@ -202,7 +202,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception e)
       {
-        throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"), MTBExceptionCode.ConfigFileError, e,
+        throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"), MTBExceptionCode.ErrConfigFile, e,
                                 "MTBCtrlMicroscopeManagerCan29Stands");
       }
 
@@ -1119,7 +1119,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <summary>sets key function display label of keyIndex-th key function</summary>
     /// <param name="keyIndex">key function index</param>
     /// <param name="label">label</param>
-    protected override void SetKeyLabelCmd (int keyIndex, string label)
+    public override void SetKeyLabelCmd (int keyIndex, string label)
     {
       // keyIndex 0 to 9 maps to entries 0x10 to 0x19. The byte cast wraps values outside that
       // range.

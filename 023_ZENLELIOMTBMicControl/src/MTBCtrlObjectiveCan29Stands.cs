@@ -41,27 +41,27 @@ namespace ZENLELIO.MTB.MicControl {
             int key;
 
 			key = 16 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				m_sName = descriptors[key].StringVal;
 			}
 
 			key = 17 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				m_OrderNumber = descriptors[key].StringVal;
 			}
 
 			key = 18 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Float)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.FloatD)) {
 				m_Magnification = Math.Round(descriptors[key].FloatVal, 2);
 			}
 
 			key = 19 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Float)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.FloatD)) {
 				m_Aperture = Math.Round(descriptors[key].FloatVal, 2);
 			}
 
 			key = 20 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				string mtbim = descriptors[key].StringVal;
 				if (!string.Empty.Equals(mtbim)) {
 					// The stored strings may end in spaces or commas, which are trimmed before a
@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
 			key = 21 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				string ct = descriptors[key].StringVal;
 				if (!string.Empty.Equals(ct)) {
 					m_ContrastMethod = (MTBContrastTypes)Enum.Parse(typeof(MTBContrastTypes), ct.TrimEnd(new char[] { ' ', ',' }), true);
@@ -80,17 +80,17 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
             key = 22 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.UShort)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.UShortD)) {
 				m_WorkingDistance = descriptors[key].UShortVal;
 			}
 
 			key = 23 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				m_UniqueName = descriptors[key].StringVal;
 			}
 
 			key = 24 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				string feat = descriptors[key].StringVal;
 				if (!string.Empty.Equals(feat)) {
 					m_Features = (MTBObjectiveFeatures)Enum.Parse(typeof(MTBObjectiveFeatures), feat.TrimEnd(new char[] { ' ', ',' }), true);
@@ -98,33 +98,33 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
 			key = 25 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				m_Category = descriptors[key].StringVal;
 			}
 
 			key = 26 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Float)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.FloatD)) {
 				m_CoverSlipMax = descriptors[key].FloatVal;
 			}
 
 			key = 27 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Float)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.FloatD)) {
 				m_CoverSlipMin = descriptors[key].FloatVal;
 			}
 
 			key = 28 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Short)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)) {
 				m_TransmHigh = descriptors[key].ShortVal;
 			}
 
 			key = 29 + (position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Short)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.ShortD)) {
 				m_TransmLow = descriptors[key].ShortVal;
 			}
 
             // Prism types use a separate flat range, one key per position, starting at 129.
             key = 129 + position;
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Byte)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.UByteD)) {
 				m_TLDicPrismType = descriptors[key].ByteVal;
 			}
 
@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl {
             }
 
             int key = 20 + (m_Position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				string mtbim = descriptors[key].StringVal;
 				if (!string.Empty.Equals(mtbim)) {
 					m_ImmersionType = (MTBObjectiveImmersionTypes)Enum.Parse(typeof(MTBObjectiveImmersionTypes), mtbim.TrimEnd(new char[] { ' ', ',' }), true);
@@ -153,7 +153,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
 			key = 21 + (m_Position * 16);
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.String)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.StringD)) {
 				string ct = descriptors[key].StringVal;
 				if (!string.Empty.Equals(ct)) {
 					m_ContrastMethod = (MTBContrastTypes)Enum.Parse(typeof(MTBContrastTypes), ct.TrimEnd(new char[] { ' ', ',' }), true);
@@ -161,7 +161,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
             key = 129 + m_Position;
-			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.Byte)) {
+			if ((descriptors.ContainsKey(key)) && (descriptors[key].DataType == MTBCan29Descriptor.DescriptorDataType.UByteD)) {
 				m_TLDicPrismType = descriptors[key].ByteVal;
 			}
         }

@@ -248,7 +248,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.eMTBConfigFileError, ex, "ObjectiveChangerCan29Stands \"" + Name + "\"");
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "ObjectiveChangerCan29Stands \"" + Name + "\"");
 			}
 
 			// compare configuration
@@ -313,7 +313,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception ex)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.eMTBInitFromHWFailed, ex);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			
 			return true;

@@ -343,7 +343,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any exception from a descriptor read or element creation stops the whole scan
 				// and is rethrown as an init failure with the original as the inner exception.
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.eMTBInitFromHWFailed, ex);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			
 			return true;

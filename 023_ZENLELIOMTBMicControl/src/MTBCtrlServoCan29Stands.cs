@@ -29,7 +29,7 @@ namespace ZENLELIO.MTB.MicControl {
             // settled event is not raised.
             if (m_Device.CanProcIDs.RequestedForClient(m_ID))
                 return;
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 
@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl {
                             // running command keeps the component marked busy.
                             UpdateSettled(totalPos);
                             if (!m_IsBusy.HasFlag(BusyState.CommandBusy))
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             break;
                         case 4:
                             // The status word starts at byte 1; the helper interprets it, and
@@ -120,7 +120,7 @@ namespace ZENLELIO.MTB.MicControl {
                             if (receivedMsg.Length > 3 && (receivedMsg[3] & 0xF0) > 0) {
                                 //A Move command was busy but refused
                                 m_SettledEvent.Set();
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             } else {
                                 OnMoveSpeedSettled();
                             }
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl {
             } catch (Exception Exc) {
                 // Any failure while setting up simulation is rethrown as a configuration file
                 // error naming this servo.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.Error,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
                 Exc, "ServoCan29Stands \"" + Name + "\"");
             }
             if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose) {
@@ -225,7 +225,7 @@ namespace ZENLELIO.MTB.MicControl {
             } catch (Exception Exc) {
                 m_ConfigurationHasChanged = true;
                 MTBException mtbExc = new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                    MTBExceptionCode.ConnectionFailure, Exc);
+                    MTBExceptionCode.ControlWareMissMatch, Exc);
                 throw mtbExc;
             }
             return true;

@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlShutterCan29Stands(MTBCtrlDevice device) : base(device)
 		{
 			// additional cmd set modes
-			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.eSynchron;	// instead of "NONE"
+			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;	// instead of "NONE"
 		}
 		#endregion
 
@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.MicControl
 					return false;
 			}			
 
-			if ((mode & MTBCmdSetModes.eSynchron) == MTBCmdSetModes.eSynchron)
+			if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
 			{
 				// mode synchonous
 				exposeTime = exposeTime * 10000;	// [10µs]
@@ -128,7 +128,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				// A locked resource throws instead of returning false, and no command is sent.
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eMTBAccessFailed);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			return ExposeCmd(exposeTime, mode, -1);
 		}
@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (IsLocked)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.eMTBAccessFailed);
+				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}
@@ -162,7 +162,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (IsLockedForOtherClient(clientID))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eMTBWrongLockingID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, -1);
 		}
@@ -180,7 +180,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (IsLockedForOtherClient(clientID))
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.eMTBWrongLockingID);
+				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}

@@ -1,7 +1,6 @@
 using System;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Con;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -71,7 +70,7 @@ namespace ZENLELIO.MTB.MicControl
                                       MTBCalibrationModes.CalibratePotiInfo;
       m_CalibrationMode             = MTBCalibrationModes.NoCalibration;
       m_HasLoadWork                 = false;
-      m_LoadWorkType                = MTBLoadWorkPosition.Right;
+      m_LoadWorkType                = MTBLoadWorkPosition.MTBRight;
       m_HasSWLimit                  = (MTBLimits.Lower | MTBLimits.Upper);
       m_UpperSWLimit                = 0;
       m_LowerSWLimit                = 0;
@@ -80,7 +79,7 @@ namespace ZENLELIO.MTB.MicControl
       m_IsLowerSWLimitEnabled       = true;
       m_HasContinualAcceleration    = true;
       m_MeasurementOrigin           = 0;
-      m_CoordinateDirection         = MTBDirection.Right;
+      m_CoordinateDirection         = MTBDirection.Positive;
       m_InvertDirectionSimulated    = 1;
       m_ControllerType              = ControllerType.Unknown;
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using log4net;
-using MTBKernel;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl

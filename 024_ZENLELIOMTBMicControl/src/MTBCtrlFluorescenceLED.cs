@@ -526,7 +526,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception eAny)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.ConfigFile, eAny, "LampFluorescenceLED \"" + this.Name + "\"");
+					MTBExceptionCode.ErrConfigFile, eAny, "LampFluorescenceLED \"" + this.Name + "\"");
 			}
 		}
 
@@ -590,7 +590,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-										MTBExceptionCode.InitFromHW, eAny);
+										MTBExceptionCode.ControlWareMissMatch, eAny);
 			}
 			return true;
 		}
@@ -675,7 +675,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// A fixed component is never queried; the cached position is returned.
-			if (m_Motorization == MTBMotorization.Fixed)
+			if (m_Motorization == MTBMotorization.Manual)
 			{
 				return m_Position;
 			}
@@ -935,7 +935,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-											MTBExceptionCode.NotLocked);
+											MTBExceptionCode.Locked);
 			}
 
 			return SetPulseDurationCmd(duration);

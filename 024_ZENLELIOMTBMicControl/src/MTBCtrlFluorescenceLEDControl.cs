@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
 
             m_TriggerBuffer = new Dictionary<int, TriggerBufferEntry>();
 
-            m_AvailableCmdSetModes["SETOPERATIONMODE"] = MTBCmdSetModes.wait_for_completion;
+            m_AvailableCmdSetModes["SETOPERATIONMODE"] = MTBCmdSetModes.Synchronous;
         }
 
         /// <summary>
@@ -738,7 +738,7 @@ namespace ZENLELIO.MTB.MicControl
         public void GetOperationMode(out MTBFluorescenceLEDOperationMode operationMode, out MTBFluorescenceLEDTriggerMode triggerMode)
         {
             // Every public accessor throws unless the component is at least readable or writable.
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -767,7 +767,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked.</exception>
         public bool SetOperationMode(MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -790,7 +790,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked.</exception>
         public bool SetOperationMode(MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -815,7 +815,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked by another client.</exception>
         public bool SetOperationMode(string clientID, MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -839,7 +839,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked by another client.</exception>
         public bool SetOperationMode(string clientID, MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -872,7 +872,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </exception>
         public void SetTriggerBufferEntry(byte entryNumber, double[] brightness, string unit, uint[] duration)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -945,7 +945,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <remarks>If your component is not in the monitoring mode, this function performs a blocking call.</remarks>
         public void GetTriggerBufferEntry(byte entryNumber, out double[] brightness, string unit, out uint[] duration)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -1005,7 +1005,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void SetTriggerBufferPointer(byte entryNumber)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -1020,7 +1020,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public byte GetTriggerBufferPointer()
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -1046,7 +1046,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void SetInvertTriggerSignal(byte[] triggerIn, byte[] triggerOut)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }
@@ -1086,7 +1086,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void GetInvertTriggerSignal(out byte[] triggerIn, out byte[] triggerOut)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
             }

@@ -490,7 +490,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
@@ -503,7 +503,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
@@ -516,7 +516,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
@@ -530,7 +530,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
@@ -547,7 +547,7 @@ namespace ZENLELIO.MTB.MicControl
         #region IMTBFluorescenceLEDShutter
         public bool SetTriggerChannel(byte triggerChannelNumber)
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
@@ -556,7 +556,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public byte GetTriggerChannel()
         {
-            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWritable | MTBCtrlAccessibility.WriteOnly)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.ReadWrite | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), ExceptionCodeNotControllable);
             }
