@@ -13,7 +13,7 @@ namespace ZENLELIO.MTB.MicControl
     public MTBCtrlCan29ApoTomeGridChanger(MTBCtrlDevice device) : base(device)
     {
       // The hardware result drives status monitoring, so status changes reach ProcessStatus.
-      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.ThResult; // Enable Monitoring from HW
+      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2; // Enable Monitoring from HW
     }
     #endregion
 

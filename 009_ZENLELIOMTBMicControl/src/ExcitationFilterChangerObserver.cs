@@ -20,7 +20,7 @@ namespace ZENLELIO.MTB.MicControl
 			// FullClientSupport makes the component track changes from all clients; without it,
 			// moves made by another client would go unnoticed and the reported position could be
 			// stale.
-			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FullClientSupport;
+			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 
 		#endregion Constructor
@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Same monitoring mode as the filter observers, so all observers in this file report
 			// changes from other clients in the same way.
-			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FullClientSupport;
+			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 
 		#endregion Constructor
@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlEmissionFilterChangerObserver(MTBCtrlDevice device)
 			:base(device)
 		{
-			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FullClientSupport;
+			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 
 		#endregion Constructor
@@ -84,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlImmersionChangerObserver(MTBCtrlDevice device)
 			:base(device)
 		{
-			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FullClientSupport;
+			base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 
 		#endregion Constructor

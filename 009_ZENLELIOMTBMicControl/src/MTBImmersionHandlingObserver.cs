@@ -50,7 +50,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 			}
 			// Only read replies from this device's own node address are handled.
-			if ((msgType != CZCom_MessageType.CZCom_msgRead) || (sourceAddr != m_OwnerMicroscopeManager.Device.CanNodeAddress))
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29) || (sourceAddr != m_OwnerMicroscopeManager.Device.CanNodeAddress))
 			{
 				return;
 			}
@@ -158,11 +158,11 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Only one command may await a reply at a time. A second one is refused without
 			// sending.
-			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.WaitingForReply)
+			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.Busy)
 			{
 				return false;
 			}
-			m_OwnerMicroscopeManager.Device.UpdateComponentIsBusy(m_OwnerMicroscopeManager.ID, BusyState.WaitingForReply);
+			m_OwnerMicroscopeManager.Device.UpdateComponentIsBusy(m_OwnerMicroscopeManager.ID, BusyState.Busy);
 			// Reset before sending, so that an earlier Set cannot end this wait. A reply that
 			// arrives before WaitOne still counts, because the manual-reset event stays signalled.
 			m_CompletionEvent.Reset();
@@ -180,7 +180,7 @@ namespace ZENLELIO.MTB.MicControl
 				writeData = new byte[1] { 0x00 };
 			}
  
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_msgWriteRead, 0xa0, 0x71, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x71, canPID, writeData))
 			{
 				// A failed send undoes everything set above: the state goes back to Idle, the ID
 				// is released and the busy flag is cleared.
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			object objVal;
 			byte[] writeData = new byte[1] { 0x00 };
-			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_msgReadRequest, 0xa0, 0x71, writeData, out objVal))
+			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x71, writeData, out objVal))
 			{
 				return false;
 			}
@@ -223,7 +223,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			object objVal;
 			byte[] writeData = new byte[1] { 0x00 };
-			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_msgReadRequest, 0xa0, 0x72, writeData, out objVal))
+			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, writeData, out objVal))
 			{
 				return false;
 			}
@@ -233,18 +233,18 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override bool PrimeImmersionCmd(MTBCmdSetModes mode)
 		{
-			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.WaitingForReply)
+			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.Busy)
 			{
 				return false;
 			}
 			UpdateImmersionWorkingState(MTBImmersionWorkingState.Priming);
-			m_OwnerMicroscopeManager.Device.UpdateComponentIsBusy(m_OwnerMicroscopeManager.ID, BusyState.WaitingForReply);
+			m_OwnerMicroscopeManager.Device.UpdateComponentIsBusy(m_OwnerMicroscopeManager.ID, BusyState.Busy);
 			m_CompletionEvent.Reset();
 
 			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(60000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID);
 			// Byte 1 set to 0x01 starts priming, and 0x00 (used when stopping) ends it.
 			byte[] writeData = new byte[2] { 0x00, 0x01 };
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_msgWriteRead, 0xa0, 0x72, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
 			{
 				UpdateImmersionWorkingState(MTBImmersionWorkingState.Idle);
 				m_OwnerMicroscopeManager.Device.CanProcIDs.ReleaseID(canPID);
@@ -275,7 +275,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(timeout, OnImmersionCompleted, m_OwnerMicroscopeManager.ID);
 			byte[] writeData = new byte[2] { 0x00, 0x00 };
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_msgWriteRead, 0xa0, 0x72, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
 			{
 				m_OwnerMicroscopeManager.Device.CanProcIDs.ReleaseID(canPID);
 				return false;

@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			// Only unsolicited events from this stand's own CAN node are handled; replies and
 			// messages from other nodes are skipped.
-			if (msgType != CZCom_MessageType.CZCOMMSG_Event ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 			    sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
             {
                 return;

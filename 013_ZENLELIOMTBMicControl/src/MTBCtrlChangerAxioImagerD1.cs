@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.MicControl
         return;
       }
 
-      if((data[0] != m_CanID && data[0] != 0) || msgType != CZCom_MessageType.CZCom_CanMsg29 ||
+      if((data[0] != m_CanID && data[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
          sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 161)
       {
         return;
@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.MicControl
         case 0x01:
           // Adds the changer busy flag to whatever busy bits are already set rather than replacing
           // them.
-          m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.IsBusyChanger);
+          m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
           break;
         #endregion
         #region 0x02 (nMsgSubClassSTATUS_POSITION)
@@ -75,9 +75,9 @@ namespace ZENLELIO.MTB.MicControl
         case 0x03:
           short position = MTBTool.ConvertCan29Short(data, 1);
           this.UpdateSettled(position);
-          if((m_IsBusy & BusyState.IsBusySettling) == 0)
+          if((m_IsBusy & BusyState.Busy) == 0)
           {
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
           }
           break;
         #endregion
@@ -113,7 +113,7 @@ namespace ZENLELIO.MTB.MicControl
         if(cmdSubNr == 1)
         {
           m_SettledEvent.Set();
-          m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+          m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
         }
         break;
       #endregion
@@ -194,7 +194,7 @@ namespace ZENLELIO.MTB.MicControl
 					// Bit 10 of the status word drives the initial busy state: set means busy
 					// changer, clear means none.
 					int componentPresent = (maxPosition >> 10) & 0x0001;
-					m_Device.UpdateComponentIsBusy(m_ID, (componentPresent == 1) ? BusyState.IsBusyChanger : BusyState.None);
+					m_Device.UpdateComponentIsBusy(m_ID, (componentPresent == 1) ? BusyState.Busy : BusyState.NotBusy);
 					m_BaseAxioImagerD1Component.ProcessStatus(maxPosition, false); 
 				}
 
@@ -269,7 +269,7 @@ namespace ZENLELIO.MTB.MicControl
 			this.OnTargetPositionChanged((short)targetPosition);
 
 			byte[] data = MTBTool.ConvertCan29Data(new object[] {(byte)m_CanID, (short)targetPosition});
-			if(!((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_CanMsg29, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 16,
+			if(!((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 16,
 			  25, 161, 1, ((MTBCtrlCanPortDevice)m_Device).CanProcID, data))
 			{
 				return false;

@@ -38,7 +38,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 
 			//Filter message from other lamps
-			if ((data[0] != m_CanID && data[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_Broadcast || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress	|| cmdNr != 0xA2)
+			if ((data[0] != m_CanID && data[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress	|| cmdNr != 0xA2)
 				return;
 			// Only broadcasts from this node's address with command 0xA2 get this far, and only if
 			// addressed to this lamp's CAN ID or to ID 0.
@@ -49,7 +49,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						case 1: //position reached
 							//Update BusyState							
-							m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.PositionReachedTimeout);							
+							m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);							
 							break;
                         case 2: //position request
 							//Update Position
@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.MicControl
 							var error = MTBTool.ConvertCan29Short(data, 1);
 							UpdateSettled(error);
 							//Update BusyState
-							if ((m_IsBusy & BusyState.SettledTimeout) != BusyState.SettledTimeout)
+							if ((m_IsBusy & BusyState.Busy) != BusyState.Busy)
 								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							break;
 						case 4: //Status
@@ -174,7 +174,7 @@ namespace ZENLELIO.MTB.MicControl
 					
 					//IsBusy
 					tmp = (value >> 10) & 0x1;
-					m_Device.UpdateComponentIsBusy(m_ID, (tmp == 0x1) ? BusyState.PositionReachedTimeout : BusyState.NotBusy);
+					m_Device.UpdateComponentIsBusy(m_ID, (tmp == 0x1) ? BusyState.Busy : BusyState.NotBusy);
 					m_BaseAxioImagerD1Component.ProcessStatus(value, false);
 				}
 				//InitAdapter
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
 			OnTargetPositionChanged(position);
 			byte[] can29Data = MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (short)position });
 
-			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Broadcast, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x01, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
+			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x01, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
 				return false;
 			return DoSynchronous(mode, timeout);
 		}	
@@ -233,10 +233,10 @@ namespace ZENLELIO.MTB.MicControl
 			// lost. If the send fails, busy reverts to Idle.
 			m_SettledEvent.Reset();
 			//Update BusyState
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.SettledTimeout);			
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);			
 			// 3200K sends 2 for on and 1 for off; on/off uses 1 and 0 on the same subcommand.
 			byte[] can29Data = new byte[2] { (byte)m_CanID, (byte)((onOff == MTBOnOff.On) ? 2 : 1)};
-			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Broadcast, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
+			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
 			{
 				//Update BusyState
 				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
@@ -248,9 +248,9 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			m_SettledEvent.Reset();
 			//Update BusyState
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.SettledTimeout);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			byte[] can29Data = new byte[2] { (byte)m_CanID, (byte)((onOff == MTBOnOff.On) ? 1 : 0) };
-			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Broadcast, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
+			if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, 0x10, 0x19, 0xa2, 0x95, ((MTBCtrlCanPortDevice)m_Device).CanProcID, can29Data))
 			{
 				//Update BusyState
 				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);

@@ -24,7 +24,7 @@ namespace ZENLELIO.MTB.MicControl
         readBytes = (Byte[])message;
       }
       // Only data messages from this stand's node with command number 0x15 or 0xA0 are handled.
-      if (msgType == CZCom_MessageType.czcom_msg_data &&
+      if (msgType == CZCom_MessageType.CZCom_MessageType_CAN29 &&
           sourceAddr == (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress &&
          (cmdNr == 0x0015 || cmdNr == 0x00a0))
       {

@@ -15,7 +15,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlFLLEDChangerAxioscopeLab(MTBCtrlDevice device) : base( device )
 		{
 			// Requests from several clients are masked, as on the tube-lens changer.
-			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.MaskingOfRequests;
+			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 	}
 }

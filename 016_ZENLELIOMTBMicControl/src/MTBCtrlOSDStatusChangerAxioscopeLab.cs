@@ -11,7 +11,7 @@ namespace ZENLELIO.MTB.MicControl
 			: base( device )
 		{
 			// Full monitoring keeps all clients informed of changes.
-			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Full;
+			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlObjectiveChangerAxioscopeLab(MTBCtrlDevice device) : base(device) 
         {
             //ms308_68195
-			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.DoOverrideOnClientChange;
+			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 
 			m_HasOilStop = false;
 			m_OilStopActive = false;
@@ -185,7 +185,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only direct messages from address 25 or from this device's own node pass, and only
 			// with command 21 or 80.
-			if (msgType == CZCom_MessageType.CZCom_DM && ((sourceAddr == 25) || (sourceAddr == (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)))
+			if (msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && ((sourceAddr == 25) || (sourceAddr == (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)))
 			{
 				switch (cmdNr)
 				{

@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlReflectorChangerAxioscopeLab(MTBCtrlDevice device) : base(device)
 		{
 			// normally only with CAN ports the value 2 makes sense, but here it is for the changer
-			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.acceptAllForBackplane;
+			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 			m_DescriptorEntries = new Hashtable();
 		}
 
@@ -184,7 +184,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For changer component internal use only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCOM_TYPE_NORMAL), a service package (CZCom_MessageType.CZCOM_TYPE_SYSTEM) or an error (CZCom_MessageType.CZCOM_TYPE_ERR)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -205,7 +205,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// check message type
-			if ((msgType != CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29)
 				// check client address
 				|| (sourceAddr != 25)
 				// check command number
@@ -545,7 +545,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For use by derived components only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_Send), a service package (CZCom_MessageType.CZCom_System) or an error (CZCom_MessageType.CZCom_Error)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -564,7 +564,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Only normal messages from this device's own CAN node with command 21 or 160 pass.
 			// All of these are forwarded to the values object below, while the on/off handling
 			// here takes only class 7, sub 4, command 21.
-			if (((msgType == CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if (((msgType == CZCom_MessageType.CZCom_MessageType_CAN29)
 				&& ((sourceAddr == (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)))
 				&& ((cmdNr == 21)
 					|| (cmdNr == 160)))

@@ -9,7 +9,7 @@ namespace ZENLELIO.MTB.MicControl
 	{
 		public MTBCtrlTubelensChangerAxioscopeLab(MTBCtrlDevice device) : base( device )
 		{
-			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.MaskingOfRequests;
+			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 		}
 
 		/// <summary>

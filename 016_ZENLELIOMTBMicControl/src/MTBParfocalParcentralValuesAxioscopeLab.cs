@@ -23,7 +23,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For use by derived components only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_Send), a service package (CZCom_MessageType.CZCom_System) or an error (CZCom_MessageType.CZCom_Error)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 			}
 
-			if (((msgType == CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if (((msgType == CZCom_MessageType.CZCom_MessageType_CAN29)
 				&& ((sourceAddr == (short)((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress)))
 				&& ((cmdNr == 21)
 					|| (cmdNr == 160)))

@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // check ID
             if ((msgBytes[0] != this.m_CanID && msgBytes[0] != (byte)LIMSubID.LIM01 && msgBytes[0] != (byte)LIMSubID.LIM02) ||
-                msgType != CZCom_MessageType.CZCom_MTEvent ||
+                msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != (short)m_Device.CanNodeAddress ||
                 (cmdNr != (short)MTBCANAddress.CAN_AXIS && cmdNr != (short)MTBCANAddress.CAN_LIM_AXIS))
                 return;
@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl
                         case (short)INFAXIS_ChA.INFAXIS_ChA_Start:
                             // MTBCANAddress.CAN_AXIS or MTBCANAddress.CAN_LIM_AXIS
                             if (cmdNr == (short)MTBCANAddress.CAN_AXIS)
-                                m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Owned);
+                                m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.BusyForced);
                             else
                                 m_BaseCan29StandsComponent.RenewLock(msgBytes[0], MTBTool.ConvertCan29Long(msgBytes, 1), MTBTool.ConvertCan29Long(msgBytes, 5));
                             break;
@@ -91,19 +91,19 @@ namespace ZENLELIO.MTB.MicControl
                         // Position
                         case (short)INFAXIS_ChA.INFAXIS_ChA_Positon:
                             cx = MTBTool.ConvertCan29Long(msgBytes, 1);
-                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
                             this.UpdatePosition(cx);
                             break;
 
                         // Settled bei Joy-Bewegung
                         case (short)INFDRIVE_ChA.INFDRIVE_ChA_Settled:
                             cx = MTBTool.ConvertCan29Long(msgBytes, 1);
-                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
                             this.UpdateSettled(cx);
                             // During a joystick movement, Settled can arrive before the busy
                             // notification. Completion is delayed on a worker thread so the busy
                             // state is cleared afterwards.
-                            if ((m_IsBusy & BusyState.Joystick) != BusyState.Joystick)
+                            if ((m_IsBusy & BusyState.BusyForced) != BusyState.BusyForced)
                                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             else
                                 System.Threading.ThreadPool.QueueUserWorkItem(FinishMovementAsync);
@@ -118,7 +118,7 @@ namespace ZENLELIO.MTB.MicControl
                         // MeasurementOrigin
                         case (short)INFAXIS_ChA.INFAXIS_ChA_MeassOrigin:
                             cx = MTBTool.ConvertCan29Long(msgBytes, 1);
-                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
                             // The position is read again after the origin update because the
                             // measurement position depends on both values.
                             base.OnMeasurementOriginChanged(cx);
@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
                         case (short)INFAXIS_ChA.INFAXIS_ChA_LimH:
                         case (short)INFAXIS_ChA.INFAXIS_ChA_LimL:
                             cx = MTBTool.ConvertCan29Long(msgBytes, 1);
-                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+                            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
                             // A limit report that follows a disable request only clears the
                             // pending flag. This keeps the placeholder range end from replacing
                             // the client's stored limit, so re-enabling can restore it.
@@ -237,7 +237,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // process Events
             if (m_Trigger != null)
-                ((MTBCan29AxisTrigger)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
+                ((MTBCan29AxisTrigger)(object)m_Trigger).AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
         }
 
         private void OnCompleted()
@@ -342,7 +342,7 @@ namespace ZENLELIO.MTB.MicControl
             Unlock("MTBServer");
             // initiate return movement
             // set m_Calibrating to zero for SetPosRel and set position
-            SetPositionCmd(UseOffset((int)returnPosition, MTBCtrlCan29Axis.UseOffsetReturn.Back), MTBCmdSetModes.Start, -1);
+            SetPositionCmd(UseOffset((int)returnPosition, MTBCtrlCan29Axis.UseOffsetReturn.UserValue), MTBCmdSetModes.Start, -1);
             // m_Calibrating is cleared only after the return command has been issued, so no new
             // calibration can start before then.
             Interlocked.Exchange(ref m_Calibrating, 0);
@@ -375,7 +375,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception ex)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), 
-                    (MTBExceptionCode)MTBBaseExceptionCode.ConfigFile, ex, "AxisCan29Stands \"" + Name + "\"");
+                    MTBExceptionCode.ErrConfigFile, ex, "AxisCan29Stands \"" + Name + "\"");
             }
             if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
                 Trace.Unindent();
@@ -410,7 +410,7 @@ namespace ZENLELIO.MTB.MicControl
                     // initialization.
                     if ((cx = (status >> 2) & 0x3) != (int)m_Motorization)
                     {
-                        this.m_ConfigurationHasChanged = true;
+                        this.ConfigurationHasChanged = true;
                         TraceConfigChanged("Motorization", cx.ToString(), m_Motorization.ToString());
                         return false;
                     }
@@ -419,15 +419,15 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 if (!result)
                 {
-                    this.m_ConfigurationHasChanged = true;
+                    this.ConfigurationHasChanged = true;
                     TraceConfigChanged("Communication error", "", "");
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                this.m_ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), (MTBExceptionCode)MTBBaseExceptionCode.INIT_FROM_HW, ex);
+                this.ConfigurationHasChanged = true;
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, ex);
             }
             return true;
         }
@@ -466,7 +466,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
             // The device value is computed from the unclamped user position. The clamp below only
             // affects the reported target, and clamping uses the device range on a user value.
-            int deviceUserPos = UseOffset(userPosition, MTBCtrlCan29Axis.UseOffsetReturn.SetNew);
+            int deviceUserPos = UseOffset(userPosition, MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue);
             if (userPosition > m_MaxPositionADValue)
                 userPosition = m_MaxPositionADValue;
             else if (userPosition < m_MinPositionADValue)
@@ -482,7 +482,7 @@ namespace ZENLELIO.MTB.MicControl
                 short procID = m_Device.CanProcIDs.RequestID(m_SyncTimeout,
                     new ProcessIDTimeoutFunc(this.OnCompleted), m_ID, userPosition);
                 byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, GetPositionMoveMode(mode), deviceUserPos);
-                bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+                bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                     (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                     (short)COMMAND_CLASS.CMD_CLASS_SET,
                     (short)MTBCANAddress.CAN_AXIS,
@@ -516,7 +516,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!result)
                 return -1;
             cx = MTBTool.ConvertCan29Long((byte[])value, 1);
-            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
             return cx;
         }
 
@@ -530,7 +530,7 @@ namespace ZENLELIO.MTB.MicControl
             m_Speed = speed;
             byte mode = (byte)MTBMoveModes.MOVE_DRIVE_UNSYNC;
             byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, mode, speed);
-            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                 (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                 withCompletion ? (short)COMMAND_CLASS.CMD_CLASS_SET : (short)COMMAND_CLASS.CMD_CLASS_SOA,
                 (short)MTBCANAddress.CAN_AXIS,
@@ -666,13 +666,13 @@ namespace ZENLELIO.MTB.MicControl
                     // The current position is kept in device coordinates because the offset
                     // changes when the calibration message arrives. Back is applied before moving
                     // there, so the axis returns to the same physical spot.
-                    int targetPos = UseOffset(m_Position, MTBCtrlCan29Axis.UseOffsetReturn.SetNew);
-                    this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Calibration);
+                    int targetPos = UseOffset(m_Position, MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue);
+                    this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Busy);
                     // The axis stays locked under the server ID while it drives into the limit, so
                     // clients cannot send moves. The lock is released only after the done message
                     // or on failure.
                     Lock("MTBServer");
-                    result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+                    result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                         (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                         (short)COMMAND_CLASS.CMD_CLASS_SET,
                         (short)MTBCANAddress.CAN_AXIS,
@@ -700,7 +700,7 @@ namespace ZENLELIO.MTB.MicControl
                             return false;
                         }
                         // move into calibration position
-                        result = SetPositionCmd(UseOffset(targetPos, MTBCtrlCan29Axis.UseOffsetReturn.Back), cmdMode, timeout);
+                        result = SetPositionCmd(UseOffset(targetPos, MTBCtrlCan29Axis.UseOffsetReturn.UserValue), cmdMode, timeout);
                         if (!result)
                             this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                         Interlocked.Exchange(ref m_Calibrating, 0);
@@ -741,7 +741,7 @@ namespace ZENLELIO.MTB.MicControl
             // wait. If the position is already the requested one, nothing is sent.
             this.m_LoadWorkEvent.Reset();
             byte[] sendBytes = new byte[] { (byte)m_CanID, (byte)(type == MTBLoadWorkPosition.Upper ? MTBAXIS_Values.Calib_OBEN : MTBAXIS_Values.Calib_UNTEN) };
-            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                 (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                 (short)COMMAND_CLASS.CMD_CLASS_SET,
                 (short)MTBCANAddress.CAN_AXIS,
@@ -786,9 +786,9 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override bool SetSWLimitCmd(bool upper, int limit)
 		{
-			limit = UseOffset(limit, MTBCtrlCan29Axis.UseOffsetReturn.SetNew);
+			limit = UseOffset(limit, MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue);
             byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, limit);
-            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                 (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                 (short)COMMAND_CLASS.CMD_CLASS_SET,
                 (short)MTBCANAddress.CAN_AXIS,
@@ -814,7 +814,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!result)
                 return m_MinPositionADValue;
             cx = MTBTool.ConvertCan29Long((byte[])value, 1);
-            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
             return cx;
         }
 
@@ -857,8 +857,8 @@ namespace ZENLELIO.MTB.MicControl
             // Origin = current position − desired measurement position. For example, position 500
             // and desired 200 give origin 300, which is offset-adjusted before sending.
             int origin = (curPos - position);
-            byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, UseOffset(origin, MTBCtrlCan29Axis.UseOffsetReturn.SetNew));
-            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+            byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, UseOffset(origin, MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue));
+            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                 (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                 (short)COMMAND_CLASS.CMD_CLASS_SET,
                 (short)MTBCANAddress.CAN_AXIS,
@@ -896,8 +896,8 @@ namespace ZENLELIO.MTB.MicControl
             // The origin is sent as given, and the measurement position is derived from it. For
             // example, position 500 and origin 300 give 200.
             int position = (curPos - origin);
-            byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, UseOffset(origin, MTBCtrlCan29Axis.UseOffsetReturn.SetNew));
-            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MTEvent, (short)m_Device.CanNodeAddress,
+            byte[] sendBytes = MTBTool.ConvertCan29Data((byte)m_CanID, UseOffset(origin, MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue));
+            bool result = m_Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress,
                 (byte)MTBCAN_TYPES.MTBCAN_MSG_CONTROL,
                 (short)COMMAND_CLASS.CMD_CLASS_SET,
                 (short)MTBCANAddress.CAN_AXIS,
@@ -918,7 +918,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!result)
                 return m_MinPositionADValue;
             cx = MTBTool.ConvertCan29Long((byte[])value, 1);
-            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.Back);
+            cx = UseOffset(cx, MTBCtrlCan29Axis.UseOffsetReturn.UserValue);
             return cx;
         }
 
@@ -935,7 +935,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 execSupport = ((status >> 8) & 1) == 1;
                 if (execSupport)
-                    m_Trigger = new MTBCan29AxisTrigger(this, (short)MTBCANAddress.CAN_AXIS, (short)MTBCAN_Values.EXEC_INDEX);
+                    m_Trigger = (MTBContinualTrigger)(object)new MTBCan29AxisTrigger(this, (short)MTBCANAddress.CAN_AXIS, (short)MTBCAN_Values.EXEC_INDEX);
             }
             return execSupport;
         }
@@ -1002,7 +1002,7 @@ namespace ZENLELIO.MTB.MicControl
             int org = originalValue;
             switch (returnType)
             {
-                case MTBCtrlCan29Axis.UseOffsetReturn.SetNew:
+                case MTBCtrlCan29Axis.UseOffsetReturn.DeviceValue:
                     // add given value
                     org = originalValue + m_PositionOffset;
                     if (org > m_MaxPositionADValue)
@@ -1010,7 +1010,7 @@ namespace ZENLELIO.MTB.MicControl
                     else if (org < m_MinPositionADValue)
                         org = m_MinPositionADValue;
                     break;
-                case MTBCtrlCan29Axis.UseOffsetReturn.Back:
+                case MTBCtrlCan29Axis.UseOffsetReturn.UserValue:
                     // substract given value
                     if (originalValue > m_MaxPositionADValue)
                         originalValue = m_MaxPositionADValue;

@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Clear busy before signaling, so that waiters released by the event see the component
 			// as idle.
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Nothing);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 		#endregion
@@ -74,7 +74,7 @@ namespace ZENLELIO.MTB.MicControl
 			// ID, and only for the position or lock commands.
 			if (((data[0] != m_CanID)
 						   && (data[0] != API.AllComponents) && (data[0] != API.AllFocusDrives))
-				     || (msgType != BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write)
+				     || (msgType != BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29)
 					 || sourceAddr != m_Device.CanNodeAddress
 					 || ((cmdNr != API.CmdCan29ChangerPosition) && (cmdNr != API.CmdCan29Lock)))
 				return;
@@ -94,7 +94,7 @@ namespace ZENLELIO.MTB.MicControl
 								case API.CmdCan29ChangerPosition:
 									// A position command seen on the bus means another party is
 									// moving the changer, so busy is extended by Locking.
-									m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Locking);
+									m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
 									break;
 								case API.CmdCan29Lock:
 									// Bytes 1..4 hold the high mask word and bytes 5..8 the low
@@ -111,8 +111,8 @@ namespace ZENLELIO.MTB.MicControl
 							UpdateSettled(position);
 							// Busy is cleared only when this side has no positioning of its own
 							// outstanding. Otherwise OnCompleted clears it.
-							if (((ushort) m_IsBusy & ((ushort) BusyState.Positioning)) == 0)
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Nothing);
+							if (((ushort) m_IsBusy & ((ushort) BusyState.Busy)) == 0)
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							break;
 						case API.StatusShortCan:
 							int status = MTBTool.ConvertCan29Long(data, 1);
@@ -167,7 +167,7 @@ namespace ZENLELIO.MTB.MicControl
 					status = MTBTool.ConvertCan29Short((byte[])statusRcv, 1);
 					if (status != m_MaxPosition)
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("MaxPosition", status.ToString(), m_MaxPosition.ToString());
 						return false;
 					}
@@ -178,7 +178,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					if (status == API.MonitoringAllowed)
 					{
-						StartMonitoring(MTBDevice.MC_CTRL);
+						StartMonitoring("MainCtrl");
 						// Monitoring start has just read the status, so the cached value is used.
 						status = m_BaseCan29StandsComponent.Status;
 					}
@@ -192,7 +192,7 @@ namespace ZENLELIO.MTB.MicControl
 					int motorization = (status >> API.StatusMotorizationDeviceBit) & API.MotorizationDeviceBitMask;
 					if (motorization != (int)m_Motorization)
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Motorization", motorization.ToString(), m_Motorization.ToString());
 						return false;
 					}
@@ -200,14 +200,14 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				if (!ret)
 				{
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
 			}
 			catch (Exception ex)
 			{
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			return true;
@@ -266,7 +266,7 @@ namespace ZENLELIO.MTB.MicControl
 			short procID = m_Device.CanProcIDs.RequestID(m_SyncTimeout, new ProcessIDTimeoutFunc(OnCompleted), m_ID, absTargetPos);
 			byte[] passMask = MTBTool.ConvertCan29Data(new object[]{(byte) m_CanID, (short) absTargetPos});
 			// A different subcommand is used while the component is locked.
-			bool ret = m_Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29ChangerPosition, m_IsLocked ? API.SetPositionLockedCan : API.SetPositionCan, procID, passMask);
+			bool ret = m_Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29ChangerPosition, m_IsLocked ? API.SetPositionLockedCan : API.SetPositionCan, procID, passMask);
 			if (!ret)
 			{
 				// The process ID would otherwise stay reserved until its timeout.

@@ -72,8 +72,8 @@ namespace ZENLELIO.MTB.MicControl
 			bool ret;
 			// Byte 0 is the CAN ID and byte 1 the on/off flag (1 = on).
 			byte[] passMask1 = {(byte)m_MTBCtrlComponent.CanID, (byte)0x01};
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask1);
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask1);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask1);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask1);
 
 			return ret;
 		}
@@ -86,8 +86,8 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			bool ret;
 			byte[] passMask = { (byte)m_MTBCtrlComponent.CanID, (byte)0x00 };
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask);
 			return ret;
 		}
 		#endregion
@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
 				Trace.WriteLine("Lock ID " + clientID, "MTBCtrlComponentCan29Stands");
 			}
 
-			bool boSendCommand = (clientID == MTBDevice.MC_CTRL);
+			bool boSendCommand = (clientID == "MainCtrl");
 			// If the component is already locked: MC_CTRL gets true, the current owner gets false,
 			// and any other client gets an exception.
 			if (m_MTBCtrlComponent.IsLocked)
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
 				Trace.WriteLine("Unlock ID " + clientID, "MTBCtrlComponentCan29Stands");
 			}
 
-			bool boSendCommand = (clientID == MTBDevice.MC_CTRL);
+			bool boSendCommand = (clientID == "MainCtrl");
 			if (!boSendCommand && !m_MTBCtrlComponent.IsLockedForClient(clientID))
 				return false;
 
@@ -190,7 +190,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!m_MTBCtrlComponent.IsLocked)
 				return;
 			// A lock that only mirrors the hardware is not renewed by this side.
-			if (m_MTBCtrlComponent.IsLockedForClient(MTBDevice.MC_CTRL))
+			if (m_MTBCtrlComponent.IsLockedForClient("MainCtrl"))
 				return;
 
 			ulong maskFull = ((ulong)highMask) << 32;
@@ -205,7 +205,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 
 			byte[] passMask = MTBTool.ConvertCan29Data(new object[] { shifter, (int)(maskExpected >> 32), (int)maskExpected });
-			m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29Lock, API.RenewLockMTBCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29Lock, API.RenewLockMTBCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
 		}
 		#endregion 
 
@@ -497,10 +497,10 @@ namespace ZENLELIO.MTB.MicControl
 				if (((status >> API.StatusLockedDeviceBit) & 1) == 1)
 				{
 					if (!m_MTBCtrlComponent.IsLocked)
-						this.Lock(MTBDevice.MC_CTRL);
+						this.Lock("MainCtrl");
 				}
 				else if (m_MTBCtrlComponent.IsLocked)
-					this.Unlock(MTBDevice.MC_CTRL);
+					this.Unlock("MainCtrl");
 			}
 		}
 		#endregion
@@ -534,7 +534,7 @@ namespace ZENLELIO.MTB.MicControl
 						errCode = MTBExceptionCode.CommunicationError;
 						break;
 				}
-				m_MTBCtrlComponent.OnMTBError((int) errCode, errMsg.ToString());
+				m_MTBCtrlComponent.OnMTBError((MTBExceptionCode)errCode, errMsg.ToString());
 			}
 			catch {}
 		}

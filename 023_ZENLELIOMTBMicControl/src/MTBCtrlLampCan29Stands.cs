@@ -58,7 +58,7 @@ namespace ZENLELIO.MTB.MicControl {
 
             // only node-specific, requested messages are processed
             if (((data[0] != m_CanID) && (data[0] != 0) && (data[0] != 1)) ||
-                (msgType != BelbeNia.CZCom_MessageType.TYPE_CMDREQ) ||
+                (msgType != BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29) ||
                 (sourceAddr != m_Device.CanNodeAddress) ||
                 ((cmdNr != 162) && (cmdNr != 160)))
                 return;
@@ -77,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl {
                                     // The busy state is OR-ed with BusyRunning so that a BusyCmd
                                     // flag set by a pending command is kept while the stand
                                     // reports movement.
-                                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.BusyRunning);
+                                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
                                     return;
                                 case 160:
                                     // The lock report holds two 4-byte values taken from offsets 1
@@ -96,7 +96,7 @@ namespace ZENLELIO.MTB.MicControl {
                             UpdateSettled(value);
                             // A command of our own is still waiting for its class-9 reply, so the
                             // busy state stays set until OnCompleted runs.
-                            if ((m_IsBusy & BusyState.BusyCmd) != 0) {
+                            if ((m_IsBusy & BusyState.Busy) != 0) {
                                 return;
                             }
                             m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
@@ -194,7 +194,7 @@ namespace ZENLELIO.MTB.MicControl {
 
                 // This reads subcommand 5 of command 162, the stand's maximum position value. The
                 // first payload byte addresses this lamp's node.
-                bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg(m_Device.CanNodeAddress,
+                bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg((short)m_Device.CanNodeAddress,
                                                         16,
                                                         24,
                                                         162,
@@ -208,7 +208,7 @@ namespace ZENLELIO.MTB.MicControl {
                     // configuration is flagged as changed and initialisation stops without talking
                     // to the stand any further.
                     if ((m_MaxPositionADValue != iVal)) {
-                        this.m_ConfigurationHasChanged = true;
+                        this.ConfigurationHasChanged = true;
                         TraceConfigChanged("MaxPosition", iVal.ToString(), m_MaxPositionADValue.ToString());
                         return false;
                     }
@@ -233,7 +233,7 @@ namespace ZENLELIO.MTB.MicControl {
                     // status of 0x0C gives (0x0C >> 2) & 3 = 3.
                     int motorization = (iVal >> 2) & 3;
                     if (motorization != (int) this.Motorization) {
-                        this.m_ConfigurationHasChanged = true;
+                        this.ConfigurationHasChanged = true;
                         TraceConfigChanged("Motorization", motorization.ToString(), this.Motorization.ToString());
                         return false;
                     }
@@ -246,14 +246,14 @@ namespace ZENLELIO.MTB.MicControl {
                 bRet = m_BaseCan29StandsComponent.InitUnits();
 
                 if (bRet == false) {
-                    this.m_ConfigurationHasChanged = true;
+                    this.ConfigurationHasChanged = true;
                     TraceConfigChanged("Communication error", "", "");
                     return false;
                 }
             } catch (Exception e) {
                 // An exception while talking to the stand also marks the configuration as changed
                 // before it is rethrown as a connection error.
-                m_ConfigurationHasChanged = true;
+                ConfigurationHasChanged = true;
                 throw new MTBException(
                     MTBResource.Instance.GetResString("errInitFromHW"),
                     MTBExceptionCode.ControlWareMissMatch, e);
@@ -294,8 +294,8 @@ namespace ZENLELIO.MTB.MicControl {
 
             // send the SET_POSITION command
             if (this.m_IsLocked == false) {
-                bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.TYPE_CMDREQ,
-                                                m_Device.CanNodeAddress,
+                bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29,
+                                                (short)m_Device.CanNodeAddress,
                                                 16,
                                                 25,
                                                 162,          
@@ -304,8 +304,8 @@ namespace ZENLELIO.MTB.MicControl {
                                                 Data);
 
             } else {
-                bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.TYPE_CMDREQ,
-                                                m_Device.CanNodeAddress,
+                bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29,
+                                                (short)m_Device.CanNodeAddress,
                                                 16,
                                                 25,
                                                 162,
@@ -336,7 +336,7 @@ namespace ZENLELIO.MTB.MicControl {
             object Response;
             byte[] nullData = new byte[] {(byte)m_CanID};
 
-            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg(m_Device.CanNodeAddress,
+            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg((short)m_Device.CanNodeAddress,
                                                     16,
                                                     24,
                                                     162,
@@ -365,14 +365,14 @@ namespace ZENLELIO.MTB.MicControl {
             m_SettledEvent.Reset();
 
             // set the busy status
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyCmd);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // In the stand's lamp-mode byte, 2 selects 3200K and 1 selects normal. Subcommand 150
             // is used instead of 149 while the stand is locked.
             Data = new byte[] {(byte)m_CanID, (byte)((onOff == MTBOnOff.On) ? 2 : 1)};
             // send the Lamp set command
-            bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.TYPE_CMDREQ,
-                                            m_Device.CanNodeAddress,
+            bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29,
+                                            (short)m_Device.CanNodeAddress,
                                             16,
                                             25,
                                             160,
@@ -403,14 +403,14 @@ namespace ZENLELIO.MTB.MicControl {
             m_SettledEvent.Reset();
 
             // set the busy status
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyCmd);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // Byte 1 is the lamp state, 1 for on and 0 for off. This uses the same command and
             // subcommand as the 3200K mode, told apart only by the byte's value.
             Data = new byte[] {(byte)m_CanID, (byte)((onOff == MTBOnOff.On) ? 1 : 0)};
             // send the Lamp set command
-            bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.TYPE_CMDREQ,
-                                            m_Device.CanNodeAddress,
+            bRet = ((BelbeNia.IPort)m_Device.CanPort).SendMessage (BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29,
+                                            (short)m_Device.CanNodeAddress,
                                             16,
                                             25,
                                             160,
@@ -434,7 +434,7 @@ namespace ZENLELIO.MTB.MicControl {
             object oRes;
             byte[] nullData = new byte[] {(byte)m_CanID};
 
-            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg(m_Device.CanNodeAddress,
+            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg((short)m_Device.CanNodeAddress,
                                                     16,
                                                     24,
                                                     160,
@@ -458,7 +458,7 @@ namespace ZENLELIO.MTB.MicControl {
             object oRes;
 			byte[] nullData = new byte[] {(byte)m_CanID};
 
-            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg(m_Device.CanNodeAddress,
+            bool bRet = ((BelbeNia.IPort)m_Device.CanPort).SendReadCan29Msg((short)m_Device.CanNodeAddress,
                                                     16,
                                                     24,
                                                     160,

@@ -207,14 +207,14 @@ namespace ZENLELIO.MTB.MicControl
       }
 
       // update configuration tag
-      if (toCompare != null && (!m_ConfigurationHasChanged))
+      if (toCompare != null && (!ConfigurationHasChanged))
       {
         // This cast assumes toCompare is the same stand class. It sits outside the try, so a
         // mismatch is not turned into a configuration error.
         MTBCtrlMicroscopeManagerCan29Stands devMan = (MTBCtrlMicroscopeManagerCan29Stands) toCompare;
 
         if (m_LightManagerModes807 != devMan.m_LightManagerModes807)
-          m_ConfigurationHasChanged = true;
+          ConfigurationHasChanged = true;
       }
 
       if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
@@ -272,7 +272,7 @@ namespace ZENLELIO.MTB.MicControl
         MsgDataArray = (byte[]) message;
 
       // only react on...
-      if (msgType != CZCom_MessageType.aCommandMessage ||
+      if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
            (sourceAddr != m_Device.CanNodeAddress || 
             (cmdNr != (short) MTBCtrlCan29TransferItems.ReadCompleteDescriptorAnsw &&
              cmdNr != (short) MTBCtrlCan29TransferItems.PartialReadDescriptorAnsw)))
@@ -1079,7 +1079,7 @@ namespace ZENLELIO.MTB.MicControl
         );
 
       // src: 8, dest: 16; mClass 25; mNr 0xa0; mSubNr 0x92; Data = uint
-      ((MTBCtrlCan29Device) m_Device).CanPort.SendMessage (CZCom_MessageType.aCommandMessage
+      ((MTBCtrlCan29Device) m_Device).CanPort.SendMessage (CZCom_MessageType.CZCom_MessageType_CAN29
                                                            , (short) m_Device.CanNodeAddress, 0x10, 0x19, 0xa0, 0x92
                                                            , m_Device.CanProcID
                                                            , message);

@@ -190,7 +190,7 @@ namespace ZENLELIO.MTB.MicControl
 				msgBytes = (byte[])message;
 			}
 			
-			if (msgType != CZCom_MessageType.CZCom_tResponse ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != 161 && cmdNr != 160)	// StatusChanged || AnswerWithStatus
 				return;
@@ -252,11 +252,11 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// compare configuration
-			if (toCompare != null && !m_ConfigurationHasChanged)
+			if (toCompare != null && !ConfigurationHasChanged)
 			{
 				MTBCtrlObjectiveChangerCan29Stands comp = (MTBCtrlObjectiveChangerCan29Stands)toCompare;
 				if (m_HasOilStop != comp.m_HasOilStop)
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 			}
 
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
@@ -340,17 +340,17 @@ namespace ZENLELIO.MTB.MicControl
 				// optovars are subtracted and added since the optovar magnification is already included in the objective magnification.
 				if (m_Position > 0)
 				{
-					if (this[m_Position - 1] is MTBCtrlObjective)
+					if (m_Elements[m_Position - 1] is MTBCtrlObjective)
 					{
-						oldOptovarMagnification = ((MTBCtrlObjective)this[m_Position - 1]).Magnification;
+						oldOptovarMagnification = ((MTBCtrlObjective)m_Elements[m_Position - 1]).Magnification;
 					}
 				}
 				if (nPosition > 0)
 				{
-					if (this[nPosition - 1] is MTBCtrlObjective)
+					if (m_Elements[nPosition - 1] is MTBCtrlObjective)
 					{
-						newOptovarMagnification = ((MTBCtrlObjective)this[nPosition - 1]).Magnification;
-						newAperture = ((MTBCtrlObjective)this[nPosition - 1]).Aperture;
+						newOptovarMagnification = ((MTBCtrlObjective)m_Elements[nPosition - 1]).Magnification;
+						newAperture = ((MTBCtrlObjective)m_Elements[nPosition - 1]).Aperture;
 					}
 				}
 				// The objective magnification is swapped the same way as an optovar factor. For
@@ -378,10 +378,10 @@ namespace ZENLELIO.MTB.MicControl
 
 			if (m_Position > 0)
 			{
-				if (this[m_Position - 1] is MTBCtrlObjective)
+				if (m_Elements[m_Position - 1] is MTBCtrlObjective)
 				{
-					optovarMagnification = ((MTBCtrlObjective)this[m_Position - 1]).Magnification;
-					newAperture = ((MTBCtrlObjective)this[m_Position - 1]).Aperture;
+					optovarMagnification = ((MTBCtrlObjective)m_Elements[m_Position - 1]).Magnification;
+					newAperture = ((MTBCtrlObjective)m_Elements[m_Position - 1]).Aperture;
 				}
 			}
 			

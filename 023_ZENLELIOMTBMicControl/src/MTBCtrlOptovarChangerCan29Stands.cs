@@ -42,16 +42,16 @@ namespace ZENLELIO.MTB.MicControl
 				// optovars are subtracted and added since the optovar magnification is already included in the objective magnification.
 				if (m_Position > 0)
 				{
-					if (this[m_Position - 1] is MTBCtrlOptovar)
+					if (m_Elements[m_Position - 1] is MTBCtrlOptovar)
 					{
-						oldOptovarMagnification = ((MTBCtrlOptovar)this[m_Position - 1]).Magnification;
+						oldOptovarMagnification = ((MTBCtrlOptovar)m_Elements[m_Position - 1]).Magnification;
 					}
 				}
 				if (nPosition > 0)
 				{
-					if (this[nPosition - 1] is MTBCtrlOptovar)
+					if (m_Elements[nPosition - 1] is MTBCtrlOptovar)
 					{
-						newOptovarMagnification = ((MTBCtrlOptovar)this[nPosition - 1]).Magnification;
+						newOptovarMagnification = ((MTBCtrlOptovar)m_Elements[nPosition - 1]).Magnification;
 					}
 				}
 
@@ -76,9 +76,9 @@ namespace ZENLELIO.MTB.MicControl
 
 			if (m_Position > 0)
 			{
-				if (this[m_Position - 1] is MTBCtrlOptovar)
+				if (m_Elements[m_Position - 1] is MTBCtrlOptovar)
 				{
-					optovarMagnification = ((MTBCtrlOptovar)this[m_Position - 1]).Magnification;
+					optovarMagnification = ((MTBCtrlOptovar)m_Elements[m_Position - 1]).Magnification;
 				}
 			}
 

@@ -207,7 +207,7 @@ namespace ZENLELIO.MTB.MicControl
 			
 			// Only responses from this device's own CAN node are handled, and only for the
 			// StatusChanged (161) and AnswerWithStatus (160) commands.
-			if (msgType != CZCom_MessageType.CZCom_tResponse ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != 161 && cmdNr != 160)	// StatusChanged || AnswerWithStatus
 				return;
@@ -373,16 +373,16 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// Positions are one-based and elements are zero-based, so position p is
 					// element p-1. Position 0 and non-optovar elements count as a factor of 1.
-					if (this[m_Position - 1] is MTBCtrlOptovar)
+					if (m_Elements[m_Position - 1] is MTBCtrlOptovar)
 					{
-						oldOptovarMagnification = ((MTBCtrlOptovar)this[m_Position - 1]).Magnification;
+						oldOptovarMagnification = ((MTBCtrlOptovar)m_Elements[m_Position - 1]).Magnification;
 					}
 				}
 				if (nPosition > 0)
 				{
-					if (this[nPosition - 1] is MTBCtrlOptovar)
+					if (m_Elements[nPosition - 1] is MTBCtrlOptovar)
 					{
-						newOptovarMagnification = ((MTBCtrlOptovar)this[nPosition - 1]).Magnification;
+						newOptovarMagnification = ((MTBCtrlOptovar)m_Elements[nPosition - 1]).Magnification;
 					}
 				}
 
@@ -410,9 +410,9 @@ namespace ZENLELIO.MTB.MicControl
 
 			if (m_Position > 0)
 			{
-				if (this[m_Position - 1] is MTBCtrlOptovar)
+				if (m_Elements[m_Position - 1] is MTBCtrlOptovar)
 				{
-					optovarMagnification = ((MTBCtrlOptovar)this[m_Position - 1]).Magnification;
+					optovarMagnification = ((MTBCtrlOptovar)m_Elements[m_Position - 1]).Magnification;
 				}
 			}
 

@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.MicControl {
             if (receivedMsg == null || receivedMsg.Length == 0)
                 return;
             //Only accept broadcast or it's own motorized servo messages
-            if ((receivedMsg[0] != m_CanID && receivedMsg[0] != 0 && receivedMsg[0] != 1) || (msgType != CZCom_MessageType.CZCom_MsgReq || sourceAddr != (short)m_Device.CanNodeAddress || (cmdNr != 0xa2 && cmdNr != 0xa0)))
+            if ((receivedMsg[0] != m_CanID && receivedMsg[0] != 0 && receivedMsg[0] != 1) || (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)m_Device.CanNodeAddress || (cmdNr != 0xa2 && cmdNr != 0xa0)))
                 return;
             //analyse received messages
             switch (cmdClass) {
@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl {
                                 case 0xa2: //MTB_CtrlMsg_StepResponse
                                     // The step was accepted, so ProcessBusy is added to the
                                     // current busy flags rather than replacing them.
-                                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.ProcessBusy);
+                                    m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
                                     break;
                                 case 0xa0: //MTB_CtrlMsg_Lock_Response
                                     // Payload layout: byte 0 is the ID, then two 4-byte values
@@ -88,7 +88,7 @@ namespace ZENLELIO.MTB.MicControl {
                             // A settle message only clears busy when no command is pending, so a
                             // running command keeps the component marked busy.
                             UpdateSettled(totalPos);
-                            if (!m_IsBusy.HasFlag(BusyState.CommandBusy))
+                            if (!m_IsBusy.HasFlag(BusyState.Busy))
                                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                             break;
                         case 4:
@@ -210,7 +210,7 @@ namespace ZENLELIO.MTB.MicControl {
 					if (nMotorization != (int)m_Motorization) {
 						// A false result with this flag set tells the caller that the stored
 						// configuration no longer matches the hardware.
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Motorization", nMotorization.ToString(), m_Motorization.ToString());
 						return false;
 					}
@@ -218,12 +218,12 @@ namespace ZENLELIO.MTB.MicControl {
 					okay = m_BaseCan29StandsComponent.InitUnits();
 				}
 				if (!okay) {
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 					TraceConfigChanged("Communication error", "", "");
 					return false;
 				}
             } catch (Exception Exc) {
-                m_ConfigurationHasChanged = true;
+                ConfigurationHasChanged = true;
                 MTBException mtbExc = new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
                     MTBExceptionCode.ControlWareMissMatch, Exc);
                 throw mtbExc;
@@ -254,7 +254,7 @@ namespace ZENLELIO.MTB.MicControl {
             nPID = m_Device.CanProcIDs.RequestID(m_SyncTimeout, new ProcessIDTimeoutFunc(OnCompleted), m_ID, position);
 
             byte[] btData = MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (short)position });
-            bool okay = ((IPort)m_Device.CanPort).SendMessage(CZCom_MessageType.CZCom_MsgReq,
+            bool okay = ((IPort)m_Device.CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)m_Device.CanNodeAddress, 16, 0x19, 0xa2,
                 (short)(m_IsLocked ? 17 : 1), nPID, btData);
             if (!okay) {
@@ -306,10 +306,10 @@ namespace ZENLELIO.MTB.MicControl {
             m_Speed = speed;
             // Speed zero is a stop, so it does not mark the servo as process busy.
             if (speed != 0)
-                m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.ProcessBusy);
+                m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);
 
             byte[] btData = MTBTool.ConvertCan29Data(new object[] { (byte)m_CanID, (short)speed });
-            bool okay = ((IPort)m_Device.CanPort).SendMessage(CZCom_MessageType.CZCom_MsgReq,
+            bool okay = ((IPort)m_Device.CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29,
                 (short)m_Device.CanNodeAddress, 16, (short)(withCompletion ? 0x19 : 0x1b), 0xa2,
                 (short)(m_IsLocked ? 19 : 3), m_Device.CanProcID, btData);
             return okay;

@@ -111,16 +111,16 @@ namespace ZENLELIO.MTB.MicControl
       }
 		  catch(Exception Exp) 
       {	
-        m_ConfigurationHasChanged = true;
-        throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), (int)MTBErrorCode.MTBApiError, Exp);
+        ConfigurationHasChanged = true;
+        throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.MTBApiError, Exp);
       }
 
       // start monitoring
-      if (m_IsMonitoring == true)
+      if (IsMonitoring == true)
         m_Stage.StartMonitoring("MainCtrl");
 
       // read on/off mode
-      m_ClosedLoop = ReadClosedLoop();
+      ClosedLoop = ReadClosedLoop();
 
       return true;
     }
@@ -131,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
       // before the axis holds it, and only after the axis has cleared it when going idle.
       set
       {
-        if (value == BusyState.None)
+        if (value == BusyState.NotBusy)
         {
           base.IsBusyState = value;
           m_Stage.UpdateBusy(value);
@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
       // there is no busy
       // send settle to clients
       // restore busy
-      IsBusyState = BusyState.None;
+      IsBusyState = BusyState.NotBusy;
       m_Stage.UpdateSettled();
       IsBusyState = IsBusy;
     }

@@ -60,7 +60,7 @@ namespace ZENLELIO.MTB.MicControl
             byte[] data = new byte[2];
             data[0] = 0x00;				// all nodes
             data[1] = (byte)CAN29DeviceID.FLLOADDRIVER;	// load driver id
-            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Monitor, m_CanNodeAddress,
+            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, m_CanNodeAddress,
                 (short)CAN29DeviceID.FLLOADDRIVER, (short)CAN29CmdClass.Monitoring, (short)CAN29CmdGroup.LED_Light, (short)CAN29SubCmdGroup.Start,
                 m_CanProcID, data);
         }
@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl
             byte[] data = new byte[2];
             data[0] = 0x00;				// all nodes
             data[1] = (byte)CAN29DeviceID.FLLOADDRIVER;	// load driver id
-            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Monitor, m_CanNodeAddress, 
+            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, m_CanNodeAddress, 
                 (short)CAN29DeviceID.FLLOADDRIVER, (short)CAN29CmdClass.Monitoring, (short)CAN29CmdGroup.LED_Light, (short)CAN29SubCmdGroup.Stop, m_CanProcID,
                 data);
         }

@@ -19,7 +19,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // The filter changer sends the terminate-monitoring command under multi-client
             // monitoring, as configured on its stand-alone component.
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.SendTerminateMonitoring;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
         #endregion Construction
     }

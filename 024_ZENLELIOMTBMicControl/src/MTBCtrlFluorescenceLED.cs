@@ -107,8 +107,8 @@ namespace ZENLELIO.MTB.MicControl
 			// the message. A status messge to a read request from an
 			// other software module also fits.
 			if ((messageBytes[0] != m_CanID && messageBytes[0] != (Byte)EDevAddr.Broadcast) ||
-				(msgType != CZCom_MessageType.CZCom_StatusMsg &&
-				 msgType != CZCom_MessageType.CZCom_ErrorMsg) ||
+				(msgType != CZCom_MessageType.CZCom_MessageType_CAN29 &&
+				 msgType != CZCom_MessageType.CZCom_MessageType_CAN29) ||
 				(sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress) ||
 				(cmdNr != (Int16)ECmdNr.PortParam))
 			{
@@ -567,7 +567,7 @@ namespace ZENLELIO.MTB.MicControl
 					// word read above is processed once here.
 					if (cmdWord == (int)EMonitorCmdWord.CmdStreaming)
 					{
-						StartMonitoring(MTBCtrlConnection.cMainCtrl);
+						StartMonitoring("MainCtrl");
 					}
 					else
 					{
@@ -741,7 +741,7 @@ namespace ZENLELIO.MTB.MicControl
 			// reply that arrives quickly could be lost, or a waiter could be released early. The
 			// busy state is cleared on send failure or when the Ref reply arrives.
 			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NoAnswer);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			byte[] destData = { (Byte)m_CanID, (onOff == MTBOnOff.On) ? (Byte)EParam.Enable :
 				(Byte)EParam.Disable };
 			if (!SendMessage(cCanCmdClassWrite,

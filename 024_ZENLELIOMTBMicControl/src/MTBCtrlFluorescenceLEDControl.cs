@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
             // check for correct messages
             if (
                 (messword[0] == m_CanID || messword[0] == CAN_BROADCAST_ADDR) &&
-                msgType == CZCom_MessageType.msTCANCOMMAND &&
+                msgType == CZCom_MessageType.CZCom_MessageType_CAN29 &&
                 sourceAddr == ((MTBCtrlCanPortDevice)this.m_Device).CanNodeAddress &&
                 cmdNr == CMD_FLUORESCENCELED
             )
@@ -137,7 +137,7 @@ namespace ZENLELIO.MTB.MicControl
                                     // event second. All change flags and the target are reset so
                                     // the next set starts clean.
                                     m_SettledEvent.Set();
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.noJob);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     m_OperationModeEventReceived = false;
                                     m_OperationModeCompletionReceived = false;
                                     m_TargetOperationMode = 0;
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
                                 // already received status update
                                 UpdateOperationMode(messword[1]);
                                 m_SettledEvent.Set();
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.noJob);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                 m_OperationModeEventReceived = false;
                                 m_OperationModeCompletionReceived = false;
                             }
@@ -297,7 +297,7 @@ namespace ZENLELIO.MTB.MicControl
             m_OperationModeChanging = true;
             m_OperationModeEventReceived = false;
             m_OperationModeCompletionReceived = false;
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.pending);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // For example, trigger mode 2 with operation mode 3 gives 2 * 16 + 3 = 35 (0x23), the
             // byte UpdateOperationMode splits back.

@@ -76,7 +76,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return;
             }
-            if (!(((data[0] == m_CanID || data[0] == 0) && (msgType == CZCom_MessageType.CZCom_MessageType_Answer) && (sourceAddr == ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress) && (cmdNr == (short)CAN29CmdGroup.LED_Light))))
+            if (!(((data[0] == m_CanID || data[0] == 0) && (msgType == CZCom_MessageType.CZCom_MessageType_CAN29) && (sourceAddr == ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress) && (cmdNr == (short)CAN29CmdGroup.LED_Light))))
             {
                 return;
             }
