@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
         // Read the line density of each grid from the descriptor
         for (int i = 0; i < m_MaxPosition; i++)
         {
-          double linesPerMM = (double)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x2000, (ushort)(byte)(0x10 + i), typeof(double), new bool[0]);
+          double linesPerMM = (double)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x2000), (byte)((ushort)(byte)(0x10 + i)), typeof(double));
           ((MTBCtrlApoTomeGrid)m_Elements[i]).LinesPerMM = linesPerMM;
         }
       }

@@ -167,7 +167,7 @@ namespace ZENLELIO.MTB.MicControl
 			// arrives before WaitOne still counts, because the manual-reset event stays signalled.
 			m_CompletionEvent.Reset();
 
-			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(10000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID);
+			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(10000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID, null);
 			byte[] writeData;
 			// A count of 0 sends a single byte. Create passes 0 and renew passes 1, which goes in
 			// byte 1.
@@ -241,7 +241,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_OwnerMicroscopeManager.Device.UpdateComponentIsBusy(m_OwnerMicroscopeManager.ID, BusyState.Busy);
 			m_CompletionEvent.Reset();
 
-			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(60000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID);
+			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(60000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID, null);
 			// Byte 1 set to 0x01 starts priming, and 0x00 (used when stopping) ends it.
 			byte[] writeData = new byte[2] { 0x00, 0x01 };
 			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
@@ -273,7 +273,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			const int timeout = 60000;
 
-			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(timeout, OnImmersionCompleted, m_OwnerMicroscopeManager.ID);
+			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(timeout, OnImmersionCompleted, m_OwnerMicroscopeManager.ID, null);
 			byte[] writeData = new byte[2] { 0x00, 0x00 };
 			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
 			{

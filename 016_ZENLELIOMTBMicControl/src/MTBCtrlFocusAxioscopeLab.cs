@@ -11,6 +11,7 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	public class MTBCtrlFocusAxioscopeLab :  MTBCtrlCan29StandAloneAxis, IMTBFocus
 	{
+		private bool m_IsInAutoFocus;
 
 		/// <summary>
 		/// Constructor

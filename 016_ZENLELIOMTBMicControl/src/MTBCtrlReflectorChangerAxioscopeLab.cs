@@ -119,7 +119,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						// Names
 						// read direct
-						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, (ushort)(5377 + position), 16, null, new bool[] { });
+						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(5377 + position), (byte)(16), null);
 						refl.LongName = MTBTool.ConvertCan29String(res, 4);
 					}
 					else
@@ -272,7 +272,7 @@ namespace ZENLELIO.MTB.MicControl
 						// Each position has its own descriptor base: position 0 uses 5377 and
 						// position 3 uses 5380. These match the bases accepted in AnalyseMessage.
 						ushort descrBase = (ushort)(5377 + i);
-						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 17, null, new bool[] { });
+						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(17), null);
 						string id = MTBTool.ConvertCan29String(res, 4);
 
 						// The first pass looks the ID up only in the configuration. A null type
@@ -301,7 +301,7 @@ namespace ZENLELIO.MTB.MicControl
 									// skip descriptor 17, it was read already
 									continue;
 								}
-								res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(16 + ind), null, new bool[] { });
+								res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(16 + ind), null);
 								m_DescriptorEntries[16 + ind] = new MTBCan29Descriptor(res);
 							}
 
@@ -316,13 +316,13 @@ namespace ZENLELIO.MTB.MicControl
 											// Reflectors carry four blocks of five descriptors,
 											// spaced 16 apart: 48-52, 64-68, 80-84 and 96-100.
 											// Example: ind 2, subind 3 gives 80 + 3 = 83.
-											res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(48 + ind * 16 + subind), null, new bool[] { });
+											res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(48 + ind * 16 + subind), null);
 											m_DescriptorEntries[48 + ind * 16 + subind] = new MTBCan29Descriptor(res);
 										}
 									}
 
 									// prefetch descriptor 101
-									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 101, null, new bool[] { });
+									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(101), null);
 									m_DescriptorEntries[101] = new MTBCan29Descriptor(res);
 									break;
 
@@ -333,13 +333,13 @@ namespace ZENLELIO.MTB.MicControl
 									for (int ind = 0; ind < 5; ind++)
 									{
 										// Contrast elements use descriptors 33 to 37.
-										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(33 + ind), null, new bool[] { });
+										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(33 + ind), null);
 										m_DescriptorEntries[33 + ind] = new MTBCan29Descriptor(res);
 									}
 									break;
 
 								case "optovar":
-									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 32, null, new bool[] { });
+									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(32), null);
 									m_DescriptorEntries[32] = new MTBCan29Descriptor(res);
 									break;
 
@@ -350,7 +350,7 @@ namespace ZENLELIO.MTB.MicControl
 									for (int ind = 0; ind < 6; ind++)
 									{
 										// Beam splitters use descriptors 38 to 43.
-										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(38 + ind), null, new bool[] { });
+										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(38 + ind), null);
 										m_DescriptorEntries[38 + ind] = new MTBCan29Descriptor(res);
 									}
 									break;
@@ -659,7 +659,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParfocalCorrectionOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 171, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(171), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -681,7 +681,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParfocalCorrectionSilentModeOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 172, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(172), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -703,7 +703,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParcentralCorrectionOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 173, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(173), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -725,7 +725,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParcentralCorrectionSilentModeOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 174, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(174), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 

@@ -114,13 +114,13 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Only the first entry of componentPositions is used. Position 1 reads descriptors 65,
 			// 145 and 161.
-			int val = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(65 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
+			int val = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(65 + (componentPositions[0] - 1)), typeof(int));
 			int valX = 0, valY = 0;
 			// Without parcentral correction, X and Y are not read and are returned as 0.
 			if (m_OwnerMicroscopeManager.HasParcentralCorrection)
 			{
-				valX = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(145 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
-				valY = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(161 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
+				valX = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(145 + (componentPositions[0] - 1)), typeof(int));
+				valY = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(161 + (componentPositions[0] - 1)), typeof(int));
 			}
 
 			values = new int[] { val, valX, valY };

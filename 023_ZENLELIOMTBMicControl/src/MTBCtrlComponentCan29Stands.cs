@@ -534,7 +534,7 @@ namespace ZENLELIO.MTB.MicControl
 						errCode = MTBExceptionCode.CommunicationError;
 						break;
 				}
-				m_MTBCtrlComponent.OnMTBError((MTBExceptionCode)errCode, errMsg.ToString());
+				m_MTBCtrlComponent.OnMTBError(errCode, errMsg.ToString());
 			}
 			catch {}
 		}

@@ -9,6 +9,9 @@ namespace ZENLELIO.MTB.MicControl
 {
   public class MTBCtrlDeviceCan29Stands : MTBCtrlCan29Device
   {
+    /// <summary>Component names of the statistics entries, keyed by CAN address * 256 + device ID.</summary>
+    protected System.Collections.Generic.Dictionary<ushort, string> m_StatisticsDeviceNames = new System.Collections.Generic.Dictionary<ushort, string>();
+    protected bool m_HasStatistics;
     public MTBCtrlDeviceCan29Stands(MTBCtrlRoot root)
       : base(root)
     {}

@@ -126,10 +126,24 @@ namespace ZENLELIO.MTB.MicControl
     protected byte m_ContrastManagerEventsEntryNr = MTB_CONTRASTMANAGEREVENTSENTRYNR;
     protected byte m_LightManagerEntryNr = MTB_LIGHTMANAGERENTRYNR;
     protected byte m_LightManagerFix3200KEntryNr = MTB_LIGHTMANAGERFIX3200KENTRYNR;
+    // entries of stands that have them (set by the stand classes)
+    protected byte m_LoadWorkCouplingEntryNr;
+    protected byte m_ParcentralCorrectionEntryNr;
+    protected byte m_ParcentralSilentModeEntryNr;
+    protected byte m_ObjectiveCorrFocusCorrectionEntryNr;
+    protected bool m_HasObjectiveCorrFocusCorrectionEntry;
 
     #endregion member variables
 
     #region public methods
+    /// <summary>
+    /// Reports a CAN error code of a command of this manager as an MTB error event.
+    /// </summary>
+    public void OnCan29Error(byte errorCode, object data)
+    {
+      new MTBCtrlComponentCan29Stands(this, 0).OnCan29Error(errorCode, data);
+    }
+
 
     /// <summary>
     /// constructor
