@@ -9,6 +9,8 @@ namespace ZENLELIO.MTB.MicControl
     public class MTBCtrlDeviceFluorescenceLED : MTBCtrlCan29Device
     {
         #region Members
+        /// <summary>Time-out (ms) of reads that wait for the load driver.</summary>
+        private const int CANSERVER_TIMEOUT_LARGE = 5000;
 
         /// <summary>
         /// int.MinValue marks "not read yet". Once read, both values are cached and never cleared
@@ -60,7 +62,7 @@ namespace ZENLELIO.MTB.MicControl
             byte[] data = new byte[2];
             data[0] = 0x00;				// all nodes
             data[1] = (byte)CAN29DeviceID.FLLOADDRIVER;	// load driver id
-            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, m_CanNodeAddress,
+            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_CanNodeAddress,
                 (short)CAN29DeviceID.FLLOADDRIVER, (short)CAN29CmdClass.Monitoring, (short)CAN29CmdGroup.LED_Light, (short)CAN29SubCmdGroup.Start,
                 m_CanProcID, data);
         }
@@ -83,7 +85,7 @@ namespace ZENLELIO.MTB.MicControl
             byte[] data = new byte[2];
             data[0] = 0x00;				// all nodes
             data[1] = (byte)CAN29DeviceID.FLLOADDRIVER;	// load driver id
-            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, m_CanNodeAddress, 
+            return m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_CanNodeAddress, 
                 (short)CAN29DeviceID.FLLOADDRIVER, (short)CAN29CmdClass.Monitoring, (short)CAN29CmdGroup.LED_Light, (short)CAN29SubCmdGroup.Stop, m_CanProcID,
                 data);
         }
@@ -99,7 +101,7 @@ namespace ZENLELIO.MTB.MicControl
             object readMessage;
             byte[] data = new byte[1];
             data[0] = (byte)CAN29DeviceID.FLLOADDRIVER;
-            if (!m_CanPort.SendReadCan29Msg(m_CanNodeAddress, (short)CAN29DeviceID.FLLOADDRIVER,
+            if (!m_CanPort.SendReadCan29Msg((short)m_CanNodeAddress, (short)CAN29DeviceID.FLLOADDRIVER,
                 (short)CAN29CmdClass.General, (short)CAN29CmdGroup.LED_Light, (short)CAN29SubCmdGroup.Get, data, out readMessage, m_CanProcID, CANSERVER_TIMEOUT_LARGE))
             {
                 return false;

@@ -897,7 +897,7 @@ namespace ZENLELIO.MTB.MicControl
 		public uint GetPulseDuration()
 		{
 			// Either get or set accessibility allows both reading and writing here.
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 											MTBExceptionCode.NotControllable);
@@ -924,7 +924,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>True if successful, otherwise false.</returns>
 		public bool SetPulseDuration(UInt32 duration)
 		{
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 											MTBExceptionCode.NotControllable);
@@ -949,7 +949,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>True if successful, otherwise false.</returns>
 		public bool SetPulseDuration(string clientID, uint duration)
 		{
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBExceptionCode.NotControllable);
@@ -974,7 +974,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>True if successful, otherwise false.</returns>
         public bool SetTriggerChannel(byte triggerChannelNumber)
         {
-            if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+            if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
@@ -990,7 +990,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns the used trigger channel.</returns>
         public Byte GetTriggerChannel()
         {
-            if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+            if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);

@@ -740,7 +740,7 @@ namespace ZENLELIO.MTB.MicControl
             // Every public accessor throws unless the component is at least readable or writable.
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The device is queried only without monitoring; with monitoring, the cache kept by
@@ -769,12 +769,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBErrors.LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, timeout);
@@ -792,12 +792,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBErrors.LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, -1);
@@ -817,12 +817,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBErrors.WRONGLOCKINGID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, timeout);
@@ -841,12 +841,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBErrors.WRONGLOCKINGID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, -1);
@@ -874,7 +874,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             bool setZeroValue = false;
@@ -882,12 +882,12 @@ namespace ZENLELIO.MTB.MicControl
             // Both arrays must be non-null, non-empty and of equal length.
             if (brightness == null || duration == null || brightness.Length == 0 || duration.Length == 0 || brightness.Length != duration.Length)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongTriggerBufferEntry"), MTBErrors.WRONGTRIGGERBUFFERENTRY);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongTriggerBufferEntry"), MTBExceptionCode.ClientWrongMessageData);
             }
 
             if (m_FirstActiveLED == null)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNoLED"), MTBErrors.WRONGCOMMAND);
+                throw new MTBException(MTBResource.Instance.GetResString("errNoLED"), MTBExceptionCode.MTBCtrlCommandError);
             }
 
             // This writes into the caller's array.
@@ -947,7 +947,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The arrays are always sized by m_NumberOfLEDs. A brightness of -1 with duration 0
@@ -1007,7 +1007,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             SetTriggerBufferPointerCmd(entryNumber);
@@ -1022,7 +1022,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The pointer is read from the device on every call, also while monitoring.
@@ -1048,7 +1048,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             byte[] trigInScaled = triggerIn;
@@ -1088,7 +1088,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Without monitoring the device is read and the cache refreshed; with monitoring, the
@@ -1148,7 +1148,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception e)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBErrors.CONFIGERROR, e, "LampFluorescenceLEDControl \"" + this.Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "LampFluorescenceLEDControl \"" + this.Name + "\"");
             }
         }
 
@@ -1250,7 +1250,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception e)
             {
                 base.ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBErrors.INITIALFROMHWFAILED, e);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, e);
             }
 
             return true;
