@@ -23,16 +23,16 @@ namespace ZENLELIO.MTB.MicControl
 		public const short MessageShortCan = 0x05;
 		public const short MessageAbortCan = 0x06;
 		public const short MaxPosCan = 0x08;
-		public const short StatusCan = 0x0A;
+		public const short StatusCan = 0x11;
 		public const short StatusMonitoringCan = 0x1F;
 		public const short SetPositionCan = 0x01;
 		public const short SetPositionLockedCan = 0x02;
 		public const short LockMTBCan = 0x01;
 		public const short UnlockMTBCan = 0x02;
 		public const short RenewLockMTBCan = 0x03;
-		public const short AdDevMQCan = 0x20;
-		public const short AdMQCan = 0x21;
-		public const short AdMQUnitSamplesCan = 0x22;
+		public const short AdDevMQCan = 0x30;
+		public const short AdMQCan = 0x31;
+		public const short AdMQUnitSamplesCan = 0x32;
 		public const short MessageTypeNormal = 0;
 		public const short MonitoringAllowed = 1;
 		public const byte ErrorCodePositioningAbort = 0x01;
@@ -40,18 +40,20 @@ namespace ZENLELIO.MTB.MicControl
 		// bits of the status word
 		public const int StatusOnOffDeviceBit = 0;
 		public const int StatusOn3200KDeviceBit = 1;
-		public const int StatusSettledDeviceBit = 2;
-		public const int StatusMotorizationDeviceBit = 3;
+		/// <summary>Bits 2 and 3 (the axes read them there).</summary>
+		public const int StatusMotorizationDeviceBit = 2;
 		public const int MotorizationDeviceBitMask = 0x03;
+		public const int StatusSettledDeviceBit = 4;
 		public const int StatusLockedDeviceBit = 5;
 		public const int StatusOnSWLimitMinDeviceBit = 6;
 		public const int StatusOnSWLimitMaxDeviceBit = 7;
-		public const int StatusOnHWLimitMinDeviceBit = 8;
-		public const int StatusOnHWLimitMaxDeviceBit = 9;
-		public const int StatusOnLoadPositionDeviceBit = 10;
-		public const int StatusOnWorkPositionDeviceBit = 11;
-		public const int StatusOilStopActiveDeviceBit = 12;
-		public const int StatusClosedLoopAvailableDeviceBit = 13;
+		// bit 8: the axis supports triggered execution (read by the axes)
+		public const int StatusOnLoadPositionDeviceBit = 9;
+		public const int StatusOnWorkPositionDeviceBit = 10;
+		public const int StatusOnHWLimitMinDeviceBit = 11;
+		public const int StatusOnHWLimitMaxDeviceBit = 12;
+		public const int StatusOilStopActiveDeviceBit = 13;
+		public const int StatusClosedLoopAvailableDeviceBit = 14;
 	}
 
 	/// <summary>Command numbers of the axes.</summary>

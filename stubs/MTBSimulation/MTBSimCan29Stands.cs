@@ -1,0 +1,112 @@
+// Stand-in for the simulated device firmware (assembly MTBSimulation): the components of a
+// simulated CAN29 stand (the Can29Stands family of 023). All sit on the stand's node and are told
+// apart by command number and CAN ID; the numbers are those of 023/MTBCan29StandsConstants.cs.
+// The stand monitors always (it reports monitoring on): reads are answered with class 0x05, moves
+// report position and settle on the bus (class 0x07) and end with the completion the kernel waits for.
+using System;
+using BelbeNia;
+using ZENLELIO.MTB.Api;
+
+namespace ZENLELIO.MTB.Simulation
+{
+	/// <summary>Changer of a CAN29 stand (command number 0x40).</summary>
+	public class MTBSimCan29StandsChanger : MTBSimCan29Component
+	{
+		private short m_MaxPosition;
+
+		public MTBSimCan29StandsChanger(IMTBSimDevice device, string canId, string motorization, short maxPos)
+			: base(device, canId, motorization)
+		{
+			m_MaxPosition = maxPos;
+			m_Position = 1;
+		}
+
+		/// <summary>Bits 2-3: motorization; bit 4: settled.</summary>
+		private int Status
+		{
+			get { return ((m_Motorization & 3) << 2) | (m_Moving ? 0 : 0x10); }
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdNr != 0x40)
+				return;
+			if (cmdClass == 0x18)
+			{
+				switch (subNr)
+				{
+					case 0x01: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (short)m_Position); break;
+					case 0x08: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_MaxPosition); break;
+					case 0x11: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, Status); break;
+					case 0x1F: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (byte)1); break;
+				}
+			}
+			else if (cmdClass == 0x19 && (subNr == 0x01 || subNr == 0x02) && data.Length >= 3)
+			{
+				Move(Value(data, 1, 2), delegate
+				{
+					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x07, cmdNr, 0x03, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x09, cmdNr, 0x05, pid, m_CanID, (byte)0, (byte)0, (byte)0, (byte)0);
+				});
+			}
+		}
+	}
+
+	/// <summary>Axis (focus or stage axis) of a CAN29 stand (command number 0x5F).</summary>
+	public class MTBSimCan29StandsAxis : MTBSimCan29Component
+	{
+		private int m_Min;
+		private int m_Max;
+		private int m_TypDeviation;
+		private int m_MaxDeviation;
+
+		public MTBSimCan29StandsAxis(IMTBSimDevice device, string canId, string motorization, int minAD, int maxAD, int typADDeviation, int maxADDeviation)
+			: base(device, canId, motorization)
+		{
+			m_Min = minAD;
+			m_Max = maxAD;
+			m_TypDeviation = typADDeviation;
+			m_MaxDeviation = maxADDeviation;
+		}
+
+		/// <summary>Bits 2-3: motorization; bit 4: settled.</summary>
+		private int Status
+		{
+			get { return ((m_Motorization & 3) << 2) | (m_Moving ? 0 : 0x10); }
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdNr != 0x5F)
+				return;
+			if (cmdClass == 0x18)
+			{
+				switch (subNr)
+				{
+					case 0x02: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Position); break;
+					case 0x08: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Max); break;
+					case 0x09: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Min); break;
+					case 0x11: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, Status); break;
+					case 0x1F: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (byte)1); break;
+					case 0x30: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_TypDeviation, m_MaxDeviation); break;
+				}
+			}
+			else if (cmdClass == 0x15 && subNr == 0x31)
+			{
+				// the units besides the native one: none (the end of the list alone)
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID);
+			}
+			else if (cmdClass == 0x19 && (subNr == 0x02 || subNr == 0x03) && data.Length >= 6)
+			{
+				int target = Math.Max(m_Min, Math.Min(m_Max, Value(data, 2, 4)));
+				Move(target, delegate
+				{
+					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, m_Position);
+					Send(reply, node, host, 0x07, cmdNr, 0x04, 0, m_CanID, m_Position);
+					Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, m_Position, (byte)0, (byte)0);
+				});
+			}
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using System.Xml;
+using Xunit;
+using ZENLELIO.MTB.Api;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Issue 6: a stand of the Can29Stands family (014, on 023) in simulation mode comes up with the
+    /// server, and a client moves its objective changer and its focus.
+    /// </summary>
+    [Collection("MTB server")]
+    public class Can29StandsTests
+    {
+        private const string Stand =
+            "<Device Class='MTBCtrlDeviceAxioImagerZ2,MTBKernel' Name='AxioImagerZ2' DisplayName='Stand' External='false' CanNode='8' PortType='USB' PortNo='11' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+            "<Simulation><ApplicationName>IM2</ApplicationName><ApplicationVersion>4.10</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlObjectiveChangerAxioImagerZ2,MTBKernel' Name='Nosepiece' DisplayName='Nosepiece' MTBId='MTBObjectiveChanger' CANId='1'>" +
+            "<Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions><HasOilStop>false</HasOilStop>" +
+            "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29StandsChanger</SimulationClass><ChangerElements>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pos.1' DisplayName='1' Position='0'/><Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pos.2' DisplayName='2' Position='1'/>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pos.3' DisplayName='3' Position='2'/></ChangerElements></Component>" +
+            "<Component Class='MTBCtrlFocusAxioImagerZ2,MTBKernel' Name='Focus' DisplayName='Focus' MTBId='MTBFocus' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='100000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='0' Max='10000'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+            "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29StandsAxis</SimulationClass></Component></Components></Device>";
+
+        [Fact]
+        public void StandComesUpAndMovesObjectiveChangerAndFocus()
+        {
+            using (CanServerRun run = new CanServerRun(delegate(XmlDocument doc)
+            {
+                XmlNode devices = doc.SelectSingleNode("//Devices");
+                devices.InnerXml = Stand;
+            }))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                // only devices that came up (available) are listed
+                Assert.Equal(1, root.GetDeviceCount());
+                Assert.Equal("Stand", root.GetDevice(0).Name);
+                IMTBChanger nosepiece = (IMTBChanger)root.GetComponent("MTBObjectiveChanger");
+                IMTBContinual focus = (IMTBContinual)root.GetComponent("MTBFocus");
+
+                Assert.True(nosepiece.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.True(focus.SetPosition(clientID, 1234.5, "µm", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, nosepiece.Position);
+                Assert.Equal(1234.5, focus.GetPosition("µm"), 1);
+            }
+        }
+    }
+}
