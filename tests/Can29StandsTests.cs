@@ -47,6 +47,11 @@ namespace MTB.Tests
 
                 Assert.Equal(3, nosepiece.Position);
                 Assert.Equal(1234.5, focus.GetPosition("µm"), 1);
+
+                // the catalogue names the stand and its components for the configuration editor
+                string catalogue = run.Connection.GetConfiguration(clientID).ReadComponents();
+                Assert.Contains("Class=\"MTBCtrlDeviceAxioImagerZ2,MTBKernel\"", catalogue);
+                Assert.Contains("Class=\"MTBCtrlFocusAxioImagerZ2,MTBKernel\"", catalogue);
             }
         }
     }
