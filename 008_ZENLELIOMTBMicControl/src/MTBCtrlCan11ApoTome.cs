@@ -108,13 +108,13 @@ namespace ZENLELIO.MTB.MicControl
       // Channels 0 to 4 inclusive are accepted. Anything else throws before the bus is touched.
       if (channel < 0 || channel > 4)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.MTB_EXP_CODE_HWARE_CODE_ERROR, new object[] {MTBResource.Instance.GetResString("apoTomeHWTriggerChannel")});
+        throw new MTBException(MTBResource.Instance.GetResString("errCommand"), MTBExceptionCode.ERR_COMMAND_FAILED, new object[] {MTBResource.Instance.GetResString("apoTomeHWTriggerChannel")});
       }
 
       // Channel is sent before edge. If the channel send fails, the edge is never sent and the old
       // edge stays on the device.
       if (
-        !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_CAN11_STD_MSG, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
+        !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
                                       (short) 16, (short) 0, (short) 0, (short) 0, ((MTBCtrlCanPortDevice) m_Device).CanProcID,
                                       "CB9," + channel))
       {
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
       var edge = (condition == MTBTriggerEdgeDetection.MTB_TRIGGER_EDGE_RISING) ? 1 : 0;
 
       if (
-        !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_CAN11_STD_MSG, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
+        !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
                                       (short) 16, (short) 0, (short) 0, (short) 0, ((MTBCtrlCanPortDevice) m_Device).CanProcID,
                                       "CB10," + edge))
       {

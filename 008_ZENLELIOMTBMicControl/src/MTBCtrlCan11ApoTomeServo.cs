@@ -127,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errCommand"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_CONFIG_ERROR,
+          MTBExceptionCode.ERR_COMMAND_FAILED,
           new object[] { MTBResource.Instance.GetResString("apoTomeListToLong") }
         );
       }
@@ -138,7 +138,7 @@ namespace ZENLELIO.MTB.MicControl
         {
           throw new MTBException(
             MTBResource.Instance.GetResString("errCommand"),
-            MTBExceptionCode.MTB_EXP_CODE_HWARE_POSITION_ERROR,
+            MTBExceptionCode.ERR_COMMAND_FAILED,
             new object[] { MTBResource.Instance.GetResString("apoTomeListRange") }
           );
         }
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
       // An empty list is sent as one clear command rather than as entries.
       if (list.Length == 0)
       {
-        if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_CAN11_STD_MSG, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)16, (short)0, (short)0, (short)0, ((MTBCtrlCanPortDevice)m_Device).CanProcID, "A" + m_ServoID + "400000"))
+        if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)16, (short)0, (short)0, (short)0, ((MTBCtrlCanPortDevice)m_Device).CanProcID, "A" + m_ServoID + "400000"))
         {
           return false;
         }
@@ -169,7 +169,7 @@ namespace ZENLELIO.MTB.MicControl
           positionValue |= (1 << 23);
         }
 
-        if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCOM_CAN11_STD_MSG, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)16, (short)0, (short)0, (short)0, ((MTBCtrlCanPortDevice)m_Device).CanProcID, "A" + m_ServoID + positionValue.ToString("X6")))
+        if (!((MTBCtrlCanPortDevice)m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress, (short)16, (short)0, (short)0, (short)0, ((MTBCtrlCanPortDevice)m_Device).CanProcID, "A" + m_ServoID + positionValue.ToString("X6")))
         {
           return false;
         }
@@ -212,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errCommand"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_STATE_ERROR,
+          MTBExceptionCode.ERR_COMMAND_FAILED,
           new object[] { MTBResource.Instance.GetResString("apoTomePointerInvalid") }
         );
       }
@@ -237,7 +237,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errConfigFile"),
-          MTBExceptionCode.MTB_EXP_CODE_COM_CONFIG_ERROR,
+          MTBExceptionCode.ErrConfigFile,
           ex,
           new object[] { "ApoTomeServo \"" + Name + "\"" }
         );
@@ -278,7 +278,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errLocked"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_LOCKED
+          MTBExceptionCode.Locked
         );
       }
 
@@ -304,7 +304,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errWrongLockingID"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_WRONG_ID
+          MTBExceptionCode.WrongLockingID
         );
       }
 
@@ -343,7 +343,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errLocked"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_LOCKED
+          MTBExceptionCode.Locked
         );
       }
 
@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         throw new MTBException(
           MTBResource.Instance.GetResString("errWrongLockingID"),
-          MTBExceptionCode.MTB_EXP_CODE_HWARE_WRONG_ID
+          MTBExceptionCode.WrongLockingID
         );
       }
 

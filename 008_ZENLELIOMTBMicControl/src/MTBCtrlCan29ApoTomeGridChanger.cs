@@ -13,7 +13,7 @@ namespace ZENLELIO.MTB.MicControl
     public MTBCtrlCan29ApoTomeGridChanger(MTBCtrlDevice device) : base(device)
     {
       // The hardware result drives status monitoring, so status changes reach ProcessStatus.
-      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.ThResult; // Enable Monitoring from HW
+      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2; // Enable Monitoring from HW
     }
     #endregion
 
@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
         // Read the line density of each grid from the descriptor
         for (int i = 0; i < m_MaxPosition; i++)
         {
-          double linesPerMM = (double)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x2000, (ushort)(byte)(0x10 + i), typeof(double), new bool[0]);
+          double linesPerMM = (double)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x2000), (byte)((ushort)(byte)(0x10 + i)), typeof(double));
           ((MTBCtrlApoTomeGrid)m_Elements[i]).LinesPerMM = linesPerMM;
         }
       }
@@ -52,7 +52,7 @@ namespace ZENLELIO.MTB.MicControl
 
       if (!IsMonitoring) // Only if the component is not observed, otherwise no reading is done
         if (!m_BaseCan29StandAloneComponent.ReadStatus(out status))
-          return MTBApoTomeOperationState.eUnknown;
+          return MTBApoTomeOperationState.Unknown;
 
       return OperationStateFromStatus(status);
     }
@@ -68,7 +68,7 @@ namespace ZENLELIO.MTB.MicControl
         // Bit 14 set during translation means the element is not settled, so it is reported as not
         // available.
         if ((status & 0x4000) == 0x4000)
-          eOperationState = MTBApoTomeOperationState.eNotAvailable;
+          eOperationState = MTBApoTomeOperationState.Unknown;
       }
       return eOperationState;
     }

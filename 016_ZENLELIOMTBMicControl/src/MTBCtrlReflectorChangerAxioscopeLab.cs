@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlReflectorChangerAxioscopeLab(MTBCtrlDevice device) : base(device)
 		{
 			// normally only with CAN ports the value 2 makes sense, but here it is for the changer
-			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.acceptAllForBackplane;
+			m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
 			m_DescriptorEntries = new Hashtable();
 		}
 
@@ -119,7 +119,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						// Names
 						// read direct
-						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, (ushort)(5377 + position), 16, null, new bool[] { });
+						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(5377 + position), (byte)(16), null);
 						refl.LongName = MTBTool.ConvertCan29String(res, 4);
 					}
 					else
@@ -184,7 +184,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For changer component internal use only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCOM_TYPE_NORMAL), a service package (CZCom_MessageType.CZCOM_TYPE_SYSTEM) or an error (CZCom_MessageType.CZCOM_TYPE_ERR)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -205,7 +205,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// check message type
-			if ((msgType != CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29)
 				// check client address
 				|| (sourceAddr != 25)
 				// check command number
@@ -272,7 +272,7 @@ namespace ZENLELIO.MTB.MicControl
 						// Each position has its own descriptor base: position 0 uses 5377 and
 						// position 3 uses 5380. These match the bases accepted in AnalyseMessage.
 						ushort descrBase = (ushort)(5377 + i);
-						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 17, null, new bool[] { });
+						byte[] res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(17), null);
 						string id = MTBTool.ConvertCan29String(res, 4);
 
 						// The first pass looks the ID up only in the configuration. A null type
@@ -301,7 +301,7 @@ namespace ZENLELIO.MTB.MicControl
 									// skip descriptor 17, it was read already
 									continue;
 								}
-								res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(16 + ind), null, new bool[] { });
+								res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(16 + ind), null);
 								m_DescriptorEntries[16 + ind] = new MTBCan29Descriptor(res);
 							}
 
@@ -316,13 +316,13 @@ namespace ZENLELIO.MTB.MicControl
 											// Reflectors carry four blocks of five descriptors,
 											// spaced 16 apart: 48-52, 64-68, 80-84 and 96-100.
 											// Example: ind 2, subind 3 gives 80 + 3 = 83.
-											res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(48 + ind * 16 + subind), null, new bool[] { });
+											res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(48 + ind * 16 + subind), null);
 											m_DescriptorEntries[48 + ind * 16 + subind] = new MTBCan29Descriptor(res);
 										}
 									}
 
 									// prefetch descriptor 101
-									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 101, null, new bool[] { });
+									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(101), null);
 									m_DescriptorEntries[101] = new MTBCan29Descriptor(res);
 									break;
 
@@ -333,13 +333,13 @@ namespace ZENLELIO.MTB.MicControl
 									for (int ind = 0; ind < 5; ind++)
 									{
 										// Contrast elements use descriptors 33 to 37.
-										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(33 + ind), null, new bool[] { });
+										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(33 + ind), null);
 										m_DescriptorEntries[33 + ind] = new MTBCan29Descriptor(res);
 									}
 									break;
 
 								case "optovar":
-									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, 32, null, new bool[] { });
+									res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(32), null);
 									m_DescriptorEntries[32] = new MTBCan29Descriptor(res);
 									break;
 
@@ -350,7 +350,7 @@ namespace ZENLELIO.MTB.MicControl
 									for (int ind = 0; ind < 6; ind++)
 									{
 										// Beam splitters use descriptors 38 to 43.
-										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptorCmd(true, descrBase, (byte)(38 + ind), null, new bool[] { });
+										res = (byte[])(m_MicroscopeManager.Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)(descrBase), (byte)(38 + ind), null);
 										m_DescriptorEntries[38 + ind] = new MTBCan29Descriptor(res);
 									}
 									break;
@@ -383,7 +383,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any failure at any position aborts the remaining positions. It surfaces as an
 				// MTBException, with the original exception as the inner one.
-				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.GenericError, ex);
+				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 
 			return true;
@@ -545,7 +545,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For use by derived components only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_Send), a service package (CZCom_MessageType.CZCom_System) or an error (CZCom_MessageType.CZCom_Error)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -564,7 +564,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Only normal messages from this device's own CAN node with command 21 or 160 pass.
 			// All of these are forwarded to the values object below, while the on/off handling
 			// here takes only class 7, sub 4, command 21.
-			if (((msgType == CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if (((msgType == CZCom_MessageType.CZCom_MessageType_CAN29)
 				&& ((sourceAddr == (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)))
 				&& ((cmdNr == 21)
 					|| (cmdNr == 160)))
@@ -659,7 +659,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParfocalCorrectionOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 171, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(171), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -681,7 +681,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParfocalCorrectionSilentModeOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 172, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(172), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -703,7 +703,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParcentralCorrectionOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 173, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(173), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 
@@ -725,7 +725,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>the on/off status</returns>
 		protected override MTBOnOff ReadParcentralCorrectionSilentModeOnOff()
 		{
-			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 4864, 174, typeof(byte), new bool[] { }));
+			byte onOff = (byte)(((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(4864), (byte)(174), typeof(byte)));
 			return (onOff == 1) ? MTBOnOff.On : MTBOnOff.Off;
 		}
 

@@ -23,7 +23,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <summary>
 		/// Analyzes the received message. For use by derived components only.
 		/// </summary>
-		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_Send), a service package (CZCom_MessageType.CZCom_System) or an error (CZCom_MessageType.CZCom_Error)</param>
+		/// <param name="msgType">Defines whether this is a data package (CZCom_MessageType.CZCom_MessageType_CAN29), a service package (CZCom_MessageType.CZCom_MessageType_CAN29) or an error (CZCom_MessageType.CZCom_MessageType_CAN29)</param>
 		/// <param name="destAddr">destination address, should be the address of the client or the manager</param>
 		/// <param name="sourceAddr">source address, should be the one of the changer component</param>
 		/// <param name="cmdClass">class for the command</param>
@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 			}
 
-			if (((msgType == CZCom_MessageType.CZCOM_TYPE_NORMAL)
+			if (((msgType == CZCom_MessageType.CZCom_MessageType_CAN29)
 				&& ((sourceAddr == (short)((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress)))
 				&& ((cmdNr == 21)
 					|| (cmdNr == 160)))
@@ -114,13 +114,13 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Only the first entry of componentPositions is used. Position 1 reads descriptors 65,
 			// 145 and 161.
-			int val = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(65 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
+			int val = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(65 + (componentPositions[0] - 1)), typeof(int));
 			int valX = 0, valY = 0;
 			// Without parcentral correction, X and Y are not read and are returned as 0.
 			if (m_OwnerMicroscopeManager.HasParcentralCorrection)
 			{
-				valX = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(145 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
-				valY = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 4352, (byte)(161 + (componentPositions[0] - 1)), typeof(int), new bool[] { });
+				valX = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(145 + (componentPositions[0] - 1)), typeof(int));
+				valY = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(4352), (byte)(161 + (componentPositions[0] - 1)), typeof(int));
 			}
 
 			values = new int[] { val, valX, valY };

@@ -5,10 +5,6 @@ using System.Threading;
 
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.CommDomain.CommDef;
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.DeviceDomain.CommDef;
-using ZENLELIO.MTB.Kernel.Trace;
 #endregion
 
 
@@ -76,8 +72,8 @@ namespace ZENLELIO.MTB.MicControl
 			bool ret;
 			// Byte 0 is the CAN ID and byte 1 the on/off flag (1 = on).
 			byte[] passMask1 = {(byte)m_MTBCtrlComponent.CanID, (byte)0x01};
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask1);
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask1);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask1);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask1);
 
 			return ret;
 		}
@@ -90,8 +86,8 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			bool ret;
 			byte[] passMask = { (byte)m_MTBCtrlComponent.CanID, (byte)0x00 };
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
-			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, API.StatusMonitoringCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			ret = m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)27, m_CmdNr, (short)65, m_MTBCtrlComponent.Device.CanProcID, passMask);
 			return ret;
 		}
 		#endregion
@@ -108,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
 				Trace.WriteLine("Lock ID " + clientID, "MTBCtrlComponentCan29Stands");
 			}
 
-			bool boSendCommand = (clientID == MTBDevice.MC_CTRL);
+			bool boSendCommand = (clientID == "MainCtrl");
 			// If the component is already locked: MC_CTRL gets true, the current owner gets false,
 			// and any other client gets an exception.
 			if (m_MTBCtrlComponent.IsLocked)
@@ -118,11 +114,11 @@ namespace ZENLELIO.MTB.MicControl
 				else if (m_MTBCtrlComponent.LockerClientID == clientID)
 					return false;
 				else
-					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.LockAlreadyLocked);
+					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
 			}
 
 			if (!boSendCommand && !m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
-				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.LockClientNotAvailable, clientID);
+				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
 
 			m_LockingChanging = true;
 
@@ -159,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
 				Trace.WriteLine("Unlock ID " + clientID, "MTBCtrlComponentCan29Stands");
 			}
 
-			bool boSendCommand = (clientID == MTBDevice.MC_CTRL);
+			bool boSendCommand = (clientID == "MainCtrl");
 			if (!boSendCommand && !m_MTBCtrlComponent.IsLockedForClient(clientID))
 				return false;
 
@@ -194,7 +190,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!m_MTBCtrlComponent.IsLocked)
 				return;
 			// A lock that only mirrors the hardware is not renewed by this side.
-			if (m_MTBCtrlComponent.IsLockedForClient(MTBDevice.MC_CTRL))
+			if (m_MTBCtrlComponent.IsLockedForClient("MainCtrl"))
 				return;
 
 			ulong maskFull = ((ulong)highMask) << 32;
@@ -209,7 +205,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 
 			byte[] passMask = MTBTool.ConvertCan29Data(new object[] { shifter, (int)(maskExpected >> 32), (int)maskExpected });
-			m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZ_CAN29_OB_Write, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29Lock, API.RenewLockMTBCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
+			m_MTBCtrlComponent.Device.CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_MTBCtrlComponent.Device.CanNodeAddress, API.DLLIdMC, (short)25, API.CmdCan29Lock, API.RenewLockMTBCan, m_MTBCtrlComponent.Device.CanProcID, passMask);
 		}
 		#endregion 
 
@@ -431,15 +427,15 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlAxisCan29Stands axisComponent = (MTBCtrlAxisCan29Stands)m_MTBCtrlComponent;
 				if (((status >> API.StatusOnSWLimitMinDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnSWLimit != MTBLimits.Minimum)
-						axisComponent.OnSWLimitReached(true, MTBLimits.Minimum);
-					axisComponent.IsOnSWLimit = MTBLimits.Minimum;
+					if (axisComponent.IsOnSWLimit != MTBLimits.Lower)
+						axisComponent.OnSWLimitReached(true, MTBLimits.Lower);
+					axisComponent.IsOnSWLimit = MTBLimits.Lower;
 				}
 				else if (((status >> API.StatusOnSWLimitMaxDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnSWLimit != MTBLimits.Maximum)
-						axisComponent.OnSWLimitReached(true, MTBLimits.Maximum);
-					axisComponent.IsOnSWLimit = MTBLimits.Maximum;
+					if (axisComponent.IsOnSWLimit != MTBLimits.Upper)
+						axisComponent.OnSWLimitReached(true, MTBLimits.Upper);
+					axisComponent.IsOnSWLimit = MTBLimits.Upper;
 				}
 				else
 				{
@@ -450,31 +446,31 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (((status >> API.StatusOnLoadPositionDeviceBit) & 1) == 1)
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.LoadPosition);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.LoadPosition;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.LOAD);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.LOAD;
 				}
 				else if (((status >> API.StatusOnWorkPositionDeviceBit) & 1) == 1)
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.WorkingPosition);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.WorkingPosition;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.WORK);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.WORK;
 				}
 				else
 				{
-					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.Unknown);
-					axisComponent.LoadWorkType = MTBLoadWorkPosition.Unknown;
+					axisComponent.OnLoadWorkChanged(MTBLoadWorkPosition.None);
+					axisComponent.LoadWorkType = MTBLoadWorkPosition.None;
 				}
 
 				if (((status >> API.StatusOnHWLimitMinDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnHWLimit != MTBLimits.Minimum)
-						axisComponent.OnHWLimitReached(true, MTBLimits.Minimum);
-					axisComponent.IsOnHWLimit = MTBLimits.Minimum;
+					if (axisComponent.IsOnHWLimit != MTBLimits.Lower)
+						axisComponent.OnHWLimitReached(true, MTBLimits.Lower);
+					axisComponent.IsOnHWLimit = MTBLimits.Lower;
 				}
 				else if (((status >> API.StatusOnHWLimitMaxDeviceBit) & 1) == 1)
 				{
-					if (axisComponent.IsOnHWLimit != MTBLimits.Maximum)
-						axisComponent.OnHWLimitReached(true, MTBLimits.Maximum);
-					axisComponent.IsOnHWLimit = MTBLimits.Maximum;
+					if (axisComponent.IsOnHWLimit != MTBLimits.Upper)
+						axisComponent.OnHWLimitReached(true, MTBLimits.Upper);
+					axisComponent.IsOnHWLimit = MTBLimits.Upper;
 				}
 				else
 				{
@@ -501,10 +497,10 @@ namespace ZENLELIO.MTB.MicControl
 				if (((status >> API.StatusLockedDeviceBit) & 1) == 1)
 				{
 					if (!m_MTBCtrlComponent.IsLocked)
-						this.Lock(MTBDevice.MC_CTRL);
+						this.Lock("MainCtrl");
 				}
 				else if (m_MTBCtrlComponent.IsLocked)
-					this.Unlock(MTBDevice.MC_CTRL);
+					this.Unlock("MainCtrl");
 			}
 		}
 		#endregion
@@ -524,7 +520,7 @@ namespace ZENLELIO.MTB.MicControl
 					case API.ErrorCodePositioningAbort:
 						strResour = MTBResource.Instance.GetResString("errPositioningCommandAborted");
 						errMsg = String.Format(strResour, data);                        
-						errCode = MTBExceptionCode.RemoteCommandCommandAborted;
+						errCode = MTBExceptionCode.PositioningCommandAborted;
 						break;
 					case API.ErrorCodeCommandNotLocked:
 						strResour = MTBResource.Instance.GetResString("errCommandNotAllowed");
@@ -535,10 +531,10 @@ namespace ZENLELIO.MTB.MicControl
 						strResour = MTBResource.Instance.GetResString("errCan29");
 						// Unknown codes are shown as two hex digits.
 						errMsg = String.Format(strResour, errorCode.ToString("X2"));
-						errCode = MTBExceptionCode.RemoteCommandCommunicationError;
+						errCode = MTBExceptionCode.CommunicationError;
 						break;
 				}
-				m_MTBCtrlComponent.OnMTBError((int) errCode, errMsg.ToString());
+				m_MTBCtrlComponent.OnMTBError(errCode, errMsg.ToString());
 			}
 			catch {}
 		}

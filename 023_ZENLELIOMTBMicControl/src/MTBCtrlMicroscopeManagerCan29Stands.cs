@@ -126,10 +126,24 @@ namespace ZENLELIO.MTB.MicControl
     protected byte m_ContrastManagerEventsEntryNr = MTB_CONTRASTMANAGEREVENTSENTRYNR;
     protected byte m_LightManagerEntryNr = MTB_LIGHTMANAGERENTRYNR;
     protected byte m_LightManagerFix3200KEntryNr = MTB_LIGHTMANAGERFIX3200KENTRYNR;
+    // entries of stands that have them (set by the stand classes)
+    protected byte m_LoadWorkCouplingEntryNr;
+    protected byte m_ParcentralCorrectionEntryNr;
+    protected byte m_ParcentralSilentModeEntryNr;
+    protected byte m_ObjectiveCorrFocusCorrectionEntryNr;
+    protected bool m_HasObjectiveCorrFocusCorrectionEntry;
 
     #endregion member variables
 
     #region public methods
+    /// <summary>
+    /// Reports a CAN error code of a command of this manager as an MTB error event.
+    /// </summary>
+    public void OnCan29Error(byte errorCode, object data)
+    {
+      new MTBCtrlComponentCan29Stands(this, 0).OnCan29Error(errorCode, data);
+    }
+
 
     /// <summary>
     /// constructor
@@ -202,19 +216,19 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception e)
       {
-        throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"), MTBExceptionCode.ConfigFileError, e,
+        throw new MTBException (MTBResource.Instance.GetResString ("errConfigFile"), MTBExceptionCode.ErrConfigFile, e,
                                 "MTBCtrlMicroscopeManagerCan29Stands");
       }
 
       // update configuration tag
-      if (toCompare != null && (!m_ConfigurationHasChanged))
+      if (toCompare != null && (!ConfigurationHasChanged))
       {
         // This cast assumes toCompare is the same stand class. It sits outside the try, so a
         // mismatch is not turned into a configuration error.
         MTBCtrlMicroscopeManagerCan29Stands devMan = (MTBCtrlMicroscopeManagerCan29Stands) toCompare;
 
         if (m_LightManagerModes807 != devMan.m_LightManagerModes807)
-          m_ConfigurationHasChanged = true;
+          ConfigurationHasChanged = true;
       }
 
       if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
@@ -272,7 +286,7 @@ namespace ZENLELIO.MTB.MicControl
         MsgDataArray = (byte[]) message;
 
       // only react on...
-      if (msgType != CZCom_MessageType.aCommandMessage ||
+      if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
            (sourceAddr != m_Device.CanNodeAddress || 
             (cmdNr != (short) MTBCtrlCan29TransferItems.ReadCompleteDescriptorAnsw &&
              cmdNr != (short) MTBCtrlCan29TransferItems.PartialReadDescriptorAnsw)))
@@ -1079,7 +1093,7 @@ namespace ZENLELIO.MTB.MicControl
         );
 
       // src: 8, dest: 16; mClass 25; mNr 0xa0; mSubNr 0x92; Data = uint
-      ((MTBCtrlCan29Device) m_Device).CanPort.SendMessage (CZCom_MessageType.aCommandMessage
+      ((MTBCtrlCan29Device) m_Device).CanPort.SendMessage (CZCom_MessageType.CZCom_MessageType_CAN29
                                                            , (short) m_Device.CanNodeAddress, 0x10, 0x19, 0xa0, 0x92
                                                            , m_Device.CanProcID
                                                            , message);
@@ -1119,7 +1133,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <summary>sets key function display label of keyIndex-th key function</summary>
     /// <param name="keyIndex">key function index</param>
     /// <param name="label">label</param>
-    protected override void SetKeyLabelCmd (int keyIndex, string label)
+    public override void SetKeyLabelCmd (int keyIndex, string label)
     {
       // keyIndex 0 to 9 maps to entries 0x10 to 0x19. The byte cast wraps values outside that
       // range.

@@ -1,7 +1,6 @@
 using System;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Con;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -71,7 +70,7 @@ namespace ZENLELIO.MTB.MicControl
                                       MTBCalibrationModes.CalibratePotiInfo;
       m_CalibrationMode             = MTBCalibrationModes.NoCalibration;
       m_HasLoadWork                 = false;
-      m_LoadWorkType                = MTBLoadWorkPosition.Right;
+      m_LoadWorkType                = MTBLoadWorkPosition.MTBRight;
       m_HasSWLimit                  = (MTBLimits.Lower | MTBLimits.Upper);
       m_UpperSWLimit                = 0;
       m_LowerSWLimit                = 0;
@@ -80,7 +79,7 @@ namespace ZENLELIO.MTB.MicControl
       m_IsLowerSWLimitEnabled       = true;
       m_HasContinualAcceleration    = true;
       m_MeasurementOrigin           = 0;
-      m_CoordinateDirection         = MTBDirection.Right;
+      m_CoordinateDirection         = MTBDirection.Positive;
       m_InvertDirectionSimulated    = 1;
       m_ControllerType              = ControllerType.Unknown;
     }
@@ -112,16 +111,16 @@ namespace ZENLELIO.MTB.MicControl
       }
 		  catch(Exception Exp) 
       {	
-        m_ConfigurationHasChanged = true;
-        throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), (int)MTBErrorCode.MTBApiError, Exp);
+        ConfigurationHasChanged = true;
+        throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.MTBApiError, Exp);
       }
 
       // start monitoring
-      if (m_IsMonitoring == true)
+      if (IsMonitoring == true)
         m_Stage.StartMonitoring("MainCtrl");
 
       // read on/off mode
-      m_ClosedLoop = ReadClosedLoop();
+      ClosedLoop = ReadClosedLoop();
 
       return true;
     }
@@ -132,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
       // before the axis holds it, and only after the axis has cleared it when going idle.
       set
       {
-        if (value == BusyState.None)
+        if (value == BusyState.NotBusy)
         {
           base.IsBusyState = value;
           m_Stage.UpdateBusy(value);
@@ -155,7 +154,7 @@ namespace ZENLELIO.MTB.MicControl
       // there is no busy
       // send settle to clients
       // restore busy
-      IsBusyState = BusyState.None;
+      IsBusyState = BusyState.NotBusy;
       m_Stage.UpdateSettled();
       IsBusyState = IsBusy;
     }

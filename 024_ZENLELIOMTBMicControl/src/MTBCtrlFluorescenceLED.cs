@@ -107,8 +107,8 @@ namespace ZENLELIO.MTB.MicControl
 			// the message. A status messge to a read request from an
 			// other software module also fits.
 			if ((messageBytes[0] != m_CanID && messageBytes[0] != (Byte)EDevAddr.Broadcast) ||
-				(msgType != CZCom_MessageType.CZCom_StatusMsg &&
-				 msgType != CZCom_MessageType.CZCom_ErrorMsg) ||
+				(msgType != CZCom_MessageType.CZCom_MessageType_CAN29 &&
+				 msgType != CZCom_MessageType.CZCom_MessageType_CAN29) ||
 				(sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress) ||
 				(cmdNr != (Int16)ECmdNr.PortParam))
 			{
@@ -526,7 +526,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception eAny)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-					MTBExceptionCode.ConfigFile, eAny, "LampFluorescenceLED \"" + this.Name + "\"");
+					MTBExceptionCode.ErrConfigFile, eAny, "LampFluorescenceLED \"" + this.Name + "\"");
 			}
 		}
 
@@ -567,7 +567,7 @@ namespace ZENLELIO.MTB.MicControl
 					// word read above is processed once here.
 					if (cmdWord == (int)EMonitorCmdWord.CmdStreaming)
 					{
-						StartMonitoring(MTBCtrlConnection.cMainCtrl);
+						StartMonitoring("MainCtrl");
 					}
 					else
 					{
@@ -590,7 +590,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-										MTBExceptionCode.InitFromHW, eAny);
+										MTBExceptionCode.ControlWareMissMatch, eAny);
 			}
 			return true;
 		}
@@ -675,7 +675,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// A fixed component is never queried; the cached position is returned.
-			if (m_Motorization == MTBMotorization.Fixed)
+			if (m_Motorization == MTBMotorization.Manual)
 			{
 				return m_Position;
 			}
@@ -741,7 +741,7 @@ namespace ZENLELIO.MTB.MicControl
 			// reply that arrives quickly could be lost, or a waiter could be released early. The
 			// busy state is cleared on send failure or when the Ref reply arrives.
 			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NoAnswer);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 			byte[] destData = { (Byte)m_CanID, (onOff == MTBOnOff.On) ? (Byte)EParam.Enable :
 				(Byte)EParam.Disable };
 			if (!SendMessage(cCanCmdClassWrite,
@@ -897,7 +897,7 @@ namespace ZENLELIO.MTB.MicControl
 		public uint GetPulseDuration()
 		{
 			// Either get or set accessibility allows both reading and writing here.
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 											MTBExceptionCode.NotControllable);
@@ -924,7 +924,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>True if successful, otherwise false.</returns>
 		public bool SetPulseDuration(UInt32 duration)
 		{
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 											MTBExceptionCode.NotControllable);
@@ -935,7 +935,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-											MTBExceptionCode.NotLocked);
+											MTBExceptionCode.Locked);
 			}
 
 			return SetPulseDurationCmd(duration);
@@ -949,7 +949,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>True if successful, otherwise false.</returns>
 		public bool SetPulseDuration(string clientID, uint duration)
 		{
-			if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+			if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBExceptionCode.NotControllable);
@@ -974,7 +974,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>True if successful, otherwise false.</returns>
         public bool SetTriggerChannel(byte triggerChannelNumber)
         {
-            if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+            if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
@@ -990,7 +990,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns the used trigger channel.</returns>
         public Byte GetTriggerChannel()
         {
-            if ((Accessibility & (PFCMethodClass.GetMethodClass | PFCMethodClass.SetMethodClass)) == 0)
+            if ((Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);

@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
 
             m_TriggerBuffer = new Dictionary<int, TriggerBufferEntry>();
 
-            m_AvailableCmdSetModes["SETOPERATIONMODE"] = MTBCmdSetModes.wait_for_completion;
+            m_AvailableCmdSetModes["SETOPERATIONMODE"] = MTBCmdSetModes.Synchronous;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
             // check for correct messages
             if (
                 (messword[0] == m_CanID || messword[0] == CAN_BROADCAST_ADDR) &&
-                msgType == CZCom_MessageType.msTCANCOMMAND &&
+                msgType == CZCom_MessageType.CZCom_MessageType_CAN29 &&
                 sourceAddr == ((MTBCtrlCanPortDevice)this.m_Device).CanNodeAddress &&
                 cmdNr == CMD_FLUORESCENCELED
             )
@@ -137,7 +137,7 @@ namespace ZENLELIO.MTB.MicControl
                                     // event second. All change flags and the target are reset so
                                     // the next set starts clean.
                                     m_SettledEvent.Set();
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.noJob);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     m_OperationModeEventReceived = false;
                                     m_OperationModeCompletionReceived = false;
                                     m_TargetOperationMode = 0;
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
                                 // already received status update
                                 UpdateOperationMode(messword[1]);
                                 m_SettledEvent.Set();
-                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.noJob);
+                                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                 m_OperationModeEventReceived = false;
                                 m_OperationModeCompletionReceived = false;
                             }
@@ -297,7 +297,7 @@ namespace ZENLELIO.MTB.MicControl
             m_OperationModeChanging = true;
             m_OperationModeEventReceived = false;
             m_OperationModeCompletionReceived = false;
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.pending);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // For example, trigger mode 2 with operation mode 3 gives 2 * 16 + 3 = 35 (0x23), the
             // byte UpdateOperationMode splits back.
@@ -738,9 +738,9 @@ namespace ZENLELIO.MTB.MicControl
         public void GetOperationMode(out MTBFluorescenceLEDOperationMode operationMode, out MTBFluorescenceLEDTriggerMode triggerMode)
         {
             // Every public accessor throws unless the component is at least readable or writable.
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The device is queried only without monitoring; with monitoring, the cache kept by
@@ -767,14 +767,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked.</exception>
         public bool SetOperationMode(MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBErrors.LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, timeout);
@@ -790,14 +790,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked.</exception>
         public bool SetOperationMode(MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBErrors.LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, -1);
@@ -815,14 +815,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked by another client.</exception>
         public bool SetOperationMode(string clientID, MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode, int timeout)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBErrors.WRONGLOCKINGID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, timeout);
@@ -839,14 +839,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible, or the component is locked by another client.</exception>
         public bool SetOperationMode(string clientID, MTBFluorescenceLEDOperationMode operationMode, MTBFluorescenceLEDTriggerMode triggerMode, MTBCmdSetModes cmdSetMode)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (this.IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBErrors.WRONGLOCKINGID);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SetOperationModeCmd(operationMode, triggerMode, cmdSetMode, -1);
@@ -872,9 +872,9 @@ namespace ZENLELIO.MTB.MicControl
         /// </exception>
         public void SetTriggerBufferEntry(byte entryNumber, double[] brightness, string unit, uint[] duration)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             bool setZeroValue = false;
@@ -882,12 +882,12 @@ namespace ZENLELIO.MTB.MicControl
             // Both arrays must be non-null, non-empty and of equal length.
             if (brightness == null || duration == null || brightness.Length == 0 || duration.Length == 0 || brightness.Length != duration.Length)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongTriggerBufferEntry"), MTBErrors.WRONGTRIGGERBUFFERENTRY);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongTriggerBufferEntry"), MTBExceptionCode.ClientWrongMessageData);
             }
 
             if (m_FirstActiveLED == null)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNoLED"), MTBErrors.WRONGCOMMAND);
+                throw new MTBException(MTBResource.Instance.GetResString("errNoLED"), MTBExceptionCode.MTBCtrlCommandError);
             }
 
             // This writes into the caller's array.
@@ -945,9 +945,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <remarks>If your component is not in the monitoring mode, this function performs a blocking call.</remarks>
         public void GetTriggerBufferEntry(byte entryNumber, out double[] brightness, string unit, out uint[] duration)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The arrays are always sized by m_NumberOfLEDs. A brightness of -1 with duration 0
@@ -1005,9 +1005,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void SetTriggerBufferPointer(byte entryNumber)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             SetTriggerBufferPointerCmd(entryNumber);
@@ -1020,9 +1020,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public byte GetTriggerBufferPointer()
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // The pointer is read from the device on every call, also while monitoring.
@@ -1046,9 +1046,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void SetInvertTriggerSignal(byte[] triggerIn, byte[] triggerOut)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             byte[] trigInScaled = triggerIn;
@@ -1086,9 +1086,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">The component is not accessible.</exception>
         public void GetInvertTriggerSignal(out byte[] triggerIn, out byte[] triggerOut)
         {
-            if ((this.Accessibility & (MTBAccessibility.mtbReadOnly | MTBAccessibility.mtbWriteOnly)) == 0)
+            if ((this.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBErrors.NOTCONTROLLABLE);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Without monitoring the device is read and the cache refreshed; with monitoring, the
@@ -1148,7 +1148,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception e)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBErrors.CONFIGERROR, e, "LampFluorescenceLEDControl \"" + this.Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "LampFluorescenceLEDControl \"" + this.Name + "\"");
             }
         }
 
@@ -1250,7 +1250,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception e)
             {
                 base.ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBErrors.INITIALFROMHWFAILED, e);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, e);
             }
 
             return true;
