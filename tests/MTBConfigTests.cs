@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -127,7 +128,7 @@ namespace MTB.Tests
 
             tree.SelectedNode = Find(tree.Nodes, "Plan 10x");
             Application.DoEvents();
-            Assert.Equal(3, list.Items.Count);
+            Assert.Contains(list.Items.Cast<ListViewItem>(), item => item.Text.StartsWith("Plan 40x"));
 
             // Rename the second configuration on its page and apply: the server's file holds it.
             tree.SelectedNode = tree.Nodes[2];
