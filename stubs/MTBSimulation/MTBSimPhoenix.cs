@@ -1,0 +1,104 @@
+// Stand-in for the simulated device firmware (assembly MTBSimulation): the master control of a
+// CAN29 stand (node 0x19). It answers the connection check, the identity (MTBSimCan29Device) and
+// the number of positions of a wheel (<Wheel Nr="..">positions</Wheel>), keeps the descriptor
+// entries (start values <Descriptor Id="hex" Entry="hex" Format="n">value</Descriptor>) that are
+// read and written, and grants admin rights when the login's password equals <AdminPassword>; all
+// from its <Simulation> node. Values go big-endian on the bus.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Text;
+using System.Xml;
+using BelbeNia;
+
+namespace ZENLELIO.MTB.Simulation
+{
+	public class MTBSimPhoenix : MTBSimCan29Device
+	{
+		private Hashtable m_Descriptors = new Hashtable();
+
+		public MTBSimPhoenix(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void InitFromXML(XmlNode node)
+		{
+			base.InitFromXML(node);
+			foreach (XmlNode entry in node.SelectNodes("Descriptor"))
+			{
+				byte format = Byte.Parse(entry.Attributes["Format"].Value);
+				byte[] value;
+				if (format == 1)
+				{
+					value = Encoding.ASCII.GetBytes(entry.InnerText + "\0");
+				}
+				else
+				{
+					int size = format < 4 ? 1 : format < 6 ? 2 : 4;
+					long v = Int64.Parse(entry.InnerText);
+					value = new byte[size];
+					for (int i = 0; i < size; i++)
+						value[i] = (byte)(v >> (8 * (size - 1 - i)));
+				}
+				byte[] stored = new byte[value.Length + 1];
+				stored[0] = format;
+				value.CopyTo(stored, 1);
+				m_Descriptors[Key(UInt16.Parse(entry.Attributes["Id"].Value, NumberStyles.HexNumber), Byte.Parse(entry.Attributes["Entry"].Value, NumberStyles.HexNumber))] = stored;
+			}
+		}
+
+		private static int Key(int id, int entry)
+		{
+			return (id << 8) | entry;
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			if (destAddr != 0x19)
+				return;
+			byte[] d = data as byte[];
+			byte[] answer = null;
+			if (cmdClass == 0x18 && cmdNr == 1 && subNr == 1)
+			{
+				answer = new byte[] { 0 };
+			}
+			else if (cmdClass == 0x18 && cmdNr == 161 && subNr == 5)
+			{
+				XmlNode wheel = m_Settings.SelectSingleNode("Wheel[@Nr='" + d[0] + "']");
+				if (wheel != null)
+				{
+					short n = Int16.Parse(wheel.InnerText);
+					answer = new byte[] { d[0], (byte)(n >> 8), (byte)n };
+				}
+			}
+			else if (cmdClass == 0x18 && cmdNr == 21 && subNr == 4)
+			{
+				byte[] stored = (byte[])m_Descriptors[Key((d[0] << 8) | d[1], d[2])] ?? new byte[] { 0 };
+				answer = new byte[3 + stored.Length];
+				Array.Copy(d, answer, 3);
+				stored.CopyTo(answer, 3);
+			}
+			else if (cmdClass == 0x19 && cmdNr == 21 && subNr == 0x10)
+			{
+				byte[] stored = new byte[d.Length - 3];
+				Array.Copy(d, 3, stored, 0, stored.Length);
+				m_Descriptors[Key((d[0] << 8) | d[1], d[2])] = stored;
+				answer = new byte[] { 0, 0 };
+			}
+			else if (cmdClass == 0x19 && cmdNr == 21 && (subNr == 0x20 || subNr == 0x1F))
+			{
+				answer = new byte[] { 0 };
+			}
+			else if (cmdClass == 25 && cmdNr == 160 && subNr == 128)
+			{
+				string password = Encoding.ASCII.GetString(d, 2, d.Length - 2).TrimEnd('\0');
+				answer = new byte[] { d[1], (byte)(password == Setting("AdminPassword") ? 1 : 0) };
+			}
+			if (answer != null)
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
+			else
+				base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+	}
+}

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using ZENLELIO.MTB.Config;
+using Xunit;
+
+namespace MTB.Tests
+{
+	/// <summary>
+	/// The configuration editor's hardware jobs against a server whose active configuration runs a
+	/// simulated CAN29 stand (firmware MTBSimPhoenix on USB port 7); the configuration "Hardware"
+	/// holds the same stand as real hardware, so the editor's ports reach the simulated firmware.
+	/// </summary>
+	[Collection("MTBServer")]
+	public class MTBConfigHardwareTests : IDisposable
+	{
+		const string Stand = @"<Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""PhxStand"" DisplayName=""Axio Imager"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""7"" PortBaudAddr=""0"" RTSCTS=""false"" MyChildId=""1"">";
+		const string Config = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<MTBConfigurations Name=""Active Configuration"" SchemaVersion=""1.0""><ActiveConfiguration>Simulated Stand</ActiveConfiguration><MTBVersion>1.0.0.0</MTBVersion>
+<MTBConfiguration Name=""Simulated Stand""><Devices>" + Stand + @"<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPhoenix</SimulationClass>
+<Simulation><ApplicationName>PHX_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><AdminPassword>phx-admin</AdminPassword><Wheel Nr=""2"">3</Wheel>
+<Descriptor Id=""1410"" Entry=""1"" Format=""1"">Nosepiece.Phx3</Descriptor><Descriptor Id=""1410"" Entry=""17"" Format=""1"">Objective.Plan40x</Descriptor>
+<Descriptor Id=""1410"" Entry=""27"" Format=""1"">Objective.Plan10x</Descriptor><Descriptor Id=""1410"" Entry=""37"" Format=""1"">Objective.Plan20x</Descriptor>
+<Descriptor Id=""1410"" Entry=""14"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""34"" Format=""1"">Air</Descriptor>
+<Descriptor Id=""1410"" Entry=""15"" Format=""1"">BF</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">BF</Descriptor><Descriptor Id=""1410"" Entry=""35"" Format=""1"">BF</Descriptor>
+<Descriptor Id=""1200"" Entry=""20"" Format=""3"">1</Descriptor><Descriptor Id=""1200"" Entry=""21"" Format=""3"">0</Descriptor><Descriptor Id=""1200"" Entry=""12"" Format=""3"">0</Descriptor>
+<Descriptor Id=""1200"" Entry=""11"" Format=""3"">0</Descriptor><Descriptor Id=""1100"" Entry=""32"" Format=""3"">0</Descriptor><Descriptor Id=""1000"" Entry=""16"" Format=""5"">1</Descriptor>
+</Simulation><Components/></Device></Devices></MTBConfiguration>
+<MTBConfiguration Name=""Hardware""><Devices>" + Stand + @"<SimulationMode>false</SimulationMode><WriteConfig>WriteConfigAxioImager</WriteConfig><TechReport>ReportAxioImager</TechReport><Components>
+<Component Class=""MTBCtrlObjectiveChanger,MTBKernel"" Name=""PhxNosepiece"" DisplayName=""Nosepiece"" MTBId=""MTBObjectiveChanger"" MyChildId=""2""><Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions><WriteConfig>WriteConfigAxioImagerNosepiece</WriteConfig><ChangerElements>
+<Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan10x"" Position=""0"" MyChildId=""11""><Magnification>10</Magnification><Aperture>0.25</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
+<Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan20x"" Position=""1"" MyChildId=""12""><Magnification>20</Magnification><Aperture>0.45</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
+<Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan40x"" Position=""2"" MyChildId=""13""><Magnification>40</Magnification><Aperture>0.65</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
+</ChangerElements></Component></Components></Device></Devices></MTBConfiguration></MTBConfigurations>";
+
+		readonly ServerRun m_Server;
+		readonly MainForm m_Form;
+		readonly TreeView m_Tree;
+		readonly System.Windows.Forms.Timer m_Dialogs = new System.Windows.Forms.Timer();
+		/// <summary>Texts of the message boxes answered (Yes/OK).</summary>
+		readonly List<string> m_Shown = new List<string>();
+		/// <summary>What is typed into the stand's admin login.</summary>
+		string m_Password;
+
+		public MTBConfigHardwareTests()
+		{
+			m_Server = new ServerRun("", root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), Config));
+			// the port cache keeps its client in static fields: a new server needs a new one
+			typeof(MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+			m_Dialogs.Interval = 100;
+			m_Dialogs.Tick += AnswerDialogs;
+			m_Dialogs.Start();
+			m_Form = new MainForm();
+			m_Form.Show();
+			m_Tree = Field<TreeView>(m_Form, "configTree");
+			PumpUntil(() => m_Tree.Nodes.Count == 3);
+		}
+
+		public void Dispose()
+		{
+			m_Dialogs.Stop();
+			m_Form.Dispose();
+			m_Server.Dispose();
+		}
+
+		/// <summary>Types the password into the login and answers every other dialog with Yes/OK.</summary>
+		void AnswerDialogs(object sender, EventArgs e)
+		{
+			List<Form> forms = new List<Form>();
+			foreach (Form form in Application.OpenForms)
+				forms.Add(form);
+			foreach (Form form in forms)
+			{
+				if (form is PhxAdminLogin)
+				{
+					Field<TextBox>(form, "textBoxPassword").Text = m_Password;
+					Field<Button>(form, "buttonLogin").PerformClick();
+				}
+				else if (form != m_Form && form.Modal)
+				{
+					m_Shown.Add(Texts(form));
+					form.DialogResult = DialogResult.Yes;
+				}
+			}
+		}
+
+		static string Texts(Control control)
+		{
+			string text = control.Text;
+			foreach (Control child in control.Controls)
+				text += " " + Texts(child);
+			return text;
+		}
+
+		static T Field<T>(object target, string name)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (field != null)
+					return (T)field.GetValue(target);
+			}
+			throw new MissingFieldException(name);
+		}
+
+		static void Click(object target, string button)
+		{
+			Field<Button>(target, button).PerformClick();
+			Application.DoEvents();
+		}
+
+		static void PumpUntil(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(60);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.True(done());
+		}
+
+		TreeNode Node(string text)
+		{
+			foreach (TreeNode node in m_Tree.Nodes)
+				if (node.Text == text)
+					return node;
+			return null;
+		}
+
+		TreeNode Select(TreeNode node)
+		{
+			m_Tree.SelectedNode = node;
+			Application.DoEvents();
+			return node;
+		}
+
+		/// <summary>A descriptor text entry as the stand-in holds it, read over a port of the server.</summary>
+		string Descriptor(ushort id, byte entry)
+		{
+			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+			short procId;
+			BelbeNia.IPort port = cache.GetPort(Field<XmlDocument>(m_Form, "XmlConfiguration").SelectSingleNode("//MTBConfiguration[@Name='Hardware']//Device"), out procId);
+			try
+			{
+				return new MTBConfigIOPhoenix(port, procId).ReadTextDescriptorEntry(25, id, entry);
+			}
+			finally
+			{
+				cache.ReleasePort(port);
+			}
+		}
+
+		[Fact]
+		public void AutoConfigurationFindsTheStandsComponents()
+		{
+			TreeNode config = m_Form.AddNewConfiguration("Auto");
+			TreeNode stand = Select(m_Form.ReplaceNode(config.Nodes[0], "PhxStand"));
+			Field<MenuItem>(m_Form, "AutoConfig").PerformClick();
+			Assert.Empty(m_Shown);
+			TreeNode nosepiece = stand.Nodes[0];
+			Assert.Equal("PhxNosepiece", ((PropBase)nosepiece.Tag).configurationXmlNode.Attributes["Name"].Value);
+			string[] found = new string[3];
+			foreach (TreeNode objective in nosepiece.Nodes)
+			{
+				XmlNode element = ((PropBase)objective.Tag).configurationXmlNode;
+				found[int.Parse(element.Attributes["Position"].Value)] = element.Attributes["Name"].Value;
+			}
+			Assert.Equal(new[] { "Objective.Plan40x", "Objective.Plan10x", "Objective.Plan20x" }, found);
+		}
+
+		[Fact]
+		public void WritesConfigurationToTheStand()
+		{
+			Select(Node("Hardware"));
+			Field<MenuItem>(m_Form, "WriteConfigurationToHardware").PerformClick();
+			Assert.Empty(m_Shown);
+			Assert.Equal("Objective.Plan10x", Descriptor(0x1410, 0x17));
+			Assert.Equal("Objective.Plan20x", Descriptor(0x1410, 0x27));
+			Assert.Equal("Objective.Plan40x", Descriptor(0x1410, 0x37));
+		}
+
+		[Fact]
+		public void DevicePageReadsChangesAndReadsBack()
+		{
+			TreeNode stand = Select(Node("Hardware").Nodes[0]);
+			Click(stand.Tag, "CfgRead");
+			CheckBox dazzle = Field<CheckBox>(stand.Tag, "checkBox_DazzleProtection");
+			Assert.False(dazzle.Checked);
+			dazzle.Checked = true;
+			Click(stand.Tag, "CfgSave");
+			Assert.Single(m_Shown);
+			dazzle.Checked = false;
+			Click(stand.Tag, "CfgRead");
+			Assert.True(dazzle.Checked);
+		}
+
+		[Fact]
+		public void TechnicalReportNamesTheDevices()
+		{
+			string report = Path.Combine(Path.GetTempPath(), "MTB2011TechReport.txt");
+			File.Delete(report);
+			TreeNode config = Select(Node("Hardware"));
+			Click(config.Tag, "buttonCreateReport");
+			Assert.Empty(m_Shown);
+			string text = File.ReadAllText(report);
+			Assert.Contains("D e v i c e: Axio Imager", text);
+			Assert.Contains("PHX_MasterControl", text);
+		}
+
+		[Fact]
+		public void DeviceRefusesWrongAdminPassword()
+		{
+			TreeNode stand = Select(Node("Hardware").Nodes[0]);
+			Click(stand.Tag, "CfgRead");
+			PhxAdminPriviledges admin = Field<PhxAdminPriviledges>(stand.Tag, "phxAdminPriviledges1");
+			m_Password = "wrong";
+			Click(admin, "buttonLogin");
+			Assert.False(admin.HasAdminPriviledges());
+			Assert.False(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
+			m_Password = "phx-admin";
+			Click(admin, "buttonLogin");
+			Assert.True(admin.HasAdminPriviledges());
+			Assert.True(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
+		}
+	}
+}
