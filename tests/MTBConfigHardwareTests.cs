@@ -22,7 +22,7 @@ namespace MTB.Tests
 		const string Config = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <MTBConfigurations Name=""Active Configuration"" SchemaVersion=""1.0""><ActiveConfiguration>Simulated Stand</ActiveConfiguration><MTBVersion>1.0.0.0</MTBVersion>
 <MTBConfiguration Name=""Simulated Stand""><Devices>" + Stand + @"<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPhoenix</SimulationClass>
-<Simulation><ApplicationName>PHX_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><AdminPassword>phx-admin</AdminPassword><Wheel Nr=""2"">3</Wheel>
+<Simulation><ApplicationName>PHX_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ApplicationDate>2026-12-01</ApplicationDate><BIOSName>PHX_BIOS</BIOSName><BIOSVersion>01.000</BIOSVersion><BIOSDate>2026-12-01</BIOSDate><AdminPassword>phx-admin</AdminPassword><Wheel Nr=""2"">3</Wheel>
 <Descriptor Id=""1410"" Entry=""1"" Format=""1"">Nosepiece.Phx3</Descriptor><Descriptor Id=""1410"" Entry=""17"" Format=""1"">Objective.Plan40x</Descriptor>
 <Descriptor Id=""1410"" Entry=""27"" Format=""1"">Objective.Plan10x</Descriptor><Descriptor Id=""1410"" Entry=""37"" Format=""1"">Objective.Plan20x</Descriptor>
 <Descriptor Id=""1410"" Entry=""14"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""34"" Format=""1"">Air</Descriptor>
@@ -38,6 +38,9 @@ namespace MTB.Tests
 </ChangerElements></Component></Components></Device></Devices></MTBConfiguration></MTBConfigurations>";
 
 		readonly ServerRun m_Server;
+		/// <summary>A client using the microscope: while it is in, the kernel runs the simulated stand.</summary>
+		readonly ZENLELIO.MTB.Api.MTBConnection m_Client = new ZENLELIO.MTB.Api.MTBConnection();
+		string m_ClientID;
 		readonly MainForm m_Form;
 		readonly TreeView m_Tree;
 		readonly System.Windows.Forms.Timer m_Dialogs = new System.Windows.Forms.Timer();
@@ -49,6 +52,8 @@ namespace MTB.Tests
 		public MTBConfigHardwareTests()
 		{
 			m_Server = new ServerRun("", root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), Config));
+			m_Client.Login("en", out m_ClientID);
+			m_Client.Init(m_ClientID);
 			// the port cache keeps its client in static fields: a new server needs a new one
 			typeof(MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
 			m_Dialogs.Interval = 100;
@@ -64,6 +69,7 @@ namespace MTB.Tests
 		{
 			m_Dialogs.Stop();
 			m_Form.Dispose();
+			m_Client.Logout(m_ClientID);
 			m_Server.Dispose();
 		}
 
@@ -161,7 +167,7 @@ namespace MTB.Tests
 			TreeNode config = m_Form.AddNewConfiguration("Auto");
 			TreeNode stand = Select(m_Form.ReplaceNode(config.Nodes[0], "PhxStand"));
 			Field<MenuItem>(m_Form, "AutoConfig").PerformClick();
-			Assert.Empty(m_Shown);
+			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
 			TreeNode nosepiece = stand.Nodes[0];
 			Assert.Equal("PhxNosepiece", ((PropBase)nosepiece.Tag).configurationXmlNode.Attributes["Name"].Value);
 			string[] found = new string[3];
@@ -178,7 +184,7 @@ namespace MTB.Tests
 		{
 			Select(Node("Hardware"));
 			Field<MenuItem>(m_Form, "WriteConfigurationToHardware").PerformClick();
-			Assert.Empty(m_Shown);
+			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
 			Assert.Equal("Objective.Plan10x", Descriptor(0x1410, 0x17));
 			Assert.Equal("Objective.Plan20x", Descriptor(0x1410, 0x27));
 			Assert.Equal("Objective.Plan40x", Descriptor(0x1410, 0x37));
@@ -206,10 +212,10 @@ namespace MTB.Tests
 			File.Delete(report);
 			TreeNode config = Select(Node("Hardware"));
 			Click(config.Tag, "buttonCreateReport");
-			Assert.Empty(m_Shown);
+			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
 			string text = File.ReadAllText(report);
 			Assert.Contains("D e v i c e: Axio Imager", text);
-			Assert.Contains("PHX_MasterControl", text);
+			Assert.True(text.Contains("PHX_MasterControl"), text);
 		}
 
 		[Fact]

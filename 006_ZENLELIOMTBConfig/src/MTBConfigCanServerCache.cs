@@ -250,7 +250,7 @@ namespace ZENLELIO.MTB.Config
 				simulation.Connect(PortType, PortNumber, Addr_Baudr.ToString());
 				simulation.SimulationMode = CZCom_SimulationMode.CZCom_SimulationMode_Nothing;
 				simulation.Disconnect();
-				while(System.Runtime.InteropServices.Marshal.ReleaseComObject(simulation) > 0);
+				while(System.Runtime.InteropServices.Marshal.IsComObject(simulation) && System.Runtime.InteropServices.Marshal.ReleaseComObject(simulation) > 0);
 
                 // Format, handshake, terminator and filter are set on the port before ConnectSync,
                 // which opens the port with them.

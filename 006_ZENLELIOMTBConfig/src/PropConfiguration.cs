@@ -356,7 +356,14 @@ namespace ZENLELIO.MTB.Config
             }
             // Opens the file with the shell's default handler for .txt. This runs only after the
             // using block has closed the writer, so the file is complete.
-            Process.Start(configReport);
+            // Without a handler for .txt (Mono on Linux) the file stays in the temp folder.
+            try
+            {
+                Process.Start(configReport);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+            }
             // If an exception happens before this line, the wait cursor is not reset here.
             Cursor.Current = Cursors.Default;
         }
