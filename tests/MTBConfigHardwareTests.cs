@@ -177,6 +177,14 @@ namespace MTB.Tests
 				found[int.Parse(element.Attributes["Position"].Value)] = element.Attributes["Name"].Value;
 			}
 			Assert.Equal(new[] { "Objective.Plan40x", "Objective.Plan10x", "Objective.Plan20x" }, found);
+
+			// saved, the server's file holds them
+			Field<Button>(m_Form, "applyButton").PerformClick();
+			string file = Path.Combine(m_Server.DataDir, "Active Configuration.xml");
+			PumpUntil(() => File.ReadAllText(file).Contains("Auto"));
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			Assert.NotNull(doc.SelectSingleNode("//MTBConfiguration[@Name='Auto']//Component[@Name='PhxNosepiece']/ChangerElements/Element[@Name='Objective.Plan40x' and @Position='0']"));
 		}
 
 		[Fact]
