@@ -1,6 +1,6 @@
 // Stand-in for the CAN communication server's bus monitor coclass BelbeNia.MonitorClass (COM
 // server, not available here). It sees every message that goes over the simulated bus
-// (SimulatedBus.cs) and raises MonitorMessage and MonitorASCII for it.
+// (SimulatedBus.cs) and raises MonitorMessage (SendMsg/ReceiveMsg) for it.
 using System;
 using System.Text;
 
@@ -31,7 +31,8 @@ namespace BelbeNia
 			{
 				if (message != null)
 					message(mode, portNo, DateTime.Now.ToString("HH:mm:ss.fff"), msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data);
-				if (ascii != null)
+				// the ASCII event reports the ASCII modes (errors, states), not the messages
+				if (ascii != null && mode < CZCom_MonitorMode.CZCom_MonitorMode_SendMsg)
 				{
 					StringBuilder text = new StringBuilder(String.Format("{0:X2}>{1:X2} {2:X2} {3:X2} {4:X2} [{5}]", sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid));
 					if (data is byte[])

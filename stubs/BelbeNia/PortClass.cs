@@ -111,11 +111,11 @@ namespace BelbeNia
 				return false;
 			ArrayList during = new ArrayList();
 			bool sending = true;
-			SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_SendMsg_ASCII, PortNumber, msgType, destAddr, sourceAddr, cmdClass, cmdNbr, subNr, pid, data);
+			SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_SendMsg, PortNumber, msgType, destAddr, sourceAddr, cmdClass, cmdNbr, subNr, pid, data);
 			node.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNbr, subNr, pid, data,
 				delegate(CZCom_MessageType t, short d, short s, short c, short n, short sn, short p, object v)
 				{
-					SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg_ASCII, PortNumber, t, d, s, c, n, sn, p, v);
+					SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg, PortNumber, t, d, s, c, n, sn, p, v);
 					lock (during)
 					{
 						if (sending)

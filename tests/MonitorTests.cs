@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using BelbeNia;
+using Xunit;
+using ZENLELIO.MTB.Api;
+using Form1 = ZENLELIO.MTB.MTBMonitor.Form1;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// The monitor program (047) in this process: its Form1 runs on an STA thread with a message
+    /// loop, as Main starts it; the tests call the form's own handlers.
+    /// </summary>
+    public sealed class MonitorRun : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        readonly Thread m_Thread;
+        public Form1 Form;
+
+        /// <summary>Starts the program as "MTBMonitor.exe" (useMTB) or "MTBMonitor.exe NOMTB".</summary>
+        public MonitorRun(bool useMTB)
+        {
+            typeof(Form1).GetField("g_UseMTB", Any).SetValue(null, useMTB);
+            ManualResetEvent shown = new ManualResetEvent(false);
+            m_Thread = new Thread(delegate()
+            {
+                Form = new Form1();
+                Form.Shown += delegate { shown.Set(); };
+                Application.Run(Form);
+            });
+            m_Thread.SetApartmentState(ApartmentState.STA);
+            m_Thread.Start();
+            Assert.True(shown.WaitOne(30000), "monitor window shown");
+        }
+
+        /// <summary>Runs a member of the form on its thread (a handler gets (null, EventArgs.Empty)).</summary>
+        public object Call(string name, params object[] args)
+        {
+            return Form.Invoke(new Func<object>(delegate
+            {
+                MethodInfo method = typeof(Form1).GetMethod(name, Any);
+                if (args.Length == 0 && method.GetParameters().Length == 2)
+                    args = new object[] { null, EventArgs.Empty };
+                return method.Invoke(Form, args);
+            }));
+        }
+
+        public T Field<T>(string name)
+        {
+            return (T)typeof(Form1).GetField(name, Any).GetValue(Form);
+        }
+
+        /// <summary>The text of the message window.</summary>
+        public string Text
+        {
+            get { return (string)Form.Invoke(new Func<string>(delegate { return Field<RichTextBox>("MonitorWindow").Text; })); }
+        }
+
+        /// <summary>Waits until the message window shows a line matching pattern; returns that line.</summary>
+        public string WaitForLine(string pattern, int timeout = 15000)
+        {
+            for (int waited = 0; waited < timeout; waited += 200)
+            {
+                Match match = Regex.Match(Text, "^.*" + pattern + ".*$", RegexOptions.Multiline);
+                if (match.Success)
+                    return match.Value;
+                Thread.Sleep(200);
+            }
+            Assert.Fail("no line '" + pattern + "' in:\n" + Text);
+            return null;
+        }
+
+        /// <summary>
+        /// Clicks a button whose handler asks for a file (Save, Load) and answers its file dialog
+        /// (Mono's own WinForms dialog, in Application.OpenForms) as a user does: picks the file
+        /// type, types the path, presses the Save/Open button.
+        /// </summary>
+        public void ChooseFile(string handler, string path, int fileType)
+        {
+            IAsyncResult clicked = Form.BeginInvoke(new Action(delegate { Call(handler); }));
+            Form dialog = null;
+            for (int i = 0; i < 300 && dialog == null; i++)
+            {
+                Thread.Sleep(100);
+                try
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm" && form.Visible)
+                            dialog = form;
+                }
+                catch (InvalidOperationException)
+                {	// the list changed while looking
+                }
+            }
+            Assert.NotNull(dialog);
+            dialog.Invoke(new Action(delegate
+            {
+                object owner = dialog.GetType().GetField("owner", Any).GetValue(dialog);
+                Func<string, object> part = delegate(string name) { return typeof(FileDialog).GetField(name, Any).GetValue(owner); };
+                ((ComboBox)part("fileTypeComboBox")).SelectedIndex = fileType;
+                ((ComboBox)part("fileNameComboBox")).Text = path;
+                ((Button)part("openSaveButton")).PerformClick();
+            }));
+            Form.EndInvoke(clicked);
+        }
+
+        public void Dispose()
+        {
+            Form.Invoke(new Action(Form.Close));
+            Assert.True(m_Thread.Join(30000), "monitor ended");
+        }
+    }
+
+    /// <summary>
+    /// Issue 12: the monitor GUI (047), each job from the program's start, against the server of
+    /// tests/ServerRun.cs (or, for NOMTB, the CAN-server stand-in in this process).
+    /// </summary>
+    public class MonitorTests
+    {
+        /// <summary>Moves the filter changer of the shipped configuration as a second client.</summary>
+        static void MoveChanger(short position)
+        {
+            MTBConnection connection = new MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            IMTBChanger changer = (IMTBChanger)connection.GetRoot(id).GetComponent("MTBFilterChanger");
+            Assert.True(changer.SetPosition(id, position, MTBCmdSetModes.Synchronous));
+            connection.Logout(id);
+        }
+
+        const string Time = @"\d\d:\d\d:\d\d\.\d\d\d";
+        const string CanSent = Time + @" \([0-9A-F]{4}\)<-";
+        const string CanReceived = Time + @" \([0-9A-F]{4}\)->";
+        const string ApiCall = Time + @" \( MTB\)<-.*SetPosition";
+
+        [Fact]
+        public void ListsCanMessagesAndApiCallsWhileAClientMovesAComponent()
+        {
+            using (ServerRun server = new ServerRun())
+            using (MonitorRun monitor = new MonitorRun(true))
+            {
+                MoveChanger(2);
+
+                monitor.WaitForLine(CanSent);
+                monitor.WaitForLine(CanReceived);
+                monitor.WaitForLine(ApiCall);
+            }
+        }
+    }
+}
