@@ -33,6 +33,7 @@ namespace MTB.Tests
                 Application.Run(Form);
             });
             m_Thread.SetApartmentState(ApartmentState.STA);
+            m_Thread.IsBackground = true;
             m_Thread.Start();
             Assert.True(shown.WaitOne(30000), "monitor window shown");
         }
@@ -110,8 +111,9 @@ namespace MTB.Tests
 
         public void Dispose()
         {
-            Form.Invoke(new Action(Form.Close));
-            Assert.True(m_Thread.Join(30000), "monitor ended");
+            Form.BeginInvoke(new Action(Form.Close));
+            if (!m_Thread.Join(30000))
+                throw new TimeoutException("monitor did not end");
         }
     }
 
@@ -137,17 +139,174 @@ namespace MTB.Tests
         const string CanReceived = Time + @" \([0-9A-F]{4}\)->";
         const string ApiCall = Time + @" \( MTB\)<-.*SetPosition";
 
+        /// <summary>Moves the changer and waits until the monitor lists the traffic.</summary>
+        static void ShowTraffic(MonitorRun monitor)
+        {
+            MoveChanger(2);
+            monitor.WaitForLine(CanSent);
+            monitor.WaitForLine(CanReceived);
+            monitor.WaitForLine(ApiCall);
+        }
+
         [Fact]
         public void ListsCanMessagesAndApiCallsWhileAClientMovesAComponent()
         {
             using (ServerRun server = new ServerRun())
             using (MonitorRun monitor = new MonitorRun(true))
             {
-                MoveChanger(2);
+                ShowTraffic(monitor);
+            }
+        }
 
-                monitor.WaitForLine(CanSent);
-                monitor.WaitForLine(CanReceived);
+        [Fact]
+        public void PortFilterHidesTheApiCalls()
+        {
+            using (ServerRun server = new ServerRun())
+            using (MonitorRun monitor = new MonitorRun(true))
+            {
+                ShowTraffic(monitor);
+                UCComboBoxText(monitor, "textBoxPort", "-MTB");
+                try
+                {
+                    // the box raises TextChanged when the user stopped typing for a second
+                    string shown = monitor.Text;
+                    for (int i = 0; i < 50 && (shown.Contains("( MTB)") || !Regex.IsMatch(shown, CanSent)); i++)
+                    {
+                        Thread.Sleep(200);
+                        shown = monitor.Text;
+                    }
+                    Assert.DoesNotContain("( MTB)", shown);
+                    Assert.Matches(CanSent, shown);
+                }
+                finally
+                {
+                    UCComboBoxText(monitor, "textBoxPort", "");
+                }
                 monitor.WaitForLine(ApiCall);
+            }
+        }
+
+        /// <summary>Types into one of the filter boxes (its handler runs on TextChanged).</summary>
+        static void UCComboBoxText(MonitorRun monitor, string box, string text)
+        {
+            monitor.Form.Invoke(new Action(delegate { monitor.Field<Control>(box).Text = text; }));
+        }
+
+        [Fact]
+        public void FindSelectsTheText()
+        {
+            using (ServerRun server = new ServerRun())
+            using (MonitorRun monitor = new MonitorRun(true))
+            {
+                ShowTraffic(monitor);
+                monitor.Call("buttonStop_Click");
+                RichTextBox window = monitor.Field<RichTextBox>("MonitorWindow");
+                // Ctrl+F opens the find window; its Find button searches on from the caret, which
+                // the user put at the top
+                monitor.Call("Form1_KeyDown", null, new KeyEventArgs(Keys.Control | Keys.F));
+                monitor.Form.Invoke(new Action(delegate
+                {
+                    window.Select(0, 0);
+                    Form find = monitor.Form.OwnedForms[0];
+                    find.Controls.Find("ucComboBoxFind", true)[0].Text = "SetPosition";
+                    ((Button)find.Controls.Find("buttonFind", true)[0]).PerformClick();
+                }));
+                monitor.Form.Invoke(new Action(delegate
+                {
+                    Assert.Equal("SetPosition", window.SelectedText);
+                    Assert.Equal(window.Text.IndexOf("SetPosition"), window.SelectionStart);
+                }));
+            }
+        }
+
+        [Fact]
+        public void SavesMonAndTxtAndLoadsTheMonBack()
+        {
+            string mon = Path.Combine(Path.GetTempPath(), "monitor-" + Guid.NewGuid().ToString("N") + ".mon");
+            string txt = Path.ChangeExtension(mon, ".txt");
+            try
+            {
+                using (ServerRun server = new ServerRun())
+                using (MonitorRun monitor = new MonitorRun(true))
+                {
+                    ShowTraffic(monitor);
+                    monitor.Call("buttonStop_Click");
+                    Thread.Sleep(1000);
+                    string shown = monitor.Text;
+
+                    monitor.ChooseFile("buttonSave_Click", mon, 0);
+                    monitor.ChooseFile("buttonSave_Click", txt, 1);
+                    Assert.Equal(shown.Replace("\r", ""), File.ReadAllText(txt).Replace("\r", ""));
+
+                    monitor.Call("buttonClear_Click");
+                    Assert.Equal("", monitor.Text);
+                    monitor.ChooseFile("buttonLoad_Click", mon, 0);
+                    for (int i = 0; i < 50 && monitor.Text != shown; i++)
+                        Thread.Sleep(200);
+                    Assert.Equal(shown, monitor.Text);
+                }
+            }
+            finally
+            {
+                File.Delete(mon);
+                File.Delete(txt);
+            }
+        }
+
+        /// <summary>A simulated node that answers every message with its data.</summary>
+        class EchoNode : ISimulatedNode
+        {
+            public void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+            {
+                reply(msgType, sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid, data);
+            }
+        }
+
+        [Fact]
+        public void NomtbShowsTheCanServerTrafficDirectly()
+        {
+            EchoNode node = new EchoNode();
+            SimulatedBus.Attach(CZCom_PortType.CZCom_PortType_CANusb, 0x42, node);
+            try
+            {
+                using (MonitorRun monitor = new MonitorRun(false))
+                {
+                    PortClass port = new PortClass();
+                    Assert.True(port.ConnectSync(0, CZCom_PortType.CZCom_PortType_CANusb, 0x42, null));
+                    Assert.True(port.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 0x21, 0x10, 0x18, 0x02, 0x07, 1, new byte[] { 0xAB }));
+
+                    monitor.WaitForLine(Time + @" \(0042\)<- 21 10 .* AB");
+                    monitor.WaitForLine(Time + @" \(0042\)-> 10 21 .* AB");
+                    Assert.DoesNotContain("( MTB)", monitor.Text);
+                }
+            }
+            finally
+            {
+                SimulatedBus.Detach(CZCom_PortType.CZCom_PortType_CANusb, 0x42, node);
+            }
+        }
+
+        [Fact]
+        public void StopHoldsTheListAndStartResumes()
+        {
+            using (ServerRun server = new ServerRun())
+            using (MonitorRun monitor = new MonitorRun(true))
+            {
+                ShowTraffic(monitor);
+                Button stop = monitor.Field<Button>("buttonStop");
+                monitor.Call("buttonStop_Click");
+                Assert.Equal("Start", (string)monitor.Form.Invoke(new Func<string>(delegate { return stop.Text; })));
+                Thread.Sleep(1000);
+                string held = monitor.Text;
+
+                MoveChanger(3);
+                Thread.Sleep(2000);
+                Assert.Equal(held, monitor.Text);
+
+                monitor.Call("buttonStop_Click");
+                Assert.Equal("Stop", (string)monitor.Form.Invoke(new Func<string>(delegate { return stop.Text; })));
+                MoveChanger(1);
+                monitor.WaitForLine(@"SetPosition\([^,]*, 1,");
             }
         }
     }

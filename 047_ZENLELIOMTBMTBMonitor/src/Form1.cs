@@ -1151,12 +1151,14 @@ namespace ZENLELIO.MTB.MTBMonitor
 
 			if (!String.IsNullOrEmpty(SearchString))
 			{
-				if (MonitorWindow.Find(m_SearchString, startIndex, endIndex, mode) < 0)
+				int found = MonitorWindow.Find(m_SearchString, startIndex, endIndex, mode);
+				if (found < 0)
 				{
 					System.Media.SystemSounds.Asterisk.Play();
 				}
 				else
-				{
+				{	// Mono's Find does not select what it found
+					MonitorWindow.Select(found, m_SearchString.Length);
 					MonitorWindow.Focus();
 				}
 			}
