@@ -106,6 +106,9 @@ namespace MTB.Tests
                 ((ComboBox)part("fileNameComboBox")).Text = path;
                 ((Button)part("openSaveButton")).PerformClick();
             }));
+            for (int i = 0; i < 100 && !clicked.IsCompleted; i++)
+                Thread.Sleep(100);
+            Assert.True(clicked.IsCompleted, handler + " still waits: " + Application.OpenForms[Application.OpenForms.Count - 1].Text);
             Form.EndInvoke(clicked);
         }
 
@@ -130,7 +133,8 @@ namespace MTB.Tests
             string id;
             connection.Login("en", out id);
             IMTBChanger changer = (IMTBChanger)connection.GetRoot(id).GetComponent("MTBFilterChanger");
-            Assert.True(changer.SetPosition(id, position, MTBCmdSetModes.Synchronous));
+            changer.SetPosition(id, position, MTBCmdSetModes.Synchronous);
+            Assert.Equal(position, changer.Position);
             connection.Logout(id);
         }
 
@@ -273,7 +277,7 @@ namespace MTB.Tests
                 {
                     PortClass port = new PortClass();
                     Assert.True(port.ConnectSync(0, CZCom_PortType.CZCom_PortType_CANusb, 0x42, null));
-                    Assert.True(port.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 0x21, 0x10, 0x18, 0x02, 0x07, 1, new byte[] { 0xAB }));
+                    Assert.True(port.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 0x21, 0x10, 0x18, 0x02, 0x07, 1, new byte[] { 0x01, 0x02, 0x07, 0xAB }));
 
                     monitor.WaitForLine(Time + @" \(0042\)<- 21 10 .* AB");
                     monitor.WaitForLine(Time + @" \(0042\)-> 10 21 .* AB");

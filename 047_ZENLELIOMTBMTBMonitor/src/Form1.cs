@@ -708,6 +708,9 @@ namespace ZENLELIO.MTB.MTBMonitor
 						MonitorWindow.SaveFile(m_Filename, RichTextBoxStreamType.PlainText);
 						System.Diagnostics.Process.Start(m_Filename);
 					}
+					catch (System.ComponentModel.Win32Exception)
+					{	// saved, but no program here opens .txt files
+					}
 					catch (System.Exception)
 					{
 						MessageBox.Show("Cannot save " + m_Filename + "!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
