@@ -708,6 +708,9 @@ namespace ZENLELIO.MTB.MTBMonitor
 						MonitorWindow.SaveFile(m_Filename, RichTextBoxStreamType.PlainText);
 						System.Diagnostics.Process.Start(m_Filename);
 					}
+					catch (System.ComponentModel.Win32Exception)
+					{	// saved, but no program here opens .txt files
+					}
 					catch (System.Exception)
 					{
 						MessageBox.Show("Cannot save " + m_Filename + "!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1151,12 +1154,14 @@ namespace ZENLELIO.MTB.MTBMonitor
 
 			if (!String.IsNullOrEmpty(SearchString))
 			{
-				if (MonitorWindow.Find(m_SearchString, startIndex, endIndex, mode) < 0)
+				int found = MonitorWindow.Find(m_SearchString, startIndex, endIndex, mode);
+				if (found < 0)
 				{
 					System.Media.SystemSounds.Asterisk.Play();
 				}
 				else
-				{
+				{	// Mono's Find does not select what it found
+					MonitorWindow.Select(found, m_SearchString.Length);
 					MonitorWindow.Focus();
 				}
 			}
