@@ -50,15 +50,31 @@ namespace MTB.Tests
         }
 
         [Fact]
-        public void LampLevelIsSet()
+        public void LampSwitchesOnAndLevelIsSet()
         {
-            using (CanServerRun run = new CanServerRun())
+            // the stand-alone CAN29 lamp (021) has no on/off: a CAN29 stand's lamp (023) has
+            using (CanServerRun run = new CanServerRun(delegate(XmlDocument doc)
+            {
+                doc.SelectSingleNode("//Devices").InnerXml =
+                    "<Device Class='MTBCtrlDeviceAxioImagerZ2,MTBKernel' Name='AxioImagerZ2' DisplayName='Stand' External='false' CanNode='8' PortType='USB' PortNo='11' PortBaudAddr='0' RTSCTS='false'>" +
+                    "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+                    "<Simulation><ApplicationName>IM2</ApplicationName><ApplicationVersion>4.10</ApplicationVersion></Simulation><Components>" +
+                    "<Component Class='MTBCtrlRLHalogenLampAxioImagerZ2,MTBKernel' Name='RLHalogenLamp' DisplayName='Lamp' MTBId='MTBRLHalogenLamp' CANId='1'><Motorization>2</Motorization>" +
+                    "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+                    "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29StandsLamp</SimulationClass></Component></Components></Device>";
+            }))
             {
                 string clientID;
                 IMTBLamp lamp = (IMTBLamp)run.Login(out clientID).GetComponent("MTBRLHalogenLamp");
+                LampEventSink sink = new LampEventSink();
+                sink.ClientID = clientID;
+                lamp.MTBOnOffChangedEvent += new MTBLampOnOffChangedHandler(sink.OnOnOffChanged);
 
+                Assert.True(lamp.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
                 Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
 
+                Assert.True(sink.On.WaitOne(5000));
+                Assert.Equal(MTBOnOff.On, lamp.GetOnOff());
                 Assert.Equal(40, lamp.GetPosition("%"), 1);
             }
         }

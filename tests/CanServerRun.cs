@@ -64,6 +64,18 @@ namespace MTB.Tests
         }
     }
 
+    /// <summary>Client sink for lamp events: set when the lamp reports switched on.</summary>
+    public class LampEventSink : MTBEventSinkBase
+    {
+        public readonly ManualResetEvent On = new ManualResetEvent(false);
+
+        public void OnOnOffChanged(MTBOnOff onOff)
+        {
+            if (onOff == MTBOnOff.On)
+                On.Set();
+        }
+    }
+
     /// <summary>Client sink for the CAN bus monitor of the server configuration.</summary>
     public class CanMonitorSink : MTBEventSinkBase
     {

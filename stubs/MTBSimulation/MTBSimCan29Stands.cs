@@ -109,4 +109,67 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 	}
+
+	/// <summary>Lamp of a CAN29 stand: level on command number 162, mode (0 off, 1 on, 2 3200K) on 160.</summary>
+	public class MTBSimCan29StandsLamp : MTBSimCan29Component
+	{
+		private short m_Max;
+		private short m_TypDeviation;
+		private short m_MaxDeviation;
+		private byte m_Mode;
+
+		public MTBSimCan29StandsLamp(IMTBSimDevice device, string canId, string motorization, short minAD, short maxAD, short typADDeviation, short maxADDeviation)
+			: base(device, canId, motorization)
+		{
+			m_Max = maxAD;
+			m_TypDeviation = typADDeviation;
+			m_MaxDeviation = maxADDeviation;
+			m_Position = minAD;
+		}
+
+		/// <summary>Bit 0: on; bit 1: 3200K; bits 2-3: motorization; bit 4: settled.</summary>
+		private int Status
+		{
+			get { return (m_Mode != 0 ? 1 : 0) | (m_Mode == 2 ? 2 : 0) | ((m_Motorization & 3) << 2) | (m_Moving ? 0 : 0x10); }
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdClass == 0x18 && cmdNr == 160 && subNr == 149)
+				Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Mode);
+			else if (cmdClass == 0x19 && cmdNr == 160 && (subNr == 149 || subNr == 150) && data.Length >= 2)
+			{
+				m_Mode = data[1];
+				Send(reply, node, host, 0x07, 162, 0x04, 0, m_CanID, Status);
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, m_Mode, (byte)0, (byte)0);
+			}
+			else if (cmdNr != 162)
+				return;
+			else if (cmdClass == 0x18)
+			{
+				switch (subNr)
+				{
+					case 0x01: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (short)m_Position); break;
+					case 0x05: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Max); break;
+					case 0x11: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, Status); break;
+					case 0x1F: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (byte)1); break;
+					case 0x30: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_TypDeviation, m_MaxDeviation); break;
+				}
+			}
+			else if (cmdClass == 0x15 && subNr == 0x31)
+			{
+				// the units besides the native one: none (the end of the list alone)
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID);
+			}
+			else if (cmdClass == 0x19 && (subNr == 0x01 || subNr == 0x11) && data.Length >= 3)
+			{
+				Move(Value(data, 1, 2), delegate
+				{
+					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x07, cmdNr, 0x03, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, (short)m_Position, (byte)0, (byte)0);
+				});
+			}
+		}
+	}
 }
