@@ -4,7 +4,6 @@ namespace ZENLELIO.MTB.MicControl
     using System;
     using System.Reflection;
     using ZENLELIO.MTB.Api;
-    using ZENLELIO.MTB.IO;
     using BelbeNia;
 
     /// <summary>

@@ -1,5 +1,4 @@
 namespace ZENLELIO.MTB.MicControl {
-	using Kernel.Tool;
 
 	using BelbeNia;
 

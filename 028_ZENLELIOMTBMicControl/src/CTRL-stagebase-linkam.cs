@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Preh.BusProtocol;
 using ZENLELIO.MTB.Api;
 using System.Runtime.CompilerServices;
 

@@ -4,7 +4,6 @@ using System.Xml;
 using BelbeNia;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 using ZENLELIO.MTB.Simulation;
 
 namespace ZENLELIO.MTB.MicControl

@@ -6,7 +6,6 @@ using System.Threading;
 using BelbeNia;
 using log4net;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.Tool;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.Simulation;
 

@@ -10,7 +10,6 @@ using log4net;
 namespace ZENLELIO.MTB.MicControl
 {
 
-	using WFCanHardwareCtX1;
 
 	/// <summary>
 	/// Filter module with two filter wheels and three shutters. Lock, unlock and monitoring calls

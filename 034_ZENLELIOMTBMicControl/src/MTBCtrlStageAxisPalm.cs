@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.MTBLimitTypes;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MTBCan;
-using MTBComm;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using log4net;
 using ZENLELIO.MTB.Api;
 using System.Reflection;
-using ZENLELIO.MTB.PALM;
 using System.Xml;
 
 
