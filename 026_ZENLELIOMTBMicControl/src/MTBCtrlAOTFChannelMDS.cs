@@ -101,7 +101,7 @@ namespace ZENLELIO.MTB.MicControl
 			// configuration.
 			m_MaxAOTFFrequency			= -1.0;
 			m_AllowedLines				= null;
-			m_OnOff						= MTBOnOff.off;
+			m_OnOff						= MTBOnOff.Off;
 			m_AOTFFrequency				= 0.0;
 			m_AOTFLaserLine				= null;
 			m_WritePower				= 0.0;
@@ -126,7 +126,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_MinAOTFFrequency			= 0.0;
 			m_MaxAOTFFrequency			= -1.0;
 			m_AllowedLines				= null;
-			m_OnOff						= MTBOnOff.off;
+			m_OnOff						= MTBOnOff.Off;
 			m_AOTFFrequency				= 0.0;
 			m_Power						= 0.0;
 			m_IsAvailable				= false;
@@ -344,7 +344,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Frequency is sent with three decimals, and power below with two, e.g. channel 1 at
 			// 110 MHz, on, gives "L1F110.000O1". Invariant culture keeps the decimal point a dot.
 			string s = string.Format(CultureInfo.InvariantCulture, "L{0:D}F{1,5:F3}O{2:D}", 
-					m_MDSChannelId, Frequency, ((OnOff == MTBOnOff.on) ? 1 : 0));
+					m_MDSChannelId, Frequency, ((OnOff == MTBOnOff.On) ? 1 : 0));
 
 			String response;
 			bool retVal	= m_DeviceMDS.SendReadNoEvents(s, out response);
@@ -392,7 +392,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			m_WritePower = Power;
 			string s = string.Format(CultureInfo.InvariantCulture, "L{0:D}F{1,5:F3}D{2,4:F2}O{3:D}",
-				m_MDSChannelId, Frequency, Power, ((OnOff == MTBOnOff.on) ? 1 : 0));
+				m_MDSChannelId, Frequency, Power, ((OnOff == MTBOnOff.On) ? 1 : 0));
 
 			String response;
 			bool retVal	= m_DeviceMDS.SendReadNoEvents(s, out response);
@@ -432,7 +432,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			m_WritePower = Power;
 			string s = string.Format(CultureInfo.InvariantCulture, "L{0:D}D{1,4:F2}O{2:D}",
-					m_MDSChannelId, Power, ((OnOff == MTBOnOff.on) ? 1 : 0));
+					m_MDSChannelId, Power, ((OnOff == MTBOnOff.On) ? 1 : 0));
 
 			String response;
 			bool retVal = m_DeviceMDS.SendReadNoEvents(s, out response);
@@ -464,7 +464,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Unlike the other commands, no culture is given here; only integers are formatted, so
 			// the result does not depend on culture.
-			string s			= string.Format("L{0:D}O{1:D}", m_MDSChannelId, ((OnOff == MTBOnOff.on) ? 1 : 0));
+			string s			= string.Format("L{0:D}O{1:D}", m_MDSChannelId, ((OnOff == MTBOnOff.On) ? 1 : 0));
 			
 			String response;
 			bool retVal			= m_DeviceMDS.SendReadNoEvents(s, out response, 200);
@@ -653,7 +653,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					// On successful response inicating off mode.
 					// Set state off
-					onOff = MTBOnOff.off;
+					onOff = MTBOnOff.Off;
 				}
 				else
 				{
@@ -662,7 +662,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						// On successful response inicating on mode.
 						// Set state on
-						onOff = MTBOnOff.on;
+						onOff = MTBOnOff.On;
 					}
 					else
 					{
@@ -684,7 +684,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					return false;
 				}
-				onOff				= (nValue == 0) ? MTBOnOff.off : MTBOnOff.on;
+				onOff				= (nValue == 0) ? MTBOnOff.Off : MTBOnOff.On;
 			}
 
 

@@ -62,6 +62,13 @@ namespace ZENLELIO.MTB.MicControl
 
         #endregion
 
+        public MTBCtrlDeviceMDSBase(MTBCtrlRoot root)
+            : base(root)
+        {
+            m_CommandSynchronizer = new object();
+            m_CanPort.Received += new _IPortEvents_ReceivedEventHandler(OnReceived);
+        }
+
         #region AsyncCommand handling
         /// <summary>
         /// Queues a received chunk and wakes HandleReceivedData. Null is not queued, because a null
@@ -795,7 +802,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // HandleReceivedData expects raw bytes with zero as the boundary marker.
             m_CanPort.TerminationChar = 0;
-            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FF_Bytearray;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Raw;
 
             // start the Thread handling the receives
             m_ReceivedDataThread = new Thread(new ThreadStart(HandleReceivedData));

@@ -367,7 +367,7 @@ namespace ZENLELIO.MTB.MicControl
                 // untouched.
                 if (onOff == m_OnOff) return success;
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.BUSY);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
                 if (onOff == MTBOnOff.On)
                 {
@@ -378,7 +378,7 @@ namespace ZENLELIO.MTB.MicControl
                     }
                     else
                     {
-                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.BUSY);
+                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
                         // At zero intensity, On is reported without driving the channel. A later
                         // non-zero power switches the channel on.
@@ -416,7 +416,7 @@ namespace ZENLELIO.MTB.MicControl
                     }
                 }
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NOTBUSY);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             }
 
             return success;
@@ -481,7 +481,7 @@ namespace ZENLELIO.MTB.MicControl
                 OnPositionSettledRaw(m_Position);
                 m_SettledPosition = m_Position;
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NOTBUSY);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             }
 
             return success;
@@ -496,7 +496,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             get	            
             {
-                return (m_IsBusy != BusyState.NOTBUSY);    
+                return (m_IsBusy != BusyState.NotBusy);    
             }
         }
         public override int ReadPosition()

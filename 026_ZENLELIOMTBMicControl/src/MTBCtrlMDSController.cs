@@ -136,7 +136,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (handleBusyState)
 				{
-					this.m_Device.UpdateComponentIsBusy(m_ID, BusyState.ByRequest);
+					this.m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyForced);
 				}
 				success = ((MTBCtrlDeviceMDS)m_Device).SendReadNoEvents(message, out response);
 				if (success)

@@ -985,7 +985,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			// Without Control access the table is never built, so CanSwitchOnLines always returns
 			// false.
-			if ((m_Accessibility & MTBAccessibility.Control) == 0)
+			if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 			{
 				return true;
 			}
@@ -1158,7 +1158,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successfull, false otherwise</returns>
 		public bool SetControlMode(MTBAOTFControlMode controlMode)
 		{
-			if ((m_Accessibility & MTBAccessibility.Control) == 0)
+			if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBException.MTB_E_INVALID_OPERATION);
@@ -1179,7 +1179,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successfull, false otherwise</returns>
 		public bool SetControlMode(string clientID, MTBAOTFControlMode controlMode)
 		{
-			if ((m_Accessibility & MTBAccessibility.Control) == 0)
+			if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBException.MTB_E_INVALID_OPERATION);
@@ -1200,7 +1200,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			get
 			{
-				if ((m_Accessibility & MTBAccessibility.Control) == 0)
+				if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 				{
 					throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 						MTBException.MTB_E_INVALID_OPERATION);
@@ -1218,7 +1218,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SelectLines(MTBOnOff[] lineSwitchingStates, double[] positions, string unit, out int[] outputChannels)
         {
-            if ((m_Accessibility & MTBAccessibility.Control) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBException.MTB_E_INVALID_OPERATION);
@@ -1251,7 +1251,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SelectLines(string clientID, MTBOnOff[] lineSwitchingStates, double[] positions, string unit, out int[] outputChannels)
         {
-            if ((m_Accessibility & MTBAccessibility.Control) == 0)
+            if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBException.MTB_E_INVALID_OPERATION);
@@ -1278,7 +1278,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SwitchAllLinesOff()
 		{
-			if ((m_Accessibility & MTBAccessibility.Control) == 0)
+			if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBException.MTB_E_INVALID_OPERATION);
@@ -1306,7 +1306,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SwitchAllLinesOff(string clientID)
 		{
-			if ((m_Accessibility & MTBAccessibility.Control) == 0)
+			if ((m_Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
 					MTBException.MTB_E_INVALID_OPERATION);

@@ -86,14 +86,14 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 else
                 {
-                    throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.DeviceAlreadyLocked);
+                    throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
                 }
             }
 
             // Only clients known to the client manager may lock; MainCtrl is exempt.
             if (!isMainCtrl && !this.m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.NotAllowed, new object[] { clientID });
+                throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, new object[] { clientID });
             }
 
             // The bus is told to occupy the port only when the port is marked occupied or

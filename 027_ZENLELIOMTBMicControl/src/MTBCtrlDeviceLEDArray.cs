@@ -44,7 +44,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 			byte[] data = new byte[] { 0, MonitoringPort };
 			return m_CanPort.SendMessage(
-					CZCom_MessageType.CZCom_Cmd_Write,
+					CZCom_MessageType.CZCom_MessageType_CAN29,
 					(short)m_CanNodeAddress,
 					DestPortManual,			// Dest port
 					SrcPortMonitoring, // Src port
@@ -64,7 +64,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 			byte[] data = new byte[] { 0, MonitoringPort };
 			return m_CanPort.SendMessage(
-					CZCom_MessageType.CZCom_Cmd_Write,
+					CZCom_MessageType.CZCom_MessageType_CAN29,
 					(short)m_CanNodeAddress,			// Channel
 					DestPortManual,			// Dest port
 					SrcPortMonitoring,	// Src port

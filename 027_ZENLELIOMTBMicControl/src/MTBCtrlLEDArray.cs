@@ -275,7 +275,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only scan-group frames from this device's own node within the LED array command
             // group are handled here.
-            if (msgType != BelbeNia.CZCom_MessageType.czm_MTBScanGroup ||
+            if (msgType != BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29 ||
                 sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress ||
                 cmdNr != (short)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_GROUP)
             {
@@ -303,8 +303,8 @@ namespace ZENLELIO.MTB.MicControl
                                     // Byte 1 equal to 2 means on and anything else off;
                                     // SetOnOffCmd sends 2 for on and 1 for off.
                                     Boolean lampOn = (data[1] == 2);
-                                    OnOnOffChanged(lampOn ? MTBOnOff.ON : MTBOnOff.OFF);
-                                    m_OnOff = lampOn ? MTBOnOff.ON : MTBOnOff.OFF;
+                                    OnOnOffChanged(lampOn ? MTBOnOff.On : MTBOnOff.Off);
+                                    m_OnOff = lampOn ? MTBOnOff.On : MTBOnOff.Off;
                                     break;
                                 }
                             case ((short)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SET_PATTERN):
@@ -352,7 +352,7 @@ namespace ZENLELIO.MTB.MicControl
                                     if (m_OperationModeCompletionReceived && modeMatched)
                                     {
                                         m_SettledEvent.Set();
-                                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                         m_OperationModeEventReceived = false;
                                         m_OperationModeCompletionReceived = false;
                                         // Clearing both flags and the target leaves nothing for a
@@ -443,7 +443,7 @@ namespace ZENLELIO.MTB.MicControl
                                     }
                                     this.UpdateSettled(msgValid ? readPos : m_Position);
                                     // Busy is cleared whether or not the device reported an error.
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     break;
                                 }
 
@@ -463,19 +463,19 @@ namespace ZENLELIO.MTB.MicControl
                                         }
                                         else
                                         {
-                                            OnOnOffChanged(lampOn ? MTBOnOff.ON : MTBOnOff.OFF);
-                                            m_OnOff = lampOn ? MTBOnOff.ON : MTBOnOff.OFF;
+                                            OnOnOffChanged(lampOn ? MTBOnOff.On : MTBOnOff.Off);
+                                            m_OnOff = lampOn ? MTBOnOff.On : MTBOnOff.Off;
                                         }
                                     }
                                     else
                                     {
-                                        OnOnOffChanged(lampOn ? MTBOnOff.ON : MTBOnOff.OFF);
-                                        m_OnOff = lampOn ? MTBOnOff.ON : MTBOnOff.OFF;
+                                        OnOnOffChanged(lampOn ? MTBOnOff.On : MTBOnOff.Off);
+                                        m_OnOff = lampOn ? MTBOnOff.On : MTBOnOff.Off;
                                     }
                                     // Settled and idle are set in every branch, the error branch
                                     // included.
                                     m_SettledEvent.Set();
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     break;
                                 }
 
@@ -491,7 +491,7 @@ namespace ZENLELIO.MTB.MicControl
                                     }
                                     // The pattern itself is not cached, and busy is cleared with
                                     // or without an error.
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     break;
                                 }
 
@@ -519,7 +519,7 @@ namespace ZENLELIO.MTB.MicControl
                                         HandleCan29Error(MTBTool.ConvertCan29UShort(data, 15), null);
                                     }
                                     // Busy is cleared with or without an error.
-                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                                     break;
                                 }
 
@@ -534,7 +534,7 @@ namespace ZENLELIO.MTB.MicControl
                                     {
                                         UpdateOperationMode(data[1]);
                                         m_SettledEvent.Set();
-                                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                                        m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
                                         m_OperationModeEventReceived = false;
                                         m_OperationModeCompletionReceived = false;
@@ -572,7 +572,7 @@ namespace ZENLELIO.MTB.MicControl
                 String errorMsg = String.Empty;
                 MTBExceptionCode exceptionCode = GetMTBExceptionCode(errorCode, out errorMsg);
 
-                if (exceptionCode != MTBExceptionCode.NOERROR)
+                if (exceptionCode != MTBExceptionCode.NoError)
                 {
                     OnMTBError(exceptionCode, errorMsg);
                 }
@@ -599,7 +599,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // no error at all
                 baseMsg = String.Empty;
-                returnValue = MTBExceptionCode.NOERROR;
+                returnValue = MTBExceptionCode.NoError;
             }
             else
             {
@@ -680,7 +680,7 @@ namespace ZENLELIO.MTB.MicControl
         private Boolean SetPatternCmd(MTBLEDArrayContrastType contrastType, Single numericalAperture, UInt16 patternAngle, Single numericalApertureInnerRing, Byte RGBRed, Byte RGBGreen, Byte RGBBlue, MTBCmdSetModes cmdSetMode, Int32 timeout)
         {
             // Busy is set before sending, and the class 9 SET_PATTERN reply clears it.
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_BUSY);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // Payload order is CAN ID, contrast, aperture, angle, inner aperture, then RGB. This
             // is the same 15-byte layout (offsets 0 to 14) the device reports back.
@@ -873,7 +873,7 @@ namespace ZENLELIO.MTB.MicControl
                                                  Byte RGBGreen, Byte RGBBlue, MTBCmdSetModes cmdSetMode, Int32 timeout)
         {
             // Busy is set before sending, and the class 9 reply clears it.
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_BUSY);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             // Holds 30 values: CAN ID, index, line, 24 intensities and RGB. With 2 bytes per
             // intensity that is 1 + 1 + 1 + 48 + 3 = 54 bytes, the size ReadUserDefinedPattern
             // requires.
@@ -1134,7 +1134,7 @@ namespace ZENLELIO.MTB.MicControl
             m_OperationModeEventReceived = false;
             m_OperationModeCompletionReceived = false;
 
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_BUSY);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             Byte configType = (Byte)operationMode;
             // Kept for the class 7 handler, which settles only when the reported mode equals this
@@ -1420,7 +1420,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.XML_ELEMENT_NOT_FOUND, exc, new object[] { "LEDArray \"" + base.Name + "\"" });
+                    MTBExceptionCode.ErrConfigFile, exc, new object[] { "LEDArray \"" + base.Name + "\"" });
             }
         }
 
@@ -1489,7 +1489,7 @@ namespace ZENLELIO.MTB.MicControl
                 // wrapped.
                 ConfigurationHasChanged = true;
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                    MTBExceptionCode.XML_ATT_NOT_FOUND, exc);
+                    MTBExceptionCode.ControlWareMissMatch, exc);
             }
             return true;
         }
@@ -1538,7 +1538,7 @@ namespace ZENLELIO.MTB.MicControl
         public override Int32 ReadPosition()
         {
             // Non-motorized lamps return the cached position without bus traffic.
-            if (m_Motorization == MTBMotorization.NON_MOTORIZED)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }
@@ -1566,17 +1566,17 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Reset before sending so that only the class 9 reply to this command sets it again.
             m_SettledEvent.Reset();
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_BUSY);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             // 2 switches on and 1 switches off, the encoding AnalyseMessage and ReadOnOff decode.
-            Byte[] msg = { (Byte)m_CanID, (Byte)(onOff == MTBOnOff.ON ? 2 : 1) };
+            Byte[] msg = { (Byte)m_CanID, (Byte)(onOff == MTBOnOff.On ? 2 : 1) };
             if (!SendMessage((short)MTBTool.Can29CmdClassMTBEnum.CLASS_25_WRITESET,
                             (Int16)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_GROUP,
                             (Int16)(m_IsLocked ? MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SWITCH_LIGHT_XMTB_MODE : MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SWITCH_LIGHT),
                             msg))
             {
                 // No reply will arrive after a failed send, so busy is cleared here.
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.BS_IDLE);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return false;
             }
 
@@ -1597,15 +1597,15 @@ namespace ZENLELIO.MTB.MicControl
                                msg, out respondMessage))
             {
                 // A failed read reports OFF, and only 2 counts as on.
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
             }
             if (((Byte[])respondMessage)[1] != 2)
             {
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
             }
             else
             {
-                return MTBOnOff.ON;
+                return MTBOnOff.On;
             }
         }
 
@@ -1761,9 +1761,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean GetPattern(out MTBLEDArrayContrastType contrastType, out Single numericalAperture, out UInt16 patternAngle, out Single numericalApertureInnerRing, out Byte RGBRed, out Byte RGBGreen, out Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Without monitoring, the pattern is read afresh into the cache. With monitoring, the
@@ -1816,20 +1816,20 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetPattern(MTBLEDArrayContrastType contrastType, Single numericalAperture, UInt16 patternAngle, Single numericalApertureInnerRing, Byte RGBRed, Byte RGBGreen, Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // This overload refuses any lock; the clientID overload refuses only a lock held by
             // another client.
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTB_E_DEV_NOT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             // Waits until settled, and -1 is passed through as the timeout.
-            return SetPatternCmd(contrastType, numericalAperture, patternAngle, numericalApertureInnerRing, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetPatternCmd(contrastType, numericalAperture, patternAngle, numericalApertureInnerRing, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -1846,17 +1846,17 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetPattern(String clientID, MTBLEDArrayContrastType contrastType, Single numericalAperture, UInt16 patternAngle, Single numericalApertureInnerRing, Byte RGBRed, Byte RGBGreen, Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTB_E_DEV_LOCKED_BY_OTHER_CLIENT);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
-            return SetPatternCmd(contrastType, numericalAperture, patternAngle, numericalApertureInnerRing, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetPatternCmd(contrastType, numericalAperture, patternAngle, numericalApertureInnerRing, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -1871,9 +1871,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean GetUserDefinedPattern(out Byte subPatternIndex, out Byte lineIndex, out Int16[] LEDIntensity, out Byte RGBRed, out Byte RGBGreen, out Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             Byte localsubPatternIndex, locallineIndex, localRGBRed, localRGBGreen, localRGBBlue;
@@ -1913,17 +1913,17 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetUserDefinedPattern(Byte subPatternIndex, Byte lineIndex, Int16[] LEDIntensity, Byte RGBRed, Byte RGBGreen, Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTB_E_DEV_NOT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
-            return SetUserDefinedPatternCmd(subPatternIndex, lineIndex, LEDIntensity, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetUserDefinedPatternCmd(subPatternIndex, lineIndex, LEDIntensity, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -1939,17 +1939,17 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetUserDefinedPattern(String clientID, Byte subPatternIndex, Byte lineIndex, Int16[] LEDIntensity, Byte RGBRed, Byte RGBGreen, Byte RGBBlue)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTB_E_DEV_LOCKED_BY_OTHER_CLIENT);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
-            return SetUserDefinedPatternCmd(subPatternIndex, lineIndex, LEDIntensity, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetUserDefinedPatternCmd(subPatternIndex, lineIndex, LEDIntensity, RGBRed, RGBGreen, RGBBlue, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -1959,9 +1959,9 @@ namespace ZENLELIO.MTB.MicControl
         {
             get
             {
-                if ((Accessibility & MTBAccessibility.SET) == 0)
+                if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
                 {
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
                 // Same rule as GetPattern: read when not monitoring, otherwise return the
@@ -1982,9 +1982,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns selected Sub-Pattern.</returns>
         public Byte GetSelectedSubPattern()
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // While monitoring, the last cached value is returned. AnalyseMessage has no case for
@@ -2004,14 +2004,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SelectSubPattern(Byte subPatternIndex)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTB_E_DEV_NOT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
             // Selecting does not update the cached selection.
@@ -2026,14 +2026,14 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SelectSubPattern(String clientID, Byte subPatternIndex)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTB_E_DEV_LOCKED_BY_OTHER_CLIENT);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
             return SelectSubPatternCmd(subPatternIndex);
@@ -2045,9 +2045,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns the MTBLEDArrayOperationMode.</returns>
         public MTBLEDArrayOperationMode GetOperationMode()
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Read when not monitoring; a failed read caches mode 0.
@@ -2066,17 +2066,17 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetOperationMode(MTBLEDArrayOperationMode operationMode)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLocked)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.MTB_E_DEV_NOT_LOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
             }
 
-            return SetOperationModeCmd(operationMode, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetOperationModeCmd(operationMode, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -2087,17 +2087,17 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Returns True if successful, else False.</returns>
         public Boolean SetOperationMode(String clientID, MTBLEDArrayOperationMode operationMode)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (IsLockedForOtherClient(clientID))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.MTB_E_DEV_LOCKED_BY_OTHER_CLIENT);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
 
-            return SetOperationModeCmd(operationMode, MTBCmdSetModes.WAITSETTLED, -1);
+            return SetOperationModeCmd(operationMode, MTBCmdSetModes.Wait, -1);
         }
 
         /// <summary>
@@ -2110,9 +2110,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="duration">Duration of the pattern.</param>
         public void SetTriggerBufferEntry(Byte entryNumber, Double brightness, String unit, Byte subPatternIndex, UInt32 duration)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             // Brightness is converted from the given unit to the native value before the end-entry
             // check.
@@ -2139,9 +2139,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="duration">Returns the duration of the pattern.</param>
         public void GetTriggerBufferEntry(Byte entryNumber, out Double brightness, String unit, out Byte subPatternIndex, out UInt32 duration)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Without monitoring the entry is read and cached; a failed read caches (255, 0, 0),
@@ -2179,9 +2179,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="entryNumber">Index of the buffer entry to point to [0,255].</param>
         public void SetTriggerBufferPointer(Byte entryNumber)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             SetTriggerBufferPointerCmd(entryNumber);
@@ -2193,9 +2193,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>Index of trigger buffer entry the controller currently points at.</returns>
         public Byte GetTriggerBufferPointer()
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // Always read from the device, even while monitoring; failure yields 0.
@@ -2219,9 +2219,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="invert">True to interpret trigger inverted.</param>
         public void SetInvertTriggerSignal(Boolean invert)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             // true is sent as 1 and false as 0.
@@ -2242,9 +2242,9 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="invert">True if trigger is to be interpreted inverted.</param>
         public void GetInvertTriggerSignal(out Boolean invert)
         {
-            if ((Accessibility & MTBAccessibility.SET) == 0)
+            if ((Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.MTB_E_ACCESSIBILITY);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
 
             if (!IsMonitoring)

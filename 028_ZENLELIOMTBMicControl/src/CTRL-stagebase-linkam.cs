@@ -11,6 +11,7 @@ namespace ZENLELIO.MTB.MicControl
         #region Construction / Destruction / Initialization
 
         IntegerMean m_PositionMean;
+        const int CTRL_STAGE_NEEDED_MEAN_VALUES = 10;
 
         public MTBCtrlStageAxisLinkam( MTBCtrlDevice device, int axisNum )
             : base( device )
@@ -23,10 +24,10 @@ namespace ZENLELIO.MTB.MicControl
 
             m_CanID = axisNum;
 
-            m_CalibrationModes = MTBCalibrationModes.NONE;
+            m_CalibrationModes = MTBCalibrationModes.None;
             m_CalibrationMode = MTBCalibrationModes.USER_REQUESTED;
-            m_HasSWLimit = MTBLimits.NONE;
-            m_IsOnSWLimit = MTBLimits.NONE;
+            m_HasSWLimit = MTBLimits.None;
+            m_IsOnSWLimit = MTBLimits.None;
             m_IsUpperSWLimitEnabled = false;
             m_IsLowerSWLimitEnabled = false;
         }
@@ -39,7 +40,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_LoadWorkMovePending = false;
 
-            ChangePositionMonitoring( MTBMonitoringPriorities.Monitor );
+            ChangePositionMonitoring( MTBMonitoringPriorities.Normal );
             UpdateSettled( m_Position );
 
             m_SettledEvent.Set();
@@ -150,7 +151,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Install PositionChanged monitoring.
             // Compare position and target positon constantly 
-            ChangePositionMonitoring( MTBMonitoringPriorities.Control );
+            ChangePositionMonitoring( MTBMonitoringPriorities.High );
 
             // Wait if synchronous
             ok = DoSynchronous( mode, timeout );
@@ -230,7 +231,7 @@ namespace ZENLELIO.MTB.MicControl
             int actPositionMean = (int)Math.Round( m_PositionMean.GetMean( CTRL_STAGE_NEEDED_MEAN_VALUES ) );
 
             // Check if Target reached
-            if ( m_IsBusy == BusyState.IS_BUSY &&
+            if ( m_IsBusy == BusyState.Busy &&
                       m_TargetPosition != int.MinValue &&
                       MTBTool.IsInRange( actPositionMean, m_TargetPosition, m_TypADDeviation ) )
                 FinishMovement();
@@ -240,22 +241,22 @@ namespace ZENLELIO.MTB.MicControl
 
             // Limit events fire only on entering or leaving a limit; m_IsOnLimit remembers the
             // state so repeated samples raise nothing.
-            if ( isOnMaxLimit && m_IsOnLimit == MTBLimits.NONE )
+            if ( isOnMaxLimit && m_IsOnLimit == MTBLimits.None )
             {
-                OnHWLimitReached( true, MTBLimits.UPPER_HW_LIMIT );
-                m_IsOnLimit = MTBLimits.UPPER_HW_LIMIT;
+                OnHWLimitReached( true, MTBLimits.Upper );
+                m_IsOnLimit = MTBLimits.Upper;
             }
-            if ( isOnMinLimit && m_IsOnLimit == MTBLimits.NONE )
+            if ( isOnMinLimit && m_IsOnLimit == MTBLimits.None )
             {
-                OnHWLimitReached( true, MTBLimits.LOWER_HW_LIMIT );
-                m_IsOnLimit = MTBLimits.LOWER_HW_LIMIT;
+                OnHWLimitReached( true, MTBLimits.Lower );
+                m_IsOnLimit = MTBLimits.Lower;
             }
 
             // Leaving is reported for whichever limit was recorded, then the state is reset.
-            if ( ( !isOnMinLimit ) && ( !isOnMaxLimit ) && m_IsOnLimit != MTBLimits.NONE )
+            if ( ( !isOnMinLimit ) && ( !isOnMaxLimit ) && m_IsOnLimit != MTBLimits.None )
             {
                 OnHWLimitReached( false, m_IsOnLimit );
-                m_IsOnLimit = MTBLimits.NONE;
+                m_IsOnLimit = MTBLimits.None;
             }
         }
         #endregion

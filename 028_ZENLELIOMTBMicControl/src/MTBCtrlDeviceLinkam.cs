@@ -566,7 +566,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         return this.m_ApplicationVersionString;
       }
-      if ((m_Accessibility & (MTBCmdUsabilities.MTBCmdUsable | MTBCmdUsabilities.MTBCmdVisible)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
       {
         return string.Empty;
       }
@@ -601,7 +601,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         return m_SerialNumber;
       }
-      if ((m_Accessibility & (MTBCmdUsabilities.MTBCmdUsable | MTBCmdUsabilities.MTBCmdVisible)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
       {
         return string.Empty;
       }

@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.MicControl
         public MTBCtrlIncubationChannelLinkam(MTBCtrlDevice device)
             : base(device)
         {
-            m_OnOff = MTBOnOff.off;
+            m_OnOff = MTBOnOff.Off;
             m_AvailableCmdSetModes["SETONOFF"] = MTBCmdSetModes.Synchronous;
         }
         private void OnNameChanged(string name)
@@ -84,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
         }
         protected virtual MTBOnOff ReadOnOff()
         {
-            return MTBOnOff.off;
+            return MTBOnOff.Off;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ParameterWrongOrNotSupported, ex, new object[] { "IncubationChannelLinkam \"" + this.Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new object[] { "IncubationChannelLinkam \"" + this.Name + "\"" });
             }
         }
 
@@ -198,7 +198,7 @@ namespace ZENLELIO.MTB.MicControl
             // a known target. The mean of the last m_SettlingMeanDepth samples must lie strictly
             // inside target ± resolution. For example, target 37000 with resolution 10 needs a
             // rounded mean from 36991 to 37009.
-            if (m_OnOff == MTBOnOff.on && m_SettledPosition == int.MinValue && m_TargetPosition != int.MinValue)
+            if (m_OnOff == MTBOnOff.On && m_SettledPosition == int.MinValue && m_TargetPosition != int.MinValue)
             {
                 int meanPosition = (int)Math.Round(m_PositionMean.GetMean(m_SettlingMeanDepth));
                 if (m_TargetPosition - m_SettlingResolution < meanPosition && meanPosition < m_TargetPosition + m_SettlingResolution)
@@ -212,51 +212,51 @@ namespace ZENLELIO.MTB.MicControl
         public bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
         {
             // Switching requires read-write access; locks are then checked per caller.
-            if ((m_Accessibility & MTBAccessibility.readWrite) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.IncubationChannelNotControllable);
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.IncubationChannelLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return SetOnOffCmd(onOff, mode, timeout);
         }
         public bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBAccessibility.readWrite) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.IncubationChannelNotControllable);
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.IncubationChannelLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Overloads without a timeout pass -1.
             return SetOnOffCmd(onOff, mode, -1);
         }
         public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & MTBAccessibility.readWrite) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.IncubationChannelNotControllable);
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // These overloads reject only a lock held by a different client.
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.IncubationChannelLockedForOtherClient);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetOnOffCmd(onOff, mode, timeout);
         }
         public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBAccessibility.readWrite) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.IncubationChannelNotControllable);
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.IncubationChannelLockedForOtherClient);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return SetOnOffCmd(onOff, mode, -1);
         }
         public MTBOnOff GetOnOff()
         {
             // Reading the state also requires read-write access.
-            if ((m_Accessibility & MTBAccessibility.readWrite) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.IncubationChannelNotControllable);
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // The device is read only when not monitoring; otherwise the cached value is returned.
             if (!this.IsMonitoring)

@@ -418,7 +418,7 @@ namespace ZENLELIO.MTB.MicControl
             // DoStatusByteMonitoring after this point then sets the event and clears the busy
             // state, and DoSynchronous receives that state.
             m_SettledEvent.Reset();
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusyHard);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyForced);
 
             // On maps to StartHeating(true) and Off maps to StartHeating(false).
             bool result = ((MTBCtrlDeviceLinkam)(m_Device)).LinkamComms.StartHeating(onOff == MTBOnOff.On);
@@ -588,7 +588,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Reads and writes require the Controllable flag; without it they throw instead of
             // returning false.
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode) 0x80041036));
 
@@ -602,7 +602,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetContinualSpeed(double continualSpeed, string unit)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode) 0x80041036));
             // This overload refuses any lock. The client-ID overload lets the lock holder through.
@@ -625,7 +625,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetContinualSpeed(string clientID, double continualSpeed, string unit)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode) 0x80041036));
             // Only a lock held by a different client blocks this call.
@@ -751,7 +751,7 @@ namespace ZENLELIO.MTB.MicControl
                                          out float reference2, out float actual2,
                                          out float reference3, out float actual3)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
 
@@ -768,7 +768,7 @@ namespace ZENLELIO.MTB.MicControl
                                          out float reference3, out float actual3,
                                          out float reference4, out float actual4)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
 
@@ -785,7 +785,7 @@ namespace ZENLELIO.MTB.MicControl
                                          out float reference4, out float actual4,
                                          out float reference5, out float actual5)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
 
@@ -797,7 +797,7 @@ namespace ZENLELIO.MTB.MicControl
                                          float reference2, float actual2,
                                          float reference3, float actual3)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             // This overload refuses any lock. The client-ID overload lets the lock holder through.
@@ -814,7 +814,7 @@ namespace ZENLELIO.MTB.MicControl
                                         float reference2, float actual2,
                                         float reference3, float actual3)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLockedForOtherClient(clientID))
@@ -830,7 +830,7 @@ namespace ZENLELIO.MTB.MicControl
                                          float reference3, float actual3,
                                          float reference4, float actual4)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLocked)
@@ -847,7 +847,7 @@ namespace ZENLELIO.MTB.MicControl
                                          float reference3, float actual3,
                                          float reference4, float actual4)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLockedForOtherClient(clientID))
@@ -864,7 +864,7 @@ namespace ZENLELIO.MTB.MicControl
                                          float reference4, float actual4,
                                          float reference5, float actual5)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLocked)
@@ -881,7 +881,7 @@ namespace ZENLELIO.MTB.MicControl
                                          float reference4, float actual4,
                                          float reference5, float actual5)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLockedForOtherClient(clientID))
@@ -894,7 +894,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool UseFactoryCalibrationValues()
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLocked)
@@ -906,7 +906,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool UseFactoryCalibrationValues(string clientID)
         {
-            if ((m_Accessibility & AccessibilityState.Controllable) == AccessibilityState.None)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == MTBCtrlAccessibility.None)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                        unchecked((MTBExceptionCode)0x80041036));
             if (IsLockedForOtherClient(clientID))

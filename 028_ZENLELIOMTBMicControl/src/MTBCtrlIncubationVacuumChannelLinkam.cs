@@ -32,16 +32,16 @@ namespace ZENLELIO.MTB.MicControl
             // The settled event is cleared before the command so a later status-bit edge, not an
             // earlier one, releases a synchronous wait.
             m_SettledEvent.Reset();
-            m_Device.UpdateComponentIsBusy( m_ID, BusyState.IS_BUSY );
+            m_Device.UpdateComponentIsBusy( m_ID, BusyState.Busy );
 
-            bool ok = ((MTBCtrlDeviceLinkam)m_Device).LinkamComms.StartVacuum( onOff == MTBOnOff.ON );
+            bool ok = ((MTBCtrlDeviceLinkam)m_Device).LinkamComms.StartVacuum( onOff == MTBOnOff.On );
             if ( MTBMonitor.Instance.IsEnabled )
-                MTBMonitor.Instance.SendMessage( string.Format( "(T95) Vacuum: --> StartVacuum({0})={1}", ( onOff == MTBOnOff.ON ), ok ) );
+                MTBMonitor.Instance.SendMessage( string.Format( "(T95) Vacuum: --> StartVacuum({0})={1}", ( onOff == MTBOnOff.On ), ok ) );
             // On a failed send no status edge will come to clear the busy state, so it is cleared
             // here.
             if ( !ok )
             {
-                m_Device.UpdateComponentIsBusy( m_ID, BusyState.NOT_BUSY );
+                m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy );
                 return false;
             }
 
@@ -55,9 +55,9 @@ namespace ZENLELIO.MTB.MicControl
             // Bit 6 of the device status word (value 64) carries the vacuum on/off state, matching
             // the bit watched in status monitoring.
             if ( ( ( (MTBCtrlDeviceLinkam)m_Device ).Status & 64ul ) == 0ul )
-                return MTBOnOff.OFF;
+                return MTBOnOff.Off;
 
-            return MTBOnOff.ON;
+            return MTBOnOff.On;
         }
 
         public override bool SetPositionCmd( int position, MTBCmdSetModes mode, int timeout )
@@ -113,10 +113,10 @@ namespace ZENLELIO.MTB.MicControl
                     MTBOnOff newOnOff = m_OnOff;
 
                     if ( ( !isSet ) && wasSet )
-                        newOnOff = MTBOnOff.OFF;
+                        newOnOff = MTBOnOff.Off;
 
                     if ( isSet && ( !wasSet ) )
-                        newOnOff = MTBOnOff.ON;
+                        newOnOff = MTBOnOff.On;
 
                     UpdateOnOff( newOnOff );
 
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
                     if ( ( ( !isSet ) && wasSet ) ||
                               ( isSet && ( !wasSet ) ) )
                     {
-                        m_Device.UpdateComponentIsBusy( m_ID, BusyState.NOT_BUSY );
+                        m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy );
                         m_SettledEvent.Set();
                     }
                 }

@@ -558,13 +558,13 @@ namespace ZENLELIO.MTB.MicControl
 					if(bChangedToBusy)
 					{
 						// now change own monitoring rate, depending on clients
-						base.ChangePositionMonitoring(MTBMonitoringPriorities.Fastest);
+						base.ChangePositionMonitoring(MTBMonitoringPriorities.High);
 					}
 					else
 					{
 						if(bChangedToIdle)
 						{
-							base.ChangePositionMonitoring(MTBMonitoringPriorities.Fast);
+							base.ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 						}
 					}
 

@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.MicControl
 					m_OpenRepeatTime = Int32.Parse( node2.InnerXml, CultureInfo.InvariantCulture);	
 			} catch ( Exception e) {
 				throw new MTBException( MTBResource.Instance.GetResString( "errConfigFile"),
-										MTBExceptionCode.ConfigurationInvalid,
+										MTBExceptionCode.ErrConfigFile,
 										e,
 										"ChangerMac \"" + Name + "\"");
 			}
@@ -441,13 +441,13 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Control needs ControlOnly or Full access; any other access level is rejected before
 			// the lock check.
-			if ( ( m_Accessibility & (MTBComponentAccessibility.ControlOnly | MTBComponentAccessibility.Full)) == 0)
+			if ( ( m_Accessibility & (MTBComponentAccessibility.SimulationIndependentControllable | MTBComponentAccessibility.Full)) == 0)
 				throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable"),
-										MTBExceptionCode.ComponentIsNotControllable);
+										MTBExceptionCode.NotControllable);
 
 			if ( IsLocked)
 				throw new MTBException( MTBResource.Instance.GetResString( "errLocked"),
-										MTBExceptionCode.LockingIDMissing);
+										MTBExceptionCode.Locked);
 
 			return ExposeCmd( exposeTime, mode, -1);
 		}
@@ -455,13 +455,13 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Expose( int exposeTime, MTBCmdSetModes mode, int timeout)
 		{
-			if ( ( m_Accessibility & (MTBComponentAccessibility.ControlOnly | MTBComponentAccessibility.Full)) == 0)
+			if ( ( m_Accessibility & (MTBComponentAccessibility.SimulationIndependentControllable | MTBComponentAccessibility.Full)) == 0)
 				throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable"),
-										MTBExceptionCode.ComponentIsNotControllable);
+										MTBExceptionCode.NotControllable);
 
 			if ( IsLocked)
 				throw new MTBException( MTBResource.Instance.GetResString( "errLocked"),
-										MTBExceptionCode.LockingIDMissing);
+										MTBExceptionCode.Locked);
 
 			return ExposeCmd( exposeTime, mode, timeout);
 		}
@@ -469,13 +469,13 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Expose( string clientID, int exposeTime, MTBCmdSetModes mode)
 		{
-			if ( ( m_Accessibility & (MTBComponentAccessibility.ControlOnly | MTBComponentAccessibility.Full)) == 0)
+			if ( ( m_Accessibility & (MTBComponentAccessibility.SimulationIndependentControllable | MTBComponentAccessibility.Full)) == 0)
 				throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable"),
-										MTBExceptionCode.ComponentIsNotControllable);
+										MTBExceptionCode.NotControllable);
 
 			if ( IsLockedForOtherClient( clientID))
 				throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID"), 
-										MTBExceptionCode.LockingIDIsWrong);
+										MTBExceptionCode.WrongLockingID);
 
 			return ExposeCmd( exposeTime, mode, -1);
 		}
@@ -483,13 +483,13 @@ namespace ZENLELIO.MTB.MicControl
 
 		public bool Expose( string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
 		{
-			if ( ( m_Accessibility & (MTBComponentAccessibility.ControlOnly | MTBComponentAccessibility.Full)) == 0)
+			if ( ( m_Accessibility & (MTBComponentAccessibility.SimulationIndependentControllable | MTBComponentAccessibility.Full)) == 0)
 				throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable"),
-										MTBExceptionCode.ComponentIsNotControllable);
+										MTBExceptionCode.NotControllable);
 
 			if ( IsLockedForOtherClient( clientID))
 				throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID"), 
-										MTBExceptionCode.LockingIDIsWrong);
+										MTBExceptionCode.WrongLockingID);
 
 			return ExposeCmd( exposeTime, mode, timeout);
 		}

@@ -659,19 +659,19 @@ public class MTBCtrlStageAxisMac :
 		m_IsCan29 = false;
 		m_ModuleAddress = axisNum;
 		m_HasOnOff = false;
-		m_OnOff = MTBOnOff.ON;	// means not switchable, not real on or off
-		m_CalibrationModes = (MTBCalibrationModes.CALIBRATE | MTBCalibrationModes.SYNCHRONIZE);
+		m_OnOff = MTBOnOff.On;	// means not switchable, not real on or off
+		m_CalibrationModes = (MTBCalibrationModes.calibration | MTBCalibrationModes.SYNCHRONIZE);
 		m_CalibrationMode = MTBCalibrationModes.NORMAL;
 		m_HasLoadWork = false;
-		m_LoadWorkType = MTBLoadWorkPosition.LOADPOSITION;
+		m_LoadWorkType = MTBLoadWorkPosition.LOAD;
 		m_HasContinualStartSpeed = true;
 		m_HasContinualAcceleration = true;
 		m_UpperSWLimit = 0;
 		m_LowerSWLimit = 0;
-		m_IsOnSWLimit = MTBLimits.NONE;
+		m_IsOnSWLimit = MTBLimits.None;
 		m_MeasurementOrigin = 0;
-		m_CoordinateDirection = MTBDirection.FORWARD;
-		m_MonitoringPriority = MTBMonitoringPriorities.LOW;
+		m_CoordinateDirection = MTBDirection.Positive;
+		m_MonitoringPriority = MTBMonitoringPriorities.Normal;
 		m_HasHandwheelOnOff = true;
 
 		m_StepSize = 0.1;
@@ -698,13 +698,13 @@ public class MTBCtrlStageAxisMac :
 		{
 			m_SettledEvent.Reset();
 
-			if (this.IsBusyState == BusyState.IDLE)
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.BUSY);
+			if (this.IsBusyState == BusyState.NotBusy)
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
-			if (m_MonitoringPriority == MTBMonitoringPriorities.LOW)
+			if (m_MonitoringPriority == MTBMonitoringPriorities.Normal)
 			{
-				ChangeStatusMonitoring (MTBMonitoringPriorities.NORMAL);
-				m_MonitoringPriority = MTBMonitoringPriorities.NORMAL;
+				ChangeStatusMonitoring (MTBMonitoringPriorities.High);
+				m_MonitoringPriority = MTBMonitoringPriorities.High;
 			}
 		}
 
@@ -714,7 +714,7 @@ public class MTBCtrlStageAxisMac :
 		}
 
 		// update joystick state
-		MTBOnOff onOff = (m_RawStatus.IsJoystickEnabled ? MTBOnOff.ON : MTBOnOff.OFF);
+		MTBOnOff onOff = (m_RawStatus.IsJoystickEnabled ? MTBOnOff.On : MTBOnOff.Off);
 		OnHandwheelOnOffChanged (onOff);
 		m_HandwheelOnOff = onOff;
 
@@ -723,35 +723,35 @@ public class MTBCtrlStageAxisMac :
 		{
 			// Reached and left are reported once per transition. The upper limit is checked first,
 			// so when both read active only upper is reported.
-			if (m_IsOnLimit == MTBLimits.NONE)
+			if (m_IsOnLimit == MTBLimits.None)
 			{
-				OnHWLimitReached (true, MTBLimits.UPPER);
-				m_IsOnLimit = MTBLimits.UPPER;
+				OnHWLimitReached (true, MTBLimits.Upper);
+				m_IsOnLimit = MTBLimits.Upper;
 			}
 		}
 		else if (m_RawStatus.IsInLowerLimit)
 		{
-			if (m_IsOnLimit == MTBLimits.NONE)
+			if (m_IsOnLimit == MTBLimits.None)
 			{
-				OnHWLimitReached (true, MTBLimits.LOWER);
-				m_IsOnLimit = MTBLimits.LOWER;
+				OnHWLimitReached (true, MTBLimits.Lower);
+				m_IsOnLimit = MTBLimits.Lower;
 			}
 		}
 		else
 		{
-			if (m_IsOnLimit != MTBLimits.NONE)
+			if (m_IsOnLimit != MTBLimits.None)
 			{
 				OnHWLimitReached (false, m_IsOnLimit);
-				m_IsOnLimit = MTBLimits.NONE;
+				m_IsOnLimit = MTBLimits.None;
 			}
 		}
 
 		// Settled is reported only on the change from busy to idle, which also lowers the
 		// monitoring priority again.
-		if ((! m_RawStatus.IsBusy) && (this.IsBusyState != BusyState.IDLE))
+		if ((! m_RawStatus.IsBusy) && (this.IsBusyState != BusyState.NotBusy))
 		{
-			ChangeStatusMonitoring (MTBMonitoringPriorities.LOW);
-			m_MonitoringPriority = MTBMonitoringPriorities.LOW;
+			ChangeStatusMonitoring (MTBMonitoringPriorities.Normal);
+			m_MonitoringPriority = MTBMonitoringPriorities.Normal;
 
 			UpdateSettled (m_RawStatus.Position);
 			m_SettledEvent.Set();
@@ -1029,7 +1029,7 @@ public class MTBCtrlStageAxisMac :
 
 		if (bSucceeded)
 		{
-			if ((cmdSetModes & MTBCmdSetModes.SYNCHRONOUS) != MTBCmdSetModes.NONE)
+			if ((cmdSetModes & MTBCmdSetModes.Synchronous) != MTBCmdSetModes.Default)
 			{
 				// synchronous mode
 				// execute job within current thread
@@ -1457,10 +1457,10 @@ public class MTBCtrlStageAxisMac :
 			// The fast profile wins when both flags are set, and a profile is used only if it is
 			// valid. These speeds stay on the device afterwards; this method does not restore the
 			// default profile.
-			if ((Job.m_CmdSetMode & MTBCmdSetModes.USEFASTSPEED) != MTBCmdSetModes.NONE && 
+			if ((Job.m_CmdSetMode & MTBCmdSetModes.fast) != MTBCmdSetModes.Default && 
 				m_FastSpeedProfile.IsValid)
 				speedProfile = m_FastSpeedProfile;
-			else if ((Job.m_CmdSetMode & MTBCmdSetModes.USESMOOTHSPEED) != MTBCmdSetModes.NONE && 
+			else if ((Job.m_CmdSetMode & MTBCmdSetModes.USESMOOTHSPEED) != MTBCmdSetModes.Default && 
 				m_SmoothSpeedProfile.IsValid)
 				speedProfile = m_SmoothSpeedProfile;
 
@@ -1471,7 +1471,7 @@ public class MTBCtrlStageAxisMac :
 			{
 				int targetPosition = Job.m_TargetPosition;
 
-				if ((Job.m_CmdSetMode & MTBCmdSetModes.USEBACKLASH) != MTBCmdSetModes.NONE)
+				if ((Job.m_CmdSetMode & MTBCmdSetModes.USEBACKLASH) != MTBCmdSetModes.Default)
 				{
 					// Backlash compensation overshoots the target by m_BacklashSteps and then
 					// comes back, so the final approach is always from the same side. Example with
@@ -1661,7 +1661,7 @@ public class MTBCtrlStageAxisMac :
 			}
 			else
 				// status is updated by monitoring
-				isBusy = (m_IsBusy != BusyState.IDLE);
+				isBusy = (m_IsBusy != BusyState.NotBusy);
 
 			return (isBusy);
 		}
@@ -1675,7 +1675,7 @@ public class MTBCtrlStageAxisMac :
 		BusyState prevBusy = this.IsBusyState;
 
 		// switch off busy so we don't get into a "GetIsBusy" loop asking the stage...
-		m_IsBusy = BusyState.IDLE;
+		m_IsBusy = BusyState.NotBusy;
 
 		// ... but ask others for busy (e.g. condensor, objective changer)
 		m_Stage.UpdateSettled();
@@ -1684,8 +1684,8 @@ public class MTBCtrlStageAxisMac :
 		m_IsBusy = prevBusy;
 
 		// switch off busy at component and stage level
-		m_Device.UpdateComponentIsBusy(m_ID, BusyState.IDLE);
-		m_Stage.UpdateBusy(BusyState.IDLE);
+		m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+		m_Stage.UpdateBusy(BusyState.NotBusy);
 	}
 
 	#endregion MTBCtrlComponent.
@@ -1842,7 +1842,7 @@ public class MTBCtrlStageAxisMac :
 	{
 		base.Init ();
 
-		m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.SYNCHRONOUS |
+		m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.Synchronous |
 													MTBCmdSetModes.USEBACKLASH |
 													(MTBCmdSetModes)(0x02 | 0x40);
 
@@ -1904,7 +1904,7 @@ public class MTBCtrlStageAxisMac :
 
 		// add extra fast mode to set position command if fast speed profile available
 		if (m_FastSpeedProfile.IsValid)
-			m_AvailableCmdSetModes["SETPOSITION"] |= MTBCmdSetModes.USEFASTSPEED;
+			m_AvailableCmdSetModes["SETPOSITION"] |= MTBCmdSetModes.fast;
 
 		if (m_SmoothSpeedProfile.IsValid)
 			m_AvailableCmdSetModes["SETPOSITION"] |= MTBCmdSetModes.USESMOOTHSPEED;
@@ -1940,9 +1940,9 @@ public class MTBCtrlStageAxisMac :
 			}
 
 			if ((m_Switches & 0x80) != 0)
-				m_ClosedLoopOnOff = MTBOnOff.ON;
+				m_ClosedLoopOnOff = MTBOnOff.On;
 			else
-				m_ClosedLoopOnOff = MTBOnOff.OFF;
+				m_ClosedLoopOnOff = MTBOnOff.Off;
 
 			byte upperLimitMask;
 			byte lowerLimitMask;
@@ -1976,15 +1976,15 @@ public class MTBCtrlStageAxisMac :
 			RefreshRawStatus();
 
 			m_Position = m_RawStatus.Position;
-			m_HandwheelOnOff = (m_RawStatus.IsJoystickEnabled ? MTBOnOff.ON : MTBOnOff.OFF);
+			m_HandwheelOnOff = (m_RawStatus.IsJoystickEnabled ? MTBOnOff.On : MTBOnOff.Off);
 
 			// set initial limit detection
 			if (m_RawStatus.IsInUpperLimit)
-				m_IsOnLimit = MTBLimits.UPPER;
+				m_IsOnLimit = MTBLimits.Upper;
 			else if (m_RawStatus.IsInLowerLimit)
-				m_IsOnLimit = MTBLimits.LOWER;
+				m_IsOnLimit = MTBLimits.Lower;
 			else
-				m_IsOnLimit = MTBLimits.NONE;
+				m_IsOnLimit = MTBLimits.None;
 		}
 		catch
 		{
@@ -2068,7 +2068,7 @@ public class MTBCtrlStageAxisMac :
 	{
 		StopJob Job = new StopJob (this);
 
-		return StartJob (Job, MTBCmdSetModes.SYNCHRONOUS, m_MaxStoppingTime);
+		return StartJob (Job, MTBCmdSetModes.Synchronous, m_MaxStoppingTime);
 	}
 
 	// ReadContinualSpeed
@@ -2141,7 +2141,7 @@ public class MTBCtrlStageAxisMac :
 	protected override MTBLoadWorkPosition ReadLoadWork()
 	{
 		// has no loadwork
-		return (MTBLoadWorkPosition.LOADPOSITION);
+		return (MTBLoadWorkPosition.LOAD);
 	}
 
 	// CalibrateCmd
@@ -2162,7 +2162,7 @@ public class MTBCtrlStageAxisMac :
 				return (true);
 			}
 		}
-		else if (calMode == MTBCalibrationModes.CALIBRATE)
+		else if (calMode == MTBCalibrationModes.calibration)
 		{
 			CalibrationJob Job = new CalibrationJob (this, calMode);
 
@@ -2221,7 +2221,7 @@ public class MTBCtrlStageAxisMac :
 				return (false);
 
 			if (! ((MTBCtrlDeviceMac)m_Device).LowLevelSendCommand ((byte)m_ModuleAddress, 
-				(byte)((onOff == MTBOnOff.ON) ? 74 : 75), null))
+				(byte)((onOff == MTBOnOff.On) ? 74 : 75), null))
 			{
 				m_RawStatus.SetCommunicationError();
 				return false;
@@ -2241,7 +2241,7 @@ public class MTBCtrlStageAxisMac :
 	{
 		RefreshRawStatus();
 
-		return (m_RawStatus.IsJoystickEnabled ? MTBOnOff.ON : MTBOnOff.OFF);
+		return (m_RawStatus.IsJoystickEnabled ? MTBOnOff.On : MTBOnOff.Off);
 	}
 
 	#endregion MTBCtrlAxis.

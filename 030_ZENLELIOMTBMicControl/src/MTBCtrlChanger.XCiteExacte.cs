@@ -56,7 +56,7 @@
                 if (newPosition == m_TargetPosition && oldPosition == newPosition)
                 {
                     OnSettled(newPosition);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NOT_BUSY);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                     base.m_SettledEvent.Set();
                 }
             }
@@ -74,7 +74,7 @@
         protected virtual void OnSettled(int position)
         {
             // Restores the priority that SetPositionCmd lowered while the move runs.
-            base.ChangePositionMonitoring(MTBMonitoringPriorities.HIGH);
+            base.ChangePositionMonitoring(MTBMonitoringPriorities.High);
             base.UpdateSettled(position);
         }
 
@@ -108,7 +108,7 @@
 
             // The front panel is locked only for components with command access. A failed panel
             // command fails the lock.
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) != 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) != 0)
                 if (!((MTBCtrlDeviceXCiteExacte)m_Device).LockUnlockFrontPanelCmd(true))
                     return false;
 
@@ -125,7 +125,7 @@
             if (!base.Unlock(clientID))
                 return false;
 
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) != 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) != 0)
                 if (!((MTBCtrlDeviceXCiteExacte)m_Device).LockUnlockFrontPanelCmd(false))
                     return false;
             
@@ -151,7 +151,7 @@
             int currentPos = m_Position;
             int targetPos = position;
 
-            if ((mode & MTBCmdSetModes.RELATIVE) != 0)
+            if ((mode & MTBCmdSetModes.Relative) != 0)
             {
                 targetPos = currentPos + position;
                 
@@ -196,7 +196,7 @@
                 return false;
 
             // Lower priority during the move; OnSettled sets it back to HIGH.
-            base.ChangePositionMonitoring(MTBMonitoringPriorities.LOW);
+            base.ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 
             if (!DoSynchronous(mode, timeout))
                 return false;

@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
                 answer[0] == 'e')
             {
                 string errMsg = String.Format(MTBResource.Instance.GetResString("errCommand"), toSend);
-                base.OnMTBError(MTBExceptionCode.E_COMMAND_FAILED, errMsg);
+                base.OnMTBError(MTBExceptionCode.ERR_COMMAND_FAILED, errMsg);
                 return false;
             }
 
@@ -262,7 +262,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // 13 is '\r'. Both settings must be in place before base.Connect opens the link.
             m_CanPort.TerminationChar = (sbyte)13;
-            m_CanPort.FormatFilter = CZCom_FormatFilter.TextFormatNotTimed;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_String;
 
             return base.Connect();
         }
@@ -289,7 +289,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_ApplicationVersionString.Length > 0)
                 return m_ApplicationVersionString;
 
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
                 return String.Empty;
 
             string result;
@@ -319,7 +319,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_SerialNumber.Length > 0)
                 return m_SerialNumber;
 
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
                 return String.Empty;
 
             string temp;
@@ -341,7 +341,7 @@ namespace ZENLELIO.MTB.MicControl
             if (String.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
                 return false;
 
             string answer;
@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
             if (String.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
                 return false;
 
             return SendReadCmd(message, out answer);

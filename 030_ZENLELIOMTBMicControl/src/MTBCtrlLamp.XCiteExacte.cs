@@ -133,7 +133,7 @@ namespace ZENLELIO.MTB.MicControl
             // 20 ms = 200 ms for the on status, then sends anyway.
             if (onOff == MTBOnOff.Off)
             {
-                SetOnOffCmd(MTBOnOff.On, MTBCmdSetModes.ASync, 0);
+                SetOnOffCmd(MTBOnOff.On, MTBCmdSetModes.Async, 0);
                 for (int i = 0; i < 10; i++)
                 {
                     System.Threading.Thread.Sleep(20);
@@ -188,7 +188,7 @@ namespace ZENLELIO.MTB.MicControl
 
             string strCmd = onOff == MTBOnOff.On ? "bb" : "ss";
             
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.SWITCHING_ON_OFF);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             if (!((MTBCtrlDeviceXCiteExacte)m_Device).Send(strCmd))
                 return false;
 
@@ -234,37 +234,37 @@ namespace ZENLELIO.MTB.MicControl
 
             if (MTBTool.IsInRange(position, m_MaxPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit == MTBLimits.FarLimit)
+                if (m_IsOnLimit == MTBLimits.Upper)
                 {
                     OnHWLimitReached(false, m_IsOnLimit);
-                    m_IsOnLimit = MTBLimits.NoLimit;
+                    m_IsOnLimit = MTBLimits.None;
                 }
 
-                if (m_IsOnLimit != MTBLimits.NearLimit)
-                    OnHWLimitReached(true, MTBLimits.NearLimit);
+                if (m_IsOnLimit != MTBLimits.Lower)
+                    OnHWLimitReached(true, MTBLimits.Lower);
 
-                m_IsOnLimit = MTBLimits.NearLimit;
+                m_IsOnLimit = MTBLimits.Lower;
             }
             else
             {
                 if (MTBTool.IsInRange(position, m_MinPositionADValue, m_MaxADDeviation))
                 {
-                    if (m_IsOnLimit == MTBLimits.NearLimit)
+                    if (m_IsOnLimit == MTBLimits.Lower)
                     {
                         OnHWLimitReached(false, m_IsOnLimit);
-                        m_IsOnLimit = MTBLimits.NoLimit;
+                        m_IsOnLimit = MTBLimits.None;
                     }
 
-                    if (m_IsOnLimit != MTBLimits.FarLimit)
-                        OnHWLimitReached(true, MTBLimits.FarLimit);
+                    if (m_IsOnLimit != MTBLimits.Upper)
+                        OnHWLimitReached(true, MTBLimits.Upper);
 
-                    m_IsOnLimit = MTBLimits.FarLimit;
+                    m_IsOnLimit = MTBLimits.Upper;
                 }
                 else
                 {
-                    if (m_IsOnLimit != MTBLimits.NoLimit)
+                    if (m_IsOnLimit != MTBLimits.None)
                         OnHWLimitReached(false, m_IsOnLimit);
-                    m_IsOnLimit = MTBLimits.NoLimit;
+                    m_IsOnLimit = MTBLimits.None;
                 }
             }
         }

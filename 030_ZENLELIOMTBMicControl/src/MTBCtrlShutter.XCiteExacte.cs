@@ -37,7 +37,7 @@ namespace ZENLELIO.MTB.MicControl
             m_PositionStatusBit = 2;
 
             // EXPOSE advertises only synchronous mode.
-            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.SYNC;
+            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
 
             // Created disarmed; CloseShutter arms it once per exposure.
             m_ExposeTimer = new Timer(new TimerCallback(ExposeTimerFunc), null, Timeout.Infinite, Timeout.Infinite);
@@ -70,7 +70,7 @@ namespace ZENLELIO.MTB.MicControl
             
             // In SYNC mode the caller blocks for the exposure time plus the close. Otherwise the
             // close runs on the pooled expose thread.
-            if ((mode & MTBCmdSetModes.SYNC) == MTBCmdSetModes.SYNC)
+            if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                 CloseShutter(param);
             else
                 MTBThreadPool.StartThread(m_ExposeThreadID, param);
@@ -224,11 +224,11 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Unlike SetPositionCmd, the Expose overloads throw instead of returning false.
             // Without a timeout argument they wait with Timeout.Infinite.
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.E_REQUEST_FAILED);
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.E_FAIL);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return (ExposeCmd(exposeTime, mode, Timeout.Infinite));
         }
@@ -243,11 +243,11 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful</returns>
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.E_REQUEST_FAILED);
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.E_FAIL);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return (ExposeCmd(exposeTime, mode, timeout));
         }
@@ -262,12 +262,12 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful</returns>
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.E_REQUEST_FAILED);
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // With a client ID, only a lock held by another client blocks the exposure.
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.E_INVALIDARG);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return (ExposeCmd(exposeTime, mode, Timeout.Infinite));
         }
@@ -283,11 +283,11 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns>true if successful</returns>
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & (MTBIdentAccess.READ_CMDS | MTBIdentAccess.WRITE_CMDS)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.E_REQUEST_FAILED);
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.E_INVALIDARG);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
             return (ExposeCmd(exposeTime, mode, timeout));
         }

@@ -8,7 +8,7 @@ namespace ZENLELIO.MTB.MicControl
 			: base (device)
 		{
 			// Always watches for other clients, so position changes made elsewhere are seen.
-			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.AlwaysOn;
+			this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version1;
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace ZENLELIO.MTB.MicControl
 			: base (device)
 		{
 			this.m_HasOnOff = false;
-			this.m_OnOff = MTBOnOff.MTB_ON;
+			this.m_OnOff = MTBOnOff.On;
 			this.m_CalibrationModes = MTBCalibrationModes.None;
 			this.m_CalibrationMode = MTBCalibrationModes.None;
 			this.m_UseCalibrationValue = false;

@@ -30,19 +30,19 @@ namespace ZENLELIO.MTB.MicControl
 		public MTBCtrlStageAxisTango(MTBCtrlDevice device) : base(device)
 		{
 			m_HasOnOff=false;
-			m_OnOff=MTBOnOff.eOn;
+			m_OnOff=MTBOnOff.On;
 			m_CalibrationModes=MTBCalibrationModes.eValue | MTBCalibrationModes.eWorkObject | MTBCalibrationModes.eLimit;
-			m_CalibrationMode=MTBCalibrationModes.eNoCalibration;
+			m_CalibrationMode=MTBCalibrationModes.NoCalibration;
 			m_HasLoadWork=false;	
 			m_LoadWorkType=MTBLoadWorkPosition.eBothWork;
-			m_HasSWLimit=MTBLimits.eLowerLimit|MTBLimits.eUpperLimit;
+			m_HasSWLimit=MTBLimits.Lower|MTBLimits.Upper;
 			m_UpperSWLimit=0;
 			m_LowerSWLimit=0;
-			m_IsOnSWLimit=MTBLimits.eNoLimit;	
+			m_IsOnSWLimit=MTBLimits.None;	
 			m_IsUpperSWLimitEnabled=true;
 			m_IsLowerSWLimitEnabled=true;
 			m_MeasurementOrigin=0;
-			m_CoordinateDirection=MTBDirection.ePositive;
+			m_CoordinateDirection=MTBDirection.Positive;
 
 			// The simulated direction factor is left positive, so the simulation is not inverted.
 			m_InvertDirectionSimulated=1;
@@ -64,15 +64,15 @@ namespace ZENLELIO.MTB.MicControl
 			
 			// Absolute takes priority over continual, and continual over relative. Mode 0 is
 			// returned when none of them is set.
-			if ((mode&MTBCmdSetModes.eAbsolute) == MTBCmdSetModes.eAbsolute)
+			if ((mode&MTBCmdSetModes.Default) == MTBCmdSetModes.Default)
 				modeMicro=(byte)1;
 			else if ((mode&MTBCmdSetModes.eContinual) == MTBCmdSetModes.eContinual)
 				modeMicro=(byte)2;
-			else if ((mode&MTBCmdSetModes.eRelative) == MTBCmdSetModes.eRelative)
+			else if ((mode&MTBCmdSetModes.Relative) == MTBCmdSetModes.Relative)
 				modeMicro=(byte)3;
 			// Fast and overwrite are bit flags ORed onto the base mode. For example, relative with
 			// fast gives 3|4 = 7.
-			if ((mode&MTBCmdSetModes.eFast) == MTBCmdSetModes.eFast)
+			if ((mode&MTBCmdSetModes.fast) == MTBCmdSetModes.fast)
 				modeMicro|=(byte)4;
 			if ((mode&MTBCmdSetModes.eCmdOverwrite) == MTBCmdSetModes.eCmdOverwrite)
 				modeMicro|=(byte)8;
@@ -129,7 +129,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Line feed (10) ends an answer and the line filter groups the input by line. These
 			// must be set before base.Connect opens the port, or the replies are not split.
 			m_CanPort.TerminationChar = (sbyte)10;
-			m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FFlt_Line;
+			m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String;
 			return base.Connect();
 		}
 
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Without the eNodimControl access flag nothing is sent and an empty string is
 			// returned. SendRead and Send apply the same rule.
-			if ((m_Accessibility & MTBAccessFlags.eNodimControl) == 0)
+			if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
 				return string.Empty;
 
 			string versionString;
@@ -175,7 +175,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override bool SendRead(string message,out string answer)
 		{
 			answer=String.Empty;
-			if ((m_Accessibility & MTBAccessFlags.eNodimControl) == 0)
+			if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
 				return false;
 
 			string value;
@@ -195,7 +195,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>true if success</returns>
 		public override bool Send(string message)
 		{
-			if ((m_Accessibility & MTBAccessFlags.eNodimControl) == 0)
+			if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
 				return false;
 			return m_CanPort.Send(message+"\r",m_CanProcID);
 		}
@@ -232,7 +232,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_IsCan29 = false;
 			m_CanID = axisNum;
             m_CalibrationModes = MTBCalibrationModes.eValue;
-            m_CalibrationMode = MTBCalibrationModes.eNoCalibration;
+            m_CalibrationMode = MTBCalibrationModes.NoCalibration;
 			m_HasInvertDirection = true;
 		}
 
@@ -254,7 +254,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Marks the configuration as changed so that the failed direction setting is not
 				// taken as applied.
-				m_ConfigurationHasChanged=true;
+				ConfigurationHasChanged=true;
 				TraceConfigChanged("Communication error","","");
 				return false;
 			}
@@ -308,7 +308,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (calMode == MTBCalibrationModes.eValue)
 			{
-				m_Device.UpdateComponentIsBusy(m_ID,BusyState.eCalibration);
+				m_Device.UpdateComponentIsBusy(m_ID,BusyState.Busy);
 				// Sets the current position as zero on this axis only. The busy state is set
 				// before sending, but it is not cleared again if the send fails.
 				if (!m_Device.Send(m_CanID == 1 ? "MX0" : "MY0"))
@@ -318,7 +318,7 @@ namespace ZENLELIO.MTB.MicControl
 				Thread.Sleep(200);
 				OnCalibrationChanged(MTBCalibrationModes.eValue);
 				m_CalibrationMode=MTBCalibrationModes.eValue;
-				m_Device.UpdateComponentIsBusy(m_ID,BusyState.eNone);
+				m_Device.UpdateComponentIsBusy(m_ID,BusyState.NotBusy);
 			}
 			else
 				return false;	// calibration type not supported

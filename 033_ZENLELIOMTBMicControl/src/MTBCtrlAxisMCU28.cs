@@ -72,14 +72,14 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_CanID = axisNum;
             m_HasOnOff = true;
-            m_OnOff = MTBOnOff.MTBOnOff_On;
+            m_OnOff = MTBOnOff.On;
             m_CalibrationModes = MTBCalibrationModes.MTBCalibrationModes_Fine | MTBCalibrationModes.MTBCalibrationModes_Coarse | MTBCalibrationModes.MTBCalibrationModes_Reference;
-            m_CalibrationMode = MTBCalibrationModes.MTBCalibrationModes_Undefined;
+            m_CalibrationMode = MTBCalibrationModes.Undefined;
             m_HasLoadWork = true;
-            m_LoadWorkType = MTBLoadWorkPosition.MTBLoadWorkPosition_Undefined;
+            m_LoadWorkType = MTBLoadWorkPosition.None;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
-            m_IsOnSWLimit = MTBLimits.MTBLimits_Not;
+            m_IsOnSWLimit = MTBLimits.None;
             m_MeasurementOrigin = 0;
             m_CoordinateDirection = MTBDirection.MTBDirection_Negative;
             m_HasHandwheelOnOff = true;
@@ -169,11 +169,11 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Limit events fire only on a change of state. If both limit bits are set, the
                 // positive one wins.
-                if (m_IsOnLimit == MTBLimits.MTBLimits_Not)
+                if (m_IsOnLimit == MTBLimits.None)
                 {
                     // OnHWLimitReached pos.
-                    OnHWLimitReached(true, MTBLimits.MTBLimits_Positive);
-                    m_IsOnLimit = MTBLimits.MTBLimits_Positive;
+                    OnHWLimitReached(true, MTBLimits.Upper);
+                    m_IsOnLimit = MTBLimits.Upper;
                 }
             }
             else
@@ -181,16 +181,16 @@ namespace ZENLELIO.MTB.MicControl
                 // if the negative hardware limit is reached
                 if (negativeHWLimit)
                 {
-                    if (m_IsOnLimit == MTBLimits.MTBLimits_Not)
+                    if (m_IsOnLimit == MTBLimits.None)
                     {
                         // OnHWLimitReached neg.
-                        OnHWLimitReached(true, MTBLimits.MTBLimits_Negative);
-                        m_IsOnLimit = MTBLimits.MTBLimits_Negative;
+                        OnHWLimitReached(true, MTBLimits.Lower);
+                        m_IsOnLimit = MTBLimits.Lower;
                     }
                 }
                 else
                 {
-                    if (m_IsOnLimit != MTBLimits.MTBLimits_Not)
+                    if (m_IsOnLimit != MTBLimits.None)
                     {
                         // The switch-release position is captured before the limit state clears.
                         // DoCalibration arms this only for its last slow back-off.
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
                         }
                         // OnHWReset
                         OnHWLimitReached(false, m_IsOnLimit);
-                        m_IsOnLimit = MTBLimits.MTBLimits_Not;
+                        m_IsOnLimit = MTBLimits.None;
                     }
                 }
             }
@@ -249,17 +249,17 @@ namespace ZENLELIO.MTB.MicControl
             if (!MoveCmd(invertDirection * m_MaxSpeedADValue))
             {
                 m_CalibrationPending = false;
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
             }
             // The wait result is ignored. Whether the move succeeded is judged only by the limit
             // state checked below.
             m_SettledEvent.WaitOne(60000, false);
 
-            if (m_IsOnLimit == MTBLimits.MTBLimits_Not)
+            if (m_IsOnLimit == MTBLimits.None)
             {
                 m_CalibrationPending = false;
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
             }
 
@@ -270,10 +270,10 @@ namespace ZENLELIO.MTB.MicControl
             m_ContinualSpeed = m_MaxContinualSpeedADValue;  // set contSpedd for setCmd
 
             // drive away from limit
-            if (!SetPositionCmd(m_Position + invertDirection * (int)(3000 / m_StepSize), MTBCmdSetModes.MTBCmdSetModes_Synchronous, 20000))
+            if (!SetPositionCmd(m_Position + invertDirection * (int)(3000 / m_StepSize), MTBCmdSetModes.Synchronous, 20000))
             {
                 m_CalibrationPending = false;
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
             }
 
@@ -284,7 +284,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!MoveCmd(invertDirection * 2000 * 10000))
             {
                 m_CalibrationPending = false;
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
             }
             m_SettledEvent.WaitOne(60000, false);
@@ -299,17 +299,17 @@ namespace ZENLELIO.MTB.MicControl
             m_ContinualSpeed = 1;           // set contSpeed to minimum
 
             // drive away from limit
-            if (!SetPositionCmd(m_Position + invertDirection * (int)(1000 / m_StepSize), MTBCmdSetModes.MTBCmdSetModes_Synchronous, 20000))
+            if (!SetPositionCmd(m_Position + invertDirection * (int)(1000 / m_StepSize), MTBCmdSetModes.Synchronous, 20000))
             {
                 m_CalibrationPending = false;
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
             }
 
             m_SettledEvent.Reset();
             m_ContinualSpeed = m_MaxContinualSpeedADValue;
             // Returns to the start position with no timeout. The result is not checked.
-            SetPositionCmd(currPos, MTBCmdSetModes.MTBCmdSetModes_Synchronous, -1);
+            SetPositionCmd(currPos, MTBCmdSetModes.Synchronous, -1);
 
             m_ContinualSpeed = contSpeed;
 
@@ -365,7 +365,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // The stage is told about busy before the axis changes, but about Ready only after
                 // the axis already reports Ready.
-                if (value != BusyState.Ready)
+                if (value != BusyState.NotBusy)
                 {
                     m_Stage.UpdateBusy(value);
                     base.IsBusyState = value;
@@ -388,11 +388,11 @@ namespace ZENLELIO.MTB.MicControl
              // The axis is shown as Ready only while the stage evaluates settled, and the previous
              // state is then restored. The device update afterwards sets Ready for real.
              BusyState tmpBusyState = IsBusyState; 
-             m_IsBusy = BusyState.Ready; 
+             m_IsBusy = BusyState.NotBusy; 
              m_Stage.UpdateSettled(); 
              m_IsBusy = tmpBusyState; 
              
-             m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready); 
+             m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy); 
         }
         /// <summary>
         /// Reads the initial data of the axis out of a xmlnode
@@ -414,7 +414,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigurationFile, ex, "AxisMCU28 \"" + this.Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "AxisMCU28 \"" + this.Name + "\"");
             }
 
             if (toCompare != null)
@@ -473,7 +473,7 @@ namespace ZENLELIO.MTB.MicControl
 
         protected override bool SetOnOffCmd(MTBOnOff onOff)
         {
-            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M2," + (onOff == MTBOnOff.MTBOnOff_On ? "1" : "0")))
+            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M2," + (onOff == MTBOnOff.On ? "1" : "0")))
                 return false;
             OnOnOffChanged(onOff);
             m_OnOff = onOff;
@@ -487,9 +487,9 @@ namespace ZENLELIO.MTB.MicControl
                 throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
             if (int.Parse((string)Resp) != 0)
-                return MTBOnOff.MTBOnOff_On;
+                return MTBOnOff.On;
 
-            return MTBOnOff.MTBOnOff_Off;
+            return MTBOnOff.Off;
         }
 
         protected override double ReadStepSize()
@@ -531,7 +531,7 @@ namespace ZENLELIO.MTB.MicControl
             SetContinualSpeedCmd(m_ContinualSpeed);
             // After the stop, the current position becomes the target so that the axis holds where
             // it stopped.
-            base.SetPositionCmd(m_Position, MTBCmdSetModes.MTBCmdSetModes_Asynchronous, -1);
+            base.SetPositionCmd(m_Position, MTBCmdSetModes.Async, -1);
 
             if (IsMonitoringForClient("MTBCtrlAxisMCU28_1"))
                 StopMonitoring("MTBCtrlAxisMCU28_1");
@@ -632,14 +632,14 @@ namespace ZENLELIO.MTB.MicControl
             // Load is reported only while the axis rests on the limit on the load side: Left pairs
             // with the positive limit and Right with the negative one. While a load or work move
             // is pending, the position is Undefined.
-            if (m_LoadPosition == LoadPosition.LoadPosition_Left && m_IsOnLimit == MTBLimits.MTBLimits_Positive)
-                return MTBLoadWorkPosition.MTBLoadWorkPosition_Load;
-            else if (m_LoadPosition == LoadPosition.LoadPosition_Right && m_IsOnLimit == MTBLimits.MTBLimits_Negative)
-                return MTBLoadWorkPosition.MTBLoadWorkPosition_Load;
+            if (m_LoadPosition == LoadPosition.LoadPosition_Left && m_IsOnLimit == MTBLimits.Upper)
+                return MTBLoadWorkPosition.LOAD;
+            else if (m_LoadPosition == LoadPosition.LoadPosition_Right && m_IsOnLimit == MTBLimits.Lower)
+                return MTBLoadWorkPosition.LOAD;
             else if (m_LoadWorkMovePending)
-                return MTBLoadWorkPosition.MTBLoadWorkPosition_Undefined;
+                return MTBLoadWorkPosition.None;
             else
-                return MTBLoadWorkPosition.MTBLoadWorkPosition_Work;
+                return MTBLoadWorkPosition.WORK;
         }
 
         /// <summary>
@@ -679,7 +679,7 @@ namespace ZENLELIO.MTB.MicControl
                 {
                     // Synchronous calibration runs on the caller's thread until the whole sequence
                     // is done.
-                    if ((cmdMode & MTBCmdSetModes.MTBCmdSetModes_Synchronous) == MTBCmdSetModes.MTBCmdSetModes_Synchronous)
+                    if ((cmdMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                     {
                         DoCalibration(calMode);
                     }
@@ -714,7 +714,7 @@ namespace ZENLELIO.MTB.MicControl
             if (type == m_LoadWorkType)
                 return false;
 
-            if (type == MTBLoadWorkPosition.MTBLoadWorkPosition_Load)
+            if (type == MTBLoadWorkPosition.LOAD)
             {
                 // Stored before leaving for Load, so that Work can return here. After that return
                 // the value is cleared, so a second Work request fails.
@@ -731,7 +731,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (!DoSynchronous(mode, timeout))
                     return false;
             }
-            else if (type == MTBLoadWorkPosition.MTBLoadWorkPosition_Work)
+            else if (type == MTBLoadWorkPosition.WORK)
             {
                 if (m_WorkPosition == Int32.MinValue)
                     return false;
@@ -763,10 +763,10 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             // Both M8 and M4 receive the same value. ReadHandwheelOnOff reads back m8.
-            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M8," + (onOff == MTBOnOff.MTBOnOff_On ? "1" : "0")))
+            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M8," + (onOff == MTBOnOff.On ? "1" : "0")))
                 return false;
 
-            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M4," + (onOff == MTBOnOff.MTBOnOff_On ? "1" : "0")))
+            if (!SendMessage(0, 0, 0, m_CommandPrefix + "M4," + (onOff == MTBOnOff.On ? "1" : "0")))
                 return false;
 
             OnHandwheelOnOffChanged(onOff);
@@ -781,9 +781,9 @@ namespace ZENLELIO.MTB.MicControl
                 throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
             if (int.Parse((string)Resp) == 0)
-                return MTBOnOff.MTBOnOff_Off;
+                return MTBOnOff.Off;
             else
-                return MTBOnOff.MTBOnOff_On;
+                return MTBOnOff.On;
         }
 
         public override void DoStatusMonitoring()

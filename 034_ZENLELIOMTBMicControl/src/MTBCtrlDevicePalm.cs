@@ -59,7 +59,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // The string format filter makes the port deliver text messages, which the axis parser
             // expects.
-            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatString;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Palm;
             return base.Connect();
         }
 
@@ -86,7 +86,7 @@ namespace ZENLELIO.MTB.MicControl
                 return m_ApplicationVersionString;
             }
 
-            if ((m_Accessibility & (MTBDeviceAccesses.MTBDeviceReadAccess | MTBDeviceAccesses.MTBDeviceWriteAccess)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return string.Empty;
             }
@@ -121,7 +121,7 @@ namespace ZENLELIO.MTB.MicControl
                 return m_BiosVersionString;
             }
 
-            if ((m_Accessibility & (MTBDeviceAccesses.MTBDeviceReadAccess | MTBDeviceAccesses.MTBDeviceWriteAccess)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 return string.Empty;
             }
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
         public override bool SendRead(string message, out string answer)
         {
             // Without read or write access nothing is sent and the answer is empty.
-            if ((m_Accessibility & (MTBDeviceAccesses.MTBDeviceReadAccess | MTBDeviceAccesses.MTBDeviceWriteAccess)) == 0)
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
             {
                 answer = String.Empty;
                 return false;

@@ -40,6 +40,18 @@ namespace ZENLELIO.MTB.MicControl
         private object m_SynchronizeThis = new object();
         #endregion
 
+        #region constructor
+
+        public MTBCtrlStageAxisPalm(MTBCtrlDevice device, int axisNum)
+            : base(device, axisNum)
+        {
+            m_AxisChar = (axisNum == 1) ? "X" : "Y";
+            m_CalibSyncEvent = new ManualResetEvent(true);
+            m_SendReadSync = new ManualResetEvent(true);
+        }
+
+        #endregion
+
         #region properties
 
         public ManualResetEvent CalibSyncEvent
@@ -79,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
         // analyse received messages and call appropriate methods
         protected virtual void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
         {
-            if (msgType != CZCom_MessageType.CZCom_MessageString)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_Palm)
                 return;
 
             if (message == DBNull.Value)
@@ -101,11 +113,11 @@ namespace ZENLELIO.MTB.MicControl
                         switch (values[1])
                         {
                             case "L":
-                                m_HWLimitReached = MTBLimits.MTBLowerLimit;
+                                m_HWLimitReached = MTBLimits.Lower;
                                 CheckLimitReached(true);
                                 break;
                             case "R":
-                                m_HWLimitReached = MTBLimits.MTBUpperLimit;
+                                m_HWLimitReached = MTBLimits.Upper;
                                 CheckLimitReached(true);
                                 break;
                         }
@@ -171,11 +183,11 @@ namespace ZENLELIO.MTB.MicControl
                         switch (values[1])
                         {
                             case "L":
-                                m_SWLimitReached = MTBLimits.MTBLowerLimit;
+                                m_SWLimitReached = MTBLimits.Lower;
                                 CheckLimitReached(false);
                                 break;
                             case "R":
-                                m_SWLimitReached = MTBLimits.MTBUpperLimit;
+                                m_SWLimitReached = MTBLimits.Upper;
                                 CheckLimitReached(false);
                                 break;
                         }
@@ -188,7 +200,7 @@ namespace ZENLELIO.MTB.MicControl
                 {
                     if (values.Length > 2)
                     {
-                        MTBCalibrationModes calibrationMode = (values[2] == "0") ? MTBCalibrationModes.MTBCalibrationNecessary : MTBCalibrationModes.MTBCalibrationFinished;
+                        MTBCalibrationModes calibrationMode = (values[2] == "0") ? MTBCalibrationModes.MTBCalibrationNecessary : MTBCalibrationModes.CalibrationDone;
 
                         OnCalibrationChanged(calibrationMode);
                         m_CalibrationMode = calibrationMode;
@@ -245,22 +257,22 @@ namespace ZENLELIO.MTB.MicControl
 
             if (hwLimit)
             {
-                if (m_HWLimitReached != MTBLimits.MTBNoLimit)
+                if (m_HWLimitReached != MTBLimits.None)
                 {
                     OnHWLimitReached(true, m_HWLimitReached);
                     m_IsOnLimit = m_HWLimitReached;
                     m_HWLimitPosition = m_Position;
-                    m_HWLimitReached = MTBLimits.MTBNoLimit;
+                    m_HWLimitReached = MTBLimits.None;
                 }
             }
             else
             {
-                if (m_SWLimitReached != MTBLimits.MTBNoLimit)
+                if (m_SWLimitReached != MTBLimits.None)
                 {
                     OnSWLimitReached(true, m_SWLimitReached);
                     m_IsOnSWLimit = m_SWLimitReached;
                     m_SWLimitPosition = m_Position;
-                    m_SWLimitReached = MTBLimits.MTBNoLimit;
+                    m_SWLimitReached = MTBLimits.None;
                 }
             }
         }
@@ -381,7 +393,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CalibSyncEvent.Reset();
 
             m_CalibrationDistance = 0;
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             m_TargetPosition = m_Position;
         }
 
@@ -414,7 +426,7 @@ namespace ZENLELIO.MTB.MicControl
                 //-> update the busy state
                 if (m_TargetPosition == int.MinValue)
                 {
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBFree);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                     m_CalibSyncEvent.Set();
                     return false;
                 }
@@ -439,7 +451,7 @@ namespace ZENLELIO.MTB.MicControl
             //Update busy state
             if (!IsBusy && position != m_Position)
             {
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBBusyExternal);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
             }
 
             base.UpdatePosition(position);
@@ -452,39 +464,39 @@ namespace ZENLELIO.MTB.MicControl
 
             switch (m_IsOnLimit)
             {
-                case MTBLimits.MTBLowerLimit:
+                case MTBLimits.Lower:
                     // The lower hardware limit counts as left only after moving HWLIMITDISTANCE
                     // away from where it was hit, e.g. hit at 0 clears at -10000 or below; this
                     // hysteresis stops the state toggling near the switch.
                     if (m_Position <= m_HWLimitPosition - HWLIMITDISTANCE)
                     {
                         OnHWLimitReached(false, m_IsOnLimit);
-                        m_IsOnLimit = MTBLimits.MTBNoLimit;
+                        m_IsOnLimit = MTBLimits.None;
                     }
                     break;
-                case MTBLimits.MTBUpperLimit:
+                case MTBLimits.Upper:
                     if (m_Position >= m_HWLimitPosition + HWLIMITDISTANCE)
                     {
                         OnHWLimitReached(false, m_IsOnLimit);
-                        m_IsOnLimit = MTBLimits.MTBNoLimit;
+                        m_IsOnLimit = MTBLimits.None;
                     }
                     break;
             }
             switch (m_IsOnSWLimit)
             {
-                case MTBLimits.MTBLowerLimit:
+                case MTBLimits.Lower:
                     // Same hysteresis for software limits with a fixed 2000 step.
                     if (m_Position <= m_SWLimitPosition - 2000)
                     {
                         OnSWLimitReached(false, m_IsOnSWLimit);
-                        m_IsOnSWLimit = MTBLimits.MTBNoLimit;
+                        m_IsOnSWLimit = MTBLimits.None;
                     }
                     break;
-                case MTBLimits.MTBUpperLimit:
+                case MTBLimits.Upper:
                     if (m_Position >= m_SWLimitPosition + 2000)
                     {
                         OnSWLimitReached(false, m_IsOnSWLimit);
-                        m_IsOnSWLimit = MTBLimits.MTBNoLimit;
+                        m_IsOnSWLimit = MTBLimits.None;
                     }
                     break;
             }
@@ -608,7 +620,7 @@ namespace ZENLELIO.MTB.MicControl
             if(!m_Device.Send("0G#" + m_AxisChar + speedMessage))
                 return false;
 
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBBusy);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             m_Speed = speed;
             return true;
@@ -746,7 +758,7 @@ namespace ZENLELIO.MTB.MicControl
                log.Debug("StartMonitoring ID " + clientID);
            }
 
-           if ((m_Accessibility & (MTBDeviceAccesses.MTBDeviceReadAccess | MTBDeviceAccesses.MTBDeviceWriteAccess)) == 0)
+           if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
            {
                return false;
            }
@@ -773,7 +785,7 @@ namespace ZENLELIO.MTB.MicControl
            } 
 
            //-> ready for request
-           m_Device.UpdateComponentIsBusy(m_ID, BusyState.MTBFree);
+           m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
            return true;
        }
@@ -785,7 +797,7 @@ namespace ZENLELIO.MTB.MicControl
                log.Debug("StopMonitoring ID " + clientID);
            }
 
-           if ((m_Accessibility & (MTBDeviceAccesses.MTBDeviceReadAccess | MTBDeviceAccesses.MTBDeviceWriteAccess)) == 0)
+           if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
            {
                return false;
            }

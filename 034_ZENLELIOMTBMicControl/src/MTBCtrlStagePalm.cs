@@ -103,7 +103,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <summary>
         /// Constructor.
         /// </summary>
-        public MTBCtrlStagePalm()
+        public MTBCtrlStagePalm(MTBCtrlDevice device)
+            : base(device)
         {
             // Both events start signaled, so a wait before any message has been handled does not
             // block.
@@ -183,7 +184,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="message"></param>
         protected virtual void AnalyseMessage(BelbeNia.CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
         {
-            if (msgType != BelbeNia.CZCom_MessageType.CZCom_Msg_Type_Message)
+            if (msgType != BelbeNia.CZCom_MessageType.CZCom_MessageType_Palm)
                 return;
 
             // The payload arrives as an object; DBNull means no payload, and otherwise it must be
@@ -294,7 +295,7 @@ namespace ZENLELIO.MTB.MicControl
             string strBuffer;
 
             if (!m_Device.SendRead("0RP#", out strBuffer))
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.canCommError);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
             string[] answerParams;
 
@@ -314,7 +315,7 @@ namespace ZENLELIO.MTB.MicControl
             bool isMoving = false;
 
             if (!m_Device.SendRead("RS#", out strBuffer))
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.canCommError);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
             string[] answerParams;
 
@@ -400,10 +401,10 @@ namespace ZENLELIO.MTB.MicControl
                 // shifted, inward from the limit it sits on.
                 int HWPLSROFF = MTBCtrlStageAxisPalm.HWLIMITDISTANCE + MTBCtrlStageAxisPalm.HWLIMITDISTANCE / 10;
                 if (xAxis.IsOnHWLimit != MTBLimits.None && axisNum == 2)
-                    xTarget += xAxis.IsOnHWLimit == MTBLimits.Minimum ? HWPLSROFF : -HWPLSROFF;
+                    xTarget += xAxis.IsOnHWLimit == MTBLimits.Lower ? HWPLSROFF : -HWPLSROFF;
 
                 if (yAxis.IsOnHWLimit != MTBLimits.None && axisNum == 1)
-                    yTarget += yAxis.IsOnHWLimit == MTBLimits.Minimum ? HWPLSROFF : -HWPLSROFF;
+                    yTarget += yAxis.IsOnHWLimit == MTBLimits.Lower ? HWPLSROFF : -HWPLSROFF;
 
                 // The speed of the commanded axis is used for the whole move.
                 int targetSpeed = (axisNum == 1) ? xAxis.ReadContinualSpeed() : yAxis.ReadContinualSpeed();
@@ -472,7 +473,7 @@ namespace ZENLELIO.MTB.MicControl
             // the flag.
             if (1 == Interlocked.Exchange(ref m_CalibrationRunning, 1))
             {
-                if ((cmdMode & MTBCmdSetModes.Sync) == MTBCmdSetModes.Sync)
+                if ((cmdMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                 {
                     System.Threading.Thread.Sleep(200);
 
@@ -496,7 +497,7 @@ namespace ZENLELIO.MTB.MicControl
                 System.Threading.Thread.Sleep(100);
                 ret = m_Device.Send("0REF#");
 
-                if ((cmdMode & MTBCmdSetModes.Sync) == MTBCmdSetModes.Sync)
+                if ((cmdMode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
                     CalibrationReturn(timeout >= 0 ? timeout : m_SyncTimeout);
                 else
                     ThreadPool.QueueUserWorkItem(new WaitCallback(CalibrationReturn), timeout >= 0 ? timeout : m_SyncTimeout);
@@ -527,7 +528,7 @@ namespace ZENLELIO.MTB.MicControl
             yAxis.CalibSyncEvent.Reset();
 
             // move away from the calibration position
-            this.SetPositionCmd(-xAxis.CalibrationDistance, -yAxis.CalibrationDistance, MTBCmdSetModes.Sync, -1);
+            this.SetPositionCmd(-xAxis.CalibrationDistance, -yAxis.CalibrationDistance, MTBCmdSetModes.Synchronous, -1);
 
             CalibrationFinish(MTBCalibrationModes.CalibrateAll);
         }
@@ -645,7 +646,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.configurationFileWrong, ex, "StagePalm \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "StagePalm \"" + Name + "\"");
             }
 
             if (toCompare != null)
@@ -712,7 +713,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
 
             // Perform additional finalization
-            if ((m_Accessibility & (MTBAccess.Read | MTBAccess.Write)) == 0)
+            if ((m_Accessibility & (MTBAccess.Control | MTBAccess.Control)) == 0)
                 return true;
 
             // This fails if 0STAT does not arrive within 15 s after 0INIT.
@@ -777,7 +778,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Asynchronous requests return at once. Sync waits for both axes to settle up to the
             // timeout, or m_SyncTimeout if it is negative, and returns true either way.
-            if ((mode & MTBCmdSetModes.Sync) == 0)
+            if ((mode & MTBCmdSetModes.Synchronous) == 0)
                 return true;
 
             // Wait for completition before return.

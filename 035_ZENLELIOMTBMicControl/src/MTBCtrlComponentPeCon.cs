@@ -59,7 +59,7 @@ namespace ZENLELIO.MTB.MicControl
             // Start and stop send the same payload and differ only in the command byte, 1 for
             // start and 2 for stop.
             data[1] = 16;
-            return ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.PortMsgTypeData, (short)((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanNodeAddress, 16, 27, 
+            return ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanNodeAddress, 16, 27, 
                                                                                    176, 1, ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanProcID, data); 
         } 
 
@@ -71,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
             byte[] data = new byte[2];
             data[0] = (byte)m_MTBCtrlComponent.CanID;
             data[1] = 16;
-            return ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.PortMsgTypeData, (short)((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanNodeAddress, 16, 27, 
+            return ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanNodeAddress, 16, 27, 
                                                                                    176, 2, ((MTBCtrlCanPortDevice)m_MTBCtrlComponent.Device).CanProcID, data);
         }
  

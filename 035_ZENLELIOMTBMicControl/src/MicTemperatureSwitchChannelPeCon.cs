@@ -105,7 +105,7 @@ namespace ZENLELIO.MTB.MicControl
             // Only status frames from this device's CAN node with command number 0xb1 are handled.
             // The first byte must be this channel's CAN ID or 0, which is accepted by every
             // channel.
-            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.czstatus || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0xb1)
+            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0xb1)
                 return;
 
             switch (cmdClass)
@@ -148,8 +148,8 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 // Reading is allowed when the component has either read or write access.
-                if ((m_Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.wrgAcces);
+                if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 // While monitoring is on, pushed status frames keep m_Status current. Only without
                 // monitoring is the device polled, and changes are reported from here.
@@ -167,8 +167,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             get
             {
-                if ((m_Accessibility & (MTBAccessibility.Read | MTBAccessibility.Write)) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.wrgAcces);
+                if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 if (!IsMonitoring)
                 {
@@ -199,7 +199,7 @@ namespace ZENLELIO.MTB.MicControl
             // after this one.
             m_SubID = 0x24;
             // Fan speed changes are offered only in synchronous mode.
-            m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.synchronous;
+            m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.Synchronous;
         }
         protected override void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
         {
@@ -212,7 +212,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // The fans listen on command number 0xb0, and each fan takes only frames whose sub
             // number is its own m_SubID.
-            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.czstatus || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0xb0)
+            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 0xb0)
                 return;
 
             switch (cmdClass)
@@ -231,7 +231,7 @@ namespace ZENLELIO.MTB.MicControl
                     if (cmdSubNr != m_SubID)
                         return;
                     UpdateSettled((int)tmpMsg[1]);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.no);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                     m_SettledEvent.Set();
                     break;
                 default:
@@ -266,7 +266,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.DeviceSetFailed, exc);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, exc);
             }
             return true;
         }
@@ -308,7 +308,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Without motorization there is no hardware to ask, so the cached position is
             // returned.
-            if (m_Motorization == MTBMotorization.none)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }
@@ -409,7 +409,7 @@ namespace ZENLELIO.MTB.MicControl
             if (tmpMsg == null || tmpMsg.Length == 0)
                 return;
 
-            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.czstatus || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || (cmdNr != 0xb0 && cmdNr != 0xb1))
+            if ((tmpMsg[0] != m_CanID && tmpMsg[0] != 0) || msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || (cmdNr != 0xb0 && cmdNr != 0xb1))
                 return;
 
             switch (cmdClass)
@@ -435,7 +435,7 @@ namespace ZENLELIO.MTB.MicControl
                             UpdatePosition(tmpMsg[1]);
                             UpdateSettled(tmpMsg[1]);
                             m_SettledEvent.Set();
-                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.no);
+                            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                         }
                         break;
                     }
@@ -486,7 +486,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.DeviceSetFailed, exc);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, exc);
             }
 
             return true;
@@ -506,7 +506,7 @@ namespace ZENLELIO.MTB.MicControl
                 posCurrent = ReadPosition();
 
             int targetPos = position;
-            if ((mode & MTBCmdSetModes.relative) != 0)
+            if ((mode & MTBCmdSetModes.Relative) != 0)
             {
                 // Consecutive relative moves chain from the last target, not the current reading.
                 // This keeps a second step, sent before the first one settles, from being lost.
@@ -554,7 +554,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public override int ReadPosition()
         {
-            if (m_Motorization == MTBMotorization.none)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }

@@ -26,7 +26,7 @@ namespace ZENLELIO.MTB.MicControl {
             this.m_SensorNotAvailableValue = (short)4096;
             // Set position commands are only fire-and-forget. No settle acknowledgement is handled
             // for position, unlike on/off.
-            this.m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.NoSync;
+            this.m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.Async;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl {
             // (controller) or 177 (component). The message must be addressed to this component's
             // CAN ID or broadcast with ID 0. Everything else on the shared bus is ignored.
             if ( (data[0] != m_CanID && data[0] != 0)
-                || msgType != CZCom_MessageType.ANSWER
+                || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress
                 || (cmdNr != 0xB0 && cmdNr != 0xB1) )
                 return;
@@ -136,7 +136,7 @@ namespace ZENLELIO.MTB.MicControl {
             } catch (Exception e)  {
                 this.ConfigurationHasChanged = true;
                 throw new MTBException(MTBResource.Instance.GetResString ("errInitFromHW"),
-                    MTBExceptionCode.DevInitFailed, e);
+                    MTBExceptionCode.ControlWareMissMatch, e);
 
             }
             return true;
@@ -170,7 +170,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// <returns>the position of the component.</returns>
         public override int ReadPosition() {
             // Component available?
-            if (this.m_Motorization == MTBMotorization.No) return m_Position;
+            if (this.m_Motorization == MTBMotorization.None) return m_Position;
             object msg;
             byte[] pData = new byte[1] { (byte)m_CanID };
             // Read subcommand 1 returns the position as a short after the CAN ID byte. A failed
@@ -188,7 +188,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// <returns>the target position of the component.</returns>
         public override int ReadTargetPosition() {
             // Component available?
-            if (this.m_Motorization == MTBMotorization.No) return m_Position;
+            if (this.m_Motorization == MTBMotorization.None) return m_Position;
             object msg;
             byte[] pData = new byte[1] { (byte)m_CanID };
             if (!this.SendReadMessage(24, MTBCtrlConst.CAN29_DESTADDR_COMPONENT,
@@ -317,7 +317,7 @@ namespace ZENLELIO.MTB.MicControl {
         /// <param name="device">the device of the controller</param>
         public MTBCtrlIncubationChannelPeCon (MTBCtrlDevice device): base(device) {
             m_OnOff = MTBOnOff.Off;
-            m_AvailableCmdSetModes["SETONOFF"] = MTBCmdSetModes.Sync;
+            m_AvailableCmdSetModes["SETONOFF"] = MTBCmdSetModes.Synchronous;
         }
 
         #region Events
@@ -374,14 +374,14 @@ namespace ZENLELIO.MTB.MicControl {
             // The settle event is reset and the component is marked busy before sending, so that
             // an early acknowledgement on subcommand 3/131 in AnalyseMessage cannot be lost.
             this.m_SettledEvent.Reset();
-            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Settle);
+            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Busy);
             byte[] data = MTBTool.ConvertCan29Data((byte)this.m_CanID, (byte)((onOff == MTBOnOff.On) ? 1 : 0));
             if (!this.SendMessage(25, MTBCtrlConst.CAN29_DESTADDR_COMPONENT,
                 (short)((m_IsLocked) ? 131 : 3) ,
                 data)) {
                 // On a send failure no acknowledgement will come, so the busy state is cleared
                 // here to avoid leaving the component stuck in Settle.
-                this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Idle);
+                this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                 return false;
             }
             return this.DoSynchronous(mode, timeout);
@@ -499,7 +499,7 @@ namespace ZENLELIO.MTB.MicControl {
                 data = (byte[])message;
             if (data == null || data.Length == 0) { return; }
             if ( (data[0] != m_CanID && data[0] != 0)
-                || msgType != CZCom_MessageType.ANSWER
+                || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress
                 || (cmdNr != 0xB0 && cmdNr != 0xB1) )
                 return;
@@ -538,7 +538,7 @@ namespace ZENLELIO.MTB.MicControl {
                     // waiter in DoSynchronous and clears the busy state.
                     if ( cmdSubNr == 3 || cmdSubNr == 131 ) {
                         this.m_SettledEvent.Set();
-                        this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Idle);
+                        this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                     }
                     break;
             }
@@ -571,9 +571,9 @@ namespace ZENLELIO.MTB.MicControl {
             // All SetOnOff overloads require write access. The overloads without a client ID
             // reject any lock, while those with a client ID only reject locks held by another
             // client.
-            if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+            if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                 throw new MTBException(MTBResource.Instance.GetResString (
-                    "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                    "errNotControllable"), MTBExceptionCode.NotSupported);
             }
             if (this.IsLocked) {
                 throw new MTBException(MTBResource.Instance.GetResString ("errLocked"),
@@ -588,9 +588,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// <returns>Success value</returns>
         /// <exception cref="MTBException" />
         public bool SetOnOff(MTBOnOff onOff, MTBCmdSetModes mode) {
-            if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+            if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                 throw new MTBException(MTBResource.Instance.GetResString (
-                    "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                    "errNotControllable"), MTBExceptionCode.NotSupported);
             }
             if (this.IsLocked) {
                 throw new MTBException(MTBResource.Instance.GetResString ("errLocked"),
@@ -609,13 +609,13 @@ namespace ZENLELIO.MTB.MicControl {
         /// <exception cref="MTBException" />
         public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode,
             int timeout) {
-            if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+            if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                 throw new MTBException(MTBResource.Instance.GetResString (
-                    "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                    "errNotControllable"), MTBExceptionCode.NotSupported);
             }
             if (this.IsLockedForOtherClient (clientID)) {
                 throw new MTBException(MTBResource.Instance.GetResString ("errWrongLockingID"),
-                    MTBExceptionCode.WrongLocking);
+                    MTBExceptionCode.WrongLockingID);
             }
             return this.SetOnOffCmd (onOff, mode, timeout);
         }
@@ -627,13 +627,13 @@ namespace ZENLELIO.MTB.MicControl {
         /// <returns>Success value</returns>
         /// <exception cref="MTBException" />
         public bool SetOnOff(string clientID, MTBOnOff onOff, MTBCmdSetModes mode) {
-            if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+            if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                 throw new MTBException(MTBResource.Instance.GetResString (
-                    "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                    "errNotControllable"), MTBExceptionCode.NotSupported);
             }
             if (this.IsLockedForOtherClient (clientID)) {
                 throw new MTBException(MTBResource.Instance.GetResString ("errWrongLockingID"),
-                                       MTBExceptionCode.WrongLocking);
+                                       MTBExceptionCode.WrongLockingID);
             }
             return this.SetOnOffCmd (onOff, mode, -1);
         }
@@ -643,9 +643,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// <exception cref="MTBException" />
         public MTBOnOff GetOnOff() {
             // Even reading the state requires write accessibility here, the same as SetOnOff.
-            if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+            if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                 throw new MTBException(MTBResource.Instance.GetResString (
-                    "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                    "errNotControllable"), MTBExceptionCode.NotSupported);
             }
             // When not monitoring, the state is read from the hardware. While monitoring, the
             // cached value is kept current by class 7 subcommand 3 answers.
@@ -691,7 +691,7 @@ namespace ZENLELIO.MTB.MicControl {
                 data = (byte[])message;
             if (data == null || data.Length == 0) { return; }
             if ( (data[0] != m_CanID && data[0] != 0)
-                || msgType != CZCom_MessageType.ANSWER
+                || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress
                 || (cmdNr != 0xB0 && cmdNr != 0xB1) )
                 return;
@@ -792,7 +792,7 @@ namespace ZENLELIO.MTB.MicControl {
                 data = (byte[])message;
             if (data == null || data.Length == 0) { return; }
             if ( (data[0] != m_CanID && data[0] != 0)
-                || msgType != CZCom_MessageType.ANSWER
+                || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress
                 || (cmdNr != 0xB0 && cmdNr != 0xB1) )
                 return;
@@ -818,7 +818,7 @@ namespace ZENLELIO.MTB.MicControl {
                 case 9:
                     if ( cmdSubNr == 34 ) {
                         this.m_SettledEvent.Set();
-                        this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Idle);
+                        this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                     }
                     break;
             }
@@ -856,14 +856,14 @@ namespace ZENLELIO.MTB.MicControl {
         /// <returns>True if call successful, else false.</returns>
         protected override bool SetOnOffCmd(MTBOnOff onOff, MTBCmdSetModes mode, int timeout) {
             this.m_SettledEvent.Reset();
-            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Settle);
+            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Busy);
             byte[] data = MTBTool.ConvertCan29Data((byte)this.m_CanID, (byte)((onOff == MTBOnOff.On) ? 1 : 0));
             // Humidity on/off goes to the controller address with subcommand 34. There is no
             // separate locked variant, unlike the generic channel.
             if (!this.SendMessage(25, MTBCtrlConst.CAN29_DESTADDR_CONTROLLER,
                 34 ,
                 data)) {
-                this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Idle);
+                this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
                 return false;
             }
             return this.DoSynchronous(mode, timeout);
@@ -1020,9 +1020,9 @@ namespace ZENLELIO.MTB.MicControl {
         /// <exception cref="MTBException"/>
         public MTBSaturationType Saturation {
             get {
-                if ((int)(m_Accessibility & MTBAccessibility.Writing) == 0) {
+                if ((int)(m_Accessibility & MTBAccessibility.ReadWrite) == 0) {
                     throw new MTBException(MTBResource.Instance.GetResString (
-                        "errNotControllable"), MTBExceptionCode.MethodNotAvailable);
+                        "errNotControllable"), MTBExceptionCode.NotSupported);
                 }
                 if (!this.IsMonitoring) {
                     MTBSaturationType st = this.ReadSaturationType();

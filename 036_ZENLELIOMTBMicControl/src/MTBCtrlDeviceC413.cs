@@ -1,4 +1,5 @@
 using System;
+using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.MicControl
@@ -76,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
             // Terminator 10 is the line feed the commands end with, and must be set before
             // base.Connect opens the port.
             m_CanPort.TerminationChar = 10;
-            m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.MICRO_CAN_FILTER_NONE;
+            m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_Nothing;
             var result = base.Connect();
             if (result)
             {
@@ -105,7 +106,7 @@ namespace ZENLELIO.MTB.MicControl
             if (String.IsNullOrEmpty(message)) return false;
             // Send is refused unless Read or Write access is held; the AcquisitionLock bit alone
             // does not count.
-            if ((m_Accessibility & (MTBDeviceAccessibility.Read | MTBDeviceAccessibility.Write) & ~MTBDeviceAccessibility.AcquisitionLock) == MTBDeviceAccessibility.None) return false;
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite) & ~MTBAccessibility.LockFlags) == MTBAccessibility.None) return false;
 
             return SendCmd(message);
         }
@@ -113,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             answer = String.Empty;
             if (String.IsNullOrEmpty(message)) return false;
-            if ((m_Accessibility & (MTBDeviceAccessibility.Read | MTBDeviceAccessibility.Write) & ~MTBDeviceAccessibility.AcquisitionLock) == MTBDeviceAccessibility.None) return false;
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite) & ~MTBAccessibility.LockFlags) == MTBAccessibility.None) return false;
 
 
             return SendReadCmd(message, out answer);

@@ -77,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool FinishMovement()
         {
-            ChangePositionMonitoring(MTBMonitoringPriorities.Low);
+            ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
             // int.MinValue marks "no target" (set by StopCmd), so the axis settles where it was
             // last read.
             var targetPosition = m_TargetPosition == int.MinValue ? m_Position : m_TargetPosition;
@@ -128,13 +128,13 @@ namespace ZENLELIO.MTB.MicControl
             String answer;         
             if (!SendReadCmd("POS?", out answer))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunicationFailed);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
             }
 
             float position;
             if (!Single.TryParse(answer, NumberStyles.Float, CultureInfo.InvariantCulture, out position))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunicationFailed);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
             }
 
             // Rounding, not truncation, keeps 0.0015 as 2 instead of letting float error drop it
@@ -168,7 +168,7 @@ namespace ZENLELIO.MTB.MicControl
             ChangePositionMonitoring(MTBMonitoringPriorities.High);
             if (!DoSynchronous(mode, timeout))
             {
-                ChangePositionMonitoring(MTBMonitoringPriorities.Low);
+                ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
                 return false;
             }
             
@@ -180,13 +180,13 @@ namespace ZENLELIO.MTB.MicControl
             String answer;
             if (!SendReadCmd("VEL?", out answer))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunicationFailed);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
             }
 
             float speed;
             if (!Single.TryParse(answer, NumberStyles.Float, CultureInfo.InvariantCulture, out speed))
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunicationFailed);
+                throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
             }
 
             return (int)Math.Round(speed * 1000);
@@ -215,7 +215,7 @@ namespace ZENLELIO.MTB.MicControl
                 m_TargetPosition = targetPosition;
                 if (!SendCmd("MOV", ((float)(m_TargetPosition / 1000.0)).ToString(CultureInfo.InvariantCulture))) return false;
                 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.ControOnlyBusy);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 m_MotorIsMoving = true;
             }
 
