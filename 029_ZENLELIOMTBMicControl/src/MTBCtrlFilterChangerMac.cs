@@ -25,8 +25,8 @@ namespace ZENLELIO.MTB.MicControl
 	/// </summary>
 	internal class MTBCtrlFilterChangerMac : MTBCtrlChangerMac
 	{
-		private const byte CmdSetPosition = 0x50;		// 'P'
-		private const byte CmdReadPosition = 0x70;		// 'p'
+		private const byte CmdSetPosition = 0x57;		// 'W'
+		private const byte CmdReadPosition = 0x77;		// 'w'
 
 		private int m_FilterwheelIndex;
 
