@@ -21,7 +21,7 @@ namespace MTB.Tests
         static IMTBComponent Component(CanServerRun run, string mtbId, out string clientID)
         {
             IMTBComponent component = run.Login(out clientID).GetComponent(mtbId);
-            Assert.NotNull(component);
+            Assert.True(component != null, mtbId + " is not served");
             return component;
         }
 
@@ -44,6 +44,38 @@ namespace MTB.Tests
                 temperature.SetPosition(clientID, 37.5, "°C", MTBCmdSetModes.Synchronous);
 
                 Assert.Equal(37.5, temperature.GetTargetPosition("°C"), 1);
+            }
+        }
+
+        const string Lyra =
+            "<Device Class='MTBCtrlDeviceLyra,MTBKernel' Name='Lyra' DisplayName='Lyra' External='false' CanNode='33' PortType='USB' PortNo='2' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+            "<Simulation><ApplicationName>Lyra</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlFocusLyra,MTBKernel' Name='LyraFocus' DisplayName='Focus' MTBId='MTBFocus' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='100000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='0' Max='10000'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+            "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>" +
+            "<Component Class='MTBCtrlBeamsplitterChangerLyra,MTBKernel' Name='LyraBeamsplitter' DisplayName='Beamsplitter' MTBId='MTBBeamSplitterChanger' CANId='2'><Motorization>1</Motorization>" +
+            "<NumberOfPositions>3</NumberOfPositions><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29MultipleClientChanger</SimulationClass><ChangerElements>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.1' DisplayName='BS 1' Position='0'/>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.2' DisplayName='BS 2' Position='1'/>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.3' DisplayName='BS 3' Position='2'/>" +
+            "</ChangerElements></Component></Components></Device>";
+
+        [Fact]
+        public void LyraFocusMovesAndBeamsplitterChanges()
+        {
+            using (CanServerRun run = Run(Lyra))
+            {
+                string clientID;
+                IMTBContinual focus = (IMTBContinual)Component(run, "MTBFocus", out clientID);
+                IMTBChanger beamsplitter = (IMTBChanger)Component(run, "MTBBeamSplitterChanger", out clientID);
+
+                Assert.True(focus.SetPosition(clientID, 1234.5, "µm", MTBCmdSetModes.Synchronous));
+                Assert.True(beamsplitter.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(1234.5, focus.GetPosition("µm"), 1);
+                Assert.Equal(3, beamsplitter.Position);
             }
         }
     }
