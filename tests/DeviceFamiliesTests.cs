@@ -78,5 +78,28 @@ namespace MTB.Tests
                 Assert.Equal(3, beamsplitter.Position);
             }
         }
+
+        const string PeCon =
+            "<Device Class='MTBCtrlDevicePeCon,MTBKernel' Name='PeCon' DisplayName='Incubation' External='false' CanNode='40' PortType='USB' PortNo='3' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPeCon</SimulationClass>" +
+            "<Simulation><ApplicationName>PeCon TempModule</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlIncubationTemperatureChannelPeCon,MTBKernel' Name='PeConTemp' DisplayName='Temperature' MTBId='MTBIncubationTemperatureChannel1' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='°C' Min='0' Max='100'/></PositionScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void PeConIncubationTemperatureIsSet()
+        {
+            using (CanServerRun run = Run(PeCon))
+            {
+                string clientID;
+                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBIncubationTemperatureChannel1", out clientID);
+
+                temperature.SetPosition(clientID, 37.0, "°C", MTBCmdSetModes.Synchronous);
+
+                Assert.Equal(37.0, temperature.GetTargetPosition("°C"), 1);
+                Assert.Equal(37.0, temperature.GetPosition("°C"), 1);
+            }
+        }
     }
 }
