@@ -101,5 +101,29 @@ namespace MTB.Tests
                 Assert.Equal(37.0, temperature.GetPosition("°C"), 1);
             }
         }
+
+        const string LEDArray =
+            "<Device Class='MTBCtrlDeviceLEDArray,MTBKernel' Name='LEDArray' DisplayName='LED Array' External='false' CanNode='41' PortType='USB' PortNo='4' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimLEDArray</SimulationClass>" +
+            "<Simulation><ApplicationName>App_LED_Control</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlLEDArray,MTBKernel' Name='LEDArray1' DisplayName='LED Array' MTBId='MTBLEDArray' CANId='1'><Motorization>2</Motorization>" +
+            "<LightPathLocation>Transmitted</LightPathLocation>" +
+            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void LEDArrayBrightnessIsSet()
+        {
+            using (CanServerRun run = Run(LEDArray))
+            {
+                string clientID;
+                IMTBLamp array = (IMTBLamp)Component(run, "MTBLEDArray", out clientID);
+
+                Assert.True(array.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(40, array.GetPosition("%"), 1);
+            }
+        }
     }
 }
