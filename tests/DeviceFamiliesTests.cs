@@ -125,5 +125,39 @@ namespace MTB.Tests
                 Assert.Equal(40, array.GetPosition("%"), 1);
             }
         }
+
+        static string TangoAxis(string axis, int canId)
+        {
+            return "<Component Class='MTBCtrlStageAxisTango,MTBKernel' Name='TangoAxis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+                "<PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>";
+        }
+
+        static readonly string Tango =
+            "<Device Class='MTBCtrlDeviceTango,MTBKernel' Name='Tango' DisplayName='Tango Stage' External='false' CanNode='42' PortType='USB' PortNo='5' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+            "<Simulation><ApplicationName>Tango</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            TangoAxis("X", 1) + TangoAxis("Y", 2) +
+            "<Component Class='MTBCtrlStageTango,MTBKernel' Name='TangoStage' DisplayName='Stage' MTBId='MTBStage'/></Components></Device>";
+
+        [Fact]
+        public void TangoStageMovesToXY()
+        {
+            using (CanServerRun run = Run(Tango))
+            {
+                string clientID;
+                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+
+                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
+
+                double x = 0, y = 0;
+                for (int i = 0; i < 50 && x != 1000.0; i++, System.Threading.Thread.Sleep(100))
+                    stage.GetPosition(out x, out y, "µm");
+                Assert.Equal(1000.0, x, 1);
+                Assert.Equal(-2000.0, y, 1);
+            }
+        }
     }
 }
