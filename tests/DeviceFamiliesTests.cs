@@ -159,5 +159,28 @@ namespace MTB.Tests
                 Assert.Equal(-2000.0, y, 1);
             }
         }
+
+        const string XCite =
+            "<Device Class='MTBCtrlDeviceXCiteExacte,MTBKernel' Name='XCite' DisplayName='X-Cite' External='false' CanNode='0' PortType='RS232' PortNo='6' PortBaudAddr='19200' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimXCite</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlLampXCiteExacte,MTBKernel' Name='XCiteLamp' DisplayName='Lamp' MTBId='MTBRLHalogenLamp' CANId='1'><Motorization>2</Motorization>" +
+            "<LightPathLocation>Reflected</LightPathLocation>" +
+            "<PositionScales><ADRange Min='0' Max='100' MaxDeviation='0' TypDeviation='0'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-100' Max='100'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void XCiteLampIntensityIsSet()
+        {
+            using (CanServerRun run = Run(XCite))
+            {
+                string clientID;
+                IMTBLamp lamp = (IMTBLamp)Component(run, "MTBRLHalogenLamp", out clientID);
+
+                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(40, lamp.GetPosition("%"), 1);
+            }
+        }
     }
 }

@@ -32,6 +32,7 @@ namespace ZENLELIO.MTB.MicControl
             m_HasRemote = false;
             m_Has3200K = false;
             m_HasOnOff = false;
+            m_SettledThreadID = MTBThreadPool.RequestThread(OnSettledAsync);
         }
 
         #endregion
