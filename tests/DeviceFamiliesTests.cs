@@ -182,5 +182,28 @@ namespace MTB.Tests
                 Assert.Equal(40, lamp.GetPosition("%"), 1);
             }
         }
+
+        const string C413 =
+            "<Device Class='MTBCtrlDeviceC413,MTBKernel' Name='C413' DisplayName='Piezo Focus' External='false' CanNode='0' PortType='RS232' PortNo='7' PortBaudAddr='115200' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimC413</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlFocusC413,MTBKernel' Name='PiezoFocus' DisplayName='Piezo Focus' MTBId='MTBFocus' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='100000' MaxDeviation='10' TypDeviation='5'/><ScaledRange Unit='µm' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-10000' Max='10000'/><ScaledRange Unit='µm/s' Min='-10' Max='10'/></SpeedScales>" +
+            "<PositionSpeedScales><ADRange Min='0' Max='10000'/><ScaledRange Unit='µm/s' Min='0' Max='10'/></PositionSpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void C413PiezoFocusMoves()
+        {
+            using (CanServerRun run = Run(C413))
+            {
+                string clientID;
+                IMTBContinual focus = (IMTBContinual)Component(run, "MTBFocus", out clientID);
+
+                Assert.True(focus.SetPosition(clientID, 42.5, "µm", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(42.5, focus.GetPosition("µm"), 1);
+            }
+        }
     }
 }
