@@ -205,5 +205,29 @@ namespace MTB.Tests
                 Assert.Equal(42.5, focus.GetPosition("µm"), 1);
             }
         }
+
+        const string Mac =
+            "<Device Class='MTBCtrlDeviceMac,MTBKernel' Name='MAC' DisplayName='MAC5000' External='false' CanNode='17' PortType='RS232' PortNo='8' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimDeviceMac</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlFilterModuleMac,MTBKernel' Name='MacFilterModule' DisplayName='Filter Module' MTBId='MTBFilterModule'><Motorization>1</Motorization></Component>" +
+            "<Component Class='MTBCtrlShutterMac,MTBKernel' Name='MacShutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'><Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions><ChangerElements>" +
+            "<Element Class='MTBCtrlShutterState,MTBKernel' Name='Shutter.Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>" +
+            "<Element Class='MTBCtrlShutterState,MTBKernel' Name='Shutter.Open' DisplayName='Open' Position='1'><Open>true</Open></Element>" +
+            "</ChangerElements></Component></Components></Device>";
+
+        [Fact]
+        public void MacShutterOpensAndCloses()
+        {
+            using (CanServerRun run = Run(Mac))
+            {
+                string clientID;
+                IMTBShutter shutter = (IMTBShutter)Component(run, "MTBRLShutter", out clientID);
+
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, shutter.Position);
+                Assert.True(shutter.SetPosition(clientID, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, shutter.Position);
+            }
+        }
     }
 }
