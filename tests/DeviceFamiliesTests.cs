@@ -229,5 +229,36 @@ namespace MTB.Tests
                 Assert.Equal(1, shutter.Position);
             }
         }
+
+        static string PalmAxis(string axis)
+        {
+            return "<" + axis + "Axis Class='MTBCtrlStageAxisPalm,MTBKernel' Name='PalmAxis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+        }
+
+        static readonly string Palm =
+            "<Device Class='MTBCtrlDevicePalm,MTBKernel' Name='Palm' DisplayName='Palm Stage' External='false' CanNode='0' PortType='RS232' PortNo='9' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPalm</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlStagePalm,MTBKernel' Name='PalmStage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
+            PalmAxis("X") + PalmAxis("Y") + "</Component></Components></Device>";
+
+        [Fact]
+        public void PalmStageMovesToXY()
+        {
+            using (CanServerRun run = Run(Palm))
+            {
+                string clientID;
+                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+
+                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
+
+                double x = 0, y = 0;
+                for (int i = 0; i < 50 && x != 1000.0; i++, System.Threading.Thread.Sleep(100))
+                    stage.GetPosition(out x, out y, "µm");
+                Assert.Equal(1000.0, x, 1);
+                Assert.Equal(-2000.0, y, 1);
+            }
+        }
     }
 }

@@ -159,6 +159,18 @@ namespace BelbeNia
 		{
 			if (!(m_Node is ISimulatedSerialNode))
 				return false;
+			if (FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Palm)
+			{
+				// Palm messages: the device answers in its own time, as a Palm message
+				System.Threading.ThreadPool.QueueUserWorkItem(delegate
+				{
+					string palm = Serial(type, data) as string;
+					_IPortEvents_ReceivedCANMessageEventHandler message = ReceivedCANMessage;
+					if (palm != null && message != null)
+						message(CZCom_MessageType.CZCom_MessageType_Palm, 0, 0, 0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes(palm));
+				});
+				return true;
+			}
 			object answer = Serial(type, data);
 			_IPortEvents_ReceivedEventHandler handler = Received;
 			if (answer != null && handler != null)

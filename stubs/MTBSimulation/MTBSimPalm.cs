@@ -1,0 +1,56 @@
+// Stand-in for the simulated firmware of the Palm stage controller (034 MTBCtrlDevicePalm) on a
+// serial port: text commands ending in '#'. Reads ("RR#", "0STAT#", "0RP#", "RS#") are answered
+// at once; other commands answer as Palm messages (the port raises them): the move mode, the
+// speed, and at the end of a positioning ("0PXY#x,y,speed,mode") the reached position ("0RE").
+// The stage keeps its position and speed and is initialized and calibrated.
+using System;
+using System.Threading;
+using BelbeNia;
+
+namespace ZENLELIO.MTB.Simulation
+{
+	public class MTBSimPalm : MTBSimBase, ISimulatedSerialNode
+	{
+		private int m_X;
+		private int m_Y;
+		private int m_Speed = 100;
+
+		public MTBSimPalm(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public object Request(CZCom_MessageType type, object data)
+		{
+			string command = Convert.ToString(data).Trim();
+			int hash = command.IndexOf('#');
+			string name = hash < 0 ? command : command.Substring(0, hash);
+			string[] args = hash < 0 ? new string[0] : command.Substring(hash + 1).Split(',');
+			switch (name)
+			{
+				case "RR":
+					return "RR,BIOS " + (Setting("BIOSVersion") ?? "1") + ",APP " + (Setting("ApplicationVersion") ?? "1");
+				case "0STAT":
+					return "0STAT1,0,1";
+				case "0RP":
+					return "0RPE" + m_X + "," + m_Y;
+				case "RS":
+					return "RS0";
+				case "0RM":
+					return "0MC#XY";
+				case "0MN":
+				case "0MZ":
+					return name + "#XY";
+				case "0VB":
+					m_Speed = Int32.Parse(args[0]);
+					return "0VB" + m_Speed;
+				case "0PXY":
+					Thread.Sleep(100);	// the move takes its time
+					m_X = Int32.Parse(args[0]);
+					m_Y = Int32.Parse(args[1]);
+					return "0RE" + m_X + "," + m_Y;
+			}
+			return null;
+		}
+	}
+}
