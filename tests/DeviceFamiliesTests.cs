@@ -260,5 +260,33 @@ namespace MTB.Tests
                 Assert.Equal(-2000.0, y, 1);
             }
         }
+
+        static string SCD5Axis(string axis)
+        {
+            return "<" + axis + "Axis Class='MTBCtrlStageAxisSCD5,MTBKernel' Name='SCD5Axis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-500000' Max='500000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+        }
+
+        static readonly string SCD5 =
+            "<Device Class='MTBCtrlDeviceSCD5,MTBKernel' Name='SCD5' DisplayName='SCD5 Display' External='false' CanNode='0' PortType='RS232' PortNo='10' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimSCD5</SimulationClass><Simulation><X>12.5</X><Y>-3.25</Y></Simulation><Components>" +
+            "<Component Class='MTBCtrlStageSCD5,MTBKernel' Name='SCD5Stage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
+            SCD5Axis("X") + SCD5Axis("Y") + "</Component></Components></Device>";
+
+        [Fact]
+        public void SCD5DisplayShowsPositionAndSetsZero()
+        {
+            using (CanServerRun run = Run(SCD5))
+            {
+                string clientID;
+                IMTBAxis x = (IMTBAxis)Component(run, "MTBStageAxisX", out clientID);
+
+                Assert.Equal(12500.0, x.GetPosition("µm"), 1);
+                Assert.True(x.Calibrate(clientID, MTBCalibrationModes.eValue, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(0.0, x.GetPosition("µm"), 1);
+            }
+        }
     }
 }
