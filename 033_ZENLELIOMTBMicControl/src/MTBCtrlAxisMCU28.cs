@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
         protected Int32 m_CalibrationPosition = 0;
         protected bool m_StoreCalibrationPosition = false;
 
-        protected MTBMonitoringPriorities m_MonitoringPriority = MTBMonitoringPriorities.MTBMonitoringPriorities_Normal;
+        protected MTBMonitoringPriorities m_MonitoringPriority = MTBMonitoringPriorities.Normal;
         /// <summary>
         /// True from the start of SetPositionCmd until FinishMovement or a failed start. A new
         /// SetPositionCmd while it is set stops the running move first.
@@ -85,7 +85,7 @@ namespace ZENLELIO.MTB.MicControl
             m_HasHandwheelOnOff = true;
             m_SamplePeriod =0.00052;
 
-            m_LoadPosition = LoadPosition.LoadPosition_Left;
+            m_LoadPosition = LoadPosition.NegativeLimit;
             m_LoadWorkMovePending = false;
             // Int32.MinValue means no work position is stored. SetLoadWorkCmd refuses Work while
             // it holds this value.
@@ -99,8 +99,8 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         private void FinishMovement(int posVal)
         {
-            ChangeStatusMonitoring(MTBMonitoringPriorities.MTBMonitoringPriorities_Normal);
-            m_MonitoringPriority = MTBMonitoringPriorities.MTBMonitoringPriorities_Normal;
+            ChangeStatusMonitoring(MTBMonitoringPriorities.Normal);
+            m_MonitoringPriority = MTBMonitoringPriorities.Normal;
             m_TrapezMoveRunning = false;
             m_FirstRun = true;
 
@@ -156,11 +156,11 @@ namespace ZENLELIO.MTB.MicControl
             // monitoring priority once per move.
             if (m_MotorIsMoving && !m_MotorWasMoving)
             {
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsBusyMask);
-                if (m_MonitoringPriority == MTBMonitoringPriorities.MTBMonitoringPriorities_Normal)
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
+                if (m_MonitoringPriority == MTBMonitoringPriorities.Normal)
                 {
-                    ChangeStatusMonitoring(MTBMonitoringPriorities.MTBMonitoringPriorities_High);
-                    m_MonitoringPriority = MTBMonitoringPriorities.MTBMonitoringPriorities_High;
+                    ChangeStatusMonitoring(MTBMonitoringPriorities.High);
+                    m_MonitoringPriority = MTBMonitoringPriorities.High;
                 }
             }
 
@@ -214,7 +214,7 @@ namespace ZENLELIO.MTB.MicControl
             // workaround CanMonitoring works to fast!
             else if (!m_MotorIsMoving && IsBusy)
             {
-                if (((m_IsBusy & BusyState.IsCalibratingMask) == BusyState.IsCalibratingMask) && m_FirstRun)
+                if (((m_IsBusy & BusyState.BusyForced) == BusyState.BusyForced) && m_FirstRun)
                 {
                     m_FirstRun = false;
                     return;
@@ -232,7 +232,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Reset first so that an earlier Set does not end the wait at once.
             m_SettledEvent.Reset();
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsCalibratingMask);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyForced);
             
             int currPos = m_Position;                       // save actual Position
             int oldMP = m_MeasurementPosition;
@@ -556,7 +556,7 @@ namespace ZENLELIO.MTB.MicControl
             // gives 10000 steps, Tv = (int)(5.2 + 0.5) = 5, and the command "IV5".
             double steps = Math.Abs((speed / 10000d) / m_StepSize);
             int Tv = (int)(steps * m_SamplePeriod + 0.5);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.IsCalibratingMask);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.BusyForced);
             
             // IV is used from about 962 steps upward, where Tv rounds to at least 1, and for speed
             // 0. Because speed 0 always takes this branch, steps is never 0 in the divisions
@@ -632,9 +632,9 @@ namespace ZENLELIO.MTB.MicControl
             // Load is reported only while the axis rests on the limit on the load side: Left pairs
             // with the positive limit and Right with the negative one. While a load or work move
             // is pending, the position is Undefined.
-            if (m_LoadPosition == LoadPosition.LoadPosition_Left && m_IsOnLimit == MTBLimits.Upper)
+            if (m_LoadPosition == LoadPosition.NegativeLimit && m_IsOnLimit == MTBLimits.Upper)
                 return MTBLoadWorkPosition.LOAD;
-            else if (m_LoadPosition == LoadPosition.LoadPosition_Right && m_IsOnLimit == MTBLimits.Lower)
+            else if (m_LoadPosition == LoadPosition.PositiveLimit && m_IsOnLimit == MTBLimits.Lower)
                 return MTBLoadWorkPosition.LOAD;
             else if (m_LoadWorkMovePending)
                 return MTBLoadWorkPosition.None;
@@ -723,7 +723,7 @@ namespace ZENLELIO.MTB.MicControl
                 m_LoadWorkMovePending = true;
                 // The direction matches ReadLoadWork: Left drives positive, toward the positive
                 // limit.
-                int speed = (m_LoadPosition == LoadPosition.LoadPosition_Left) ? 1 : -1;
+                int speed = (m_LoadPosition == LoadPosition.NegativeLimit) ? 1 : -1;
                 m_SettledEvent.Reset();
                 if (!MoveCmd(speed * m_MaxSpeedADValue))
                     return false;
