@@ -10,7 +10,6 @@ using log4net;
 namespace ZENLELIO.MTB.MicControl
 {
 
-	using WFCanHardwareCtX1;
 
 	/// <summary>
 	/// Filter module with two filter wheels and three shutters. Lock, unlock and monitoring calls
@@ -559,13 +558,13 @@ namespace ZENLELIO.MTB.MicControl
 					if(bChangedToBusy)
 					{
 						// now change own monitoring rate, depending on clients
-						base.ChangePositionMonitoring(MTBMonitoringPriorities.Fastest);
+						base.ChangePositionMonitoring(MTBMonitoringPriorities.High);
 					}
 					else
 					{
 						if(bChangedToIdle)
 						{
-							base.ChangePositionMonitoring(MTBMonitoringPriorities.Fast);
+							base.ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 						}
 					}
 

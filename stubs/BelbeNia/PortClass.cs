@@ -223,7 +223,7 @@ namespace BelbeNia
 		public bool SendRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendReadRawHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
-		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return false; }
+		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return SendMacLowLevel(Command, sPID); }
 		public bool SendMacLowLevel(object Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_MAC_LOW, 0, 0, 0, 0, 0, sPID, Command, null); }
 		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID)
 		{

@@ -57,14 +57,26 @@ namespace ZENLELIO.MTB.Simulation
 			m_Components.Add(component);
 		}
 
-		/// <summary>A message sent to the device's port: each component takes what concerns it.</summary>
+		/// <summary>
+		/// A message sent to the device's port: the device's own answer (Request) goes back to the
+		/// port, then each component takes what concerns it.
+		/// </summary>
 		public virtual void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
+			object answer = Request(msgType, data);
+			if (answer != null)
+				reply(msgType, sourceAddr, destAddr, 0, 0, 0, pid, answer);
 			foreach (object component in m_Components.ToArray())
 			{
 				if (component is MTBSimCan29Component)
 					((MTBSimCan29Component)component).Receive(destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data as byte[], reply);
 			}
+		}
+
+		/// <summary>A serial device's answer to the text or frame sent to it; null: none.</summary>
+		protected virtual object Request(CZCom_MessageType type, object data)
+		{
+			return null;
 		}
 
 		public virtual void Dispose()
