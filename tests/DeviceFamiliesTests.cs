@@ -1,0 +1,292 @@
+using System;
+using System.Xml;
+using Xunit;
+using ZENLELIO.MTB.Api;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Issue 8: each device family of 026-036 comes up in simulation from the server's start (the
+    /// configuration holds only that device) and a client performs its main action and reads the
+    /// result back.
+    /// </summary>
+    public class DeviceFamiliesTests
+    {
+        /// <summary>Starts the server with a configuration holding only the given device.</summary>
+        static CanServerRun Run(string device)
+        {
+            return new CanServerRun(doc => doc.SelectSingleNode("//MTBConfiguration/Devices").InnerXml = device);
+        }
+
+        static IMTBComponent Component(CanServerRun run, string mtbId, out string clientID)
+        {
+            IMTBComponent component = run.Login(out clientID).GetComponent(mtbId);
+            Assert.True(component != null, mtbId + " is not served");
+            return component;
+        }
+
+        const string Linkam =
+            "<Device Class='MTBCtrlDeviceLinkam,MTBKernel' Name='Linkam' DisplayName='Linkam' External='false' PortType='RS232' PortNo='1'>" +
+            "<SimulationMode>true</SimulationMode><Components>" +
+            "<Component Class='MTBCtrlIncubationTemperatureChannelLinkam,MTBKernel' Name='LinkamTemp' DisplayName='Temperature' MTBId='MTBSampleTempering' CANId='1'>" +
+            "<Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='-196000' Max='420000' MaxDeviation='100' TypDeviation='50'/><ScaledRange Unit='°C' Min='-196' Max='420'/></PositionScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void LinkamStageTemperatureIsSet()
+        {
+            using (CanServerRun run = Run(Linkam))
+            {
+                string clientID;
+                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBSampleTempering", out clientID);
+
+                temperature.SetPosition(clientID, 37.5, "°C", MTBCmdSetModes.Synchronous);
+
+                Assert.Equal(37.5, temperature.GetTargetPosition("°C"), 1);
+            }
+        }
+
+        const string Lyra =
+            "<Device Class='MTBCtrlDeviceLyra,MTBKernel' Name='Lyra' DisplayName='Lyra' External='false' CanNode='33' PortType='USB' PortNo='2' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+            "<Simulation><ApplicationName>Lyra</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlFocusLyra,MTBKernel' Name='LyraFocus' DisplayName='Focus' MTBId='MTBFocus' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='100000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='0' Max='10000'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+            "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>" +
+            "<Component Class='MTBCtrlBeamsplitterChangerLyra,MTBKernel' Name='LyraBeamsplitter' DisplayName='Beamsplitter' MTBId='MTBBeamSplitterChanger' CANId='2'><Motorization>1</Motorization>" +
+            "<NumberOfPositions>3</NumberOfPositions><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29MultipleClientChanger</SimulationClass><ChangerElements>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.1' DisplayName='BS 1' Position='0'/>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.2' DisplayName='BS 2' Position='1'/>" +
+            "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='BS.3' DisplayName='BS 3' Position='2'/>" +
+            "</ChangerElements></Component></Components></Device>";
+
+        [Fact]
+        public void LyraFocusMovesAndBeamsplitterChanges()
+        {
+            using (CanServerRun run = Run(Lyra))
+            {
+                string clientID;
+                IMTBContinual focus = (IMTBContinual)Component(run, "MTBFocus", out clientID);
+                IMTBChanger beamsplitter = (IMTBChanger)Component(run, "MTBBeamSplitterChanger", out clientID);
+
+                Assert.True(focus.SetPosition(clientID, 1234.5, "µm", MTBCmdSetModes.Synchronous));
+                Assert.True(beamsplitter.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(1234.5, focus.GetPosition("µm"), 1);
+                Assert.Equal(3, beamsplitter.Position);
+            }
+        }
+
+        const string PeCon =
+            "<Device Class='MTBCtrlDevicePeCon,MTBKernel' Name='PeCon' DisplayName='Incubation' External='false' CanNode='40' PortType='USB' PortNo='3' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPeCon</SimulationClass>" +
+            "<Simulation><ApplicationName>PeCon TempModule</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlIncubationTemperatureChannelPeCon,MTBKernel' Name='PeConTemp' DisplayName='Temperature' MTBId='MTBIncubationTemperatureChannel1' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='°C' Min='0' Max='100'/></PositionScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void PeConIncubationTemperatureIsSet()
+        {
+            using (CanServerRun run = Run(PeCon))
+            {
+                string clientID;
+                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBIncubationTemperatureChannel1", out clientID);
+
+                temperature.SetPosition(clientID, 37.0, "°C", MTBCmdSetModes.Synchronous);
+
+                Assert.Equal(37.0, temperature.GetTargetPosition("°C"), 1);
+                Assert.Equal(37.0, temperature.GetPosition("°C"), 1);
+            }
+        }
+
+        const string LEDArray =
+            "<Device Class='MTBCtrlDeviceLEDArray,MTBKernel' Name='LEDArray' DisplayName='LED Array' External='false' CanNode='41' PortType='USB' PortNo='4' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimLEDArray</SimulationClass>" +
+            "<Simulation><ApplicationName>App_LED_Control</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlLEDArray,MTBKernel' Name='LEDArray1' DisplayName='LED Array' MTBId='MTBLEDArray' CANId='1'><Motorization>2</Motorization>" +
+            "<LightPathLocation>Transmitted</LightPathLocation>" +
+            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void LEDArrayBrightnessIsSet()
+        {
+            using (CanServerRun run = Run(LEDArray))
+            {
+                string clientID;
+                IMTBLamp array = (IMTBLamp)Component(run, "MTBLEDArray", out clientID);
+
+                Assert.True(array.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(40, array.GetPosition("%"), 1);
+            }
+        }
+
+        static string TangoAxis(string axis, int canId)
+        {
+            return "<Component Class='MTBCtrlStageAxisTango,MTBKernel' Name='TangoAxis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+                "<PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>";
+        }
+
+        static readonly string Tango =
+            "<Device Class='MTBCtrlDeviceTango,MTBKernel' Name='Tango' DisplayName='Tango Stage' External='false' CanNode='42' PortType='USB' PortNo='5' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>" +
+            "<Simulation><ApplicationName>Tango</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
+            TangoAxis("X", 1) + TangoAxis("Y", 2) +
+            "<Component Class='MTBCtrlStageTango,MTBKernel' Name='TangoStage' DisplayName='Stage' MTBId='MTBStage'/></Components></Device>";
+
+        [Fact]
+        public void TangoStageMovesToXY()
+        {
+            using (CanServerRun run = Run(Tango))
+            {
+                string clientID;
+                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+
+                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
+
+                double x = 0, y = 0;
+                for (int i = 0; i < 50 && x != 1000.0; i++, System.Threading.Thread.Sleep(100))
+                    stage.GetPosition(out x, out y, "µm");
+                Assert.Equal(1000.0, x, 1);
+                Assert.Equal(-2000.0, y, 1);
+            }
+        }
+
+        const string XCite =
+            "<Device Class='MTBCtrlDeviceXCiteExacte,MTBKernel' Name='XCite' DisplayName='X-Cite' External='false' CanNode='0' PortType='RS232' PortNo='6' PortBaudAddr='19200' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimXCite</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlLampXCiteExacte,MTBKernel' Name='XCiteLamp' DisplayName='Lamp' MTBId='MTBRLHalogenLamp' CANId='1'><Motorization>2</Motorization>" +
+            "<LightPathLocation>Reflected</LightPathLocation>" +
+            "<PositionScales><ADRange Min='0' Max='100' MaxDeviation='0' TypDeviation='0'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-100' Max='100'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void XCiteLampIntensityIsSet()
+        {
+            using (CanServerRun run = Run(XCite))
+            {
+                string clientID;
+                IMTBLamp lamp = (IMTBLamp)Component(run, "MTBRLHalogenLamp", out clientID);
+
+                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(40, lamp.GetPosition("%"), 1);
+            }
+        }
+
+        const string C413 =
+            "<Device Class='MTBCtrlDeviceC413,MTBKernel' Name='C413' DisplayName='Piezo Focus' External='false' CanNode='0' PortType='RS232' PortNo='7' PortBaudAddr='115200' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimC413</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlFocusC413,MTBKernel' Name='PiezoFocus' DisplayName='Piezo Focus' MTBId='MTBFocus' CANId='1'><Motorization>2</Motorization>" +
+            "<PositionScales><ADRange Min='0' Max='100000' MaxDeviation='10' TypDeviation='5'/><ScaledRange Unit='µm' Min='0' Max='100'/></PositionScales>" +
+            "<SpeedScales><ADRange Min='-10000' Max='10000'/><ScaledRange Unit='µm/s' Min='-10' Max='10'/></SpeedScales>" +
+            "<PositionSpeedScales><ADRange Min='0' Max='10000'/><ScaledRange Unit='µm/s' Min='0' Max='10'/></PositionSpeedScales>" +
+            "</Component></Components></Device>";
+
+        [Fact]
+        public void C413PiezoFocusMoves()
+        {
+            using (CanServerRun run = Run(C413))
+            {
+                string clientID;
+                IMTBContinual focus = (IMTBContinual)Component(run, "MTBFocus", out clientID);
+
+                Assert.True(focus.SetPosition(clientID, 42.5, "µm", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(42.5, focus.GetPosition("µm"), 1);
+            }
+        }
+
+        const string Mac =
+            "<Device Class='MTBCtrlDeviceMac,MTBKernel' Name='MAC' DisplayName='MAC5000' External='false' CanNode='17' PortType='RS232' PortNo='8' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimDeviceMac</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlFilterModuleMac,MTBKernel' Name='MacFilterModule' DisplayName='Filter Module' MTBId='MTBFilterModule'><Motorization>1</Motorization></Component>" +
+            "<Component Class='MTBCtrlShutterMac,MTBKernel' Name='MacShutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'><Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions><ChangerElements>" +
+            "<Element Class='MTBCtrlShutterState,MTBKernel' Name='Shutter.Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>" +
+            "<Element Class='MTBCtrlShutterState,MTBKernel' Name='Shutter.Open' DisplayName='Open' Position='1'><Open>true</Open></Element>" +
+            "</ChangerElements></Component></Components></Device>";
+
+        [Fact]
+        public void MacShutterOpensAndCloses()
+        {
+            using (CanServerRun run = Run(Mac))
+            {
+                string clientID;
+                IMTBShutter shutter = (IMTBShutter)Component(run, "MTBRLShutter", out clientID);
+
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, shutter.Position);
+                Assert.True(shutter.SetPosition(clientID, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, shutter.Position);
+            }
+        }
+
+        static string PalmAxis(string axis)
+        {
+            return "<" + axis + "Axis Class='MTBCtrlStageAxisPalm,MTBKernel' Name='PalmAxis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+        }
+
+        static readonly string Palm =
+            "<Device Class='MTBCtrlDevicePalm,MTBKernel' Name='Palm' DisplayName='Palm Stage' External='false' CanNode='0' PortType='RS232' PortNo='9' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPalm</SimulationClass><Components>" +
+            "<Component Class='MTBCtrlStagePalm,MTBKernel' Name='PalmStage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
+            PalmAxis("X") + PalmAxis("Y") + "</Component></Components></Device>";
+
+        [Fact]
+        public void PalmStageMovesToXY()
+        {
+            using (CanServerRun run = Run(Palm))
+            {
+                string clientID;
+                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+
+                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
+
+                double x = 0, y = 0;
+                for (int i = 0; i < 50 && x != 1000.0; i++, System.Threading.Thread.Sleep(100))
+                    stage.GetPosition(out x, out y, "µm");
+                Assert.Equal(1000.0, x, 1);
+                Assert.Equal(-2000.0, y, 1);
+            }
+        }
+
+        static string SCD5Axis(string axis)
+        {
+            return "<" + axis + "Axis Class='MTBCtrlStageAxisSCD5,MTBKernel' Name='SCD5Axis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-500000' Max='500000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+        }
+
+        static readonly string SCD5 =
+            "<Device Class='MTBCtrlDeviceSCD5,MTBKernel' Name='SCD5' DisplayName='SCD5 Display' External='false' CanNode='0' PortType='RS232' PortNo='10' PortBaudAddr='9600' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimSCD5</SimulationClass><Simulation><X>12.5</X><Y>-3.25</Y></Simulation><Components>" +
+            "<Component Class='MTBCtrlStageSCD5,MTBKernel' Name='SCD5Stage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
+            SCD5Axis("X") + SCD5Axis("Y") + "</Component></Components></Device>";
+
+        [Fact]
+        public void SCD5DisplayShowsPositionAndSetsZero()
+        {
+            using (CanServerRun run = Run(SCD5))
+            {
+                string clientID;
+                IMTBAxis x = (IMTBAxis)Component(run, "MTBStageAxisX", out clientID);
+
+                Assert.Equal(12500.0, x.GetPosition("µm"), 1);
+                Assert.True(x.Calibrate(clientID, MTBCalibrationModes.eValue, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(0.0, x.GetPosition("µm"), 1);
+            }
+        }
+    }
+}
