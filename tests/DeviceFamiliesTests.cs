@@ -288,5 +288,62 @@ namespace MTB.Tests
                 Assert.Equal(0.0, x.GetPosition("µm"), 1);
             }
         }
+
+        const string MDS =
+            "<Device Class='MTBCtrlDeviceMDS,MTBKernel' Name='MDS' DisplayName='MDS AOTF Controller' External='false' CanNode='0' PortType='RS232' PortNo='15' PortBaudAddr='19200' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimMDS</SimulationClass><Simulation><ApplicationVersion>2.31</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlMDSController,MTBKernel' Name='MDSController' DisplayName='MDS Controller' MTBId='MTBMDSController'/>" +
+            "<Component Class='MTBCtrlMultiChannelAOTF,MTBKernel' Name='AOTF' DisplayName='AOTF' MTBId='MTBMultiChannelAOTF'><Functions>None</Functions>" +
+            "<LaserLineTemplate><Component Class='MTBCtrlLaserLineMDS,MTBKernel' Name='LaserLine' DisplayName='Laser Line' MTBId='MTBLaserLine'><Motorization>2</Motorization>" +
+            "<RLPredec>MTBMultiChannelAOTF</RLPredec><PositionScales><ADRange Min='0' Max='100' MaxDeviation='0' TypDeviation='0'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales></Component></LaserLineTemplate>" +
+            "<LaserLines><LaserLine Wavelength='488' AOTFFrequency='110.5' MaxPower='1'/></LaserLines>" +
+            "<FilterChannels><FilterChannel Class='MTBCtrlAOTFChannelMDS,MTBKernel' Name='Channel1' DisplayName='Channel 1' MTBId='MTBAOTFChannel1'><MDSChannelId>1</MDSChannelId>" +
+            "<AOTFFrequencyMin>80</AOTFFrequencyMin><AOTFFrequencyMax>160</AOTFFrequencyMax></FilterChannel></FilterChannels></Component></Components></Device>";
+
+        [Fact]
+        public void MDSLaserLineSwitchesOnAndSetsPower()
+        {
+            using (CanServerRun run = Run(MDS))
+            {
+                string clientID;
+                IMTBLaserLine line = (IMTBLaserLine)Component(run, "MTBLaserLine1", out clientID);
+
+                Assert.True(line.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
+                Assert.True(line.SetPosition(clientID, 50, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(MTBOnOff.On, line.GetOnOff());
+                Assert.Equal(50, line.GetPosition("%"), 1);
+            }
+        }
+
+        static string MCU28Axis(string axis)
+        {
+            return "<" + axis + "Axis Class='MTBCtrlAxisMCU28,MTBKernel' Name='MCU28Axis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization><StepSize>0.1</StepSize>" +
+                "<PositionScales><ADRange Min='-1000000' Max='1000000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-100000' Max='100000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+        }
+
+        static readonly string MCU28 =
+            "<Device Class='MTBCtrlDeviceMCU28,MTBKernel' Name='MCU28' DisplayName='MCU 28' External='false' CanNode='8' PortType='USB' PortNo='16' PortBaudAddr='0' RTSCTS='false'>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Device</SimulationClass><Simulation><ApplicationName>MC</ApplicationName><ApplicationVersion>1.20</ApplicationVersion></Simulation><Components>" +
+            "<Component Class='MTBCtrlStageMCU28,MTBKernel' Name='MCU28Stage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
+            MCU28Axis("X") + MCU28Axis("Y") + "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Stage</SimulationClass></Component></Components></Device>";
+
+        [Fact]
+        public void MCU28StageMovesToXY()
+        {
+            using (CanServerRun run = Run(MCU28))
+            {
+                string clientID;
+                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+
+                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
+
+                double x, y;
+                stage.GetPosition(out x, out y, "µm");
+                Assert.Equal(1000.0, x, 1);
+                Assert.Equal(-2000.0, y, 1);
+            }
+        }
     }
 }

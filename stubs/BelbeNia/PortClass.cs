@@ -3,7 +3,8 @@
 // settings it is given and hands out process IDs; it opens when a simulated device is attached to
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
-// the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
+// the send) and ReceivedCANMessage (later ones); answers to a plain text Send are also raised as
+// Received (raw data, as the MDS devices read them). CAN11 and serial text requests go the same way
 // with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames and USB-HID
 // reports as bytes (MAC_LOW, HID). Other requests answer false (nobody answers).
 using System;
@@ -118,6 +119,9 @@ namespace BelbeNia
 				delegate(CZCom_MessageType t, short d, short s, short c, short n, short sn, short p, object v)
 				{
 					SimulatedBus.Monitor(CZCom_MonitorMode.CZCom_MonitorMode_ReceiveMsg, PortNumber, t, d, s, c, n, sn, p, v);
+					_IPortEvents_ReceivedEventHandler received = Received;
+					if (answers == null && t == CZCom_MessageType.CZCom_MessageType_String && received != null)
+						received(v);
 					lock (during)
 					{
 						if (sending)

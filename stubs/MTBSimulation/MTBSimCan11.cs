@@ -60,9 +60,9 @@ namespace ZENLELIO.MTB.Simulation
 				m_Params[m_Block + "," + m_Entry] = cmd.Substring(2);
 			foreach (object component in m_Components.ToArray())
 			{
-				if (component is MTBSimCan11Changer)
+				if (component is MTBSimCan11Changer || component is MTBSimCan11Stage)
 				{
-					string answer = ((MTBSimCan11Changer)component).Answer(cmd);
+					string answer = component is MTBSimCan11Stage ? ((MTBSimCan11Stage)component).Answer(cmd) : ((MTBSimCan11Changer)component).Answer(cmd);
 					if (answer != null)
 						return answer;
 				}
