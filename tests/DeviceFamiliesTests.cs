@@ -336,11 +336,14 @@ namespace MTB.Tests
             {
                 string clientID;
                 IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
+                // the axes see a move end (and their position) by polling their status
+                stage.StartMonitoring(clientID);
 
                 Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
 
-                double x, y;
-                stage.GetPosition(out x, out y, "µm");
+                double x = 0, y = 0;
+                for (int i = 0; i < 50 && (x != 1000.0 || y != -2000.0); i++, System.Threading.Thread.Sleep(100))
+                    stage.GetPosition(out x, out y, "µm");
                 Assert.Equal(1000.0, x, 1);
                 Assert.Equal(-2000.0, y, 1);
             }
