@@ -24,6 +24,7 @@ namespace ZENLELIO.MTB.Simulation
 
 		private Hashtable m_Axes = new Hashtable();
 
+		/// <summary>Built by MTBCtrlStage.InitFromXML, which passes the device and true.</summary>
 		public MTBSimCan11Stage(IMTBSimDevice device, bool stage)
 		{
 			m_Axes["X"] = new Axis();
