@@ -193,6 +193,82 @@ namespace MTB.Tests
             connection.Logout(id);
         }
 
+        [Fact]
+        public void PropertyPageCancelLeavesAndOkStores()
+        {
+            // (Apply is driven by ShowsTreeAndComponentListAndSaves.)
+            string before = File.ReadAllText(ActiveFile);
+            foreach (string button in new[] { "cancelButton", "okButton" })
+            {
+                var form = new ZENLELIO.MTB.Config.MainForm();
+                form.Show();
+                TreeView tree = Field<TreeView>(form, "configTree");
+                PumpUntil(() => tree.Nodes.Count == 3);
+                tree.SelectedNode = Find(tree.Nodes[1].Nodes, "Dummy Microscope");
+                Application.DoEvents();
+                Field<CheckBox>(tree.SelectedNode.Tag, "simulateHardware").Checked = true;
+                Field<Button>(form, button).PerformClick();
+                Assert.True(form.IsDisposed);
+                if (button == "cancelButton")
+                    Assert.Equal(before, File.ReadAllText(ActiveFile));
+            }
+            Assert.Equal("true", LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Dummy Microscope']//Device[@Name='DummyMicroscope']/SimulationMode").InnerText);
+        }
+
+        /// <summary>
+        /// Runs a handler that opens a file dialog (Mono's own dialog form) and accepts that dialog
+        /// with the given path typed into its file name box.
+        /// </summary>
+        static void RunWithFileDialog(ZENLELIO.MTB.Config.MainForm form, string handler, string path)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog == form)
+                        continue;
+                    timer.Stop();
+                    foreach (Control control in dialog.Controls)
+                    {
+                        if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown && !(control.GetType().Name == "DirComboBox"))
+                            control.Text = path;
+                    }
+                    ((Button)dialog.AcceptButton).PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+            typeof(ZENLELIO.MTB.Config.MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            timer.Dispose();
+        }
+
+        [Fact]
+        public void ExportsAndImportsConfiguration()
+        {
+            string file = Path.Combine(m_Root, "Second.mtb");
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            tree.SelectedNode = tree.Nodes[2];
+            Application.DoEvents();
+            RunWithFileDialog(form, "exportConfiguration_Click", file);
+            XmlDocument export = new XmlDocument();
+            export.Load(file);
+            Assert.NotNull(export.SelectSingleNode("/MTB2004Export/MTBConfiguration[@Name='Second']"));
+
+            // Delete the exported configuration and save, then import it back and save again.
+            form.DeleteTreeNode(tree.Nodes[2]);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']") == null);
+            RunWithFileDialog(form, "importConfiguration_Click", file);
+            Assert.Equal("Second", tree.Nodes[2].Text);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']//Element[@Name='Objective.Plan40x']") != null);
+            form.Dispose();
+        }
+
         static ListViewItem Find(ListView.ListViewItemCollection items, string text)
         {
             foreach (ListViewItem item in items)
