@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.XPath;
 using Xunit;
 
 namespace MTB.Tests
@@ -176,7 +177,12 @@ namespace MTB.Tests
             doc.LoadXml(configuration.ReadConfiguration());
 
             // Each dialog reads the user components when it is made, so one after the other.
+            var components = new XPathDocument(new StringReader(configuration.ReadComponents())).CreateNavigator();
             foreach (Func<Form> make in new Func<Form>[] {
+                () => new ZENLELIO.MTB.Config.NewReflector(configuration, doc, components),
+                () => new ZENLELIO.MTB.Config.NewExcitationEmissionFilter(configuration, doc),
+                () => new ZENLELIO.MTB.Config.NewSpectralInfluencer(configuration, doc),
+                () => new ZENLELIO.MTB.Config.NewDualCameraSplitter(configuration, doc),
                 () => new ZENLELIO.MTB.Config.NewGreyFilter(configuration, doc),
                 () => new ZENLELIO.MTB.Config.NewPiezoFocus(configuration, doc) })
             {
@@ -188,7 +194,8 @@ namespace MTB.Tests
             }
             XmlDocument user = new XmlDocument();
             user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
-            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='GreyFilter']"));
+            foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter" })
+                Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='" + type + "']"));
             Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='UserPiezofocus']"));
             connection.Logout(id);
         }
@@ -267,6 +274,37 @@ namespace MTB.Tests
             Field<Button>(form, "applyButton").PerformClick();
             PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']//Element[@Name='Objective.Plan40x']") != null);
             form.Dispose();
+        }
+
+        [Fact]
+        public void AOTFDataStoresLinesAndRefusesAnEmptyField()
+        {
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            var configuration = connection.GetConfiguration(id);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(configuration.ReadConfiguration());
+
+            var dialog = new ZENLELIO.MTB.Config.EditAOTFData(configuration, doc);
+            dialog.Show();
+            var line = Field<ZENLELIO.MTB.Config.UCAOTFData>(dialog, "ucAOTF1W1");
+            line.Wavelength = "488";
+            line.Frequency = "110";
+            line.Power = "20";
+            // The second line lacks its frequency: UCAOTFData.IsValid refuses it, so OK leaves it out.
+            line = Field<ZENLELIO.MTB.Config.UCAOTFData>(dialog, "ucAOTF1W2");
+            line.Wavelength = "561";
+            line.Power = "20";
+            Field<Button>(dialog, "buttonOK").PerformClick();
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+
+            XmlDocument user = new XmlDocument();
+            user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
+            XmlNodeList lines = user.SelectNodes("/UserComponents/LaserLines/MasterAOTF/LaserLine");
+            Assert.Equal(1, lines.Count);
+            Assert.Equal("488", lines[0].Attributes["Wavelength"].Value);
+            connection.Logout(id);
         }
 
         static ListViewItem Find(ListView.ListViewItemCollection items, string text)
