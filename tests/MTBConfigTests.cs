@@ -201,6 +201,39 @@ namespace MTB.Tests
         }
 
         [Fact]
+        public void MainWindowLaysOutTreeListAndPage()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            tree.SelectedNode = tree.Nodes[1];
+            Application.DoEvents();
+
+            // Tree, list and the panel holding the page lie inside the window and do not overlap.
+            Control[] parts = { tree, Field<ListView>(form, "compList"), Field<Panel>(form, "panel1") };
+            foreach (Control part in parts)
+            {
+                Assert.True(part.Visible && part.Width > 100 && part.Height > 100);
+                Assert.True(form.ClientRectangle.Contains(part.Bounds), part.Name + " " + part.Bounds);
+                foreach (Control other in parts)
+                    Assert.True(part == other || !part.Bounds.IntersectsWith(other.Bounds), part.Name + " overlaps " + other.Name);
+            }
+            Control page = (Control)tree.SelectedNode.Tag;
+            Assert.Same(parts[2], page.Parent);
+            Assert.True(parts[2].ClientRectangle.Contains(page.Bounds), "page " + page.Bounds);
+
+            // A screenshot of the window, for a look at it.
+            using (var shot = new System.Drawing.Bitmap(form.Width, form.Height))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(shot))
+                    g.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
+                shot.Save(Path.Combine(Path.GetTempPath(), "MTBConfig-MainForm.png"));
+            }
+            form.Dispose();
+        }
+
+        [Fact]
         public void PropertyPageCancelLeavesAndOkStores()
         {
             // (Apply is driven by ShowsTreeAndComponentListAndSaves.)
