@@ -266,7 +266,7 @@ namespace MTB.Tests
             {
                 foreach (Form dialog in Application.OpenForms)
                 {
-                    if (dialog == form)
+                    if (dialog == form || dialog.AcceptButton == null)
                         continue;
                     timer.Stop();
                     foreach (Control control in dialog.Controls)
