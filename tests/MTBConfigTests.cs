@@ -48,7 +48,11 @@ namespace MTB.Tests
         {
             m_Server.StandardInput.WriteLine();
             if (!m_Server.WaitForExit(10000))
+            {
+                // the next test's server takes the same IPC port: this one must be gone first
                 m_Server.Kill();
+                m_Server.WaitForExit();
+            }
             Directory.Delete(m_Root, true);
         }
 
