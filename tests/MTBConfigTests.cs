@@ -198,9 +198,8 @@ namespace MTB.Tests
             }
             XmlDocument user = new XmlDocument();
             user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
-            foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter" })
+            foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter", "UserPiezofocus" })
                 Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='" + type + "']"));
-            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='UserPiezofocus']"));
             connection.Logout(id);
         }
 
@@ -275,7 +274,7 @@ namespace MTB.Tests
                     timer.Stop();
                     foreach (Control control in dialog.Controls)
                     {
-                        if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown && !(control.GetType().Name == "DirComboBox"))
+                        if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown && control.GetType().Name != "DirComboBox")
                             control.Text = path;
                     }
                     ((Button)dialog.AcceptButton).PerformClick();
