@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.XPath;
 using Xunit;
 
 namespace MTB.Tests
@@ -48,7 +49,11 @@ namespace MTB.Tests
         {
             m_Server.StandardInput.WriteLine();
             if (!m_Server.WaitForExit(10000))
+            {
+                // the next test's server takes the same IPC port: this one must be gone first
                 m_Server.Kill();
+                m_Server.WaitForExit();
+            }
             Directory.Delete(m_Root, true);
         }
 
@@ -177,7 +182,12 @@ namespace MTB.Tests
             doc.LoadXml(configuration.ReadConfiguration());
 
             // Each dialog reads the user components when it is made, so one after the other.
+            var components = new XPathDocument(new StringReader(configuration.ReadComponents())).CreateNavigator();
             foreach (Func<Form> make in new Func<Form>[] {
+                () => new ZENLELIO.MTB.Config.NewReflector(configuration, doc, components),
+                () => new ZENLELIO.MTB.Config.NewExcitationEmissionFilter(configuration, doc),
+                () => new ZENLELIO.MTB.Config.NewSpectralInfluencer(configuration, doc),
+                () => new ZENLELIO.MTB.Config.NewDualCameraSplitter(configuration, doc),
                 () => new ZENLELIO.MTB.Config.NewGreyFilter(configuration, doc),
                 () => new ZENLELIO.MTB.Config.NewPiezoFocus(configuration, doc) })
             {
@@ -189,8 +199,148 @@ namespace MTB.Tests
             }
             XmlDocument user = new XmlDocument();
             user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
-            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='GreyFilter']"));
-            Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='UserPiezofocus']"));
+            foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter", "UserPiezofocus" })
+                Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='" + type + "']"));
+            connection.Logout(id);
+        }
+
+        [Fact]
+        public void MainWindowLaysOutTreeListAndPage()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            tree.SelectedNode = tree.Nodes[1];
+            Application.DoEvents();
+
+            // Tree, list and the panel holding the page lie inside the window and do not overlap.
+            Control[] parts = { tree, Field<ListView>(form, "compList"), Field<Panel>(form, "panel1") };
+            foreach (Control part in parts)
+            {
+                Assert.True(part.Visible && part.Width > 100 && part.Height > 100);
+                Assert.True(form.ClientRectangle.Contains(part.Bounds), part.Name + " " + part.Bounds);
+                foreach (Control other in parts)
+                    Assert.True(part == other || !part.Bounds.IntersectsWith(other.Bounds), part.Name + " overlaps " + other.Name);
+            }
+            Control page = (Control)tree.SelectedNode.Tag;
+            Assert.Same(parts[2], page.Parent);
+            Assert.True(parts[2].ClientRectangle.Contains(page.Bounds), "page " + page.Bounds);
+
+            // A screenshot of the window, for a look at it.
+            using (var shot = new System.Drawing.Bitmap(form.Width, form.Height))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(shot))
+                    g.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
+                shot.Save(Path.Combine(Path.GetTempPath(), "MTBConfig-MainForm.png"));
+            }
+            form.Dispose();
+        }
+
+        [Fact]
+        public void PropertyPageCancelLeavesAndOkStores()
+        {
+            // (Apply is driven by ShowsTreeAndComponentListAndSaves.)
+            string before = File.ReadAllText(ActiveFile);
+            foreach (string button in new[] { "cancelButton", "okButton" })
+            {
+                var form = new ZENLELIO.MTB.Config.MainForm();
+                form.Show();
+                TreeView tree = Field<TreeView>(form, "configTree");
+                PumpUntil(() => tree.Nodes.Count == 3);
+                tree.SelectedNode = Find(tree.Nodes[1].Nodes, "Dummy Microscope");
+                Application.DoEvents();
+                Field<CheckBox>(tree.SelectedNode.Tag, "simulateHardware").Checked = true;
+                Field<Button>(form, button).PerformClick();
+                Assert.True(form.IsDisposed);
+                if (button == "cancelButton")
+                    Assert.Equal(before, File.ReadAllText(ActiveFile));
+            }
+            Assert.Equal("true", LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Dummy Microscope']//Device[@Name='DummyMicroscope']/SimulationMode").InnerText);
+        }
+
+        /// <summary>
+        /// Runs a handler that opens a file dialog (Mono's own dialog form) and accepts that dialog
+        /// with the given path typed into its file name box.
+        /// </summary>
+        static void RunWithFileDialog(ZENLELIO.MTB.Config.MainForm form, string handler, string path)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog == form || dialog.AcceptButton == null)
+                        continue;
+                    timer.Stop();
+                    foreach (Control control in dialog.Controls)
+                    {
+                        if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown && control.GetType().Name != "DirComboBox")
+                            control.Text = path;
+                    }
+                    ((Button)dialog.AcceptButton).PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+            typeof(ZENLELIO.MTB.Config.MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            timer.Dispose();
+        }
+
+        [Fact]
+        public void ExportsAndImportsConfiguration()
+        {
+            string file = Path.Combine(m_Root, "Second.mtb");
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            tree.SelectedNode = tree.Nodes[2];
+            Application.DoEvents();
+            RunWithFileDialog(form, "exportConfiguration_Click", file);
+            XmlDocument export = new XmlDocument();
+            export.Load(file);
+            Assert.NotNull(export.SelectSingleNode("/MTB2004Export/MTBConfiguration[@Name='Second']"));
+
+            // Delete the exported configuration and save, then import it back and save again.
+            form.DeleteTreeNode(tree.Nodes[2]);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']") == null);
+            RunWithFileDialog(form, "importConfiguration_Click", file);
+            Assert.Equal("Second", tree.Nodes[2].Text);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']//Element[@Name='Objective.Plan40x']") != null);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void AOTFDataStoresLinesAndRefusesAnEmptyField()
+        {
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            var configuration = connection.GetConfiguration(id);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(configuration.ReadConfiguration());
+
+            var dialog = new ZENLELIO.MTB.Config.EditAOTFData(configuration, doc);
+            dialog.Show();
+            var line = Field<ZENLELIO.MTB.Config.UCAOTFData>(dialog, "ucAOTF1W1");
+            line.Wavelength = "488";
+            line.Frequency = "110";
+            line.Power = "20";
+            // The second line lacks its frequency: UCAOTFData.IsValid refuses it, so OK leaves it out.
+            line = Field<ZENLELIO.MTB.Config.UCAOTFData>(dialog, "ucAOTF1W2");
+            line.Wavelength = "561";
+            line.Power = "20";
+            Field<Button>(dialog, "buttonOK").PerformClick();
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+
+            XmlDocument user = new XmlDocument();
+            user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
+            XmlNodeList lines = user.SelectNodes("/UserComponents/LaserLines/MasterAOTF/LaserLine");
+            Assert.Equal(1, lines.Count);
+            Assert.Equal("488", lines[0].Attributes["Wavelength"].Value);
             connection.Logout(id);
         }
 
