@@ -7,7 +7,6 @@ using System.Globalization;
 // MTB API packages
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Trace;
 
 // MTB CAN 29 API packages
 

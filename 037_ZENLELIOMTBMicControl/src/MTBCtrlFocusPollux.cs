@@ -16,26 +16,26 @@ namespace ZENLELIO.MTB.MicControl {
         public MTBCtrlFocusPollux(MTBCtrlDevice device) : base(device) {
             // The focus has no on/off control, so it is reported as permanently on.
             m_HasOnOff = false;
-            m_OnOff = MTBOnOff.MTBOn;
+            m_OnOff = MTBOnOff.On;
             // calibration mode: off
-            m_CalibrationModes = MTBCalibrationModes.MTBCalModeOff;
-            m_CalibrationMode = MTBCalibrationModes.MTBCalModeOff;
+            m_CalibrationModes = MTBCalibrationModes.None;
+            m_CalibrationMode = MTBCalibrationModes.None;
             m_HasLoadWork = false;
             // Loadwork position: Upper SW limit
-            m_LoadWorkType = MTBLoadWorkPosition.MTBLwHigh;
+            m_LoadWorkType = MTBLoadWorkPosition.Upper;
             // The focus always have upper and lower software limits
-            m_HasSWLimit = MTBLimits.MTBLimitsUpperLower;
+            m_HasSWLimit = MTBLimits.Both;
             // Both limits start at zero and are enabled; real values are expected to come from the
             // hardware once initialization runs.
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
             // Initially, not on any limits.
-            m_IsOnSWLimit = MTBLimits.MTBNoLimits;
+            m_IsOnSWLimit = MTBLimits.None;
             m_IsUpperSWLimitEnabled = true;
             m_IsLowerSWLimitEnabled = true;
             m_MeasurementOrigin = 0;
             // default direction is 'normal'
-            m_CoordinateDirection = MTBDirection.MTBAxisNormal;
+            m_CoordinateDirection = MTBDirection.Normal;
             // A factor of 1 leaves the direction of simulated motion unchanged.
             m_InvertDirectionSimulated = 1;
             m_HasContinualAcceleration = true;
@@ -144,7 +144,7 @@ namespace ZENLELIO.MTB.MicControl {
             // over move-specific. When none is set the code stays 0.
             ret = 1;
           }
-          else if ((mode & MTBCmdSetModes.MTBModeSpeedMax) == MTBCmdSetModes.MTBModeSpeedMax) {
+          else if ((mode & MTBCmdSetModes.fast) == MTBCmdSetModes.fast) {
             ret = 2;
           }
           else if ((mode & MTBCmdSetModes.MTBModeSpeedMoveSpecific) == MTBCmdSetModes.MTBModeSpeedMoveSpecific) {

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Xml;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
-using MTBCtrlServos;
-using MTBCtrlCan29Axis;
-using MTBCtrlCan29Changers;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -366,7 +363,7 @@ namespace ZENLELIO.MTB.MicControl
 
          // A synchronous request runs on the caller's thread. Anything else goes to the single
          // pool thread reserved in the constructor.
-         if ((mode & MTBCmdSetModes.SynchronousOperation) == MTBCmdSetModes.SynchronousOperation)
+         if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
             SetPositionCmdAsync(param);
          else
             MTBThreadPool.StartThread(m_SetPositionThreadID, param);
@@ -441,7 +438,7 @@ namespace ZENLELIO.MTB.MicControl
             m_FocusPosToRestore = m_Focus.Position;
 
             // move the focus
-            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.SynchronousOperation);
+            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous);
          }
       }
    
@@ -466,7 +463,7 @@ namespace ZENLELIO.MTB.MicControl
                // saved focus is restored synchronously.
                deltaPos = m_Focus.Position;
                // move the focus (we either have restore the state before moving the stage on scan level or we to move the focus to the correct position)
-               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.SynchronousOperation);
+               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous);
             }
 
             // move focus, x- and y-axis by the value for Parfocality and Parcentality at the new position
@@ -486,7 +483,7 @@ namespace ZENLELIO.MTB.MicControl
                   posOffset += m_MicroscopeManager.ParfocalValues[m_Position] - m_MicroscopeManager.ParfocalValues[m_LastPosition];
 
                   // set the new position
-                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
                      waitForFocus = true;
                }
 
@@ -500,7 +497,7 @@ namespace ZENLELIO.MTB.MicControl
                   posOffset += m_MicroscopeManager.ParcentralXValues[m_Position] - m_MicroscopeManager.ParcentralXValues[m_LastPosition];
 
                   // set the new position
-                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
                      waitForStage = true;
 
                   // check if y-axis position offset is within the limits
@@ -509,7 +506,7 @@ namespace ZENLELIO.MTB.MicControl
                   posOffset += m_MicroscopeManager.ParcentralYValues[m_Position] - m_MicroscopeManager.ParcentralYValues[m_LastPosition];
 
                   // set the new position
-                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
                      waitForStage = true;
                }
 

@@ -19,7 +19,7 @@ namespace ZENLELIO.MTB.MicControl
             // FluorescenceColumn algorithm that the changers select.
             this.m_BaseCan29StandAloneComponent.UseMultipleClientMonitoring = true;
             
-            m_LightPathLocation = MTBLightPathLocations.Transmitted;
+            m_LightPathLocation = MTBLightPathLocations.TransmittedLight;
             m_LampType = MTBLampType.Halogen;
             // This transmitted-light prescan lamp has no 3200K, on/off or remote capability.
             m_Has3200K = false;

@@ -70,7 +70,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public void SetPulseGeneratorDefinition(byte portNumber, uint pulseInterval, uint pulseDuration, ushort pulseCount)
 		{
-			if (((int)m_Accessibility & (int)(MTBAccessibility.Controllable | MTBAccessibility.ReallyControllable)) == 0)
+			if (((int)m_Accessibility & (int)((MTBAccessibility.Available|MTBAccessibility.Simulated) | MTBAccessibility.ReadWrite)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -91,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
 			pulseDuration = 0;
 			pulseCount = 0;
 
-			if (((int)m_Accessibility & (int)(MTBAccessibility.Controllable | MTBAccessibility.ReallyControllable)) == 0)
+			if (((int)m_Accessibility & (int)((MTBAccessibility.Available|MTBAccessibility.Simulated) | MTBAccessibility.ReadWrite)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -105,7 +105,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public void StartPulseGenerator(byte portNumber)
 		{
-			if (((int)m_Accessibility & (int)(MTBAccessibility.Controllable | MTBAccessibility.ReallyControllable)) == 0)
+			if (((int)m_Accessibility & (int)((MTBAccessibility.Available|MTBAccessibility.Simulated) | MTBAccessibility.ReadWrite)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -119,7 +119,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public void StopPulseGenerator(byte portNumber)
 		{
-			if (((int)m_Accessibility & (int)(MTBAccessibility.Controllable | MTBAccessibility.ReallyControllable)) == 0)
+			if (((int)m_Accessibility & (int)((MTBAccessibility.Available|MTBAccessibility.Simulated) | MTBAccessibility.ReadWrite)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}

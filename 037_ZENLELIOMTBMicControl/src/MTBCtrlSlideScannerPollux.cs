@@ -47,9 +47,9 @@ namespace ZENLELIO.MTB.MicControl
 			: base( device)
 		{
 			// Position, load and unload are each registered with synchronous mode only.
-			m_AvailableCmdSetModes[ MTBSlideScannerCmd.SETPOSITION ] = MTBCmdSetModes.CMDSYNCHRONOUS;
-            m_AvailableCmdSetModes[MTBSlideScannerCmd.LOADTRAY] = MTBCmdSetModes.CMDSYNCHRONOUS;
-            m_AvailableCmdSetModes[MTBSlideScannerCmd.UNLOADTRAY] = MTBCmdSetModes.CMDSYNCHRONOUS;
+			m_AvailableCmdSetModes[ MTBSlideScannerCmd.SETPOSITION ] = MTBCmdSetModes.Synchronous;
+            m_AvailableCmdSetModes[MTBSlideScannerCmd.LOADTRAY] = MTBCmdSetModes.Synchronous;
+            m_AvailableCmdSetModes[MTBSlideScannerCmd.UNLOADTRAY] = MTBCmdSetModes.Synchronous;
             // Indexed directly by slot number starting at 1, so entry 0 stays unused and slots
             // 1..25 fit. NumberOfSlots must not exceed 25.
             m_SlotLEDStates = new MTBSlideScannerSlotLEDState[26];
@@ -691,7 +691,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrorConfigFile, ex, "SlideScannerPollux \"" + base.Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "SlideScannerPollux \"" + base.Name + "\"");
             }
         }
 
@@ -730,7 +730,7 @@ namespace ZENLELIO.MTB.MicControl
             // Reads the current position and commands it again synchronously with the default
             // timeout. Root monitoring for the server client starts only afterwards.
             UpdatePosition( ReadPosition() );
-            SetPositionCmd( (byte)m_Position, MTBCmdSetModes.CMDSYNCHRONOUS, -1 );
+            SetPositionCmd( (byte)m_Position, MTBCmdSetModes.Synchronous, -1 );
             Device.Root.StartMonitoring( MTBBase.ServerClientID);
             return true;
 		}
@@ -821,7 +821,7 @@ namespace ZENLELIO.MTB.MicControl
 				if (IsLockedForOtherClient(clientID))
 				{
 					m_LockingChanging = false;
-					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"),MTBExceptionCode.ErrorDeviceLocked);
+					throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"),MTBExceptionCode.AlreadyLocked);
 				}
 			}
 
@@ -829,12 +829,12 @@ namespace ZENLELIO.MTB.MicControl
 			if (!ctlrLocking && !MTBClientMgr.Contains(clientID))
 			{
 				m_LockingChanging = false;
-				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ErrorClientNotAvailable, clientID);
+				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
 			}
 
 			// For readable devices and non-main clients, an access message is sent with payload 1
 			// (Unlock sends 0). The reply is not used here.
-			if ( ( m_Accessibility & MTBDeviceAccessibility.READABLE_MASK ) != 0 && !ctlrLocking)
+			if ( ( m_Accessibility & MTBDeviceAccessibility.ControllableByHost ) != 0 && !ctlrLocking)
 			{
 				// request sync message for updating lockState
 				byte[] adrDest = new byte[] { 1 };
@@ -867,7 +867,7 @@ namespace ZENLELIO.MTB.MicControl
 				m_LockingChanging = false;
 				return false;
 			}
-			if ( ( m_Accessibility & MTBDeviceAccessibility.READABLE_MASK ) != 0 && !ctlrLocking) 
+			if ( ( m_Accessibility & MTBDeviceAccessibility.ControllableByHost ) != 0 && !ctlrLocking) 
 			{
 				// request sync message for updating the lockState
 				byte[] adrDest = new byte[ 1];
@@ -888,8 +888,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             get
             {
-                if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+                if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 // While monitoring, the cached position from incoming messages is returned without
                 // a bus read.
@@ -910,8 +910,8 @@ namespace ZENLELIO.MTB.MicControl
         public virtual bool SetPosition(MTBSlideScannerPosition position, MTBCmdSetModes mode, int timeout)
 		{
             // The same READABLE_MASK check guards every public command and query.
-            if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+            if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
 			// The enum value is cast to a byte for the one-byte payload.
 			return SetPositionCmd( (Byte)position, mode, timeout);
@@ -924,8 +924,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public virtual bool SetPosition(MTBSlideScannerPosition position, MTBCmdSetModes mode)
         {
-                if ( ( m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0 )
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.ErrorNotImplemented);
+                if ( ( m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0 )
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.NotControllable);
 
             // -1 selects m_SyncTimeout, so the process-ID timeout becomes m_SyncTimeout plus 100.
             return SetPositionCmd((Byte)position, mode, -1);
@@ -957,8 +957,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             get 
             {
-                if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.ErrorNotImplemented);
+                if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.NotControllable);
 
                     // Without monitoring, every read queries the device and raises the tray event,
                     // even if nothing changed.
@@ -981,8 +981,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool LoadTray(short slotNumber, MTBCmdSetModes mode, int timeout)
         {
-                if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+                if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             return LoadTrayCmd( slotNumber, mode, timeout);
         }
@@ -994,8 +994,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool LoadTray(short slotNumber, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+            if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // -1 selects m_SyncTimeout.
             return LoadTrayCmd(slotNumber, mode, -1);
@@ -1011,8 +1011,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool UnloadTray( MTBCmdSetModes mode, int timeout)
 		{
-                if ( ( m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0 )
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.ErrorNotImplemented);
+                if ( ( m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0 )
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.NotControllable);
 
 			return UnloadTrayCmd( mode, timeout);
 		}
@@ -1023,8 +1023,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool UnloadTray(MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+            if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // -1 selects m_SyncTimeout.
             return UnloadTrayCmd(mode, -1);
@@ -1037,8 +1037,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public MTBSlideScannerSlotLEDState GetSlotLEDState( short slotNumber)
         {
-            if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+            if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // slotNumber indexes the cache directly and must be within 0..25. An out-of-range slot
             // reads as InvalidSlotLEDState, which is then cached and reported like any other
@@ -1060,8 +1060,8 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SetSystemWorkingState(MTBSlideScannerSystemWorkingState workingState)
         {
-            if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+            if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // true only means the request was sent.
             return SetSystemWorkingStateCmd(workingState);
@@ -1073,8 +1073,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             get
             {
-                if ((m_Accessibility & MTBDeviceAccessibility.READABLE_MASK) == 0)
-                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ErrorNotImplemented);
+                if ((m_Accessibility & MTBDeviceAccessibility.ControllableByHost) == 0)
+                    throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 // Without monitoring, each access reads the device and raises the working-state
                 // event, changed or not.
                 if (!IsMonitoring)

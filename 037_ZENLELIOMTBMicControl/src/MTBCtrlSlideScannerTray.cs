@@ -221,10 +221,10 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Reading the state requires the changer to hold some lock flag; otherwise this throws
             // ObjectNotControllable.
-            if ((this.m_Changer.Accessibility & MTBAccessibility.LockFlags) == MTBAccessibility.NotSet)
+            if ((this.m_Changer.Accessibility & MTBAccessibility.LockFlags) == MTBAccessibility.None)
             {
                 // the object is not under control 
-                throw (new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ObjectNotControllable));
+                throw (new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable));
             }
 
             // Without monitoring no events arrive, so the cached value could be stale and is
@@ -251,10 +251,10 @@ namespace ZENLELIO.MTB.MicControl
         /// <returns></returns>
         public bool SetWorkingState(MTBSlideScannerTrayWorkingState state)
         {
-            if ((this.m_Changer.Accessibility & MTBAccessibility.LockFlags) == MTBAccessibility.NotSet)
+            if ((this.m_Changer.Accessibility & MTBAccessibility.LockFlags) == MTBAccessibility.None)
             {
                 // the object is not under control 
-                throw (new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ObjectNotControllable));
+                throw (new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable));
             }
 
             // Only sends the command; m_WorkingState changes when the device reports the new state

@@ -14,9 +14,9 @@ namespace ZENLELIO.MTB.MicControl {
         public MTBCtrlStageAxisPollux(MTBCtrlDevice device) : base(device) {
             // Calibration is not offered to callers and no software limits are kept; the axis
             // calibrates itself to the full travel range.
-            m_CalibrationModes = MTBCalibrationModes.MTBCalModeOff;
+            m_CalibrationModes = MTBCalibrationModes.None;
             m_HasLoadWork = false;
-            m_HasSWLimit = MTBLimits.MTBNoLimits;
+            m_HasSWLimit = MTBLimits.None;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace ZENLELIO.MTB.MicControl {
             // If this is not our registration, ignore because this configuration can be set only once.
             if(!wasMonitoringBefore) {
                 // do calibration with the max available travel distance
-                CalibrateCmd(MTBCalibrationModes.MTBCalModeTravelRange, MTBCmdSetModes.MTBModeNone, 0);
+                CalibrateCmd(MTBCalibrationModes.MTBCalModeTravelRange, MTBCmdSetModes.Default, 0);
             }
             return true;
         }
@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.MicControl {
       internal bool CalibrateCmd() {
         // Same travel-range calibration as the one done on the first StartMonitoring; it returns
         // whether the command was accepted.
-        return CalibrateCmd(MTBCalibrationModes.MTBCalModeTravelRange, MTBCmdSetModes.MTBModeNone, 0);
+        return CalibrateCmd(MTBCalibrationModes.MTBCalModeTravelRange, MTBCmdSetModes.Default, 0);
       }
    }
 }

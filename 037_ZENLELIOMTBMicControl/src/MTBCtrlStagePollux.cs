@@ -1,4 +1,3 @@
-using Can = ZENLELIO.MTB.Api.MTBAxisDefinitions;
 
 namespace ZENLELIO.MTB.MicControl {
     /// <summary>

@@ -86,7 +86,7 @@ namespace ZENLELIO.MTB.MicControl
                                                            null,
                                                            out returnedMessage,
                                                            0 ) )
-                return MTBLifePeriodWarningLevel.none;
+                return MTBLifePeriodWarningLevel.MTBLifePeriodWarningLevel_None;
             return ( MTBLifePeriodWarningLevel ) ( (byte[])returnedMessage )[ 0 ];
         }
 

@@ -6,7 +6,6 @@ namespace ZENLELIO.MTB.MicControl {
 
 	using ZENLELIO.MTB.Api;
 	using ZENLELIO.MTB.ClientLayer;
-	using ZENLELIO.MTB.Tool;
 	using BelbeNia;
 	
 	/** 
@@ -226,18 +225,18 @@ namespace ZENLELIO.MTB.MicControl {
 			} else {
 				// The leave event reports the limit that was active before, so it is raised before
 				// the state is reset to Off.
-				if (m_IsOnLimit != MTBLimits.Off)
+				if (m_IsOnLimit != MTBLimits.None)
 					OnHWLimitReached(false, m_IsOnLimit);
-				m_IsOnLimit = MTBLimits.Off;
+				m_IsOnLimit = MTBLimits.None;
 			}
 			if (((status >> 2) & 0x01) == 0x01) {
 				if (m_IsOnSWLimit != MTBLimits.Lower)
 					OnSWLimitReached(true, MTBLimits.Lower);
 				m_IsOnSWLimit = MTBLimits.Lower;
 			} else {
-				if (m_IsOnSWLimit != MTBLimits.Off)
+				if (m_IsOnSWLimit != MTBLimits.None)
 					OnSWLimitReached(false, m_IsOnSWLimit);
-				m_IsOnSWLimit = MTBLimits.Off;
+				m_IsOnSWLimit = MTBLimits.None;
 			}
 		}
 
@@ -271,7 +270,7 @@ namespace ZENLELIO.MTB.MicControl {
 
 			// Without motorization there is no drive to ask, so the distance is 0 and the final
 			// calibration move goes to position 0.
-			if (m_Motorization == MTBMotorization.NotAvailable)
+			if (m_Motorization == MTBMotorization.None)
 				return 0;
 
 			object returnValue;
@@ -396,7 +395,7 @@ namespace ZENLELIO.MTB.MicControl {
 				}
 			}
 			catch (Exception e) {
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrorInConfigFile, e, "AxisREO \"" + Name + "\"");
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, e, "AxisREO \"" + Name + "\"");
 			}
 
 			// check for changes in the configuration
@@ -429,7 +428,7 @@ namespace ZENLELIO.MTB.MicControl {
 					if (m_SpeedScales300.Count == 0) {
 						throw new MTBException(
 							MTBResource.Instance.GetResString("errDefaultScale"),
-							MTBExceptionCode.NoDefaultInList,
+							MTBExceptionCode.DRVScaleMissing,
 							m_ID);
 					}
 					m_SpeedScales = m_SpeedScales300;
@@ -465,7 +464,7 @@ namespace ZENLELIO.MTB.MicControl {
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(
 					MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.InitFailed,
+					MTBExceptionCode.ControlWareMissMatch,
 					e);
 			}
 			return true;
@@ -534,7 +533,7 @@ namespace ZENLELIO.MTB.MicControl {
 			int result = 0;
 
 			// Without motorization the cached position is returned without asking the device.
-			if (m_Motorization == MTBMotorization.NotAvailable)
+			if (m_Motorization == MTBMotorization.None)
 				return m_Position;
 
 			// send the message
@@ -565,10 +564,10 @@ namespace ZENLELIO.MTB.MicControl {
 			// and later take a signed 16-bit value with command 0x0F.
 			if (m_Device.ApplicationVersion < 3.0) {
 				byte[] buffer = MTBTool.ConvertCan29Data(new object[] {(byte)speed, false});
-				flag = m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x0B, buffer, null, new int[] {0, 4});
+				flag = m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x0B, buffer, null, new int[] {0, 4});
 			} else {
 				byte[] buffer = MTBTool.ConvertCan29Data(new object[] {(short)speed});
-				flag = m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x0F, buffer, null, new int[] {0, 4}); 
+				flag = m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x0F, buffer, null, new int[] {0, 4}); 
 			}
 			
 			return flag;
@@ -591,7 +590,7 @@ namespace ZENLELIO.MTB.MicControl {
 			m_Speed = 0;
 
 			// send the message
-			return m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x0C, null, null, new int[] {-1});
+			return m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x0C, null, null, new int[] {-1});
 		}
 
 		/** 
@@ -614,7 +613,7 @@ namespace ZENLELIO.MTB.MicControl {
 		 * @return true = successfull, false = failed
 		 */
 		public override bool SetContinualSpeedCmd(int speed) {
-			return SetContinualSpeedCmd(speed, MTBCmdSetModes.SetOnly);
+			return SetContinualSpeedCmd(speed, MTBCmdSetModes.Async);
 		}
 
 		/** 
@@ -626,7 +625,7 @@ namespace ZENLELIO.MTB.MicControl {
 				case MTBCalibrationModes.Park:
 					// Stop
 					byte[] buffer = MTBTool.ConvertCan29Data(new object[] {0});
-					m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x0007, buffer, null, new int[] {0});
+					m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x0007, buffer, null, new int[] {0});
 
 					OnCalibrationChanged(MTBCalibrationModes.Park);
 					m_CalibrationMode = MTBCalibrationModes.Park;
@@ -680,10 +679,10 @@ namespace ZENLELIO.MTB.MicControl {
 
 			// Enable and set lower sw limit
 			byte[] buffer = MTBTool.ConvertCan29Data(new object[] {(byte)0x1});
-			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x14, buffer, null, new int[] {0}) == false)
+			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x14, buffer, null, new int[] {0}) == false)
 				return false;
 			buffer = MTBTool.ConvertCan29Data(new object[] {(byte)0x2});
-			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x14, buffer, null, new int[] {0}) == false)
+			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x14, buffer, null, new int[] {0}) == false)
 				return false;
 			
 			return true;
@@ -719,7 +718,7 @@ namespace ZENLELIO.MTB.MicControl {
 				return false;
 
 			byte[] buffer = MTBTool.ConvertCan29Data(new object[] {(byte)((enable == true) ? 1 : 0)});
-			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.SetOnly, 0x19, 0x14, buffer, null, new int[] {0}) == false)
+			if (m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 0x19, 0x14, buffer, null, new int[] {0}) == false)
 				return false;
 
 			return true;

@@ -71,8 +71,8 @@ namespace ZENLELIO.MTB.MicControl
               bool onOff = (data[0] == 2);
               // The event fires before the stored state changes, so handlers can still read the
               // old value from OnOff.
-              OnOnOffChanged(onOff ? MTBOnOff.ON : MTBOnOff.OFF);
-              this.OnOff = onOff ? MTBOnOff.ON : MTBOnOff.OFF;
+              OnOnOffChanged(onOff ? MTBOnOff.On : MTBOnOff.Off);
+              this.OnOff = onOff ? MTBOnOff.On : MTBOnOff.Off;
               SettledEvent.Set();
               UpdateSettled(Position);
               m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
@@ -103,7 +103,7 @@ namespace ZENLELIO.MTB.MicControl
       catch (Exception e) 
       { // Fehler
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-          MTBExceptionCode.CONFIG_FILE_ERROR, e, "CLX000LEDLampREO \"" + this.Name + "\"");
+          MTBExceptionCode.ErrConfigFile, e, "CLX000LEDLampREO \"" + this.Name + "\"");
       } // Fehler
 
       if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose) Trace.Unindent();
@@ -148,7 +148,7 @@ namespace ZENLELIO.MTB.MicControl
         m_ConfigurationHasChanged = true;
         TraceConfigChanged("General failure","","");
         throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-          MTBExceptionCode.UNEXPECTED_EXCEPTION, e);
+          MTBExceptionCode.ControlWareMissMatch, e);
       } // Fehler
 
       return true;
@@ -224,7 +224,7 @@ namespace ZENLELIO.MTB.MicControl
       m_Device.UpdateComponentIsBusy(ID, BusyState.POSITIONING);
 
       // On is sent as 2 and off as 1, matching what AnalyseMessage and ReadOnOff decode.
-      byte[] data = new byte[]{(byte)(onOff == MTBOnOff.ON ? 2 : 1)};
+      byte[] data = new byte[]{(byte)(onOff == MTBOnOff.On ? 2 : 1)};
       bool ret = m_BaseREOComponent.SendMsg(mode, 
         (Int16)25, (Int16)3, data, null, -1);
 
@@ -250,9 +250,9 @@ namespace ZENLELIO.MTB.MicControl
       // A failed read is reported as OFF, so it cannot be told apart from a lamp that is really
       // off.
       if (!succ)          
-        return MTBOnOff.OFF;
+        return MTBOnOff.Off;
 
-      MTBOnOff onOff = ((byte[])readData)[0] == 2 ? MTBOnOff.ON : MTBOnOff.OFF;
+      MTBOnOff onOff = ((byte[])readData)[0] == 2 ? MTBOnOff.On : MTBOnOff.Off;
 
       return onOff;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.Parser;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.MicControl
@@ -271,12 +270,12 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>
 		/// The position read, -1 if reading failed</returns>
 		//----------------------------------------------------------------------------
-		protected override int ReadPosition()
+		public override int ReadPosition()
 		{
 			short posNode = -1;
 
 			// With motorisation off there is no node to ask, so the cached position is returned.
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}

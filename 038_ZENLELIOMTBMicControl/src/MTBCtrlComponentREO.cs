@@ -154,17 +154,17 @@ namespace ZENLELIO.MTB.MicControl
         // left.
         if (((status >> 15) & 0x0001) == 1)
         { // Endlage links HW
-          if (theComp.IsOnHWLimit != MTBLimits.LeftReached)
-            theComp.OnHWLimitReached(true, MTBLimits.LeftReached);
-          theComp.IsOnHWLimit = MTBLimits.LeftReached;
+          if (theComp.IsOnHWLimit != MTBLimits.Lower)
+            theComp.OnHWLimitReached(true, MTBLimits.Lower);
+          theComp.IsOnHWLimit = MTBLimits.Lower;
           return;
         } // Endlage links HW
 
         if (((status >> 14) & 0x0001) == 1)
         { // Endlage rechts HW
-          if (theComp.IsOnHWLimit != MTBLimits.RightReached)
-            theComp.OnHWLimitReached(true, MTBLimits.RightReached);
-          theComp.IsOnHWLimit = MTBLimits.RightReached;
+          if (theComp.IsOnHWLimit != MTBLimits.Upper)
+            theComp.OnHWLimitReached(true, MTBLimits.Upper);
+          theComp.IsOnHWLimit = MTBLimits.Upper;
           return;
         } // Endlage rechts HW
 

@@ -133,7 +133,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (currentSelection == 3)
 				return;
 
-			SetZoomSelectionCmd(m_LastZoomSelectionCmd, MTBCmdSetModes.Asynchronous, 0);
+			SetZoomSelectionCmd(m_LastZoomSelectionCmd, MTBCmdSetModes.Async, 0);
 		}
 
 		protected override void AnalyseMessage(CZCom_MessageType msgType,
@@ -192,7 +192,7 @@ namespace ZENLELIO.MTB.MicControl
 				m_ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTB_DLG_ILLEGAL_CONFIGURATION, e);
+					MTBExceptionCode.ControlWareMissMatch, e);
 			}
 
 			return true;

@@ -7,7 +7,6 @@ using System.Threading;
 using BelbeNia;
 using ZENLELIO.MTB.ClientLayer;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 using ZENLELIO.MTB.Simulation;
 
 #endregion

@@ -1,7 +1,6 @@
 namespace ZENLELIO.MTB.MicControl {
 	using ZENLELIO.MTB.Api;
 	using ZENLELIO.MTB.ClientLayer;
-	using ZENLELIO.MTB.Tool;
 	using BelbeNia;
 
 	/** 
@@ -35,7 +34,7 @@ namespace ZENLELIO.MTB.MicControl {
 			m_HasSWLimit				= MTBLimits.Lower;
 			m_UpperSWLimit				= 0;
 			m_LowerSWLimit				= 0;
-			m_IsOnSWLimit				= MTBLimits.Off;
+			m_IsOnSWLimit				= MTBLimits.None;
 			m_IsUpperSWLimitEnabled		= false;
 			m_IsLowerSWLimitEnabled		= true;
 

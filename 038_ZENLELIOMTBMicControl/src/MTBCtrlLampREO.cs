@@ -42,7 +42,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_IsActive = true;
 			// On/off is available only asynchronously; SetOnOffCmd forces asynchronous mode
 			// whatever mode is requested.
-			m_AvailableCmdSetModes["SETONOFF"] = MTBCmdSetModes.Asynchronous;
+			m_AvailableCmdSetModes["SETONOFF"] = MTBCmdSetModes.Async;
 		}
 
 		protected override void AnalyseMessage(CZCom_MessageType msgType,
@@ -112,7 +112,7 @@ namespace ZENLELIO.MTB.MicControl
 					// busy bit.
 					m_SettledEvent.Set();
 					UpdateSettled(m_Position);
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
 					break;
 			}
@@ -139,7 +139,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception e)
 			{
 				string msg = MTBResource.Instance.GetResString("errConfigFile");
-				throw new MTBException(msg, MTBExceptionCode.MTB_DLG_INV_CFG_FILE, e, "LampREO \"" + Name + "\"");
+				throw new MTBException(msg, MTBExceptionCode.ErrConfigFile, e, "LampREO \"" + Name + "\"");
 			}
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
 				Trace.Unindent();
@@ -194,7 +194,7 @@ namespace ZENLELIO.MTB.MicControl
 				m_ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTB_DLG_ILLEGAL_CONFIGURATION, e);
+					MTBExceptionCode.ControlWareMissMatch, e);
 			}
 
 			return true;
@@ -302,7 +302,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
-			return SetPositionCmd(value, MTBCmdSetModes.Asynchronous, 0);
+			return SetPositionCmd(value, MTBCmdSetModes.Async, 0);
 		}
 
 		/// <summary>

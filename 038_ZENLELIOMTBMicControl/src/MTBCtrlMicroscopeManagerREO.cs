@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.Tool;
 
 
 namespace ZENLELIO.MTB.MicControl {
@@ -156,15 +155,15 @@ namespace ZENLELIO.MTB.MicControl {
 					// 0x08 is parfocal correction. For example, 0x0B gives OBJ|REFL with parfocal
 					// correction ON.
 					case 1: {     // Input mode
-						MTBLightManagerModes mode = MTBLightManagerModes.NONE;
+						MTBLightManagerModes mode = MTBLightManagerModes.None;
 						if ((data[0] & 0x01) == 0x01) {
 							mode |= MTBLightManagerModes.OBJ_ON_OFF;
 						}
 						if ((data[0] & 0x02) == 0x02) {
 							mode |= MTBLightManagerModes.REFL_ON_OFF;
 						}
-						if (mode == MTBLightManagerModes.NONE) {
-							mode = MTBLightManagerModes.AUTOMATIC_LM;
+						if (mode == MTBLightManagerModes.None) {
+							mode = MTBLightManagerModes.Auto;
 						}
 						// The event is raised before the field is updated, so handlers still see
 						// the previous value in m_LightManagerMode.
@@ -172,7 +171,7 @@ namespace ZENLELIO.MTB.MicControl {
 						m_LightManagerMode = mode;
 
 						MTBOnOff onOff = (data[0] & 0x08) == 0x08 ?
-							MTBOnOff.ON : MTBOnOff.OFF;
+							MTBOnOff.On : MTBOnOff.Off;
 						OnMTBParfocalCorrectionChangedEvent(onOff);
 						m_ParfocalCorrectionOnOff = onOff;
 						break;
@@ -306,7 +305,7 @@ namespace ZENLELIO.MTB.MicControl {
 
 			// A mode sharing no bit with the supported modes returns without sending anything or
 			// raising an event.
-			if ((mode & m_LightManagerModes) == (MTBLightManagerModes)MTBLightManagerModes.NONE) {
+			if ((mode & m_LightManagerModes) == (MTBLightManagerModes)MTBLightManagerModes.None) {
 				return;	  // no OBJ and no RFL mode active
 			}
 			bool objSelected = false, reflSelected = false;
@@ -350,7 +349,7 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		/// <returns>The light manager mode.</returns>
 		protected override MTBLightManagerModes ReadLightManagerMode () {
-			MTBLightManagerModes mode = MTBLightManagerModes.NONE;
+			MTBLightManagerModes mode = MTBLightManagerModes.None;
 
 			object answer;
 			bool success = m_BaseREOComponent.SendReadMsg(24,
@@ -372,8 +371,8 @@ namespace ZENLELIO.MTB.MicControl {
 				mode |= MTBLightManagerModes.REFL_ON_OFF;
 			}
 			// The device reports automatic as neither bit set.
-			if (mode == MTBLightManagerModes.NONE) {
-				mode = MTBLightManagerModes.AUTOMATIC_LM;
+			if (mode == MTBLightManagerModes.None) {
+				mode = MTBLightManagerModes.Auto;
 			}
 			return mode;
 		}
@@ -385,7 +384,7 @@ namespace ZENLELIO.MTB.MicControl {
 		/// <param name="onOff">Refocus value to be set.</param>
 		protected override void SetParfocalCorrectionOnOffCmd (MTBOnOff onOff) {
 
-			byte[] data = { (byte)(onOff == MTBOnOff.ON ? 0x01 : 0x00) };
+			byte[] data = { (byte)(onOff == MTBOnOff.On ? 0x01 : 0x00) };
 			bool success = m_BaseREOComponent.SendMsg(MTBCmdSetModes.Default,
 				25,
 				74, data, null, new int[] { -1 });
@@ -409,9 +408,9 @@ namespace ZENLELIO.MTB.MicControl {
 				74, null, out answer, 0, new int[] { -1 });
 			// A failed read is reported as OFF.
 			if (!success) {
-				return MTBOnOff.OFF;
+				return MTBOnOff.Off;
 			}
-			MTBOnOff onOff = (((byte[])answer)[0] != 0x00) ? MTBOnOff.ON : MTBOnOff.OFF;
+			MTBOnOff onOff = (((byte[])answer)[0] != 0x00) ? MTBOnOff.On : MTBOnOff.Off;
 			return onOff;
 		}
 
@@ -421,7 +420,7 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		/// <param name="keyIndex">The index of the key.</param>
 		/// <param name="label">The label to set.</param>
-		protected override void SetKeyLabelCmd (int keyIndex, string label) {
+		public override void SetKeyLabelCmd (int keyIndex, string label) {
 			if (keyIndex != 0) {
 				return;
 			}

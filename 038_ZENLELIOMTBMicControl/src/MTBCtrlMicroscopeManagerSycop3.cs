@@ -6,7 +6,6 @@ using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.ClientLayer;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl {
 	/// <summary>
@@ -109,7 +108,7 @@ namespace ZENLELIO.MTB.MicControl {
 								return;
 							}
 							MTBOnOff onOff = data[4] == 0x00 ?
-								MTBOnOff.OFF : MTBOnOff.ON;
+								MTBOnOff.Off : MTBOnOff.On;
 							OnMTBParfocalCorrectionChangedEvent(onOff);
 							m_ParfocalCorrectionOnOff = onOff;
 							break;
@@ -156,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl {
 					// device reported.
 					m_OffStatus = MTBTool.ConvertCan29Long(data, 0);
 					// Bit 0 set means the light is off.
-					MTBOnOff lightManagerTemporaryOnOff = ((m_OffStatus & 0x01) == 0x01) ? MTBOnOff.OFF : MTBOnOff.ON;
+					MTBOnOff lightManagerTemporaryOnOff = ((m_OffStatus & 0x01) == 0x01) ? MTBOnOff.Off : MTBOnOff.On;
 					OnMTBLightManagerTemporaryOnOffChangedEvent(lightManagerTemporaryOnOff);
 					m_LightManagerTemporaryOnOff = lightManagerTemporaryOnOff;
 					break;
@@ -207,7 +206,7 @@ namespace ZENLELIO.MTB.MicControl {
 		/// <param name="onOff">Light off mode to be set.</param>
 		protected override void SetLightManagerTemporaryOnOffCmd (MTBOnOff onOff) {
 			// Only bit 0 is changed. The other bits come from the last read or notification.
-			if (onOff == MTBOnOff.ON) {
+			if (onOff == MTBOnOff.On) {
 				m_OffStatus &= ~0x01;
 			} else {
 				m_OffStatus |= 0x01;
@@ -222,12 +221,12 @@ namespace ZENLELIO.MTB.MicControl {
 		protected override MTBOnOff ReadLightManagerTemporaryOnOff () {
 			if (!ReadOffStatus()) {
 				// A failed read is reported as OFF.
-				return MTBOnOff.OFF;
+				return MTBOnOff.Off;
 			}
 			if ((m_OffStatus & 0x01) == 0x01) {
-				return MTBOnOff.OFF;
+				return MTBOnOff.Off;
 			} else {
-				return MTBOnOff.ON;
+				return MTBOnOff.On;
 			}
 		}
 		/// <summary>
@@ -237,7 +236,7 @@ namespace ZENLELIO.MTB.MicControl {
 		protected override void SetParfocalCorrectionOnOffCmd (MTBOnOff onOff) {
 			((MTBCtrlCan29Device)m_Device).LockDescriptor(true);
 			((MTBCtrlCan29Device)m_Device).WriteDescriptor(true, 0x1100, (byte)0x40, typeof(byte),
-				(byte)(onOff == MTBOnOff.ON ? 0x01 : 0x00));
+				(byte)(onOff == MTBOnOff.On ? 0x01 : 0x00));
 			((MTBCtrlCan29Device)m_Device).UpdateDescriptor();
 		}
 
@@ -249,16 +248,16 @@ namespace ZENLELIO.MTB.MicControl {
 			object descr = ((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, 0x1100, (byte)0x40, typeof(byte));
 			// Any value other than 0x01 is treated as OFF.
 			if ((byte)descr != 0x01) {
-				return MTBOnOff.OFF;
+				return MTBOnOff.Off;
 			}
-			return MTBOnOff.ON;
+			return MTBOnOff.On;
 		}
 		/// <summary>
 		/// Sets the key labels.
 		/// </summary>
 		/// <param name="keyIndex">The index of the key.</param>
 		/// <param name="label">The label to set.</param>
-		protected override void SetKeyLabelCmd (int keyIndex, string label) {
+		public override void SetKeyLabelCmd (int keyIndex, string label) {
 			if (keyIndex != 0) {
 				return;
 			}
@@ -320,7 +319,7 @@ namespace ZENLELIO.MTB.MicControl {
 				// Any read failure is rethrown as an MTB I/O exception with the cause attached.
 				// Filters reported before the failure stay reported.
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTBIOException, ex);
+					MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			return true;
 		}
@@ -345,7 +344,7 @@ namespace ZENLELIO.MTB.MicControl {
 				}
 			} catch (Exception ex) {
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTBIOException, ex);
+					MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 			return true;
 		}

@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using System.Runtime.CompilerServices;
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 

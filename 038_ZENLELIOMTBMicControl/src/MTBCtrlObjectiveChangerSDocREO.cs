@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
 		///          via State command.</summary>
 		/// <returns>the value of the position that was read</returns>
 		//----------------------------------------------------------------------------
-		protected override int ReadPosition()
+		public override int ReadPosition()
 		{
 			int nodePosition = base.ReadPosition();
 			// Node values outside the table, and failed reads of -1, are returned as -1.

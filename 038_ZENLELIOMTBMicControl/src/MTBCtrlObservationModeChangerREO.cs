@@ -150,7 +150,7 @@ namespace ZENLELIO.MTB.MicControl
 		///          via State command.</summary>
 		/// <returns>the value of the position that was read</returns>
 		//----------------------------------------------------------------------------
-		protected override int ReadPosition()
+		public override int ReadPosition()
 		{
 			int nodePosition = base.ReadPosition();
 			// Out-of-range node values and read failures (-1) are both returned as -1.

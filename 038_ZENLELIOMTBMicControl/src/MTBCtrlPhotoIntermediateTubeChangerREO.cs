@@ -1,5 +1,3 @@
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 

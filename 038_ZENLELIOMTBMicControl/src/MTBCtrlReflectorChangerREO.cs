@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using System.Threading;
 using ZENLELIO.MTB.Api;
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.MicControl

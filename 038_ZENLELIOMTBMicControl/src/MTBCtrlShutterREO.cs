@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_OpenPos = -1;
 
 			// EXPOSE is advertised as SyncWaitBusy only.
-			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.SyncWaitBusy;
+			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
 		}
 
 		//----------------------------------------------------------------------------
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
-			if (((int)mode & (int)MTBCmdSetModes.SyncWaitBusy) == (int)MTBCmdSetModes.SyncWaitBusy)
+			if (((int)mode & (int)MTBCmdSetModes.Synchronous) == (int)MTBCmdSetModes.Synchronous)
 			{
 				// 1 ms is 10,000 ticks of 100 ns, so 50 ms waits 500,000 ticks. Times above about
 				// 214,748 ms overflow int.

@@ -1,6 +1,4 @@
 using System;
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 

@@ -17,6 +17,22 @@ namespace ZENLELIO.MTB.MicControl
 			IMTBZoom
 	{
 		/// <summary>
+		/// Vignetting free limit (AD value), for zooms that report one (as MTBCtrlZoom).
+		/// </summary>
+		protected bool m_HasVignettingFreeLimit;
+		protected int m_VignettingFreeLimit;
+
+		protected virtual int ReadVignettingFreeModeLimit()
+		{
+			return 0;
+		}
+
+		protected void UpdateVignettingFreeLimit(int limit)
+		{
+			m_VignettingFreeLimit = limit;
+		}
+
+		/// <summary>
 		/// The REO component used to send the zoom commands and to manage
 		/// the status bit monitoring.
 		/// </summary>
@@ -177,7 +193,7 @@ namespace ZENLELIO.MTB.MicControl
 						}
 					}
 
-					m_Device.UpdateComponentIsBusy(m_ID, zoomIsBusy ? BusyState.Active : BusyState.Idle);
+					m_Device.UpdateComponentIsBusy(m_ID, zoomIsBusy ? BusyState.Active : BusyState.NotBusy);
 					break;
 				}
 			}
@@ -205,7 +221,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception e)
 			{
 				string msg = MTBResource.Instance.GetResString("errConfigFile");
-				throw new MTBException(msg, MTBExceptionCode.MTB_DLG_INV_CFG_FILE, e, "ZoomREO \"" + Name + "\"");
+				throw new MTBException(msg, MTBExceptionCode.ErrConfigFile, e, "ZoomREO \"" + Name + "\"");
 			}
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose)
 				Trace.Unindent();
@@ -250,7 +266,7 @@ namespace ZENLELIO.MTB.MicControl
 				m_ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTB_DLG_ILLEGAL_CONFIGURATION, e);
+					MTBExceptionCode.ControlWareMissMatch, e);
 			}
 
 			return true;
@@ -357,7 +373,7 @@ namespace ZENLELIO.MTB.MicControl
 			byte[] parameter = MTBTool.ConvertCan29Data(new object[] { (byte)speed, false });
 			int[] lParam = { 0, 10 };
 
-			if (!m_BaseREOComponent.SendMsg(MTBCmdSetModes.Asynchronous, 25, 11,
+			if (!m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 25, 11,
 				parameter, null, lParam))
 				return false;
 
@@ -374,7 +390,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_TargetPosition = Int32.MinValue;
 			m_Speed = 0;
 			SelectThis();
-			bool ret = m_BaseREOComponent.SendMsg(MTBCmdSetModes.Asynchronous, 25,
+			bool ret = m_BaseREOComponent.SendMsg(MTBCmdSetModes.Async, 25,
 				12, null, null, new int[] { -1 });
 			return ret;
 		}

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;

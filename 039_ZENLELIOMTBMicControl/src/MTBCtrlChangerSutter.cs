@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Xml;
 
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;
@@ -92,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
     /// Changes the position of the changer. If property HasFeedback is false, the caller is responsible to call GetPosition when they know the position changer had settled.
     /// If paramater mode of type MTBCmdSetModes has set "RelPos", the parameter wert is interpreted as relative movement.
     /// </summary>
-    /// <param name="position">Destination position or relative movement (depends on MTBCmdSetModes.RelPos)</param>
+    /// <param name="position">Destination position or relative movement (depends on MTBCmdSetModes.Relative)</param>
     /// <param name="mode">Movement mode <see cref="MTBCmdSetModes"/></param>
     /// <param name="timeout">Not supported!</param>
     /// <returns>True if movement command was sucessfully transmitted to the device.</returns>
@@ -105,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
       int iDestPos = position;
 
       // Calculate destination in case of relative object position
-      if ((mode & MTBCmdSetModes.RelPos) != 0)
+      if ((mode & MTBCmdSetModes.Relative) != 0)
       {
         iDestPos = iStartPos + position;
         // Relative moves wrap around. With m_MaxPosition 10 and start 9, +3 gives 12 % 10 = 2.

@@ -16,7 +16,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_IsCan29 = false;
 			m_UseMonitoringThreads = false;
 			// Position commands are announced to clients as fast-mode only.
-			m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.cmdFast;
+			m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.fast;
 	
 		}
 
@@ -71,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
 			// allows control.
 			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.WrongCompIstate);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
 			if (IsLockedForOtherClient(clientID))
 			{
@@ -84,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.WrongCompIstate);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
 			if (IsLockedForOtherClient(clientID))
 			{

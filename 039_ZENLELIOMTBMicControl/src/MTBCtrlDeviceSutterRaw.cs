@@ -59,7 +59,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.mtbErrConfigFile, ex, new Object[] { "Device \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new Object[] { "Device \"" + Name + "\"" });
             }
         }
 
@@ -120,7 +120,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
             }
 
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return false;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Xml;
 
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;
@@ -242,7 +240,7 @@ namespace ZENLELIO.MTB.MicControl
     {
       // Every Expose overload checks controllability before the lock. Overloads without a timeout
       // pass -1.
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
 
@@ -262,7 +260,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_LOCKED</exception>
     public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
 
@@ -282,7 +280,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_WRONG_LOCKINGID</exception>
     public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
 
@@ -306,7 +304,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_WRONG_LOCKINGID</exception>
     public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                                MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
 

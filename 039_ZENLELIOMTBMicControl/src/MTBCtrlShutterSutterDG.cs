@@ -25,7 +25,7 @@ namespace ZENLELIO.MTB.MicControl
             // only while it is still -1.
             m_OpenPos = -1;
             // Verschluss enthaelt Befehl EXPOSE
-            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.mtbCmdSetSync;
+            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
             // Einen Timer erzeugen
             m_ExposeTimer = new Timer(ExposeTimerFunc, null, Timeout.Infinite, Timeout.Infinite);
             // Erzeuge WaitHandle fuer Belichte-Timer
@@ -80,7 +80,7 @@ namespace ZENLELIO.MTB.MicControl
                                   timeout,
                               };
             // Funktion muss in dem selben Thread laufen wie Funktion EVT_Cmd_Settled
-            if ((mode & MTBCmdSetModes.mtbCmdSetSync) == MTBCmdSetModes.mtbCmdSetSync)
+            if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
             {
                 // In sync mode the caller blocks here for the whole exposure plus the closing
                 // move.
@@ -172,52 +172,52 @@ namespace ZENLELIO.MTB.MicControl
             // Write access is checked before the lock. Overloads without a client ID reject any
             // lock, and the ones with an ID reject only a lock held by another client. Without a
             // timeout argument the command waits with Timeout.Infinite.
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.NotControllable);
             }
             if (IsLocked == true)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"),MTBExceptionCode.mtbErrLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"),MTBExceptionCode.Locked);
             }
             return ExposeCmd(exposeTime, mode, Timeout.Infinite);
         }
 
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),MTBExceptionCode.NotControllable);
             }
             if (IsLocked == true)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"),MTBExceptionCode.mtbErrLocked);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"),MTBExceptionCode.Locked);
             }
             return ExposeCmd(exposeTime, mode, timeout);
         }
 
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (IsLockedForOtherClient(clientID) == true)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.mtbErrLockedForClient);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return ExposeCmd(exposeTime, mode, Timeout.Infinite);
         }
 
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.mtbErrNotControllable);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
             if (IsLockedForOtherClient(clientID) == true)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.mtbErrLockedForClient);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             }
             return ExposeCmd(exposeTime, mode, timeout);
         }

@@ -6,7 +6,6 @@ using System.Xml;
 
 using log4net;
 
-using ZENLELIO.MTB.Api.KernelTypes;
 using MtbApi = ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using log4net;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Api.Types;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -572,7 +571,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (m_ApplicationName.Length == 0)
 			{
 				ConfigurationHasChanged = true;
-				m_Accessibility &= ~(MTBAccessibility.AF_READ | MTBAccessibility.AF_WRITE);
+				m_Accessibility &= ~(MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite);
 				return false;
 			}
 
@@ -601,7 +600,7 @@ namespace ZENLELIO.MTB.MicControl
 						MTBCtrlChangerSutter ch = (MTBCtrlChangerSutter)entry1.Value;
 						// Only changers that still have read or write access are handed to the
 						// batch commander.
-						if ((ch.Accessibility & (MTBAccessibility.AF_READ | MTBAccessibility.AF_WRITE)) != 0)
+						if ((ch.Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) != 0)
 							batcher.AddBatchComponent(ch);
 					}
 				}
@@ -648,7 +647,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (String.IsNullOrEmpty(message))
 				return false;
 
-			if ((m_Accessibility & (MTBAccessibility.AF_READ | MTBAccessibility.AF_WRITE)) == 0)
+			if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
 				return false;
 
 			// Tokens that are not valid hex bytes are skipped quietly, so "0A zz 0B" sends 0x0A
@@ -677,7 +676,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			answer = string.Empty;
 
-			if ((m_Accessibility & (MTBAccessibility.AF_READ | MTBAccessibility.AF_WRITE)) == 0)
+			if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
 				return false;
 
 			// A null message throws here, since only Send checks for null or empty.

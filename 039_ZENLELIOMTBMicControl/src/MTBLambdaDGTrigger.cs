@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using MTBCanMsgs;
 using System.Reflection;
 using System.Linq;
 using log4net;
 using System.ComponentModel;
-using ZENLELIO.MTB.Diag;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -298,19 +298,19 @@ namespace ZENLELIO.MTB.MicControl
             // end.
             if (MTBTool.IsInRange(position, m_MaxPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.Max)
+                if (m_IsOnLimit != MTBLimits.Upper)
                 {
-                    OnHWLimitReached(true, MTBLimits.Max);
+                    OnHWLimitReached(true, MTBLimits.Upper);
                 }
-                m_IsOnLimit = MTBLimits.Max;
+                m_IsOnLimit = MTBLimits.Upper;
             }
             else if (MTBTool.IsInRange(position, m_MinPositionADValue, m_MaxADDeviation))
             {
-                if (m_IsOnLimit != MTBLimits.Min)
+                if (m_IsOnLimit != MTBLimits.Lower)
                 {
-                    OnHWLimitReached(true, MTBLimits.Min);
+                    OnHWLimitReached(true, MTBLimits.Lower);
                 }
-                m_IsOnLimit = MTBLimits.Min;
+                m_IsOnLimit = MTBLimits.Lower;
             }
             else
             {

@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.MicControl
         private void FinishMove(object state)
         {
             UpdateSettled(m_TargetPosition);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 

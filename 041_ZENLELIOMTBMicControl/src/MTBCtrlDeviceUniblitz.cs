@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
             if (string.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 return false;
 
             // Only the first character is sent, truncated to one byte; for example, 'A' gives
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
             if (string.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 return false;
 
             return Send((byte)message[0]);

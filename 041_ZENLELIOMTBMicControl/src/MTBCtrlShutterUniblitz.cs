@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.MicControl
             // -1 marks the open position as not yet known. Init derives it from the element state.
             m_OpenPos = -1;
             // from Base in MTB
-            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchron;
+            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
             // The expose timer starts disarmed. CloseShutter arms it for each exposure.
             m_ExposeTimer = new Timer(ExposeTimerFunc, null, Timeout.Infinite, Timeout.Infinite);
             // AutoReset means each timer expiry releases exactly one waiting CloseShutter.
@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl
             object[] closeParams = new object[] { exposeTime, mode, timeout };
             // In Synchron mode the caller's thread does the closing, so ExposeCmd blocks for the
             // exposure time plus the close. Otherwise the reserved pool thread does it.
-            if ((mode & MTBCmdSetModes.Synchron) == MTBCmdSetModes.Synchron) {
+            if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous) {
                 CloseShutter(closeParams);
             } else {
                 MTBThreadPool.StartThread(m_ExposeThreadID, closeParams);
@@ -170,7 +170,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
 
             // Check Lock Status
@@ -191,7 +191,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
 
             // Check Lock Status
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
 
             // Check Lock Status
@@ -234,7 +234,7 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute |MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite |MTBAccessibility.ReadWrite)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
 
             // Check Lock Status

@@ -1,4 +1,3 @@
-using MTBCan29Statistics;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -8,7 +7,7 @@ namespace ZENLELIO.MTB.MicControl
     /// </summary>
     public interface IMTBCan29StatisticsDevice
     {
-        MTBCan29Statistics.MTBCan29Statistics Statistics
+        MTBCan29Statistics Statistics
         { get; }
     }
 }

@@ -43,7 +43,7 @@ namespace ZENLELIO.MTB.MicControl
 
       // In coarse mode the key is only acknowledged. It switches out of fine mode only. m_Position
       // must be 1 or more here.
-      if (((MTBCtrlFocusMode)this.m_Elements[m_Position - 1]).FocusMode == MTBFocusMode.Coarse)
+      if (((MTBCtrlFocusMode)this.m_Elements[m_Position - 1]).FocusMode == MTBFocusMode.MTBFOCUSMODE_COARSE)
       {
         m_MicroscopeManager.OnKeyActionCompleted((int)keyIndex);
         return;
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
       if (this.m_FineFocus.IsBusy || this.m_CoarseFocus.IsBusy)
         return false;
 
-      if (newFocusMode == MTBFocusMode.Coarse)
+      if (newFocusMode == MTBFocusMode.MTBFOCUSMODE_COARSE)
       {
         // try to take over coarse focus
         if (this.m_CoarseFocus.IsLockedForOtherClient("MTBServer"))

@@ -1,5 +1,4 @@
 using System;
-using Can29;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -16,18 +15,18 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_HasOnOff = false;
             m_OnOff = MTBOnOff.On;
-            m_CalibrationModes = MTBCalibrationModes.none;
-            m_CalibrationMode = MTBCalibrationModes.none;
+            m_CalibrationModes = MTBCalibrationModes.None;
+            m_CalibrationMode = MTBCalibrationModes.None;
             m_HasLoadWork = false;
-            m_LoadWorkType = MTBLoadWorkPosition.none;
-            m_HasSWLimit = MTBLimits.both;
+            m_LoadWorkType = MTBLoadWorkPosition.None;
+            m_HasSWLimit = MTBLimits.Both;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
             m_IsOnSWLimit = 0;
             m_IsUpperSWLimitEnabled = true;
             m_IsLowerSWLimitEnabled = true;
             m_MeasurementOrigin = 0;
-            m_CoordinateDirection = MTBDirection.node_increasing;
+            m_CoordinateDirection = MTBDirection.Positive;
             m_InvertDirectionSimulated = 1;
 
             m_HasContinualAcceleration = true;
@@ -45,7 +44,7 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // calibrate
-            return (CalibrateCmd(MTBCalibrationModes.calibration, MTBCmdSetModes.normal, -1));
+            return (CalibrateCmd(MTBCalibrationModes.calibration, MTBCmdSetModes.Default, -1));
         }
 
         /// <summary>
@@ -72,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 move_mode |= 4;
             }
-            if ((mode & MTBCmdSetModes.wait_relative_move_has_finished) == MTBCmdSetModes.wait_relative_move_has_finished)
+            if ((mode & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
             {
                 move_mode |= 8;
             }

@@ -140,7 +140,7 @@ namespace ZENLELIO.MTB.MicControl
 
       // Sync mode runs on the caller's thread. Any other mode is queued. Both paths return true
       // before the outcome is known.
-      if ((mode & MTBCmdSetModes.Sync) == MTBCmdSetModes.Sync)
+      if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
         SetPositionCmdAsync(param);
       else
         MTBThreadPool.StartThread(m_SetPositionThreadID, param);
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
       m_FocusPosToRestore = m_Focus.Position;
       // Focus is lowered by 2000000 and waits synchronously, so the nosepiece only turns once the
       // lowering has completed. The WaitReady result is not checked.
-      m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Sync);
+      m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous);
     }
 
     protected override void OnSetPositionCompleted(bool success)
@@ -218,7 +218,7 @@ namespace ZENLELIO.MTB.MicControl
       else
       {
         FocusNewPos = m_Focus.Position;
-        m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Sync);
+        m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous);
       }
 
       bool evaluateFocus = false;

@@ -1,7 +1,4 @@
 using ZENLELIO.MTB.Api;
-using MTB.Utils;
-using MTB.Utils.Logging;
-using MTBDriver.Can29;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -21,7 +18,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			m_BaseCan29StandAloneComponent.UseMultipleClientMonitoring = true;
 			m_LightPathLocation = MTBLightPathLocations.LPL_TRANSPORT;
-			m_LampType = MTBLampType.LAMP_LED;
+			m_LampType = MTBLampType.LED;
 			m_Has3200K = false;
 			m_HasOnOff = false;
 			m_HasRemote = false;

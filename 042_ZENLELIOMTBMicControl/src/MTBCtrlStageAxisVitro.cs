@@ -1,4 +1,3 @@
-using Can29;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -13,9 +12,9 @@ namespace ZENLELIO.MTB.MicControl
         public MTBCtrlStageAxisVitro(MTBCtrlDevice device)
             : base(device)
         {
-            m_CalibrationModes = MTBCalibrationModes.both;
+            m_CalibrationModes = MTBCalibrationModes.CalibrateAll;
             m_HasLoadWork = false;
-            m_HasSWLimit = MTBLimits.both;
+            m_HasSWLimit = MTBLimits.Both;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
             m_IsOnSWLimit = 0;

@@ -1,7 +1,4 @@
 using ZENLELIO.MTB.Api;
-using MTBDriver.Can29.Messages;
-using MTBDriver.Can29;
-using MTB.Utils.Logging;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -1,4 +1,3 @@
-using Can29;
 
 namespace ZENLELIO.MTB.MicControl
 {

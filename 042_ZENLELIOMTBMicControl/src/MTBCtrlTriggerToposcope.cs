@@ -159,7 +159,7 @@ namespace ZENLELIO.MTB.MicControl
     public MTBCtrlTriggerToposcope(MTBCtrlDevice device)
       : base(device)
     {
-      m_AvailableCmdSetModes["SETMODE"] = MTBCmdSetModes.Normal;
+      m_AvailableCmdSetModes["SETMODE"] = MTBCmdSetModes.Default;
       m_ModeSettings = new Dictionary<MTBToposcopeTriggerMode, ModeSetting>();
     }
     #endregion

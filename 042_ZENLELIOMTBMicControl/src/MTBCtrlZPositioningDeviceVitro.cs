@@ -1,4 +1,3 @@
-using Can29;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Can29;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -15,18 +14,18 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_HasOnOff = false;
             m_OnOff = MTBOnOff.On;
-            m_CalibrationModes = MTBCalibrationModes.both;
-            m_CalibrationMode = MTBCalibrationModes.none;
+            m_CalibrationModes = MTBCalibrationModes.CalibrateAll;
+            m_CalibrationMode = MTBCalibrationModes.None;
             m_HasLoadWork = false;
-            m_LoadWorkType = MTBLoadWorkPosition.none;
-            m_HasSWLimit = MTBLimits.both;
+            m_LoadWorkType = MTBLoadWorkPosition.None;
+            m_HasSWLimit = MTBLimits.Both;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
             m_IsOnSWLimit = 0;
             m_IsUpperSWLimitEnabled = true;
             m_IsLowerSWLimitEnabled = true;
             m_MeasurementOrigin = 0;
-            m_CoordinateDirection = MTBDirection.node_increasing;
+            m_CoordinateDirection = MTBDirection.Positive;
             m_InvertDirectionSimulated = 1;
 
             m_HasContinualAcceleration = true;
@@ -56,7 +55,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 move_mode |= 4;
             }
-            if ((mode & MTBCmdSetModes.wait_relative_move_has_finished) == MTBCmdSetModes.wait_relative_move_has_finished)
+            if ((mode & MTBCmdSetModes.Wait) == MTBCmdSetModes.Wait)
             {
                 move_mode |= 8;
             }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using ZENLELIO.MTB.Api;
-using MTBCan29Statistics;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -78,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
      /// </summary>
      private MTBLifePeriodWarningLevel ExamineParameters(List<StatisticsParameter> parameters)
      {
-        MTBLifePeriodWarningLevel warningLevel = MTBLifePeriodWarningLevel.PERIOD_OK;
+        MTBLifePeriodWarningLevel warningLevel = MTBLifePeriodWarningLevel.MTBLifePeriodWarningLevel_None;
             foreach(StatisticsParameter param in parameters)
             {
                 if (param.IsCurrentParameter && param.ParameterValue >= param.ParameterLimit * 0.8)

@@ -5,7 +5,6 @@ using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 using log4net;
-using MTBSimulation;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -83,7 +82,7 @@ namespace ZENLELIO.MTB.MicControl
                     actPosition = m_MaxPositionADValue;
 
                 // now move
-                if (!this.SetPositionCmd(actPosition, MTBCmdSetModes.Asynchronous, 250))
+                if (!this.SetPositionCmd(actPosition, MTBCmdSetModes.Async, 250))
                 {
                     this.StopCmd();
                     break;
@@ -156,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.FileCorrupted, exc, new object[] { "ApertureStopWEGA \"" + Name + "\"" });
+                    MTBExceptionCode.ErrConfigFile, exc, new object[] { "ApertureStopWEGA \"" + Name + "\"" });
             }
         }
 
@@ -191,7 +190,7 @@ namespace ZENLELIO.MTB.MicControl
                 TraceConfigChanged("General failure", "", "");
                 //  --> "Control error, while initializing corresponding control component with data from hardware!"
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                        MTBExceptionCode.ConfigChanged, exc);
+                        MTBExceptionCode.ControlWareMissMatch, exc);
             }
             return true;
         }
@@ -224,7 +223,7 @@ namespace ZENLELIO.MTB.MicControl
         public override int ReadPosition()
         {
             // Without motorization nothing is read, and the cached position is returned.
-            if (m_Motorization == MTBMotorization.Without)
+            if (m_Motorization == MTBMotorization.None)
                 return m_Position;
 
             object answer;

@@ -11,7 +11,7 @@ namespace ZENLELIO.MTB.MicControl
     public class MTBCtrlDL450BestModeOnOffChanger : MTBCtrlCan29StandAloneChanger, IMTBChanger
     {
 
-        public MTBCtrlDL450BestModeOnOffChanger(ZENLELIO.MTB.Api.MTBCtrlDevice device)
+        public MTBCtrlDL450BestModeOnOffChanger(MTBCtrlDevice device)
             :
             base(device)
         {

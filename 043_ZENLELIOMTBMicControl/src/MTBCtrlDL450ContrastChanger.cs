@@ -11,7 +11,7 @@ namespace ZENLELIO.MTB.MicControl
 	public class MTBCtrlDL450ContrastChanger : MTBCtrlCan29StandAloneChanger, IMTBContrastChanger
 	{
 
-        public MTBCtrlDL450ContrastChanger(ZENLELIO.MTB.Api.MTBCtrlDevice device)
+        public MTBCtrlDL450ContrastChanger(MTBCtrlDevice device)
             :
             base(device)
         {

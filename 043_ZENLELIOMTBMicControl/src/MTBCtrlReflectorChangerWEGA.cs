@@ -264,7 +264,7 @@ namespace ZENLELIO.MTB.MicControl
                 // Any failed read aborts the remaining positions and is reported as a
                 // configuration change.
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                    MTBExceptionCode.ConfigChanged, exc);
+                    MTBExceptionCode.ControlWareMissMatch, exc);
             }   
             return true; 
         }

@@ -1,6 +1,5 @@
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.AxisControl;
 
 namespace ZENLELIO.MTB.MicControl
 {

@@ -273,7 +273,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Reset before the return move so the second wait ends only when that move finishes or
 			// is stopped.
 			m_CalibSyncEvent.Reset();
-			SetPositionCmd(calibReturnPosition, MTBCmdSetModes.Asynchron, -1);
+			SetPositionCmd(calibReturnPosition, MTBCmdSetModes.Async, -1);
 			m_CalibSyncEvent.WaitOne(60000, false);
 			Interlocked.Exchange(ref m_Calibrating, 0);
 			OnCalibrationChanged(MTBCalibrationModes.CalibrationReturn);
@@ -488,7 +488,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any error while reading the speed scales is reported as an invalid configuration
 				// file.
-				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ConfigFileInvalidError, ex,
+				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex,
 					"StageMiniMotAxis \"" + Name + "\"");
 			}
 
@@ -644,7 +644,7 @@ namespace ZENLELIO.MTB.MicControl
 			string szResultWS;
 
 			if (!((MTBCtrlDeviceMiniMot)m_Device).SendReadWS((short)m_CanID, "1PA", out szResult, out szResultWS))
-				throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.DRVCmdReadError);
+				throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"), MTBExceptionCode.CanCommunication);
 
 			return Int32.Parse(szResultWS, System.Globalization.NumberStyles.AllowHexSpecifier);
 		} // public ReadPosition
@@ -955,9 +955,9 @@ namespace ZENLELIO.MTB.MicControl
 					}
 					// move away from limit
 					if (m_IsOnLimit == MTBLimits.Upper)
-						SetPositionCmd(startPos - 50000, MTBCmdSetModes.Synchron, 3000);
+						SetPositionCmd(startPos - 50000, MTBCmdSetModes.Synchronous, 3000);
 					else if (m_IsOnLimit == MTBLimits.Lower)
-						SetPositionCmd(startPos + 50000, MTBCmdSetModes.Synchron, 3000);
+						SetPositionCmd(startPos + 50000, MTBCmdSetModes.Synchronous, 3000);
 
 					PrepareMove();
 					if (!SetFastPulseParameters())
@@ -1004,7 +1004,7 @@ namespace ZENLELIO.MTB.MicControl
 						return (false);
 					}
 
-					if ((mode & MTBCmdSetModes.Synchron) == MTBCmdSetModes.Synchron)
+					if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
 					{
 						if (!DoSynchronous(mode, timeout))
 						{
@@ -1043,7 +1043,7 @@ namespace ZENLELIO.MTB.MicControl
 					OnCalibrationChanged(MTBCalibrationModes.StageIsHome);
 					m_CalibrationMode = MTBCalibrationModes.StageIsHome;
 
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Free);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				}
 				else
 				{
@@ -1122,7 +1122,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Requesting the current load or work type returns false without a move.
 			if (type == m_LoadWorkType)
 				return (false);
-			if (type == MTBLoadWorkPosition.LoadPosition)
+			if (type == MTBLoadWorkPosition.LOAD)
 			{
 				string pos = "1FX";
 				if (m_LoadPosition == LoadPosition.Right)
@@ -1144,7 +1144,7 @@ namespace ZENLELIO.MTB.MicControl
 				if (!DoSynchronous(mode, timeout))
 					return (false);
 			}
-			else if (type == MTBLoadWorkPosition.WorkPosition)
+			else if (type == MTBLoadWorkPosition.WORK)
 			{
 				if (m_WorkPosition == Int32.MinValue)
 					return (false);

@@ -1,6 +1,5 @@
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
-using ZENLELIO.MTB.AxisControl;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.MicControl
@@ -16,20 +15,20 @@ namespace ZENLELIO.MTB.MicControl
             // Both software limits start at 0 and enabled, so real limits must be set before the
             // range is usable.
             m_HasOnOff = false;
-            m_OnOff = MTBOnOff.OFF;
+            m_OnOff = MTBOnOff.Off;
             m_CalibrationModes = MTBCalibrationModes.AUTOAFTER | MTBCalibrationModes.IMMANDITSTART;
-            m_CalibrationMode = MTBCalibrationModes.NONE;
+            m_CalibrationMode = MTBCalibrationModes.None;
             m_HasLoadWork = false;
             m_LoadWorkType = MTBLoadWorkPosition.FOCUS;
-            m_HasSWLimit = MTBLimits.UPPER_LOWER;
+            m_HasSWLimit = MTBLimits.Both;
             m_UpperSWLimit = 0;
             m_LowerSWLimit = 0;
-            m_IsOnSWLimit = MTBLimits.NONE;
+            m_IsOnSWLimit = MTBLimits.None;
             m_IsUpperSWLimitEnabled = true;
             m_IsLowerSWLimitEnabled = true;
             m_MeasurementOrigin = 0;
             m_InvertDirectionSimulated = 1;
-            m_CoordinateDirection = MTBDirection.PLUS;
+            m_CoordinateDirection = MTBDirection.Positive;
             m_HasContinualAcceleration = false;
             m_HasHandwheelOnOff = true;
         }

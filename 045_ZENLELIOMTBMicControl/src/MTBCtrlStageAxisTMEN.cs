@@ -28,7 +28,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_CanID = axisNum;
             // CalibN is the only supported calibration mode, and the axis starts uncalibrated.
             m_CalibrationModes = MTBCalibrationModes.CalibN;
-			m_CalibrationMode = MTBCalibrationModes.NoCalib;
+			m_CalibrationMode = MTBCalibrationModes.NoCalibration;
         }
 
         public override bool StartMonitoring(string clientID)

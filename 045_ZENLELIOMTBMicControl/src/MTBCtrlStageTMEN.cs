@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!m_Device.SendRead("0", out answer))
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errCanCommunication"),
-                    MTBExceptionCode.CAN_Communication);
+                    MTBExceptionCode.CanCommunication);
             }
             answer = answer.TrimEnd('\r');
 

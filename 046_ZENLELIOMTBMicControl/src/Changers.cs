@@ -20,7 +20,7 @@ namespace ZENLELIO.MTB.MicControl
                     // The settled notification comes before the busy state is cleared and the
                     // event is set, so threads woken by the event see the settled position.
                     OnSettled(newPosition);
-                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Idle);
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                     m_SettledEvent.Set();
                 }
             }
@@ -320,7 +320,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">E_MTB_NOT_CONTROLLABLE, E_MTB_LOCKED</exception>
         public Boolean Expose(Int32 exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBAccessibility.ControlMask) == MTBAccessibility.None)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == MTBAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
@@ -341,7 +341,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">E_MTB_NOT_CONTROLLABLE, E_MTB_LOCKED</exception>
         public Boolean Expose(Int32 exposeTime, MTBCmdSetModes mode, Int32 timeout)
         {
-            if ((m_Accessibility & MTBAccessibility.ControlMask) == MTBAccessibility.None)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == MTBAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
@@ -362,7 +362,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <remarks>The timeout for exposing is set to <i>Timeout.Infinite</i></remarks>
         public Boolean Expose(String clientID, Int32 exposeTime, MTBCmdSetModes mode)
         {
-            if ((m_Accessibility & MTBAccessibility.ControlMask) == MTBAccessibility.None)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == MTBAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }
@@ -384,7 +384,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <exception cref="MTBException">E_MTB_NOT_CONTROLLABLE, E_MTB_WRONG_LOCK_ID</exception>
         public Boolean Expose(String clientID, Int32 exposeTime, MTBCmdSetModes mode, Int32 timeout)
         {
-            if ((m_Accessibility & MTBAccessibility.ControlMask) == MTBAccessibility.None)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == MTBAccessibility.None)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
             }

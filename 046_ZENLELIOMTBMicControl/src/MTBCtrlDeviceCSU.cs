@@ -5,7 +5,6 @@ using log4net;
 using Microsoft.Win32;
 
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControlResources;
 using System.Runtime.CompilerServices;
 
 namespace ZENLELIO.MTB.MicControl
@@ -107,7 +106,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // A zero mask or one without the CAN bit means the device cannot be reached over CAN,
             // so nothing is sent.
-            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibilityMask.MTBCtrlAccessibilityCAN) == 0)
+            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return String.Empty;
             }
@@ -133,7 +132,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_ApplicationVersionString.Length > 0)
                 return m_ApplicationVersionString;
 
-            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibilityMask.MTBCtrlAccessibilityCAN) == 0)
+            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return String.Empty;
             }
@@ -165,7 +164,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             string answer = String.Empty;
 
-            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibilityMask.MTBCtrlAccessibilityCAN) == 0)
+            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return String.Empty;
             }
@@ -202,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="message">Command to send</param>
         public override bool Send(string message)
         {
-            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibilityMask.MTBCtrlAccessibilityCAN) == 0)
+            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return false;
             }
@@ -214,7 +213,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public override bool SendRead(string message, out string answer)
         {
-            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibilityMask.MTBCtrlAccessibilityCAN) == 0)
+            if ((int)m_Accessibility == 0 || ((int)m_Accessibility & (int)MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 answer = string.Empty;
                 return false;

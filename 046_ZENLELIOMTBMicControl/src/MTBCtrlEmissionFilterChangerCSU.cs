@@ -44,7 +44,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch( Exception ex )
 			{
-				throw new MTBException( MTBResource.Instance.GetResString( "errConfigFile" ), MTBExceptionCode.InvalidDeviceConfigFileReferenceDevice, ex, new object[] {"EmissionFilterChangerCSU \""+Name+"\""} );
+				throw new MTBException( MTBResource.Instance.GetResString( "errConfigFile" ), MTBExceptionCode.ErrConfigFile, ex, new object[] {"EmissionFilterChangerCSU \""+Name+"\""} );
 			}			
 
             m_ReadPositionCmdString = String.Format( "FW_POS {0} ?", m_CanID );

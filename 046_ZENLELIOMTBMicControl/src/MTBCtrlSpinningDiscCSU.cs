@@ -360,16 +360,16 @@ namespace ZENLELIO.MTB.MicControl
 
             if( MTBTool.IsInRange( position, m_MaxPositionADValue, m_MaxADDeviation ) )
             {
-                if( m_IsOnLimit != MTBLimits.Max )
-                    OnHWLimitReached( true, MTBLimits.Max );
-                m_IsOnLimit = MTBLimits.Max;
+                if( m_IsOnLimit != MTBLimits.Upper )
+                    OnHWLimitReached( true, MTBLimits.Upper );
+                m_IsOnLimit = MTBLimits.Upper;
             }
             else
                 if( MTBTool.IsInRange( position, m_MinPositionADValue, m_MaxADDeviation ) )
                 {
-                    if( m_IsOnLimit != MTBLimits.Min )
-                        OnHWLimitReached( true, MTBLimits.Min );
-                    m_IsOnLimit = MTBLimits.Min;
+                    if( m_IsOnLimit != MTBLimits.Lower )
+                        OnHWLimitReached( true, MTBLimits.Lower );
+                    m_IsOnLimit = MTBLimits.Lower;
                 }
                 else
                 {
@@ -472,22 +472,22 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetDiskRotationOff( MTBCmdSetModes mode, int timeout )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLocked )
-                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.ObjectLocked );
+                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.Locked );
 
             return SetDiskRotationOffCmd( mode, timeout );
         }
 
         public bool SetDiskRotationOff( MTBCmdSetModes mode )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLocked )
-                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.ObjectLocked );
+                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.Locked );
 
             // Overloads without a timeout pass -1.
             return SetDiskRotationOffCmd( mode, -1 );
@@ -495,22 +495,22 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool SetDiskRotationOff( string clientID, MTBCmdSetModes mode, int timeout )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLockedForOtherClient( clientID ) )
-                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.InvalidLockID );
+                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.WrongLockingID );
 
             return SetDiskRotationOffCmd( mode, timeout );
         }
 
         public bool SetDiskRotationOff( string clientID, MTBCmdSetModes mode )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLockedForOtherClient( clientID ) )
-                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.InvalidLockID );
+                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.WrongLockingID );
 
             return SetDiskRotationOffCmd( mode, -1 );
         }
@@ -521,8 +521,8 @@ namespace ZENLELIO.MTB.MicControl
             // hardware read.
             if( ! IsMonitoring )
             {
-                if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                    throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+                if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                    throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
                 MTBOnOff onOff = ReadDiskRotationOnOff();
                 // The event is raised before storing, so it compares against the old state.
@@ -534,44 +534,44 @@ namespace ZENLELIO.MTB.MicControl
 
         public bool AdjustSpeedToExposureTime( double exposureTime, MTBCmdSetModes mode, int timeout )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLocked )
-                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.ObjectLocked );
+                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.Locked );
 
             return AdjustSpeedToExposureTimeCmd( exposureTime, mode, timeout );
         }
 
         public bool AdjustSpeedToExposureTime( double exposureTime, MTBCmdSetModes mode )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLocked )
-                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.ObjectLocked );
+                throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), MTBExceptionCode.Locked );
 
             return AdjustSpeedToExposureTimeCmd( exposureTime, mode, -1 );
         }
 
         public bool AdjustSpeedToExposureTime( string clientID, double exposureTime, MTBCmdSetModes mode, int timeout )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLockedForOtherClient( clientID ) )
-                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.InvalidLockID );
+                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.WrongLockingID );
 
             return AdjustSpeedToExposureTimeCmd( exposureTime, mode, timeout );
         }
 
         public bool AdjustSpeedToExposureTime( string clientID, double exposureTime, MTBCmdSetModes mode )
         {
-            if( ( m_Accessibility & ( MTBAccessibility.WriteAccessible | MTBAccessibility.Controllable ) ) == 0 )
-                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.ObjectNotControllable );
+            if( ( m_Accessibility & ( MTBAccessibility.ReadWrite | (MTBAccessibility.Available|MTBAccessibility.Simulated) ) ) == 0 )
+                throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), MTBExceptionCode.NotControllable );
 
             if( IsLockedForOtherClient( clientID ) )
-                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.InvalidLockID );
+                throw new MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ), MTBExceptionCode.WrongLockingID );
 
             return AdjustSpeedToExposureTimeCmd( exposureTime, mode, -1 );
         }

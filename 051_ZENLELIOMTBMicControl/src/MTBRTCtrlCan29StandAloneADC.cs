@@ -15,7 +15,7 @@ namespace ZENLELIO.MTB.MicControl
             // Marked as not CAN29 and not settable: this component only reads ADC values, so
             // position commands and triggers are disabled.
             m_IsCan29 = false;
-            m_AvailableTriggerModes = MTBTriggerMode.NotAvailable;
+            m_AvailableTriggerModes = MTBTriggerMode.Undefined;
             m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.NotAvailable;
             m_AvailableCmdSetModes["SETTRIGGERMODE"] = MTBCmdSetModes.NotAvailable;
             m_Motorization = MTBMotorization.Motorized;
@@ -166,7 +166,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Throws if the component is neither readable nor writable; this check runs before the
             // unit check.
-            if (((Accessibility & MTBAccessibility.Both) == 0))
+            if (((Accessibility & MTBAccessibility.ReadWrite) == 0))
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
 

@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
       set
       {
         // Both the setter and the getter require Write or Move access.
-        if ((m_Accessibility & (MTBCtrlAccessModes.Write | MTBCtrlAccessModes.Move)) == 0)
+        if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
           throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
         // A value outside the limits is ignored without an exception and without an event.
         if (value <= this.m_MaxTranzimpedanz && value >= this.m_MinTranzimpedanz)
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       get
       {
-        if ((m_Accessibility & (MTBCtrlAccessModes.Write | MTBCtrlAccessModes.Move)) == 0)
+        if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
           throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
         
         return ReadTransimpedanz();
@@ -124,7 +124,7 @@ namespace ZENLELIO.MTB.MicControl
     public override bool StartMonitoring(string clientID)
     {
       // Without Write or Move access, monitoring is refused.
-      if ((m_Accessibility & (MTBCtrlAccessModes.Write | MTBCtrlAccessModes.Move)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         return false;
       lock (LockObject)
       {
@@ -146,7 +146,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns></returns>
     public override bool StopMonitoring(string clientID)
     {
-      if ((m_Accessibility & (MTBCtrlAccessModes.Write | MTBCtrlAccessModes.Move)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         return false;
       lock (LockObject)
       {

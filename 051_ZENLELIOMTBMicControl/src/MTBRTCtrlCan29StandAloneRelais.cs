@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
         //--------------------------------------------------------------------
         protected override bool SetPositionCmd(int position, MTBCmdSetModes mode, int timeout)
         {
-            if (Motorization == MTBMotorization.Nonmotorized)
+            if (Motorization == MTBMotorization.None)
                 return false;
 
             // wenn position schon erreicht is brauchen wir nix machen
@@ -172,7 +172,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.InitFailed, exc);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, exc);
             }
 
             return true;
@@ -187,7 +187,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!CanRead )
                 return m_Position;
 
-            if( Motorization == MTBMotorization.Nonmotorized )
+            if( Motorization == MTBMotorization.None )
                 return m_Position;
 
             object answer;
@@ -246,7 +246,7 @@ namespace ZENLELIO.MTB.MicControl
         //-----------------------------------------------------------------------
         public override bool IsBusy
         {
-            get { return m_IsBusy != BusyState.Idle; }
+            get { return m_IsBusy != BusyState.NotBusy; }
         }
 
         protected void OnSetPositionCompletedWithTimeout()
@@ -267,7 +267,7 @@ namespace ZENLELIO.MTB.MicControl
         protected virtual void OnSetPositionCompleted(bool success)
         {
             this.UpdateSettled((int)this.Position);
-            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.Idle);
+            this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 
             // transmit end of approach to waiting method
             m_SettledEvent.Set();

@@ -59,8 +59,8 @@ namespace ZENLELIO.MTB.MicControl
             // anyway. m_SettledEvent is set last so waiters already see the Ready state.
             m_StatusMotorMovingClearedEvent.WaitOne(m_SyncTimeout, false);
             UpdateSettled(ReadPosition());
-            Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
-            IsBusyState = BusyState.Ready;
+            Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+            IsBusyState = BusyState.NotBusy;
             m_SettledEvent.Set();
         }
 
@@ -68,8 +68,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             m_StatusMotorMovingClearedEvent.WaitOne(m_SyncTimeout, false);
             UpdateSettled(NewPosition);
-            Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
-            IsBusyState = BusyState.Ready;
+            Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+            IsBusyState = BusyState.NotBusy;
             m_SettledEvent.Set();
         }
         #endregion
@@ -453,13 +453,13 @@ namespace ZENLELIO.MTB.MicControl
         protected override bool SetPositionCmd(int position, MTBCmdSetModes mode, int timeout)
         {
             // check if component is available
-            if (Motorization == MTBMotorization.NotPresent)
+            if (Motorization == MTBMotorization.None)
             {
                 // Without motorization the base handles the plain index, not counts.
                 return base.SetPositionCmd(position, mode, timeout);
             }
             // A new move is refused, not queued, while a previous one is still busy.
-            if (IsBusyState != BusyState.Ready)
+            if (IsBusyState != BusyState.NotBusy)
             {
                 return false;
             }
@@ -555,7 +555,7 @@ namespace ZENLELIO.MTB.MicControl
         public override int ReadPosition()
         {
             // Without motorization the cached index is returned instead of querying the bus.
-            if (m_Motorization == MTBMotorization.NotPresent)
+            if (m_Motorization == MTBMotorization.None)
             {
                 return m_Position;
             }
@@ -615,7 +615,7 @@ namespace ZENLELIO.MTB.MicControl
 
 
             // Go to Index 1
-            return SetPosition(1, MTBCmdSetModes.None);
+            return SetPosition(1, MTBCmdSetModes.Default);
         }
 
         /// <summary>
@@ -627,7 +627,7 @@ namespace ZENLELIO.MTB.MicControl
             get
             {
                 // Every state other than Ready counts as busy.
-                return m_IsBusy != BusyState.Ready;
+                return m_IsBusy != BusyState.NotBusy;
             }
         }
 

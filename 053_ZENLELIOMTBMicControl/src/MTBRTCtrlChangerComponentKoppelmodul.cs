@@ -162,7 +162,7 @@ namespace ZENLELIO.MTB.MicControl
 				// bereits vorhanden
 				if(m_MTBCtrlComponent.LockerClientID == clientID) return false;
 				// sonst exception
-				throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), (int) MTBExceptionCode.DeviceBusy);
+				throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), (int) MTBExceptionCode.AlreadyLocked);
 			}
 
 			// Client anmelden

@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.MicControl
 				UpdateSettled(Position);
 
 				// re-enable requests & signal completion to the client (a.s.a.p.)
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				m_SettledEvent.Set();
 			}
 		}
@@ -135,7 +135,7 @@ namespace ZENLELIO.MTB.MicControl
 				UpdateSettled(targetPosition);
 
 				// re-enable requests & signal completion to the client (a.s.a.p.)
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				m_SettledEvent.Set();
 			}
 		}
@@ -182,7 +182,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception ex)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-										(int) MTBExceptionCode.DeviceConfigReadError, ex,
+										(int) MTBExceptionCode.ErrConfigFile, ex,
 										new object[] {"Component \"" + Name + "\""});
 			}
 		
@@ -239,7 +239,7 @@ namespace ZENLELIO.MTB.MicControl
 				// DeviceInitError.
 				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-										(int)MTBExceptionCode.DeviceInitError, ex);
+										(int)MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 
 			return true;
@@ -250,7 +250,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override int ReadPosition()
 		{
 			// Unmotorized components never touch the bus.
-			if(m_Motorization == MTBMotorization.NotMotorized)
+			if(m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}		

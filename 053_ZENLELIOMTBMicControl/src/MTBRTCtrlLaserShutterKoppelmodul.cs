@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
 					UpdateSettled(curPosition);
 
 					// re-enable requests & signal completion to the client (a.s.a.p.)
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 					m_SettledEvent.Set();
 				}
 			}
@@ -144,7 +144,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception ex)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-										(int) MTBExceptionCode.DeviceConfigReadError, ex,
+										(int) MTBExceptionCode.ErrConfigFile, ex,
 										new object[] {"ChangerUniblitz \"" + Name + "\""});
 			}
 		}

@@ -119,8 +119,8 @@ namespace ZENLELIO.MTB.MicControl
       {
          get {
             // Throws unless the component has control or monitoring access.
-            if ((m_Accessibility & (ComponentAccessibilityState.Control | ComponentAccessibilityState.Monitoring)) == 0)
-               throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.ComponentAccessibilityIsNone);
+            if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
+               throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // While monitoring, status events keep the cached value current, so no read is needed.
             if (!IsMonitoring)
@@ -351,7 +351,7 @@ namespace ZENLELIO.MTB.MicControl
          catch(Exception exc)
          {
             ConfigurationHasChanged = true;
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.BaseComponentInitFailed, exc);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, exc);
          }
 
          if (!base.InitFromHardware())
@@ -377,7 +377,7 @@ namespace ZENLELIO.MTB.MicControl
          catch(Exception exc)
          {
             ConfigurationHasChanged = true;
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.BaseComponentInitFailed, exc);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.ControlWareMissMatch, exc);
          }
          return true;
       }
