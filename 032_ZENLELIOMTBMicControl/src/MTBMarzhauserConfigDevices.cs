@@ -7,6 +7,7 @@ using System.Globalization;
 // MTB API packages
 
 using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Api.Trace;
 
 // MTB CAN 29 API packages
 

@@ -95,10 +95,10 @@ namespace ZENLELIO.MTB.MicControl {
             byte[] bdata = MTBTool.ConvertCan29Data((byte)now.Month, (byte)now.Day, (ushort)now.Year);            
             // Sent to node 21 without checking for errors; an initialization that has already
             // succeeded still returns true.
-            m_CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Cmd, 21, 16, 25, 2, 2, CanProcID, bdata);
+            m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 21, 16, 25, 2, 2, CanProcID, bdata);
 
             bdata = new byte[] { (byte)now.Hour, (byte)now.Minute, (byte)now.Second };
-            m_CanPort.SendMessage(CZCom_MessageType.CZCom_MsgType_Cmd, 21, 16, 25, 2, 3, CanProcID, bdata);
+            m_CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 21, 16, 25, 2, 3, CanProcID, bdata);
 
             return true;
         }
@@ -111,9 +111,20 @@ namespace ZENLELIO.MTB.MicControl {
             string res = string.Empty;
             try {
                 // Any read error gives an empty serial number instead of an exception.
-                res = (string)ReadDescriptorCmd(true, 0x1000, 0x30, typeof(string));
+                res = (string)ReadDescriptor(true, 0x1000, 0x30, typeof(string));
             } catch {}
             return res;
+        }
+
+        /// <summary>
+        /// Reads an application info string (e.g. 7 = version) of another node; empty if it does not answer.
+        /// </summary>
+        protected string ReadApplicationInfoString(short canAddress, short infoNr) {
+            object data;
+            if (!m_CanPort.SendReadCan29Msg(canAddress, 16, 0x18, 2, infoNr, "", out data, CanProcID, 0)) {
+                return string.Empty;
+            }
+            return MTBTool.ByteArrayToString((byte[])data);
         }
 
         /// <summary>
@@ -125,7 +136,7 @@ namespace ZENLELIO.MTB.MicControl {
             object obj;
             // Reads the list 96 from node 25. If the read fails the result is empty, and the
             // scanned-slide count keeps its previous value.
-            if (!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 96, null, out obj, m_CanProcID)) {
+            if (!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 96, null, out obj, m_CanProcID, 0)) {
                 return res;
             }
             object[] params_ = (object[])obj;
@@ -160,7 +171,7 @@ namespace ZENLELIO.MTB.MicControl {
             object obj;
             // List 100 holds the spare-part history. If the read fails the result is an empty
             // list, which produces empty XML.
-            if(!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 100, null, out obj, m_CanProcID)) {
+            if(!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 100, null, out obj, m_CanProcID, 0)) {
                 return res;
             }
             object[] params_ = (object[])obj;
@@ -183,7 +194,7 @@ namespace ZENLELIO.MTB.MicControl {
             object obj;
             // List 102 holds the firmware history, with the same layout as the spare-part history
             // apart from the CAN address byte at offset 10.
-            if(!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 102, null, out obj, m_CanProcID)) {
+            if(!SendReadMultipleCan29Msg(25, 16, 21, 0xa0, 102, null, out obj, m_CanProcID, 0)) {
                 return res;
             }
             object[] params_ = (object[])obj;
@@ -426,7 +437,7 @@ namespace ZENLELIO.MTB.MicControl {
             // Older applications, version 1.009 and earlier, return an empty serial number instead
             // of reading the descriptor.
             if (ApplicationVersion > 1.009)
-              res = (string)ReadDescriptorCmd(true, 0x1000, 0x30, typeof(string));
+              res = (string)ReadDescriptor(true, 0x1000, 0x30, typeof(string));
           }
           catch { 
           }

@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.MicControl {
 
       // Skip if the source is another control node than main node.
       // Analyze also the speed of other nodes, but do not apply the mapping, but forward the messages
-      if (msgType == CZCom_MessageType.CZCom_MsgType_Cmd && sourceAddr == ((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress) {
+      if (msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == ((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress) {
         // Only command numbers 0x15 and 0xA0 from the manager's node get past this point.
         switch (cmdNr) {
           case 0x15: // 21

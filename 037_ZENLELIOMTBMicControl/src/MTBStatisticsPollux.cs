@@ -47,7 +47,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only successful replies from this microscope's own CAN node with command number 160
             // are considered; all other traffic on the bus is ignored.
-            if( ( msgType != CZCom_MessageType.replyMessageOk ) ||
+            if( ( msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ) ||
             	( sourceAddr != ( ( MTBCtrlCanPortDevice )( m_OwnerMicroscopeManager.Device ) ).CanNodeAddress ) ||
             	( cmdNr != 160 ) )
                 return;

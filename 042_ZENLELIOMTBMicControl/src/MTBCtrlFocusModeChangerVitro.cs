@@ -38,7 +38,7 @@ namespace ZENLELIO.MTB.MicControl
       if ((int)keyIndex != 0)
         return;
 
-      if (IsBusyState == BusyState.Error)
+      if (IsBusyState == BusyState.Busy)
         return;
 
       // In coarse mode the key is only acknowledged. It switches out of fine mode only. m_Position
@@ -63,7 +63,7 @@ namespace ZENLELIO.MTB.MicControl
 
       this.UpdatePosition(pos);
       this.UpdateSettled(pos);
-      m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.OperationFinishedWithoutError);
+      m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
 
       m_SettledEvent.Set();
       m_MicroscopeManager.OnKeyActionCompleted((int)keyIndex);
@@ -128,22 +128,22 @@ namespace ZENLELIO.MTB.MicControl
           // issue commands synchronously and reversed          
           this.m_CoarseFocus.SetPositionCmd((this.m_CoarseFocus.Position - focusDiff),
                                             MTBCmdSetModes.Async |
-                                            MTBCmdSetModes.DontUpdateLastCommandedPosition);
+                                            MTBCmdSetModes.DontUpdateLastCommandedPosition, -1);
           System.Threading.Thread.Sleep(0);
           this.m_FineFocus.SetPositionCmd(2500000,
                                           MTBCmdSetModes.Async |
-                                          MTBCmdSetModes.DontUpdateLastCommandedPosition);
+                                          MTBCmdSetModes.DontUpdateLastCommandedPosition, -1);
         }
         else
         {
           // issue commands synchronously
           this.m_FineFocus.SetPositionCmd(2500000,
                                           MTBCmdSetModes.Async |
-                                          MTBCmdSetModes.DontUpdateLastCommandedPosition);
+                                          MTBCmdSetModes.DontUpdateLastCommandedPosition, -1);
           System.Threading.Thread.Sleep(0);
           this.m_CoarseFocus.SetPositionCmd((this.m_CoarseFocus.Position - focusDiff),
                                             MTBCmdSetModes.Async |
-                                            MTBCmdSetModes.DontUpdateLastCommandedPosition);
+                                            MTBCmdSetModes.DontUpdateLastCommandedPosition, -1);
         }
 
         // wait until both axis reached the new position

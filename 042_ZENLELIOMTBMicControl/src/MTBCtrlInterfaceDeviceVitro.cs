@@ -38,12 +38,12 @@ namespace ZENLELIO.MTB.MicControl
             // The date goes in one message as month, day and a two-byte year; the time follows as
             // hour, minute and second bytes.
             Byte[] a_Data = MTBTool.ConvertCan29Data(new object[] { (byte)now.Month, (byte)now.Day, (ushort)now.Year });
-            CanPort.SendMessage(BelbeNia.CZCom_MessageType.cbCanMsgTypeNMT, (short)m_CanBIOSNodeAddress, 
+            CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_CanBIOSNodeAddress, (short)16,
                             (Int16)(CZCROOTLib.MessageAddress.mcProcNetNodeInfoAddr | CZCROOTLib.MessageAddress.mcObjAppl | (ushort)CZCROOTLib.MessageAddress.mcCmdSet), 
                             (short)CZCROOTLib.CommandSetTypes.mcCmdSetSetTime, (short)CZCROOTLib.NMTCommandNo.mcSetLocalTimeDate, base.CanProcID, a_Data);
             a_Data = new Byte[] { (byte)now.Hour, (byte)now.Minute, (byte)now.Second };
             // Command number 3 sends the time part; the message above sends the date part.
-            CanPort.SendMessage(BelbeNia.CZCom_MessageType.cbCanMsgTypeNMT, (short)m_CanBIOSNodeAddress,
+            CanPort.SendMessage(BelbeNia.CZCom_MessageType.CZCom_MessageType_CAN29, (short)m_CanBIOSNodeAddress, (short)16,
                             (Int16)(CZCROOTLib.MessageAddress.mcProcNetNodeInfoAddr | CZCROOTLib.MessageAddress.mcObjAppl | (ushort)CZCROOTLib.MessageAddress.mcCmdSet),
                             (short)CZCROOTLib.CommandSetTypes.mcCmdSetSetTime, (short)3, base.CanProcID, a_Data);
 

@@ -46,7 +46,7 @@ namespace ZENLELIO.MTB.MicControl
       if (((MTBCtrlCanPortDevice)m_Device).CanProcIDs.RequestedForClient(m_ID))
         return;
 
-      m_Device.UpdateComponentIsBusy(m_ID, BusyState.Inactive);
+      m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
       m_SettledEvent.Set();
     }
 
@@ -225,8 +225,8 @@ namespace ZENLELIO.MTB.MicControl
         // A second FocusModeSwitch press while the first is still initializing is refused. Busy
         // state, the settled event and the settled position are reset before the events fire, so
         // waiters block until OnKeyActionCompleted(0) signals.
-        if (IsBusyState == BusyState.Initialize) { return false; }
-        m_Device.UpdateComponentIsBusy(m_ID, BusyState.Initialize);
+        if (IsBusyState == BusyState.Busy) { return false; }
+        m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
         m_SettledEvent.Reset();
         m_SettledPosition = int.MinValue;

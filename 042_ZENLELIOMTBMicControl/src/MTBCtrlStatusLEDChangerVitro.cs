@@ -12,7 +12,7 @@ namespace ZENLELIO.MTB.MicControl
             :base(device)
         {
             // Monitoring of multiple clients is not supported
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.force_direct;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
     }
 }

@@ -4,16 +4,17 @@
 // low byte.
 namespace CZCROOTLib
 {
-	public enum MessageAddress : ushort
+	// Combined with '|' and casts to ushort at the call sites, so constants, not an enum.
+	public static class MessageAddress
 	{
-		mcCmdReset = 0x0000,
-		mcCmdSet = 0x0001,
-		mcObjECU = 0x0000,
-		mcObjAppl = 0x0010,
-		mcObjAxis0 = 0x0010,
-		mcObjAxis1 = 0x0020,
-		mcProcApplRangeMin = 0x1900,
-		mcProcNetNodeInfoAddr = 0x0100
+		public const ushort mcCmdReset = 0x0000;
+		public const ushort mcCmdSet = 0x0001;
+		public const ushort mcObjECU = 0x0000;
+		public const ushort mcObjAppl = 0x0010;
+		public const ushort mcObjAxis0 = 0x0010;
+		public const ushort mcObjAxis1 = 0x0020;
+		public const ushort mcProcApplRangeMin = 0x1900;
+		public const ushort mcProcNetNodeInfoAddr = 0x0100;
 	}
 
 	public enum CommandSetTypes
