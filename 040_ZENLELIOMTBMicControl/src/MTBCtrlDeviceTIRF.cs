@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Globalization;
 using BelbeNia;
+using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -74,7 +75,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				string strError = string.Format
 					(MTBResource.Instance.GetResString("errCommand"), errorString);
-				OnMTBError(MTBExceptionCode.GeneralError, strError);
+				OnMTBError(MTBExceptionCode.MTBCtrlCommandError, strError);
 				return false;
 			}
 			answer = answerFull;
@@ -108,7 +109,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Must match the ETX that ends each reply, or the port would not know where a reply
 			// stops.
 			base.m_CanPort.TerminationChar = 3; //ETX
-			m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_ASCIIFilter;
+			m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_String;
 			// connect the port
 			return base.Connect();
 		}
@@ -126,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl
 				return m_ApplicationVersionString;
 
 			// check access
-			if((m_Accessibility & AccessFlags.ShowAll) == 0)
+			if((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
 				return string.Empty;
 
 			// read the hexvalue and convert it to int
@@ -150,7 +151,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public override bool Send(string message)
 		{
-			if((m_Accessibility & AccessFlags.ShowAll) == 0)
+			if((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
 				return false;
 
 			return SendTIRF(message);
@@ -159,7 +160,7 @@ namespace ZENLELIO.MTB.MicControl
 		public override bool SendRead(string message, out string answer)
 		{
 			// check access
-			if((m_Accessibility & AccessFlags.ShowAll) == 0)
+			if((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
 			{
 				answer = string.Empty;
 				return false;  // operation failed

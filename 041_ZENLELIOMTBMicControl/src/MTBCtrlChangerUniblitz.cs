@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
             } catch (Exception ex) {
                 // Parse failures, whether format or overflow, are reported as configuration errors
                 // that name this component.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTB.ErrC.E_CONFIGURATION, ex, new object[] { "ChangerUniblitz \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new object[] { "ChangerUniblitz \"" + Name + "\"" });
             }
         }
 

@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public override bool Connect()
         {
-            ((BelbeNia.IPort)m_CanPort).FormatFilter = BelbeNia.CZCom_FormatFilter.MTypeCOMMCRAW;
+            ((BelbeNia.IPort)m_CanPort).FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_Raw;
             // The filter is set before the base connects, so the port is opened for raw messages.
             return base.Connect();
         }

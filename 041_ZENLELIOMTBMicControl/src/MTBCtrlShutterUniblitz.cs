@@ -171,11 +171,11 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Check Accessibility
             if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTB.ErrC.E_ISLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Overloads without a timeout pass -1 and do not wait for the command to finish.
             return ExposeCmd(exposeTime, mode, -1);
@@ -192,11 +192,11 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Check Accessibility
             if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTB.ErrC.E_ISLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return ExposeCmd(exposeTime, mode, timeout);
         }
@@ -212,11 +212,11 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Check Accessibility
             if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTB.ErrC.E_ALREADYLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.AlreadyLocked);
 
             // The clientID overloads fail only when another client holds the lock. The plain
             // overloads fail on any lock.
@@ -235,11 +235,11 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Check Accessibility
             if ((m_Accessibility & (MTBAccessibility.ReadWrite |MTBAccessibility.ReadWrite)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTB.ErrC.E_ALREADYLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.AlreadyLocked);
 
             return ExposeCmd(exposeTime, mode, timeout);
         }

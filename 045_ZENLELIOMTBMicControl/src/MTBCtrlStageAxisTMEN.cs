@@ -35,7 +35,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if (log.IsDebugEnabled)
                 log.Debug("StartMonitoring ID " + clientID);
-            if ((m_Accessibility & Accessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
                 return false;
 
             if (!m_MonitoringStarting)
@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if (log.IsDebugEnabled)
                 log.Debug("StopMonitoring ID " + clientID);
-            if ((m_Accessibility & Accessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
                 return false;
 
             if (!this.UnregisterClientMonitoring(clientID))
@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
             if (calMode == MTBCalibrationModes.CalibN)
 			{
-			    m_Device.UpdateComponentIsBusy(m_ID, BusyState.WaitingForMessage);
+			    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 string val;
                 if (!m_Device.SendRead(m_CanID == 1 ? "101" : "102", out val))
                     return false;
@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
 				OnCalibrationChanged(MTBCalibrationModes.CalibN);
                 this.m_CalibrationMode = MTBCalibrationModes.CalibN;
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Done);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             }
             else
             {

@@ -124,7 +124,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             // Monitoring drops to low priority while the move runs and is raised back to high in
             // OnSettled.
-            ChangePositionMonitoring(MTBMonitoringPriorities.Low);
+            ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
             if (!DoSynchronous(mode, timeout))
             {
                 return false;

@@ -92,7 +92,7 @@ namespace ZENLELIO.MTB.MicControl
             m_CanPort.TerminationChar = 13;
             // Both settings must be in place before the base connect so the port frames replies as
             // carriage-return-terminated strings from the start.
-            m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_ff_string;
+            m_CanPort.FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_String;
 
             return base.Connect();
         }

@@ -452,7 +452,7 @@ namespace ZENLELIO.MTB.MicControl
         private void DoSettled()
         {
             // After settling, monitoring drops to low priority.
-            ChangePositionMonitoring( MTBMonitoringPriorities.Low );
+            ChangePositionMonitoring( MTBMonitoringPriorities.Normal );
 
             UpdateSettled( m_Position );
 
