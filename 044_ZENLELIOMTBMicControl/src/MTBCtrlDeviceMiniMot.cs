@@ -70,7 +70,7 @@ namespace ZENLELIO.MTB.MicControl
             // Must be set before the base connect so every reply is read as ASCII up to the
             // closing bracket.
             m_CanPort.TerminationChar = (sbyte)']';
-            m_CanPort.FormatFilter = CZCom_FormatFilter.BR_CZCom_FormatReceiveASCII;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_String;
             return base.Connect();
         }
 
@@ -94,7 +94,7 @@ namespace ZENLELIO.MTB.MicControl
                 return this.m_ApplicationVersionString;
             }
 
-            if ((m_Accessibility & MTBCtrlDevice.EnumMTBAccessibility.READ_WRITE) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
                 return "";
             }
@@ -120,7 +120,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public override bool SendRead(string message, out string answer)
         {
-            if ((m_Accessibility & MTBCtrlDevice.EnumMTBAccessibility.READ_WRITE) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
             {
                 answer = "";
                 return false;

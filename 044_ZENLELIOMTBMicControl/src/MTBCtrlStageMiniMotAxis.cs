@@ -718,7 +718,7 @@ namespace ZENLELIO.MTB.MicControl
 				OnSettledTimer(this, null);
 				return false;
 			}
-			ChangePositionMonitoring(MTBMonitoringPriorities.Low);
+			ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
 			if (!DoSynchronous(mode, timeout))
 				return (false);
 			return (true);
@@ -835,7 +835,7 @@ namespace ZENLELIO.MTB.MicControl
 						return (false);
 				}
 
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Indexing);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 				m_Speed = requestedSpeed;
 			}
 			return (true);
@@ -997,7 +997,7 @@ namespace ZENLELIO.MTB.MicControl
 					// Reset before the start command, so the wait in CalibrationReturn only ends
 					// on a signal from this run.
 					m_CalibSyncEvent.Reset();
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Indexing);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 					if (!((MTBCtrlDeviceMiniMot)m_Device).SendWS((short)m_CanID, "1GY")) // Start Calibration
 					{
 						Interlocked.Exchange(ref m_Calibrating, 0);
@@ -1030,7 +1030,7 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				else if (calMode == MTBCalibrationModes.StageIsHome)
 				{
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Indexing);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 					PrepareMove();
 					if (!((MTBCtrlDeviceMiniMot)m_Device).SendWS((short)m_CanID, "1PR")) // Homing
 					{
@@ -1125,7 +1125,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (type == MTBLoadWorkPosition.LOAD)
 			{
 				string pos = "1FX";
-				if (m_LoadPosition == LoadPosition.Right)
+				if (m_LoadPosition == LoadPosition.PositiveLimit)
 					pos = "1FY";
 
 				if (!IsMonitoring)
@@ -1139,7 +1139,7 @@ namespace ZENLELIO.MTB.MicControl
 				PrepareMove();
 				if (!((MTBCtrlDeviceMiniMot)m_Device).SendWS((short)m_CanID, pos))
 					return (false);
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Indexing);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 				if (!DoSynchronous(mode, timeout))
 					return (false);
@@ -1150,7 +1150,7 @@ namespace ZENLELIO.MTB.MicControl
 					return (false);
 				m_LoadWorkMovePending = true;
 
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Indexing);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 				// Don't test the movement direction (set and read moving state),
 				// because this needs too much time in this critical situation.
