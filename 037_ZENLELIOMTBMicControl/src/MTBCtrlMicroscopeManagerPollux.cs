@@ -356,7 +356,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				if (m_HasParfocalCorrectionSilentMode && ParfocalCorrectionSilentModeOnOff == MTBOnOff.On)
 				{
-					((MTBCtrlFocusPollux)m_Focus).SetNewCorrectionOffset(m_ParfocalValues[objPos]);
+					((MTBCtrlFocusPollux)m_Focus).SetNewCorrectionOffset(m_ParfocalValues[objPos], null);
 				}
 			}
 
@@ -365,8 +365,8 @@ namespace ZENLELIO.MTB.MicControl
 				if (m_HasParcentralCorrectionSilentMode && ParcentralCorrectionSilentModeOnOff == MTBOnOff.On)
 				{
 					MTBCtrlStage stage = (MTBCtrlStage)((MTBCtrlStagePollux)m_Device.Root.GetComponentFullConfig("MTBStage"));
-					((MTBCtrlStageAxisPollux)stage.XAxis).SetNewCorrectionOffset(m_ParcentralXValues[objPos]);
-					((MTBCtrlStageAxisPollux)stage.YAxis).SetNewCorrectionOffset(m_ParcentralYValues[objPos]);
+					((MTBCtrlStageAxisPollux)stage.XAxis).SetNewCorrectionOffset(m_ParcentralXValues[objPos], null);
+					((MTBCtrlStageAxisPollux)stage.YAxis).SetNewCorrectionOffset(m_ParcentralYValues[objPos], null);
 				}
 			}
 

@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.MicControl
           m_Focus != null)
       {
         MTBCtrlFocusVitro focus = (MTBCtrlFocusVitro)m_Focus;
-        focus.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][0]);
+        focus.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][0], null);
       }
 
       // parcentral correction
@@ -113,9 +113,9 @@ namespace ZENLELIO.MTB.MicControl
           m_XAxis != null && m_YAxis != null)
       {
         MTBCtrlStageAxisVitro axis = (MTBCtrlStageAxisVitro)m_XAxis;
-        axis.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][1]);
+        axis.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][1], null);
         axis = (MTBCtrlStageAxisVitro)m_YAxis;
-        axis.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][2]);
+        axis.SetNewCorrectionOffset(m_Values[new ValuesKey(new[] { cur })][2], null);
       }
       return true;
     }
