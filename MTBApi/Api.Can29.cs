@@ -41,7 +41,15 @@ namespace ZENLELIO.MTB.Api
 	public enum CmdClass
 	{
 		MiscC = 7,
-		DriveC = 9
+		DriveC = 9,
+		// REO devices (038, 043)
+		Activation = 0x20,
+		Get = 0x21,
+		Error = 0x22,
+		Monitoring = 0x23,
+		MonitoringConfig = 0x24,
+		SetCommandSet = 0x25,
+		ExecuteCommandSet = 0x26
 	}
 
 	public enum CmdG29ChangerStandAlone

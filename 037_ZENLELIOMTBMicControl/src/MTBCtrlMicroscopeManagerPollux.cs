@@ -87,7 +87,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 			}
 
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -122,7 +122,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only descriptor events sent from this node's own CAN address are handled. Everything
 			// else is left for the nested component further down.
-			if (msgType != CZCom_MessageType.CZCom_MessageType_DESCRIPTOR_EVENT || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
 			{
 				return;
 			}
@@ -430,7 +430,7 @@ namespace ZENLELIO.MTB.MicControl
 						PID, message))
 			{
 				((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID(PID);
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				return false;
 			}
 

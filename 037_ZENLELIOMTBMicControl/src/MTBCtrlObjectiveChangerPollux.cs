@@ -188,7 +188,7 @@ namespace ZENLELIO.MTB.MicControl
 
          // Only Get_Message replies from address 25 with command number 21, class 7 and sub number
          // 4 are examined.
-         if (msgType != CZCom_MessageType.Get_Message || sourceAddr != 25 || cmdNr != 21)
+         if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != 25 || cmdNr != 21)
             return;
 
          if (cmdClass == 7)
@@ -785,7 +785,7 @@ namespace ZENLELIO.MTB.MicControl
          if (bytesMsg == null || bytesMsg.Length == 0)
             return;
 
-         if (msgType != CZCom_MessageType.Get_Message || sourceAddr != 25 || cmdNr != 21)
+         if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != 25 || cmdNr != 21)
             return;
 
          if (cmdClass == 7)

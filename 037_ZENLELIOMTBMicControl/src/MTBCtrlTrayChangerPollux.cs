@@ -37,7 +37,7 @@ namespace ZENLELIO.MTB.MicControl
 			// truncated to a byte.
 			byte[] bytes = { (byte)trayIndex, (byte)state };
 			retVal = m_Device.CanPort.SendMessage(
-										CZCom_MessageType.CZCom_MsgType_Command,
+										CZCom_MessageType.CZCom_MessageType_CAN29,
 										25,
 										16,
                                         25,
@@ -142,7 +142,7 @@ namespace ZENLELIO.MTB.MicControl
                 return;
             }
 
-            if (!((CZCom_MessageType.CZCom_MsgType_Command == msgType)
+            if (!((CZCom_MessageType.CZCom_MessageType_CAN29 == msgType)
                     && (25 == sourceAddr)
                     && (160 == cmdNr)))
             {

@@ -127,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl {
 			if (message != System.DBNull.Value) 
 				data = (byte[])message;
 			// is it my action?
-			if ((msgType != CZCom_MessageType.czcom_ack_message) || (sourceAddr != (short)m_Device.CanNodeAddress) || (cmdNr != m_BaseREOComponent.CmdNr))
+			if ((msgType != CZCom_MessageType.CZCom_MessageType_CAN29) || (sourceAddr != (short)m_Device.CanNodeAddress) || (cmdNr != m_BaseREOComponent.CmdNr))
 				return;
 
 			int	position, offset;
@@ -407,7 +407,7 @@ namespace ZENLELIO.MTB.MicControl {
 				MTBCtrlAxisREO lFocusToCompare = (MTBCtrlAxisREO)toCompare;
 				if ((m_SpeedScales300 != lFocusToCompare.m_SpeedScales300) ||
 						(m_SpeedDefaultUnit300 != lFocusToCompare.m_SpeedDefaultUnit300)) {
-					m_ConfigurationHasChanged = true;
+					ConfigurationHasChanged = true;
 				}
 			}
 
@@ -445,11 +445,11 @@ namespace ZENLELIO.MTB.MicControl {
 					// this component is; if either is missing, init fails and the configuration is
 					// flagged as changed.
 					if ((nodeStates & 0x01) == 0) {
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Device available", "false", "true");
 						return false;
 					} else if (((nodeStates >> m_BaseREOComponent.StatusBitNr) & 0x01) == 0) {
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					} else {
@@ -460,7 +460,7 @@ namespace ZENLELIO.MTB.MicControl {
 				}
 			}
 			catch (Exception e) {			
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(
 					MTBResource.Instance.GetResString("errInitFromHW"),
@@ -640,7 +640,7 @@ namespace ZENLELIO.MTB.MicControl {
 					m_CalibrationMode = MTBCalibrationModes.NotDone;
 					// The Error busy state is shown for the whole calibration and cleared by the
 					// sequence when it ends.
-					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Error);
+					m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 					// Here the synchronous part of the operation ends and we can return
 					m_CalibrationIsToStop = false;

@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 
      // Only ACTUAL messages from this device's node and this component's command number are
      // handled; the data bytes are read only after these checks.
-     if (msgType != CZCom_MessageType.ACTUAL) return;
+     if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29) return;
      if (sourceAddr != m_Device.CanNodeAddress) return;
      if (cmdNr != m_BaseREOComponent.CmdNr) return;
 
@@ -62,7 +62,7 @@ namespace ZENLELIO.MTB.MicControl
               UpdatePosition(MTBTool.ConvertCan29Short(data, 0));
               SettledEvent.Set();
               UpdateSettled(Position);
-              m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+              m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
               break;
 
             case (Int16) 3:
@@ -75,7 +75,7 @@ namespace ZENLELIO.MTB.MicControl
               this.OnOff = onOff ? MTBOnOff.On : MTBOnOff.Off;
               SettledEvent.Set();
               UpdateSettled(Position);
-              m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+              m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
               break;
 
           } // switch
@@ -129,7 +129,7 @@ namespace ZENLELIO.MTB.MicControl
           // and fails initialization.
           if ((stat & 0x0001) == 0)
           { // Verbindung fehlt
-            m_ConfigurationHasChanged = true;
+            ConfigurationHasChanged = true;
             TraceConfigChanged("Device available","false","true");
             return false;
           } // Verbindung fehlt
@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
       } // try
       catch (Exception e)
       { // Fehler
-        m_ConfigurationHasChanged = true;
+        ConfigurationHasChanged = true;
         TraceConfigChanged("General failure","","");
         throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
           MTBExceptionCode.ControlWareMissMatch, e);
@@ -221,7 +221,7 @@ namespace ZENLELIO.MTB.MicControl
       // Settled is reset and busy set before sending, so the reply in AnalyseMessage can clear
       // both; on a send failure busy is cleared here instead.
       SettledEvent.Reset();
-      m_Device.UpdateComponentIsBusy(ID, BusyState.POSITIONING);
+      m_Device.UpdateComponentIsBusy(ID, BusyState.Busy);
 
       // On is sent as 2 and off as 1, matching what AnalyseMessage and ReadOnOff decode.
       byte[] data = new byte[]{(byte)(onOff == MTBOnOff.On ? 2 : 1)};
@@ -230,7 +230,7 @@ namespace ZENLELIO.MTB.MicControl
 
       if (!ret)
       {
-        m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+        m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
         return false;
       }
 

@@ -71,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Check if received message is from interest for this device
-			if (msgType != CZCom_MessageType.CZCom_MsgType_Info ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr
 				)
@@ -95,7 +95,7 @@ namespace ZENLELIO.MTB.MicControl
 							// as moving before the position is published.
 							if (posi == 0)
 							{
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 							}
 							UpdatePosition(posi);
 							// Any non-zero position is a settled stop: release waiters on the
@@ -104,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
 							{
 								m_SettledEvent.Set();
 								UpdateSettled(posi);
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Settled);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							}
 							break;
 					}
@@ -149,7 +149,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						// A clear availability bit is recorded as a configuration change and init
 						// fails without throwing.
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					}
@@ -165,10 +165,10 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any exception is traced as a configuration change and rethrown as MTBException
 				// with the original as inner exception.
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 			return true;

@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
 				messageBr = (byte[])message;
 
 			// check if it is a reply to me
-			if (msgType != CZCom_MessageType.CZCom_DATAREPLY
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29
 				|| sourceAddr != m_Device.CanNodeAddress
 				|| cmdNr != m_BaseREOComponent.CmdNr)
 			{
@@ -189,7 +189,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception e)
 			{
 				// Any failure while reading the hardware is reported as a configuration change.
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
 					MTBExceptionCode.ControlWareMissMatch, e);

@@ -213,7 +213,7 @@ namespace ZENLELIO.MTB.MicControl
 								msgParams.CmdClass == 28)
 							{
 								m_CanPort.SendMessage(
-									CZCom_MessageType.CZCOM_MSGTYPE_CAN,
+									CZCom_MessageType.CZCom_MessageType_CAN29,
 									(short)m_CanNodeAddress,
 									(short)CanAddress.Host,
 									msgParams.CmdClass,
@@ -269,7 +269,7 @@ namespace ZENLELIO.MTB.MicControl
 				if (cmdSubNr == (short)CmdSubNr.Set)
 				{
 					bool sent = m_CanPort.SendMessage(
-						CZCom_MessageType.CZCOM_MSGTYPE_CAN,
+						CZCom_MessageType.CZCom_MessageType_CAN29,
 						(short)m_CanNodeAddress,
 						(short)CanAddress.Host,
 						cmdClass,
@@ -321,7 +321,7 @@ namespace ZENLELIO.MTB.MicControl
 				else
 				{
 					bool sent = m_CanPort.SendMessage(
-						CZCom_MessageType.CZCOM_MSGTYPE_CAN,
+						CZCom_MessageType.CZCom_MessageType_CAN29,
 						(short)m_CanNodeAddress,
 						(short)CanAddress.Host,
 						cmdClass,
@@ -348,7 +348,7 @@ namespace ZENLELIO.MTB.MicControl
 				data = (byte[])message;
 
 			// Only CAN messages from this node and this process id are evaluated.
-			if (msgType == CZCom_MessageType.CZCOM_MSGTYPE_CAN && sourceAddr == (short)m_CanNodeAddress && PID == m_CanProcID)
+			if (msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == (short)m_CanNodeAddress && PID == m_CanProcID)
 			{
 				switch(cmdClass)
 				{
@@ -387,7 +387,7 @@ namespace ZENLELIO.MTB.MicControl
 			byte[] monitConfigData = {(byte)(m_MonitoringByte | monitoringByte), 0x01, (byte)CanAddress.Host, (byte)m_CanProcID};
 			byte newMonitoringByte = (byte)(m_MonitoringByte | monitoringByte);
 			bool success = m_CanPort.SendMessage(
-				CZCom_MessageType.CZCOM_MSGTYPE_CAN, 
+				CZCom_MessageType.CZCom_MessageType_CAN29, 
 				(short)m_CanNodeAddress, 
 				(short)CanAddress.Host,
 				(short)CmdClass.MonitoringConfig,
@@ -409,7 +409,7 @@ namespace ZENLELIO.MTB.MicControl
 			byte[] monitConfigData = {(byte)(m_MonitoringByte & ~monitoringByte), 0x01, (byte)CanAddress.Host, (byte)m_CanProcID};
 			byte newMonitoringByte = (byte)(m_MonitoringByte & ~monitoringByte);
 			bool success = m_CanPort.SendMessage(
-				CZCom_MessageType.CZCOM_MSGTYPE_CAN, 
+				CZCom_MessageType.CZCom_MessageType_CAN29, 
 				(short)m_CanNodeAddress, 
 				(short)CanAddress.Host,
 				(short)CmdClass.MonitoringConfig,

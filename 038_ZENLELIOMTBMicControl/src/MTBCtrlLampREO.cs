@@ -55,7 +55,7 @@ namespace ZENLELIO.MTB.MicControl
 				messageBr = (byte[])message;
 	
 			// check if it is a reply to me
-			if (msgType != CZCom_MessageType.CZCom_DATAREPLY
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29
 				|| sourceAddr != m_Device.CanNodeAddress
 				|| cmdNr != m_BaseREOComponent.CmdNr)
 			{
@@ -166,21 +166,21 @@ namespace ZENLELIO.MTB.MicControl
 					// 145 and 146 are present.
 					if ( (nodeStates & (1 << 0)) == 0 )
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Device available", "false", "true");
 						return false;
 					}
 					if ( m_CanID == 145
 						&& ((nodeStates >> 1) & 1) == 0 )
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					}
 					if ( m_CanID == 146
 						&& ((nodeStates >> 2) & 1) == 0 )
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					}
@@ -191,7 +191,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception e)
 			{
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
 					MTBExceptionCode.ControlWareMissMatch, e);
@@ -258,7 +258,7 @@ namespace ZENLELIO.MTB.MicControl
 			// The state is set to pending before the position command, so the next position reply
 			// clears it.
 			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Pending);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (onOff == MTBOnOff.On)
 			{
@@ -283,7 +283,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			int value = 0;
 			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Pending);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (onOff == MTBOnOff.Off)
 			{

@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.MicControl {
 				byte[] data = { (byte)position };
 
 				bool success = m_Device.CanPort.SendMessage (
-					CZCom_MessageType.ko_ZEN_CMDMSG,       // Can Msg.Type
+					CZCom_MessageType.CZCom_MessageType_CAN29,       // Can Msg.Type
 					(short)m_Device.CanNodeAddress,        // Destination address
 					0x0010,                                // Source address
 					0x0018,                                // CmdClass
@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.MicControl {
 			byte[] data = { (byte)filtIx};
 
 			bool success = m_Device.CanPort.SendMessage (
-				CZCom_MessageType.ko_ZEN_CMDMSG,           // Can Msg.Type
+				CZCom_MessageType.CZCom_MessageType_CAN29,           // Can Msg.Type
 				(short)m_Device.CanNodeAddress,            // Destination address
 				0x0010,                                    // Source address
 				0x0018,                                    // CmdClass
@@ -142,7 +142,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 
 			// Check type, source and component of message.
-			if (msgType != CZCom_MessageType.ko_ZEN_CMDMSG || sourceAddr != (short)m_Device.CanNodeAddress ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr) {
 				return;
 			}

@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl {
 			}
 			// Unlike the REO manager, messages are not filtered by command number. Any light-class
 			// message from this node is handled.
-			if (msgType != CZCom_MessageType.ko_ZEN_CMDMSG || sourceAddr != (short)m_Device.CanNodeAddress) {
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)m_Device.CanNodeAddress) {
 				return;
 			}
 			if (cmdClass != 7) {	// Light

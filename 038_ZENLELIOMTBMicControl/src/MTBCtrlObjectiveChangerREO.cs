@@ -146,7 +146,7 @@ namespace ZENLELIO.MTB.MicControl
 					// fails they are left off.
 					if (!m_MicroscopeManager.StartReadObjectives(m_MaxPosition))
 					{
-						this.m_ConfigurationHasChanged = true;
+						this.ConfigurationHasChanged = true;
 						this.TraceConfigChanged("Failed reading REO objectives", "", "");
 						return false;
 					}
@@ -155,10 +155,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception fe)
 			{
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 

@@ -110,7 +110,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Check if received message is from interest for this device
-			if (msgType != CZCom_MessageType.CZCom_MsgType_Info ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr
 				)
@@ -129,14 +129,14 @@ namespace ZENLELIO.MTB.MicControl
 							int posi = ObservationModePositions[msgData[0] + m_PositionOffset];
 							if (posi == 0)
 							{
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 							}
 							UpdatePosition(posi);
 							if (posi != 0)
 							{
 								m_SettledEvent.Set();
 								UpdateSettled(posi);
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Settled);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							}
 							break;
 					}

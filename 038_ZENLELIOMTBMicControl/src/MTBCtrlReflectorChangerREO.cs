@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Check if received message is from interest for this device
-			if (msgType != CZCom_MessageType.CZCom_MsgType_Info ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr ||
 				PID != m_Device.CanProcID
@@ -173,7 +173,7 @@ namespace ZENLELIO.MTB.MicControl
 					// Loads MaxPosition filters; the change events stay off if the read fails.
 					if (!m_MicroscopeManager.StartReadFilters(m_MaxPosition))
 					{
-						this.m_ConfigurationHasChanged = true;
+						this.ConfigurationHasChanged = true;
 						this.TraceConfigChanged("Failed reading REO filters", "", "");
 						return false;
 					}
@@ -182,10 +182,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception fe)
 			{
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 

@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errLocked"), 
-					 MTBErrorCodes.MICD_LOCKED_BY_OTHER_APP);
+					 MTBExceptionCode.Locked);
 			}
 			// A timeout of -1 is passed when the caller gives none.
 			return ExposeCmd(exposeTime, mode, -1);
@@ -174,7 +174,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errLocked"), 
-					 MTBErrorCodes.MICD_LOCKED_BY_OTHER_APP);
+					 MTBExceptionCode.Locked);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}
@@ -192,7 +192,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLockedForOtherClient(clientID))
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), 
-					 MTBErrorCodes.MICD_WRONG_LOCKING_ID);
+					 MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, -1);
 		}
@@ -209,7 +209,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLockedForOtherClient(clientID))
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), 
-					 MTBErrorCodes.MICD_WRONG_LOCKING_ID);
+					 MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}

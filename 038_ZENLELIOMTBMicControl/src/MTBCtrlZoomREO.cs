@@ -145,7 +145,7 @@ namespace ZENLELIO.MTB.MicControl
 				messageBr = (byte[])message;
 	
 			// check if it is a reply to me
-			if (msgType != CZCom_MessageType.CZCom_DATAREPLY
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29
 				|| sourceAddr != m_Device.CanNodeAddress
 				|| cmdNr != m_BaseREOComponent.CmdNr)
 			{
@@ -193,7 +193,7 @@ namespace ZENLELIO.MTB.MicControl
 						}
 					}
 
-					m_Device.UpdateComponentIsBusy(m_ID, zoomIsBusy ? BusyState.Active : BusyState.NotBusy);
+					m_Device.UpdateComponentIsBusy(m_ID, zoomIsBusy ? BusyState.Busy : BusyState.NotBusy);
 					break;
 				}
 			}
@@ -249,7 +249,7 @@ namespace ZENLELIO.MTB.MicControl
 					// Each zoom is present only if its own status bit is set in the node states.
 					if (((nodeStates >> m_BaseREOComponent.StatusBitNr) & 1) == 0)
 					{
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					}
@@ -263,7 +263,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception e)
 			{
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
 					MTBExceptionCode.ControlWareMissMatch, e);
