@@ -18,7 +18,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // for the filter changers in fluorescence columns we have to use a special 
             // algorithm for the component monitoring because of the special hardware
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FluorescenceColumn;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
 
         #endregion constructor and destructor

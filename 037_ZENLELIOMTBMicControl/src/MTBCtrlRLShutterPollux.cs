@@ -17,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
             // for the filter changers in fluorescence columns we have to use a special 
             // algorithm for the component monitoring because of the special hardware
-            this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.FluorescenceColumn;
+            this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
 
 		#endregion constructor and destructor

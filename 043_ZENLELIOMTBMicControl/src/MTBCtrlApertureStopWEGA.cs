@@ -109,7 +109,7 @@ namespace ZENLELIO.MTB.MicControl
             if (data == null || data.Length == 0)
                 return;
 
-            if (msgType != CZCom_MessageType.ANSWER || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != this.m_BaseREOComponent.CmdNr)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != this.m_BaseREOComponent.CmdNr)
                 return;
 
             if (cmdClass != 7) return;
@@ -118,7 +118,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 case (short)MTBCtrlCmdSubnr.ASSEMBLY:
                         // The status byte is ignored while simulating.
-                        if ((m_IsBusy & MTBDeviceBusyState.Simulating) == 0)
+                        if ((m_IsBusy & BusyState.BusyForced) == 0)
                         {
                             bool isBusy = this.IsBusy;
                             bool isBusyFlagInStatusByte = ((data[0] & 0x20) == 0x20);
@@ -131,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
                             }
 
                             // update busy state from servo status
-                            m_Device.UpdateComponentIsBusy(m_ID, (isBusyFlagInStatusByte ? BusyState.Normal : BusyState.NotBusy));
+                            m_Device.UpdateComponentIsBusy(m_ID, (isBusyFlagInStatusByte ? BusyState.Busy : BusyState.NotBusy));
                         }
                     break;
                 case (short)MTBCtrlCmdSubnr.POSITION:
@@ -227,7 +227,7 @@ namespace ZENLELIO.MTB.MicControl
                 return m_Position;
 
             object answer;
-            if (!m_BaseREOComponent.SendReadMsg(24, (short)MTBCtrlCmdSubnr.POSITION, null, out answer))
+            if (!m_BaseREOComponent.SendReadMsg(24, (short)MTBCtrlCmdSubnr.POSITION, null, out answer, 0))
                 return -1;
             return ((byte[])answer)[0];
         }

@@ -17,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Same monitoring mode as the contrast changer, assigned once the base component
             // exists.
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.IgnoreLatestExternMovementJob;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
 
     } // class MTBCtrlDL450BestModeOnOffChanger

@@ -17,7 +17,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Set after the base constructor has run, so this monitoring mode replaces whatever
             // mode the base component was given.
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.IgnoreLatestExternMovementJob;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
 
 	} // class MTBCtrlDL450ContrastChanger

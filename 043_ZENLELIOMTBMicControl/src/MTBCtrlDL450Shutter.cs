@@ -6,7 +6,7 @@ namespace ZENLELIO.MTB.MicControl {
         public MTBCtrlDL450Shutter(MTBCtrlDevice device)
             : base(device) {
             // Replaces any monitoring mode assigned while the base constructor ran.
-            base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = ZENLELIO.MTB.MicControl.MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.IgnoreLatestExternMovementJob;
+            base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = ZENLELIO.MTB.MicControl.MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
     }
 }

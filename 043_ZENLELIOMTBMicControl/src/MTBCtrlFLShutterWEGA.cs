@@ -7,7 +7,7 @@ namespace ZENLELIO.MTB.MicControl {
             : base(device) {
             // Replaces any monitoring mode assigned in the base constructor, the same mode the
             // DL450 shutter uses.
-            base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = ZENLELIO.MTB.MicControl.MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.IgnoreLatestExternMovementJob;
+            base.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = ZENLELIO.MTB.MicControl.MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
     }
 }

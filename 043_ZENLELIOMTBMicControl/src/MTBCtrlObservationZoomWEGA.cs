@@ -67,7 +67,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Only answers from this device's node are handled, and the command number must be
             // both the component's and ZOOM.
-            if (msgType != CZCom_MessageType.ANSWER || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != m_BaseREOComponent.CmdNr || cmdNr != (short)MTBCtrlCmdNr.ZOOM)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != ((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != m_BaseREOComponent.CmdNr || cmdNr != (short)MTBCtrlCmdNr.ZOOM)
                 return;
 
             // Base handling runs first, then the NA and vignetting-limit notifications below.

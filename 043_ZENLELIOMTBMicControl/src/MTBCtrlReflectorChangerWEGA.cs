@@ -23,7 +23,7 @@ namespace ZENLELIO.MTB.MicControl
 
         public MTBCtrlReflectorChangerWEGA(MTBCtrlDevice device) : base(device) 
         {
-            this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.StateChange;
+            this.m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
             m_DescriptorEntries = new Hashtable();
         }
 
@@ -149,7 +149,7 @@ namespace ZENLELIO.MTB.MicControl
                 return;
 
             // Only answers from the reflector changer with the UNISPOT command are handled.
-            if (msgType != CZCom_MessageType.ANSWER || sourceAddr != (short)MTBCts30ComponentNumbers.ReflChanger || cmdNr != (short)MTBCtrlCmdNr.UNISPOT)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)MTBCts30ComponentNumbers.ReflChanger || cmdNr != (short)MTBCtrlCmdNr.UNISPOT)
                 return;
 
             if (cmdClass == (short)MTBCtrlMsgClass.PORTIO && cmdSubNr == (short)MTBCtrlCmdSubnr.GET)

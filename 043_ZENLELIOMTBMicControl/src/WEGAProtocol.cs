@@ -1,0 +1,46 @@
+namespace ZENLELIO.MTB.MicControl
+{
+	// CAN29 protocol constants of the WEGA optics and panel (043). The values are those the
+	// simulated firmware answers to.
+	internal enum MTBCtrlMsgClass
+	{
+		OBJECTIVE = 0x30,
+		ZOOM = 0x31,
+		PORTIO = 0x32
+	}
+
+	internal enum MTBCtrlCmdNr
+	{
+		ZOOM = 0x01,
+		ECOXYCHANGER_PDR = 0x02,
+		UNISPOT = 0x03
+	}
+
+	internal enum MTBCtrlCmdSubnr
+	{
+		GET = 0x01,
+		POSITION = 0x02,
+		ASSEMBLY = 0x03,
+		NA = 0x04,
+		LIMIT = 0x05
+	}
+
+	internal enum CanServoMsgIDPos
+	{
+		NA = 0x01,
+		LIMIT = 0x02,
+		NAPDR = 0x04,
+		OBJECTIVEPDR = 0x08,
+		APERTURESTOPPDR = 0x10
+	}
+
+	internal enum CanServoError
+	{
+		PositionNotReached = 0x01
+	}
+
+	internal enum MTBCtrlCan29NodeAdress
+	{
+		CANNODE_BIOS = 0x15
+	}
+}
