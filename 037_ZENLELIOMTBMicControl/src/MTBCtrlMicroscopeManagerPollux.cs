@@ -321,9 +321,9 @@ namespace ZENLELIO.MTB.MicControl
 			// stays 0, and descriptor 0x70 + i - 1 is read into slot i, e.g. i = 1 reads 0x70.
 			for (int i = 1; i < m_ParfocalValues.Length; i++)
 			{
-				m_ParfocalValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x70 + i - 1), typeof(int));
-				m_ParcentralXValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x90 + i - 1), typeof(int));
-				m_ParcentralYValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0xA0 + i - 1), typeof(int));
+				m_ParfocalValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x70 + i - 1)), typeof(int));
+				m_ParcentralXValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x90 + i - 1)), typeof(int));
+				m_ParcentralYValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0xA0 + i - 1)), typeof(int));
 			}
 
 			// Older firmware has no silent-mode descriptor 0x41, so the feature is withdrawn after
@@ -451,7 +451,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParfocalCorrectionOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x40, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x40), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		protected override void SetParfocalCorrectionSilentModeOnOffCmd(MTBOnOff onOff)
@@ -476,7 +476,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			else
 			{
-				return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x41, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+				return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x41), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 			}
 		}
 
@@ -489,7 +489,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParcentralCorrectionOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x43, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x43), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		protected override void SetParcentralCorrectionSilentModeOnOffCmd(MTBOnOff onOff)
@@ -501,7 +501,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParcentralCorrectionSilentModeOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x44, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x44), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		/// <summary>

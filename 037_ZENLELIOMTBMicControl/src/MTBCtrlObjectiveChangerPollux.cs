@@ -297,7 +297,7 @@ namespace ZENLELIO.MTB.MicControl
                   int curr_descr = 23 + (i * 16);
                   // The name descriptor is read first because its id picks the component file
                   // entry.
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   // Try to get the name of the objective at i. This is needed to determine what type of
@@ -312,11 +312,11 @@ namespace ZENLELIO.MTB.MicControl
                   // Descriptors 20 and 21 are always read. Both paths of CreateObjectiveType use
                   // them: the stored objective is updated with them, or the objective is built
                   // from them.
-                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   curr_descr = 21 + (i * 16);
-                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   // Create an objective from the component file. If this fails, read the remaining
@@ -330,7 +330,7 @@ namespace ZENLELIO.MTB.MicControl
                         if (j != 20 && j != 21 && j != 23)
                         {
                            curr_descr = i * 16 + j;
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                            m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
                         }
                      }
@@ -718,7 +718,7 @@ namespace ZENLELIO.MTB.MicControl
                // Read the long name of the reflector from hardware
                if (descriptorEntries == null || (!descriptorEntries.ContainsKey(16)))
                {
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)(0x1501 + position), 16, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)(0x1501 + position)), (byte)(16), null);
                   refl.LongName = MTBTool.ConvertCan29String(tempValsBytes, 4);
                }
                else
@@ -849,7 +849,7 @@ namespace ZENLELIO.MTB.MicControl
                   // exact type of the reflector and so we have a very bad error handling. So currently this is only 
                   // implemented for standard reflectors. For other types, we accept a smaller error handling and 
                   // derived from the type identifier the type of the element.
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 17, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(17), null);
                   string id = MTBTool.ConvertCan29String(tempValsBytes, 4);
                   
                   // Create a reflector from the component file. If this fails, read the descriptors 
@@ -868,7 +868,7 @@ namespace ZENLELIO.MTB.MicControl
                      {
                         if (j != 1) // relative name has already been read
                         {
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(16 + j), null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(16 + j)), null);
                            m_DescriptorEntries[16 + j] = new MTBCan29Descriptor(tempValsBytes);
                         }
                      }
@@ -885,31 +885,31 @@ namespace ZENLELIO.MTB.MicControl
                            {
                               for (int k = 0; k <= 4; k++)
                               {
-                                 tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(48 + j * 16 + k), null);
+                                 tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(48 + j * 16 + k)), null);
                                  m_DescriptorEntries[48 + j * 16 + k] = new MTBCan29Descriptor(tempValsBytes);
                               }
                            }
                            // Load empty stringstage index too
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 101, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(101), null);
                            m_DescriptorEntries[101] = new MTBCan29Descriptor(tempValsBytes);
                            break;
                         case "contrast":
                            // A contrast element reads descriptors 33 to 37.
                            for (int j = 0; j < 5; j++)
                            {
-                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(33 + j), null);
+                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(33 + j)), null);
                               m_DescriptorEntries[33 + j] = new MTBCan29Descriptor(tempValsBytes);
                            }
                            break;
                         case "optovar":
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 32, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(32), null);
                            m_DescriptorEntries[32] = new MTBCan29Descriptor(tempValsBytes);
                            break;
                         case "beamsplitter":
                            // A beamsplitter reads descriptors 38 to 43.
                            for (int j = 0; j < 6; j++)
                            {
-                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(38 + j), null);
+                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(38 + j)), null);
                               m_DescriptorEntries[38 + j] = new MTBCan29Descriptor(tempValsBytes);
                            }
                            break;

@@ -102,9 +102,9 @@ namespace ZENLELIO.MTB.MicControl {
     protected override bool ReadValues(int[] componentPositions, out int[] values) {
       // Positions are 1-based, so position 1 reads offsets 0x70, 0x90 and 0xA0. Each value is a
       // separate read.
-      int z = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x70 + componentPositions[0] - 1), typeof(int));
-      int x = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x90 + componentPositions[0] - 1), typeof(int));
-      int y = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0xA0 + componentPositions[0] - 1), typeof(int));
+      int z = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x70 + componentPositions[0] - 1)), typeof(int));
+      int x = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x90 + componentPositions[0] - 1)), typeof(int));
+      int y = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0xA0 + componentPositions[0] - 1)), typeof(int));
       values = new int[] { z, x, y };
       return true;
     }
