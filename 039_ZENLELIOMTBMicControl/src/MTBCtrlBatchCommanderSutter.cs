@@ -234,7 +234,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       // This releases the device-wide busy state set before sending. It runs at the end of every
       // mode, sync or async.
-      m_Device.UpdateComponentIsBusy(m_ID, BusyState.Available);
+      m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
     }
 
     #region IDisposable Members

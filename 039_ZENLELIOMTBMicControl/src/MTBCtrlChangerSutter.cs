@@ -39,7 +39,7 @@ namespace ZENLELIO.MTB.MicControl
       // waiter woken by m_SettledEvent sees the final state.
       UpdateSettled(position);
 
-      m_Device.UpdateComponentIsBusy(m_ID, BusyState.Available);
+      m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 
       m_SettledEvent.Set();
     }
@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl
       catch (Exception lcException)
       {
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                                   MTBDeviceCodes.ERR_CONFIGFILE_V, lcException, "ChangerSutter \"" + Name + "\"");
+                                   MTBExceptionCode.ErrConfigFile, lcException, "ChangerSutter \"" + Name + "\"");
       }
     }
 

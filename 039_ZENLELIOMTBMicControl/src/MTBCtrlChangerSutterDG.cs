@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Both the 2 and 4 accessibility flags must be unset to refuse; either one alone
 			// allows control.
-			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
+			if ((m_Accessibility & (MTBAccessibility)(4 + 2)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
@@ -82,7 +82,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public override bool SetPosition(string clientID, Int16 position, MTBCmdSetModes mode)
 		{
-			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
+			if ((m_Accessibility & (MTBAccessibility)(4 + 2)) == 0)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}

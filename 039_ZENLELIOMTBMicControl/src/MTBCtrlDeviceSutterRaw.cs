@@ -1,4 +1,5 @@
 using System;
+using BelbeNia;
 using System.IO.Ports;
 using System.Reflection;
 using System.Threading;
@@ -77,7 +78,7 @@ namespace ZENLELIO.MTB.MicControl
         public override bool Connect()
         {
             // The filter is set before base.Connect so the connection uses it.
-            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_CanServer_ffReadSyncOutRaw;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Raw;
 
             bool ResultValue = base.Connect();
 

@@ -57,7 +57,7 @@ namespace ZENLELIO.MTB.MicControl
       catch (Exception lcException)
       {
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                                   MTBDeviceCodes.ERR_CONFIGFILE_V, lcException, "FilterChangerSutter \"" + Name + "\"");
+                                   MTBExceptionCode.ErrConfigFile, lcException, "FilterChangerSutter \"" + Name + "\"");
       }
     }
 

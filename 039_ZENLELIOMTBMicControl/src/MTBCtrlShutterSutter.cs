@@ -242,10 +242,10 @@ namespace ZENLELIO.MTB.MicControl
       // pass -1.
       if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBDeviceCodes.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       return ExposeCmd(exposeTime, mode, -1);
     }
@@ -262,10 +262,10 @@ namespace ZENLELIO.MTB.MicControl
     {
       if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBDeviceCodes.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       return ExposeCmd(exposeTime, mode, timeout);
     }
@@ -282,13 +282,13 @@ namespace ZENLELIO.MTB.MicControl
     {
       if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       // Unlike the overloads without clientID, a lock held by this client does not block the
       // exposure.
       if (IsLockedForOtherClient(clientID))
         throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-                               MTBDeviceCodes.ERR_WRONG_LOCKINGID);
+                               MTBExceptionCode.WrongLockingID);
 
       return ExposeCmd(exposeTime, mode, -1);
     }
@@ -306,11 +306,11 @@ namespace ZENLELIO.MTB.MicControl
     {
       if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLockedForOtherClient(clientID))
         throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-                               MTBDeviceCodes.ERR_WRONG_LOCKINGID);
+                               MTBExceptionCode.WrongLockingID);
 
       return ExposeCmd(exposeTime, mode, timeout);
     }

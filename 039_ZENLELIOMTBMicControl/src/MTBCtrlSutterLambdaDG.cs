@@ -44,7 +44,7 @@ namespace ZENLELIO.MTB.MicControl
       m_IsCan29 = false;
       m_UseMonitoringThreads = false;
       m_Syncobject = new object();
-      m_TurboBlanking = MtbApi.MTBOnOff.OFF;
+      m_TurboBlanking = MtbApi.MTBOnOff.Off;
       m_NumberOfPositions = 16; /* don't use yet! */
       m_ExcitationChanger = null;
       m_Attenuator = null;
@@ -120,15 +120,15 @@ namespace ZENLELIO.MTB.MicControl
     /// </summary>
     public bool SetPosition( [MtbApi.ClientID] string clientID, MTBCtrlChangerSutterDG batchComponent, short position, MtbApi.MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       // A missing client ID is rejected while the controller is locked by anyone, a given ID only
       // when the lock belongs to another client.
       if ( (string.IsNullOrEmpty(clientID) && IsLocked) || IsLockedForOtherClient(clientID) )
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.InvalidClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.WrongLockingID);
       }
       bool changed = false;
       // The other two components are passed 0; StartSetPosition keeps their current positions
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
         if (newposition != m_Position)
         {
           // Busy is set before the send and cleared after it, whether or not the send succeeded.
-          m_Device.UpdateComponentIsBusy(ID, MTBCtrlComponent.BusyState.setpossent);
+          m_Device.UpdateComponentIsBusy(ID, BusyState.Busy);
           changed = SendPositionCommand((byte)newposition);
           if (changed)
           {
@@ -214,7 +214,7 @@ namespace ZENLELIO.MTB.MicControl
             PositionToBatchPositions((uint)m_Position, out ShutterPosition, out AttenuatorPosition, out ExcitationChangerPosition);
           }
           /* Change busy state for timeout check in MicGui. */
-          m_Device.UpdateComponentIsBusy(ID, MTBCtrlComponent.BusyState.notbusy);
+          m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
         }
         else
         {
@@ -239,7 +239,7 @@ namespace ZENLELIO.MTB.MicControl
       {
         // Checked under the lock, so a repeated request sends nothing and returns false.
         if (onOff == m_TurboBlanking) return false;
-        byte sendByte = (byte)(onOff == MtbApi.MTBOnOff.ON ? (byte)(186) : (byte)(188));
+        byte sendByte = (byte)(onOff == MtbApi.MTBOnOff.On ? (byte)(186) : (byte)(188));
         if ( ((MTBCtrlDeviceSutterLambdaDG)m_Device).SendSutter(sendByte) )
         {
           // The event is raised only after the device accepted the byte.
@@ -371,7 +371,7 @@ namespace ZENLELIO.MTB.MicControl
         // file.
         throw new MTB.Api.MTBException(
           MTBResource.Instance.GetResString("errConfigFile"),
-          MtbApi.MTBExceptionCode.FileCorrupt,
+          MtbApi.MTBExceptionCode.ErrConfigFile,
           e,
           "FilterChangerSutter \"" + Name + "\"");
       }
@@ -437,7 +437,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       // Set directly rather than through OnTurboBlankingChanged, so no change event is raised
       // during hardware initialisation.
-      m_TurboBlanking = MtbApi.MTBOnOff.OFF;
+      m_TurboBlanking = MtbApi.MTBOnOff.Off;
 
       // The result of this send is not checked; m_Position is set to 0 either way.
       SendPositionCommand(0);
@@ -458,7 +458,7 @@ namespace ZENLELIO.MTB.MicControl
         return false;
 
       /* Init Strobe only in Online Mode and if exciter exists */
-      if( (m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) != 0 )
+      if( (m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) != 0 )
       {
         // m_Trigger stays null when Init returned early on a configuration mismatch.
         if ( m_Trigger != null)
@@ -485,14 +485,14 @@ namespace ZENLELIO.MTB.MicControl
     /// <see cref="MtbApi.IMTBLambdaDGController.SetPosition(short,short,short)"/>
     public bool SetPosition(short shutterPosition, short attenuatorPosition, short excitationChangerPosition)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       // This overload has no client ID, so any lock at all rejects the call.
       if (IsLocked)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.NoClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.Locked);
       }
       return SetPositionCmd(shutterPosition, attenuatorPosition, excitationChangerPosition);
     }
@@ -500,13 +500,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <see cref="MtbApi.IMTBLambdaDGController.SetPosition(string,short,short,short)"/>
     public bool SetPosition( [MtbApi.ClientID] string clientID, short shutterPosition, short attenuatorPosition, short excitationChangerPosition)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       if (IsLockedForOtherClient(clientID))
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.InvalidClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.WrongLockingID);
       }
       return SetPositionCmd(shutterPosition, attenuatorPosition, excitationChangerPosition);
     }
@@ -514,13 +514,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <summary><see cref="MtbApi.IMTBLambdaDGController.SetTurboBlanking(MTBOnOff,MTBCmdSetModes,Int32)"/></summary>
     public bool SetTurboBlanking(MtbApi.MTBOnOff onOff, MtbApi.MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       if (IsLocked)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.NoClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.Locked);
       }
       return SetTurboBlankingCmd(onOff);
     }
@@ -528,13 +528,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <summary><see cref="MtbApi.IMTBLambdaDGController.SetTurboBlanking(MTBOnOff,MTBCmdSetModes)"/></summary>
     public bool SetTurboBlanking(MtbApi.MTBOnOff onOff, MtbApi.MTBCmdSetModes mode)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       if (IsLocked)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.NoClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errLocked"), MtbApi.MTBExceptionCode.Locked);
       }
       return SetTurboBlankingCmd(onOff);
     }
@@ -542,13 +542,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <see cref="MtbApi.IMTBLambdaDGController.SetTurboBlanking(MtbApi.MTBOnOff, MtbApi.MTBCmdSetModes, Int32)"/>
     public bool SetTurboBlanking([MtbApi.ClientID] string clientID, MtbApi.MTBOnOff onOff, MtbApi.MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       if (IsLockedForOtherClient(clientID))
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.InvalidClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.WrongLockingID);
       }
       return SetTurboBlankingCmd(onOff);
     }
@@ -556,13 +556,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <see cref="MtbApi.IMTBLambdaDGController.SetTurboBlanking(MtbApi.MTBOnOff, MtbApi.MTBCmdSetModes)"/>
     public bool SetTurboBlanking([MtbApi.ClientID] string clientID, MtbApi.MTBOnOff onOff, MtbApi.MTBCmdSetModes mode)
     {
-      if ((m_Accessibility & (MtbApi.MTBAccessibility.READABLE | MtbApi.MTBAccessibility.WRITABLE)) == 0)
+      if ((m_Accessibility & (MtbApi.MTBAccessibility.ReadWrite | MtbApi.MTBAccessibility.ReadWrite)) == 0)
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.AccessDenied);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errNotControllable"), MtbApi.MTBExceptionCode.NotControllable);
       }
       if (IsLockedForOtherClient(clientID))
       {
-        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.InvalidClientID);
+        throw new MTB.Api.MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MtbApi.MTBExceptionCode.WrongLockingID);
       }
       return SetTurboBlankingCmd(onOff);
     }

@@ -555,7 +555,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception exc)
 			{
-				throw new ZENLELIO.MTB.Api.MTBException(MTBResource.Instance.GetResString("errConfigFile"), ZENLELIO.MTB.Api.MTBExceptionCode.ErrReadingConfigurationData, exc, new object[] { "Device \"" + Name + "\"" });
+				throw new ZENLELIO.MTB.Api.MTBException(MTBResource.Instance.GetResString("errConfigFile"), ZENLELIO.MTB.Api.MTBExceptionCode.ErrConfigFile, exc, new object[] { "Device \"" + Name + "\"" });
 			}
 		}
 
@@ -616,7 +616,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Set before base.Connect, so the filter applies when the port opens. The sync timeout
 			// is set afterwards.
-			this.m_CanPort.FormatFilter = CZCom_FormatFilter.INDIVIDUAL;
+			this.m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Raw;
 			bool result = base.Connect();
 			this.m_CanPort.SyncTimeOut = 5000;
 			return result;

@@ -79,7 +79,7 @@ namespace ZENLELIO.MTB.MicControl
             // aus Sicht des Sutter-TriggerManagers muss Mode immer gesetzt sein
             m_AvailableTriggerModes = ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeRingBuffer;
             // initialisieren als nicht busy
-            m_TriggerMode = ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone;
+            m_TriggerMode = ZENLELIO.MTB.Api.MTBTriggerMode.Undefined;
 
             m_RingBufferTriggerMode = ZENLELIO.MTB.Api.MTBLambdaDGRingBufferTriggerMode.MTBLambdaDGRingBufferTriggerModePhotopath;
 
@@ -123,10 +123,10 @@ namespace ZENLELIO.MTB.MicControl
                 // The ports controller must be controllable (exclusive or multi-client), and its
                 // multi-client flag must match this component's flag.
                 if (portsController != null
-                && ((portsController.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessExcl
-                                                     | ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient )) != 0 )
-                && ((portsController.Accessibility & ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient)
-                     == (m_OwnerSutterLambdaDG.Accessibility & ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient)))
+                && ((portsController.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlAccessibility.HardwareControl
+                                                     | ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl )) != 0 )
+                && ((portsController.Accessibility & ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl)
+                     == (m_OwnerSutterLambdaDG.Accessibility & ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl)))
                 {
                     Version version = Assembly.GetExecutingAssembly().GetName().Version;
                     // The interface is resolved by name with this assembly's own version. If
@@ -510,7 +510,7 @@ namespace ZENLELIO.MTB.MicControl
             // only changing from none-mode to ringbuffer-
             // or from ringbuffer- to none-mode allowed
             if (triggerMode != ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeRingBuffer && 
-                    triggerMode != ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone)
+                    triggerMode != ZENLELIO.MTB.Api.MTBTriggerMode.Undefined)
             {
                 return false;
             }
@@ -611,7 +611,7 @@ namespace ZENLELIO.MTB.MicControl
                     // set ring buffer component to busy, it will be aborted
                     // as soon as last package is written in foreign thread !!
                     m_OwnerSutterLambdaDG.Device.UpdateComponentIsBusy(m_OwnerSutterLambdaDG.ID,
-                                                   ZENLELIO.MTB.Api.BusyState.MTBBusyStateProcessing);
+                                                   BusyState.Busy);
 
                     // stop buffer mode now asynchronously
                     ret = ((MTBCtrlDeviceSutterLambdaDG)m_OwnerSutterLambdaDG.Device).SendSutter((byte)242);
@@ -632,7 +632,7 @@ namespace ZENLELIO.MTB.MicControl
                     ThreadPool.QueueUserWorkItem(new WaitCallback(WaitStopTriggerBufferMode), null);
 
                     // in synchronous mode wait until ringbuffer mode is finished
-                    if ((cmdSetMode & ZENLELIO.MTB.Api.MTBCmdSetModes.MTBCmdSetModeSync) == ZENLELIO.MTB.Api.MTBCmdSetModes.MTBCmdSetModeSync)
+                    if ((cmdSetMode & ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous) == ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous)
                     {
                         // catching timed out waithandles is done in the thread
                         m_StopRingbufferCompletedEvent.WaitOne(
@@ -668,7 +668,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // The stop already completed between the timeout and taking the lock, so no error
                 // is raised.
-                if (m_TriggerMode == ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone)
+                if (m_TriggerMode == ZENLELIO.MTB.Api.MTBTriggerMode.Undefined)
                 {
                     // exit worker thread
                     return;
@@ -676,7 +676,7 @@ namespace ZENLELIO.MTB.MicControl
                 // Only the busy state is cleared here. m_TriggerMode stays RingBuffer, so list
                 // edits and a restart remain blocked until the device reports the stop.
                 m_OwnerSutterLambdaDG.Device.UpdateComponentIsBusy(m_OwnerSutterLambdaDG.ID,
-                                           ZENLELIO.MTB.Api.BusyState.MTBBusyStateNone);
+                                           BusyState.NotBusy);
             }
 
             try
@@ -703,7 +703,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // Nothing to finish: either the mode is already None, or a previous call already
                 // completed the stop.
-                if( m_TriggerMode == ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone )
+                if( m_TriggerMode == ZENLELIO.MTB.Api.MTBTriggerMode.Undefined )
                 {
                     // break by CAN
                     return;
@@ -741,17 +741,17 @@ namespace ZENLELIO.MTB.MicControl
                     // we need to outsource trigger mode handling
                     // because it may change positions by invoking
                     // event subscribers ( looking for e.g. 'm_RingBufferTriggerMode' )
-                    OnTriggerModeChanged( ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone );
+                    OnTriggerModeChanged( ZENLELIO.MTB.Api.MTBTriggerMode.Undefined );
 
                     // its possible that events are received but above variable
                     // always has been changed before because the events are
                     // not raised by timer but as callback of CAN-messages-
                     // handler !
-                    m_TriggerMode = ZENLELIO.MTB.Api.MTBTriggerMode.MTBTriggerModeNone;
+                    m_TriggerMode = ZENLELIO.MTB.Api.MTBTriggerMode.Undefined;
 
                     // set ring buffer-Component to normal state
                     m_OwnerSutterLambdaDG.Device.UpdateComponentIsBusy( m_OwnerSutterLambdaDG.ID,
-                                                   ZENLELIO.MTB.Api.BusyState.MTBBusyStateNone);
+                                                   BusyState.NotBusy);
 
 
                     // e.g. needed by WaitHandle
@@ -874,16 +874,16 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Neither exclusive nor multi-client access means the component cannot be controlled.
             // Rejections by the command itself come back as false, not as an exception.
-            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessExcl |
-                                                          ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient ) ) == 0 )
+            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlAccessibility.HardwareControl |
+                                                          ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl ) ) == 0 )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errNotControllable" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrNotControllable );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.NotControllable );
             }
             if( m_OwnerSutterLambdaDG.IsLocked )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errLocked" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrLocked );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.Locked );
             }
             return SetTriggerPositionListCmd( shutterPositions,  attenuatorPositions, excitationChangerPositions );
         }
@@ -893,18 +893,18 @@ namespace ZENLELIO.MTB.MicControl
                                             short[] attenuatorPositions,
                                             short[] excitationChangerPositions )
         {
-            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessExcl |
-                                                          ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient ) ) == 0 )
+            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlAccessibility.HardwareControl |
+                                                          ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl ) ) == 0 )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errNotControllable" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrNotControllable );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.NotControllable );
             }
             // This overload only rejects a lock held by another client, unlike the overload
             // without clientID, which rejects any lock.
             if( m_OwnerSutterLambdaDG.IsLockedForOtherClient( clientID ) )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrWrongLockingID );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.WrongLockingID );
             }
             return SetTriggerPositionListCmd( shutterPositions,  attenuatorPositions, excitationChangerPositions );
         }
@@ -936,16 +936,16 @@ namespace ZENLELIO.MTB.MicControl
                                                 short  attenuatorPosition,
                                                 short  excitationChangerPosition )
         {
-            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessExcl |
-                                                          ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient ) ) == 0 )
+            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlAccessibility.HardwareControl |
+                                                          ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl ) ) == 0 )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errNotControllable" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrNotControllable );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.NotControllable );
             }
             if( m_OwnerSutterLambdaDG.IsLocked )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errLocked" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrLocked );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.Locked );
             }
             return SetTriggerPositionListEntryCmd( index, shutterPosition, attenuatorPosition, excitationChangerPosition );
         }
@@ -956,17 +956,17 @@ namespace ZENLELIO.MTB.MicControl
                                                 short  attenuatorPosition,
                                                 short  excitationChangerPosition )
         {
-            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessExcl |
-                                                          ZENLELIO.MTB.Api.MTBCtrlIDAccessibility.MTBCtrlIDAccessMultiClient ) ) == 0 )
+            if( ( m_OwnerSutterLambdaDG.Accessibility & ( ZENLELIO.MTB.Api.MTBCtrlAccessibility.HardwareControl |
+                                                          ZENLELIO.MTB.Api.MTBCtrlAccessibility.LocalControl ) ) == 0 )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errNotControllable" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrNotControllable );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.NotControllable );
             }
             // Same check as in the clientID overload of SetTriggerPositionList.
             if( m_OwnerSutterLambdaDG.IsLockedForOtherClient( clientID ) )
             {
                 throw new ZENLELIO.MTB.Api.MTBException( MTBResource.Instance.GetResString( "errWrongLockingID" ),
-                                                ZENLELIO.MTB.Api.MTBExceptionCode.MTBErrWrongLockingID );
+                                                ZENLELIO.MTB.Api.MTBExceptionCode.WrongLockingID );
             }
             return SetTriggerPositionListEntryCmd( index, shutterPosition, attenuatorPosition, excitationChangerPosition );
         }
