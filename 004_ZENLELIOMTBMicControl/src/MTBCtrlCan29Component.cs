@@ -4,7 +4,7 @@ using BelbeNia;
 namespace ZENLELIO.MTB.MicControl
 {
 	/// <summary>
-	/// MTBCtrlCan29Component
+	/// MTBCtrlCan29Component: a component that takes the CAN29 messages of its device's port.
 	/// </summary>
 	public class MTBCtrlCan29Component : MTBCtrlComponent
 	{
@@ -12,32 +12,24 @@ namespace ZENLELIO.MTB.MicControl
 		{
 		}
 
-		#region Handling of incoming can messages
-
 		/// <summary>
-		/// This function analyses messages from CAN-Server. called by OnCanMessageReceivedSync()
-		/// The function is overwritten in the derived hw type specific driver.
+		/// This function analyses messages from CAN-Server; overwritten in the hw type specific driver.
 		/// </summary>
-		protected virtual void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr, 
-			short cmdClass, short cmdNr, short cmdSubNr, short PID, 
-			object message)
+		protected virtual void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr,
+			short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
 		{
 		}
 
-		protected virtual void OnCanMessageReceived(CZCom_MessageType msgType, short destAddr, short sourceAddr, 
-			short cmdClass, short cmdNr, short cmdSubNr, short PID, 
-			object message)
+		protected virtual void OnCanMessageReceived(CZCom_MessageType msgType, short destAddr, short sourceAddr,
+			short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
 		{
 			AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
 		}
 
-		protected virtual void OnCanMessageReceivedSync(CZCom_MessageType msgType, short destAddr, short sourceAddr, 
-			short cmdClass, short cmdNr, short cmdSubNr, short PID, 
-			object message)
+		protected virtual void OnCanMessageReceivedSync(CZCom_MessageType msgType, short destAddr, short sourceAddr,
+			short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
 		{
 			AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
 		}
-
-		#endregion
 	}
 }
