@@ -438,7 +438,7 @@ namespace ZENLELIO.MTB.MicControl
             m_FocusPosToRestore = m_Focus.Position;
 
             // move the focus
-            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous);
+            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous, -1);
          }
       }
    
@@ -463,7 +463,7 @@ namespace ZENLELIO.MTB.MicControl
                // saved focus is restored synchronously.
                deltaPos = m_Focus.Position;
                // move the focus (we either have restore the state before moving the stage on scan level or we to move the focus to the correct position)
-               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous);
+               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous, -1);
             }
 
             // move focus, x- and y-axis by the value for Parfocality and Parcentality at the new position
@@ -478,12 +478,12 @@ namespace ZENLELIO.MTB.MicControl
                if (m_MicroscopeManager.HasParfocalCorrection && m_MicroscopeManager.ParfocalCorrection == MTBOnOff.On)
                {
                   // check if focus position offset is within the limits
-                  int posOffset = m_Focus.UseOffset(deltaPos, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  int posOffset = m_Focus.UseOffset(deltaPos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parfocality value
                   posOffset += m_MicroscopeManager.ParfocalValues[m_Position] - m_MicroscopeManager.ParfocalValues[m_LastPosition];
 
                   // set the new position
-                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
+                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForFocus = true;
                }
 
@@ -492,21 +492,21 @@ namespace ZENLELIO.MTB.MicControl
                if (m_MicroscopeManager.HasParcentralCorrection && m_MicroscopeManager.ParcentralCorrectionOnOff == MTBOnOff.On)
                {
                   // check if x-axis position offset is within the limits
-                  int posOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  int posOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parcentrality value
                   posOffset += m_MicroscopeManager.ParcentralXValues[m_Position] - m_MicroscopeManager.ParcentralXValues[m_LastPosition];
 
                   // set the new position
-                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
+                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForStage = true;
 
                   // check if y-axis position offset is within the limits
-                  posOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  posOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parcentrality value
                   posOffset += m_MicroscopeManager.ParcentralYValues[m_Position] - m_MicroscopeManager.ParcentralYValues[m_LastPosition];
 
                   // set the new position
-                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Async) == true)
+                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForStage = true;
                }
 

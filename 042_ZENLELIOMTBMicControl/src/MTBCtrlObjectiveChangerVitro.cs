@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.MicControl
     {
       // On Vitro we do not need multiple client monitoring because the device does not know, which position is selected
       // the device only knows the setpostion. If there are more than 6 objectives, we have to change the complete nosepiece
-      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.NoMonitoring;
+      m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.NotUsed;
 
       m_HasOilStop = false;
       m_OilStopActive = false;
@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       catch (Exception x)
       {
-        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), unchecked((int)(0x80040003)), x, "ObjectiveChangerVitro \"" + this.Name + "\"");
+        throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), unchecked((MTBExceptionCode)0x80040003), x, "ObjectiveChangerVitro \"" + this.Name + "\"");
       }
 
       if (toCompare != null)
@@ -201,7 +201,7 @@ namespace ZENLELIO.MTB.MicControl
       m_FocusPosToRestore = m_Focus.Position;
       // Focus is lowered by 2000000 and waits synchronously, so the nosepiece only turns once the
       // lowering has completed. The WaitReady result is not checked.
-      m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous);
+      m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous, -1);
     }
 
     protected override void OnSetPositionCompleted(bool success)
@@ -218,7 +218,7 @@ namespace ZENLELIO.MTB.MicControl
       else
       {
         FocusNewPos = m_Focus.Position;
-        m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous);
+        m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous, -1);
       }
 
       bool evaluateFocus = false;
@@ -234,29 +234,29 @@ namespace ZENLELIO.MTB.MicControl
       {
         // Strip the offset, add the new-minus-old value, then convert back to raw. For example,
         // entries of 1500 and 1000 raise focus by 500.
-        int posUsingOffset = m_Focus.UseOffset(FocusNewPos, MTBCtrlContinual.UseOffsetReturn.DoNotUseOffsetInReturn);
+        int posUsingOffset = m_Focus.UseOffset(FocusNewPos, MTBCtrlContinual.UseOffsetReturn.UserValue);
         posUsingOffset += Values[acqKey][0] - Values[dismissKey][0];
 
-        int rawPosition = m_Focus.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.UseOffsetInReturn);
+        int rawPosition = m_Focus.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
 
-        if (m_Focus.SetPositionCmd(rawPosition, MTBCmdSetModes.Async))
+        if (m_Focus.SetPositionCmd(rawPosition, MTBCmdSetModes.Async, -1))
           evaluateFocus = true;
       }
 
       if (m_MicroscopeManager.HasParcentralCorrection && m_MicroscopeManager.ParcentralCorrectionOnOff == MTBOnOff.On)
       {
         // X Axis
-        int posUsingOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.DoNotUseOffsetInReturn);
+        int posUsingOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
         posUsingOffset += Values[acqKey][1] - Values[dismissKey][1];
-        int rawPosition = m_XAxis.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.UseOffsetInReturn);
-        if (m_XAxis.SetPositionCmd(rawPosition, MTBCmdSetModes.Async))
+        int rawPosition = m_XAxis.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
+        if (m_XAxis.SetPositionCmd(rawPosition, MTBCmdSetModes.Async, -1))
           evaluateXYAxes = true;
 
         // Y Axis
-        posUsingOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.DoNotUseOffsetInReturn);
+        posUsingOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
         posUsingOffset += Values[acqKey][2] - Values[dismissKey][2];
-        rawPosition = m_YAxis.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.UseOffsetInReturn);
-        if (m_YAxis.SetPositionCmd(rawPosition, MTBCmdSetModes.Async))
+        rawPosition = m_YAxis.UseOffset(posUsingOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue);
+        if (m_YAxis.SetPositionCmd(rawPosition, MTBCmdSetModes.Async, -1))
           evaluateXYAxes = true;
       }
 
