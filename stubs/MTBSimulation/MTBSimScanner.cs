@@ -1,0 +1,82 @@
+// Stand-in for the simulated device firmware (assembly MTBSimulation): CAN29 nodes of the slide
+// scanner and stand parts (037, 042). One keeps a statistics log (records from its <Simulation>
+// node) and answers the log read (class 0x15, command 0xA0, list 96) with one answer per record
+// and a closing answer; one keeps the trigger mode a controller sets (class 25) and answers its
+// reads (class 24) from it (command 0x55, sub 0x60).
+using System;
+using System.Collections;
+using System.Text;
+using System.Xml;
+using BelbeNia;
+
+namespace ZENLELIO.MTB.Simulation
+{
+	public class MTBSimCan29StatisticsDevice : MTBSimCan29Device
+	{
+		public MTBSimCan29StatisticsDevice(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		/// <summary>
+		/// A log record: CAN address, device ID, serial (8 bytes), current flag, parameter ID,
+		/// value and limit (4 bytes each, big-endian), description (zero-terminated).
+		/// </summary>
+		private static byte[] Record(XmlElement record)
+		{
+			byte[] text = Encoding.ASCII.GetBytes(record.GetAttribute("Description"));
+			byte[] data = new byte[21 + text.Length];
+			data[0] = Convert.ToByte(record.GetAttribute("CanAddress"), 16);
+			data[1] = Convert.ToByte(record.GetAttribute("DeviceID"), 16);
+			data[10] = (byte)(record.GetAttribute("Current") == "true" ? 1 : 0);
+			data[11] = Byte.Parse(record.GetAttribute("Parameter"));
+			uint value = UInt32.Parse(record.GetAttribute("Value"));
+			uint limit = UInt32.Parse(record.GetAttribute("Limit"));
+			for (int i = 0; i < 4; i++)
+			{
+				data[12 + i] = (byte)(value >> (8 * (3 - i)));
+				data[16 + i] = (byte)(limit >> (8 * (3 - i)));
+			}
+			text.CopyTo(data, 20);
+			return data;
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			if (cmdClass == 0x15 && cmdNr == 0xA0 && subNr == 96)
+			{
+				if (m_Settings != null)
+				{
+					foreach (XmlElement record in m_Settings.SelectNodes("Statistics/Record"))
+						reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, Record(record));
+				}
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x09, cmdNr, subNr, pid, new byte[0]);
+				return;
+			}
+			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+	}
+
+	public class MTBSimCan29TriggerDevice : MTBSimCan29Device
+	{
+		private byte m_TriggerMode;
+
+		public MTBSimCan29TriggerDevice(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			if (cmdNr == 0x55 && subNr == 0x60 && (cmdClass == 24 || cmdClass == 25))
+			{
+				byte[] bytes = data as byte[];
+				if (cmdClass == 25 && bytes != null && bytes.Length > 0)
+					m_TriggerMode = bytes[0];
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { m_TriggerMode });
+				return;
+			}
+			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+	}
+}

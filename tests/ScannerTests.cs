@@ -1,0 +1,93 @@
+using System.IO;
+using Xunit;
+using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.MicControl;
+
+namespace MTB.Tests
+{
+    /// <summary>
+    /// Issue 9: CAN29 devices of the stand and slide-scanner parts (042, 037) in simulation mode,
+    /// from the server's start: the statistics log of a stand's interface device is read, and a
+    /// trigger controller's mode is set and read back.
+    /// </summary>
+    public class ScannerTests
+    {
+        const string Configuration =
+@"<?xml version='1.0' encoding='utf-8'?>
+<MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
+  <ActiveConfiguration>Scanner</ActiveConfiguration>
+  <MTBVersion>1.0.0.0</MTBVersion>
+  <MTBConfiguration Name='Scanner' DisplayName='Scanner'>
+    <Devices>
+      <Device Class='MTBCtrlInterfaceDeviceVitro,MTBKernel' Name='VitroInterface' DisplayName='Vitro Interface' External='false' CanNode='40' PortType='USB' PortNo='11' PortBaudAddr='0' RTSCTS='false'>
+        <SimulationMode>true</SimulationMode>
+        <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29StatisticsDevice</SimulationClass>
+        <Simulation>
+          <ApplicationName>Objektiv-LED-IF</ApplicationName><ApplicationVersion>1.20</ApplicationVersion>
+          <Statistics>
+            <Record CanAddress='19' DeviceID='00' Current='true' Parameter='4' Value='812' Limit='1000' Description='Switching cycles'/>
+            <Record CanAddress='19' DeviceID='10' Current='false' Parameter='1' Value='77' Limit='500' Description='Nosepiece turns'/>
+          </Statistics>
+        </Simulation>
+        <Components/>
+      </Device>
+      <Device Class='MTBCtrlTriggerDevicePollux,MTBKernel' Name='PolluxTrigger' DisplayName='Pollux Trigger' External='false' CanNode='85' PortType='USB' PortNo='12' PortBaudAddr='0' RTSCTS='false'>
+        <SimulationMode>true</SimulationMode>
+        <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29TriggerDevice</SimulationClass>
+        <Simulation><ApplicationName>AMP</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation>
+        <Components>
+          <Component Class='MTBCtrlTriggerPollux,MTBKernel' Name='Trigger' DisplayName='Trigger' MTBId='MTBTriggerController' CANId='1'/>
+        </Components>
+      </Device>
+    </Devices>
+  </MTBConfiguration>
+</MTBConfigurations>";
+
+        static ServerRun Start()
+        {
+            return new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), Configuration));
+        }
+
+        static IMTBRoot Login(out string id)
+        {
+            var connection = new MTBConnection();
+            connection.Login("en-US", out id);
+            return connection.GetRoot(id);
+        }
+
+        [Fact]
+        public void StatisticsOfTheVitroInterfaceAreRead()
+        {
+            using (var server = Start())
+            {
+                string id;
+                IMTBRoot root = Login(out id);
+                IMTBDescriptors device = null;
+                for (int i = 0; i < root.GetDeviceCount(); i++)
+                    if (root.GetDevice(i).Name == "Vitro Interface")
+                        device = (IMTBDescriptors)root.GetDevice(i);
+                Assert.NotNull(device);
+
+                string xml = device.GetComponentInfoXML();
+
+                Assert.Contains("ComponentName='Main Control'><StatisticsInfoCurrent Description='Switching cycles'><Value>812</Value><MaxValue>1000</MaxValue>", xml);
+                Assert.Contains("ComponentName='Nosepiece'><StatisticsInfoExchanged Description='Nosepiece turns'><Value>77</Value>", xml);
+            }
+        }
+
+        [Fact]
+        public void TriggerModeOfThePolluxTriggerControllerIsSet()
+        {
+            using (var server = Start())
+            {
+                string id;
+                var controller = (MTBCtrlCan29TriggerController)Login(out id).GetComponent("MTBTriggerController");
+                IMTBTrigger trigger = controller.Trigger;
+
+                Assert.True(trigger.SetTriggerMode(id, MTBTriggerMode.focusTrigger, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(MTBTriggerMode.focusTrigger, trigger.GetTriggerMode());
+            }
+        }
+    }
+}
