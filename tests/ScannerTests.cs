@@ -50,7 +50,13 @@ namespace MTB.Tests
 
         static IMTBRoot Login(out string id)
         {
-            var connection = new MTBConnection();
+            MTBConnection connection;
+            return Login(out id, out connection);
+        }
+
+        static IMTBRoot Login(out string id, out MTBConnection connection)
+        {
+            connection = new MTBConnection();
             connection.Login("en-US", out id);
             return connection.GetRoot(id);
         }
@@ -61,7 +67,8 @@ namespace MTB.Tests
             using (var server = Start())
             {
                 string id;
-                IMTBRoot root = Login(out id);
+                MTBConnection connection;
+                IMTBRoot root = Login(out id, out connection);
                 IMTBDescriptors device = null;
                 for (int i = 0; i < root.GetDeviceCount(); i++)
                     if (root.GetDevice(i).Name == "Vitro Interface")
@@ -72,6 +79,8 @@ namespace MTB.Tests
 
                 Assert.Contains("ComponentName='Main Control'><StatisticsInfoCurrent Description='Switching cycles'><Value>812</Value><MaxValue>1000</MaxValue>", xml);
                 Assert.Contains("ComponentName='Nosepiece'><StatisticsInfoExchanged Description='Nosepiece turns'><Value>77</Value>", xml);
+                // the catalogue (MTBComponents.xml and its included 037-046 part) names the device
+                Assert.Contains("MTBCtrlInterfaceDeviceVitro,MTBKernel", connection.GetConfiguration(id).ReadComponents());
             }
         }
 
