@@ -8,8 +8,7 @@ namespace ZENLELIO.MTB.Api
 		On = 1,
 		off_Impossible = 2,
 		on_Impossible = 3,
-		Invalid = 4,
-
+		Invalid = 4
 	}
 
 	[Flags]
@@ -123,54 +122,54 @@ namespace ZENLELIO.MTB.Api
 	}
 
 	[Flags]
-	public enum MTBCalibrationModes
+	public enum MTBCalibrationModes : long
 	{
 		None = 0,
 		AUTOAFTER = 0x1,
 		Absolute = 0x2,
-		AtCurrentPosition = 0x3,
-		AtNextIndex = 0x4,
-		CalibN = 0x5,
-		CalibrateAll = 0x6,
-		CalibratePotiInfo = 0x7,
-		CalibrateXY = 0x8,
-		CalibrationDone = 0x9,
-		CalibrationReturn = 0xA,
-		Enabled = 0xB,
-		ExecutingClient = 0xC,
-		ExpLoad = 0xD,
-		IMMANDITSTART = 0xE,
-		InductiveByDistance = 0xF,
-		InductiveByFirstLimit = 0x10,
-		LowerLimit = 0x11,
-		MTBCalModeTravelRange = 0x12,
-		MTBCalibrationModes_Coarse = 0x13,
-		MTBCalibrationModes_Fine = 0x14,
-		MTBCalibrationModes_Reference = 0x15,
-		MTBCalibrationNecessary = 0x16,
-		MTBCmNTL = 0x17,
-		MTBMeasurementOrigin = 0x18,
-		MTBStageFakeCalibration = 0x19,
-		MTB_CAL_USER_REF = 0x1A,
-		Mechanical = 0x1B,
-		NORMAL = 0x1C,
-		NoCalibration = 0x1D,
-		NotDone = 0x1E,
-		Online = 0x1F,
-		Park = 0x20,
-		REFERENCED = 0x21,
-		Raw = 0x22,
-		Relative = 0x23,
-		SYNCHRONIZE = 0x24,
-		Simple = 0x25,
-		StageIsHome = 0x26,
-		USER_REQUESTED = 0x27,
-		Undefined = 0x28,
-		UpperLimit = 0x29,
-		calibration = 0x2A,
-		eLimit = 0x2B,
-		eValue = 0x2C,
-		eWorkObject = 0x2D
+		AtCurrentPosition = 0x4,
+		AtNextIndex = 0x8,
+		CalibN = 0x10,
+		CalibrateAll = 0x20,
+		CalibratePotiInfo = 0x40,
+		CalibrateXY = 0x80,
+		CalibrationDone = 0x100,
+		CalibrationReturn = 0x200,
+		Enabled = 0x400,
+		ExecutingClient = 0x800,
+		ExpLoad = 0x1000,
+		IMMANDITSTART = 0x2000,
+		InductiveByDistance = 0x4000,
+		InductiveByFirstLimit = 0x8000,
+		LowerLimit = 0x10000,
+		MTBCalModeTravelRange = 0x20000,
+		MTBCalibrationModes_Coarse = 0x40000,
+		MTBCalibrationModes_Fine = 0x80000,
+		MTBCalibrationModes_Reference = 0x100000,
+		MTBCalibrationNecessary = 0x200000,
+		MTBCmNTL = 0x400000,
+		MTBMeasurementOrigin = 0x800000,
+		MTBStageFakeCalibration = 0x1000000,
+		MTB_CAL_USER_REF = 0x2000000,
+		Mechanical = 0x4000000,
+		NORMAL = 0x8000000,
+		NoCalibration = 0x10000000,
+		NotDone = 0x20000000,
+		Online = 0x40000000,
+		Park = 0x80000000,
+		REFERENCED = 0x100000000,
+		Raw = 0x200000000,
+		Relative = 0x400000000,
+		SYNCHRONIZE = 0x800000000,
+		Simple = 0x1000000000,
+		StageIsHome = 0x2000000000,
+		USER_REQUESTED = 0x4000000000,
+		Undefined = 0x8000000000,
+		UpperLimit = 0x10000000000,
+		calibration = 0x20000000000,
+		eLimit = 0x40000000000,
+		eValue = 0x80000000000,
+		eWorkObject = 0x100000000000
 	}
 
 	public enum MTBLoadWorkPosition
@@ -213,11 +212,11 @@ namespace ZENLELIO.MTB.Api
 	[Flags]
 	public enum MTBLightManagerModes
 	{
+		None = 0,
 		Auto = 0x01,
 		DISCOVERY = 0x2,
 		Fixed3200K = 0x4,
 		LIGHT_COMBINED = 0x8,
-		None = 0x10,
 		OBJ_ON_OFF = 0x20,
 		REFLECTED_LIGHT = 0x40,
 		REFL_ON_OFF = 0x80,
@@ -243,6 +242,7 @@ namespace ZENLELIO.MTB.Api
 	[Flags]
 	public enum MTBContrastManagerContrastMethods
 	{
+		None = 0,
 		Transmitted = 0x01,
 		ContrastBright = 0x2,
 		ContrastDark = 0x4,
@@ -253,8 +253,7 @@ namespace ZENLELIO.MTB.Api
 		ContrastFRDic = 0x80,
 		ContrastFRPol = 0x100,
 		ContrastPhase = 0x200,
-		ContrastPol = 0x400,
-		None = 0x800
+		ContrastPol = 0x400
 	}
 
 	[Flags]

@@ -80,6 +80,11 @@ namespace ZENLELIO.MTB.Api
 
 		private readonly int m_ErrorCode;
 
+		public MTBException(string message)
+			: this(message, MTBExceptionCode.InternalError)
+		{
+		}
+
 		public MTBException(string message, MTBExceptionCode code, params object[] args)
 			: this(message, code, (Exception)null, args)
 		{

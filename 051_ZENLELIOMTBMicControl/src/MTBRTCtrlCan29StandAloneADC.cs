@@ -166,7 +166,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             // Throws if the component is neither readable nor writable; this check runs before the
             // unit check.
-            if (((Accessibility & MTBAccessibility.ReadWrite) == 0))
+            if (((Accessibility & (MTBAccessibility.Available|MTBAccessibility.Simulated)) == 0))
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
                     MTBExceptionCode.NotControllable);
 

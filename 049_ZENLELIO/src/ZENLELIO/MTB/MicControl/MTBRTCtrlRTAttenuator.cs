@@ -5,9 +5,6 @@ using System.Xml;
 using System.Xml.Linq;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.MicDev.RTWrapper;
-using ZENLELIO.MTB.MicControl.Service;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -203,9 +200,9 @@ namespace ZENLELIO.MTB.MicControl
                 // last set.
                 if ((m_LastSetTime == DateTime.MinValue) || (DateTime.UtcNow.Subtract(m_LastSetTime).TotalMilliseconds >= m_SettlingTime))
                 {
-                    m_IsBusy = BusyState.Ready;
+                    m_IsBusy = BusyState.NotBusy;
                 }
-                return m_IsBusy != BusyState.Ready;
+                return m_IsBusy != BusyState.NotBusy;
             }
         }
 

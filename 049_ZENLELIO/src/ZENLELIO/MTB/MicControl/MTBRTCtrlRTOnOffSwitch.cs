@@ -4,9 +4,6 @@ using System.Xml;
 using System.Xml.Linq;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.MicDev.RTWrapper;
-using ZENLELIO.MTB.MicControl.Service;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -112,7 +109,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.XmlError, ex, "LaserOnOffSwitch \"" + Name + "\"");
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, "LaserOnOffSwitch \"" + Name + "\"");
             }
 
             if ((toCompare != null) && !ConfigurationHasChanged)
@@ -269,9 +266,9 @@ namespace ZENLELIO.MTB.MicControl
             {
                 if ((m_LastSetTime == DateTime.MinValue) || (DateTime.UtcNow.Subtract(m_LastSetTime).TotalMilliseconds >= m_SettlingTime))
                 {
-                    m_IsBusy = BusyState.Ready;
+                    m_IsBusy = BusyState.NotBusy;
                 }
-                return m_IsBusy != BusyState.Ready;
+                return m_IsBusy != BusyState.NotBusy;
             }
         }
 
