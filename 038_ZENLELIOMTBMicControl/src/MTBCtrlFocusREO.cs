@@ -46,5 +46,11 @@ namespace ZENLELIO.MTB.MicControl {
 			m_InvertDirectionSimulated	= 1;
 		}
 
+		/// <summary>
+		/// This focus offers no mapping.
+		/// </summary>
+		public IMTBFocusMapping Mapping {
+			get { return null; }
+		}
 	}
 }
