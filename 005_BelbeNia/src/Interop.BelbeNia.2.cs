@@ -464,6 +464,11 @@ namespace BelbeNia {
         CZCom_PortType_HID = 5,
         
         /// <summary>
+        /// CAN29 over the LVDS link of a real-time controller (051)
+        /// </summary>
+        CZCom_PortType_LVDS = 6,
+        
+        /// <summary>
         /// No port configured (device PortType "None"); not a server value, so outside 0..5.
         /// </summary>
         CZCom_PortType_None = -1,

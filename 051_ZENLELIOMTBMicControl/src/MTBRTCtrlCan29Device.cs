@@ -72,7 +72,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 try
                 {
-                    m_DescriptorFileVersion = (ushort)ReadDescriptorCmd(true, 1, 7, typeof(ushort));
+                    m_DescriptorFileVersion = (ushort)ReadDescriptor(true, 1, 7, typeof(ushort));
                 }
                 catch
                 {
@@ -91,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 try
                 {
-                    m_DescriptorFileName = (string)ReadDescriptorCmd(true, 1, 8, typeof(string));
+                    m_DescriptorFileName = (string)ReadDescriptor(true, 1, 8, typeof(string));
                 }
                 catch
                 {
@@ -114,7 +114,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 try
                 {
-                    uint ui = (uint)ReadDescriptorCmd(true, 1, 9, typeof(uint));
+                    uint ui = (uint)ReadDescriptor(true, 1, 9, typeof(uint));
                     m_DescriptorFileDate = ui.ToString();
                     m_DescriptorFileDate = m_DescriptorFileDate.Insert(4, ",");
                     m_DescriptorFileDate = m_DescriptorFileDate.Insert(7, ",");

@@ -77,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
                 return;
             }
             // auf can29 Nachricht testen
-            if (msgType != CZCom_MessageType.CZCOM_MSG_TYPE_INFORMATION || sourceAddr != this.Device.CanNodeAddress
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != this.Device.CanNodeAddress
                 || cmdNr != 84 || range[0] != this.CanID)
                 return;
             // Only cmdClass 7 with sub-number 1 (state) or 31 (monitoring event) carries a status;

@@ -106,7 +106,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Sent as write without acknowledge, so true only means the message went out, not that
             // the device applied it; mode and timeout are not used.
-            if (canDevice.CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_WRITE_NOACK, (short)canDevice.CanNodeAddress,
+            if (canDevice.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)canDevice.CanNodeAddress,
                 16, 25, 86, 4, canDevice.CanProcID, cmd) == false)
             {
                 return false;
@@ -128,7 +128,7 @@ namespace ZENLELIO.MTB.MicControl
                 return;
 
             // auf can29 Nachricht testen
-            if (range[0] != m_CanID || msgType != CZCom_MessageType.CZCOM_MSG_TYPE_INFORMATION
+            if (range[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != 86)
                 return;
         }

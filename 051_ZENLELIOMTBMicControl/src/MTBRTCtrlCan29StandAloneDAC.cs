@@ -68,7 +68,7 @@ namespace ZENLELIO.MTB.MicControl
       // read dac value
       if (!((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendReadCan29Msg((short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress,
         (Int16)(CANSRV_DATA_TYPES.CANSRV_CAN29_CMD | CANSRV_DATA_TYPES.CANSRV_CAN29_CMD_REQ),
-        (ushort)TTelnevelCan29Command.CAN29_CMD_GET_DAC, (Int16)MTBCanBaseElementID.cmdMaintainer, (Int16)2, dataSend, out data1,
+        (short)TTelnevelCan29Command.CAN29_CMD_GET_DAC, (Int16)MTBCanBaseElementID.cmdMaintainer, (Int16)2, dataSend, out data1,
         ((MTBCtrlCanPortDevice)m_Device).CanProcID, 0))
       {
         // on error
@@ -91,7 +91,7 @@ namespace ZENLELIO.MTB.MicControl
       // send write command
       if (!((IPort)((MTBCtrlCanPortDevice)m_Device).CanPort).SendReadCan29Msg((short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress,
         (Int16)(CANSRV_DATA_TYPES.CANSRV_CAN29_CMD | CANSRV_DATA_TYPES.CANSRV_CAN29_CMD_REQ), 
-        (ushort)TTelnevelCan29Command.CAN29_CMD_SET_DAC, (Int16)MTBCanBaseElementID.cmdMaintainer, (Int16)2, dataSend, out data1,
+        (short)TTelnevelCan29Command.CAN29_CMD_SET_DAC, (Int16)MTBCanBaseElementID.cmdMaintainer, (Int16)2, dataSend, out data1,
         ((MTBCtrlCanPortDevice)m_Device).CanProcID, 0))
       {
         // on error

@@ -69,7 +69,7 @@ namespace ZENLELIO.MTB.MicControl
         if (value <= this.m_MaxTranzimpedanz && value >= this.m_MinTranzimpedanz)
         {
           // set mode
-          if (!SetTransimpedanz(value))
+          if (!SetTransimpedanz(value, MTBCmdSetModes.Synchronous, -1))
           {
             log.Error("Error in MTBRTCtrlCan29StandalonMonitorDiode.SetTransimpedanz. MTBId: " + this.m_ID);
           }

@@ -73,7 +73,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Ignores frames that are not information messages from this node and relay command
             // 83, or that are addressed to another changer id.
-            if (range[0] != m_CanID || msgType != CZCom_MessageType.CZCOM_MSG_TYPE_INFORMATION
+            if (range[0] != m_CanID || msgType != CZCom_MessageType.CZCom_MessageType_CAN29
                 || sourceAddr != (short)Device.CanNodeAddress || cmdNr != 83)
                 return;
 
@@ -123,7 +123,7 @@ namespace ZENLELIO.MTB.MicControl
                 (byte)this.ConvertMtbPositionToHw(position));
 
             // Befehl absetzen
-            if (Device.CanPort.SendMessage(CZCom_MessageType.CZCOM_MSG_TYPE_WRITE_NOACK, (short)Device.CanNodeAddress, 16, 25,
+            if (Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress, 16, 25,
                 83, 2,
                 procID, setPosMessage) == false)
             {

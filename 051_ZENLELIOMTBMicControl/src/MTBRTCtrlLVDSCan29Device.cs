@@ -3,7 +3,7 @@ using System.Xml;
 using System.Reflection;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
+using ZENLELIO.MTB.Simulation;
 using log4net;
 
 namespace ZENLELIO.MTB.MicControl
@@ -115,7 +115,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), unchecked((int)MTBErrorStatus.XMLException), ex,
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.XMLParse, ex,
                         "Device \"" + Name + "\"");
             }
 
@@ -175,13 +175,13 @@ namespace ZENLELIO.MTB.MicControl
                 {
                     // The filter is set only when a bus is known. The simulated port mirrors the
                     // same bus and filter so simulated traffic matches.
-                    this.CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_ExtId |
-                                                CZCom_FormatFilter.CZCom_FormatFilter_LVDS;
+                    this.CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Can29 |
+                                                CZCom_FormatFilter.CZCom_FormatFilter_BusSelect;
                     if (Simulated && (m_BusSelect != -1))
                     {
-                        SimulationDevice.SimPort.BusNumber = m_BusSelect;
-                        SimulationDevice.SimPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_ExtId |
-                                                                CZCom_FormatFilter.CZCom_FormatFilter_LVDS;
+                        ((MTBRTSimCan29Device)SimulationDevice).SimPort.BusNumber = m_BusSelect;
+                        ((MTBRTSimCan29Device)SimulationDevice).SimPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Can29 |
+                                                                CZCom_FormatFilter.CZCom_FormatFilter_BusSelect;
                     }
                 }
             }

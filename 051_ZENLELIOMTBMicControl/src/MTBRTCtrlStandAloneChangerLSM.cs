@@ -6,7 +6,6 @@ using System.Xml;
 using BelbeNia;
 using log4net;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.Tool;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -160,7 +159,7 @@ namespace ZENLELIO.MTB.MicControl
             ushort can29Error = 0;
             
             status = 0;
-            if (!Device.CanPort.SendReadCan29Msg(Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
+            if (!Device.CanPort.SendReadCan29Msg((short)Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
                                         (short)CAN29_Commands.CMD_TYPE_Settings_Get, (short)m_CanCommandNumber, (short)CAN29_Commands.CMD_SUB_MOTOR_Set_Monitoring, canData,
                                         out reply, Device.CanProcID))
             {
@@ -226,7 +225,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Accepts only replies from this device's node whose first byte is this changer's CAN
             // ID and whose command number matches.
-            if ((canData[0] != m_CanID) || (msgType != CZCom_MessageType.CZCom_MessageType_Reply) ||
+            if ((canData[0] != m_CanID) || (msgType != CZCom_MessageType.CZCom_MessageType_CAN29) ||
                 (sourceAddr != Device.CanNodeAddress) || (cmdNr != m_CanCommandNumber))
             {
                 return;
@@ -348,7 +347,7 @@ namespace ZENLELIO.MTB.MicControl
                     if (!isInit)
                     {
                         var canData = new byte[1] { (byte)m_CanID };
-                        if (!Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Request, Device.CanNodeAddress,
+                        if (!Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress,
                         (short)CAN29_Commands.CMD_CLASS_Motor, (short)CAN29_Commands.CMD_TYPE_Settings_Write, m_CanCommandNumber,
                         (short)CAN29_Commands.CMD_SUB_MOTOR_Set_Monitoring, Device.CanProcID, canData))
                         {
@@ -375,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
                 // Any failure marks the configuration as changed before it is rethrown as an
                 // initialization error.
                 ConfigurationHasChanged = true;
-                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), unchecked((int)MTBErrorStatus.InitializationError), ex);
+                throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, ex);
             }
             return (true);
         }
@@ -390,7 +389,7 @@ namespace ZENLELIO.MTB.MicControl
 
             object reply;
             var canData = new byte[1] { (byte)m_CanID };
-            if (!Device.CanPort.SendReadCan29Msg(Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
+            if (!Device.CanPort.SendReadCan29Msg((short)Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
                                             (short)CAN29_Commands.CMD_TYPE_Settings_Get, (short)m_CanCommandNumber, (short)CAN29_Commands.CMD_SUB_MOTOR_Status, canData,
                                             out reply, Device.CanProcID))
             {
@@ -422,7 +421,7 @@ namespace ZENLELIO.MTB.MicControl
 
             object reply;
             var canData = new byte[1] { (byte)m_CanID };
-            if (!Device.CanPort.SendReadCan29Msg(Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
+            if (!Device.CanPort.SendReadCan29Msg((short)Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
                                             (short)CAN29_Commands.CMD_TYPE_Settings_Get, (short)m_CanCommandNumber, (short)CAN29_Commands.CMD_SUB_MOTOR_Status, canData,
                                             out reply, Device.CanProcID))
             {
@@ -531,7 +530,7 @@ namespace ZENLELIO.MTB.MicControl
 
             // Send SetPos command as a request to the changer
             var canData = MTBTool.ConvertCan29Data((byte)m_CanID, (short)steps);
-            if (!Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_Request, Device.CanNodeAddress,
+            if (!Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress,
                                         (short)CAN29_Commands.CMD_CLASS_Motor,
                                         (short)CAN29_Commands.CMD_TYPE_Settings_Write, m_CanCommandNumber,
                                         (short)CAN29_Commands.CMD_SUB_MOTOR_Set_Position, PID, canData))
@@ -561,7 +560,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             object reply;
             var canData = new byte[1] { (byte)m_CanID };
-            if (!Device.CanPort.SendReadCan29Msg(Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
+            if (!Device.CanPort.SendReadCan29Msg((short)Device.CanNodeAddress, (short)CAN29_Commands.CMD_CLASS_Motor,
                                             (short)CAN29_Commands.CMD_TYPE_Settings_Get, m_CanCommandNumber, (short)CAN29_Commands.CMD_SUB_MOTOR_Set_Position, canData,
                                             out reply, Device.CanProcID))
             {
@@ -688,7 +687,7 @@ namespace ZENLELIO.MTB.MicControl
                     }
 
                     throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"),
-                                           unchecked((int)MTBErrorStatus.DeviceLocked));
+                                           MTBExceptionCode.AlreadyLocked);
                 }
             }
 
@@ -696,7 +695,7 @@ namespace ZENLELIO.MTB.MicControl
             if (!internalCall && !MTBClientMgr.Contains(clientID))
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"),
-                                        unchecked((int)MTBErrorStatus.ClientNotAvailable), clientID);
+                                        MTBExceptionCode.ClientNotAvailable, clientID);
             }
 
             LockerClientID = clientID;

@@ -87,7 +87,7 @@ namespace ZENLELIO.MTB.MicControl
 			// A failed send returns false without reporting an error. Only a nonzero answer word
 			// goes through OnCan29Error.
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).
-				CanPort).SendReadCan29Msg(((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x19, m_CmdMonitorNr, 0x1F,  data, out answerData, ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanProcID, 0))
+				CanPort).SendReadCan29Msg((short)((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x19, m_CmdMonitorNr, 0x1F,  data, out answerData, ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanProcID, 0))
 			{
 				return false;
 			}			
@@ -123,7 +123,7 @@ namespace ZENLELIO.MTB.MicControl
 			data = new byte[] {0x01, 0x00, 0x00, 0x64, 0x10, (byte) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanProcID};
 			
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).
-				CanPort).SendReadCan29Msg(((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x19, m_CmdMonitorNr, 0x1F,  data, out answerData, ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanProcID, 0))
+				CanPort).SendReadCan29Msg((short)((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanNodeAddress, 0x10, 0x19, m_CmdMonitorNr, 0x1F,  data, out answerData, ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).CanProcID, 0))
 			{
 				return false;
 			}			
@@ -162,14 +162,14 @@ namespace ZENLELIO.MTB.MicControl
 				// bereits vorhanden
 				if(m_MTBCtrlComponent.LockerClientID == clientID) return false;
 				// sonst exception
-				throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), (int) MTBExceptionCode.AlreadyLocked);
+				throw new MTBException(MTBResource.Instance.GetResString("errAlreadyLocked"), MTBExceptionCode.AlreadyLocked);
 			}
 
 			// Client anmelden
 			if(!forMaincontroller && !m_MTBCtrlComponent.MTBClientMgr.Contains(clientID))
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), 
-					(int) MTBExceptionCode.ClientNotAvailable, new object[] {clientID});
+					MTBExceptionCode.ClientNotAvailable, new object[] {clientID});
 			}
 
 			// Laser reserieren
@@ -215,7 +215,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			MTBCtrlCanPortDevice mtbCanDevice = (MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device;
 
-			if(!((BelbeNia.IPort) mtbCanDevice.CanPort).SendReadCan29Msg(mtbCanDevice.CanNodeAddress, 
+			if(!((BelbeNia.IPort) mtbCanDevice.CanPort).SendReadCan29Msg((short)mtbCanDevice.CanNodeAddress, 
 											          0x10, 
 											          0x18,
 											          m_CmdNr, 0x1,  
@@ -258,7 +258,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).
 				CanPort).SendReadCan29Msg(
-												mtbCanDevice.CanNodeAddress, 
+												(short)mtbCanDevice.CanNodeAddress, 
 												0x10, 
 												0x18,
 												m_CmdMonitorNr, 0x1F,
@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).
 				CanPort).SendReadCan29Msg(
-												mtbCanDevice.CanNodeAddress, 
+												(short)mtbCanDevice.CanNodeAddress, 
 												0x10,
 												0x18,
 												m_CmdMonitorNr, 0x02,
@@ -350,7 +350,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_MTBCtrlComponent.Device).
 				CanPort).SendReadCan29Msg(
-												mtbCanDevice.CanNodeAddress, 
+												(short)mtbCanDevice.CanNodeAddress, 
 												0x10,
 												0x18,
 												m_CmdMonitorNr, 0x02,

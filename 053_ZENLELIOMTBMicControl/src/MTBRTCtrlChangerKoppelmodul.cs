@@ -182,7 +182,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception ex)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-										(int) MTBExceptionCode.ErrConfigFile, ex,
+										MTBExceptionCode.ErrConfigFile, ex,
 										new object[] {"Component \"" + Name + "\""});
 			}
 		
@@ -239,7 +239,7 @@ namespace ZENLELIO.MTB.MicControl
 				// DeviceInitError.
 				ConfigurationHasChanged = true;
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-										(int)MTBExceptionCode.ControlWareMissMatch, ex);
+										MTBExceptionCode.ControlWareMissMatch, ex);
 			}
 
 			return true;
@@ -258,7 +258,7 @@ namespace ZENLELIO.MTB.MicControl
 			object answerData;
 			byte [] data = new byte[] {(byte) m_CanID};
 			if(!((BelbeNia.IPort) ((MTBCtrlCanPortDevice) m_Device).
-				CanPort).SendReadCan29Msg(((MTBCtrlCanPortDevice) m_Device).CanNodeAddress, 
+				CanPort).SendReadCan29Msg((short)((MTBCtrlCanPortDevice) m_Device).CanNodeAddress, 
 										  0x10,
 										  0x18,
 										  0x52, 0x02,

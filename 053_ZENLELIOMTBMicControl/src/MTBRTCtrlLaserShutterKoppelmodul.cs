@@ -144,7 +144,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch(Exception ex)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-										(int) MTBExceptionCode.ErrConfigFile, ex,
+										MTBExceptionCode.ErrConfigFile, ex,
 										new object[] {"ChangerUniblitz \"" + Name + "\""});
 			}
 		}
@@ -226,8 +226,8 @@ namespace ZENLELIO.MTB.MicControl
 			data = MTBTool.ConvertCan29Data((byte) m_CanID, (byte)newPosition);
 
 			if(!((IPort) ((MTBCtrlCanPortDevice) m_Device).CanPort).
-				SendMessage(CZCom_MessageType.czcTt_Request, 
-				((MTBCtrlCanPortDevice) m_Device).CanNodeAddress, 
+				SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 
+				(short)((MTBCtrlCanPortDevice) m_Device).CanNodeAddress, 
 				0x10,
 				0x19,
 				0x52, 0x02,

@@ -98,7 +98,7 @@ namespace ZENLELIO.MTB.MicControl
 			if(((int) m_Accessibility & 0x06) == 0x00)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					(int) MTBExceptionCode.NotControllable);	
+					MTBExceptionCode.NotControllable);	
 			}
 
 			// Overloads without a client ID reject any lock. The client-ID overloads reject only
@@ -106,7 +106,7 @@ namespace ZENLELIO.MTB.MicControl
 			if(this.IsLocked)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-					(int) MTBExceptionCode.Locked);	
+					MTBExceptionCode.Locked);	
 			}
 
 			return ExposeCmd(exposeTime, mode, -1);
@@ -117,13 +117,13 @@ namespace ZENLELIO.MTB.MicControl
 			if(((int) m_Accessibility & 0x06) == 0x00)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					(int) MTBExceptionCode.NotControllable);
+					MTBExceptionCode.NotControllable);
 			}
 
 			if(this.IsLocked)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"),
-					(int) MTBExceptionCode.Locked);	
+					MTBExceptionCode.Locked);	
 			}
 
 			return ExposeCmd(exposeTime, mode, timeout);
@@ -134,13 +134,13 @@ namespace ZENLELIO.MTB.MicControl
 			if(((int) m_Accessibility & 0x06) == 0x00)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					(int) MTBExceptionCode.NotControllable);
+					MTBExceptionCode.NotControllable);
 			}
 
 			if(IsLockedForOtherClient(clientID))
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-					(int) MTBExceptionCode.WrongLockingID);	
+					MTBExceptionCode.WrongLockingID);	
 			}
 
 
@@ -152,13 +152,13 @@ namespace ZENLELIO.MTB.MicControl
 			if(((int) m_Accessibility & 0x06) == 0x00)
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-					(int) MTBExceptionCode.NotControllable);
+					MTBExceptionCode.NotControllable);
 			}
 
 			if(IsLockedForOtherClient(clientID))
 			{
 				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-					(int) MTBExceptionCode.WrongLockingID);	
+					MTBExceptionCode.WrongLockingID);	
 			}
 
 			return ExposeCmd(exposeTime, mode, timeout);

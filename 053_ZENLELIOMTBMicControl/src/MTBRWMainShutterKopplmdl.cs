@@ -214,7 +214,7 @@ namespace ZENLELIO.MTB.MicControl
             // settled.
             UpdateSettled(Position);
 
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Null);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             // The settled event is set only after busy has been cleared.
             m_SettledEvent.Set();
          }
@@ -442,7 +442,7 @@ namespace ZENLELIO.MTB.MicControl
          short correlationID = ((MTBCtrlCanPortDevice) m_Device).CanProcIDs.RequestID(m_SyncTimeout, OnSetPositionTimedOut, m_ID, logicalPosition);
 
          byte[] message = MTBTool.ConvertCan29Data((byte) m_CanID, (byte) logicalPosition);
-         if (!((IPort)((MTBCtrlCanPortDevice) m_Device).CanPort).SendMessage(CZCom_MessageType.MTB_MessageInterCan, 
+         if (!((IPort)((MTBCtrlCanPortDevice) m_Device).CanPort).SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, 
                                            (short)((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
                                            (short)CanAddress.General, 
                                            (short) CanGroup.MainShutter,
