@@ -2,12 +2,14 @@
 // scanner and stand parts (037, 042). One keeps a statistics log (records from its <Simulation>
 // node) and answers the log read (class 0x15, command 0xA0, list 96) with one answer per record
 // and a closing answer; one keeps the trigger mode a controller sets (class 25) and answers its
-// reads (class 24) from it (command 0x55, sub 0x60).
+// reads (class 24) from it (command 0x55, sub 0x60). A stand-alone changer with several monitoring
+// requesters (043) answers the monitoring read (class 0x15) with one record per requester.
 using System;
 using System.Collections;
 using System.Text;
 using System.Xml;
 using BelbeNia;
+using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.Simulation
 {
@@ -77,6 +79,26 @@ namespace ZENLELIO.MTB.Simulation
 				return;
 			}
 			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+	}
+
+	public class MTBSimCan29MultiClientChanger : MTBSimCan29Changer
+	{
+		public MTBSimCan29MultiClientChanger(IMTBSimDevice device, string canId, string motorization, short maxPos)
+			: base(device, canId, motorization, maxPos)
+		{
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdClass == 0x15 && subNr == (short)CmdSubG29DriveC.Monitoring)
+			{
+				// the one requester (CAN ID, three bytes, monitoring state at position 4), in the
+				// closing answer (class 0x09), which the reader also evaluates as a record
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, (byte)0, (byte)0, (byte)0, (byte)(m_Monitor != null ? DriveMonitoring.ON : DriveMonitoring.OFF));
+				return;
+			}
+			base.Handle(node, host, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
 }
