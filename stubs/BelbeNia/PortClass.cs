@@ -3,7 +3,8 @@
 // settings it is given and hands out process IDs; it opens when a simulated device is attached to
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
-// the send) and ReceivedCANMessage (later ones). Other requests answer false (nobody answers).
+// the send) and ReceivedCANMessage (later ones). Text and MAC requests go to a simulated serial
+// device (SimulatedSerial.cs). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -146,8 +147,27 @@ namespace BelbeNia
 			return true;
 		}
 
+		/// <summary>Text or bytes to the simulated serial device on the port; its answer or null.</summary>
+		private object Serial(CZCom_MessageType type, object data)
+		{
+			ISimulatedSerialNode node = m_Node as ISimulatedSerialNode;
+			return node == null ? null : node.Request(type, data);
+		}
+
+		/// <summary>Sends without waiting; an answer comes back as Received.</summary>
+		private bool SerialSend(CZCom_MessageType type, object data)
+		{
+			if (!(m_Node is ISimulatedSerialNode))
+				return false;
+			object answer = Serial(type, data);
+			_IPortEvents_ReceivedEventHandler handler = Received;
+			if (answer != null && handler != null)
+				handler(answer);
+			return true;
+		}
+
 		public bool SendChar(short c) { return false; }
-		public bool Send(object var, short sPID) { return false; }
+		public bool Send(object var, short sPID) { return SerialSend(var is string ? CZCom_MessageType.CZCom_MessageType_String : CZCom_MessageType.CZCom_MessageType_Raw, var); }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return Deliver(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, null); }
 		public bool SendMessageSync(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
@@ -173,7 +193,7 @@ namespace BelbeNia
 		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
 		public int SearchUSBDevices() { return 0; }
 		public bool UpdateUsedProperties() { return false; }
-		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
+		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { pReadData = Serial(CZCom_MessageType.CZCom_MessageType_String, SendData) as string; return pReadData != null; }
 		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber) { pPoductId = 0; pName = null; pSerialNumber = null; return false; }
 		public bool SendSyncOutCan11(string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan11Msg(short DestAddr, short SourceAddr, string SendData, short sPID) { return false; }
@@ -202,12 +222,12 @@ namespace BelbeNia
 		public bool SendRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendReadRawHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
-		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendMacLowLevel(object Command, short sPID) { return false; }
-		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
-		public bool SendMacHighLevel(string Command, short sPID) { return false; }
+		public bool SendSyncOutMacLowLevel(object Command, short sPID) { return SerialSend(CZCom_MessageType.CZCom_MessageType_MAC_LOW, Command); }
+		public bool SendMacLowLevel(object Command, short sPID) { return SerialSend(CZCom_MessageType.CZCom_MessageType_MAC_LOW, Command); }
+		public bool SendReadMacLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = Serial(CZCom_MessageType.CZCom_MessageType_MAC_LOW, Command); return pAnswer != null; }
+		public bool SendMacHighLevel(string Command, short sPID) { return SerialSend(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, Command); }
 		public bool SendSyncOutMacHighLevel(string Command, short sPID) { return false; }
-		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = null; return false; }
+		public bool SendReadMacHighLevel(string Command, out string pAnswer, short sPID) { pAnswer = Serial(CZCom_MessageType.CZCom_MessageType_MAC_HIGH, Command) as string; return pAnswer != null; }
 		public bool SendMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendSyncOutMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, short sPID) { return false; }
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
