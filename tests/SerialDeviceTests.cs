@@ -63,5 +63,30 @@ namespace MTB.Tests
                 Assert.Equal(3, filter.Position);
             }
         }
+
+        [Fact]
+        public void TIRFAngleIsSetInDegrees()
+        {
+            using (var server = Start(
+                @"<Device Class='MTBCtrlDeviceTIRF,MTBKernel' Name='TIRF' DisplayName='TIRF' External='false' CanNode='' PortType='RS232' PortNo='22' PortBaudAddr='9600' RTSCTS='false'>
+                    <SimulationMode>true</SimulationMode>
+                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimTIRF</SimulationClass>
+                    <Simulation><ApplicationVersion>1A</ApplicationVersion><Range>254 12.5 3.19</Range></Simulation>
+                    <Components>
+                      <Component Class='MTBCtrlAngularAdjustTIRF,MTBKernel' Name='Angle' DisplayName='Angle' MTBId='MTBTirfAngularAdjust' CANId='1'>
+                        <Motorization>2</Motorization>
+                        <PositionScales><ADRange Min='-254' Max='254' MaxDeviation='1' TypDeviation='1'/><ScaledRange Unit='°' Min='-12.5' Max='12.5'/><ScaledRange Unit='V' Min='-3.19' Max='3.19'/></PositionScales>
+                      </Component>
+                    </Components>
+                  </Device>"))
+            {
+                string id;
+                IMTBContinual angle = (IMTBContinual)Component("MTBTirfAngularAdjust", out id);
+
+                Assert.True(angle.SetPosition(id, 5.0, "°", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(5.0, angle.GetPosition("°"), 1);
+            }
+        }
     }
 }

@@ -48,4 +48,41 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 	}
+
+	/// <summary>
+	/// Angle adjuster (040): SOH + command + ETX; answers SOH, a type char ('!' done, '?' error,
+	/// then 'C' unknown command), the payload and ETX. "V" version (hex), "I" range ("max angle
+	/// volt" from <Simulation> Range), "P" position, "Gs<n>" moves to n.
+	/// </summary>
+	public class MTBSimTIRF : MTBSimBase, ISimulatedSerialNode
+	{
+		private int m_Position;
+
+		public MTBSimTIRF(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public object Request(CZCom_MessageType type, object data)
+		{
+			string command = Convert.ToString(data).Trim('\x01', '\x03');
+			string answer = null;
+			int target;
+			lock (this)
+			{
+				if (command == "V")
+					answer = Setting("ApplicationVersion");
+				else if (command == "I")
+					answer = Setting("Range");
+				else if (command == "P")
+					answer = m_Position.ToString();
+				else if (command.StartsWith("Gs") && Int32.TryParse(command.Substring(2), out target))
+				{
+					m_Position = target;
+					answer = "";
+				}
+			}
+			return answer == null ? "\x01?C\x03" : "\x01!" + answer + "\x03";
+		}
+	}
 }
