@@ -19,16 +19,26 @@ namespace MTB.Tests
   <MTBVersion>1.0.0.0</MTBVersion>
   <MTBConfiguration Name='Serial' DisplayName='Serial'><Devices>" + device + @"</Devices></MTBConfiguration>
 </MTBConfigurations>";
+            // a device exchange file left by a server that did not end cleanly holds stale allocations
+            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             return new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration));
         }
 
-        static IMTBComponent Component(string mtbId, out string id)
+        static IMTBComponent Component(ServerRun server, string mtbId, out string id)
         {
             var connection = new MTBConnection();
             connection.Login("en-US", out id);
             IMTBComponent component = connection.GetRoot(id).GetComponent(mtbId);
-            Assert.True(component != null, mtbId + " is not served");
+            if (component == null)
+                Assert.True(false, mtbId + " is not served: " + File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
             return component;
+        }
+
+        static bool Eventually(System.Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                System.Threading.Thread.Sleep(100);
+            return condition();
         }
 
         static string Elements(int count)
@@ -56,7 +66,7 @@ namespace MTB.Tests
                   </Device>"))
             {
                 string id;
-                IMTBChanger filter = (IMTBChanger)Component("MTBEmissionFilterChanger", out id);
+                IMTBChanger filter = (IMTBChanger)Component(server, "MTBEmissionFilterChanger", out id);
 
                 Assert.True(filter.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
 
@@ -81,11 +91,38 @@ namespace MTB.Tests
                   </Device>"))
             {
                 string id;
-                IMTBContinual angle = (IMTBContinual)Component("MTBTirfAngularAdjust", out id);
+                IMTBContinual angle = (IMTBContinual)Component(server, "MTBTirfAngularAdjust", out id);
 
                 Assert.True(angle.SetPosition(id, 5.0, "°", MTBCmdSetModes.Synchronous));
 
                 Assert.Equal(5.0, angle.GetPosition("°"), 1);
+            }
+        }
+
+        [Fact]
+        public void TMENStagePositionIsReadAndXOriginSet()
+        {
+            string axis = "<PositionScales><ADRange Min='-100000' Max='100000' MaxDeviation='1' TypDeviation='1'/><ScaledRange Unit='µm' Min='-100000' Max='100000'/></PositionScales><SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>";
+            using (var server = Start(
+                @"<Device Class='MTBCtrlDeviceTMEN,MTBKernel' Name='TMEN' DisplayName='TMEN' External='false' CanNode='' PortType='RS232' PortNo='23' PortBaudAddr='9600' RTSCTS='false'>
+                    <SimulationMode>true</SimulationMode>
+                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimTMEN</SimulationClass>
+                    <Simulation><ApplicationVersion>2.1</ApplicationVersion><X>12.345</X><Y>6.789</Y></Simulation>
+                    <Components>
+                      <Component Class='MTBCtrlStageTMEN,MTBKernel' Name='Stage' DisplayName='Stage' MTBId='MTBStage' CANId='0'>
+                        <XAxis Class='MTBCtrlStageAxisTMEN,MTBKernel' Name='X' DisplayName='X' MTBId='MTBStageAxisX' CANId='1'>" + axis + @"</XAxis>
+                        <YAxis Class='MTBCtrlStageAxisTMEN,MTBKernel' Name='Y' DisplayName='Y' MTBId='MTBStageAxisY' CANId='2'>" + axis + @"</YAxis>
+                      </Component>
+                    </Components>
+                  </Device>"))
+            {
+                string id;
+                IMTBStageAxis x = ((IMTBStage)Component(server, "MTBStage", out id)).XAxis;
+
+                // the stage is monitored: its positions arrive with the next monitoring read
+                Assert.True(Eventually(() => x.GetPosition("µm") == 12345));
+                Assert.True(x.Calibrate(id, MTBCalibrationModes.CalibN, MTBCmdSetModes.Synchronous));
+                Assert.True(Eventually(() => x.GetPosition("µm") == 0));
             }
         }
     }

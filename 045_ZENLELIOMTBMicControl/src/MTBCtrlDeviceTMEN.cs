@@ -54,7 +54,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_ApplicationVersionString.Length > 0)
                 return m_ApplicationVersionString;
 
-            if ((m_Accessibility & MTBAccessibility.AsyncAndOrSync) != 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) != 0)
             {
                 // The results of the first two sends are ignored. Only the reply to the third
                 // request is kept as the version.
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// When the port allows neither sync nor async access, this returns false with an empty
 			// answer and never touches the port.
-			if((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
+			if((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
 			{
 				answer = string.Empty;
 				return false;
@@ -97,7 +97,7 @@ namespace ZENLELIO.MTB.MicControl
 		/// <param name="message">message string</param>
 		public override bool Send(string message)
 		{
-			if((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
+			if((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
 				return false;
             return m_CanPort.Send(message + "\r", m_CanProcID); 
 		}		

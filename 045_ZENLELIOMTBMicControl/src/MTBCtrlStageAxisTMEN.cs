@@ -35,7 +35,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if (log.IsDebugEnabled)
                 log.Debug("StartMonitoring ID " + clientID);
-            if ((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
                 return false;
 
             if (!m_MonitoringStarting)
@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if (log.IsDebugEnabled)
                 log.Debug("StopMonitoring ID " + clientID);
-            if ((m_Accessibility & MTBAccessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
                 return false;
 
             if (!this.UnregisterClientMonitoring(clientID))

@@ -85,4 +85,40 @@ namespace ZENLELIO.MTB.Simulation
 			return answer == null ? "\x01?C\x03" : "\x01!" + answer + "\x03";
 		}
 	}
+
+	/// <summary>
+	/// Measuring stage (045): text commands ending in CR. "0" gives both positions in mm as
+	/// "x.xxxXy.yyyY" (start values X, Y of <Simulation>), "200" the version, "101"/"102" set the
+	/// X/Y origin at the current place.
+	/// </summary>
+	public class MTBSimTMEN : MTBSimBase, ISimulatedSerialNode
+	{
+		private double m_X = Double.NaN;
+		private double m_Y;
+
+		public MTBSimTMEN(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public object Request(CZCom_MessageType type, object data)
+		{
+			lock (this)
+			{
+				if (Double.IsNaN(m_X))
+				{
+					m_X = Double.Parse(Setting("X") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+					m_Y = Double.Parse(Setting("Y") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+				}
+				switch (Convert.ToString(data).TrimEnd('\r'))
+				{
+					case "0": return String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.000}X{1:0.000}Y\r", m_X, m_Y);
+					case "200": return (Setting("ApplicationVersion") ?? "") + "\r";
+					case "101": m_X = 0; return "\r";
+					case "102": m_Y = 0; return "\r";
+				}
+				return null;
+			}
+		}
+	}
 }
