@@ -125,5 +125,31 @@ namespace MTB.Tests
                 Assert.True(Eventually(() => x.GetPosition("µm") == 0));
             }
         }
+
+        [Fact]
+        public void UniblitzShutterOpens()
+        {
+            using (var server = Start(
+                @"<Device Class='MTBCtrlDeviceUniblitz,MTBKernel' Name='UB' DisplayName='UB' External='false' CanNode='' PortType='RS232' PortNo='24' PortBaudAddr='9600' RTSCTS='false'>
+                    <SimulationMode>true</SimulationMode>
+                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimUniblitz</SimulationClass>
+                    <Components>
+                      <Component Class='MTBCtrlShutterUniblitz,MTBKernel' Name='Shutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'>
+                        <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
+                        <ChangerElements>" + Elements(2) + @"</ChangerElements>
+                      </Component>
+                    </Components>
+                  </Device>"))
+            {
+                string id;
+                IMTBShutter shutter = (IMTBShutter)Component(server, "MTBRLShutter", out id);
+                short closed = shutter.Position;
+                short open = (short)(closed == 1 ? 2 : 1);
+
+                Assert.True(shutter.SetPosition(id, open, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(open, shutter.Position);
+            }
+        }
     }
 }

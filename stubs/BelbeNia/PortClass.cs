@@ -217,7 +217,7 @@ namespace BelbeNia
 		public bool ReadHID(byte Command, out byte pReadParam, int lTimeOut) { pReadParam = 0; return false; }
 		public bool SetHID(byte Command, byte Param, int lTimeOut) { return false; }
 		public bool SendRawLowLevel(object Command, short sPID) { return false; }
-		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return false; }
+		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return SerialSend(CZCom_MessageType.CZCom_MessageType_Raw, Command); }
 		public bool SendReadRawLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
@@ -233,8 +233,8 @@ namespace BelbeNia
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendMacRequest(byte request, short sPID) { return false; }
 		public bool SendRaw(object Command) { return false; }
-		public bool SendSyncOutRaw(object Command) { return false; }
+		public bool SendSyncOutRaw(object Command) { return SerialSend(CZCom_MessageType.CZCom_MessageType_Raw, Command); }
 		public bool SendReadRaw(object Command, int AnswerLength, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
-		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
+		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut) { pAnswer = Serial(CZCom_MessageType.CZCom_MessageType_Raw, Command); return pAnswer != null; }
 	}
 }

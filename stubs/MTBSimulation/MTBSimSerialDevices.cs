@@ -121,4 +121,24 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 	}
+
+	/// <summary>
+	/// Shutter controller (041): takes one command byte at a time and answers nothing; it keeps the
+	/// last command (the shutter state it set).
+	/// </summary>
+	public class MTBSimUniblitz : MTBSimBase, ISimulatedSerialNode
+	{
+		private byte m_Command;
+
+		public MTBSimUniblitz(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public object Request(CZCom_MessageType type, object data)
+		{
+			m_Command = Convert.ToByte(data);
+			return null;
+		}
+	}
 }
