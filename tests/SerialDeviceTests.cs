@@ -151,5 +151,29 @@ namespace MTB.Tests
                 Assert.Equal(open, shutter.Position);
             }
         }
+
+        [Fact]
+        public void SutterFilterWheelMovesToPosition4()
+        {
+            using (var server = Start(
+                @"<Device Class='MTBCtrlDeviceSutterLambda10_2,MTBKernel' Name='FilterWheelsShutters_Lambda10_2' DisplayName='Lambda' External='false' CanNode='' PortType='RS232' PortNo='25' PortBaudAddr='9600' RTSCTS='false'>
+                    <SimulationMode>true</SimulationMode>
+                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimSutter</SimulationClass>
+                    <Components>
+                      <Component Class='MTBCtrlFilterChangerSutter,MTBKernel' Name='WheelA' DisplayName='Wheel A' MTBId='MTBFilterChanger' CANId='1'>
+                        <Motorization>1</Motorization><NumberOfPositions>10</NumberOfPositions>
+                        <ChangerElements>" + Elements(10) + @"</ChangerElements>
+                      </Component>
+                    </Components>
+                  </Device>"))
+            {
+                string id;
+                IMTBChanger wheel = (IMTBChanger)Component(server, "MTBFilterChanger", out id);
+
+                Assert.True(wheel.SetPosition(id, (short)4, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(4, wheel.Position);
+            }
+        }
     }
 }

@@ -235,6 +235,18 @@ namespace BelbeNia
 		public bool SendRaw(object Command) { return false; }
 		public bool SendSyncOutRaw(object Command) { return SerialSend(CZCom_MessageType.CZCom_MessageType_Raw, Command); }
 		public bool SendReadRaw(object Command, int AnswerLength, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
-		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut) { pAnswer = Serial(CZCom_MessageType.CZCom_MessageType_Raw, Command); return pAnswer != null; }
+		/// <summary>The device's answer up to and including the termination character; false if it has none.</summary>
+		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut)
+		{
+			byte[] answer = Serial(CZCom_MessageType.CZCom_MessageType_Raw, Command) as byte[];
+			int end = answer == null ? -1 : Array.IndexOf(answer, (byte)TerminationChar);
+			pAnswer = null;
+			if (end < 0)
+				return false;
+			byte[] read = new byte[end + 1];
+			Array.Copy(answer, read, end + 1);
+			pAnswer = read;
+			return true;
+		}
 	}
 }

@@ -141,4 +141,29 @@ namespace ZENLELIO.MTB.Simulation
 			return null;
 		}
 	}
+
+	/// <summary>
+	/// Filter wheel / shutter controller of the 10-2 kind (039): each command byte is echoed and
+	/// followed by CR once done; it keeps the last command per wheel (bit 7 selects wheel B). The
+	/// identity request (0xFD) is answered with CR alone, as a controller without identity does.
+	/// </summary>
+	public class MTBSimSutter : MTBSimBase, ISimulatedSerialNode
+	{
+		private byte[] m_Wheel = new byte[2];
+
+		public MTBSimSutter(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public object Request(CZCom_MessageType type, object data)
+		{
+			byte command = Convert.ToByte(data);
+			if (command == 0xFD)
+				return new byte[] { 0x0D };
+			if (command < 0xC0)
+				m_Wheel[command >> 7] = command;
+			return new byte[] { command, 0x0D };
+		}
+	}
 }
