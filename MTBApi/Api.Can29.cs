@@ -42,14 +42,14 @@ namespace ZENLELIO.MTB.Api
 	{
 		MiscC = 7,
 		DriveC = 9,
-		// REO devices (038, 043)
+		// REO devices (038, 043): reads go as class 24 (Get), writes as 25; monitoring set-ups as 27
 		Activation = 0x20,
-		Get = 0x21,
+		Get = 0x18,
 		Error = 0x22,
-		Monitoring = 0x23,
-		MonitoringConfig = 0x24,
-		SetCommandSet = 0x25,
-		ExecuteCommandSet = 0x26
+		Monitoring = 0x15,
+		MonitoringConfig = 0x1B,
+		SetCommandSet = 0x1C,
+		ExecuteCommandSet = 0x1D
 	}
 
 	public enum CmdG29ChangerStandAlone

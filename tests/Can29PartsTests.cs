@@ -10,7 +10,7 @@ namespace MTB.Tests
     /// </summary>
     public class Can29PartsTests
     {
-        static ServerRun Start(string device, string application, string component)
+        static ServerRun Start(string device, string application, string component, string simulationClass = "MTBSimCan29Device", string simulation = "")
         {
             string configuration =
 @"<?xml version='1.0' encoding='utf-8'?>
@@ -21,8 +21,8 @@ namespace MTB.Tests
     <Devices>
       <Device Class='" + device + @",MTBKernel' Name='Part' DisplayName='Part' External='false' CanNode='41' PortType='USB' PortNo='13' PortBaudAddr='0' RTSCTS='false'>
         <SimulationMode>true</SimulationMode>
-        <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>
-        <Simulation><ApplicationName>" + application + @"</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation>
+        <SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + @"</SimulationClass>
+        <Simulation><ApplicationName>" + application + @"</ApplicationName><ApplicationVersion>1.00</ApplicationVersion>" + simulation + @"</Simulation>
         <Components>" + component + @"</Components>
       </Device>
     </Devices>
@@ -78,6 +78,27 @@ namespace MTB.Tests
                 Assert.True(focus.SetPosition(id, 123.5, "µm", MTBCmdSetModes.Synchronous));
 
                 Assert.Equal(123.5, focus.GetPosition("µm"), 1);
+            }
+        }
+
+        [Fact]
+        public void REOShutterOpens()
+        {
+            using (var server = Start("MTBCtrlDeviceREO", "REO",
+                @"<Component Class='MTBCtrlShutterREO,MTBKernel' Name='Shutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'>
+                    <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
+                    <ChangerElements>
+                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'/>
+                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='Open' DisplayName='Open' Position='1'/>
+                    </ChangerElements>
+                  </Component>", "MTBSimREO", "<NodeStates>16</NodeStates><Component CmdNr='161' Read='3'/>"))
+            {
+                string id;
+                IMTBShutter shutter = (IMTBShutter)Login(out id).GetComponent("MTBRLShutter");
+
+                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(2, shutter.Position);
             }
         }
     }

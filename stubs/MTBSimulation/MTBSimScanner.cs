@@ -101,4 +101,61 @@ namespace ZENLELIO.MTB.Simulation
 			base.Handle(node, host, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
+
+	/// <summary>
+	/// REO node (038): its node states (<Simulation> NodeStates) and running state (0: ready); per
+	/// command number the monitoring byte a configuration (class 27) sets and the position a write
+	/// (class 25) sets, read back with class 24 and the read sub-number of <Component CmdNr Read>,
+	/// and reported as an event (class 7) with it.
+	/// </summary>
+	public class MTBSimREO : MTBSimCan29Device
+	{
+		private Hashtable m_Position = new Hashtable();
+		private Hashtable m_Monitoring = new Hashtable();
+
+		public MTBSimREO(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		private short ReadSub(short cmdNr)
+		{
+			XmlElement component = m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Component[@CmdNr='" + cmdNr + "']");
+			return component == null ? (short)-1 : Int16.Parse(component.GetAttribute("Read"));
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			byte[] bytes = data as byte[];
+			byte answer;
+			lock (this)
+			{
+				if (cmdClass == 0x20 && cmdNr == 1 && subNr == 2)
+					answer = Byte.Parse(Setting("NodeStates") ?? "0");
+				else if (cmdClass == 0x20 && subNr == 2)
+					answer = 0;
+				else if (cmdClass == 0x20 && subNr == 3)
+					answer = m_Monitoring.ContainsKey(cmdNr) ? (byte)m_Monitoring[cmdNr] : (byte)0;
+				else if (cmdClass == 0x1B && bytes != null && bytes.Length > 0)
+				{
+					m_Monitoring[cmdNr] = bytes[0];
+					return;
+				}
+				else if (cmdClass == 24 && subNr == ReadSub(cmdNr))
+					answer = m_Position.ContainsKey(cmdNr) ? (byte)m_Position[cmdNr] : (byte)0;
+				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && ReadSub(cmdNr) >= 0)
+				{
+					m_Position[cmdNr] = bytes[0];
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, ReadSub(cmdNr), pid, new byte[] { bytes[0] });
+					return;
+				}
+				else
+				{
+					base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+					return;
+				}
+			}
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { answer });
+		}
+	}
 }
