@@ -136,19 +136,19 @@ namespace MTB.Tests
                     <Components>
                       <Component Class='MTBCtrlShutterUniblitz,MTBKernel' Name='Shutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'>
                         <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
-                        <ChangerElements>" + Elements(2) + @"</ChangerElements>
+                        <ChangerElements>
+                          <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
+                          <Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>
+                        </ChangerElements>
                       </Component>
                     </Components>
                   </Device>"))
             {
                 string id;
                 IMTBShutter shutter = (IMTBShutter)Component(server, "MTBRLShutter", out id);
-                short closed = shutter.Position;
-                short open = (short)(closed == 1 ? 2 : 1);
+                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
 
-                Assert.True(shutter.SetPosition(id, open, MTBCmdSetModes.Synchronous));
-
-                Assert.Equal(open, shutter.Position);
+                Assert.Equal(2, shutter.Position);
             }
         }
 
