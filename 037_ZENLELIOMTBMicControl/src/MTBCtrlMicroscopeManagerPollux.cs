@@ -17,6 +17,13 @@ namespace ZENLELIO.MTB.MicControl
 		#endregion FIELDS
 
 		#region CTOR
+		/// <summary>
+		/// Reports a CAN error code of a command of this manager as an MTB error event.
+		/// </summary>
+		private void OnCan29Error(byte errorCode, object data)
+		{
+			OnMTBError(MTBExceptionCode.Can29Error, "CAN29 error 0x" + errorCode.ToString("X2"));
+		}
 
 		/// <summary>
 		/// Instantiation of MTBKernelPollux.MTBCtrlMicroscopeManagerPollux

@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.MicControl
          : base(device)
       {
          // The monitoring value is converted from another enum type through its numeric value.
-         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlScanningComponent.MultipleClientMonitoringType.MultipleClientObjChangerManuallyObservation);
+         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2);
          m_HasOilStop = false;
          m_OilStopActive = false;
          m_DescriptorEntries = new Dictionary<int, MTBCan29Descriptor>();
@@ -238,7 +238,7 @@ namespace ZENLELIO.MTB.MicControl
          }
          catch (Exception e)
          {
-            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBAPI_UNEXPECTED, e, new object[] { "ObjectiveChangerPollux \"" + Name + "\"" });
+            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ControlWareMissMatch, e, new object[] { "ObjectiveChangerPollux \"" + Name + "\"" });
          }
 
          // This only compares when no change has been detected yet. toCompare must be of this same
@@ -346,7 +346,7 @@ namespace ZENLELIO.MTB.MicControl
          {
             // Any read or build failure is rethrown as a hardware init error with the original
             // exception as the cause.
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBAPI_HARDWARE, x);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, x);
          }
          return true;
       }
@@ -652,7 +652,7 @@ namespace ZENLELIO.MTB.MicControl
          base(device)
       {
          // The monitoring value is converted from another enum type through its numeric value.
-         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlScanningComponent.MultipleClientMonitoringType.MultipleClientObjChangerManuallyObservation);
+         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2);
          m_DescriptorEntries = new Hashtable();
       }
 
@@ -938,7 +938,7 @@ namespace ZENLELIO.MTB.MicControl
          {
             // Any read or build failure is rethrown as a hardware init error with the original
             // exception as the cause.
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBAPI_HARDWARE, x);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, x);
          }
          return true;
       }

@@ -65,8 +65,8 @@ namespace ZENLELIO.MTB.MicControl
             byte[] tabAdrDest = new byte[] { (byte)m_CanID };
 			object readMessage = null;
 
-            if (!SendReadMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_READ_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition, null, out readMessage))
+            if (!SendReadMessage((short)CAN29MsgType.CAN29_READ_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES,
+                (short)CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition, null, out readMessage))
             {
                 // A failed read returns 0, and callers use it like a reported position.
                 return 0;
@@ -80,9 +80,9 @@ namespace ZENLELIO.MTB.MicControl
 		{
 		    // A second command while FULLBUSY is refused, not queued. The busy flag is set before
 		    // anything is sent, so later calls see it.
-		    if ( IsBusyState == BusyState.FULLBUSY )
+		    if ( IsBusyState == BusyState.Busy )
 				return false;
-	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.FULLBUSY);
+	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.Busy);
             // Waiting for the Nosepiece to be ready is a workarround.
             m_Nosepiece.WaitReady(5000);
 			// Reset before sending so a wait cannot be released by an earlier completion.
@@ -103,12 +103,12 @@ namespace ZENLELIO.MTB.MicControl
 			// The move uses the same message ID as the position read, and the SEND_REQ type
 			// selects the command. On send failure the ID is released and busy is cleared here,
 			// since no acknowledge will arrive to do it.
-			if ( !SendMessage( (short)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES, 
-				(short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition,
+			if ( !SendMessage( (short)CAN29MsgType.CAN29_SEND_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES, 
+				(short)CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition,
 				busyPID, data) )
 			{
 				((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID( busyPID);
-	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.COMPLETE);
+	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy);
 				return false;
 			}
 			// Waiting depends on mode and is done by DoSynchronous, whose failure is returned as
@@ -140,7 +140,7 @@ namespace ZENLELIO.MTB.MicControl
             // In Scan Operation this requires that the calibration is started early enough.
 	        m_Stage.CalibrateCmd( );
 	        // Busy is cleared and waiters released only after calibration has been started.
-	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.COMPLETE);
+	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -149,8 +149,8 @@ namespace ZENLELIO.MTB.MicControl
         {
             object readMessage = null;
 
-            if (!SendReadMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_READ_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition, null, out readMessage))
+            if (!SendReadMessage((short)CAN29MsgType.CAN29_READ_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES,
+                (short)CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition, null, out readMessage))
             {
                 // A failed read returns 0, the same value that means no tray is loaded.
                 return 0;
@@ -168,9 +168,9 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
             }
 			
-            if (IsBusyState == BusyState.FULLBUSY)
+            if (IsBusyState == BusyState.Busy)
 				return false;
-	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.FULLBUSY);
+	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.Busy);
 			m_SettledEvent.Reset();
 
             // slotNumber is stored as the process-ID tag and becomes the error detail if the
@@ -182,12 +182,12 @@ namespace ZENLELIO.MTB.MicControl
 
             data[0] = (byte)slotNumber;
 
-            if (!SendMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition,
+            if (!SendMessage((short)CAN29MsgType.CAN29_SEND_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES,
+                (short)CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition,
 				busyPID, data) )
 			{
 				((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID( busyPID);
-	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.COMPLETE);
+	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy);
 				return false;
 			}
 			if ( !DoSynchronous( mode, timeout) )
@@ -197,9 +197,9 @@ namespace ZENLELIO.MTB.MicControl
 
         private bool UnloadTrayCmd( MTBCmdSetModes mode, int timeout)
 		{
-		    if ( IsBusyState == BusyState.FULLBUSY )
+		    if ( IsBusyState == BusyState.Busy )
 				return false;
-	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.FULLBUSY);
+	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.Busy);
 			m_SettledEvent.Reset();
 
 			// Unload sends no payload. The tag is the slot loaded at request time, and completion
@@ -207,12 +207,12 @@ namespace ZENLELIO.MTB.MicControl
 			short busyPID = ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.RequestID( (( timeout > 0 ) ? timeout : m_SyncTimeout) + 100, new ProcessIDTimeoutFunc( OnLoadCompleted ),
 				m_ID, m_LoadedTraysSlotNumber );
             
-            if ( !SendMessage( (short)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES, 
-                (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition,
+            if ( !SendMessage( (short)CAN29MsgType.CAN29_SEND_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES, 
+                (short)CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition,
 				busyPID, null) )
 			{
 				((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID( busyPID);
-	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.COMPLETE);
+	            m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy);
 				return false;
 			}
 			if ( !DoSynchronous( mode, timeout) )
@@ -237,7 +237,7 @@ namespace ZENLELIO.MTB.MicControl
 		    if ( ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.RequestedForClient( m_ID) )
 				return;
 
-	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.COMPLETE);
+	        m_Device.UpdateComponentIsBusy( m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -253,8 +253,8 @@ namespace ZENLELIO.MTB.MicControl
             object readMessage;
             byte[] msg = new byte[] { (byte)slotNumber };
 
-            if (!SendReadMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_READ_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                (short)MTBCtrlDevice.CAN29MsgID.CAN29_SC_MESSAGES_SCAN_LED, msg, out readMessage))
+            if (!SendReadMessage((short)CAN29MsgType.CAN29_READ_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES,
+                (short)CAN29MsgID.CAN29_SC_MESSAGES_SCAN_LED, msg, out readMessage))
             {
                 return InvalidSlotLEDState;
             }
@@ -269,8 +269,8 @@ namespace ZENLELIO.MTB.MicControl
             // Sent under the work-state message ID as a SEND_REQ. true only means the message was
             // sent; m_SystemWorkingState is not changed here.
             byte[] msg = new byte[] { (byte)workingState };
-            if (!SendMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                (short)MTBCtrlDevice.CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE, msg))
+            if (!SendMessage((short)CAN29MsgType.CAN29_SEND_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES,
+                (short)CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE, msg))
             {
                 return false;
             }
@@ -281,9 +281,9 @@ namespace ZENLELIO.MTB.MicControl
         {
             object readMessage = null;
 
-            if (!SendReadMessage((short)MTBCtrlDevice.CAN29MsgType.CAN29_READ_REQ,
-                                 (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                                 (short)MTBCtrlDevice.CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE,
+            if (!SendReadMessage((short)CAN29MsgType.CAN29_READ_REQ,
+                                 (short)CAN29CMD.CAN29_SC_MESSAGES,
+                                 (short)CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE,
                                  null, out readMessage))
             {
                 // A failed read returns the enum's default value, not an error.
@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
 			object readMessage = null;
 			bool locked = false;
 
-			if ( !SendReadMessage( (short)MTBCtrlDevice.CAN29MsgType.CAN29_READ_REQ, (short)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES, (short)MTBCtrlDevice.CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS, null, out readMessage ) )
+			if ( !SendReadMessage( (short)CAN29MsgType.CAN29_READ_REQ, (short)CAN29CMD.CAN29_SC_MESSAGES, (short)CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS, null, out readMessage ) )
 			{
 				return false;
 			}
@@ -319,14 +319,14 @@ namespace ZENLELIO.MTB.MicControl
 				else
 				{
 					// lock to MTB
-					Lock( MTBBase.MainClientID );
+					Lock( "MainCtrl" );
 					locked = true;
 				}
 			}
 			else
 			{
 				if ( IsLocked )
-					Unlock( MTBBase.MainClientID );
+					Unlock( "MainCtrl" );
 				locked = false;
 			}
 			return locked;
@@ -345,7 +345,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				switch ( errorCode )
 				{
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_POS_NOT_ALLOWED: //This postion is no scan position ( LoadPosition )
+					case ( byte )CAN29Error.SCAN_POS_NOT_ALLOWED: //This postion is no scan position ( LoadPosition )
 						mtbResString = MTBResource.Instance.GetResString( "errPositionNotAllowed" );
 						// Position and slide errors use the command's tag as detail. The other
 						// codes fall back to the hex error code below.
@@ -353,69 +353,69 @@ namespace ZENLELIO.MTB.MicControl
 						exCode = unchecked( ( MTBExceptionCode )0x80041037 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_POS_NOT_REACHED: //Positioning not possible!!!
+					case ( byte )CAN29Error.SCAN_POS_NOT_REACHED: //Positioning not possible!!!
 						mtbResString = MTBResource.Instance.GetResString( "errPositionNotReached" );
 						detail = string.Format( "{0}", data );
 						exCode = unchecked( ( MTBExceptionCode )0x80041035 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_SLIDE_NOT_AVAILABLE: //No Slide at his slot!!!
+					case ( byte )CAN29Error.SCAN_SLIDE_NOT_AVAILABLE: //No Slide at his slot!!!
 						mtbResString = MTBResource.Instance.GetResString( "errSlideNotAvailable" );
 						detail = string.Format( "{0}", data );
 						exCode = unchecked( ( MTBExceptionCode )0x80041038 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_TRAY_ALREADY_LOADED: //Tray already moved!!!
+					case ( byte )CAN29Error.SCAN_TRAY_ALREADY_LOADED: //Tray already moved!!!
 						mtbResString = MTBResource.Instance.GetResString( "errTrayAlreadyLoaded" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041072 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_TRAY_NOT_LOADED: //Tray was not moved!!!
+					case ( byte )CAN29Error.SCAN_TRAY_NOT_LOADED: //Tray was not moved!!!
 						mtbResString = MTBResource.Instance.GetResString( "errTrayNotLoaded" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041073 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_NO_TRAY_LOADED: //No Tray loaded!!!
+					case ( byte )CAN29Error.SCAN_NO_TRAY_LOADED: //No Tray loaded!!!
 						mtbResString = MTBResource.Instance.GetResString( "errNoTrayLoaded" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041074 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_TRAY_NOT_UNLOADED: //Tray was not yet unloaded!!!...
+					case ( byte )CAN29Error.SCAN_TRAY_NOT_UNLOADED: //Tray was not yet unloaded!!!...
 						mtbResString = MTBResource.Instance.GetResString( "errTrayNotUnloaded" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041075 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_LOADER_INTERNAL: //Slide loader internal Error!!!
+					case ( byte )CAN29Error.SCAN_LOADER_INTERNAL: //Slide loader internal Error!!!
 						mtbResString = MTBResource.Instance.GetResString( "errLoaderInternal" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041076 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_TRAY_LOCKED: //Tray could not be locked!!!...
+					case ( byte )CAN29Error.SCAN_TRAY_LOCKED: //Tray could not be locked!!!...
 						mtbResString = MTBResource.Instance.GetResString( "errTrayNotAvailable" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041077 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_TIMEOUT:
+					case ( byte )CAN29Error.SCAN_TIMEOUT:
 						mtbResString = MTBResource.Instance.GetResString( "errTimeout" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041078 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_SYSTEM_INTERNAL_ERROR: //Sytem Internal Error in slide loader !!!! calling ABO Service 
+					case ( byte )CAN29Error.SCAN_SYSTEM_INTERNAL_ERROR: //Sytem Internal Error in slide loader !!!! calling ABO Service 
 						mtbResString = MTBResource.Instance.GetResString( "errSystemInternal" );
 						exCode = unchecked( ( MTBExceptionCode )0x80041079 );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_SLOT_OCCUPIED: //This slot is already occupied!!!
+					case ( byte )CAN29Error.SCAN_SLOT_OCCUPIED: //This slot is already occupied!!!
 						mtbResString = MTBResource.Instance.GetResString( "errSlotOccupied" );
 						exCode = unchecked( ( MTBExceptionCode )0x8004107A );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_NO_FREE_SLOT: //No other free slots!!!
+					case ( byte )CAN29Error.SCAN_NO_FREE_SLOT: //No other free slots!!!
 						mtbResString = MTBResource.Instance.GetResString( "errNoEmptySlot" );
 						exCode = unchecked( ( MTBExceptionCode )0x8004107B );
 						break;
 
-					case ( byte )MTBCtrlDevice.CAN29Error.SCAN_FILE_ERROR:
+					case ( byte )CAN29Error.SCAN_FILE_ERROR:
 						mtbResString = MTBResource.Instance.GetResString( "errFileIO" );
 						exCode = unchecked( ( MTBExceptionCode )0x8004107C );
 						break;
@@ -523,20 +523,20 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 
 			// Unsolicite Message from CAN module - scanner and cassS
-			if ( msgType == CZCom_MessageType.CZCom_MsgResponse && sourceAddr == (short)((MTBCtrlCanPortDevice)Device).CanNodeAddress &&
-				cmdNr == ( short )MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES )
+			if ( msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == (short)((MTBCtrlCanPortDevice)Device).CanNodeAddress &&
+				cmdNr == ( short )CAN29CMD.CAN29_SC_MESSAGES )
 			{
 				// SLIDE_LOADER carries incoming state updates. ACKNOWLEDGES carries replies to the
 				// send requests issued by the Cmd methods.
 				switch ( cmdClass )
 				{
-					case ( short )MTBCtrlDevice.CAN29Class.SLIDE_LOADER:
+					case ( short )CAN29Class.SLIDE_LOADER:
 						switch ( cmdSubNr )
 						{
-							case ( short )MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition:
+							case ( short )CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition:
 								UpdatePosition( (int)data[0] );
 								break;
-							case ( short )MTBCtrlDevice.CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS:
+							case ( short )CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS:
 								// Captured before the switch, because Lock and Unlock below may
 								// change IsLocked. The change check uses the state as it was when
 								// the message arrived.
@@ -553,13 +553,13 @@ namespace ZENLELIO.MTB.MicControl
 									{
 										case 0:
 											if ( IsLocked )
-												Unlock( MainClientID );
+												Unlock( "MainCtrl" );
 
 											break;
 
 										case 1:
 											if ( !IsLocked )
-												Lock( MainClientID );
+												Lock( "MainCtrl" );
 
 											break;
 										case 2:
@@ -576,24 +576,24 @@ namespace ZENLELIO.MTB.MicControl
 									IsLocked = lockState;
 								}
 								break;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition:
+                            case (short)CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition:
                                 // Listeners are notified before the slot number is stored.
                                 OnMTBTrayLoad(true, data[0]);
                                 m_LoadedTraysSlotNumber = data[0];
                                 break;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition:
+                            case (short)CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition:
                                 OnMTBTrayLoad(false, data[0]);
                                 // An unload message reports its slot to listeners but stores 0,
                                 // the value for no tray loaded.
                                 m_LoadedTraysSlotNumber = 0;
                                 break;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CAN29_SC_MESSAGES_SCAN_LED:
+                            case (short)CAN29MsgID.CAN29_SC_MESSAGES_SCAN_LED:
                                 OnMTBSlotLEDStateChanged(data[0], (MTBSlideScannerSlotLEDState)data[1]);
                                 // Stored only after OnMTBSlotLEDStateChanged, which skips
                                 // unchanged states by comparing with this cache.
                                 m_SlotLEDStates[data[0]] = (MTBSlideScannerSlotLEDState)data[1];
                                 break;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE:
+                            case (short)CAN29MsgID.CAN29_SC_MESSAGES_GET_SCAN_WORK_STATE:
                                 MTBSlideScannerSystemWorkingState sswState = (MTBSlideScannerSystemWorkingState)data[0];
                                 OnMTBSystemWorkingStateChanged(sswState);
                                 m_SystemWorkingState = sswState;
@@ -602,10 +602,10 @@ namespace ZENLELIO.MTB.MicControl
 								return;
 						}
 						return;
-					case ( short )MTBCtrlCanPortDevice.Can29Class.ACKNOWLEDGES:
+					case ( short )CAN29Class.ACKNOWLEDGES:
 						switch ( cmdSubNr )
 						{
-							case ( short )MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition: // take only in case of real asynchronous commands ( no polling )
+							case ( short )CAN29MsgID.CMDPERIPH_CZ_GetScannerSlidePosition: // take only in case of real asynchronous commands ( no polling )
 								// A non-zero third byte carries the error code. Position is taken
 								// only from acknowledges without error, but completion is queued
 								// either way.
@@ -621,14 +621,14 @@ namespace ZENLELIO.MTB.MicControl
 								// settled signal happen outside message handling.
 								ThreadPool.QueueUserWorkItem( new WaitCallback( OnSetPositionCompleted ) );
 								return;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition: // take only in case of real asynchronous commands ( no polling )
+                            case (short)CAN29MsgID.CMDPERIPH_CZ_FullLoadScannerTrayPosition: // take only in case of real asynchronous commands ( no polling )
 								if ( ( data.Length >= 3 ) && ( data[2] != 0 ) )
 									OnCan29Error( data[2], ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.GetTag(PID) );
 
 								((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID( PID);
 								ThreadPool.QueueUserWorkItem( new WaitCallback( OnLoadCompleted ) );
 								return;
-                            case (short)MTBCtrlDevice.CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition: // take only in case of real asynchronous commands ( no polling )
+                            case (short)CAN29MsgID.CMDPERIPH_CZ_EmptyLoadScannerTrayPosition: // take only in case of real asynchronous commands ( no polling )
 								if ( ( data.Length >= 3 ) && ( data[2] != 0 ) )
 									OnCan29Error( data[2], m_LoadedTraysSlotNumber );
 
@@ -760,7 +760,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
             // The microscope manager is started only for clients other than MainClientID and only
             // if it is not monitoring yet.
-            if ((clientID != MainClientID) && (!m_MicroscopeManager.IsMonitoring))
+            if ((clientID != "MainCtrl") && (!m_MicroscopeManager.IsMonitoring))
 		    {
                 m_MicroscopeManager.StartMonitoring( clientID);
 		    }
@@ -789,7 +789,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if ( !base.StopMonitoring( clientID ) )
 				return false;
-            if ((clientID != MainClientID) && (m_MicroscopeManager.IsMonitoring))
+            if ((clientID != "MainCtrl") && (m_MicroscopeManager.IsMonitoring))
             {
                 m_MicroscopeManager.StopMonitoring( clientID);
             }
@@ -807,7 +807,7 @@ namespace ZENLELIO.MTB.MicControl
 			if ( log.IsDebugEnabled ) log.Debug( "Lock ID " + clientID );
 			// Set for the whole call and cleared on every exit, including before each throw.
 			m_LockingChanging = true;
-			bool ctlrLocking = (clientID == MainClientID);
+			bool ctlrLocking = (clientID == "MainCtrl");
 			if ( IsLocked )
 			{
 				// Relocking while locked succeeds without change for MainClientID and
@@ -840,8 +840,8 @@ namespace ZENLELIO.MTB.MicControl
 				byte[] adrDest = new byte[] { 1 };
 
 				object responseData;
-				SendReadMessage( (Int16)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (Int16)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-					(Int16)MTBCtrlDevice.CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS,
+				SendReadMessage( (Int16)CAN29MsgType.CAN29_SEND_REQ, (Int16)CAN29CMD.CAN29_SC_MESSAGES,
+					(Int16)CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS,
 					adrDest, out responseData );
 			}
 			// The locker is recorded even when no message was sent.
@@ -858,7 +858,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if ( log.IsDebugEnabled ) log.Debug( "Unlock ID " + clientID );
 			m_LockingChanging = true;
-			bool ctlrLocking = ( clientID == MainClientID );
+			bool ctlrLocking = ( clientID == "MainCtrl" );
 			// A client that does not hold the lock gets false and no error event. MainClientID
 			// passes this check always.
 			if ( !ctlrLocking && !IsLockedForClient( clientID ) )
@@ -873,8 +873,8 @@ namespace ZENLELIO.MTB.MicControl
 				byte[] adrDest = new byte[ 1];
 
 				object responseData;
-				SendReadMessage( (Int16)MTBCtrlDevice.CAN29MsgType.CAN29_SEND_REQ, (Int16)MTBCtrlDevice.CAN29CMD.CAN29_SC_MESSAGES,
-                    (Int16)MTBCtrlDevice.CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS,
+				SendReadMessage( (Int16)CAN29MsgType.CAN29_SEND_REQ, (Int16)CAN29CMD.CAN29_SC_MESSAGES,
+                    (Int16)CAN29MsgID.CAN29_MSG_SC_GET_SCAN_ACCESS,
 					adrDest, out responseData ) ;
 			}
 			// An empty string marks no locker.

@@ -83,7 +83,7 @@ namespace ZENLELIO.MTB.MicControl
                     if (descriptorEntries == null || !descriptorEntries.ContainsKey((int)MTBCts30Descriptors.LongName))
                     {
                         // get long name from hardware
-                        byte[] buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)(5377 + position), (ushort)MTBCts30Descriptors.LongName, null);
+                        byte[] buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)(5377 + position)), (byte)((ushort)MTBCts30Descriptors.LongName), null);
                         reflector.LongName = MTBTool.ConvertCan29String(buffer, 4);
                     }
                     else
@@ -182,7 +182,7 @@ namespace ZENLELIO.MTB.MicControl
                     for (short i = 0; i < m_MaxPosition; i++)
                     {
                         ushort nodeId = (ushort)(5377 + i);
-                        byte[] buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)MTBCts30Descriptors.Name, null);
+                        byte[] buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)MTBCts30Descriptors.Name), null);
                         string id = MTBTool.ConvertCan29String(buffer, 4);
 
                         // try to create reflector code from XML
@@ -199,7 +199,7 @@ namespace ZENLELIO.MTB.MicControl
                                 if (j == 1)
                                     continue;
 
-                                buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)(16 + j), null);
+                                buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)(16 + j)), null);
                                 m_DescriptorEntries[(int)MTBCts30Descriptors.LongName + j] = new MTBCan29Descriptor(buffer);
                             }
 
@@ -213,23 +213,23 @@ namespace ZENLELIO.MTB.MicControl
                                     {
                                         for (int k = 0; k <= 4; k++)
                                         {
-                                            buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)(48 + j * 16 + k), null);
+                                            buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)(48 + j * 16 + k)), null);
                                             m_DescriptorEntries[48 + j * 16 + k] = new MTBCan29Descriptor(buffer);
                                         }
                                     }
-                                    buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)MTBCts30Descriptors.ExcitationStrength, null);
+                                    buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)MTBCts30Descriptors.ExcitationStrength), null);
                                     m_DescriptorEntries[(int)MTBCts30Descriptors.ExcitationStrength] = new MTBCan29Descriptor(buffer);
                                     break;
                                 case "contrast":
                                     for (int j = 0; j < 5; j++)
                                     {
                                         // Descriptors 33..37.
-                                        buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)(33 + j), null);
+                                        buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)(33 + j)), null);
                                         m_DescriptorEntries[33 + j] = new MTBCan29Descriptor(buffer);
                                     }
                                     break;
                                 case "optovar":
-                                    buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)MTBCts30Descriptors.MagnificationFactor, null);
+                                    buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)MTBCts30Descriptors.MagnificationFactor), null);
                                     m_DescriptorEntries[(int)MTBCts30Descriptors.MagnificationFactor] = new MTBCan29Descriptor(buffer);
                                     break;
                                 case "none":
@@ -240,7 +240,7 @@ namespace ZENLELIO.MTB.MicControl
                                     for (int j = 0; j < 6; j++)
                                     {
                                         // Descriptors 38..43.
-                                        buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptorCmd(true, nodeId, (ushort)(38 + j), null);
+                                        buffer = (byte[])((MTBCtrlCan29Device)this.m_MicroscopeManager.Device).ReadDescriptor(true, (short)(nodeId), (byte)((ushort)(38 + j)), null);
                                         m_DescriptorEntries[38 + j] = new MTBCan29Descriptor(buffer);
                                     }
                                     break;

@@ -43,4 +43,22 @@ namespace ZENLELIO.MTB.MicControl
 	{
 		CANNODE_BIOS = 0x15
 	}
+
+	internal enum MTBCts30ComponentNumbers
+	{
+		ReflChanger = 0x2A
+	}
+
+	/// <summary>
+	/// Descriptor entries of a reflector module: the texts from LongName (16) on, Name and the
+	/// module type (Magnification) among them; the type-specific entries after them.
+	/// </summary>
+	internal enum MTBCts30Descriptors
+	{
+		LongName = 0x10,
+		Name = 0x11,
+		Magnification = 0x12,
+		MagnificationFactor = 0x2D,
+		ExcitationStrength = 0x2E
+	}
 }
