@@ -31,6 +31,15 @@ namespace MTB.Tests
         </Simulation>
         <Components/>
       </Device>
+      <Device Class='MTBCtrlMainDevicePollux,MTBKernel' Name='PolluxMain' DisplayName='Pollux Main' External='false' CanNode='25' PortType='USB' PortNo='15' PortBaudAddr='0' RTSCTS='false'>
+        <SimulationMode>true</SimulationMode>
+        <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29StatisticsDevice</SimulationClass>
+        <Simulation>
+          <ApplicationName>AMP</ApplicationName><ApplicationVersion>2.05</ApplicationVersion>
+          <Statistics><Record CanAddress='26' DeviceID='00' Current='true' Parameter='2' Value='4711' Limit='100000' Description='Travel'/></Statistics>
+        </Simulation>
+        <Components/>
+      </Device>
       <Device Class='MTBCtrlTriggerDevicePollux,MTBKernel' Name='PolluxTrigger' DisplayName='Pollux Trigger' External='false' CanNode='85' PortType='USB' PortNo='12' PortBaudAddr='0' RTSCTS='false'>
         <SimulationMode>true</SimulationMode>
         <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29TriggerDevice</SimulationClass>
@@ -81,6 +90,26 @@ namespace MTB.Tests
                 Assert.Contains("ComponentName='Nosepiece'><StatisticsInfoExchanged Description='Nosepiece turns'><Value>77</Value>", xml);
                 // the catalogue (MTBComponents.xml and its included 037-046 part) names the device
                 Assert.Contains("MTBCtrlInterfaceDeviceVitro,MTBKernel", connection.GetConfiguration(id).ReadComponents());
+            }
+        }
+
+        [Fact]
+        public void StatisticsOfThePolluxMainDeviceAreRead()
+        {
+            using (var server = Start())
+            {
+                string id;
+                IMTBRoot root = Login(out id);
+                IMTBDescriptors device = null;
+                for (int i = 0; i < root.GetDeviceCount(); i++)
+                    if (root.GetDevice(i).Name == "Pollux Main")
+                        device = (IMTBDescriptors)root.GetDevice(i);
+                Assert.NotNull(device);
+
+                string xml = device.GetComponentInfoXML();
+
+                Assert.Contains("<Component ComponentName=\"X Scan Table\"><CANAddress>0x26</CANAddress><DeviceID>0x00</DeviceID><FirmwareVersion>2.05</FirmwareVersion>", xml);
+                Assert.Contains("<StatisticsInfoCurrentValue>4711</StatisticsInfoCurrentValue><StatisticsInfoCurrentMaxValue>100000</StatisticsInfoCurrentMaxValue>", xml);
             }
         }
 
