@@ -17,6 +17,13 @@ namespace ZENLELIO.MTB.MicControl
 		#endregion FIELDS
 
 		#region CTOR
+		/// <summary>
+		/// Reports a CAN error code of a command of this manager as an MTB error event.
+		/// </summary>
+		private void OnCan29Error(byte errorCode, object data)
+		{
+			OnMTBError(MTBExceptionCode.Can29Error, "CAN29 error 0x" + errorCode.ToString("X2"));
+		}
 
 		/// <summary>
 		/// Instantiation of MTBKernelPollux.MTBCtrlMicroscopeManagerPollux
@@ -87,7 +94,7 @@ namespace ZENLELIO.MTB.MicControl
 				return;
 			}
 
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 			m_SettledEvent.Set();
 		}
 
@@ -122,7 +129,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			// Only descriptor events sent from this node's own CAN address are handled. Everything
 			// else is left for the nested component further down.
-			if (msgType != CZCom_MessageType.CZCom_MessageType_DESCRIPTOR_EVENT || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
 			{
 				return;
 			}
@@ -321,9 +328,9 @@ namespace ZENLELIO.MTB.MicControl
 			// stays 0, and descriptor 0x70 + i - 1 is read into slot i, e.g. i = 1 reads 0x70.
 			for (int i = 1; i < m_ParfocalValues.Length; i++)
 			{
-				m_ParfocalValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x70 + i - 1), typeof(int));
-				m_ParcentralXValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x90 + i - 1), typeof(int));
-				m_ParcentralYValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0xA0 + i - 1), typeof(int));
+				m_ParfocalValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x70 + i - 1)), typeof(int));
+				m_ParcentralXValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x90 + i - 1)), typeof(int));
+				m_ParcentralYValues[i] = (int)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0xA0 + i - 1)), typeof(int));
 			}
 
 			// Older firmware has no silent-mode descriptor 0x41, so the feature is withdrawn after
@@ -356,7 +363,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				if (m_HasParfocalCorrectionSilentMode && ParfocalCorrectionSilentModeOnOff == MTBOnOff.On)
 				{
-					((MTBCtrlFocusPollux)m_Focus).SetNewCorrectionOffset(m_ParfocalValues[objPos]);
+					((MTBCtrlFocusPollux)m_Focus).SetNewCorrectionOffset(m_ParfocalValues[objPos], null);
 				}
 			}
 
@@ -365,8 +372,8 @@ namespace ZENLELIO.MTB.MicControl
 				if (m_HasParcentralCorrectionSilentMode && ParcentralCorrectionSilentModeOnOff == MTBOnOff.On)
 				{
 					MTBCtrlStage stage = (MTBCtrlStage)((MTBCtrlStagePollux)m_Device.Root.GetComponentFullConfig("MTBStage"));
-					((MTBCtrlStageAxisPollux)stage.XAxis).SetNewCorrectionOffset(m_ParcentralXValues[objPos]);
-					((MTBCtrlStageAxisPollux)stage.YAxis).SetNewCorrectionOffset(m_ParcentralYValues[objPos]);
+					((MTBCtrlStageAxisPollux)stage.XAxis).SetNewCorrectionOffset(m_ParcentralXValues[objPos], null);
+					((MTBCtrlStageAxisPollux)stage.YAxis).SetNewCorrectionOffset(m_ParcentralYValues[objPos], null);
 				}
 			}
 
@@ -430,7 +437,7 @@ namespace ZENLELIO.MTB.MicControl
 						PID, message))
 			{
 				((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID(PID);
-				m_Device.UpdateComponentIsBusy(m_ID, BusyState.None);
+				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 				return false;
 			}
 
@@ -451,7 +458,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParfocalCorrectionOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x40, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x40), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		protected override void SetParfocalCorrectionSilentModeOnOffCmd(MTBOnOff onOff)
@@ -476,7 +483,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			else
 			{
-				return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x41, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+				return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x41), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 			}
 		}
 
@@ -489,7 +496,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParcentralCorrectionOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x43, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x43), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		protected override void SetParcentralCorrectionSilentModeOnOffCmd(MTBOnOff onOff)
@@ -501,7 +508,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override MTBOnOff ReadParcentralCorrectionSilentModeOnOff()
 		{
-			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptorCmd(true, 0x1000, (ushort)0x44, typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
+			return ((byte)((MTBCtrlCan29Device)m_Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)0x44), typeof(byte)) == (byte)(1) ? MTBOnOff.On : MTBOnOff.Off);
 		}
 
 		/// <summary>

@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.MicControl {
 
       // Skip if the source is another control node than main node.
       // Analyze also the speed of other nodes, but do not apply the mapping, but forward the messages
-      if (msgType == CZCom_MessageType.CZCom_MsgType_Cmd && sourceAddr == ((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress) {
+      if (msgType == CZCom_MessageType.CZCom_MessageType_CAN29 && sourceAddr == ((MTBCtrlCanPortDevice)m_OwnerMicroscopeManager.Device).CanNodeAddress) {
         // Only command numbers 0x15 and 0xA0 from the manager's node get past this point.
         switch (cmdNr) {
           case 0x15: // 21
@@ -102,9 +102,9 @@ namespace ZENLELIO.MTB.MicControl {
     protected override bool ReadValues(int[] componentPositions, out int[] values) {
       // Positions are 1-based, so position 1 reads offsets 0x70, 0x90 and 0xA0. Each value is a
       // separate read.
-      int z = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x70 + componentPositions[0] - 1), typeof(int));
-      int x = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0x90 + componentPositions[0] - 1), typeof(int));
-      int y = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptorCmd(true, 0x1000, (ushort)(byte)(0xA0 + componentPositions[0] - 1), typeof(int));
+      int z = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x70 + componentPositions[0] - 1)), typeof(int));
+      int x = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0x90 + componentPositions[0] - 1)), typeof(int));
+      int y = (int)((MTBCtrlCan29Device)m_OwnerMicroscopeManager.Device).ReadDescriptor(true, (short)(0x1000), (byte)((ushort)(byte)(0xA0 + componentPositions[0] - 1)), typeof(int));
       values = new int[] { z, x, y };
       return true;
     }

@@ -45,7 +45,7 @@ namespace ZENLELIO.MTB.MicControl
 
      // Only ACTUAL messages from this device's node and this component's command number are
      // handled; the data bytes are read only after these checks.
-     if (msgType != CZCom_MessageType.ACTUAL) return;
+     if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29) return;
      if (sourceAddr != m_Device.CanNodeAddress) return;
      if (cmdNr != m_BaseREOComponent.CmdNr) return;
 
@@ -62,7 +62,7 @@ namespace ZENLELIO.MTB.MicControl
               UpdatePosition(MTBTool.ConvertCan29Short(data, 0));
               SettledEvent.Set();
               UpdateSettled(Position);
-              m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+              m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
               break;
 
             case (Int16) 3:
@@ -71,11 +71,11 @@ namespace ZENLELIO.MTB.MicControl
               bool onOff = (data[0] == 2);
               // The event fires before the stored state changes, so handlers can still read the
               // old value from OnOff.
-              OnOnOffChanged(onOff ? MTBOnOff.ON : MTBOnOff.OFF);
-              this.OnOff = onOff ? MTBOnOff.ON : MTBOnOff.OFF;
+              OnOnOffChanged(onOff ? MTBOnOff.On : MTBOnOff.Off);
+              this.OnOff = onOff ? MTBOnOff.On : MTBOnOff.Off;
               SettledEvent.Set();
               UpdateSettled(Position);
-              m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+              m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
               break;
 
           } // switch
@@ -103,7 +103,7 @@ namespace ZENLELIO.MTB.MicControl
       catch (Exception e) 
       { // Fehler
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-          MTBExceptionCode.CONFIG_FILE_ERROR, e, "CLX000LEDLampREO \"" + this.Name + "\"");
+          MTBExceptionCode.ErrConfigFile, e, "CLX000LEDLampREO \"" + this.Name + "\"");
       } // Fehler
 
       if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose) Trace.Unindent();
@@ -129,7 +129,7 @@ namespace ZENLELIO.MTB.MicControl
           // and fails initialization.
           if ((stat & 0x0001) == 0)
           { // Verbindung fehlt
-            m_ConfigurationHasChanged = true;
+            ConfigurationHasChanged = true;
             TraceConfigChanged("Device available","false","true");
             return false;
           } // Verbindung fehlt
@@ -145,10 +145,10 @@ namespace ZENLELIO.MTB.MicControl
       } // try
       catch (Exception e)
       { // Fehler
-        m_ConfigurationHasChanged = true;
+        ConfigurationHasChanged = true;
         TraceConfigChanged("General failure","","");
         throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-          MTBExceptionCode.UNEXPECTED_EXCEPTION, e);
+          MTBExceptionCode.ControlWareMissMatch, e);
       } // Fehler
 
       return true;
@@ -221,16 +221,16 @@ namespace ZENLELIO.MTB.MicControl
       // Settled is reset and busy set before sending, so the reply in AnalyseMessage can clear
       // both; on a send failure busy is cleared here instead.
       SettledEvent.Reset();
-      m_Device.UpdateComponentIsBusy(ID, BusyState.POSITIONING);
+      m_Device.UpdateComponentIsBusy(ID, BusyState.Busy);
 
       // On is sent as 2 and off as 1, matching what AnalyseMessage and ReadOnOff decode.
-      byte[] data = new byte[]{(byte)(onOff == MTBOnOff.ON ? 2 : 1)};
+      byte[] data = new byte[]{(byte)(onOff == MTBOnOff.On ? 2 : 1)};
       bool ret = m_BaseREOComponent.SendMsg(mode, 
         (Int16)25, (Int16)3, data, null, -1);
 
       if (!ret)
       {
-        m_Device.UpdateComponentIsBusy(ID, BusyState.NONE);
+        m_Device.UpdateComponentIsBusy(ID, BusyState.NotBusy);
         return false;
       }
 
@@ -250,9 +250,9 @@ namespace ZENLELIO.MTB.MicControl
       // A failed read is reported as OFF, so it cannot be told apart from a lamp that is really
       // off.
       if (!succ)          
-        return MTBOnOff.OFF;
+        return MTBOnOff.Off;
 
-      MTBOnOff onOff = ((byte[])readData)[0] == 2 ? MTBOnOff.ON : MTBOnOff.OFF;
+      MTBOnOff onOff = ((byte[])readData)[0] == 2 ? MTBOnOff.On : MTBOnOff.Off;
 
       return onOff;
 

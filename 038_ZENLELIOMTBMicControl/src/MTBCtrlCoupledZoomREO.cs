@@ -133,7 +133,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (currentSelection == 3)
 				return;
 
-			SetZoomSelectionCmd(m_LastZoomSelectionCmd, MTBCmdSetModes.Asynchronous, 0);
+			SetZoomSelectionCmd(m_LastZoomSelectionCmd, MTBCmdSetModes.Async, 0);
 		}
 
 		protected override void AnalyseMessage(CZCom_MessageType msgType,
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
 				messageBr = (byte[])message;
 
 			// check if it is a reply to me
-			if (msgType != CZCom_MessageType.CZCom_DATAREPLY
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29
 				|| sourceAddr != m_Device.CanNodeAddress
 				|| cmdNr != m_BaseREOComponent.CmdNr)
 			{
@@ -189,10 +189,10 @@ namespace ZENLELIO.MTB.MicControl
 			catch (Exception e)
 			{
 				// Any failure while reading the hardware is reported as a configuration change.
-				m_ConfigurationHasChanged = true;
+				ConfigurationHasChanged = true;
 				TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-					MTBExceptionCode.MTB_DLG_ILLEGAL_CONFIGURATION, e);
+					MTBExceptionCode.ControlWareMissMatch, e);
 			}
 
 			return true;

@@ -16,7 +16,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_IsCan29 = false;
 			m_UseMonitoringThreads = false;
 			// Position commands are announced to clients as fast-mode only.
-			m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.cmdFast;
+			m_AvailableCmdSetModes["SETPOSITION"] = MTBCmdSetModes.fast;
 	
 		}
 
@@ -69,9 +69,9 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Both the 2 and 4 accessibility flags must be unset to refuse; either one alone
 			// allows control.
-			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
+			if ((m_Accessibility & (MTBAccessibility)(4 + 2)) == 0)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.WrongCompIstate);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
 			if (IsLockedForOtherClient(clientID))
 			{
@@ -82,9 +82,9 @@ namespace ZENLELIO.MTB.MicControl
 
 		public override bool SetPosition(string clientID, Int16 position, MTBCmdSetModes mode)
 		{
-			if ((m_Accessibility & (MTBAccessibilityFlags)(4 + 2)) == 0)
+			if ((m_Accessibility & (MTBAccessibility)(4 + 2)) == 0)
 			{
-				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.WrongCompIstate);
+				throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 			}
 			if (IsLockedForOtherClient(clientID))
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Xml;
 
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;
@@ -58,7 +57,7 @@ namespace ZENLELIO.MTB.MicControl
       catch (Exception lcException)
       {
         throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                                   MTBDeviceCodes.ERR_CONFIGFILE_V, lcException, "FilterChangerSutter \"" + Name + "\"");
+                                   MTBExceptionCode.ErrConfigFile, lcException, "FilterChangerSutter \"" + Name + "\"");
       }
     }
 

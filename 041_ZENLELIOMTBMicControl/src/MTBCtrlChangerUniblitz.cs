@@ -48,7 +48,7 @@ namespace ZENLELIO.MTB.MicControl
         private void FinishMove(object state)
         {
             UpdateSettled(m_TargetPosition);
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.Ready);
+            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             m_SettledEvent.Set();
         }
 
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
             } catch (Exception ex) {
                 // Parse failures, whether format or overflow, are reported as configuration errors
                 // that name this component.
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTB.ErrC.E_CONFIGURATION, ex, new object[] { "ChangerUniblitz \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new object[] { "ChangerUniblitz \"" + Name + "\"" });
             }
         }
 

@@ -89,7 +89,7 @@ namespace ZENLELIO.MTB.MicControl
         /// </summary>
         public override bool Connect()
         {
-            ((BelbeNia.IPort)m_CanPort).FormatFilter = BelbeNia.CZCom_FormatFilter.MTypeCOMMCRAW;
+            ((BelbeNia.IPort)m_CanPort).FormatFilter = BelbeNia.CZCom_FormatFilter.CZCom_FormatFilter_Raw;
             // The filter is set before the base connects, so the port is opened for raw messages.
             return base.Connect();
         }
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
             if (string.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 return false;
 
             // Only the first character is sent, truncated to one byte; for example, 'A' gives
@@ -147,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
             if (string.IsNullOrEmpty(message))
                 return false;
 
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
                 return false;
 
             return Send((byte)message[0]);

@@ -11,13 +11,13 @@ namespace ZENLELIO.MTB.MicControl
     public class MTBCtrlDL450BestModeOnOffChanger : MTBCtrlCan29StandAloneChanger, IMTBChanger
     {
 
-        public MTBCtrlDL450BestModeOnOffChanger(ZENLELIO.MTB.Api.MTBCtrlDevice device)
+        public MTBCtrlDL450BestModeOnOffChanger(MTBCtrlDevice device)
             :
             base(device)
         {
             // Same monitoring mode as the contrast changer, assigned once the base component
             // exists.
-            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.IgnoreLatestExternMovementJob;
+            m_BaseCan29StandAloneComponent.MultipleClientMonitoring = MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2;
         }
 
     } // class MTBCtrlDL450BestModeOnOffChanger
