@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Xml;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
-using MTBCtrlServos;
-using MTBCtrlCan29Axis;
-using MTBCtrlCan29Changers;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -35,7 +32,7 @@ namespace ZENLELIO.MTB.MicControl
          : base(device)
       {
          // The monitoring value is converted from another enum type through its numeric value.
-         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlScanningComponent.MultipleClientMonitoringType.MultipleClientObjChangerManuallyObservation);
+         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2);
          m_HasOilStop = false;
          m_OilStopActive = false;
          m_DescriptorEntries = new Dictionary<int, MTBCan29Descriptor>();
@@ -191,7 +188,7 @@ namespace ZENLELIO.MTB.MicControl
 
          // Only Get_Message replies from address 25 with command number 21, class 7 and sub number
          // 4 are examined.
-         if (msgType != CZCom_MessageType.Get_Message || sourceAddr != 25 || cmdNr != 21)
+         if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != 25 || cmdNr != 21)
             return;
 
          if (cmdClass == 7)
@@ -241,7 +238,7 @@ namespace ZENLELIO.MTB.MicControl
          }
          catch (Exception e)
          {
-            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBAPI_UNEXPECTED, e, new object[] { "ObjectiveChangerPollux \"" + Name + "\"" });
+            throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ControlWareMissMatch, e, new object[] { "ObjectiveChangerPollux \"" + Name + "\"" });
          }
 
          // This only compares when no change has been detected yet. toCompare must be of this same
@@ -300,7 +297,7 @@ namespace ZENLELIO.MTB.MicControl
                   int curr_descr = 23 + (i * 16);
                   // The name descriptor is read first because its id picks the component file
                   // entry.
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   // Try to get the name of the objective at i. This is needed to determine what type of
@@ -315,11 +312,11 @@ namespace ZENLELIO.MTB.MicControl
                   // Descriptors 20 and 21 are always read. Both paths of CreateObjectiveType use
                   // them: the stored objective is updated with them, or the objective is built
                   // from them.
-                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   curr_descr = 21 + (i * 16);
-                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                  tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                   m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
 
                   // Create an objective from the component file. If this fails, read the remaining
@@ -333,7 +330,7 @@ namespace ZENLELIO.MTB.MicControl
                         if (j != 20 && j != 21 && j != 23)
                         {
                            curr_descr = i * 16 + j;
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (byte)curr_descr, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)0x1410), (byte)((byte)curr_descr), null);
                            m_DescriptorEntries[curr_descr] = new MTBCan29Descriptor(tempValsBytes);
                         }
                      }
@@ -349,7 +346,7 @@ namespace ZENLELIO.MTB.MicControl
          {
             // Any read or build failure is rethrown as a hardware init error with the original
             // exception as the cause.
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBAPI_HARDWARE, x);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, x);
          }
          return true;
       }
@@ -366,7 +363,7 @@ namespace ZENLELIO.MTB.MicControl
 
          // A synchronous request runs on the caller's thread. Anything else goes to the single
          // pool thread reserved in the constructor.
-         if ((mode & MTBCmdSetModes.SynchronousOperation) == MTBCmdSetModes.SynchronousOperation)
+         if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous)
             SetPositionCmdAsync(param);
          else
             MTBThreadPool.StartThread(m_SetPositionThreadID, param);
@@ -441,7 +438,7 @@ namespace ZENLELIO.MTB.MicControl
             m_FocusPosToRestore = m_Focus.Position;
 
             // move the focus
-            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.SynchronousOperation);
+            m_Focus.SetPositionCmd(m_FocusPosToRestore - 2000000, MTBCmdSetModes.Synchronous, -1);
          }
       }
    
@@ -466,7 +463,7 @@ namespace ZENLELIO.MTB.MicControl
                // saved focus is restored synchronously.
                deltaPos = m_Focus.Position;
                // move the focus (we either have restore the state before moving the stage on scan level or we to move the focus to the correct position)
-               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.SynchronousOperation);
+               m_Focus.SetPositionCmd(m_FocusPosToRestore, MTBCmdSetModes.Synchronous, -1);
             }
 
             // move focus, x- and y-axis by the value for Parfocality and Parcentality at the new position
@@ -481,12 +478,12 @@ namespace ZENLELIO.MTB.MicControl
                if (m_MicroscopeManager.HasParfocalCorrection && m_MicroscopeManager.ParfocalCorrection == MTBOnOff.On)
                {
                   // check if focus position offset is within the limits
-                  int posOffset = m_Focus.UseOffset(deltaPos, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  int posOffset = m_Focus.UseOffset(deltaPos, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parfocality value
                   posOffset += m_MicroscopeManager.ParfocalValues[m_Position] - m_MicroscopeManager.ParfocalValues[m_LastPosition];
 
                   // set the new position
-                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_Focus.SetPositionCmd(m_Focus.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForFocus = true;
                }
 
@@ -495,21 +492,21 @@ namespace ZENLELIO.MTB.MicControl
                if (m_MicroscopeManager.HasParcentralCorrection && m_MicroscopeManager.ParcentralCorrectionOnOff == MTBOnOff.On)
                {
                   // check if x-axis position offset is within the limits
-                  int posOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  int posOffset = m_XAxis.UseOffset(m_XAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parcentrality value
                   posOffset += m_MicroscopeManager.ParcentralXValues[m_Position] - m_MicroscopeManager.ParcentralXValues[m_LastPosition];
 
                   // set the new position
-                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_XAxis.SetPositionCmd(m_XAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForStage = true;
 
                   // check if y-axis position offset is within the limits
-                  posOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.AbsoluteActValue);
+                  posOffset = m_YAxis.UseOffset(m_YAxis.Position, MTBCtrlContinual.UseOffsetReturn.UserValue);
                   // correct it, by the difference of the new and prev. parcentrality value
                   posOffset += m_MicroscopeManager.ParcentralYValues[m_Position] - m_MicroscopeManager.ParcentralYValues[m_LastPosition];
 
                   // set the new position
-                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.AbsoluteTargetValue), MTBCmdSetModes.Asynchronous) == true)
+                  if (m_YAxis.SetPositionCmd(m_YAxis.UseOffset(posOffset, MTBCtrlContinual.UseOffsetReturn.DeviceValue), MTBCmdSetModes.Async, -1) == true)
                      waitForStage = true;
                }
 
@@ -655,7 +652,7 @@ namespace ZENLELIO.MTB.MicControl
          base(device)
       {
          // The monitoring value is converted from another enum type through its numeric value.
-         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlScanningComponent.MultipleClientMonitoringType.MultipleClientObjChangerManuallyObservation);
+         m_BaseCan29StandAloneComponent.MultipleClientMonitoring = (MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType)(MTBCtrlCan29StandAloneChangerComponent.MultipleClientMonitoringType.Version2);
          m_DescriptorEntries = new Hashtable();
       }
 
@@ -721,7 +718,7 @@ namespace ZENLELIO.MTB.MicControl
                // Read the long name of the reflector from hardware
                if (descriptorEntries == null || (!descriptorEntries.ContainsKey(16)))
                {
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)(0x1501 + position), 16, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)((ushort)(0x1501 + position)), (byte)(16), null);
                   refl.LongName = MTBTool.ConvertCan29String(tempValsBytes, 4);
                }
                else
@@ -788,7 +785,7 @@ namespace ZENLELIO.MTB.MicControl
          if (bytesMsg == null || bytesMsg.Length == 0)
             return;
 
-         if (msgType != CZCom_MessageType.Get_Message || sourceAddr != 25 || cmdNr != 21)
+         if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != 25 || cmdNr != 21)
             return;
 
          if (cmdClass == 7)
@@ -852,7 +849,7 @@ namespace ZENLELIO.MTB.MicControl
                   // exact type of the reflector and so we have a very bad error handling. So currently this is only 
                   // implemented for standard reflectors. For other types, we accept a smaller error handling and 
                   // derived from the type identifier the type of the element.
-                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 17, null);
+                  byte[] tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(17), null);
                   string id = MTBTool.ConvertCan29String(tempValsBytes, 4);
                   
                   // Create a reflector from the component file. If this fails, read the descriptors 
@@ -871,7 +868,7 @@ namespace ZENLELIO.MTB.MicControl
                      {
                         if (j != 1) // relative name has already been read
                         {
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(16 + j), null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(16 + j)), null);
                            m_DescriptorEntries[16 + j] = new MTBCan29Descriptor(tempValsBytes);
                         }
                      }
@@ -888,31 +885,31 @@ namespace ZENLELIO.MTB.MicControl
                            {
                               for (int k = 0; k <= 4; k++)
                               {
-                                 tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(48 + j * 16 + k), null);
+                                 tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(48 + j * 16 + k)), null);
                                  m_DescriptorEntries[48 + j * 16 + k] = new MTBCan29Descriptor(tempValsBytes);
                               }
                            }
                            // Load empty stringstage index too
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 101, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(101), null);
                            m_DescriptorEntries[101] = new MTBCan29Descriptor(tempValsBytes);
                            break;
                         case "contrast":
                            // A contrast element reads descriptors 33 to 37.
                            for (int j = 0; j < 5; j++)
                            {
-                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(33 + j), null);
+                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(33 + j)), null);
                               m_DescriptorEntries[33 + j] = new MTBCan29Descriptor(tempValsBytes);
                            }
                            break;
                         case "optovar":
-                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, 32, null);
+                           tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)(32), null);
                            m_DescriptorEntries[32] = new MTBCan29Descriptor(tempValsBytes);
                            break;
                         case "beamsplitter":
                            // A beamsplitter reads descriptors 38 to 43.
                            for (int j = 0; j < 6; j++)
                            {
-                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, descr_start, (byte)(38 + j), null);
+                              tempValsBytes = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)(descr_start), (byte)((byte)(38 + j)), null);
                               m_DescriptorEntries[38 + j] = new MTBCan29Descriptor(tempValsBytes);
                            }
                            break;
@@ -941,7 +938,7 @@ namespace ZENLELIO.MTB.MicControl
          {
             // Any read or build failure is rethrown as a hardware init error with the original
             // exception as the cause.
-            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBAPI_HARDWARE, x);
+            throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), MTBExceptionCode.FinishInitError, x);
          }
          return true;
       }

@@ -1,7 +1,6 @@
 namespace ZENLELIO.MTB.MicControl {
 	using ZENLELIO.MTB.Api;
 	using ZENLELIO.MTB.ClientLayer;
-	using ZENLELIO.MTB.Tool;
 	using BelbeNia;
 
 	/** 
@@ -35,7 +34,7 @@ namespace ZENLELIO.MTB.MicControl {
 			m_HasSWLimit				= MTBLimits.Lower;
 			m_UpperSWLimit				= 0;
 			m_LowerSWLimit				= 0;
-			m_IsOnSWLimit				= MTBLimits.Off;
+			m_IsOnSWLimit				= MTBLimits.None;
 			m_IsUpperSWLimitEnabled		= false;
 			m_IsLowerSWLimitEnabled		= true;
 
@@ -47,5 +46,11 @@ namespace ZENLELIO.MTB.MicControl {
 			m_InvertDirectionSimulated	= 1;
 		}
 
+		/// <summary>
+		/// This focus offers no mapping.
+		/// </summary>
+		public IMTBFocusMapping Mapping {
+			get { return null; }
+		}
 	}
 }

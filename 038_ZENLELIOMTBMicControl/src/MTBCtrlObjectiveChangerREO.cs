@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using System.Runtime.CompilerServices;
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 
@@ -148,7 +146,7 @@ namespace ZENLELIO.MTB.MicControl
 					// fails they are left off.
 					if (!m_MicroscopeManager.StartReadObjectives(m_MaxPosition))
 					{
-						this.m_ConfigurationHasChanged = true;
+						this.ConfigurationHasChanged = true;
 						this.TraceConfigChanged("Failed reading REO objectives", "", "");
 						return false;
 					}
@@ -157,10 +155,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception fe)
 			{
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 

@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using System.Threading;
 using ZENLELIO.MTB.Api;
-using Parser = ZENLELIO.MTB.MicControl.Parser;
-using PR = ZENLELIO.MTB.Api.MTBMicroscopeParserResource;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.MicControl
@@ -83,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Check if received message is from interest for this device
-			if (msgType != CZCom_MessageType.CZCom_MsgType_Info ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr ||
 				PID != m_Device.CanProcID
@@ -175,7 +173,7 @@ namespace ZENLELIO.MTB.MicControl
 					// Loads MaxPosition filters; the change events stay off if the read fails.
 					if (!m_MicroscopeManager.StartReadFilters(m_MaxPosition))
 					{
-						this.m_ConfigurationHasChanged = true;
+						this.ConfigurationHasChanged = true;
 						this.TraceConfigChanged("Failed reading REO filters", "", "");
 						return false;
 					}
@@ -184,10 +182,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 			catch (Exception fe)
 			{
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 

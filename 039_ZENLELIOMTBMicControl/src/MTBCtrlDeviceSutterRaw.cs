@@ -1,4 +1,5 @@
 using System;
+using BelbeNia;
 using System.IO.Ports;
 using System.Reflection;
 using System.Threading;
@@ -59,7 +60,7 @@ namespace ZENLELIO.MTB.MicControl
             }
             catch (Exception ex)
             {
-                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.mtbErrConfigFile, ex, new Object[] { "Device \"" + Name + "\"" });
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile, ex, new Object[] { "Device \"" + Name + "\"" });
             }
         }
 
@@ -77,7 +78,7 @@ namespace ZENLELIO.MTB.MicControl
         public override bool Connect()
         {
             // The filter is set before base.Connect so the connection uses it.
-            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_CanServer_ffReadSyncOutRaw;
+            m_CanPort.FormatFilter = CZCom_FormatFilter.CZCom_FormatFilter_Raw;
 
             bool ResultValue = base.Connect();
 
@@ -120,7 +121,7 @@ namespace ZENLELIO.MTB.MicControl
                 return false;
             }
 
-            if ((m_Accessibility & MTBAccessRights.mtbAccessWrite) == 0)
+            if ((m_Accessibility & MTBCtrlAccessibility.ReadWrite) == 0)
             {
                 return false;
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 
-using ZENLELIO.MTB.Kernel;
-using ZENLELIO.MTB.Kernel.MicControl;
 using ZENLELIO.MTB.Api;
 
 using log4net;
@@ -242,12 +240,12 @@ namespace ZENLELIO.MTB.MicControl
     {
       // Every Expose overload checks controllability before the lock. Overloads without a timeout
       // pass -1.
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBDeviceCodes.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       return ExposeCmd(exposeTime, mode, -1);
     }
@@ -262,12 +260,12 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_LOCKED</exception>
     public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLocked)
-        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBDeviceCodes.ERR_LOCKED);
+        throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
       return ExposeCmd(exposeTime, mode, timeout);
     }
@@ -282,15 +280,15 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_WRONG_LOCKINGID</exception>
     public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       // Unlike the overloads without clientID, a lock held by this client does not block the
       // exposure.
       if (IsLockedForOtherClient(clientID))
         throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-                               MTBDeviceCodes.ERR_WRONG_LOCKINGID);
+                               MTBExceptionCode.WrongLockingID);
 
       return ExposeCmd(exposeTime, mode, -1);
     }
@@ -306,13 +304,13 @@ namespace ZENLELIO.MTB.MicControl
     /// <exception cref="MTBException">MTBDeviceCodes.ERR_NOT_CONTROLLABLE, MTBDeviceCodes.ERR_WRONG_LOCKINGID</exception>
     public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
     {
-      if ((m_Accessibility & (MTBDeviceAccessibilities.Controllable | MTBDeviceAccessibilities.ModulControllable)) == 0)
+      if ((m_Accessibility & (MTBCtrlAccessibility.HardwareControl | MTBCtrlAccessibility.LocalControl)) == 0)
         throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"),
-                               MTBDeviceCodes.ERR_NOT_CONTROLLABLE);
+                               MTBExceptionCode.NotControllable);
 
       if (IsLockedForOtherClient(clientID))
         throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"),
-                               MTBDeviceCodes.ERR_WRONG_LOCKINGID);
+                               MTBExceptionCode.WrongLockingID);
 
       return ExposeCmd(exposeTime, mode, timeout);
     }

@@ -31,7 +31,7 @@ namespace ZENLELIO.MTB.MicControl
             // -1 marks the open position as not yet known. Init derives it from the element state.
             m_OpenPos = -1;
             // from Base in MTB
-            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchron;
+            m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
             // The expose timer starts disarmed. CloseShutter arms it for each exposure.
             m_ExposeTimer = new Timer(ExposeTimerFunc, null, Timeout.Infinite, Timeout.Infinite);
             // AutoReset means each timer expiry releases exactly one waiting CloseShutter.
@@ -66,7 +66,7 @@ namespace ZENLELIO.MTB.MicControl
             object[] closeParams = new object[] { exposeTime, mode, timeout };
             // In Synchron mode the caller's thread does the closing, so ExposeCmd blocks for the
             // exposure time plus the close. Otherwise the reserved pool thread does it.
-            if ((mode & MTBCmdSetModes.Synchron) == MTBCmdSetModes.Synchron) {
+            if ((mode & MTBCmdSetModes.Synchronous) == MTBCmdSetModes.Synchronous) {
                 CloseShutter(closeParams);
             } else {
                 MTBThreadPool.StartThread(m_ExposeThreadID, closeParams);
@@ -170,12 +170,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTB.ErrC.E_ISLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             // Overloads without a timeout pass -1 and do not wait for the command to finish.
             return ExposeCmd(exposeTime, mode, -1);
@@ -191,12 +191,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLocked)
-                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTB.ErrC.E_ISLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
             return ExposeCmd(exposeTime, mode, timeout);
         }
@@ -211,12 +211,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute | MTBAccessibility.Set)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite | MTBAccessibility.ReadWrite)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTB.ErrC.E_ALREADYLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.AlreadyLocked);
 
             // The clientID overloads fail only when another client holds the lock. The plain
             // overloads fail on any lock.
@@ -234,12 +234,12 @@ namespace ZENLELIO.MTB.MicControl
         public bool Expose(string clientID, int exposeTime, MTBCmdSetModes mode, int timeout)
         {
             // Check Accessibility
-            if ((m_Accessibility & (MTBAccessibility.Execute |MTBAccessibility.Set)) == 0)
-                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTB.ErrC.E_NOTIMPL);
+            if ((m_Accessibility & (MTBAccessibility.ReadWrite |MTBAccessibility.ReadWrite)) == 0)
+                throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
             // Check Lock Status
             if (IsLockedForOtherClient(clientID))
-                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTB.ErrC.E_ALREADYLOCKED);
+                throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.AlreadyLocked);
 
             return ExposeCmd(exposeTime, mode, timeout);
         }

@@ -5,7 +5,6 @@ using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 using log4net;
-using MTBSimulation;
 
 namespace ZENLELIO.MTB.MicControl
 {
@@ -83,7 +82,7 @@ namespace ZENLELIO.MTB.MicControl
                     actPosition = m_MaxPositionADValue;
 
                 // now move
-                if (!this.SetPositionCmd(actPosition, MTBCmdSetModes.Asynchronous, 250))
+                if (!this.SetPositionCmd(actPosition, MTBCmdSetModes.Async, 250))
                 {
                     this.StopCmd();
                     break;
@@ -110,7 +109,7 @@ namespace ZENLELIO.MTB.MicControl
             if (data == null || data.Length == 0)
                 return;
 
-            if (msgType != CZCom_MessageType.ANSWER || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != this.m_BaseREOComponent.CmdNr)
+            if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress || cmdNr != this.m_BaseREOComponent.CmdNr)
                 return;
 
             if (cmdClass != 7) return;
@@ -119,7 +118,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 case (short)MTBCtrlCmdSubnr.ASSEMBLY:
                         // The status byte is ignored while simulating.
-                        if ((m_IsBusy & MTBDeviceBusyState.Simulating) == 0)
+                        if ((m_IsBusy & BusyState.BusyForced) == 0)
                         {
                             bool isBusy = this.IsBusy;
                             bool isBusyFlagInStatusByte = ((data[0] & 0x20) == 0x20);
@@ -132,7 +131,7 @@ namespace ZENLELIO.MTB.MicControl
                             }
 
                             // update busy state from servo status
-                            m_Device.UpdateComponentIsBusy(m_ID, (isBusyFlagInStatusByte ? BusyState.Normal : BusyState.NotBusy));
+                            m_Device.UpdateComponentIsBusy(m_ID, (isBusyFlagInStatusByte ? BusyState.Busy : BusyState.NotBusy));
                         }
                     break;
                 case (short)MTBCtrlCmdSubnr.POSITION:
@@ -156,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
             catch (Exception exc)
             {
                 throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"),
-                    MTBExceptionCode.FileCorrupted, exc, new object[] { "ApertureStopWEGA \"" + Name + "\"" });
+                    MTBExceptionCode.ErrConfigFile, exc, new object[] { "ApertureStopWEGA \"" + Name + "\"" });
             }
         }
 
@@ -191,7 +190,7 @@ namespace ZENLELIO.MTB.MicControl
                 TraceConfigChanged("General failure", "", "");
                 //  --> "Control error, while initializing corresponding control component with data from hardware!"
                 throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"),
-                        MTBExceptionCode.ConfigChanged, exc);
+                        MTBExceptionCode.ControlWareMissMatch, exc);
             }
             return true;
         }
@@ -224,11 +223,11 @@ namespace ZENLELIO.MTB.MicControl
         public override int ReadPosition()
         {
             // Without motorization nothing is read, and the cached position is returned.
-            if (m_Motorization == MTBMotorization.Without)
+            if (m_Motorization == MTBMotorization.None)
                 return m_Position;
 
             object answer;
-            if (!m_BaseREOComponent.SendReadMsg(24, (short)MTBCtrlCmdSubnr.POSITION, null, out answer))
+            if (!m_BaseREOComponent.SendReadMsg(24, (short)MTBCtrlCmdSubnr.POSITION, null, out answer, 0))
                 return -1;
             return ((byte[])answer)[0];
         }

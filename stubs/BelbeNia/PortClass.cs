@@ -5,8 +5,8 @@
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
 // the send) and ReceivedCANMessage (later ones); answers to a plain text Send are also raised as
 // Received (raw data, as the MDS devices read them). CAN11 and serial text requests go the same way
-// with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames and USB-HID
-// reports as bytes (MAC_LOW, HID). Other requests answer false (nobody answers).
+// with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames, USB-HID
+// reports and raw bytes as bytes (MAC_LOW, HID, Raw). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -222,7 +222,7 @@ namespace BelbeNia
 		public bool ReadHID(byte Command, out byte pReadParam, int lTimeOut) { pReadParam = 0; return false; }
 		public bool SetHID(byte Command, byte Param, int lTimeOut) { return false; }
 		public bool SendRawLowLevel(object Command, short sPID) { return false; }
-		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return false; }
+		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_Raw, 0, 0, 0, 0, 0, sPID, Command, null); }
 		public bool SendReadRawLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
@@ -246,8 +246,21 @@ namespace BelbeNia
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendMacRequest(byte request, short sPID) { return false; }
 		public bool SendRaw(object Command) { return false; }
-		public bool SendSyncOutRaw(object Command) { return false; }
+		public bool SendSyncOutRaw(object Command) { return Deliver(CZCom_MessageType.CZCom_MessageType_Raw, 0, 0, 0, 0, 0, 0, Command, null); }
 		public bool SendReadRaw(object Command, int AnswerLength, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
-		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
+		/// <summary>The device's answer up to and including the termination character; false if it has none.</summary>
+		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut)
+		{
+			ArrayList answers = new ArrayList();
+			pAnswer = null;
+			byte[] answer = Deliver(CZCom_MessageType.CZCom_MessageType_Raw, 0, 0, 0, 0, 0, 0, Command, answers) && answers.Count > 0 ? answers[0] as byte[] : null;
+			int end = answer == null ? -1 : Array.IndexOf(answer, (byte)TerminationChar);
+			if (end < 0)
+				return false;
+			byte[] read = new byte[end + 1];
+			Array.Copy(answer, read, end + 1);
+			pAnswer = read;
+			return true;
+		}
 	}
 }
