@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using ZENLELIO.MTB.Api;
-using ZENLELIO.MTB.MicControl.Parser;
 using BelbeNia;
 
 namespace ZENLELIO.MTB.MicControl
@@ -72,7 +71,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Check if received message is from interest for this device
-			if (msgType != CZCom_MessageType.CZCom_MsgType_Info ||
+			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 ||
 				sourceAddr != m_Device.CanNodeAddress ||
 				cmdNr != m_BaseREOComponent.CmdNr
 				)
@@ -96,7 +95,7 @@ namespace ZENLELIO.MTB.MicControl
 							// as moving before the position is published.
 							if (posi == 0)
 							{
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Moving);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 							}
 							UpdatePosition(posi);
 							// Any non-zero position is a settled stop: release waiters on the
@@ -105,7 +104,7 @@ namespace ZENLELIO.MTB.MicControl
 							{
 								m_SettledEvent.Set();
 								UpdateSettled(posi);
-								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Settled);
+								m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
 							}
 							break;
 					}
@@ -150,7 +149,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						// A clear availability bit is recorded as a configuration change and init
 						// fails without throwing.
-						m_ConfigurationHasChanged = true;
+						ConfigurationHasChanged = true;
 						TraceConfigChanged("Component available", "false", "true");
 						return false;
 					}
@@ -166,10 +165,10 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Any exception is traced as a configuration change and rethrown as MTBException
 				// with the original as inner exception.
-				this.m_ConfigurationHasChanged = true;
+				this.ConfigurationHasChanged = true;
 				this.TraceConfigChanged("General failure", "", "");
 				throw new MTBException(MTBResource.Instance.GetResString("errInitFromHW"), 
-									   MTBErrorCodes.MICD_INIT_DEVICE, 
+									   MTBExceptionCode.FinishInitError, 
 									   fe);
 			}
 			return true;
@@ -271,12 +270,12 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns>
 		/// The position read, -1 if reading failed</returns>
 		//----------------------------------------------------------------------------
-		protected override int ReadPosition()
+		public override int ReadPosition()
 		{
 			short posNode = -1;
 
 			// With motorisation off there is no node to ask, so the cached position is returned.
-			if (m_Motorization == MTBMotorization.Off)
+			if (m_Motorization == MTBMotorization.None)
 			{
 				return m_Position;
 			}

@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
 			m_OpenPos = -1;
 
 			// EXPOSE is advertised as SyncWaitBusy only.
-			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.SyncWaitBusy;
+			m_AvailableCmdSetModes["EXPOSE"] = MTBCmdSetModes.Synchronous;
 		}
 
 		//----------------------------------------------------------------------------
@@ -81,7 +81,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
-			if (((int)mode & (int)MTBCmdSetModes.SyncWaitBusy) == (int)MTBCmdSetModes.SyncWaitBusy)
+			if (((int)mode & (int)MTBCmdSetModes.Synchronous) == (int)MTBCmdSetModes.Synchronous)
 			{
 				// 1 ms is 10,000 ticks of 100 ns, so 50 ms waits 500,000 ticks. Times above about
 				// 214,748 ms overflow int.
@@ -155,7 +155,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errLocked"), 
-					 MTBErrorCodes.MICD_LOCKED_BY_OTHER_APP);
+					 MTBExceptionCode.Locked);
 			}
 			// A timeout of -1 is passed when the caller gives none.
 			return ExposeCmd(exposeTime, mode, -1);
@@ -174,7 +174,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLocked)
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errLocked"), 
-					 MTBErrorCodes.MICD_LOCKED_BY_OTHER_APP);
+					 MTBExceptionCode.Locked);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}
@@ -192,7 +192,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLockedForOtherClient(clientID))
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), 
-					 MTBErrorCodes.MICD_WRONG_LOCKING_ID);
+					 MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, -1);
 		}
@@ -209,7 +209,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (IsLockedForOtherClient(clientID))
 			{
 				 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), 
-					 MTBErrorCodes.MICD_WRONG_LOCKING_ID);
+					 MTBExceptionCode.WrongLockingID);
 			}
 			return ExposeCmd(exposeTime, mode, timeout);
 		}

@@ -28,14 +28,14 @@ namespace ZENLELIO.MTB.MicControl
 			m_CanID = axisNum;
             // CalibN is the only supported calibration mode, and the axis starts uncalibrated.
             m_CalibrationModes = MTBCalibrationModes.CalibN;
-			m_CalibrationMode = MTBCalibrationModes.NoCalib;
+			m_CalibrationMode = MTBCalibrationModes.NoCalibration;
         }
 
         public override bool StartMonitoring(string clientID)
         {
             if (log.IsDebugEnabled)
                 log.Debug("StartMonitoring ID " + clientID);
-            if ((m_Accessibility & Accessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
                 return false;
 
             if (!m_MonitoringStarting)
@@ -56,7 +56,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             if (log.IsDebugEnabled)
                 log.Debug("StopMonitoring ID " + clientID);
-            if ((m_Accessibility & Accessibility.AsyncAndOrSync) == 0)
+            if ((m_Accessibility & MTBAccessibility.ReadWrite) == 0)
                 return false;
 
             if (!this.UnregisterClientMonitoring(clientID))
@@ -90,7 +90,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
             if (calMode == MTBCalibrationModes.CalibN)
 			{
-			    m_Device.UpdateComponentIsBusy(m_ID, BusyState.WaitingForMessage);
+			    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 string val;
                 if (!m_Device.SendRead(m_CanID == 1 ? "101" : "102", out val))
                     return false;
@@ -100,7 +100,7 @@ namespace ZENLELIO.MTB.MicControl
 				OnCalibrationChanged(MTBCalibrationModes.CalibN);
                 this.m_CalibrationMode = MTBCalibrationModes.CalibN;
 
-                m_Device.UpdateComponentIsBusy(m_ID, BusyState.Done);
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
             }
             else
             {

@@ -148,6 +148,25 @@ namespace BelbeNia
 			return true;
 		}
 
+		/// <summary>Text or bytes to the simulated serial device on the port; its answer or null.</summary>
+		private object Serial(CZCom_MessageType type, object data)
+		{
+			ISimulatedSerialNode node = m_Node as ISimulatedSerialNode;
+			return node == null ? null : node.Request(type, data);
+		}
+
+		/// <summary>Sends without waiting; an answer comes back as Received.</summary>
+		private bool SerialSend(CZCom_MessageType type, object data)
+		{
+			if (!(m_Node is ISimulatedSerialNode))
+				return false;
+			object answer = Serial(type, data);
+			_IPortEvents_ReceivedEventHandler handler = Received;
+			if (answer != null && handler != null)
+				handler(answer);
+			return true;
+		}
+
 		public bool SendChar(short c) { return false; }
 		public bool Send(object var, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, sPID, var, null); }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
@@ -218,7 +237,7 @@ namespace BelbeNia
 		public bool ReadHID(byte Command, out byte pReadParam, int lTimeOut) { pReadParam = 0; return false; }
 		public bool SetHID(byte Command, byte Param, int lTimeOut) { return false; }
 		public bool SendRawLowLevel(object Command, short sPID) { return false; }
-		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return false; }
+		public bool SendSyncOutRawLowLevel(object Command, short sPID) { return SerialSend(CZCom_MessageType.CZCom_MessageType_Raw, Command); }
 		public bool SendReadRawLowLevel(object Command, int AnswerLength, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendRawHighLevel(string Command, short sPID) { return false; }
 		public bool SendSyncOutRawHighLevel(string Command, short sPID) { return false; }
@@ -242,8 +261,20 @@ namespace BelbeNia
 		public bool SendReadMac6000(short DevAddr, short CmdNbr, short sIndex, object vData, out object pAnswer, short sPID) { pAnswer = null; return false; }
 		public bool SendMacRequest(byte request, short sPID) { return false; }
 		public bool SendRaw(object Command) { return false; }
-		public bool SendSyncOutRaw(object Command) { return false; }
+		public bool SendSyncOutRaw(object Command) { return SerialSend(CZCom_MessageType.CZCom_MessageType_Raw, Command); }
 		public bool SendReadRaw(object Command, int AnswerLength, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
-		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut) { pAnswer = null; return false; }
+		/// <summary>The device's answer up to and including the termination character; false if it has none.</summary>
+		public bool SendReadToCharacterRaw(object Command, short TerminationChar, out object pAnswer, int lTimeOut)
+		{
+			byte[] answer = Serial(CZCom_MessageType.CZCom_MessageType_Raw, Command) as byte[];
+			int end = answer == null ? -1 : Array.IndexOf(answer, (byte)TerminationChar);
+			pAnswer = null;
+			if (end < 0)
+				return false;
+			byte[] read = new byte[end + 1];
+			Array.Copy(answer, read, end + 1);
+			pAnswer = read;
+			return true;
+		}
 	}
 }
