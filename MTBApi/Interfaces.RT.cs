@@ -399,6 +399,7 @@ namespace ZENLELIO.MTB.Api
 	public interface IMTBRTLaserPort : IMTBComponent
 	{
 		IMTBRTLaserLine[] LaserLines { get; }
+		int NumberOfLaserLines { get; }
 	}
 
 	public interface IMTBRTLaserWavelengthTuner : IMTBRTLaserBeamFeature

@@ -724,7 +724,7 @@ namespace ZENLELIO.MTB.MicControl
       // The shutter is marked CommandSent before Open or Close is issued.
       laser.LaserShutter.CreateDefaultSetting().IsOpen = open;
       ((MTBCtrlComponent)laser.LaserShutter).Device.UpdateComponentIsBusy(
-        laser.Shutter.ID, BusyState.CommandSent);
+        laser.Shutter.ID, BusyState.Busy);
       if (open)
       {
         return ((IMTBInternalShutter)laser.LaserShutter).Open(mode);
@@ -759,7 +759,7 @@ namespace ZENLELIO.MTB.MicControl
         log.Debug("SetMainShutterState " + "open = " + open.ToString());
       }
       m_MainShutter.CreateDefaultSetting().IsOpen = open;
-      ((MTBCtrlComponent)m_MainShutter).Device.UpdateComponentIsBusy(m_MainShutter.ID, BusyState.CommandSent);
+      ((MTBCtrlComponent)m_MainShutter).Device.UpdateComponentIsBusy(m_MainShutter.ID, BusyState.Busy);
       if (open)
       {
         return ((IMTBInternalShutter)MainShutter).Open(mode);

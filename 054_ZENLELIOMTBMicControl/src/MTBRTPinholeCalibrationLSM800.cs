@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
 
             MTBRTCalibrationListSimpleInOut calibList01 = new MTBRTCalibrationListSimpleInOut();
             calibList01.InputUnit = "µm";
-            calibList01.Interpolation = enumCalibrationIterpolationMode.Interpolation_Linear;
+            calibList01.Interpolation = enumCalibrationIterpolationMode.Linear;
             calibList01.Id = "PinholeDiameter";
             calibList01.CalibrationDataList = new List<MTBRTCalibrationListSimpleInOutValue>();
             // These are the default diameter table pairs. RecalculateMinMax below has to run after

@@ -53,8 +53,8 @@ namespace ZENLELIO.MTB.MicControl
             m_Controller = new MTBRTCtrlMDSController(this);
             if (m_Controller == null)
             {
-                throw new MTBException((int)MTBExceptionCode.ErrConfigFile, "Device \"" + this.Name + "\" : Component \"MDSController\" missing",
-                        MTBResource.Instance.GetResString("errConfigFile"), (int)MTBExceptionCode.ErrConfigFile);
+                throw new MTBException(MTBResource.Instance.GetResString("errConfigFile"), MTBExceptionCode.ErrConfigFile,
+                        "Device \"" + this.Name + "\" : Component \"MDSController\" missing");
             }
 
             // A compare device of another type makes this cast throw. Its controller is passed on

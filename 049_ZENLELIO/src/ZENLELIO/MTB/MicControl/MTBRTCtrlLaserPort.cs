@@ -35,6 +35,11 @@ namespace ZENLELIO.MTB.MicControl
             }
         }
 
+        public int NumberOfLaserLines
+        {
+            get { return LaserLines.Length; }
+        }
+
         public void Uninitialize()
         {
             LaserModule = null;
