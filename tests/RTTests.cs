@@ -41,6 +41,86 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
+        /// <summary>
+        /// An LSM 800 laser module in simulation mode: its container device holds the CAN29 node of
+        /// the module (relais 1 switches the laser), the module's AOTF channel has its on/off switch
+        /// and its power DAC on the MicoIF interface, which offers both as ports.
+        /// </summary>
+        const string LaserModuleConfiguration = @"<?xml version='1.0' encoding='utf-8'?>
+<MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
+	<ActiveConfiguration>RT Laser</ActiveConfiguration>
+	<MTBVersion>1.0.0.0</MTBVersion>
+	<MTBConfiguration Name='RT Laser' DisplayName='RT Laser'>
+		<Devices>
+			<Device Class='MTBRTCtrlDeviceMicoIF,MTBRTKernel' Name='MicoIF' DisplayName='MicoIF' External='false' MyChildId='1'
+					HardwareName='MicoIF' InterfaceBoardNumber='0' LvdsLinkNumber='0' BaseAddress='0'>
+				<SimulationMode>true</SimulationMode>
+				<RtObjects>
+					<ProvidedRtObjects>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoInterfaceBoard,MTBRTKernel' RtId='Board0' BusId='PCIe0' BoardNumber='0'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoSwitch,MTBRTKernel' RtId='AotfOn1' AddressOffset='0x0' Bit='0' Polarity='high_active' PostInit='false' PostInitValue='false'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoDac,MTBRTKernel' RtId='AotfDac1' AddressOffset='0x1' Resolution='16' MinValue='0' MaxValue='1' PostInit='false' PostInitValue='0' ChangeDirection='false'/>
+					</ProvidedRtObjects>
+				</RtObjects>
+				<SVB_Mapping>
+					<Port><PortKey>AotfOn1</PortKey><RtId>AotfOn1</RtId></Port>
+					<Port><PortKey>AotfDac1</PortKey><RtId>AotfDac1</RtId></Port>
+				</SVB_Mapping>
+				<Components>
+					<Component Class='MTBRTCtrlPortsController,MTBRTKernel' Name='PortsController' DisplayName='Ports' MTBId='MTBRTPortsController' MyChildId='2'/>
+				</Components>
+			</Device>
+			<Device Class='MTBRTCtrlLVDSCan29Device,MTBRTKernel' Name='LM800Can' DisplayName='LM800 CAN' External='false' CanNode='43' PortType='USB' PortNo='16' PortBaudAddr='0' RTSCTS='false'>
+				<SimulationMode>true</SimulationMode>
+				<SimulationClass>ZENLELIO.MTB.Simulation.MTBRTSimCan29Device</SimulationClass>
+				<Simulation><ApplicationName>LaserInterface800</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation>
+				<Components>
+					<Component Class='MTBRTCtrlCan29StandAloneRelais,MTBRTKernel' Name='LaserRelais1' DisplayName='Laser 488 relais' MTBId='MTBLaserRelais1' CANId='1'>
+						<Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
+						<ChangerElements>
+							<Element Class='MTBCtrlChangerElement,MTBKernel' Name='Off' DisplayName='Off' Position='0'/>
+							<Element Class='MTBCtrlChangerElement,MTBKernel' Name='On' DisplayName='On' Position='1'/>
+						</ChangerElements>
+					</Component>
+				</Components>
+			</Device>
+			<Device Class='MTBRTCtrlDeviceLasermodul800,MTBRTKernel' Name='LM800' DisplayName='Laser module 800' External='false'>
+				<SimulationMode>true</SimulationMode>
+				<Slave>LM800Can</Slave>
+				<Components>
+					<Component Class='MTBRTCtrlLasermodul800,MTBRTKernel' Name='LaserModule' DisplayName='Laser module' MTBId='MTBLaserModule'>
+						<AOTFs>
+							<AOTF Class='MTBRTCtrlAOTF,MTBRTKernel' Name='AOTF' DisplayName='AOTF' MTBId='MTBAOTF'>
+								<AOTFChannels>
+									<AOTFChannel Class='MTBRTCtrlAOTFChannel,MTBRTKernel' Name='AOTFChannel1' DisplayName='AOTF channel 1' MTBId='MTBAOTFChannel1'>
+										<AOTFChannelId>1</AOTFChannelId>
+										<Attenuator Class='MTBRTCtrlRTAttenuator,MTBRTKernel' Name='AotfPower1' DisplayName='AOTF power 1' RtId='AotfDac1'/>
+										<OnOffSwitch Class='MTBRTCtrlRTOnOffSwitch,MTBRTKernel' Name='AotfOn1' DisplayName='AOTF on 1' RtId='AotfOn1'/>
+									</AOTFChannel>
+								</AOTFChannels>
+								<AOTFLaserLines>
+									<AOTFLaserLine Class='MTBRTCtrlAOTFLaserLine,MTBRTKernel' Name='AOTFLine488' DisplayName='AOTF line 488' MTBId='MTBAOTFLine488'><BeamID>MTBBeam488</BeamID></AOTFLaserLine>
+								</AOTFLaserLines>
+							</AOTF>
+						</AOTFs>
+						<LaserOnOffSwitches>
+							<OnOffSwitch Class='MTBRTCtrlLaserLM800OnOffSwitch,MTBRTKernel' Name='LaserOn1' DisplayName='Laser 488 on' CanMtbId='MTBLaserRelais1'/>
+						</LaserOnOffSwitches>
+					</Component>
+					<Component Class='MTBRTCtrlLaserLM800,MTBRTKernel' Name='Laser488' DisplayName='Laser 488' MTBId='MTBLaser488'>
+						<Beam Class='MTBRTCtrlLaserBeam,MTBRTKernel' Name='Beam488' DisplayName='Beam 488' MTBId='MTBBeam488'><Wavelength>488</Wavelength></Beam>
+					</Component>
+					<Component Class='MTBRTCtrlLaserPort,MTBRTKernel' Name='LaserPort1' DisplayName='Laser port 1' MTBId='MTBLaserPort1'/>
+					<Component Class='MTBRTCtrlLaserLineLSM,MTBRTKernel' Name='Line488' DisplayName='Line 488' MTBId='MTBLaserLine488'>
+						<BeamID>MTBBeam488</BeamID><PortID>MTBLaserPort1</PortID>
+						<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='1' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>
+					</Component>
+				</Components>
+			</Device>
+		</Devices>
+	</MTBConfiguration>
+</MTBConfigurations>";
+
         static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
@@ -89,6 +169,34 @@ namespace MTB.Tests
                 Assert.Equal("eInterfacePCIeG1", boards[0].Attributes["InterfaceBoardType"].Value);
                 rt.Disconnect();
                 Assert.Equal(string.Empty, rt.GetConnectedHardware());
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void LaserLineSwitchedOnAndItsPowerSetThroughTheAOTF()
+        {
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, LaserModuleConfiguration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRoot root = connection.GetRoot(id);
+                IMTBRTLaserLine line = (IMTBRTLaserLine)root.GetComponent("MTBLaserLine488");
+                Assert.True(line != null, server.Output + File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(line.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Synchronous), server.Output);
+                Assert.True(line.SetPosition(id, 40.0, "%", MTBCmdSetModes.Synchronous), server.Output);
+
+                Assert.Equal(MTBOnOff.On, line.OnOff);
+                Assert.Equal(40.0, line.Intensity, 1);
+                IMTBRTPortController ports = (IMTBRTPortController)root.GetComponent("MTBRTPortsController");
+                Assert.Equal(true, ports.GetPortValue("AotfOn1"));
+                Assert.Equal(0.4, (double)ports.GetPortValue("AotfDac1"), 3);
+                Assert.Equal(2, ((IMTBChanger)root.GetComponent("MTBLaserRelais1")).Position);
 
                 connection.Logout(id);
                 connection.Close();

@@ -1,3 +1,4 @@
+using System.Xml;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl.Calibration;
 
@@ -5,7 +6,8 @@ namespace ZENLELIO.MTB.MicControl
 {
     /// <summary>
     /// Laser line of an LSM laser module; keeps the linearisation (calibration) the module reads
-    /// for it and stores it in the calibration files as "&lt;ID&gt;.xml".
+    /// for it and stores it in the calibration files as "&lt;ID&gt;.xml". Its laser port is named
+    /// in the configuration (PortID).
     /// </summary>
     public class MTBRTCtrlLaserLineLSM : MTBRTCtrlLaserLine, ISupportsCalibrationDirectory
     {
@@ -14,6 +16,15 @@ namespace ZENLELIO.MTB.MicControl
         public MTBRTCtrlLaserLineLSM(MTBCtrlDevice device)
             : base(device)
         {
+        }
+
+        public override void InitFromXML(XmlNode node, MTBCtrlIdent toCompare)
+        {
+            base.InitFromXML(node, toCompare);
+            if (node["PortID"] != null)
+            {
+                PortID = node["PortID"].InnerXml;
+            }
         }
 
         public string CalibrationDirectory
