@@ -188,8 +188,11 @@ namespace MTB.Tests
                 IMTBRTLaserLine line = (IMTBRTLaserLine)root.GetComponent("MTBLaserLine488");
                 Assert.True(line != null, server.Output + File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
 
-                Assert.True(line.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Synchronous), server.Output);
-                Assert.True(line.SetPosition(id, 40.0, "%", MTBCmdSetModes.Synchronous), server.Output);
+                IMTBRTLaserModule module = (IMTBRTLaserModule)root.GetComponent("MTBLaserModule");
+                IMTBRTLaserModuleSetting setting = module.GetCurrentSetting();
+                setting.SetLineOnOff("MTBLaserLine488", MTBOnOff.On);
+                setting.SetLineIntensity("MTBLaserLine488", 40.0);
+                Assert.True(module.Execute(id, setting, MTBCmdSetModes.Synchronous), server.Output);
 
                 Assert.Equal(MTBOnOff.On, line.OnOff);
                 Assert.Equal(40.0, line.Intensity, 1);
