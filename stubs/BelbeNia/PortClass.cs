@@ -5,7 +5,8 @@
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during
 // the send) and ReceivedCANMessage (later ones). CAN11 and serial text requests go the same way
 // with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames and USB-HID
-// reports as bytes (MAC_LOW, HID). Other requests answer false (nobody answers).
+// reports as bytes (MAC_LOW, HID); text and bytes to a simulated serial device
+// (SimulatedSerial.cs) go to it. Other requests answer false (nobody answers).
 using System;
 using System.Collections;
 
@@ -168,7 +169,7 @@ namespace BelbeNia
 		}
 
 		public bool SendChar(short c) { return false; }
-		public bool Send(object var, short sPID) { return Deliver(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, sPID, var, null); }
+		public bool Send(object var, short sPID) { return m_Node is ISimulatedSerialNode ? SerialSend(var is string ? CZCom_MessageType.CZCom_MessageType_String : CZCom_MessageType.CZCom_MessageType_Raw, var) : Deliver(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, sPID, var, null); }
 		public bool SendSync(object var, int lTimeOut, short sPID) { return false; }
 		public bool SendMessage(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData) { return Deliver(MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, sPID, vData, null); }
 		public bool SendMessageSync(CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, short sPID, object vData, int lTimeOut) { return false; }
@@ -205,7 +206,13 @@ namespace BelbeNia
 		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
 		public int SearchUSBDevices() { return 0; }
 		public bool UpdateUsedProperties() { return false; }
-		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { return SendReadText(CZCom_MessageType.CZCom_MessageType_String, 0, 0, SendData, out pReadData, sPID); }
+		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut)
+		{
+			if (!(m_Node is ISimulatedSerialNode))
+				return SendReadText(CZCom_MessageType.CZCom_MessageType_String, 0, 0, SendData, out pReadData, sPID);
+			pReadData = Serial(CZCom_MessageType.CZCom_MessageType_String, SendData) as string;
+			return pReadData != null;
+		}
 		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber) { pPoductId = 0; pName = null; pSerialNumber = null; return false; }
 		public bool SendSyncOutCan11(string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan11Msg(short DestAddr, short SourceAddr, string SendData, short sPID) { return false; }
