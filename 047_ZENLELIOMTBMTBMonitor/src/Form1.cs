@@ -842,13 +842,13 @@ namespace ZENLELIO.MTB.MTBMonitor
 			string time = stText.Substring(0, 12);
 			object text = stText.Substring(stText.IndexOf(")", 12) + 1);
 			MonitorMessage msg = new MonitorMessage(colIdx, MonMode, PortNbr, time, MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 0, text);
-			m_MsgList.Add(msg);
+			lock (m_MsgList) m_MsgList.Add(msg); // the events come on several remoting threads
 		}
 
 		private void m_Monitor_MonitorMessage(CZCom_MonitorMode MonMode, short PortNbr, string stTime, CZCom_MessageType MsgType, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short CmdSubNbr, short sPID, object vData)
 		{
 			MonitorMessage msg = new MonitorMessage(1, MonMode, PortNbr, stTime, (MessageType)MsgType, DestAddr, SourceAddr, CmdClass, CmdNbr, CmdSubNbr, sPID, vData);
-			m_MsgList.Add(msg);
+			lock (m_MsgList) m_MsgList.Add(msg); // the events come on several remoting threads
 		}
 
 		private void m_MTBMonitor_MTBMonitorMessageEvent(IDictionary message)
@@ -874,13 +874,13 @@ namespace ZENLELIO.MTB.MTBMonitor
 				msg = new MonitorMessage(1, monMode, 30583, (string)message["TimeStamp"], 
 					MessageType.MTB_Message, 0, 0, 0, 0, 0, 0, strMessage.ToString(), (string)message["InstanceID"], (string)message["Interface"], (string)message["Method"]);
 			}
-			m_MsgList.Add(msg);
+			lock (m_MsgList) m_MsgList.Add(msg); // the events come on several remoting threads
 		}
 
 		private void AddDummyMessage(string text, int colIdx)
 		{
 			MonitorMessage msg = new MonitorMessage(colIdx, CZCom_MonitorMode.CZCom_MonitorMode_Nothing, 0, System.DateTime.Now.ToString("HH:mm:ss.fff"), MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 0, text);
-			m_MsgList.Add(msg);
+			lock (m_MsgList) m_MsgList.Add(msg); // the events come on several remoting threads
 		}
 
 		private void ApplyFilter()
