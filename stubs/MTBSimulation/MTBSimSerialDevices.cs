@@ -167,3 +167,58 @@ namespace ZENLELIO.MTB.Simulation
 		}
 	}
 }
+
+namespace ZENLELIO.MTB.Simulation
+{
+	/// <summary>
+	/// MiniMot stage controller (044): frames 0x12 "0" channel "[" command "]", answers
+	/// "[" header "!" value "]". A header with an upper-case letter after its digit sets a value
+	/// (hex), the lower-case one reads it back ("1VP"/"1vP"); "1SA" moves to a position read by
+	/// "1PA" (at once, so "0po" reports it reached), "0IN" the status, "0VN" the version
+	/// (<Simulation> ApplicationVersion); start values from <State Key='channel+read header'>.
+	/// </summary>
+	public class MTBSimMiniMot : MTBSimBase
+	{
+		private Hashtable m_Values = new Hashtable();
+
+		public MTBSimMiniMot(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void InitFromXML(XmlNode node)
+		{
+			base.InitFromXML(node);
+			if (node != null)
+				foreach (XmlElement state in node.SelectNodes("State"))
+					m_Values[state.GetAttribute("Key")] = state.InnerText;
+		}
+
+		protected override object Request(CZCom_MessageType type, object data)
+		{
+			string frame = Convert.ToString(data);
+			int open = frame.IndexOf('[');
+			if (open < 3 || frame.Length < open + 5)
+				return null;
+			string channel = frame.Substring(2, open - 2);
+			string command = frame.Substring(open + 1).TrimEnd(']');
+			string header = command.Substring(0, 3);
+			string key = channel + (header == "1SA" ? "pA" : Char.ToLower(header[1]) + header.Substring(2));
+			string value = "";
+			lock (m_Values)
+			{
+				if (header == "0VN")
+					value = "WS " + (Setting("ApplicationVersion") ?? "60.0");
+				else if (header == "0IN")
+					value = "00000000";
+				else if (header == "0po")
+					header = "1SA";
+				else if (Char.IsUpper(header[1]) && command.Length > 3)
+					m_Values[key] = command.Substring(3);
+				else if (Char.IsLower(header[1]) || header == "1PA")
+					value = (string)m_Values[key] ?? "00000000";
+			}
+			return "[" + header + "!" + value + "]";
+		}
+	}
+}
