@@ -52,5 +52,33 @@ namespace MTB.Tests
                 Assert.Equal(2, relais.Position);
             }
         }
+
+        [Fact]
+        public void KoppelmodulMainShutterOpens()
+        {
+            int start = Configuration.IndexOf("<Component "), end = Configuration.IndexOf("</Components>");
+            string configuration = Configuration.Substring(0, start).Replace("MTBRTSimCan29Device", "MTBRTSimKoppelmodul") +
+@"<Component Class='MTBRTCtrlMainShutterKoppelmodul,MTBRTKernel' Name='MainShutter' DisplayName='Main shutter' MTBId='MTBRLShutter' CANId='1'>
+            <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
+            <ChangerElements>
+              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
+              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>
+            </ChangerElements>
+          </Component>
+        " + Configuration.Substring(end);
+            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBShutter shutter = (IMTBShutter)connection.GetRoot(id).GetComponent("MTBRLShutter");
+                Assert.True(shutter != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous), File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.Equal(2, shutter.Position);
+            }
+        }
     }
 }

@@ -141,6 +141,19 @@ namespace ZENLELIO.MTB.MicControl
 		}
 
 		// called when the shutter status has changed
+		// The completion (class 9) of a SetPosition command sent with a requested process ID: its tag
+		// is the target position.
+		protected override void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
+		{
+			byte[] data = message as byte[];
+			if (cmdClass != 9 || cmdNr != (short)CanCommand.SetPosition || data == null || data.Length == 0 || data[0] != m_CanID)
+				return;
+			object tag = ((MTBCtrlCanPortDevice)m_Device).CanProcIDs.GetTag(PID);
+			((MTBCtrlCanPortDevice)m_Device).CanProcIDs.ReleaseID(PID);
+			if (tag is int)
+				OnSetPositionMessageCompleted((int)tag);
+		}
+
 		protected virtual void OnShutterStatusChanged(uint status)
 		{
 			lock (SyncObject)
