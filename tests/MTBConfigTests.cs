@@ -38,6 +38,9 @@ namespace MTB.Tests
             doc.DocumentElement.AppendChild(second);
             doc.Save(ActiveFile);
 
+            // the editor's CAN-server cache keeps its client in static fields: a client of an
+            // earlier test's server must not be taken for one of this server
+            typeof(ZENLELIO.MTB.Config.MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
             m_Server = Mono("MTBProviderConsole.exe");
             string line;
             while ((line = m_Server.StandardOutput.ReadLine()) != null && !line.StartsWith("Hit"))
@@ -265,12 +268,14 @@ namespace MTB.Tests
         /// </summary>
         static void RunWithFileDialog(ZENLELIO.MTB.Config.MainForm form, string handler, string path)
         {
+            // only the dialog the handler opens: forms left open by earlier tests are not it
+            var before = Application.OpenForms.Cast<Form>().ToList();
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form dialog in Application.OpenForms)
                 {
-                    if (dialog == form || dialog.AcceptButton == null)
+                    if (before.Contains(dialog) || dialog.AcceptButton == null)
                         continue;
                     timer.Stop();
                     foreach (Control control in dialog.Controls)
