@@ -268,6 +268,9 @@ namespace MTB.Tests
         /// </summary>
         static void RunWithFileDialog(ZENLELIO.MTB.Config.MainForm form, string handler, string path)
         {
+            // Mono's file dialog opens in the desktop folder and stops at a message box where
+            // there is none, as on a fresh machine
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             // only the dialog the handler opens: forms left open by earlier tests are not it
             var before = Application.OpenForms.Cast<Form>().ToList();
             var timer = new System.Windows.Forms.Timer { Interval = 200 };

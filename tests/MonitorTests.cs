@@ -61,6 +61,21 @@ namespace MTB.Tests
             get { return (string)Form.Invoke(new Func<string>(delegate { return Field<RichTextBox>("MonitorWindow").Text; })); }
         }
 
+        /// <summary>Waits until the message window stops changing (messages on their way are shown); returns its text.</summary>
+        public string WaitStill()
+        {
+            string before = Text;
+            for (int i = 0; i < 30; i++)
+            {
+                Thread.Sleep(1000);
+                string now = Text;
+                if (now == before)
+                    break;
+                before = now;
+            }
+            return before;
+        }
+
         /// <summary>Waits until the message window shows a line matching pattern; returns that line.</summary>
         public string WaitForLine(string pattern, int timeout = 15000)
         {
@@ -82,6 +97,9 @@ namespace MTB.Tests
         /// </summary>
         public void ChooseFile(string handler, string path, int fileType)
         {
+            // Mono's file dialog opens in the desktop folder and stops at a message box where
+            // there is none, as on a fresh machine
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             IAsyncResult clicked = Form.BeginInvoke(new Action(delegate { Call(handler); }));
             Form dialog = null;
             for (int i = 0; i < 300 && dialog == null; i++)
@@ -204,9 +222,10 @@ namespace MTB.Tests
             {
                 ShowTraffic(monitor);
                 monitor.Call("buttonStop_Click");
+                monitor.WaitStill();
                 RichTextBox window = monitor.Field<RichTextBox>("MonitorWindow");
                 // Ctrl+F opens the find window; its Find button searches on from the caret, which
-                // the user put at the top
+                // the user put at the top (all in one call, so the display timer cannot move it)
                 monitor.Call("Form1_KeyDown", null, new KeyEventArgs(Keys.Control | Keys.F));
                 monitor.Form.Invoke(new Action(delegate
                 {
@@ -214,9 +233,6 @@ namespace MTB.Tests
                     Form find = monitor.Form.OwnedForms[0];
                     find.Controls.Find("ucComboBoxFind", true)[0].Text = "SetPosition";
                     ((Button)find.Controls.Find("buttonFind", true)[0]).PerformClick();
-                }));
-                monitor.Form.Invoke(new Action(delegate
-                {
                     Assert.Equal("SetPosition", window.SelectedText);
                     Assert.Equal(window.Text.IndexOf("SetPosition"), window.SelectionStart);
                 }));
@@ -235,8 +251,7 @@ namespace MTB.Tests
                 {
                     ShowTraffic(monitor);
                     monitor.Call("buttonStop_Click");
-                    Thread.Sleep(1000);
-                    string shown = monitor.Text;
+                    string shown = monitor.WaitStill();
 
                     monitor.ChooseFile("buttonSave_Click", mon, 0);
                     monitor.ChooseFile("buttonSave_Click", txt, 1);
@@ -300,8 +315,7 @@ namespace MTB.Tests
                 Button stop = monitor.Field<Button>("buttonStop");
                 monitor.Call("buttonStop_Click");
                 Assert.Equal("Start", (string)monitor.Form.Invoke(new Func<string>(delegate { return stop.Text; })));
-                Thread.Sleep(1000);
-                string held = monitor.Text;
+                string held = monitor.WaitStill();
 
                 MoveChanger(3);
                 Thread.Sleep(2000);
