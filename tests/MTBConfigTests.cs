@@ -18,67 +18,53 @@ namespace MTB.Tests
     [Collection("MTBServer")]
     public class MTBConfigTests : IDisposable
     {
-        readonly string m_Root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        readonly Process m_Server;
+        readonly ServerRun m_Server;
 
         public MTBConfigTests()
         {
-            string bin = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, ".."));
-            Directory.CreateDirectory(Path.Combine(m_Root, "bin"));
-            Directory.CreateDirectory(Path.Combine(m_Root, "CommonAppData"));
-            foreach (string file in Directory.GetFiles(bin))
-                File.Copy(file, Path.Combine(m_Root, "bin", Path.GetFileName(file)));
-            foreach (string file in Directory.GetFiles(Path.Combine(bin, "..", "CommonAppData")))
-                File.Copy(file, Path.Combine(m_Root, "CommonAppData", Path.GetFileName(file)));
-
             // A second configuration to switch to.
-            XmlDocument doc = LoadActive();
-            XmlNode second = doc.DocumentElement["MTBConfiguration"].CloneNode(true);
-            second.Attributes["Name"].Value = "Second";
-            doc.DocumentElement.AppendChild(second);
-            doc.Save(ActiveFile);
-
+            m_Server = new ServerRun("", root =>
+            {
+                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                XmlDocument doc = Load(file);
+                XmlNode second = doc.DocumentElement["MTBConfiguration"].CloneNode(true);
+                second.Attributes["Name"].Value = "Second";
+                doc.DocumentElement.AppendChild(second);
+                doc.Save(file);
+            });
             // the editor's CAN-server cache keeps its client in static fields: a client of an
             // earlier test's server must not be taken for one of this server
             typeof(ZENLELIO.MTB.Config.MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
-            m_Server = Mono("MTBProviderConsole.exe");
-            string line;
-            while ((line = m_Server.StandardOutput.ReadLine()) != null && !line.StartsWith("Hit"))
-            {
-            }
         }
 
         public void Dispose()
         {
-            m_Server.StandardInput.WriteLine();
-            if (!m_Server.WaitForExit(10000))
-            {
-                // the next test's server takes the same IPC port: this one must be gone first
-                m_Server.Kill();
-                m_Server.WaitForExit();
-            }
-            Directory.Delete(m_Root, true);
+            m_Server.Dispose();
         }
 
         string ActiveFile
         {
-            get { return Path.Combine(m_Root, "CommonAppData", "Active Configuration.xml"); }
+            get { return Path.Combine(m_Server.DataDir, "Active Configuration.xml"); }
+        }
+
+        static XmlDocument Load(string file)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            return doc;
         }
 
         XmlDocument LoadActive()
         {
-            XmlDocument doc = new XmlDocument();
-            doc.Load(ActiveFile);
-            return doc;
+            return Load(ActiveFile);
         }
 
+        /// <summary>Starts a program of bin/ as the README does.</summary>
         Process Mono(string exe, string args = "")
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", exe + " " + args);
-            info.WorkingDirectory = Path.Combine(m_Root, "bin");
+            info.WorkingDirectory = Path.Combine(m_Server.Root, "bin");
             info.UseShellExecute = false;
-            info.RedirectStandardInput = true;
-            info.RedirectStandardOutput = true;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
         }
@@ -201,7 +187,7 @@ namespace MTB.Tests
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
             }
             XmlDocument user = new XmlDocument();
-            user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
+            user.Load(Path.Combine(m_Server.DataDir, "UserComponents.xml"));
             foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter", "UserPiezofocus" })
                 Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='" + type + "']"));
             connection.Logout(id);
@@ -298,7 +284,7 @@ namespace MTB.Tests
         [Fact]
         public void ExportsAndImportsConfiguration()
         {
-            string file = Path.Combine(m_Root, "Second.mtb");
+            string file = Path.Combine(m_Server.Root, "Second.mtb");
             var form = new ZENLELIO.MTB.Config.MainForm();
             form.Show();
             TreeView tree = Field<TreeView>(form, "configTree");
@@ -345,7 +331,7 @@ namespace MTB.Tests
             Assert.Equal(DialogResult.OK, dialog.DialogResult);
 
             XmlDocument user = new XmlDocument();
-            user.Load(Path.Combine(m_Root, "CommonAppData", "UserComponents.xml"));
+            user.Load(Path.Combine(m_Server.DataDir, "UserComponents.xml"));
             XmlNodeList lines = user.SelectNodes("/UserComponents/LaserLines/MasterAOTF/LaserLine");
             Assert.Equal(1, lines.Count);
             Assert.Equal("488", lines[0].Attributes["Wavelength"].Value);
