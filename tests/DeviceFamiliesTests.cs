@@ -145,7 +145,13 @@ namespace MTB.Tests
         [Fact]
         public void TangoStageMovesToXY()
         {
-            using (CanServerRun run = Run(Tango))
+            StageMovesToXY(Tango);
+        }
+
+        /// <summary>Moves the stage of the device and polls until it reports the new position.</summary>
+        static void StageMovesToXY(string device)
+        {
+            using (CanServerRun run = Run(device))
             {
                 string clientID;
                 IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
@@ -230,10 +236,11 @@ namespace MTB.Tests
             }
         }
 
-        static string PalmAxis(string axis)
+        /// <summary>An axis of a serial stage: X or Y of the device's axis class.</summary>
+        static string SerialAxis(string device, string axis, int scaledMax)
         {
-            return "<" + axis + "Axis Class='MTBCtrlStageAxisPalm,MTBKernel' Name='PalmAxis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
-                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+            return "<" + axis + "Axis Class='MTBCtrlStageAxis" + device + ",MTBKernel' Name='" + device + "Axis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-" + scaledMax + "' Max='" + scaledMax + "'/></PositionScales>" +
                 "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
         }
 
@@ -241,38 +248,19 @@ namespace MTB.Tests
             "<Device Class='MTBCtrlDevicePalm,MTBKernel' Name='Palm' DisplayName='Palm Stage' External='false' CanNode='0' PortType='RS232' PortNo='9' PortBaudAddr='9600' RTSCTS='false'>" +
             "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPalm</SimulationClass><Components>" +
             "<Component Class='MTBCtrlStagePalm,MTBKernel' Name='PalmStage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
-            PalmAxis("X") + PalmAxis("Y") + "</Component></Components></Device>";
+            SerialAxis("Palm", "X", 50000) + SerialAxis("Palm", "Y", 50000) + "</Component></Components></Device>";
 
         [Fact]
         public void PalmStageMovesToXY()
         {
-            using (CanServerRun run = Run(Palm))
-            {
-                string clientID;
-                IMTBStage stage = (IMTBStage)Component(run, "MTBStage", out clientID);
-
-                Assert.True(stage.SetPosition(clientID, 1000.0, -2000.0, "µm", MTBCmdSetModes.Synchronous));
-
-                double x = 0, y = 0;
-                for (int i = 0; i < 50 && x != 1000.0; i++, System.Threading.Thread.Sleep(100))
-                    stage.GetPosition(out x, out y, "µm");
-                Assert.Equal(1000.0, x, 1);
-                Assert.Equal(-2000.0, y, 1);
-            }
-        }
-
-        static string SCD5Axis(string axis)
-        {
-            return "<" + axis + "Axis Class='MTBCtrlStageAxisSCD5,MTBKernel' Name='SCD5Axis" + axis + "' DisplayName='Axis " + axis + "' MTBId='MTBStageAxis" + axis + "'><Motorization>2</Motorization>" +
-                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-500000' Max='500000'/></PositionScales>" +
-                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></" + axis + "Axis>";
+            StageMovesToXY(Palm);
         }
 
         static readonly string SCD5 =
             "<Device Class='MTBCtrlDeviceSCD5,MTBKernel' Name='SCD5' DisplayName='SCD5 Display' External='false' CanNode='0' PortType='RS232' PortNo='10' PortBaudAddr='9600' RTSCTS='false'>" +
             "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimSCD5</SimulationClass><Simulation><X>12.5</X><Y>-3.25</Y></Simulation><Components>" +
             "<Component Class='MTBCtrlStageSCD5,MTBKernel' Name='SCD5Stage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
-            SCD5Axis("X") + SCD5Axis("Y") + "</Component></Components></Device>";
+            SerialAxis("SCD5", "X", 500000) + SerialAxis("SCD5", "Y", 500000) + "</Component></Components></Device>";
 
         [Fact]
         public void SCD5DisplayShowsPositionAndSetsZero()
