@@ -19,8 +19,6 @@ namespace MTB.Tests
   <MTBVersion>1.0.0.0</MTBVersion>
   <MTBConfiguration Name='Serial' DisplayName='Serial'><Devices>" + device + @"</Devices></MTBConfiguration>
 </MTBConfigurations>";
-            // a device exchange file left by a server that did not end cleanly holds stale allocations
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             return new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration));
         }
 
@@ -30,7 +28,7 @@ namespace MTB.Tests
             connection.Login("en-US", out id);
             IMTBComponent component = connection.GetRoot(id).GetComponent(mtbId);
             if (component == null)
-                Assert.True(false, mtbId + " is not served: " + File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.Fail(mtbId + " is not served: " + File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
             return component;
         }
 
