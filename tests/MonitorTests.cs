@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -302,6 +304,54 @@ namespace MTB.Tests
             finally
             {
                 SimulatedBus.Detach(CZCom_PortType.CZCom_PortType_CANusb, 0x42, node);
+            }
+        }
+
+        [Fact]
+        public void MonitorOpenedAgainListsEachCanMessageOnce()
+        {
+            using (ServerRun server = new ServerRun())
+                for (int i = 0; i < 3; i++)
+                    using (MonitorRun monitor = new MonitorRun(true))
+                    {
+                        ShowTraffic(monitor);
+                        string[] can = Regex.Matches(monitor.WaitStill(), "^" + Time + @" \(0001\).*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).ToArray();
+                        Assert.Equal(can.Distinct().Count(), can.Length);
+                    }
+        }
+
+        [Fact]
+        public void KilledMonitorGoesWithItsClient()
+        {
+            using (ServerRun server = new ServerRun())
+            {
+                ProcessStartInfo info = new ProcessStartInfo("mono", "MTBMonitor.exe");
+                info.WorkingDirectory = Path.Combine(server.Root, "bin");
+                info.UseShellExecute = false;
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                Process monitor = Process.Start(info);
+                // its window shows once it has logged in and subscribed
+                Process.Start("xdotool", "search --sync --onlyvisible --pid " + monitor.Id).WaitForExit(60000);
+                monitor.Kill();
+                string log = Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log");
+                for (int i = 0; i < 100 && !File.ReadAllText(log).Contains("Heartbeat: Start removing client"); i++)
+                    Thread.Sleep(200);
+                int seen = server.Output.Length;
+                MoveChanger(2);
+                Thread.Sleep(2000);
+                Assert.DoesNotContain("OnMonitorMessageEvent", server.Output.Substring(seen));
+            }
+        }
+
+        [Fact]
+        public void NomtbBesideTheServerListsItsCanMessages()
+        {
+            using (ServerRun server = new ServerRun())
+            using (MonitorRun monitor = new MonitorRun(false))
+            {
+                MoveChanger(2);
+                monitor.WaitForLine(CanSent);
+                monitor.WaitForLine(CanReceived);
             }
         }
 

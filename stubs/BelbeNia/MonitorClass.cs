@@ -1,6 +1,6 @@
 // Stand-in for the CAN communication server's bus monitor coclass BelbeNia.MonitorClass (COM
 // server, not available here). It sees every message that goes over the simulated bus
-// (SimulatedBus.cs) and raises MonitorMessage (SendMsg/ReceiveMsg) for it.
+// (SimulatedBus.cs), in this process or another, and raises MonitorMessage (SendMsg/ReceiveMsg) for it.
 using System;
 using System.Text;
 
@@ -23,14 +23,14 @@ namespace BelbeNia
 			return null;
 		}
 
-		internal void Show(CZCom_MonitorMode mode, short portNo, CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data)
+		internal void Show(CZCom_MonitorMode mode, short portNo, string time, CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data)
 		{
 			_IMonitorEvents_MonitorMessageEventHandler message = MonitorMessage;
 			_IMonitorEvents_MonitorASCIIEventHandler ascii = MonitorASCII;
 			try
 			{
 				if (message != null)
-					message(mode, portNo, DateTime.Now.ToString("HH:mm:ss.fff"), msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data);
+					message(mode, portNo, time, msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data);
 				// the ASCII event reports the ASCII modes (errors, states), not the messages
 				if (ascii != null && mode < CZCom_MonitorMode.CZCom_MonitorMode_SendMsg)
 				{

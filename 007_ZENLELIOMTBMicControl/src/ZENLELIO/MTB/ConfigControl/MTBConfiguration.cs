@@ -986,13 +986,16 @@ namespace ZENLELIO.MTB.ConfigControl
 			string index = clientID + instanceID;
 
 			BelbeNia.MonitorClass monitor = new BelbeNia.MonitorClass();
-			monitor.MonitorASCII += new BelbeNia._IMonitorEvents_MonitorASCIIEventHandler(MonitorASCII);
-			monitor.MonitorMessage += new BelbeNia._IMonitorEvents_MonitorMessageEventHandler(MonitorMessage);
-			monitor.MonitorPID += new BelbeNia._IMonitorEvents_MonitorPIDEventHandler(MonitorPID);
-			monitor.MonitorRawData += new BelbeNia._IMonitorEvents_MonitorRawDataEventHandler(MonitorRawData);
-
+			// Every monitor sees all the traffic and the events below reach every subscriber, so
+			// only monitor 0 (kept) is hooked: each message is forwarded once.
 			if (m_CanPortMonitor0ID == String.Empty)
+			{
 				m_CanPortMonitor0ID = index;
+				monitor.MonitorASCII += new BelbeNia._IMonitorEvents_MonitorASCIIEventHandler(MonitorASCII);
+				monitor.MonitorMessage += new BelbeNia._IMonitorEvents_MonitorMessageEventHandler(MonitorMessage);
+				monitor.MonitorPID += new BelbeNia._IMonitorEvents_MonitorPIDEventHandler(MonitorPID);
+				monitor.MonitorRawData += new BelbeNia._IMonitorEvents_MonitorRawDataEventHandler(MonitorRawData);
+			}
 			m_CanPortMonitors[index] = monitor;
 			return monitor;
 		}
@@ -1088,6 +1091,40 @@ namespace ZENLELIO.MTB.ConfigControl
 					table.Remove(index);
 				}
 			}
+			// its monitor sinks go with it (FireAndForgetRaw does not report a sink that fails)
+			foreach (MTBMonitorASCIIEventHandler eh in GoneSinks(MonitorASCIIEvent, clientID))
+				MonitorASCIIEvent -= eh;
+			foreach (MTBMonitorMessageEventHandler eh in GoneSinks(MonitorMessageEvent, clientID))
+				MonitorMessageEvent -= eh;
+			foreach (MTBMonitorPIDEventHandler eh in GoneSinks(MonitorPIDEvent, clientID))
+				MonitorPIDEvent -= eh;
+			foreach (MTBMonitorRawDataEventHandler eh in GoneSinks(MonitorRawDataEvent, clientID))
+				MonitorRawDataEvent -= eh;
+		}
+
+		/// <summary>
+		/// The sinks of an event that belong to the client (by their ClientID) or to none that still
+		/// answers (their process has ended).
+		/// </summary>
+		private static ArrayList GoneSinks(Delegate handlers, string clientID)
+		{
+			ArrayList gone = new ArrayList();
+			if (handlers == null)
+				return gone;
+			foreach (Delegate eh in handlers.GetInvocationList())
+			{
+				IMTBEventSink sink = eh.Target as IMTBEventSink;
+				try
+				{
+					if (sink != null && sink.ClientID == clientID)
+						gone.Add(eh);
+				}
+				catch (Exception)
+				{
+					gone.Add(eh);
+				}
+			}
+			return gone;
 		}
 
 		/// <summary>
