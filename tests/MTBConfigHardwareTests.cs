@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -13,7 +14,8 @@ namespace MTB.Tests
 	/// <summary>
 	/// The configuration editor's hardware jobs against a server whose active configuration runs a
 	/// simulated CAN29 stand (firmware MTBSimPhoenix on USB port 7); the configuration "Hardware"
-	/// holds the same stand as real hardware, so the editor's ports reach the simulated firmware.
+	/// holds the same stand as real hardware, so the editor's ports reach the simulated firmware; so
+	/// does the configuration "Phoenix" with the stand's device page.
 	/// </summary>
 	[Collection("MTBServer")]
 	public class MTBConfigHardwareTests : IDisposable
@@ -35,7 +37,8 @@ namespace MTB.Tests
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan10x"" Position=""0"" MyChildId=""11""><Magnification>10</Magnification><Aperture>0.25</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan20x"" Position=""1"" MyChildId=""12""><Magnification>20</Magnification><Aperture>0.45</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan40x"" Position=""2"" MyChildId=""13""><Magnification>40</Magnification><Aperture>0.65</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
-</ChangerElements></Component></Components></Device></Devices></MTBConfiguration></MTBConfigurations>";
+</ChangerElements></Component></Components></Device></Devices></MTBConfiguration>
+<MTBConfiguration Name=""Phoenix""><Devices><Device Class=""MTBCtrlDevicePhoenix,MTBKernel"" Name=""MTBCtrlDevicePhoenix"" DisplayName=""Device"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""7"" PortBaudAddr=""0"" RTSCTS=""false"" MyChildId=""1""><SimulationMode>false</SimulationMode><Components/></Device></Devices></MTBConfiguration></MTBConfigurations>";
 
 		readonly ServerRun m_Server;
 		/// <summary>A client using the microscope: while it is in, the kernel runs the simulated stand.</summary>
@@ -62,7 +65,7 @@ namespace MTB.Tests
 			m_Form = new MainForm();
 			m_Form.Show();
 			m_Tree = Field<TreeView>(m_Form, "configTree");
-			PumpUntil(() => m_Tree.Nodes.Count == 3);
+			PumpUntil(() => m_Tree.Nodes.Count == 4);
 		}
 
 		public void Dispose()
@@ -224,6 +227,34 @@ namespace MTB.Tests
 			string text = File.ReadAllText(report);
 			Assert.Contains("D e v i c e: Axio Imager", text);
 			Assert.True(text.Contains("PHX_MasterControl"), text);
+		}
+
+		[Fact]
+		public void UpdateComponentsSendsTheListsToTheStand()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "MTBSimPhoenix7");
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+			// the page sends UnzipComp.exe from Application.StartupPath: here the test host's folder
+			string unzip = Path.Combine(Application.StartupPath, "UnzipComp.exe");
+			File.Copy(Path.Combine(ServerRun.RepoRoot, "bin", "UnzipComp.exe"), unzip, true);
+			try
+			{
+				Click(Select(Node("Phoenix").Nodes[0]).Tag, "UpdateComponents");
+			}
+			finally
+			{
+				File.Delete(unzip);
+			}
+			Assert.True(m_Shown.Count == 1, string.Join("\n", m_Shown));
+			foreach (string name in new[] { "MTBComponents_Objectives", "MTBComponents_Reflectors" })
+			{
+				XmlDocument list = new XmlDocument();
+				list.Load(Path.Combine(m_Server.DataDir, name + ".xml"));
+				using (StreamReader gz = new StreamReader(new GZipStream(File.OpenRead(Path.Combine(folder, "Temp", name + ".gz")), CompressionMode.Decompress)))
+					Assert.Equal(list.OuterXml, gz.ReadToEnd());
+			}
+			Assert.True(File.Exists(Path.Combine(folder, "Temp", "UnzipComp.exe")));
 		}
 
 		[Fact]
