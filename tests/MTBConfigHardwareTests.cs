@@ -150,7 +150,7 @@ namespace MTB.Tests
 		{
 			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
 			short procId;
-			BelbeNia.IPort port = cache.GetPort(Field<XmlDocument>(m_Form, "XmlConfiguration").SelectSingleNode("//MTBConfiguration[@Name='Hardware']//Device"), out procId);
+			BelbeNia.IPort port = cache.GetPort(Field<XmlDocument>(m_Form, "XmlConfiguration").SelectSingleNode("//MTBConfiguration[@Name='Hardware']//Device[@Name='PhxStand']"), out procId);
 			try
 			{
 				return new MTBConfigIOPhoenix(port, procId).ReadTextDescriptorEntry(25, id, entry);
@@ -185,6 +185,22 @@ namespace MTB.Tests
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
 			Assert.NotNull(doc.SelectSingleNode("//MTBConfiguration[@Name='Auto']//Component[@Name='PhxNosepiece']/ChangerElements/Element[@Name='Objective.Plan40x' and @Position='0']"));
+		}
+
+		[Fact]
+		public void ApplyKeepsTheStandSimulated()
+		{
+			Select(Node("Hardware"));
+			Field<TextBox>(Node("Hardware").Tag, "ConfigurationName").Text = "Renamed";
+			Field<Button>(m_Form, "applyButton").PerformClick();
+			string file = Path.Combine(m_Server.DataDir, "Active Configuration.xml");
+			PumpUntil(() => File.ReadAllText(file).Contains("Renamed"));
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			XmlNode stand = doc.SelectSingleNode("//MTBConfiguration[@Name='Simulated Stand']/Devices/Device[@Name='PhxStand']");
+			Assert.Equal("true", stand["SimulationMode"].InnerText);
+			Assert.Equal("ZENLELIO.MTB.Simulation.MTBSimPhoenix", stand["SimulationClass"].InnerText);
+			Assert.Equal("phx-admin", stand["Simulation"]["AdminPassword"].InnerText);
 		}
 
 		[Fact]

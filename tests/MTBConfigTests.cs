@@ -130,6 +130,79 @@ namespace MTB.Tests
             Field<TextBox>(tree.Nodes[2].Tag, "ConfigurationName").Text = "Renamed";
             Field<Button>(form, "applyButton").PerformClick();
             PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Renamed']") != null);
+            // Every device of the shipped configuration is kept, in the file and on the server.
+            Assert.Equal(6, LoadActive().SelectNodes("//MTBConfiguration[@Name='Dummy Microscope']/Devices/Device").Count);
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            connection.Init(id);
+            Assert.Equal(6, connection.GetRoot(id).GetDeviceCount());
+            connection.Logout(id);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void PlacesADeviceOfEachTypeAndKeepsThem()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+
+            // The device slots of the second configuration take a catalogue device of each type:
+            // Microscope, Can29Device, SerialDevice, Can11Device, HIDDevice, Device.
+            string[] names = { "PhxStand", "MTBCtrlDeviceITK", "JulaboME", "Axiovert200", "AuroxSD62", "Device.none" };
+            for (int i = 0; i < names.Length; i++)
+                form.ReplaceNode(tree.Nodes[2].Nodes[i], names[i]);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']/Devices/Device[@Name='" + names[0] + "']") != null);
+            form.Dispose();
+
+            // Opened again, the editor shows them in their slots.
+            form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            for (int i = 0; i < names.Length; i++)
+                Assert.Equal(names[i], ((ZENLELIO.MTB.Config.PropBase)tree.Nodes[2].Nodes[i].Tag).configurationXmlNode.Attributes["Name"].Value);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void UserReflectorIsOfferedAndPlaced()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            ListView list = Field<ListView>(form, "compList");
+            PumpUntil(() => tree.Nodes.Count == 3);
+
+            // Options / user reflectors: a new one, OK.
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog is ZENLELIO.MTB.Config.NewReflector)
+                    {
+                        timer.Stop();
+                        Field<Button>(dialog, "buttonNew").PerformClick();
+                        Field<Button>(dialog, "buttonOK").PerformClick();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            typeof(ZENLELIO.MTB.Config.MainForm).GetMethod("optionsUserReflectors_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            timer.Dispose();
+
+            tree.SelectedNode = Find(tree.Nodes[1].Nodes, "FL DAPI");
+            Application.DoEvents();
+            ListViewItem user = list.Items.Cast<ListViewItem>().Single(item => ((ZENLELIO.MTB.Config.MTBConfigCompListTag)item.Tag).Id.StartsWith("User."));
+            user.Selected = true;
+            Field<Button>(form, "addComp").PerformClick();
+            Assert.Null(Find(tree.Nodes[1].Nodes, "FL DAPI"));
+            Assert.NotNull(Find(tree.Nodes[1].Nodes, user.Text));
             form.Dispose();
         }
         [Fact]
