@@ -21,7 +21,34 @@ namespace MTB.Tests
   <Simulation><ApplicationName>AV</ApplicationName><ApplicationVersion>1.20</ApplicationVersion></Simulation>
   <Components><Component Class='MTBCtrlObjectiveChangerAxiovert200,MTBKernel' Name='ObjectiveChanger' DisplayName='Objective Changer' MTBId='MTBObjectiveChanger' CANId='1'>
    <Motorization>1</Motorization><NumberOfPositions>6</NumberOfPositions><HasOilStop>false</HasOilStop>
-   <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Changer</SimulationClass><ChangerElements>{0}</ChangerElements></Component></Components>
+   <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Changer</SimulationClass><ChangerElements>{0}</ChangerElements></Component>
+  <Component Class='MTBCtrlRLShutterAxiovert200,MTBKernel' Name='RLShutter' DisplayName='RL Shutter' MTBId='MTBRLShutter' CANId='4'>
+   <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Shutter</SimulationClass><ChangerElements>{2}</ChangerElements></Component>
+  <Component Class='MTBCtrlTLHalogenLampAxiovert200,MTBKernel' Name='TLHalogenLamp' DisplayName='TL Halogen Lamp' MTBId='MTBTLHalogenLamp' CANId='1'>
+   <Motorization>2</Motorization>{3}</Component>
+  <Component Class='MTBCtrlCondenserApertureStopAxiovert200,MTBKernel' Name='ApertureStop' DisplayName='Aperture Stop' MTBId='MTBCondenserApertureStop' CANId='5'>
+   <Motorization>2</Motorization><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Servo</SimulationClass>{3}
+   <SpeedScales><ADRange Min='-100' Max='100'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales></Component></Components>
+ </Device>
+ <Device Class='MTBCtrlFocusDeviceAxioPlanVert,MTBKernel' Name='Focus' DisplayName='Focus' External='false' CanNode='9' PortType='USB' PortNo='15' PortBaudAddr='0' RTSCTS='false'>
+  <SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Device</SimulationClass>
+  <Simulation><ApplicationName>ZM</ApplicationName><ApplicationVersion>1.20</ApplicationVersion></Simulation>
+  <Components><Component Class='MTBCtrlFocusAxioPlanVert,MTBKernel' Name='Focus' DisplayName='Focus' MTBId='MTBFocus' CANId='1'>
+   <Motorization>2</Motorization><StepSize>0.025</StepSize><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Focus</SimulationClass>
+   <PositionScales><ADRange Min='-400000' Max='400000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-10000' Max='10000'/></PositionScales>
+   <SpeedScales><ADRange Min='-4000' Max='4000'/><ScaledRange Unit='µm/s' Min='-100' Max='100'/></SpeedScales>
+   <PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales></Component></Components>
+ </Device>
+ <Device Class='MTBCtrlFluoArcDevice,MTBKernel' Name='FluoArc' DisplayName='FluoArc' External='false' CanNode='12' PortType='USB' PortNo='16' PortBaudAddr='0' RTSCTS='false'>
+  <SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Device</SimulationClass>
+  <Simulation><ApplicationName>FA</ApplicationName><ApplicationVersion>1.20</ApplicationVersion></Simulation>
+  <Components><Component Class='MTBCtrlCan11FluoArcLamp,MTBKernel' Name='FluoArcLamp' DisplayName='FluoArc Lamp' MTBId='MTBFluorescenceLamp' CANId='5'><Motorization>2</Motorization>{3}</Component></Components>
+ </Device>
+ <Device Class='MTBCtrlCan11ExtShutterDevice,MTBKernel' Name='ExtShutter' DisplayName='External Shutter' External='false' CanNode='11' PortType='USB' PortNo='17' PortBaudAddr='0' RTSCTS='false'>
+  <SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Device</SimulationClass>
+  <Simulation><ApplicationName>ES</ApplicationName><ApplicationVersion>1.20</ApplicationVersion></Simulation>
+  <Components><Component Class='MTBCtrlCan11ExtShutter,MTBKernel' Name='ExtShutter' DisplayName='External Shutter' MTBId='MTBExtShutter' CANId='1'>
+   <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan11Shutter</SimulationClass><ChangerElements>{2}</ChangerElements></Component></Components>
  </Device>
  <Device Class='MTBCtrlDeviceME,MTBKernel' Name='JulaboME' DisplayName='Circulator' External='false' CanNode='0' PortType='RS232' PortNo='12' PortBaudAddr='4800' RTSCTS='false'>
   <SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimJulaboME</SimulationClass>
@@ -53,7 +80,9 @@ namespace MTB.Tests
             string axes = "";
             foreach (string axis in new string[] { "X18", "Y19" })
                 axes += String.Format("<{0}Axis Class='MTBCtrlStageAxisMS2000,MTBKernel' Name='StageAxis{0}' DisplayName='{0}' MTBId='MTBStageAxis{0}' CANId='{1}'><Motorization>2</Motorization><PositionScales><ADRange Min='-1000000' Max='1000000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-100000' Max='100000'/></PositionScales><SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales></{0}Axis>", axis[0], axis.Substring(1));
-            doc.LoadXml(Configuration.Replace("{0}", objectives).Replace("{1}", axes));
+            string shutterStates = "<Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element><Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>";
+            string percent = "<PositionScales><ADRange Min='0' Max='255' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>";
+            doc.LoadXml(Configuration.Replace("{0}", objectives).Replace("{1}", axes).Replace("{2}", shutterStates).Replace("{3}", percent));
         }
 
         [Fact]
@@ -83,9 +112,71 @@ namespace MTB.Tests
 
                 Assert.True(channel.SetPosition(clientID, 37.5, "°C", MTBCmdSetModes.Async));
                 Assert.Equal(37.5, channel.GetTargetPosition("°C"), 2);
-                Assert.True(channel.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Async));
+                Assert.True(channel.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
                 Assert.Equal(MTBOnOff.On, channel.GetOnOff());
                 Assert.Equal(37.5, channel.GetPosition("°C"), 2);
+            }
+        }
+
+        [Fact]
+        public void Can11FocusMovesWithinItsRange()
+        {
+            using (CanServerRun run = new CanServerRun(Write))
+            {
+                string clientID;
+                IMTBFocus focus = (IMTBFocus)run.Login(out clientID).GetComponent("MTBFocus");
+
+                Assert.True(focus.SetPosition(clientID, 100.0, "µm", MTBCmdSetModes.Synchronous));
+                Assert.Equal(100.0, focus.GetPosition("µm"), 2);
+                Assert.False(focus.SetPosition(clientID, 20000.0, "µm", MTBCmdSetModes.Synchronous));
+            }
+        }
+
+        [Fact]
+        public void Can11LampsTakeTheirLevelWithinTheirRange()
+        {
+            using (CanServerRun run = new CanServerRun(Write))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                foreach (string id in new string[] { "MTBTLHalogenLamp", "MTBFluorescenceLamp" })
+                {
+                    IMTBContinual lamp = (IMTBContinual)root.GetComponent(id);
+                    Assert.True(lamp.SetPosition(clientID, 37.0, "%", MTBCmdSetModes.Synchronous), id);
+                    Assert.Equal(37.0, lamp.GetPosition("%"), 0);
+                    Assert.False(lamp.SetPosition(clientID, 150.0, "%", MTBCmdSetModes.Synchronous), id);
+                }
+            }
+        }
+
+        [Fact]
+        public void Can11ShuttersOpenAndRefuseAThirdPosition()
+        {
+            using (CanServerRun run = new CanServerRun(Write))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                foreach (string id in new string[] { "MTBRLShutter", "MTBExtShutter" })
+                {
+                    IMTBShutter shutter = (IMTBShutter)root.GetComponent(id);
+                    Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous), id);
+                    Assert.Equal(2, shutter.Position);
+                    Assert.False(shutter.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous), id);
+                }
+            }
+        }
+
+        [Fact]
+        public void Can11ServoMovesWithinItsRange()
+        {
+            using (CanServerRun run = new CanServerRun(Write))
+            {
+                string clientID;
+                IMTBContinual stop = (IMTBContinual)run.Login(out clientID).GetComponent("MTBCondenserApertureStop");
+
+                Assert.True(stop.SetPosition(clientID, 60.0, "%", MTBCmdSetModes.Synchronous));
+                Assert.Equal(60.0, stop.GetPosition("%"), 0);
+                Assert.False(stop.SetPosition(clientID, -10.0, "%", MTBCmdSetModes.Synchronous));
             }
         }
 

@@ -3,7 +3,10 @@
 // (ApplicationName, ApplicationVersion, ApplicationDate, BIOSVersion, BIOSDate, CPUType), status
 // bytes ("Sb<n>") as 0 (no key, nothing pending) and keeps a parameter table (block "AX0,<n>",
 // entry "AX1,<n>", value "AX<value>", read "Ax"); its changers keep motorization, position and
-// number of positions, move on "CR<id>,<pos>" and report position 0 while they turn.
+// number of positions, move on "CR<id>,<pos>" (shutters "CK<id>,<pos>") and report position 0
+// while they turn. Lamps keep their values in two register tables: "CV<n>,<v>" / "Cv<n>"
+// (intensity, levels) and "CT<n>,<v>" / "Ct<n>" (lamp mode 10: bit 0 off, bit 1 remote, bit 2
+// 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20), lamp hours "Ch<n>" as 0.
 using System;
 using System.Collections;
 using System.Threading;
@@ -16,11 +19,15 @@ namespace ZENLELIO.MTB.Simulation
 	public class MTBSimCan11Device : MTBSimBase
 	{
 		private Hashtable m_Params = new Hashtable();
+		/// <summary>Lamp registers: "V<n>" and "T<n>"; a lamp starts switched off at level 1.</summary>
+		private Hashtable m_Lamp = new Hashtable();
 		private string m_Block = "0", m_Entry = "0";
 
 		public MTBSimCan11Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
+			m_Lamp["T10"] = "1";
+			m_Lamp["T20"] = "1";
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -49,6 +56,8 @@ namespace ZENLELIO.MTB.Simulation
 				case "Ty7":
 				case "Ty30": return Setting("CPUType") ?? "";
 				case "Ax": return (string)m_Params[m_Block + "," + m_Entry] ?? "00";
+				case "Ct6": case "Ct7": case "Ct8":
+					return ((Int32.Parse((string)m_Lamp["T10"]) >> (cmd == "Ct8" ? 0 : cmd == "Ct6" ? 1 : 2)) & 1).ToString();
 			}
 			if (cmd.StartsWith("Sb"))
 				return "0";
@@ -58,22 +67,33 @@ namespace ZENLELIO.MTB.Simulation
 				m_Entry = cmd.Substring(4);
 			else if (cmd.StartsWith("AX") && !cmd.StartsWith("AX3,"))
 				m_Params[m_Block + "," + m_Entry] = cmd.Substring(2);
+			else if (cmd.StartsWith("Ch"))
+				return "0";
+			else if ((cmd.StartsWith("Cv") || cmd.StartsWith("Ct")) && cmd.IndexOf(',') < 0)
+				return (string)m_Lamp[cmd.Substring(1, 1).ToUpper() + cmd.Substring(2)] ?? "0";
+			else if ((cmd.StartsWith("CV") || cmd.StartsWith("CT")) && cmd.IndexOf(',') > 2)
+				m_Lamp[cmd.Substring(1, cmd.IndexOf(',') - 1)] = cmd.Substring(cmd.IndexOf(',') + 1);
 			foreach (object component in m_Components.ToArray())
 			{
-				if (component is MTBSimCan11Changer || component is MTBSimCan11Stage)
-				{
-					string answer = component is MTBSimCan11Stage ? ((MTBSimCan11Stage)component).Answer(cmd) : ((MTBSimCan11Changer)component).Answer(cmd);
-					if (answer != null)
-						return answer;
-				}
+				string answer = component is IMTBSimCan11Component ? ((IMTBSimCan11Component)component).Answer(cmd) : null;
+				if (answer != null)
+					return answer;
 			}
 			return null;
 		}
 	}
 
-	/// <summary>CAN11 changer, built by MTBCtrlChanger: "Cr<id>,0|1|2" read, "CR<id>,<pos>" moves.</summary>
-	public class MTBSimCan11Changer : IMTBSimComponent
+	/// <summary>A component of the CAN11 stand: its answer to a command, null for none.</summary>
+	public interface IMTBSimCan11Component
 	{
+		string Answer(string cmd);
+	}
+
+	/// <summary>CAN11 changer, built by MTBCtrlChanger: "Cr<id>,0|1|2" read, "CR<id>,<pos>" moves.</summary>
+	public class MTBSimCan11Changer : IMTBSimComponent, IMTBSimCan11Component
+	{
+		/// <summary>Command letter: "R" for changers, "K" for shutters.</summary>
+		protected string m_Letter = "R";
 		private string m_CanID;
 		private string m_Motorization;
 		private short m_MaxPosition;
@@ -97,14 +117,14 @@ namespace ZENLELIO.MTB.Simulation
 		public string Answer(string cmd)
 		{
 			string[] args = cmd.Substring(2).Split(',');
-			if (args.Length != 2 || args[0] != m_CanID)
+			if (args.Length != 2 || args[0] != m_CanID || cmd.Substring(0, 2).ToUpper() != "C" + m_Letter)
 				return null;
 			lock (this)
 			{
-				if (cmd.StartsWith("Cr"))
+				if (cmd[1] == m_Letter.ToLower()[0])
 					return args[1] == "0" ? m_Motorization : args[1] == "2" ? m_MaxPosition.ToString() : (m_Moving ? 0 : m_Position).ToString();
 				int target;
-				if (cmd.StartsWith("CR") && Int32.TryParse(args[1], out target) && target >= 1 && target <= m_MaxPosition && !m_Moving)
+				if (cmd[1] == m_Letter[0] && Int32.TryParse(args[1], out target) && target >= 1 && target <= m_MaxPosition && !m_Moving)
 					Move(target);
 			}
 			return null;
@@ -124,6 +144,56 @@ namespace ZENLELIO.MTB.Simulation
 					m_Moving = false;
 				}
 			});
+		}
+	}
+
+	/// <summary>CAN11 shutter (MTBCtrlCan11Shutter): a changer read with "Ck<id>,…", moved with "CK<id>,<pos>".</summary>
+	public class MTBSimCan11Shutter : MTBSimCan11Changer
+	{
+		public MTBSimCan11Shutter(IMTBSimDevice device, string canId, string motorization, short maxPos)
+			: base(device, canId, motorization, maxPos)
+		{
+			m_Letter = "K";
+		}
+	}
+
+	/// <summary>
+	/// CAN11 servo (MTBCtrlCan11Servo): "Cs<id>,0" reads the motorization, "Cs<id>,1" the
+	/// position, "CS<id>,<pos>" sets it (within the servo's range).
+	/// </summary>
+	public class MTBSimCan11Servo : IMTBSimComponent, IMTBSimCan11Component
+	{
+		private string m_CanID, m_Motorization;
+		private short m_Min, m_Max;
+		private int m_Position;
+
+		public MTBSimCan11Servo(IMTBSimDevice device, string canId, string motorization, short min, short max)
+		{
+			m_CanID = canId;
+			m_Motorization = motorization;
+			m_Min = min;
+			m_Max = max;
+			m_Position = min;
+		}
+
+		public void InitFromXML(XmlNode node)
+		{
+		}
+
+		public string Answer(string cmd)
+		{
+			string[] args = cmd.Substring(2).Split(',');
+			int value;
+			if (args.Length != 2 || args[0] != m_CanID || !Int32.TryParse(args[1], out value))
+				return null;
+			lock (this)
+			{
+				if (cmd.StartsWith("Cs"))
+					return value == 0 ? m_Motorization : m_Position.ToString();
+				if (cmd.StartsWith("CS") && value >= m_Min && value <= m_Max)
+					m_Position = value;
+			}
+			return null;
 		}
 	}
 }

@@ -13,7 +13,7 @@ using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.Simulation
 {
-	public class MTBSimCan11Stage : IMTBSimComponent
+	public class MTBSimCan11Stage : IMTBSimComponent, IMTBSimCan11Component
 	{
 		private class Axis
 		{
