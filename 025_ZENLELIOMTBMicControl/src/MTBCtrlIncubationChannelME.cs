@@ -168,8 +168,18 @@ namespace ZENLELIO.MTB.MicControl
     {
       // This must run before the assignment, because OnOnOffChanged compares against the old
       // m_OnOff. In the reverse order the duplicate check always matches and no event is raised.
+      bool changed = onOff != m_OnOff;
       OnOnOffChanged(onOff);
       m_OnOff = onOff;
+      // Only a real change ends the busy state and releases callers waiting on the settled event.
+      // It is released here, where every read of the state arrives: the monitoring that a
+      // synchronous call starts reads the new state in StartMonitoring, before the status
+      // monitoring could see it change.
+      if (changed)
+      {
+        m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+        m_SettledEvent.Set();
+      }
     }
 
     public override void InitFromXML(XmlNode node, MTBCtrlIdent toCompare)

@@ -129,8 +129,8 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>[true/false]</returns>
     protected override bool SetOnOffCmd(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
     {
-      // The event is reset before the command so that waiters block until DoStatusByteMonitoring
-      // sees the state change and sets it again.
+      // The event is reset before the command so that waiters block until a read of the state
+      // (UpdateOnOff) sees it change and sets it again.
       m_SettledEvent.Reset();
       m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
@@ -253,20 +253,10 @@ namespace ZENLELIO.MTB.MicControl
         // state.
         if (status >= 0)
         {
-          // The old state is captured before UpdateOnOff overwrites m_OnOff.
-          MTBOnOff onOffLocal = m_OnOff;
-          // Only status 3 means On; every other non-negative status means Off.
+          // Only status 3 means On; every other non-negative status means Off. A change ends the
+          // busy state and releases waiters (UpdateOnOff).
           MTBOnOff onOff = (status == 3) ? MTBOnOff.On : MTBOnOff.Off;
           UpdateOnOff(onOff);
-
-          // if onOff was changed by device then position changed, too!
-          if (onOff != onOffLocal)
-          {
-            // Only a real change ends the busy state and releases callers waiting on the settled
-            // event.
-            m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
-            m_SettledEvent.Set();
-          }
         }
         else
         {
