@@ -6,7 +6,9 @@
 // number of positions, move on "CR<id>,<pos>" (shutters "CK<id>,<pos>") and report position 0
 // while they turn. Lamps keep their values in two register tables: "CV<n>,<v>" / "Cv<n>"
 // (intensity, levels) and "CT<n>,<v>" / "Ct<n>" (lamp mode 10: bit 0 off, bit 1 remote, bit 2
-// 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20), lamp hours "Ch<n>" as 0.
+// 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20). Chosen here: those single reads as
+// the bits of register 10, and a lamp starts switched off at level 1.
+// Servos keep their position ("CS<id>,<pos>", read "Cs<id>,1"; motorization "Cs<id>,0").
 using System;
 using System.Collections;
 using System.Threading;
@@ -67,8 +69,6 @@ namespace ZENLELIO.MTB.Simulation
 				m_Entry = cmd.Substring(4);
 			else if (cmd.StartsWith("AX") && !cmd.StartsWith("AX3,"))
 				m_Params[m_Block + "," + m_Entry] = cmd.Substring(2);
-			else if (cmd.StartsWith("Ch"))
-				return "0";
 			else if ((cmd.StartsWith("Cv") || cmd.StartsWith("Ct")) && cmd.IndexOf(',') < 0)
 				return (string)m_Lamp[cmd.Substring(1, 1).ToUpper() + cmd.Substring(2)] ?? "0";
 			else if ((cmd.StartsWith("CV") || cmd.StartsWith("CT")) && cmd.IndexOf(',') > 2)
