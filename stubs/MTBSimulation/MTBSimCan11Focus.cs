@@ -7,8 +7,8 @@
 // work state ("ZWU" work 1, "ZWD" load 4, read "Zw"). News are kept until read: "NO" (reporting
 // on) answers FF, "NR" (off) answers 0 and drops them, "Nr" hands the oldest ("-" for none): a
 // move reports status "a" (work state 11, moving: the layout MTBCtrlFocusAxioPlanVert reads) when
-// it starts, and "g<position>" and status "a" (work state) when it stands. Chosen here: the drive starts at 0
-// in the work state, values not yet set read 0.
+// it starts, and "g<position>" and status "a" (work state) when it stands. Chosen here: the drive
+// starts at 0 in the work state, values not yet set read 0.
 using System;
 using System.Collections;
 using System.Globalization;
