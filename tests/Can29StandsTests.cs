@@ -6,7 +6,8 @@ namespace MTB.Tests
 {
     /// <summary>
     /// Issue 6: a stand of the Can29Stands family (014, on 023) in simulation mode comes up with the
-    /// server, and a client moves its objective changer and its focus.
+    /// server, and a client moves its objective changer and its focus. Issue 20: the other stands
+    /// (008, 013, 016, 024, 037) likewise.
     /// </summary>
     [Collection("MTB server")]
     public class Can29StandsTests
@@ -28,11 +29,7 @@ namespace MTB.Tests
         [Fact]
         public void StandComesUpAndMovesObjectiveChangerAndFocus()
         {
-            using (CanServerRun run = new CanServerRun(delegate(XmlDocument doc)
-            {
-                XmlNode devices = doc.SelectSingleNode("//Devices");
-                devices.InnerXml = Stand;
-            }))
+            using (CanServerRun run = Run(Stand))
             {
                 string clientID;
                 IMTBRoot root = run.Login(out clientID);
@@ -52,6 +49,48 @@ namespace MTB.Tests
                 string catalogue = run.Connection.GetConfiguration(clientID).ReadComponents();
                 Assert.Contains("Class=\"MTBCtrlDeviceAxioImagerZ2,MTBKernel\"", catalogue);
                 Assert.Contains("Class=\"MTBCtrlFocusAxioImagerZ2,MTBKernel\"", catalogue);
+            }
+        }
+    
+        /// <summary>The server with the given devices in the active configuration.</summary>
+        static CanServerRun Run(string devices)
+        {
+            return new CanServerRun(doc => doc.SelectSingleNode("//Devices").InnerXml = devices);
+        }
+
+        /// <summary>A stand in simulation mode on USB port 11, node 8, holding the given components.</summary>
+        static string Device(string cls, string application, string components, string simulation = "", string simulationClass = "MTBSimCan29Device")
+        {
+            return "<Device Class='" + cls + ",MTBKernel' Name='Stand' DisplayName='Stand' External='false' CanNode='8' PortType='USB' PortNo='11' PortBaudAddr='0' RTSCTS='false'>" +
+                "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass>" +
+                "<Simulation><ApplicationName>" + application + "</ApplicationName><ApplicationVersion>1.00</ApplicationVersion>" + simulation + "</Simulation>" +
+                "<Components>" + components + "</Components></Device>";
+        }
+
+        /// <summary>A changer component with positions 1..n.</summary>
+        static string Changer(string cls, string mtbId, int positions, string simulationClass)
+        {
+            string elements = "";
+            for (int i = 0; i < positions; i++)
+                elements += "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pos." + (i + 1) + "' DisplayName='" + (i + 1) + "' Position='" + i + "'/>";
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='1'>" +
+                "<Motorization>1</Motorization><NumberOfPositions>" + positions + "</NumberOfPositions>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass><ChangerElements>" + elements + "</ChangerElements></Component>";
+        }
+
+        [Theory]
+        [InlineData("MTBCtrlDeviceAxioImagerD1", "PHX")]
+        [InlineData("MTBCtrlDeviceAxioImagerVarioA2", "IVA")]
+        public void AxioImagerD1ChangerMoves(string stand, string application)
+        {
+            using (CanServerRun run = Run(Device(stand, application, Changer("MTBCtrlRLFilterChanger1AxioImagerD1", "MTBRLFilterChanger1", 4, "MTBSimAxioImagerD1Changer"))))
+            {
+                string clientID;
+                IMTBChanger changer = (IMTBChanger)run.Login(out clientID).GetComponent("MTBRLFilterChanger1");
+
+                Assert.True(changer.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, changer.Position);
             }
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the components of a
 // simulated CAN29 stand (the Can29Stands family of 023). All sit on the stand's node and are told
-// apart by command number and CAN ID; the numbers are those of 023/MTBCan29StandsConstants.cs.
+// apart by command number and CAN ID; the numbers are those of 023/MTBCan29StandsConstants.cs
+// (the changers of the AxioImager D1 and Vario A2 of 013: command number 161).
 // The stand monitors always (it reports monitoring on): reads are answered with class 0x05, moves
 // report position and settle on the bus (class 0x07) and end with the completion the kernel waits for.
 using System;
@@ -168,6 +169,53 @@ namespace ZENLELIO.MTB.Simulation
 					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, (short)m_Position);
 					Send(reply, node, host, 0x07, cmdNr, 0x03, 0, m_CanID, (short)m_Position);
 					Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, (short)m_Position, (byte)0, (byte)0);
+				});
+			}
+		}
+	}
+
+	/// <summary>
+	/// Changer of an AxioImager D1 or Vario A2 (013, command number 161): position (sub 1), number
+	/// of positions (sub 5), status (sub 7: bit 1 motorized, bit 2 coded, bit 10 moving); a move
+	/// (class 0x19, sub 1) reports position (0x07/2) and settled position (0x07/3) and ends with the
+	/// completion (0x09/1) that releases the kernel's wait.
+	/// </summary>
+	public class MTBSimAxioImagerD1Changer : MTBSimCan29Component
+	{
+		private short m_MaxPosition;
+
+		public MTBSimAxioImagerD1Changer(IMTBSimDevice device, string canId, string motorization, short maxPos)
+			: base(device, canId, motorization)
+		{
+			m_MaxPosition = maxPos;
+			m_Position = 1;
+		}
+
+		private short Status
+		{
+			get { return (short)((m_Motorization == (int)MTBMotorization.Motorized ? 2 : m_Motorization == (int)MTBMotorization.Coded ? 4 : 0) | (m_Moving ? 0x400 : 0)); }
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdNr != 161)
+				return;
+			if (cmdClass == 0x18)
+			{
+				switch (subNr)
+				{
+					case 1: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (short)m_Position); break;
+					case 5: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_MaxPosition); break;
+					case 7: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, Status); break;
+				}
+			}
+			else if (cmdClass == 0x19 && subNr == 1 && data.Length >= 3)
+			{
+				Move(Value(data, 1, 2), delegate
+				{
+					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x07, cmdNr, 0x03, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x09, cmdNr, 0x01, pid, m_CanID, (short)m_Position);
 				});
 			}
 		}
