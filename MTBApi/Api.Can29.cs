@@ -54,7 +54,8 @@ namespace ZENLELIO.MTB.Api
 
 	public enum CmdG29ChangerStandAlone
 	{
-		Settings = 0x31
+		// the command number 016's objective changer (AnalyseMessage) takes its changer messages on
+		Settings = 80
 	}
 
 	public enum CmdSubG29MiscC

@@ -68,14 +68,22 @@ namespace MTB.Tests
         }
 
         /// <summary>A changer component with positions 1..n.</summary>
-        static string Changer(string cls, string mtbId, int positions, string simulationClass)
+        static string Changer(string cls, string mtbId, int positions, string simulationClass, int canId = 1, string element = "MTBCtrlChangerElement", string simulation = "")
         {
             string elements = "";
             for (int i = 0; i < positions; i++)
-                elements += "<Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pos." + (i + 1) + "' DisplayName='" + (i + 1) + "' Position='" + i + "'/>";
-            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='1'>" +
+                elements += "<Element Class='" + element + ",MTBKernel' Name='Pos." + (i + 1) + "' DisplayName='" + (i + 1) + "' Position='" + i + "'/>";
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'>" +
                 "<Motorization>1</Motorization><NumberOfPositions>" + positions + "</NumberOfPositions>" +
-                "<SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass><ChangerElements>" + elements + "</ChangerElements></Component>";
+                "<SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass><Simulation>" + simulation + "</Simulation><ChangerElements>" + elements + "</ChangerElements></Component>";
+        }
+
+        /// <summary>A continual component (lamp, servo) with the AD range 0..1000 as 0..100 %.</summary>
+        static string Continual(string cls, string mtbId, string simulationClass, int canId = 1)
+        {
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales><SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass></Component>";
         }
 
         [Theory]
@@ -91,6 +99,51 @@ namespace MTB.Tests
                 Assert.True(changer.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
 
                 Assert.Equal(3, changer.Position);
+            }
+        }
+    
+        [Fact]
+        public void AxioscopeLabObjectiveChangerAndLampsAreSet()
+        {
+            using (CanServerRun run = Run(Device("MTBCtrlDeviceAxioscopeLab", "GEM",
+                Changer("MTBCtrlObjectiveChangerAxioscopeLab", "MTBObjectiveChanger", 4, "MTBSimCan29MultipleClientChanger") +
+                Continual("MTBCtrlLampTLAxioscopeLab", "MTBLampTL", "MTBSimCan29MultipleClientServo", 2) +
+                Continual("MTBCtrlLampRLAxioscopeLab", "MTBLampRL", "MTBSimCan29MultipleClientServo", 3))))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBChanger nosepiece = (IMTBChanger)root.GetComponent("MTBObjectiveChanger");
+                IMTBLamp tl = (IMTBLamp)root.GetComponent("MTBLampTL");
+                IMTBLamp rl = (IMTBLamp)root.GetComponent("MTBLampRL");
+
+                Assert.True(nosepiece.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.True(tl.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(rl.SetPosition(clientID, 70, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, nosepiece.Position);
+                Assert.Equal(40, tl.GetPosition("%"), 1);
+                Assert.Equal(70, rl.GetPosition("%"), 1);
+            }
+        }
+    
+        [Fact]
+        public void ApoTomeGridChangerAndPhaseAreSet()
+        {
+            using (CanServerRun run = Run(Device("MTBCtrlCan29ApoTomeDevice", "AT2_ApoTome",
+                Changer("MTBCtrlCan29ApoTomeGridChanger", "MTBRLApoTomeGridChanger", 2, "MTBSimCan29ApoTomeGridChanger", 1, "MTBCtrlApoTomeGrid", "<Grid>12.5</Grid><Grid>25</Grid>") +
+                Continual("MTBCtrlCan29ApoTomePhase", "MTBCan29ApoTomePhase", "MTBSimCan29MultipleClientServo", 2))))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBChanger grids = (IMTBChanger)root.GetComponent("MTBRLApoTomeGridChanger");
+                IMTBApoTomePhase phase = (IMTBApoTomePhase)root.GetComponent("MTBCan29ApoTomePhase");
+
+                Assert.True(grids.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.True(phase.SetPosition(clientID, 30, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(2, grids.Position);
+                Assert.Equal(25, ((IMTBApoTomeGrid)grids.GetElement(1)).LinesPerMM);
+                Assert.Equal(30, phase.GetPosition("%"), 1);
             }
         }
     }

@@ -11,7 +11,8 @@ namespace CZCOMServerLib
 	{
 		CZCAN_CMD_READ = 0x07,
 		CZCAN_CMD_EXT = 0x09,
-		CZCAN_DDIT = 0x0D
+		// the generic multiple-answer class: the only one 004's SendReadMultipleCan29Msg sends
+		CZCAN_DDIT = 0x15
 	}
 
 	public enum CAN29_CMD

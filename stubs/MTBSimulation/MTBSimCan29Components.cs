@@ -34,7 +34,7 @@ namespace ZENLELIO.MTB.Simulation
 				m_Position = Int32.Parse(node["Position"].InnerText);
 		}
 
-		public void Receive(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		public virtual void Receive(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
 		{
 			if (data == null || data.Length == 0 || data[0] != m_CanID)
 				return;
