@@ -146,5 +146,32 @@ namespace MTB.Tests
                 Assert.Equal(30, phase.GetPosition("%"), 1);
             }
         }
+    
+        [Theory]
+        [InlineData("MTBCtrlDeviceFluorescenceLED", "FLLED")]
+        [InlineData("MTBCtrlDeviceAlbireo", "ALB")]
+        public void FluorescenceLEDLampAndShutterAreSet(string stand, string application)
+        {
+            using (CanServerRun run = Run(Device(stand, application,
+                "<Component Class='MTBCtrlFluorescenceLEDControl,MTBKernel' Name='Control' DisplayName='Control' MTBId='MTBFLLEDController' CANId='1'><NumberOfLEDs>1</NumberOfLEDs></Component>" +
+                Continual("MTBCtrlFluorescenceLED", "MTBLED1", "MTBSimFluorescenceLED") +
+                Changer("MTBCtrlShutterFluorescenceLED", "MTBRLShutter", 2, "MTBSimFluorescenceLEDShutter"), "", "MTBSimFluorescenceLEDDevice")))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBFluorescenceLEDControl control = (IMTBFluorescenceLEDControl)root.GetComponent("MTBFLLEDController");
+                IMTBLamp led = (IMTBLamp)root.GetComponent("MTBLED1");
+                IMTBChanger shutter = (IMTBChanger)root.GetComponent("MTBRLShutter");
+
+                Assert.True(control.SetOperationMode(clientID, MTBFluorescenceLEDOperationMode.Fluorescence, MTBFluorescenceLEDTriggerMode.OnOff, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(MTBOnOff.On, led.GetOnOff());
+                Assert.Equal(40, led.GetPosition("%"), 1);
+                Assert.Equal(2, shutter.Position);
+            }
+        }
     }
 }

@@ -2,9 +2,11 @@ namespace ZENLELIO.MTB.MicControl
 {
 	// CAN29 protocol constants of the LED light sources (values given in the comments of their users).
 
-	public enum ECmdClass : short { Activator = 0x19, SpecialPeripherie = 0x1C }
+	// the answer classes 9 and 7 and the command number 178 of the LED lamp (MTBCtrlFluorescenceLED:
+	// its comments and cCanCmdNrPortParam)
+	public enum ECmdClass : short { Activator = 9, SpecialPeripherie = 7 }
 
-	public enum ECmdNr : short { PortParam = 0x31 }
+	public enum ECmdNr : short { PortParam = 178 }
 
 	public enum ECmdActivator : short
 	{
@@ -32,9 +34,11 @@ namespace ZENLELIO.MTB.MicControl
 
 	public enum CAN29DeviceID : short { FLLOADDRIVER = 0x2A, SRVMCU_XNODE = 0x7F }
 
-	public enum CAN29CmdClass : short { General = 0x18, Monitoring = 0x1B }
+	// Monitoring: the generic multiple-answer class 21 (004 SendReadMultipleCan29Msg sends no other);
+	// LED_Light: the command number 178 of the LED controller and lamp (CMD_FLUORESCENCELED)
+	public enum CAN29CmdClass : short { General = 0x18, Monitoring = 21 }
 
-	public enum CAN29CmdGroup : short { LED_Light = 0x45 }
+	public enum CAN29CmdGroup : short { LED_Light = 178 }
 
 	public enum CAN29SubCmdGroup : short { Get = 0x01, Start = 0x02, Stop = 0x03 }
 }
