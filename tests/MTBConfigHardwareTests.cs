@@ -22,7 +22,8 @@ namespace MTB.Tests
 		const string Config = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <MTBConfigurations Name=""Active Configuration"" SchemaVersion=""1.0""><ActiveConfiguration>Simulated Stand</ActiveConfiguration><MTBVersion>1.0.0.0</MTBVersion>
 <MTBConfiguration Name=""Simulated Stand""><Devices>" + Stand + @"<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPhoenix</SimulationClass>
-<Simulation><ApplicationName>PHX_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ApplicationDate>2026-12-01</ApplicationDate><BIOSName>PHX_BIOS</BIOSName><BIOSVersion>01.000</BIOSVersion><BIOSDate>2026-12-01</BIOSDate><AdminPassword>phx-admin</AdminPassword><Wheel Nr=""2"">3</Wheel>
+<Simulation><ApplicationName>PHX_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ApplicationDate>2026-12-01</ApplicationDate><BIOSName>PHX_BIOS</BIOSName><BIOSVersion>01.000</BIOSVersion><BIOSDate>2026-12-01</BIOSDate><AdminPassword>phx-admin</AdminPassword><Wheel Nr=""2"" Motorization=""3"">3</Wheel>
+<Servo Nr=""8"" Motorization=""3"" TypDeviation=""1"" MaxDeviation=""2"">1000</Servo><Axis Nr=""15"" Motorization=""3"" TypDeviation=""5"" MaxDeviation=""10""/>
 <Descriptor Id=""1410"" Entry=""1"" Format=""1"">Nosepiece.Phx3</Descriptor><Descriptor Id=""1410"" Entry=""17"" Format=""1"">Objective.Plan40x</Descriptor>
 <Descriptor Id=""1410"" Entry=""27"" Format=""1"">Objective.Plan10x</Descriptor><Descriptor Id=""1410"" Entry=""37"" Format=""1"">Objective.Plan20x</Descriptor>
 <Descriptor Id=""1410"" Entry=""14"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">Air</Descriptor><Descriptor Id=""1410"" Entry=""34"" Format=""1"">Air</Descriptor>
@@ -224,6 +225,19 @@ namespace MTB.Tests
 			string text = File.ReadAllText(report);
 			Assert.Contains("D e v i c e: Axio Imager", text);
 			Assert.True(text.Contains("PHX_MasterControl"), text);
+		}
+
+		[Fact]
+		public void TechnicalReportListsChangersServosAndAxes()
+		{
+			string report = Path.Combine(Path.GetTempPath(), "MTB2011TechReport.txt");
+			File.Delete(report);
+			Click(Select(Node("Hardware")).Tag, "buttonCreateReport");
+			string text = File.ReadAllText(report);
+			Assert.True(text.Contains("|Nosepiece             | Motorized  | 3       |"), text);
+			Assert.Contains("|RL_FieldStop          | Motorized  | 1000    | 1          | 2          |", text);
+			Assert.Contains("|Focus                 | Motorized  | 5          | 10         |", text);
+			Assert.Contains("|Reflector             | NotPresent | -       |", text);
 		}
 
 		[Fact]

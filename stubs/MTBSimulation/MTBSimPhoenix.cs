@@ -3,7 +3,11 @@
 // the number of positions of a wheel (<Wheel Nr="..">positions</Wheel>), keeps the descriptor
 // entries (start values <Descriptor Id="hex" Entry="hex" Format="n">value</Descriptor>) that are
 // read and written, and grants admin rights when the login's password equals <AdminPassword>; all
-// from its <Simulation> node. Values go big-endian on the bus.
+// from its <Simulation> node. Values go big-endian on the bus. The stand's parts, for the
+// motorization query (0xa0/254: the Motorization attribute of the part with that Nr, 0 where none),
+// are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
+// </Servo> (0xa2: 5 positions, 6 deviations) and <Axis Nr=".." Motorization=".." TypDeviation=".."
+// MaxDeviation=".."/> (0xa3/6 deviations).
 using System;
 using System.Collections;
 using System.Globalization;
@@ -48,6 +52,17 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 
+		/// <summary>The part's number followed by the values, each of the given size.</summary>
+		private static byte[] Values(byte nr, int size, params int[] values)
+		{
+			byte[] answer = new byte[1 + size * values.Length];
+			answer[0] = nr;
+			for (int v = 0; v < values.Length; v++)
+				for (int i = 0; i < size; i++)
+					answer[1 + v * size + i] = (byte)(values[v] >> (8 * (size - 1 - i)));
+			return answer;
+		}
+
 		private static int Key(int id, int entry)
 		{
 			return (id << 8) | entry;
@@ -71,6 +86,20 @@ namespace ZENLELIO.MTB.Simulation
 					short n = Int16.Parse(wheel.InnerText);
 					answer = new byte[] { d[0], (byte)(n >> 8), (byte)n };
 				}
+			}
+			else if (cmdClass == 0x18 && cmdNr == 160 && subNr == 254)
+			{
+				XmlNode part = m_Settings.SelectSingleNode("*[@Nr='" + d[0] + "' and @Motorization]");
+				answer = new byte[] { d[0], part == null ? (byte)0 : Byte.Parse(part.Attributes["Motorization"].Value) };
+			}
+			else if (cmdClass == 0x18 && (cmdNr == 162 || cmdNr == 163) && (subNr == 5 || subNr == 6))
+			{
+				XmlNode part = m_Settings.SelectSingleNode((cmdNr == 162 ? "Servo" : "Axis") + "[@Nr='" + d[0] + "']");
+				int size = cmdNr == 162 ? 2 : 4;
+				if (part != null && subNr == 5)
+					answer = Values(d[0], size, Int32.Parse(part.InnerText));
+				else if (part != null)
+					answer = Values(d[0], size, Int32.Parse(part.Attributes["TypDeviation"].Value), Int32.Parse(part.Attributes["MaxDeviation"].Value));
 			}
 			else if (cmdClass == 0x18 && cmdNr == 21 && subNr == 4)
 			{
