@@ -173,5 +173,44 @@ namespace MTB.Tests
                 Assert.Equal(2, shutter.Position);
             }
         }
+    
+        /// <summary>An axis component with the AD range -500000..500000 as -50000..50000 µm.</summary>
+        static string Axis(string cls, string mtbId, int canId)
+        {
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+                "<PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>";
+        }
+
+        [Fact]
+        public void PolluxSlideScannerLoadsATray()
+        {
+            string parts = "<Component Class='MTBCtrlMicroscopeManagerPollux,MTBKernel' Name='Manager' DisplayName='Manager' MTBId='MTBMicroscopeManager'><LightManagerModes>None</LightManagerModes></Component>" +
+                Changer("MTBCtrlObjectiveChangerPollux", "MTBObjectiveChanger", 3, "MTBSimCan29MultipleClientChanger") +
+                Axis("MTBCtrlFocusPollux", "MTBFocus", 2) + Axis("MTBCtrlStageAxisPollux", "MTBStageAxisX", 3) + Axis("MTBCtrlStageAxisPollux", "MTBStageAxisY", 4) +
+                "<Component Class='MTBCtrlStagePollux,MTBKernel' Name='Stage' DisplayName='Stage' MTBId='MTBStage'/>";
+            // the slide loader: a node of its own, on a port of its own
+            string loader = Changer("MTBCtrlTrayChangerPollux", "MTBTrayChanger", 5, "MTBSimCan29MultipleClientChanger", 5, "MTBCtrlSlideScannerTray") +
+                "<Component Class='MTBCtrlSlideScannerPollux,MTBKernel' Name='Scanner' DisplayName='Scanner' MTBId='MTBSlideScanner' CANId='6'><Motorization>1</Motorization>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPolluxSlideScanner</SimulationClass></Component>";
+            // the manager's correction switches (off), parfocal and parcentral offsets of objectives 1-7
+            string descriptors = "<Descriptor Id='1000' Entry='40' Format='3'>0</Descriptor><Descriptor Id='1000' Entry='41' Format='3'>0</Descriptor>" +
+                "<Descriptor Id='1000' Entry='43' Format='3'>0</Descriptor><Descriptor Id='1000' Entry='44' Format='3'>0</Descriptor>";
+            for (int i = 0; i < 7; i++)
+                foreach (int entry in new[] { 0x70, 0x90, 0xA0 })
+                    descriptors += "<Descriptor Id='1000' Entry='" + (entry + i).ToString("X") + "' Format='6'>0</Descriptor>";
+            using (CanServerRun run = Run(Device("MTBCtrlMainDevicePollux", "AMP", parts, descriptors, "MTBSimPhoenix").Replace("CanNode='8'", "CanNode='25'") +
+                Device("MTBCtrlLoaderDevicePollux", "AMP", loader).Replace("Name='Stand'", "Name='Loader'").Replace("PortNo='11'", "PortNo='12'")))
+            {
+                string clientID;
+                IMTBSlideScanner scanner = (IMTBSlideScanner)run.Login(out clientID).GetComponent("MTBSlideScanner");
+
+                Assert.True(scanner.LoadTray(3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, scanner.SlotNumberOfLoadedTray);
+            }
+        }
     }
 }
