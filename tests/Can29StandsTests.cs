@@ -51,7 +51,7 @@ namespace MTB.Tests
                 Assert.Contains("Class=\"MTBCtrlFocusAxioImagerZ2,MTBKernel\"", catalogue);
             }
         }
-    
+
         /// <summary>The server with the given devices in the active configuration.</summary>
         static CanServerRun Run(string devices)
         {
@@ -101,7 +101,7 @@ namespace MTB.Tests
                 Assert.Equal(3, changer.Position);
             }
         }
-    
+
         [Fact]
         public void AxioscopeLabObjectiveChangerAndLampsAreSet()
         {
@@ -125,7 +125,7 @@ namespace MTB.Tests
                 Assert.Equal(70, rl.GetPosition("%"), 1);
             }
         }
-    
+
         [Fact]
         public void ApoTomeGridChangerAndPhaseAreSet()
         {
@@ -146,7 +146,7 @@ namespace MTB.Tests
                 Assert.Equal(30, phase.GetPosition("%"), 1);
             }
         }
-    
+
         [Theory]
         [InlineData("MTBCtrlDeviceFluorescenceLED", "FLLED")]
         [InlineData("MTBCtrlDeviceAlbireo", "ALB")]
@@ -173,7 +173,7 @@ namespace MTB.Tests
                 Assert.Equal(2, shutter.Position);
             }
         }
-    
+
         /// <summary>An axis component with the AD range -500000..500000 as -50000..50000 µm.</summary>
         static string Axis(string cls, string mtbId, int canId)
         {
