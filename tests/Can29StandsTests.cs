@@ -6,7 +6,8 @@ namespace MTB.Tests
 {
     /// <summary>
     /// Issue 6: a stand of the Can29Stands family (014, on 023) in simulation mode comes up with the
-    /// server, and a client moves its objective changer and its focus.
+    /// server, and a client moves its objective changer and its focus. Issue 20: the other stands
+    /// (008, 013, 016, 024, 037) likewise.
     /// </summary>
     [Collection("MTB server")]
     public class Can29StandsTests
@@ -28,11 +29,7 @@ namespace MTB.Tests
         [Fact]
         public void StandComesUpAndMovesObjectiveChangerAndFocus()
         {
-            using (CanServerRun run = new CanServerRun(delegate(XmlDocument doc)
-            {
-                XmlNode devices = doc.SelectSingleNode("//Devices");
-                devices.InnerXml = Stand;
-            }))
+            using (CanServerRun run = Run(Stand))
             {
                 string clientID;
                 IMTBRoot root = run.Login(out clientID);
@@ -52,6 +49,167 @@ namespace MTB.Tests
                 string catalogue = run.Connection.GetConfiguration(clientID).ReadComponents();
                 Assert.Contains("Class=\"MTBCtrlDeviceAxioImagerZ2,MTBKernel\"", catalogue);
                 Assert.Contains("Class=\"MTBCtrlFocusAxioImagerZ2,MTBKernel\"", catalogue);
+            }
+        }
+
+        /// <summary>The server with the given devices in the active configuration.</summary>
+        static CanServerRun Run(string devices)
+        {
+            return new CanServerRun(doc => doc.SelectSingleNode("//Devices").InnerXml = devices);
+        }
+
+        /// <summary>A stand in simulation mode on USB port 11, node 8, holding the given components.</summary>
+        static string Device(string cls, string application, string components, string simulation = "", string simulationClass = "MTBSimCan29Device")
+        {
+            return "<Device Class='" + cls + ",MTBKernel' Name='Stand' DisplayName='Stand' External='false' CanNode='8' PortType='USB' PortNo='11' PortBaudAddr='0' RTSCTS='false'>" +
+                "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass>" +
+                "<Simulation><ApplicationName>" + application + "</ApplicationName><ApplicationVersion>1.00</ApplicationVersion>" + simulation + "</Simulation>" +
+                "<Components>" + components + "</Components></Device>";
+        }
+
+        /// <summary>A changer component with positions 1..n.</summary>
+        static string Changer(string cls, string mtbId, int positions, string simulationClass, int canId = 1, string element = "MTBCtrlChangerElement", string simulation = "")
+        {
+            string elements = "";
+            for (int i = 0; i < positions; i++)
+                elements += "<Element Class='" + element + ",MTBKernel' Name='Pos." + (i + 1) + "' DisplayName='" + (i + 1) + "' Position='" + i + "'/>";
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'>" +
+                "<Motorization>1</Motorization><NumberOfPositions>" + positions + "</NumberOfPositions>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass><Simulation>" + simulation + "</Simulation><ChangerElements>" + elements + "</ChangerElements></Component>";
+        }
+
+        /// <summary>A continual component (lamp, servo) with the AD range 0..1000 as 0..100 %.</summary>
+        static string Continual(string cls, string mtbId, string simulationClass, int canId = 1)
+        {
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales><SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + "</SimulationClass></Component>";
+        }
+
+        [Theory]
+        [InlineData("MTBCtrlDeviceAxioImagerD1", "PHX")]
+        [InlineData("MTBCtrlDeviceAxioImagerVarioA2", "IVA")]
+        public void AxioImagerD1ChangerMoves(string stand, string application)
+        {
+            using (CanServerRun run = Run(Device(stand, application, Changer("MTBCtrlRLFilterChanger1AxioImagerD1", "MTBRLFilterChanger1", 4, "MTBSimAxioImagerD1Changer"))))
+            {
+                string clientID;
+                IMTBChanger changer = (IMTBChanger)run.Login(out clientID).GetComponent("MTBRLFilterChanger1");
+
+                Assert.True(changer.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, changer.Position);
+            }
+        }
+
+        [Fact]
+        public void AxioscopeLabObjectiveChangerAndLampsAreSet()
+        {
+            using (CanServerRun run = Run(Device("MTBCtrlDeviceAxioscopeLab", "GEM",
+                Changer("MTBCtrlObjectiveChangerAxioscopeLab", "MTBObjectiveChanger", 4, "MTBSimCan29MultipleClientChanger") +
+                Continual("MTBCtrlLampTLAxioscopeLab", "MTBLampTL", "MTBSimCan29MultipleClientServo", 2) +
+                Continual("MTBCtrlLampRLAxioscopeLab", "MTBLampRL", "MTBSimCan29MultipleClientServo", 3))))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBChanger nosepiece = (IMTBChanger)root.GetComponent("MTBObjectiveChanger");
+                IMTBLamp tl = (IMTBLamp)root.GetComponent("MTBLampTL");
+                IMTBLamp rl = (IMTBLamp)root.GetComponent("MTBLampRL");
+
+                Assert.True(nosepiece.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.True(tl.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(rl.SetPosition(clientID, 70, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, nosepiece.Position);
+                Assert.Equal(40, tl.GetPosition("%"), 1);
+                Assert.Equal(70, rl.GetPosition("%"), 1);
+            }
+        }
+
+        [Fact]
+        public void ApoTomeGridChangerAndPhaseAreSet()
+        {
+            using (CanServerRun run = Run(Device("MTBCtrlCan29ApoTomeDevice", "AT2_ApoTome",
+                Changer("MTBCtrlCan29ApoTomeGridChanger", "MTBRLApoTomeGridChanger", 2, "MTBSimCan29ApoTomeGridChanger", 1, "MTBCtrlApoTomeGrid", "<Grid>12.5</Grid><Grid>25</Grid>") +
+                Continual("MTBCtrlCan29ApoTomePhase", "MTBCan29ApoTomePhase", "MTBSimCan29MultipleClientServo", 2))))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBChanger grids = (IMTBChanger)root.GetComponent("MTBRLApoTomeGridChanger");
+                IMTBApoTomePhase phase = (IMTBApoTomePhase)root.GetComponent("MTBCan29ApoTomePhase");
+
+                Assert.True(grids.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.True(phase.SetPosition(clientID, 30, "%", MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(2, grids.Position);
+                Assert.Equal(25, ((IMTBApoTomeGrid)grids.GetElement(1)).LinesPerMM);
+                Assert.Equal(30, phase.GetPosition("%"), 1);
+            }
+        }
+
+        [Theory]
+        [InlineData("MTBCtrlDeviceFluorescenceLED", "FLLED")]
+        [InlineData("MTBCtrlDeviceAlbireo", "ALB")]
+        public void FluorescenceLEDLampAndShutterAreSet(string stand, string application)
+        {
+            using (CanServerRun run = Run(Device(stand, application,
+                "<Component Class='MTBCtrlFluorescenceLEDControl,MTBKernel' Name='Control' DisplayName='Control' MTBId='MTBFLLEDController' CANId='1'><NumberOfLEDs>1</NumberOfLEDs></Component>" +
+                Continual("MTBCtrlFluorescenceLED", "MTBLED1", "MTBSimFluorescenceLED") +
+                Changer("MTBCtrlShutterFluorescenceLED", "MTBRLShutter", 2, "MTBSimFluorescenceLEDShutter"), "", "MTBSimFluorescenceLEDDevice")))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBFluorescenceLEDControl control = (IMTBFluorescenceLEDControl)root.GetComponent("MTBFLLEDController");
+                IMTBLamp led = (IMTBLamp)root.GetComponent("MTBLED1");
+                IMTBChanger shutter = (IMTBChanger)root.GetComponent("MTBRLShutter");
+
+                Assert.True(control.SetOperationMode(clientID, MTBFluorescenceLEDOperationMode.Fluorescence, MTBFluorescenceLEDTriggerMode.OnOff, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(MTBOnOff.On, led.GetOnOff());
+                Assert.Equal(40, led.GetPosition("%"), 1);
+                Assert.Equal(2, shutter.Position);
+            }
+        }
+
+        /// <summary>An axis component with the AD range -500000..500000 as -50000..50000 µm.</summary>
+        static string Axis(string cls, string mtbId, int canId)
+        {
+            return "<Component Class='" + cls + ",MTBKernel' Name='" + mtbId + "' DisplayName='" + mtbId + "' MTBId='" + mtbId + "' CANId='" + canId + "'><Motorization>2</Motorization>" +
+                "<PositionScales><ADRange Min='-500000' Max='500000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='µm' Min='-50000' Max='50000'/></PositionScales>" +
+                "<SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales>" +
+                "<PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Axis</SimulationClass></Component>";
+        }
+
+        [Fact]
+        public void PolluxSlideScannerLoadsATray()
+        {
+            string parts = "<Component Class='MTBCtrlMicroscopeManagerPollux,MTBKernel' Name='Manager' DisplayName='Manager' MTBId='MTBMicroscopeManager'><LightManagerModes>None</LightManagerModes></Component>" +
+                Changer("MTBCtrlObjectiveChangerPollux", "MTBObjectiveChanger", 3, "MTBSimCan29MultipleClientChanger") +
+                Axis("MTBCtrlFocusPollux", "MTBFocus", 2) + Axis("MTBCtrlStageAxisPollux", "MTBStageAxisX", 3) + Axis("MTBCtrlStageAxisPollux", "MTBStageAxisY", 4) +
+                "<Component Class='MTBCtrlStagePollux,MTBKernel' Name='Stage' DisplayName='Stage' MTBId='MTBStage'/>";
+            // the slide loader: a node of its own, on a port of its own
+            string loader = Changer("MTBCtrlTrayChangerPollux", "MTBTrayChanger", 5, "MTBSimCan29MultipleClientChanger", 5, "MTBCtrlSlideScannerTray") +
+                "<Component Class='MTBCtrlSlideScannerPollux,MTBKernel' Name='Scanner' DisplayName='Scanner' MTBId='MTBSlideScanner' CANId='6'><Motorization>1</Motorization>" +
+                "<SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPolluxSlideScanner</SimulationClass></Component>";
+            // the manager's correction switches (off), parfocal and parcentral offsets of objectives 1-7
+            string descriptors = "<Descriptor Id='1000' Entry='40' Format='3'>0</Descriptor><Descriptor Id='1000' Entry='41' Format='3'>0</Descriptor>" +
+                "<Descriptor Id='1000' Entry='43' Format='3'>0</Descriptor><Descriptor Id='1000' Entry='44' Format='3'>0</Descriptor>";
+            for (int i = 0; i < 7; i++)
+                foreach (int entry in new[] { 0x70, 0x90, 0xA0 })
+                    descriptors += "<Descriptor Id='1000' Entry='" + (entry + i).ToString("X") + "' Format='6'>0</Descriptor>";
+            using (CanServerRun run = Run(Device("MTBCtrlMainDevicePollux", "AMP", parts, descriptors, "MTBSimPhoenix").Replace("CanNode='8'", "CanNode='25'") +
+                Device("MTBCtrlLoaderDevicePollux", "AMP", loader).Replace("Name='Stand'", "Name='Loader'").Replace("PortNo='11'", "PortNo='12'")))
+            {
+                string clientID;
+                IMTBSlideScanner scanner = (IMTBSlideScanner)run.Login(out clientID).GetComponent("MTBSlideScanner");
+
+                Assert.True(scanner.LoadTray(3, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(3, scanner.SlotNumberOfLoadedTray);
             }
         }
     }
