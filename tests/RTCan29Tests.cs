@@ -54,11 +54,18 @@ namespace MTB.Tests
         }
 
         [Fact]
-        public void KoppelmodulMainShutterOpens()
+        public void KoppelmodulShuttersOpenAndClose()
         {
             int start = Configuration.IndexOf("<Component "), end = Configuration.IndexOf("</Components>");
             string configuration = Configuration.Substring(0, start).Replace("MTBRTSimCan29Device", "MTBRTSimKoppelmodul") +
 @"<Component Class='MTBRTCtrlMainShutterKoppelmodul,MTBRTKernel' Name='MainShutter' DisplayName='Main shutter' MTBId='MTBRLShutter' CANId='1'>
+            <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
+            <ChangerElements>
+              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
+              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>
+            </ChangerElements>
+          </Component>
+          <Component Class='MTBRTCtrlLaserShutterKoppelmodul,MTBRTKernel' Name='LaserShutter' DisplayName='Laser shutter' MTBId='MTBLaserShutter1' CANId='17'>
             <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
             <ChangerElements>
               <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
@@ -78,6 +85,12 @@ namespace MTB.Tests
                 Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous), File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
 
                 Assert.Equal(2, shutter.Position);
+
+                IMTBShutter laserShutter = (IMTBShutter)connection.GetRoot(id).GetComponent("MTBLaserShutter1");
+                Assert.True(laserShutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, laserShutter.Position);
+                Assert.True(laserShutter.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, laserShutter.Position);
             }
         }
     }

@@ -1,7 +1,8 @@
 namespace ZENLELIO.MTB.MicControl
 {
-	// CAN29 constants of the main shutter of the coupling module (053). The values are those the
-	// simulated firmware answers to.
+	// CAN29 constants of the main shutter of the coupling module (053). SetPosition is the
+	// module's position command 0x52 that the laser shutter sends and ReadPosition reads; the
+	// address, group and flag values are chosen here (the first commit shows none).
 	internal enum CanAddress
 	{
 		General = 0x10
@@ -14,7 +15,7 @@ namespace ZENLELIO.MTB.MicControl
 
 	internal enum CanCommand
 	{
-		SetPosition = 0x20
+		SetPosition = 0x52
 	}
 
 	internal enum CanFlags

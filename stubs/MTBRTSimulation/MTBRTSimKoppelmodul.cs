@@ -1,5 +1,5 @@
 // Stand-in for the simulated coupling module (053, assembly MTBRTSimulation): a CAN29 node whose
-// shutters keep the position set with class 0x19, command 0x20 (answered with the completion,
+// shutters keep the position set with class 0x19, command 0x52 (answered with the completion,
 // class 9) and show it in the shutter status: open is the control signal (bit 10) with the safety
 // shutter open (bit 9), closed is the mechanical shutter closed (bit 8).
 // Reads (class 0x18, answered with class 5): command 0x52 sub 1 the device status (ready),
@@ -32,7 +32,7 @@ namespace ZENLELIO.MTB.Simulation
 			{
 				byte position = m_Positions.ContainsKey(bytes[0]) ? (byte)m_Positions[bytes[0]] : (byte)1;
 				uint status = m_Positions.ContainsValue((byte)2) ? 0x600u : 0x100u;
-				if (cmdClass == 0x19 && cmdNr == 0x20 && bytes.Length > 1)
+				if (cmdClass == 0x19 && cmdNr == 0x52 && bytes.Length > 1)
 				{
 					m_Positions[bytes[0]] = bytes[1];
 					answer = new byte[] { bytes[0], bytes[1] };
