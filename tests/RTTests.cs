@@ -121,6 +121,25 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
+        /// <summary>
+        /// A BMCM IO card device (the IO server's card "PCIBase1000") with its ports controller.
+        /// </summary>
+        const string BMCMConfiguration = @"<?xml version='1.0' encoding='utf-8'?>
+<MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
+	<ActiveConfiguration>RT BMCM</ActiveConfiguration>
+	<MTBVersion>1.0.0.0</MTBVersion>
+	<MTBConfiguration Name='RT BMCM' DisplayName='RT BMCM'>
+		<Devices>
+			<Device Class='MTBRTCtrlDeviceBMCM,MTBRTKernel' Name='BMCM' DisplayName='BMCM' External='false'>
+				<SimulationMode>true</SimulationMode>
+				<Components>
+					<Component Class='MTBRTCtrlPortsController,MTBRTKernel' Name='PortsController' DisplayName='Ports' MTBId='MTBRTPortsController'/>
+				</Components>
+			</Device>
+		</Devices>
+	</MTBConfiguration>
+</MTBConfigurations>";
+
         static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
@@ -143,6 +162,28 @@ namespace MTB.Tests
                 Assert.Equal(true, ports.GetPortValue("DigOut1"));
                 Assert.True(ports.SetPortValue("DigOut1", false));
                 Assert.Equal(false, ports.GetPortValue("DigOut1"));
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void BMCMCardPortsSetAreReadBack()
+        {
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, BMCMConfiguration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTPortController ports = (IMTBRTPortController)connection.GetRoot(id).GetComponent("MTBRTPortsController");
+                Assert.True(ports != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(ports.SetPortValue("PCIBase1000.DO1", true));
+                Assert.Equal(true, ports.GetPortValue("PCIBase1000.DO1"));
+                Assert.True(ports.SetPortValue("PCIBase1000.AO1", 2.5));
+                Assert.Equal(2.5, (double)ports.GetPortValue("PCIBase1000.AO1"), 3);
 
                 connection.Logout(id);
                 connection.Close();

@@ -1,7 +1,9 @@
 // Stand-in for the real-time IO server coclasses of Interop.RTServerLib (ZiLowLevelProtocolServer,
 // ZiIOChannelsManager, the MicoIF IO card and its channels; COM server, not available here).
 // The server keeps IO cards and channels in memory; a channel keeps the value set on it and the
-// manager raises ValuesChanged for every value set.
+// manager raises ValuesChanged for every value set. The machine has one BMCM IO card installed
+// (050 asks for the card "PCIBase1000"): the server finds it with one channel of each kind, named
+// here (no channel names are in the project): digital out/in 0..1, analog out/in -10..10 V.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,16 @@ namespace Interop.RTServerLib
 		private readonly Dictionary<string, ZiIOCard> m_Cards = new Dictionary<string, ZiIOCard>();
 
 		public event _IZiIOChannelsManagerEvents_ValuesChangedEventHandler ValuesChanged;
+
+		public ZiIOChannelsManager()
+		{
+			AddIoCard("PCIBase1000");
+			ZiIOCard bmcm = m_Cards["PCIBase1000"];
+			bmcm.AddChannel("PCIBase1000.DO1", ZiIOChannelType.ziIOChannelTypeDigitalOut, 0, 0, 0, false, true);
+			bmcm.AddChannel("PCIBase1000.DI1", ZiIOChannelType.ziIOChannelTypeDigitalIn, 0, 0, 0, false, true);
+			bmcm.AddChannel("PCIBase1000.AO1", ZiIOChannelType.ziIOChannelTypeAnalogOut, 0, 0, 0, -10.0, 10.0);
+			bmcm.AddChannel("PCIBase1000.AI1", ZiIOChannelType.ziIOChannelTypeAnalogIn, 0, 0, 0, -10.0, 10.0);
+		}
 
 		public override object InitializeLifetimeService() { return null; }
 
