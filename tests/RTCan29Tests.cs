@@ -35,6 +35,98 @@ namespace MTB.Tests
   </MTBConfiguration>
 </MTBConfigurations>";
 
+        /// <summary>
+        /// The configuration with the relais replaced by the given stand-alone parts and the node's
+        /// simulated inputs.
+        /// </summary>
+        static string WithParts(string simulation, string components)
+        {
+            int start = Configuration.IndexOf("<Component "), end = Configuration.IndexOf("</Components>");
+            return Configuration.Substring(0, start).Replace("</Simulation>", simulation + "</Simulation>") + components + Configuration.Substring(end);
+        }
+
+        static T Start<T>(ServerRun server, string mtbId, out string id)
+        {
+            var connection = new MTBConnection();
+            connection.Login("en-US", out id);
+            object component = connection.GetRoot(id).GetComponent(mtbId);
+            Assert.True(component != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+            return (T)component;
+        }
+
+        const string Scales = "<PositionScales><ADRange Min='0' Max='65535' MaxDeviation='1' TypDeviation='1'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>";
+
+        [Fact]
+        public void StandAloneDACValueIsReadBack()
+        {
+            string configuration = WithParts("", "<Component Class='MTBRTCtrlCan29StandAloneDAC,MTBRTKernel' Name='DAC' DisplayName='DAC' MTBId='MTBDAC' CANId='1'><Motorization>2</Motorization>" + Scales + "</Component>");
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                string id;
+                IMTBContinual dac = Start<IMTBContinual>(server, "MTBDAC", out id);
+                Assert.True(dac.SetPosition(id, 25.0, "%", MTBCmdSetModes.Synchronous));
+                Assert.Equal(25.0, dac.GetPosition("%"), 1);
+            }
+        }
+
+        [Fact]
+        public void StandAloneADCReadsItsInput()
+        {
+            string configuration = WithParts("<ADC2>1234</ADC2>", "<Component Class='MTBRTCtrlCan29StandAloneADC,MTBRTKernel' Name='ADC' DisplayName='ADC' MTBId='MTBADC' CANId='2'>" + Scales + "</Component>");
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                string id;
+                IMTBContinual adc = Start<IMTBContinual>(server, "MTBADC", out id);
+                Assert.Equal(1234, adc.GetPosition("millivolt"));
+            }
+        }
+
+        [Fact]
+        public void MonitorDiodeTransimpedanceIsReadBack()
+        {
+            string configuration = WithParts("", "<Component Class='MTBRTCtrlCan29StandAloneMonitorDiode,MTBRTKernel' Name='Diode' DisplayName='Monitor diode' MTBId='MTBMonitorDiode' CANId='3'>" + Scales + "</Component>");
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                string id;
+                IMTBRTLaserMonitorDiode diode = Start<IMTBRTLaserMonitorDiode>(server, "MTBMonitorDiode", out id);
+                diode.Transimpedanz = 3;
+                Assert.Equal(3, diode.Transimpedanz);
+            }
+        }
+
+        [Fact]
+        public void PortExpanderReportsItsInputBits()
+        {
+            string configuration = WithParts("<PortExpander4>0x10</PortExpander4>", "<Component Class='MTBRTCtrlCan29PortExpander,MTBRTKernel' Name='Expander' DisplayName='Port expander' MTBId='MTBPortExpander' CANId='4'/>");
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                string id;
+                IMTBRTPortExpander expander = Start<IMTBRTPortExpander>(server, "MTBPortExpander", out id);
+                Assert.Equal(1u, expander.ExtractStatusValue(expander.GetState(), 0x10));
+            }
+        }
+
+        [Fact]
+        public void LSMChangerMovesToAPosition()
+        {
+            string configuration = WithParts("", @"<Component Class='MTBRTCtrlStandAloneChangerLSM,MTBRTKernel' Name='Changer' DisplayName='LSM changer' MTBId='MTBLSMChanger' CANId='5'>
+            <Motorization>1</Motorization><NumberOfPositions>4</NumberOfPositions><Positioning StepsPerPosition='100' HasOffset='false' Offset='0'/>
+            <ChangerElements>
+              <Element Class='MTBCtrlChangerElement,MTBKernel' Name='P1' DisplayName='P1' Position='0'/>
+              <Element Class='MTBCtrlChangerElement,MTBKernel' Name='P2' DisplayName='P2' Position='1'/>
+              <Element Class='MTBCtrlChangerElement,MTBKernel' Name='P3' DisplayName='P3' Position='2'/>
+              <Element Class='MTBCtrlChangerElement,MTBKernel' Name='P4' DisplayName='P4' Position='3'/>
+            </ChangerElements>
+          </Component>");
+            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            {
+                string id;
+                IMTBChanger changer = Start<IMTBChanger>(server, "MTBLSMChanger", out id);
+                Assert.True(changer.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.Equal(3, changer.Position);
+            }
+        }
+
         [Fact]
         public void StandAloneRelaisSwitches()
         {

@@ -1,11 +1,12 @@
 namespace ZENLELIO.MTB.MicControl
 {
 	// CAN29 protocol constants of the stand-alone LSM parts on the RT side (051). The values are
-	// those the simulated firmware answers to.
+	// those the simulated firmware answers to; MotorData is the completion class 9 a write is
+	// answered with, as for the relais.
 	internal enum CAN29_Commands
 	{
 		CMD_CLASS_Motor = 0x10,
-		CMD_CLASS_MotorData = 0x05,
+		CMD_CLASS_MotorData = 0x09,
 		CMD_CLASS_StatusGroup = 0x06,
 		CMD_TYPE_Settings_Get = 0x18,
 		CMD_TYPE_Settings_Write = 0x19,
