@@ -9,8 +9,18 @@ namespace ZENLELIO.MTB.Api
 		Lowest_Line = 1
 	}
 
+	/// <summary>
+	/// The notifications of a hardware task (054); the project names none, so these names and
+	/// values are chosen here. They are flags: a mask of them switches notifications off.
+	/// </summary>
+	[Flags]
 	public enum MTBRTCanTaskNotification
 	{
+		Progress = 0x01,
+		UserInteraction = 0x02,
+		Finished = 0x04,
+		Aborted = 0x08,
+		Error = 0x10
 	}
 
 	public enum MTBRTDetectorGroupType

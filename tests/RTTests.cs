@@ -140,6 +140,16 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
+        /// <summary>The laser module's configuration with a hardware-task node offering one task.</summary>
+        static readonly string HardwareTaskConfiguration = LaserModuleConfiguration.Replace("\t\t</Devices>", @"
+			<Device Class='MTBRTCtrlDeviceCan29HardwareTask,MTBRTKernel' Name='Drives' DisplayName='Drives' External='false' CanNode='44' PortType='USB' PortNo='17' PortBaudAddr='0' RTSCTS='false'>
+				<SimulationMode>true</SimulationMode>
+				<SimulationClass>ZENLELIO.MTB.Simulation.MTBRTSimHardwareTask</SimulationClass>
+				<Simulation><ApplicationName>Drives</ApplicationName><ApplicationVersion>1.00</ApplicationVersion><Task Name='Drive calibration'><Speed>10</Speed></Task></Simulation>
+				<Components/>
+			</Device>
+		</Devices>");
+
         static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
@@ -184,6 +194,41 @@ namespace MTB.Tests
                 Assert.Equal(true, ports.GetPortValue("PCIBase1000.DO1"));
                 Assert.True(ports.SetPortValue("PCIBase1000.AO1", 2.5));
                 Assert.Equal(2.5, (double)ports.GetPortValue("PCIBase1000.AO1"), 3);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void HardwareTaskRunsAndNotifies()
+        {
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, HardwareTaskConfiguration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTCanCalibrationTask tasks = (IMTBRTCanCalibrationTask)connection.GetRoot(id).GetComponent("MTBLaserModule");
+                Assert.True(tasks != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.Equal(1, tasks.GetTaskCount());
+                string[] properties;
+                string speed;
+                Assert.True(tasks.GetAllPropertiesOfTask(0, out properties));
+                Assert.Equal(new[] { "Speed" }, properties);
+                Assert.True(tasks.SetPropertyValue(0, "Speed", "20"));
+                Assert.True(tasks.GetPropertyValue(0, "Speed", out speed));
+                Assert.Equal("20", speed);
+
+                var sink = new TaskNotificationSink();
+                tasks.OnTaskNotification += new MTBRTCanTaskNotificationHandler(sink.OnTaskNotification);
+                Assert.True(tasks.StartTask(0));
+                Assert.True(sink.Notified.WaitOne(5000));
+                Assert.Equal(MTBRTCanTaskNotification.Finished, sink.Notification);
+                Assert.Equal("Drive calibration", sink.Datas[0]);
+                int percent;
+                Assert.True(tasks.GetTaskStatus(0, out percent));
+                Assert.Equal(100, percent);
 
                 connection.Logout(id);
                 connection.Close();
@@ -246,6 +291,21 @@ namespace MTB.Tests
                 connection.Close();
                 Assert.True(server.Stop());
             }
+        }
+    }
+
+    /// <summary>Client sink for the notifications of a hardware task.</summary>
+    public class TaskNotificationSink : MTBEventSinkBase
+    {
+        public readonly System.Threading.ManualResetEvent Notified = new System.Threading.ManualResetEvent(false);
+        public MTBRTCanTaskNotification Notification;
+        public string[] Datas;
+
+        public void OnTaskNotification(int taskIdx, MTBRTCanTaskNotification notification, string[] datas)
+        {
+            Notification = notification;
+            Datas = datas;
+            Notified.Set();
         }
     }
 }
