@@ -237,6 +237,45 @@ namespace MTB.Tests
         }
 
         [Fact]
+        public void LaserLineCalibrationSentReadBackAndStored()
+        {
+            string configuration = LaserModuleConfiguration.Replace("MTBRTSimCan29Device", "MTBRTSimLaserModule")
+                .Replace("</ApplicationVersion></Simulation>", "</ApplicationVersion><Section>Boot</Section><Section>LaserLinearisation</Section></Simulation>")
+                .Replace("<BeamID>MTBBeam488</BeamID><PortID>", "<CalibrationDirectory>Lines</CalibrationDirectory><BeamID>MTBBeam488</BeamID><PortID>");
+            string file = null;
+            using (var server = new ServerRun(prepare: root =>
+            {
+                WriteConfiguration(root, configuration);
+                // a stored linearisation: output = input / 2 + 1 on the module's 191 inputs
+                var list = new MTBRTCalibrationListSimpleInOut { CalibrationDataList = new System.Collections.Generic.List<MTBRTCalibrationListSimpleInOutValue>() };
+                for (int i = 0; i < 191; i++)
+                    list.CalibrationDataList.Add(new MTBRTCalibrationListSimpleInOutValue(i < 100 ? i * 0.1 : i - 90, (i < 100 ? i * 0.1 : i - 90) / 2 + 1));
+                var stored = new MTBRTCalibrationAvailable();
+                stored.AvailableCalibrations.Add(new MTBRTCalibration { CalibrationList = new object[] { list } });
+                stored.StoreToFile(file = Path.Combine(root, "CommonAppData", "CalibrationFiles", "Lines", "MTBLaserLine488.xml"));
+            }))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBCalibration line = (IMTBCalibration)connection.GetRoot(id).GetComponent("MTBLaserLine488");
+                Assert.True(line != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.True(line.IsCalibrated());
+                File.Delete(file);
+
+                Assert.True(line.ReloadFromHardware());
+                Assert.True(line.ReloadFromFile());
+                var read = new MTBRTCalibrationAvailable();
+                Assert.True(read.LoadFromFile(file));
+                Assert.Equal(31.0, ((MTBRTCalibrationListSimpleInOut)read.AvailableCalibrations[0].CalibrationList[0]).CalibrationDataList[150].Output, 2);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
         public void RtAutoConfigurationReportsTheControllerBoards()
         {
             using (var server = new ServerRun())

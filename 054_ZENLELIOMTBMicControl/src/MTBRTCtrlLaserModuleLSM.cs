@@ -31,10 +31,10 @@ namespace ZENLELIO.MTB.MicControl
             return null;
         }
 
-        /// <summary>Reads the laser lines' linearisation from the module; none here.</summary>
-        public virtual bool ReadAndSetLinearisationFromHardware()
-        {
-            return true;
-        }
+        /// <summary>Reads the laser lines' linearisation from the module and sets it on the lines.</summary>
+        public abstract bool ReadAndSetLinearisationFromHardware();
+
+        /// <summary>Writes a laser line's linearisation (its calibration) into the module.</summary>
+        public abstract bool WriteLinearisationToHardware(MTBRTCtrlLaserLineLSM line, MTBRTCalibration calibration);
     }
 }

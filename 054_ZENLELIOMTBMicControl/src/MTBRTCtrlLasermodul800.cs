@@ -1079,18 +1079,7 @@ namespace ZENLELIO.MTB.MicControl
       }
       // Laser linearisation found
 
-      // 191 calibration values in 0.1 steps, 0 - 10, 11 - 100
-      double[] In = new double[191];
-      // Input axis: indices 0..99 hold 0.0..9.9 in steps of 0.1, and indices 100..190 hold 10..100
-      // in steps of 1. For example In[5] = 0.5, In[100] = 10 and In[150] = 60.
-      for (int i = 0; i < 100; i++)
-      {
-        In[i] = i * 0.1;
-      }
-      for (int i = 100; i < 191; i++)
-      {
-        In[i] = i - 100 + 10;
-      }
+      double[] In = LinearisationInputs();
 
       // read 191 Values for each laser lines
       for (int laserLineIndex = 0; laserLineIndex < NumberOfLasers; laserLineIndex++)
@@ -1158,6 +1147,79 @@ namespace ZENLELIO.MTB.MicControl
               }
             }
           }
+        }
+      }
+      return true;
+    }
+
+    /// <summary>
+    /// The inputs of a line's linearisation: 191 calibration values in 0.1 steps, 0 - 10, 11 - 100.
+    /// </summary>
+    internal static double[] LinearisationInputs()
+    {
+      double[] In = new double[191];
+      // Input axis: indices 0..99 hold 0.0..9.9 in steps of 0.1, and indices 100..190 hold 10..100
+      // in steps of 1. For example In[5] = 0.5, In[100] = 10 and In[150] = 60.
+      for (int i = 0; i < 100; i++)
+      {
+        In[i] = i * 0.1;
+      }
+      for (int i = 100; i < 191; i++)
+      {
+        In[i] = i - 100 + 10;
+      }
+      return In;
+    }
+
+    /// <summary>
+    /// Writes the 191 outputs of the line's linearisation where ReadAndSetLinearisationFromHardware
+    /// reads them: section "LaserLinearisation", the line's AOTF channel block, blocks of at most 32
+    /// words. The write is the read request (command 0x0E, sub 0x27) sent as write (class 0x19)
+    /// with the words after the count; the project shows no write, so this is chosen here.
+    /// </summary>
+    public override bool WriteLinearisationToHardware(MTBRTCtrlLaserLineLSM line, MTBRTCalibration calibration)
+    {
+      MTBRTCalibrationListSimpleInOut list = ((object[])calibration.CalibrationList ?? new object[0]).OfType<MTBRTCalibrationListSimpleInOut>().FirstOrDefault();
+      if ((list == null) || (list.CalibrationDataList == null) || (list.CalibrationDataList.Count != 191) ||
+        (line.AOTFLaserLine == null) || (line.AOTFLaserLine.AOTFChannel == null))
+      {
+        return false;
+      }
+      var nobj = ((MTBRTCtrlDeviceLasermodul800)Device).Can29Device;
+      object resultDataobj;
+      byte sectionNr = 0;
+      // the section is searched by name, as the read does
+      while (true)
+      {
+        if (!nobj.CanPort.SendReadCan29Msg((short)nobj.CanNodeAddress, 0x10, 0x18, 0x0E, 0x08, sectionNr,
+          out resultDataobj, nobj.CanProcID, 0) || !(resultDataobj is byte[]) || ((byte[])resultDataobj).Length < 2)
+        {
+          return false;
+        }
+        string sectionName = MTBTool.ConvertCan29String((byte[])resultDataobj, 1);
+        if (sectionName == "LaserLinearisation")
+        {
+          break;
+        }
+        if (sectionName == "Err")
+        {
+          return false;
+        }
+        sectionNr++;
+      }
+      uint address = (uint)(0x2A0000 + line.AOTFLaserLine.AOTFChannel.AOTFChannelId * 0x010000);
+      for (int entry = 0; entry < 191; entry += 32, address += 64)
+      {
+        List<object> data = new List<object> { sectionNr, address, (byte)(Math.Min(32, 191 - entry) << 1) };
+        for (int i = entry; i < Math.Min(entry + 32, 191); i++)
+        {
+          // the read's scaling turned back: 0..100 to a word
+          data.Add((UInt16)Math.Max(0, Math.Min(0xFFFF, Math.Round(list.CalibrationDataList[i].Output / 100 * 0x010000))));
+        }
+        if (!nobj.CanPort.SendReadCan29Msg((short)nobj.CanNodeAddress, 0x10, 0x19, 0x0E, 0x27,
+          MTBTool.ConvertCan29Data(data.ToArray()), out resultDataobj, nobj.CanProcID, 0))
+        {
+          return false;
         }
       }
       return true;
