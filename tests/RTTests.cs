@@ -13,7 +13,8 @@ namespace MTB.Tests
     {
         /// <summary>
         /// An active configuration holding one MicoIF interface device in simulation mode: the
-        /// ports controller offers the controller switch "Switch1" as digital port "DigOut1".
+        /// ports controller offers the controller switch "Switch1" as digital port "DigOut1", a DAC
+        /// and an ADC at one address as analog ports "AnOut1" and "AnIn1".
         /// </summary>
         const string MicoIFConfiguration = @"<?xml version='1.0' encoding='utf-8'?>
 <MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
@@ -28,10 +29,14 @@ namespace MTB.Tests
 					<ProvidedRtObjects>
 						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoInterfaceBoard,MTBRTKernel' RtId='Board0' BusId='PCIe0' BoardNumber='0'/>
 						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoSwitch,MTBRTKernel' RtId='Switch1' AddressOffset='0x0' Bit='0' Polarity='high_active' PostInit='false' PostInitValue='false'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoDac,MTBRTKernel' RtId='Dac1' AddressOffset='0x2' Resolution='16' MinValue='0' MaxValue='5' PostInit='false' PostInitValue='0' ChangeDirection='false'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoAdc,MTBRTKernel' RtId='Adc1' AddressOffset='0x2' MinValue='0' MaxValue='10' EnableSwitchRtId='Switch1' Mode='DirectRead'/>
 					</ProvidedRtObjects>
 				</RtObjects>
 				<SVB_Mapping>
 					<Port><PortKey>DigOut1</PortKey><RtId>Switch1</RtId></Port>
+					<Port><PortKey>AnOut1</PortKey><RtId>Dac1</RtId></Port>
+					<Port><PortKey>AnIn1</PortKey><RtId>Adc1</RtId></Port>
 				</SVB_Mapping>
 				<Components>
 					<Component Class='MTBRTCtrlPortsController,MTBRTKernel' Name='PortsController' DisplayName='Ports' MTBId='MTBRTPortsController' MyChildId='2'/>
@@ -156,7 +161,7 @@ namespace MTB.Tests
         }
 
         [Fact]
-        public void DigitalPortValueSetIsReadBack()
+        public void PortValuesSetAreReadBack()
         {
             using (var server = new ServerRun(prepare: root => WriteConfiguration(root, MicoIFConfiguration)))
             {
@@ -172,6 +177,8 @@ namespace MTB.Tests
                 Assert.Equal(true, ports.GetPortValue("DigOut1"));
                 Assert.True(ports.SetPortValue("DigOut1", false));
                 Assert.Equal(false, ports.GetPortValue("DigOut1"));
+                Assert.True(ports.SetPortValue("AnOut1", 4.0));
+                Assert.Equal(4.0, (double)ports.GetPortValue("AnIn1"), 3);
 
                 connection.Logout(id);
                 connection.Close();
@@ -194,6 +201,30 @@ namespace MTB.Tests
                 Assert.Equal(true, ports.GetPortValue("PCIBase1000.DO1"));
                 Assert.True(ports.SetPortValue("PCIBase1000.AO1", 2.5));
                 Assert.Equal(2.5, (double)ports.GetPortValue("PCIBase1000.AO1"), 3);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void ExpressCardPortsSetAreReadBack()
+        {
+            // the ExpressCard is the controller's board 1
+            string configuration = MicoIFConfiguration.Replace("MTBRTCtrlDeviceMicoIF", "MTBRTCtrlDeviceExpressCardIF")
+                .Replace("HardwareName='MicoIF' InterfaceBoardNumber='0'", "HardwareName='ExpressCardIF' InterfaceBoardNumber='1'")
+                .Replace("BusId='PCIe0' BoardNumber='0'", "BusId='ExpressCard1' BoardNumber='1'");
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, configuration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTPortController ports = (IMTBRTPortController)connection.GetRoot(id).GetComponent("MTBRTPortsController");
+                Assert.True(ports != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(ports.SetPortValue("DigOut1", true));
+                Assert.Equal(true, ports.GetPortValue("DigOut1"));
 
                 connection.Logout(id);
                 connection.Close();
@@ -288,10 +319,11 @@ namespace MTB.Tests
 
                 Assert.True(rt.Connect(), server.Output);
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(rt.GetConnectedHardware());
-                XmlNodeList boards = doc.SelectNodes("/InterfaceBoard");
-                Assert.Equal(1, boards.Count);
+                doc.LoadXml("<Boards>" + rt.GetConnectedHardware() + "</Boards>");
+                XmlNodeList boards = doc.SelectNodes("/Boards/InterfaceBoard");
+                Assert.Equal(2, boards.Count);
                 Assert.Equal("eInterfacePCIeG1", boards[0].Attributes["InterfaceBoardType"].Value);
+                Assert.Equal("eInterfaceCardbusLVD", boards[1].Attributes["InterfaceBoardType"].Value);
                 rt.Disconnect();
                 Assert.Equal(string.Empty, rt.GetConnectedHardware());
 

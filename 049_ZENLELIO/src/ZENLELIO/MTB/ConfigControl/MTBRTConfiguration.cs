@@ -186,7 +186,9 @@ namespace ZENLELIO.MTB.ConfigControl
 
                 using(StringWriter sw = new StringWriter())
                 {
-                    using(XmlWriter writer = XmlWriter.Create(sw))
+                    // one InterfaceBoard element per board: with more than one board the text is a
+                    // fragment, not a document
+                    using(XmlWriter writer = XmlWriter.Create(sw, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
                     {
                         // The writer is disposed before sw is read, so all of its output is
                         // flushed into sw.
