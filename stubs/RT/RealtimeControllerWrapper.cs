@@ -5,9 +5,9 @@
 // its device address (board, link, address); a switch or trigger is a bit of that address with its
 // polarity; a DAC keeps its range. Switches and IO ports set the bits at their address and read them
 // back; a DAC drives the voltage at its address, limited to its range, which an ADC at the same
-// address reads (limited to the ADC's range; 0 where no DAC drives it). It raises
-// OnRealtimeInitStateChanged when the system is initialised. It has no scan engine: GetScanJob
-// gives null, grab buffers stay empty.
+// address reads (limited to the ADC's range; 0 where no DAC drives it); an attenuator sets its DAC
+// to the power and its enable switch. It raises OnRealtimeInitStateChanged when the system is
+// initialised. It has no scan engine: GetScanJob gives null, grab buffers stay empty.
 using System;
 using System.Collections.Generic;
 
@@ -41,7 +41,6 @@ namespace Interop.RTWrapperLib
 		}
 
 		private readonly Dictionary<int, double> m_Dacs = new Dictionary<int, double>();
-		private readonly Dictionary<int, double> m_Attenuators = new Dictionary<int, double>();
 		private readonly Dictionary<int, long> m_Ports = new Dictionary<int, long>();
 		private readonly Dictionary<int, Line> m_Switches = new Dictionary<int, Line>();
 		private readonly Dictionary<int, Line> m_Triggers = new Dictionary<int, Line>();
@@ -49,6 +48,7 @@ namespace Interop.RTWrapperLib
 		private readonly Dictionary<int, double[]> m_AdcRanges = new Dictionary<int, double[]>();
 		private readonly Dictionary<long, uint> m_Bits = new Dictionary<long, uint>();
 		private readonly Dictionary<long, double> m_Voltages = new Dictionary<long, double>();
+		private readonly Dictionary<int, int[]> m_AttenuatorWiring = new Dictionary<int, int[]>();
 		private readonly DateTime m_Start = DateTime.Now;
 		private enumUserPortConfiguration m_UserPortConfiguration = enumUserPortConfiguration.eUserPortPCIe;
 		private int m_AttenuatorCount;
@@ -206,8 +206,19 @@ namespace Interop.RTWrapperLib
 
 		// IAimRealtimeControllerGlobalSettings
 		public void SetParkPosition(int lScanner, double Position) { }
-		public void EnableAttenuator(int Attenuator, bool Enable) { }
-		public void SetAttenuator(int Attenuator, double Power) { m_Attenuators[Attenuator] = Power; }
+		public void EnableAttenuator(int Attenuator, bool Enable)
+		{
+			int[] wiring;
+			if (m_AttenuatorWiring.TryGetValue(Attenuator, out wiring))
+				SetLine(SwitchLine(wiring[1]), Enable ? 1 : 0);
+		}
+
+		public void SetAttenuator(int Attenuator, double Power)
+		{
+			int[] wiring;
+			if (m_AttenuatorWiring.TryGetValue(Attenuator, out wiring))
+				SetDac(wiring[0], Power);
+		}
 		public void SetWaitMode(enumRtWaitMode Mode) { }
 		public void SetTriggerOutPulseLenght(int Trigger, double Time) { }
 		public void ConfigureEvent(enumRtEventSource EventSource, int Index, double TimeInterval, int EventActionFlags, int ActionReportMarker) { }
@@ -225,7 +236,11 @@ namespace Interop.RTWrapperLib
 		public void RtAdcsAddAdc(int lIndex, int lIndexInterface, int lGigastarLink, int lDeviceAddress, double dMinValue, double dMaxValue, enumRtAdcMode eMode, int IndexEnableSwitch) { m_AdcRanges[lIndex] = new double[] { Address(lIndexInterface, lGigastarLink, lDeviceAddress), dMinValue, dMaxValue }; }
 		public void RtSwitchesAddSwitch(int lIndex, int lIndexInterface, int lGigastarLink, int lDeviceAddress, int lBit, int bPolarity) { m_Switches[lIndex] = new Line { Address = Address(lIndexInterface, lGigastarLink, lDeviceAddress), Bit = lBit, HighActive = bPolarity != 0 }; }
 		public void RtAttenuatorsGetSize(out int plSize) { plSize = m_AttenuatorCount; }
-		public void RtAttenuatorsAddAttenuator(int lIndex, int lIndexAttenuatorDac, int lIndexEnableSwitch, int lIndexZoomDac) { m_AttenuatorCount = Math.Max(m_AttenuatorCount, lIndex + 1); }
+		public void RtAttenuatorsAddAttenuator(int lIndex, int lIndexAttenuatorDac, int lIndexEnableSwitch, int lIndexZoomDac)
+		{
+			m_AttenuatorCount = Math.Max(m_AttenuatorCount, lIndex + 1);
+			m_AttenuatorWiring[lIndex] = new int[] { lIndexAttenuatorDac, lIndexEnableSwitch };
+		}
 		public void RtScannersAddScanner(int lIndex, int lIndexScannerDac, int lIndexEnableSwitch, int lIndexReadbackDetector, int lScannerType) { }
 		public void RtDetectorsAddDetector(int lIndex, int lFcsReceiveAddress, int lIndexEnableSwitch, int lIndexAmplifierDac, int lIndexOffsetDac, int lIndexModeDio, int lNumberModes, ref enumRtDetectorMode[] Modes, ref uint[] ModeCodes, int lDetectorNumberInDetectorGroup) { }
 		public void RtDetectorGroupsAddDetectorGroup(int lIndex, enumRtDetectorGroupType eType, int lDetectorCount, ref int[] IndexDetectors, int lIndexIOPortEnable, int lIndexSwitchValid, int lDioMultiplexerCount, ref int[] IndexDioMultiplexers, int lIndexIOPortTrackIndex, int lPipelineDelay, int lLvdsDataModes) { }
