@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using BelbeNia;
+using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.Simulation
 {
@@ -60,7 +61,7 @@ namespace ZENLELIO.MTB.Simulation
 				else if (subNr == 5 || subNr == 6)
 				{
 					m_Percent[bytes[0]] = subNr == 5 ? 100 : 0;
-					notify = (subNr == 5 ? 0x04 : 0x08) & ~(int)(m_SwitchedOff[bytes[0]] ?? 0);
+					notify = (int)(subNr == 5 ? MTBRTCanTaskNotification.Finished : MTBRTCanTaskNotification.Aborted) & ~(int)(m_SwitchedOff[bytes[0]] ?? 0);
 					answer = bytes;
 				}
 				else if (subNr == 7)
