@@ -13,7 +13,8 @@ namespace MTB.Tests
     {
         /// <summary>
         /// An active configuration holding one MicoIF interface device in simulation mode: the
-        /// ports controller offers the controller switch "Switch1" as digital port "DigOut1".
+        /// ports controller offers the controller switch "Switch1" as digital port "DigOut1", a DAC
+        /// and an ADC at one address as analog ports "AnOut1" and "AnIn1".
         /// </summary>
         const string MicoIFConfiguration = @"<?xml version='1.0' encoding='utf-8'?>
 <MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
@@ -28,10 +29,14 @@ namespace MTB.Tests
 					<ProvidedRtObjects>
 						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoInterfaceBoard,MTBRTKernel' RtId='Board0' BusId='PCIe0' BoardNumber='0'/>
 						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoSwitch,MTBRTKernel' RtId='Switch1' AddressOffset='0x0' Bit='0' Polarity='high_active' PostInit='false' PostInitValue='false'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoDac,MTBRTKernel' RtId='Dac1' AddressOffset='0x2' Resolution='16' MinValue='0' MaxValue='5' PostInit='false' PostInitValue='0' ChangeDirection='false'/>
+						<RtObject Class='MTBRTCtrlRTWrapperManager+RtIoAdc,MTBRTKernel' RtId='Adc1' AddressOffset='0x2' MinValue='0' MaxValue='10' EnableSwitchRtId='Switch1' Mode='DirectRead'/>
 					</ProvidedRtObjects>
 				</RtObjects>
 				<SVB_Mapping>
 					<Port><PortKey>DigOut1</PortKey><RtId>Switch1</RtId></Port>
+					<Port><PortKey>AnOut1</PortKey><RtId>Dac1</RtId></Port>
+					<Port><PortKey>AnIn1</PortKey><RtId>Adc1</RtId></Port>
 				</SVB_Mapping>
 				<Components>
 					<Component Class='MTBRTCtrlPortsController,MTBRTKernel' Name='PortsController' DisplayName='Ports' MTBId='MTBRTPortsController' MyChildId='2'/>
@@ -121,13 +126,42 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
+        /// <summary>
+        /// A BMCM IO card device (the IO server's card "PCIBase1000") with its ports controller.
+        /// </summary>
+        const string BMCMConfiguration = @"<?xml version='1.0' encoding='utf-8'?>
+<MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'>
+	<ActiveConfiguration>RT BMCM</ActiveConfiguration>
+	<MTBVersion>1.0.0.0</MTBVersion>
+	<MTBConfiguration Name='RT BMCM' DisplayName='RT BMCM'>
+		<Devices>
+			<Device Class='MTBRTCtrlDeviceBMCM,MTBRTKernel' Name='BMCM' DisplayName='BMCM' External='false'>
+				<SimulationMode>true</SimulationMode>
+				<Components>
+					<Component Class='MTBRTCtrlPortsController,MTBRTKernel' Name='PortsController' DisplayName='Ports' MTBId='MTBRTPortsController'/>
+				</Components>
+			</Device>
+		</Devices>
+	</MTBConfiguration>
+</MTBConfigurations>";
+
+        /// <summary>The laser module's configuration with a hardware-task node offering one task.</summary>
+        static readonly string HardwareTaskConfiguration = LaserModuleConfiguration.Replace("\t\t</Devices>", @"
+			<Device Class='MTBRTCtrlDeviceCan29HardwareTask,MTBRTKernel' Name='Drives' DisplayName='Drives' External='false' CanNode='44' PortType='USB' PortNo='17' PortBaudAddr='0' RTSCTS='false'>
+				<SimulationMode>true</SimulationMode>
+				<SimulationClass>ZENLELIO.MTB.Simulation.MTBRTSimHardwareTask</SimulationClass>
+				<Simulation><ApplicationName>Drives</ApplicationName><ApplicationVersion>1.00</ApplicationVersion><Task Name='Drive calibration'><Speed>10</Speed></Task></Simulation>
+				<Components/>
+			</Device>
+		</Devices>");
+
         static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
         }
 
         [Fact]
-        public void DigitalPortValueSetIsReadBack()
+        public void PortValuesSetAreReadBack()
         {
             using (var server = new ServerRun(prepare: root => WriteConfiguration(root, MicoIFConfiguration)))
             {
@@ -143,6 +177,128 @@ namespace MTB.Tests
                 Assert.Equal(true, ports.GetPortValue("DigOut1"));
                 Assert.True(ports.SetPortValue("DigOut1", false));
                 Assert.Equal(false, ports.GetPortValue("DigOut1"));
+                Assert.True(ports.SetPortValue("AnOut1", 4.0));
+                Assert.Equal(4.0, (double)ports.GetPortValue("AnIn1"), 3);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void BMCMCardPortsSetAreReadBack()
+        {
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, BMCMConfiguration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTPortController ports = (IMTBRTPortController)connection.GetRoot(id).GetComponent("MTBRTPortsController");
+                Assert.True(ports != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(ports.SetPortValue("PCIBase1000.DO1", true));
+                Assert.Equal(true, ports.GetPortValue("PCIBase1000.DO1"));
+                Assert.True(ports.SetPortValue("PCIBase1000.AO1", 2.5));
+                Assert.Equal(2.5, (double)ports.GetPortValue("PCIBase1000.AO1"), 3);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void ExpressCardPortsSetAreReadBack()
+        {
+            // the ExpressCard is the controller's board 1
+            string configuration = MicoIFConfiguration.Replace("MTBRTCtrlDeviceMicoIF", "MTBRTCtrlDeviceExpressCardIF")
+                .Replace("HardwareName='MicoIF' InterfaceBoardNumber='0'", "HardwareName='ExpressCardIF' InterfaceBoardNumber='1'")
+                .Replace("BusId='PCIe0' BoardNumber='0'", "BusId='ExpressCard1' BoardNumber='1'");
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, configuration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTPortController ports = (IMTBRTPortController)connection.GetRoot(id).GetComponent("MTBRTPortsController");
+                Assert.True(ports != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+
+                Assert.True(ports.SetPortValue("DigOut1", true));
+                Assert.Equal(true, ports.GetPortValue("DigOut1"));
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void HardwareTaskRunsAndNotifies()
+        {
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, HardwareTaskConfiguration)))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRTCanCalibrationTask tasks = (IMTBRTCanCalibrationTask)connection.GetRoot(id).GetComponent("MTBLaserModule");
+                Assert.True(tasks != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.Equal(1, tasks.GetTaskCount());
+                string[] properties;
+                string speed;
+                Assert.True(tasks.GetAllPropertiesOfTask(0, out properties));
+                Assert.Equal(new[] { "Speed" }, properties);
+                Assert.True(tasks.SetPropertyValue(0, "Speed", "20"));
+                Assert.True(tasks.GetPropertyValue(0, "Speed", out speed));
+                Assert.Equal("20", speed);
+
+                var sink = new TaskNotificationSink();
+                tasks.OnTaskNotification += new MTBRTCanTaskNotificationHandler(sink.OnTaskNotification);
+                Assert.True(tasks.StartTask(0));
+                Assert.True(sink.Notified.WaitOne(5000));
+                Assert.Equal(MTBRTCanTaskNotification.Finished, sink.Notification);
+                Assert.Equal("Drive calibration", sink.Datas[0]);
+                int percent;
+                Assert.True(tasks.GetTaskStatus(0, out percent));
+                Assert.Equal(100, percent);
+
+                connection.Logout(id);
+                connection.Close();
+                Assert.True(server.Stop());
+            }
+        }
+
+        [Fact]
+        public void LaserLineCalibrationSentReadBackAndStored()
+        {
+            string configuration = LaserModuleConfiguration.Replace("MTBRTSimCan29Device", "MTBRTSimLaserModule")
+                .Replace("</ApplicationVersion></Simulation>", "</ApplicationVersion><Section>Boot</Section><Section>LaserLinearisation</Section></Simulation>")
+                .Replace("<BeamID>MTBBeam488</BeamID><PortID>", "<CalibrationDirectory>Lines</CalibrationDirectory><BeamID>MTBBeam488</BeamID><PortID>");
+            string file = null;
+            using (var server = new ServerRun(prepare: root =>
+            {
+                WriteConfiguration(root, configuration);
+                // a stored linearisation: output = input / 2 + 1 on the module's 191 inputs
+                var list = new MTBRTCalibrationListSimpleInOut { CalibrationDataList = new System.Collections.Generic.List<MTBRTCalibrationListSimpleInOutValue>() };
+                for (int i = 0; i < 191; i++)
+                    list.CalibrationDataList.Add(new MTBRTCalibrationListSimpleInOutValue(i < 100 ? i * 0.1 : i - 90, (i < 100 ? i * 0.1 : i - 90) / 2 + 1));
+                var stored = new MTBRTCalibrationAvailable();
+                stored.AvailableCalibrations.Add(new MTBRTCalibration { CalibrationList = new object[] { list } });
+                stored.StoreToFile(file = Path.Combine(root, "CommonAppData", "CalibrationFiles", "Lines", "MTBLaserLine488.xml"));
+            }))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBCalibration line = (IMTBCalibration)connection.GetRoot(id).GetComponent("MTBLaserLine488");
+                Assert.True(line != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.True(line.IsCalibrated());
+                File.Delete(file);
+
+                Assert.True(line.ReloadFromHardware());
+                Assert.True(line.ReloadFromFile());
+                var read = new MTBRTCalibrationAvailable();
+                Assert.True(read.LoadFromFile(file));
+                Assert.Equal(31.0, ((MTBRTCalibrationListSimpleInOut)read.AvailableCalibrations[0].CalibrationList[0]).CalibrationDataList[150].Output, 2);
 
                 connection.Logout(id);
                 connection.Close();
@@ -163,10 +319,11 @@ namespace MTB.Tests
 
                 Assert.True(rt.Connect(), server.Output);
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(rt.GetConnectedHardware());
-                XmlNodeList boards = doc.SelectNodes("/InterfaceBoard");
-                Assert.Equal(1, boards.Count);
+                doc.LoadXml("<Boards>" + rt.GetConnectedHardware() + "</Boards>");
+                XmlNodeList boards = doc.SelectNodes("/Boards/InterfaceBoard");
+                Assert.Equal(2, boards.Count);
                 Assert.Equal("eInterfacePCIeG1", boards[0].Attributes["InterfaceBoardType"].Value);
+                Assert.Equal("eInterfaceCardbusLVD", boards[1].Attributes["InterfaceBoardType"].Value);
                 rt.Disconnect();
                 Assert.Equal(string.Empty, rt.GetConnectedHardware());
 
@@ -205,6 +362,21 @@ namespace MTB.Tests
                 connection.Close();
                 Assert.True(server.Stop());
             }
+        }
+    }
+
+    /// <summary>Client sink for the notifications of a hardware task.</summary>
+    public class TaskNotificationSink : MTBEventSinkBase
+    {
+        public readonly System.Threading.ManualResetEvent Notified = new System.Threading.ManualResetEvent(false);
+        public MTBRTCanTaskNotification Notification;
+        public string[] Datas;
+
+        public void OnTaskNotification(int taskIdx, MTBRTCanTaskNotification notification, string[] datas)
+        {
+            Notification = notification;
+            Datas = datas;
+            Notified.Set();
         }
     }
 }
