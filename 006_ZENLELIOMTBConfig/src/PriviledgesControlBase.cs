@@ -38,6 +38,7 @@ namespace ZENLELIO.MTB.Config
 			m_port = port;
 			m_procID = procID;
 			m_granted = false;
+			UpdateState();
 		}
 
 		public abstract void UpdateState();

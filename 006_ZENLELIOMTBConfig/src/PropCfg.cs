@@ -26,6 +26,7 @@ namespace ZENLELIO.MTB.Config
 			this.CfgSave = new Button();
 			this.groupBoxBase.SuspendLayout();
 			this.panelCfgControls.Dock = DockStyle.Fill;
+			this.panelCfgControls.AutoScroll = true;
 			this.panelCfgControls.Enabled = false;
 			this.panelCfgControls.Name = "panelCfgControls";
 			this.CfgRead.Text = "Read";
