@@ -48,6 +48,8 @@ namespace MTB.Tests
 		readonly List<string> m_Shown = new List<string>();
 		/// <summary>What is typed into the stand's admin login.</summary>
 		string m_Password;
+		/// <summary>What the layout check found wrong on the login dialog.</summary>
+		string m_LoginLayout;
 
 		public MTBConfigHardwareTests()
 		{
@@ -83,6 +85,15 @@ namespace MTB.Tests
 			{
 				if (form is PhxAdminLogin)
 				{
+					try
+					{
+						MTBConfigTests.AssertLaidOut(form, "MTBConfig-PhxAdminLogin");
+						Assert.Equal('*', Field<TextBox>(form, "textBoxPassword").PasswordChar);
+					}
+					catch (Exception ex)
+					{
+						m_LoginLayout = ex.Message;
+					}
 					Field<TextBox>(form, "textBoxPassword").Text = m_Password;
 					Field<Button>(form, "buttonLogin").PerformClick();
 				}
@@ -231,12 +242,22 @@ namespace MTB.Tests
 		{
 			TreeNode stand = Select(Node("Hardware").Nodes[0]);
 			Click(stand.Tag, "CfgRead");
+			MTBConfigTests.AssertLaidOut(m_Form, "MTBConfig-StandPage");
 			PhxAdminPriviledges admin = Field<PhxAdminPriviledges>(stand.Tag, "phxAdminPriviledges1");
 			m_Password = "wrong";
 			Click(admin, "buttonLogin");
 			Assert.False(admin.HasAdminPriviledges());
 			Assert.False(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
 			m_Password = "phx-admin";
+			Click(admin, "buttonLogin");
+			Assert.Null(m_LoginLayout);
+			Assert.True(admin.HasAdminPriviledges());
+			Assert.True(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
+
+			// a second Read starts as user again: Login is offered and works
+			Click(stand.Tag, "CfgRead");
+			Assert.False(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
+			Assert.True(Field<Button>(admin, "buttonLogin").Enabled);
 			Click(admin, "buttonLogin");
 			Assert.True(admin.HasAdminPriviledges());
 			Assert.True(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);

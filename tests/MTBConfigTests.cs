@@ -182,6 +182,7 @@ namespace MTB.Tests
             {
                 Form dialog = make();
                 dialog.Show();
+                AssertLaidOut(dialog, "MTBConfig-" + dialog.GetType().Name);
                 Field<Button>(dialog, "buttonNew").PerformClick();
                 Field<Button>(dialog, "buttonOK").PerformClick();
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
@@ -212,18 +213,52 @@ namespace MTB.Tests
                 foreach (Control other in parts)
                     Assert.True(part == other || !part.Bounds.IntersectsWith(other.Bounds), part.Name + " overlaps " + other.Name);
             }
-            Control page = (Control)tree.SelectedNode.Tag;
-            Assert.Same(parts[2], page.Parent);
-            Assert.True(parts[2].ClientRectangle.Contains(page.Bounds), "page " + page.Bounds);
-
-            // A screenshot of the window, for a look at it.
-            using (var shot = new System.Drawing.Bitmap(form.Width, form.Height))
+            // The configuration, objective and reflector pages fill the panel and show all their
+            // controls and texts.
+            foreach (string node in new[] { "Dummy Microscope", "Plan 10x", "DAPI" })
             {
-                using (var g = System.Drawing.Graphics.FromImage(shot))
-                    g.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
-                shot.Save(Path.Combine(Path.GetTempPath(), "MTBConfig-MainForm.png"));
+                tree.SelectedNode = Find(tree.Nodes[1].Nodes, node) ?? tree.Nodes[1];
+                Application.DoEvents();
+                Control page = (Control)tree.SelectedNode.Tag;
+                Assert.Same(parts[2], page.Parent);
+                Assert.True(parts[2].ClientRectangle.Contains(page.Bounds), "page " + page.Bounds);
+                AssertLaidOut(form, "MTBConfig-" + node.Replace(" ", ""));
             }
+            Assert.Equal("Configurations", tree.Nodes[0].Text);
             form.Dispose();
+        }
+
+        /// <summary>
+        /// Every shown control lies inside its parent, overlaps no shown sibling and has a text
+        /// other than a control name; a screenshot of the window (in the temporary folder) is for
+        /// a look at it.
+        /// </summary>
+        public static void AssertLaidOut(Control window, string shot)
+        {
+            Application.DoEvents();
+            // a class name (one word of capitalised parts) is no title
+            Assert.False(System.Text.RegularExpressions.Regex.IsMatch(window.Text, "^[A-Z][a-z]+([A-Z][a-z]+)+$"), window.Text);
+            AssertLaidOutChildren(window);
+            using (var bitmap = new System.Drawing.Bitmap(window.Width, window.Height))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                    g.CopyFromScreen(window.Location, System.Drawing.Point.Empty, window.Size);
+                bitmap.Save(Path.Combine(Path.GetTempPath(), shot + ".png"));
+            }
+        }
+
+        static void AssertLaidOutChildren(Control parent)
+        {
+            var shown = parent.Controls.Cast<Control>().Where(c => c.Visible && !(c is Label && c.Text.Length == 0)).ToList();
+            foreach (Control control in shown)
+            {
+                Assert.True(parent.ClientRectangle.Contains(control.Bounds), control.Name + " " + control.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
+                Assert.False(System.Text.RegularExpressions.Regex.IsMatch(control.Text, "^(?i:label|button|groupbox)[0-9]*$|[a-z]+\\.[A-Z]") || control.Text.Length > 0 && control.Text == control.Name, control.Name + ": " + control.Text);
+                foreach (Control other in shown)
+                    Assert.True(control == other || !control.Bounds.IntersectsWith(other.Bounds), control.Name + control.GetType().Name + control.Bounds + " overlaps " + other.Name + other.GetType().Name + other.Bounds);
+                if (control is ContainerControl && !(control is UpDownBase) || control is Panel || control is GroupBox || control is TabControl)
+                    AssertLaidOutChildren(control);
+            }
         }
 
         [Fact]

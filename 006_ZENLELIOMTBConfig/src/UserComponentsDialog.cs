@@ -18,6 +18,7 @@ namespace ZENLELIO.MTB.Config
 		protected ComboBox comboBoxType;
 		protected ListBox listBoxComponents;
 		protected TextBox textBoxName;
+		private Label labelName;
 		private Button buttonNew;
 		private Button buttonDelete;
 		private Button buttonOK;
@@ -36,6 +37,7 @@ namespace ZENLELIO.MTB.Config
 			comboBoxType = new ComboBox();
 			listBoxComponents = new ListBox();
 			textBoxName = new TextBox();
+			labelName = new Label();
 			buttonNew = new Button();
 			buttonDelete = new Button();
 			buttonOK = new Button();
@@ -44,8 +46,12 @@ namespace ZENLELIO.MTB.Config
 			comboBoxType.DropDownStyle = ComboBoxStyle.DropDownList;
 			comboBoxType.SetBounds(12, 12, 200, 21);
 			comboBoxType.Items.AddRange(types);
+			comboBoxType.FormattingEnabled = true;
+			comboBoxType.Format += new ListControlConvertEventHandler(comboBoxType_Format);
 			comboBoxType.Visible = types.Length > 1;
 			listBoxComponents.SetBounds(12, 40, 200, 160);
+			labelName.SetBounds(220, 18, 200, 20);
+			labelName.Text = "Name:";
 			textBoxName.SetBounds(220, 40, 200, 20);
 			buttonNew.SetBounds(220, 70, 95, 23);
 			buttonNew.Text = "New";
@@ -63,7 +69,7 @@ namespace ZENLELIO.MTB.Config
 			buttonNew.Click += new EventHandler(buttonNew_Click);
 			buttonDelete.Click += new EventHandler(buttonDelete_Click);
 			buttonOK.Click += new EventHandler(buttonOK_Click);
-			Controls.AddRange(new Control[] { comboBoxType, listBoxComponents, textBoxName, buttonNew, buttonDelete, buttonOK, buttonCancel });
+			Controls.AddRange(new Control[] { comboBoxType, listBoxComponents, labelName, textBoxName, buttonNew, buttonDelete, buttonOK, buttonCancel });
 			ClientSize = new Size(432, 245);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
@@ -94,6 +100,12 @@ namespace ZENLELIO.MTB.Config
 				return listBoxComponents.SelectedIndex < 0 ? null : XmlUserComponents.SelectSingleNode(
 					"/UserComponents/Nodes/Node[@Type='" + GetMTBType() + "' and @Name='User." + listBoxComponents.Text + "']");
 			}
+		}
+
+		/// <summary>Shows a type by its name in the string table.</summary>
+		private void comboBoxType_Format(object sender, ListControlConvertEventArgs e)
+		{
+			e.Value = MTBConfigResource.GetComponentName((string)e.ListItem);
 		}
 
 		private void comboBoxType_SelectedIndexChanged(object sender, EventArgs e)
