@@ -253,7 +253,9 @@ namespace MTB.Tests
             foreach (Control control in shown)
             {
                 Assert.True(parent.ClientRectangle.Contains(control.Bounds), control.Name + " " + control.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
-                Assert.False(System.Text.RegularExpressions.Regex.IsMatch(control.Text, "^(?i:label|button|groupbox)[0-9]*$|[a-z]+\\.[A-Z]") || control.Text.Length > 0 && control.Text == control.Name, control.Name + ": " + control.Text);
+                // a control name or a raw string key is no text (a page's own Text is not shown)
+                bool placeholder = System.Text.RegularExpressions.Regex.IsMatch(control.Text, "^(?i:label|button|groupbox)[0-9]*$|[a-z]+\\.[A-Z]") || control.Text.Length > 0 && control.Text == control.Name;
+                Assert.False(placeholder && !(control is UserControl), control.Name + ": " + control.Text);
                 foreach (Control other in shown)
                     Assert.True(control == other || !control.Bounds.IntersectsWith(other.Bounds), control.Name + control.GetType().Name + control.Bounds + " overlaps " + other.Name + other.GetType().Name + other.Bounds);
                 if (control is ContainerControl && !(control is UpDownBase) || control is Panel || control is GroupBox || control is TabControl)
