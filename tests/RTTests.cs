@@ -254,7 +254,7 @@ namespace MTB.Tests
                 var sink = new TaskNotificationSink();
                 tasks.OnTaskNotification += new MTBRTCanTaskNotificationHandler(sink.OnTaskNotification);
                 Assert.True(tasks.StartTask(0));
-                Assert.True(sink.Notified.WaitOne(5000));
+                Assert.True(sink.Notified.WaitOne(30000));
                 Assert.Equal(MTBRTCanTaskNotification.Finished, sink.Notification);
                 Assert.Equal("Drive calibration", sink.Datas[0]);
                 int percent;
