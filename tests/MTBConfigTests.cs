@@ -128,6 +128,7 @@ namespace MTB.Tests
             tree.SelectedNode = tree.Nodes[2];
             Application.DoEvents();
             Field<TextBox>(tree.Nodes[2].Tag, "ConfigurationName").Text = "Renamed";
+            TreeNode second = tree.Nodes[2];
             Field<Button>(form, "applyButton").PerformClick();
             PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Renamed']") != null);
             // Every device of the shipped configuration is kept, in the file and on the server.
@@ -138,6 +139,8 @@ namespace MTB.Tests
             connection.Init(id);
             Assert.Equal(6, connection.GetRoot(id).GetDeviceCount());
             connection.Logout(id);
+            // the server's change event reloads the tree before the form goes
+            PumpUntil(() => tree.Nodes.Count == 3 && tree.Nodes[2] != second);
             form.Dispose();
         }
 
@@ -154,15 +157,12 @@ namespace MTB.Tests
             string[] names = { "PhxStand", "MTBCtrlDeviceITK", "JulaboME", "Axiovert200", "AuroxSD62", "Device.none" };
             for (int i = 0; i < names.Length; i++)
                 form.ReplaceNode(tree.Nodes[2].Nodes[i], names[i]);
+            TreeNode second = tree.Nodes[2];
             Field<Button>(form, "applyButton").PerformClick();
             PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Second']/Devices/Device[@Name='" + names[0] + "']") != null);
-            form.Dispose();
 
-            // Opened again, the editor shows them in their slots.
-            form = new ZENLELIO.MTB.Config.MainForm();
-            form.Show();
-            tree = Field<TreeView>(form, "configTree");
-            PumpUntil(() => tree.Nodes.Count == 3);
+            // Read again from the server (its change event reloads the tree), the editor shows them in their slots.
+            PumpUntil(() => tree.Nodes.Count == 3 && tree.Nodes[2] != second);
             for (int i = 0; i < names.Length; i++)
                 Assert.Equal(names[i], ((ZENLELIO.MTB.Config.PropBase)tree.Nodes[2].Nodes[i].Tag).configurationXmlNode.Attributes["Name"].Value);
             form.Dispose();
