@@ -29,7 +29,11 @@ namespace MTB.Tests
 <Descriptor Id=""1410"" Entry=""15"" Format=""1"">BF</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">BF</Descriptor><Descriptor Id=""1410"" Entry=""35"" Format=""1"">BF</Descriptor>
 <Descriptor Id=""1200"" Entry=""20"" Format=""3"">1</Descriptor><Descriptor Id=""1200"" Entry=""21"" Format=""3"">0</Descriptor><Descriptor Id=""1200"" Entry=""12"" Format=""3"">0</Descriptor>
 <Descriptor Id=""1200"" Entry=""11"" Format=""3"">0</Descriptor><Descriptor Id=""1100"" Entry=""32"" Format=""3"">0</Descriptor><Descriptor Id=""1000"" Entry=""16"" Format=""5"">1</Descriptor>
-</Simulation><Components/></Device></Devices></MTBConfiguration>
+</Simulation><Components/></Device>
+<Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""AuroraStand"" DisplayName=""Aurora"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""8"" PortBaudAddr=""0"" RTSCTS=""false""><SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPhoenix</SimulationClass>
+<Simulation><ApplicationName>AUR_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ApplicationDate>2026-12-01</ApplicationDate><BIOSName>AUR_BIOS</BIOSName><BIOSVersion>01.000</BIOSVersion><BIOSDate>2026-12-01</BIOSDate><Wheel Nr=""2"">2</Wheel>
+<Descriptor Id=""1410"" Entry=""17"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""14"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""15"" Format=""1"">-</Descriptor>
+<Descriptor Id=""1410"" Entry=""27"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">-</Descriptor></Simulation><Components/></Device></Devices></MTBConfiguration>
 <MTBConfiguration Name=""Hardware""><Devices>" + Stand + @"<SimulationMode>false</SimulationMode><WriteConfig>WriteConfigAxioImager</WriteConfig><TechReport>ReportAxioImager</TechReport><Components>
 <Component Class=""MTBCtrlObjectiveChanger,MTBKernel"" Name=""PhxNosepiece"" DisplayName=""Nosepiece"" MTBId=""MTBObjectiveChanger"" MyChildId=""2""><Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions><WriteConfig>WriteConfigAxioImagerNosepiece</WriteConfig><ChangerElements>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan10x"" Position=""0"" MyChildId=""11""><Magnification>10</Magnification><Aperture>0.25</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
@@ -146,11 +150,11 @@ namespace MTB.Tests
 		}
 
 		/// <summary>A descriptor text entry as the stand-in holds it, read over a port of the server.</summary>
-		string Descriptor(ushort id, byte entry)
+		string Descriptor(ushort id, byte entry, string configuration = "Hardware")
 		{
 			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
 			short procId;
-			BelbeNia.IPort port = cache.GetPort(Field<XmlDocument>(m_Form, "XmlConfiguration").SelectSingleNode("//MTBConfiguration[@Name='Hardware']//Device"), out procId);
+			BelbeNia.IPort port = cache.GetPort(Field<XmlDocument>(m_Form, "XmlConfiguration").SelectSingleNode("//MTBConfiguration[@Name='" + configuration + "']//Device"), out procId);
 			try
 			{
 				return new MTBConfigIOPhoenix(port, procId).ReadTextDescriptorEntry(25, id, entry);
@@ -224,6 +228,34 @@ namespace MTB.Tests
 			string text = File.ReadAllText(report);
 			Assert.Contains("D e v i c e: Axio Imager", text);
 			Assert.True(text.Contains("PHX_MasterControl"), text);
+		}
+
+		/// <summary>
+		/// Issue 18: the Aurora stand of the catalogue, added as the editor adds it and set to the
+		/// simulated stand's port, shows its page, writes and reports through the classes its entry names.
+		/// </summary>
+		[Fact]
+		public void AuroraStandShowsPageWritesAndReports()
+		{
+			TreeNode config = m_Form.AddNewConfiguration("Aurora");
+			TreeNode stand = Select(m_Form.ReplaceNode(config.Nodes[0], "MTBCtrlDeviceAurora"));
+			XmlNode device = ((PropBase)stand.Tag).configurationXmlNode;
+			device.Attributes["PortNo"].Value = "8";
+			device.Attributes["CanNode"].Value = "25";
+			device["SimulationMode"].InnerText = "false";
+			Assert.True(stand.Tag is PropCfgAutoFunctions_Aurora && ((Control)stand.Tag).Visible);
+			// the stand-in holds the nosepiece's descriptor only: the stand is written with it alone
+			foreach (XmlNode component in device.SelectNodes("Components/Component[not(WriteConfig='WriteConfigAuroraNosepiece')]"))
+				component.ParentNode.RemoveChild(component);
+
+			Field<MenuItem>(m_Form, "WriteConfigurationToHardware").PerformClick();
+			Assert.Equal("Pos.1", Descriptor(0x1410, 0x10, "Aurora"));
+			string report = Path.Combine(Path.GetTempPath(), "MTB2011TechReport.txt");
+			File.Delete(report);
+			Click(Select(config).Tag, "buttonCreateReport");
+			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
+			string text = File.ReadAllText(report);
+			Assert.True(text.Contains("AUR_MasterControl"), text);
 		}
 
 		[Fact]
