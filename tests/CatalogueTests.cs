@@ -73,7 +73,7 @@ namespace MTB.Tests
             doc.LoadXml("<MTBConfiguration><Devices/></MTBConfiguration>");
             XmlNode device = Insert(nodes, doc.DocumentElement, nodes.First(n => n.Attributes["Name"].Value == name), null);
             device["SimulationMode"].InnerText = "true";
-            string[] ids = device.SelectNodes(".//Component/@MTBId").Cast<XmlNode>().Select(a => a.Value).ToArray();
+            string[] ids = device.SelectNodes("Components/Component/@MTBId").Cast<XmlNode>().Select(a => a.Value).ToArray();
 
             using (CanServerRun run = new CanServerRun(d => d.SelectSingleNode("//MTBConfiguration/Devices").InnerXml = device.OuterXml))
             {
