@@ -17,8 +17,6 @@ namespace MTB.Tests
         /// <summary>Templates known not to start yet, with the issue that gives their stand-in what it lacks.</summary>
         static readonly string[] KnownFailing =
         {
-            // issue 19: CAN11 firmware stand-ins (focus, lamps, shutters, servos of 015/017/018)
-            "Can11ApoTome",
             // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
             "MTBCtrlDevicePhoenix", "MTBCtrlDeviceAurora", "MTBCtrlDeviceAquila", "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAxioImagerD1", "MTBCtrlDeviceAxioVertA1",
             "MTBCtrlDeviceAxioscopeLab", "AxioScope57", "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceITK", "MTBCtrlCan29ApoTomeDevice", "MTBCtrlDeviceFluorescenceLED", "Aquarius",

@@ -9,6 +9,10 @@
 // 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20). Chosen here: those single reads as
 // the bits of register 10, and a lamp starts switched off at level 1.
 // Servos keep their position ("CS<id>,<pos>", read "Cs<id>,1"; motorization "Cs<id>,0").
+// The ApoTome control unit (008 MTBCtrlCan11ApoTome) keeps its operation state ("Cb9"), trigger
+// wait ("Cb8") and hardware trigger channel and edge, set by "CB9,<channel>" / "CB10,<edge>" and
+// read as "Cb10" / "Cb11". Chosen here: it starts running (state 2), not waiting, channel 0,
+// rising edge (1).
 using System;
 using System.Collections;
 using System.Threading;
@@ -24,12 +28,18 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>Lamp registers: "V<n>" and "T<n>"; a lamp starts switched off at level 1.</summary>
 		private Hashtable m_Lamp = new Hashtable();
 		private string m_Block = "0", m_Entry = "0";
+		/// <summary>ApoTome registers, keyed by their read command.</summary>
+		private Hashtable m_ApoTome = new Hashtable();
 
 		public MTBSimCan11Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
 			m_Lamp["T10"] = "1";
 			m_Lamp["T20"] = "1";
+			m_ApoTome["Cb9"] = "2";
+			m_ApoTome["Cb8"] = "0";
+			m_ApoTome["Cb10"] = "0";
+			m_ApoTome["Cb11"] = "1";
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -63,7 +73,11 @@ namespace ZENLELIO.MTB.Simulation
 			}
 			if (cmd.StartsWith("Sb"))
 				return "0";
-			if (cmd.StartsWith("AX0,"))
+			if (m_ApoTome.ContainsKey(cmd))
+				return (string)m_ApoTome[cmd];
+			if (cmd.StartsWith("CB9,") || cmd.StartsWith("CB10,"))
+				m_ApoTome[cmd.StartsWith("CB9,") ? "Cb10" : "Cb11"] = cmd.Substring(cmd.IndexOf(',') + 1);
+			else if (cmd.StartsWith("AX0,"))
 				m_Block = cmd.Substring(4);
 			else if (cmd.StartsWith("AX1,"))
 				m_Entry = cmd.Substring(4);
