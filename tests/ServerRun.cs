@@ -39,6 +39,7 @@ namespace MTB.Tests
             // The device exchange file of the ThreadMessaging stand-in outlives a server that did not
             // end cleanly; one server runs at a time here, so an old one is stale.
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
+            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0"));
             if (service)
                 Copy(DataDir, ServiceDataDir);
             string bin = Path.Combine(Root, "bin");
@@ -60,7 +61,9 @@ namespace MTB.Tests
                 for (int i = 0; i < 300 && !File.Exists(m_ServiceLock); i++)
                     Thread.Sleep(100);
                 Process = Process.GetProcessById(int.Parse(File.ReadAllText(m_ServiceLock).Trim()));
-                Thread.Sleep(1000);
+                // the service opens its IPC channel (a socket in the temporary folder) after it started
+                for (int i = 0; i < 300 && !File.Exists(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0")); i++)
+                    Thread.Sleep(100);
             }
             for (int i = 0; i < 300 && !service && !Output.Contains("Hit <enter>"); i++)
                 Thread.Sleep(100);
