@@ -297,6 +297,22 @@ namespace MTB.Tests
                 Assert.True(parts[2].ClientRectangle.Contains(page.Bounds), "page " + page.Bounds);
                 AssertLaidOut(form, "MTBConfig-" + node.Replace(" ", ""));
             }
+            // So do the pages of catalogue entries, made from the entry's own configuration.
+            Control shown = (Control)tree.SelectedNode.Tag;
+            MethodInfo pageOf = typeof(ZENLELIO.MTB.Config.MainForm).GetMethod("GetPropertyPage", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string), typeof(TreeNode), typeof(XmlNode) }, null);
+            foreach (string name in new[] { "MTBCtrlRLVirtualFilterChangerPhoenix", "MTBCtrlDeviceCan29Stands", "Can29AutoFocus", "MTBCtrlObjectiveChangerPhoenix",
+                "MTBCtrlWSB500Focus", "MTBCtrlIncubationAirHeaterChannelPeCon", "MTBCtrlStageAxioImagerZ2", "MTBCtrlMicroscopeManagerPhoenix", "MTBCtrlMicroscopeManagerAurora",
+                "MTBCtrlMicroscopeManagerAquila", "MTBCtrlFocusPhoenix", "MTBCtrlFocusAurora", "MTBCtrlFocusAxioImagerZ2", "MTBCtrlDevicePhoenix", "RTCan29",
+                "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlFilterModuleMac", "MTBCtrlFilterChangerMac", "MTBCtrlReflectorChangerAxioImagerZ2" })
+            {
+                XmlDocument entry = new XmlDocument();
+                entry.LoadXml(form.XMTBComponents.SelectSingleNode("/MTBComponents/Nodes/Node[@Name='" + name + "']/Configuration/*").OuterXml);
+                Control page = (Control)pageOf.Invoke(form, new object[] { name, new TreeNode(name), entry.DocumentElement });
+                page.Bounds = shown.Bounds;
+                parts[2].Controls.Remove(shown);
+                parts[2].Controls.Add(shown = page);
+                AssertLaidOut(form, "MTBConfig-" + page.GetType().Name);
+            }
             Assert.Equal("Configurations", tree.Nodes[0].Text);
             form.Dispose();
         }
@@ -323,9 +339,13 @@ namespace MTB.Tests
         static void AssertLaidOutChildren(Control parent)
         {
             var shown = parent.Controls.Cast<Control>().Where(c => c.Visible && !(c is Label && c.Text.Length == 0)).ToList();
+            // a scrolling panel shows what lies below by scrolling down, but it is no wider
+            System.Drawing.Rectangle area = parent.ClientRectangle;
+            if (parent is ScrollableControl && ((ScrollableControl)parent).AutoScroll)
+                area.Height = int.MaxValue;
             foreach (Control control in shown)
             {
-                Assert.True(parent.ClientRectangle.Contains(control.Bounds), control.Name + " " + control.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
+                Assert.True(area.Contains(control.Bounds), control.Name + " " + control.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
                 // a control name or a raw string key is no text (a page's own Text is not shown)
                 bool placeholder = System.Text.RegularExpressions.Regex.IsMatch(control.Text, "^(?i:label|button|groupbox)[0-9]*$|[a-z]+\\.[A-Z]") || control.Text.Length > 0 && control.Text == control.Name;
                 Assert.False(placeholder && !(control is UserControl), control.Name + ": " + control.Text);
