@@ -32,9 +32,7 @@ namespace MTB.Tests
             "CLX000LEDDeviceREO.2", "CLX000LEDDeviceREO.3", "MTBCtrlOpticsDeviceWEGA", "WEGA.FLIntermediateTube", "MTBCtrlDL450Device", "MTBCtrlFocusDeviceVitro",
             "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro", "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
             "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw", "Can29AutoFocus", "Can29DefiniteFocus", "Can29HXP120", "Can29HXP120V",
-            "Can29Parts", "Can29Servos",
-            // MTBComponents.xml: Can29Stage's two StageAxis slots take the same first template; the dummy stand is no simulated device
-            "Can29Stage", "DummyMicroscope",
+            "Can29Parts",
         };
 
         /// <summary>The catalogue's nodes, its include files read in.</summary>
@@ -53,9 +51,14 @@ namespace MTB.Tests
             return nodes;
         }
 
+        /// <summary>
+        /// The device templates, but inactive ones (Device.none: the kernel skips them) and those of the
+        /// base class MTBCtrlDevice, which drives no hardware and never connects (MTBCtrlDevice: not
+        /// IsControllableDevice).
+        /// </summary>
         public static IEnumerable<object[]> Devices()
         {
-            return Nodes().Where(n => n.SelectSingleNode("Configuration[@Parent='Devices']") != null)
+            return Nodes().Where(n => n.SelectSingleNode("Configuration[@Parent='Devices']/*[not(@Active='false') and @Class!='MTBCtrlDevice,MTBKernel']") != null)
                 .Select(n => n.Attributes["Name"].Value).Except(KnownFailing).Select(name => new object[] { name });
         }
 
