@@ -93,7 +93,7 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>Stand-alone changer or shutter (protocol of 020), built by MTBCtrlChanger.</summary>
 	public class MTBSimCan29Changer : MTBSimCan29Component
 	{
-		private short m_MaxPosition;
+		protected short m_MaxPosition;
 
 		public MTBSimCan29Changer(IMTBSimDevice device, string canId, string motorization, short maxPos)
 			: base(device, canId, motorization)
@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.Simulation
 			m_Position = 1;
 		}
 
-		private ushort Status
+		protected ushort Status
 		{
 			get { return (ushort)(((m_Motorization & 3) << 1) | (m_Moving ? (int)DriveStatus.MOVING : 0)); }
 		}
@@ -300,6 +300,48 @@ namespace ZENLELIO.MTB.Simulation
 				});
 				Send(m_Monitor, node, host, cls, cmdNr, (short)MTBCan29ServoCommands.SubSTATUS, 0, m_CanID, Status);
 			}
+		}
+	}
+
+	/// <summary>
+	/// HXP lamp (021 MTBCtrlHXPLamp): a changer on command number 80 (status, monitoring, lock as
+	/// the changer) whose position and maximum are read as the servo's (class 0x0C) and which moves
+	/// as the servo (class 0x0B, answered on class 0x08), from 0 to its maximum.
+	/// </summary>
+	public class MTBSimCan29HXPLamp : MTBSimCan29MultipleClientChanger
+	{
+		public MTBSimCan29HXPLamp(IMTBSimDevice device, string canId, string motorization, short maxPos)
+			: base(device, canId, motorization, maxPos)
+		{
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			short cls = (short)MTBCan29ServoCommands.Class;
+			if (cmdNr != (short)CmdG29ChangerStandAlone.Settings)
+				return;
+			if (cmdClass == (short)CZCan29Addr.CANADDR_MC_PD && subNr == (short)MTBCan29ServoCommands.SubPOS)
+				Send(reply, node, host, cls, cmdNr, subNr, pid, m_CanID, (ushort)m_Position);
+			else if (cmdClass == (short)CZCan29Addr.CANADDR_MC_PD && subNr == (short)MTBCan29ServoCommands.SubMAX_POS)
+				Send(reply, node, host, cls, cmdNr, subNr, pid, m_CanID, (ushort)m_MaxPosition);
+			else if (cmdClass == (short)MTBCan29ServoCommands.MoveRqCmd && data.Length >= 3)
+			{
+				int target = (ushort)Value(data, 1, 2);
+				if (target > m_MaxPosition || (m_Locked && subNr == (short)MTBCan29ServoCommands.SubPOS))
+				{
+					Send(reply, node, host, MTBCan29ServoCommands.ClassRQ, cmdNr, subNr, pid, m_CanID, (ushort)m_Position, (byte)0, (byte)CAN29_EVENT.CAN29_EVENT_POSITIONINGCOMMAND_NOT_EXECUTABLE);
+					return;
+				}
+				Move(target, delegate
+				{
+					Send(m_Monitor, node, host, cls, cmdNr, (short)MTBCan29ServoCommands.SubPOS, 0, m_CanID, (ushort)m_Position);
+					Send(m_Monitor, node, host, cls, cmdNr, (short)MTBCan29ServoCommands.SubSTATUS, 0, m_CanID, Status);
+					Send(reply, node, host, MTBCan29ServoCommands.ClassRQ, cmdNr, subNr, pid, m_CanID, (ushort)m_Position, (byte)0, (byte)0);
+				});
+				Send(m_Monitor, node, host, cls, cmdNr, (short)MTBCan29ServoCommands.SubSTATUS, 0, m_CanID, Status);
+			}
+			else
+				base.Handle(node, host, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
 }
