@@ -143,7 +143,8 @@ namespace ZENLELIO.MTB.Api
 
 	public enum CommandClass
 	{
-		MonitoringCommand = 0x0F,
+		// chosen here: the registration query is a multi-part read, which SendReadMultipleCan29Msg (004) takes only on class 0x15
+		MonitoringCommand = 0x15,
 		StabilizerCommand = 0x30
 	}
 

@@ -31,7 +31,7 @@ namespace MTB.Tests
             "MTBCtrlSyCopDeviceREO", "MTBCtrlPhotoIntermediateTubeDeviceREO", "FlLEDIntermediateTubeREO", "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "MTBCtrlCLX000LEDDeviceREO",
             "CLX000LEDDeviceREO.2", "CLX000LEDDeviceREO.3", "MTBCtrlOpticsDeviceWEGA", "WEGA.FLIntermediateTube", "MTBCtrlDL450Device", "MTBCtrlFocusDeviceVitro",
             "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro", "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
-            "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw", "Can29AutoFocus", "Can29DefiniteFocus",
+            "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw",
             "Can29Parts",
         };
 
