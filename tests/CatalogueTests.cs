@@ -32,7 +32,6 @@ namespace MTB.Tests
             "CLX000LEDDeviceREO.2", "CLX000LEDDeviceREO.3", "MTBCtrlOpticsDeviceWEGA", "WEGA.FLIntermediateTube", "MTBCtrlDL450Device", "MTBCtrlFocusDeviceVitro",
             "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro", "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
             "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw",
-            "Can29Parts",
         };
 
         /// <summary>The catalogue's nodes, its include files read in.</summary>
