@@ -25,7 +25,7 @@ namespace MTB.Tests
             "MTBCtrlColibriDevicePollux", "MTBCtrlCameraChangerDevicePollux", "MTBCtrlCondenserDevicePollux", "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
             "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",
             // issue 21: RT stand-ins (049-056)
-            "RTMicoIF", "RTExpressCardIF", "RTBMCM", "RTCan29", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM", "RTMDS", "RTAOTF",
+            "RTBMCM", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM",
             // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
             "MTBCtrlDeviceREO", "MTBCtrlElectronicModuleDeviceREO", "ElectronicModuleDeviceREO.3", "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlFocusDeviceREO", "MTBCtrlOpticsDeviceREO",
             "MTBCtrlSyCopDeviceREO", "MTBCtrlPhotoIntermediateTubeDeviceREO", "FlLEDIntermediateTubeREO", "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "MTBCtrlCLX000LEDDeviceREO",
