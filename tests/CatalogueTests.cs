@@ -24,8 +24,14 @@ namespace MTB.Tests
             "MTBCtrlDeviceAxioscopeLab", "AxioScope57", "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceITK", "MTBCtrlCan29ApoTomeDevice", "MTBCtrlDeviceFluorescenceLED", "Aquarius",
             "MTBCtrlColibriDevicePollux", "MTBCtrlCameraChangerDevicePollux", "MTBCtrlCondenserDevicePollux", "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
             "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",
-            // issue 21: RT stand-ins (049-056)
-            "RTBMCM", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM",
+            // RT (049-056), from the code itself: no device but a CAN port or RT wrapper device reports
+            // IsConnected (007 MTBCtrlDevice.IsConnected is false), so the BMCM card (an RT server
+            // device; it starts and serves its ports) and the container devices never count as
+            // connected; the containers take their CAN29 and LVDS parts from other devices named in
+            // <Slave> (049 MTBRTCtrlContainerDevice.Init), which a one-device configuration cannot
+            // give: LSM 800 and MuSPIM drop out without their CAN29 node (InitDeviceFromHardware),
+            // the laser module 800 throws without it (054 MTBRTCtrlLasermodul800.FinishInitialization)
+            "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM",
             // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
             "MTBCtrlDeviceREO", "MTBCtrlElectronicModuleDeviceREO", "ElectronicModuleDeviceREO.3", "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlFocusDeviceREO", "MTBCtrlOpticsDeviceREO",
             "MTBCtrlSyCopDeviceREO", "MTBCtrlPhotoIntermediateTubeDeviceREO", "FlLEDIntermediateTubeREO", "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "MTBCtrlCLX000LEDDeviceREO",

@@ -1,7 +1,9 @@
 // Stand-in for the real-time controller wrapper coclass Interop.RTWrapperLib.RealtimeControllerWrapper
 // (COM server and controller hardware, not available here). A plain controller with two interface
-// boards installed: board 0 a MicoIF (PCIe), board 1 an ExpressCard (Cardbus LVDS), neither with
-// external LVDS links. It keeps the hardware tree it is given: an IO port, switch, DAC or ADC sits at
+// boards installed: board 0 a MicoIF (PCIe), board 1 an ExpressCard (Cardbus LVDS); the MicoIF has
+// one external LVDS link with the LSM 800 scan module "LSM800" at base address 0x100 and the laser
+// interface "LaserInterface800" at 0x200 (names and addresses chosen here, after the application
+// names of 054's LVDS devices). It keeps the hardware tree it is given: an IO port, switch, DAC or ADC sits at
 // its device address (board, link, address); a switch or trigger is a bit of that address with its
 // polarity; a DAC keeps its range. Switches and IO ports set the bits at their address and read them
 // back; a DAC drives the voltage at its address, limited to its range, which an ADC at the same
@@ -31,6 +33,7 @@ namespace Interop.RTWrapperLib
 		IAimRealtimeControllerHardwareTree
 	{
 		private static readonly enumInterfaceType[] s_Boards = { enumInterfaceType.eInterfacePCIeG1, enumInterfaceType.eInterfaceCardbusLVD };
+		private static readonly string[] s_LvdsDevices = { "LSM800", "LaserInterface800" };
 
 		/// <summary>A bit at a device address, high or low active.</summary>
 		private class Line
@@ -120,12 +123,18 @@ namespace Interop.RTWrapperLib
 			UserPort = enumUserPortConnection.eFrontPortConnectedSubHd26 | enumUserPortConnection.eHasAnalogPorts;
 		}
 
-		public void GetNumberLvdsLinks(uint ulInterfaceBoard, out uint pulNumberLvdsLinks) { pulNumberLvdsLinks = 0; }
-		public void GetNumberLvdsDevices(uint ulInterfaceBoard, uint ulLvdsLink, out uint pulNumberDevices) { pulNumberDevices = 0; }
+		public void GetNumberLvdsLinks(uint ulInterfaceBoard, out uint pulNumberLvdsLinks) { pulNumberLvdsLinks = ulInterfaceBoard == 0 ? 1u : 0u; }
+		public void GetNumberLvdsDevices(uint ulInterfaceBoard, uint ulLvdsLink, out uint pulNumberDevices) { pulNumberDevices = ulInterfaceBoard == 0 ? (uint)s_LvdsDevices.Length : 0u; }
 
 		public void GetLvdsDeviceInfo(uint ulInterfaceBoard, uint ulLvdsLink, uint ulSubLvdsNumber, out string DeviceName, out uint pulBaseAdddress, out uint pulFpgaNumber, out uint pulHardwareNumber, out enumLVDSConnectionType pulLinkSpeed)
 		{
-			throw new ArgumentOutOfRangeException("ulSubLvdsNumber");
+			if (ulInterfaceBoard != 0 || ulSubLvdsNumber < 1 || ulSubLvdsNumber > s_LvdsDevices.Length)
+				throw new ArgumentOutOfRangeException("ulSubLvdsNumber");
+			DeviceName = s_LvdsDevices[ulSubLvdsNumber - 1];
+			pulBaseAdddress = 0x100 * ulSubLvdsNumber;
+			pulFpgaNumber = 1;
+			pulHardwareNumber = 1;
+			pulLinkSpeed = enumLVDSConnectionType.eLVDS60MHz;
 		}
 
 		public void SetUserPortConfiguration(uint ulInterfaceBoard, enumUserPortConfiguration eUserPortConfiguration) { m_UserPortConfiguration = eUserPortConfiguration; }
