@@ -26,7 +26,7 @@ namespace MTB.Tests
             "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",
             // issue 21: RT stand-ins (049-056)
             "RTMicoIF", "RTExpressCardIF", "RTBMCM", "RTCan29", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM", "RTMDS", "RTAOTF",
-            // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
+            // no issue yet: stand-ins of 026-046 (CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
             "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
             "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw", "Can29AutoFocus", "Can29DefiniteFocus", "Can29HXP120", "Can29HXP120V",
             "Can29Parts", "Can29Servos",
