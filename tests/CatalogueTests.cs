@@ -30,11 +30,8 @@ namespace MTB.Tests
             // give: LSM 800 and MuSPIM drop out without their CAN29 node (InitDeviceFromHardware),
             // the laser module 800 throws without it (054 MTBRTCtrlLasermodul800.FinishInitialization)
             "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM",
-            // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
-            "MTBCtrlDeviceREO", "MTBCtrlElectronicModuleDeviceREO", "ElectronicModuleDeviceREO.3", "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlFocusDeviceREO", "MTBCtrlOpticsDeviceREO",
-            "MTBCtrlSyCopDeviceREO", "MTBCtrlPhotoIntermediateTubeDeviceREO", "FlLEDIntermediateTubeREO", "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "MTBCtrlCLX000LEDDeviceREO",
-            "CLX000LEDDeviceREO.2", "CLX000LEDDeviceREO.3", "MTBCtrlOpticsDeviceWEGA", "WEGA.FLIntermediateTube", "MTBCtrlDL450Device", "MTBCtrlFocusDeviceVitro",
-            "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro", "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
+            // no issue yet: stand-ins of 026-046 (CSU, Linkam, MAC, Sutter) lack commands or constructors
+            "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
             "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw",
         };
 
