@@ -21,7 +21,7 @@ namespace MTB.Tests
             "Axiovert200", "AxioPlanVert", "Axiovert200Focus", "AxioPlanVertFocus", "Can11TubeShutter", "Can11ExtShutter", "FluoArc", "Can11ApoTome",
             // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
             "MTBCtrlDeviceAquila", "MTBCtrlDeviceAxioImagerD1", 
-            "MTBCtrlDeviceAxioscopeLab", "AxioScope57", 
+            
             "MTBCtrlColibriDevicePollux", "MTBCtrlCameraChangerDevicePollux", "MTBCtrlCondenserDevicePollux", "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
             "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",
             // issue 21: RT stand-ins (049-056)
