@@ -20,7 +20,7 @@ namespace MTB.Tests
             // issue 19: CAN11 firmware stand-ins (focus, lamps, shutters, servos of 015/017/018)
             "Axiovert200", "AxioPlanVert", "Axiovert200Focus", "AxioPlanVertFocus", "Can11TubeShutter", "Can11ExtShutter", "FluoArc", "Can11ApoTome",
             // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
-            "MTBCtrlDeviceAxioImagerD1", 
+            
             
             "MTBCtrlColibriDevicePollux", "MTBCtrlCameraChangerDevicePollux", "MTBCtrlCondenserDevicePollux", "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
             "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",

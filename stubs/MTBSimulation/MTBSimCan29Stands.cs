@@ -220,4 +220,65 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 	}
+
+	/// <summary>
+	/// Servo or lamp of an AxioImager D1 (013, command number 0xA2): position (sub 1), maximum
+	/// (sub 5), typical and maximal deviation (sub 6), status (sub 7: bits 1-2 motorization, bit 10
+	/// moving), lamp on/off (sub 0x95), the units besides the native one (class 21, sub 8: none, the
+	/// end of the list alone); a move (class 0x19, sub 1) ends as the changer's does.
+	/// </summary>
+	public class MTBSimAxioImagerD1Servo : MTBSimCan29Component
+	{
+		private short m_Max;
+		private short m_TypDeviation;
+		private short m_MaxDeviation;
+		private byte m_OnOff;
+
+		public MTBSimAxioImagerD1Servo(IMTBSimDevice device, string canId, string motorization, short minAD, short maxAD, short typADDeviation, short maxADDeviation)
+			: base(device, canId, motorization)
+		{
+			m_Max = maxAD;
+			m_TypDeviation = typADDeviation;
+			m_MaxDeviation = maxADDeviation;
+			m_Position = minAD;
+		}
+
+		private short Status
+		{
+			get { return (short)(((m_Motorization & 3) << 1) | (m_Moving ? 0x400 : 0)); }
+		}
+
+		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
+		{
+			if (cmdNr != 0xA2)
+				return;
+			if (cmdClass == 0x18)
+			{
+				switch (subNr)
+				{
+					case 1: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, (short)m_Position); break;
+					case 5: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_Max); break;
+					case 6: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_TypDeviation, m_MaxDeviation); break;
+					case 7: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, Status); break;
+					case 0x95: Send(reply, node, host, 0x05, cmdNr, subNr, pid, m_CanID, m_OnOff); break;
+				}
+			}
+			else if (cmdClass == 0x15 && subNr == 8)
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID);
+			else if (cmdClass == 0x19 && subNr == 0x95 && data.Length >= 2)
+			{
+				m_OnOff = data[1];
+				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, m_OnOff);
+			}
+			else if (cmdClass == 0x19 && subNr == 1 && data.Length >= 3)
+			{
+				Move(Value(data, 1, 2), delegate
+				{
+					Send(reply, node, host, 0x07, cmdNr, 0x02, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x07, cmdNr, 0x03, 0, m_CanID, (short)m_Position);
+					Send(reply, node, host, 0x09, cmdNr, 0x01, pid, m_CanID, (short)m_Position);
+				});
+			}
+		}
+	}
 }
