@@ -22,8 +22,8 @@ namespace MTB.Tests
             // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
             
             
-            "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
-            "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlReflectorDevicePollux", 
+            "MTBCtrlLoaderDevicePollux", 
+            "MTBCtrlObjectiveChangerDevicePollux", 
             // issue 21: RT stand-ins (049-056)
             "RTMicoIF", "RTExpressCardIF", "RTBMCM", "RTCan29", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM", "RTMDS", "RTAOTF",
             // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
