@@ -19,11 +19,9 @@ namespace MTB.Tests
         {
             // issue 19: CAN11 firmware stand-ins (focus, lamps, shutters, servos of 015/017/018)
             "Axiovert200", "AxioPlanVert", "Axiovert200Focus", "AxioPlanVertFocus", "Can11TubeShutter", "Can11ExtShutter", "FluoArc", "Can11ApoTome",
-            // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
-            
-            
-            "MTBCtrlLoaderDevicePollux", 
-            "MTBCtrlObjectiveChangerDevicePollux", 
+            // issue 20: the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
+            // nosepiece) use components of the main device; on a device of their own they do not start
+            "MTBCtrlLoaderDevicePollux", "MTBCtrlObjectiveChangerDevicePollux",
             // issue 21: RT stand-ins (049-056)
             "RTMicoIF", "RTExpressCardIF", "RTBMCM", "RTCan29", "RTLasermodul800", "RTLSM800", "RTLVDSLSM800", "RTLVDSLasermodule800", "RTMuSPIM", "RTMDS", "RTAOTF",
             // no issue yet: stand-ins of 026-046 (REO, WEGA, Vitro, CSU, Linkam, MAC, Sutter) and of the stand-alone CAN29 parts lack commands or constructors
