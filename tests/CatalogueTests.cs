@@ -17,11 +17,9 @@ namespace MTB.Tests
         /// <summary>Templates known not to start yet, with the issue that gives their stand-in what it lacks.</summary>
         static readonly string[] KnownFailing =
         {
-            // issue 20: Can29Stands stand-ins and MTBSimPhoenix (stands, ApoTome 008, 013, 016, LED 024, Pollux 037)
-            "MTBCtrlDevicePhoenix", "MTBCtrlDeviceAurora", "MTBCtrlDeviceAquila", "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAxioImagerD1", "MTBCtrlDeviceAxioVertA1",
-            "MTBCtrlDeviceAxioscopeLab", "AxioScope57", "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceITK", "MTBCtrlCan29ApoTomeDevice", "MTBCtrlDeviceFluorescenceLED", "Aquarius",
-            "MTBCtrlColibriDevicePollux", "MTBCtrlCameraChangerDevicePollux", "MTBCtrlCondenserDevicePollux", "MTBCtrlLoaderDevicePollux", "MTBCtrlMainDevicePollux",
-            "MTBCtrlObjectiveChangerDevicePollux", "MTBCtrlPrescanDevicePollux", "MTBCtrlReflectorDevicePollux", "MTBCtrlTLDevicePollux",
+            // issue 20: the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
+            // nosepiece) use components of the main device; on a device of their own they do not start
+            "MTBCtrlLoaderDevicePollux", "MTBCtrlObjectiveChangerDevicePollux",
             // RT (049-056), from the code itself: no device but a CAN port or RT wrapper device reports
             // IsConnected (007 MTBCtrlDevice.IsConnected is false), so the BMCM card (an RT server
             // device; it starts and serves its ports) and the container devices never count as
