@@ -143,13 +143,19 @@ namespace ZENLELIO.MTB.Simulation
 	}
 
 	/// <summary>
-	/// Filter wheel / shutter controller of the 10-2 kind (039): each command byte is echoed and
-	/// followed by CR once done; it keeps the last command per wheel (bit 7 selects wheel B). The
-	/// identity request (0xFD) is answered with CR alone, as a controller without identity does.
+	/// Filter wheel / shutter controller (039): each command byte is echoed and followed by CR once
+	/// done; it keeps the last command per wheel (bit 7 selects wheel B, a 0xFC before it wheel C;
+	/// positions above 9 are shutter commands, kept per shutter: 0xA_ A, 0xB_ B). The identity
+	/// request (0xFD) is answered with the echo, the <Simulation> Identity (a 10-3 controller's
+	/// configuration string) and CR, or with CR alone, as a controller without identity (10-2)
+	/// does; the status request (0xCC) with the echo, wheels A and B, 0xFC, wheel C, shutters A
+	/// and B, and CR.
 	/// </summary>
 	public class MTBSimSutter : MTBSimBase
 	{
-		private byte[] m_Wheel = new byte[2];
+		private byte[] m_Wheel = new byte[3];
+		private byte[] m_Shutter = { 0xAC, 0xBC };	// both closed
+		private bool m_WheelC;
 
 		public MTBSimSutter(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -159,10 +165,18 @@ namespace ZENLELIO.MTB.Simulation
 		protected override object Request(CZCom_MessageType type, object data)
 		{
 			byte command = Convert.ToByte(data);
-			if (command == 0xFD)
+			string identity = Setting("Identity");
+			if (command == 0xFD && identity == null)
 				return new byte[] { 0x0D };
-			if (command < 0xC0)
-				m_Wheel[command >> 7] = command;
+			if (command == 0xFD)
+				return System.Text.Encoding.GetEncoding(28591).GetBytes("\xFD" + identity + "\r");
+			if (command == 0xCC)
+				return new byte[] { command, m_Wheel[0], m_Wheel[1], 0xFC, m_Wheel[2], m_Shutter[0], m_Shutter[1], 0x0D };
+			if (command < 0xC0 && (command & 0x0F) > 9)
+				m_Shutter[(command >> 4) & 1] = command;
+			else if (command < 0xC0)
+				m_Wheel[m_WheelC ? 2 : command >> 7] = command;
+			m_WheelC = command == 0xFC;
 			return new byte[] { command, 0x0D };
 		}
 	}
