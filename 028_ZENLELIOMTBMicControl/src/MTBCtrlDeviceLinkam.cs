@@ -559,6 +559,12 @@ namespace ZENLELIO.MTB.MicControl
       return m_ApplicationName;
     }
 
+    /// <summary>Connected while the controller runs (from Connect until its disconnect event).</summary>
+    public override bool IsConnected
+    {
+      get { return m_LinkamRunning; }
+    }
+
     public override string GetApplicationVersion()
     {
       // The first valid version is cached, and the controller is not queried again.
