@@ -30,7 +30,7 @@ namespace MTB.Tests
             "MTBCtrlDeviceREO", "MTBCtrlElectronicModuleDeviceREO", "ElectronicModuleDeviceREO.3", "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlFocusDeviceREO", "MTBCtrlOpticsDeviceREO",
             "MTBCtrlSyCopDeviceREO", "MTBCtrlPhotoIntermediateTubeDeviceREO", "FlLEDIntermediateTubeREO", "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "MTBCtrlCLX000LEDDeviceREO",
             "CLX000LEDDeviceREO.2", "CLX000LEDDeviceREO.3", "MTBCtrlOpticsDeviceWEGA", "WEGA.FLIntermediateTube", "MTBCtrlDL450Device", "MTBCtrlFocusDeviceVitro",
-            "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro", 
+            "MTBCtrlInterfaceDeviceVitro", "MTBCtrlTriggerDeviceVitro",
             "Can29AutoFocus", "Can29DefiniteFocus", "Can29HXP120", "Can29HXP120V",
             "Can29Parts", "Can29Servos",
             // MTBComponents.xml: Can29Stage's two StageAxis slots take the same first template; the dummy stand is no simulated device
