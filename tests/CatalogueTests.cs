@@ -28,9 +28,6 @@ namespace MTB.Tests
             // give: LSM 800 and MuSPIM drop out without their CAN29 node (InitDeviceFromHardware),
             // the laser module 800 throws without it (054 MTBRTCtrlLasermodul800.FinishInitialization)
             "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM",
-            // no issue yet: stand-ins of 026-046 (CSU, Linkam, MAC, Sutter) lack commands or constructors
-            "MTBCtrlDeviceCSU", "MTBCtrlDeviceLinkam", "MTBCtrlDeviceMac", "MAC5000.Stage", "MTBCtrlDeviceSutter",
-            "MTBCtrlDeviceSutterLambda10_3", "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlDeviceSutterRaw",
         };
 
         /// <summary>The catalogue's nodes, its include files read in.</summary>
