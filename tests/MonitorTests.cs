@@ -316,7 +316,8 @@ namespace MTB.Tests
                     {
                         ShowTraffic(monitor);
                         string[] can = Regex.Matches(monitor.WaitStill(), "^" + Time + @" \(0001\).*$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Value).ToArray();
-                        Assert.Equal(can.Distinct().Count(), can.Length);
+                        // a doubled monitor repeats every line; a device may itself send one message twice within a millisecond
+                        Assert.True((can.Length - can.Distinct().Count()) * 4 < can.Length, string.Join("\n", can));
                     }
         }
 

@@ -64,6 +64,7 @@ namespace MTB.Tests
                 // the service opens its IPC channel (a socket in the temporary folder) after it started
                 for (int i = 0; i < 300 && !File.Exists(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0")); i++)
                     Thread.Sleep(100);
+                Thread.Sleep(1000); // the socket is bound before the channel listens
             }
             for (int i = 0; i < 300 && !service && !Output.Contains("Hit <enter>"); i++)
                 Thread.Sleep(100);
