@@ -60,7 +60,7 @@ namespace MTB.Tests
         public void StandAloneDACValueIsReadBack()
         {
             string configuration = WithParts("", "<Component Class='MTBRTCtrlCan29StandAloneDAC,MTBRTKernel' Name='DAC' DisplayName='DAC' MTBId='MTBDAC' CANId='1'><Motorization>2</Motorization>" + Scales + "</Component>");
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 string id;
                 IMTBContinual dac = Start<IMTBContinual>(server, "MTBDAC", out id);
@@ -73,7 +73,7 @@ namespace MTB.Tests
         public void StandAloneADCReadsItsInput()
         {
             string configuration = WithParts("<ADC2>1234</ADC2>", "<Component Class='MTBRTCtrlCan29StandAloneADC,MTBRTKernel' Name='ADC' DisplayName='ADC' MTBId='MTBADC' CANId='2'>" + Scales + "</Component>");
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 string id;
                 IMTBContinual adc = Start<IMTBContinual>(server, "MTBADC", out id);
@@ -85,7 +85,7 @@ namespace MTB.Tests
         public void MonitorDiodeTransimpedanceIsReadBack()
         {
             string configuration = WithParts("", "<Component Class='MTBRTCtrlCan29StandAloneMonitorDiode,MTBRTKernel' Name='Diode' DisplayName='Monitor diode' MTBId='MTBMonitorDiode' CANId='3'>" + Scales + "</Component>");
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 string id;
                 IMTBRTLaserMonitorDiode diode = Start<IMTBRTLaserMonitorDiode>(server, "MTBMonitorDiode", out id);
@@ -98,7 +98,7 @@ namespace MTB.Tests
         public void PortExpanderReportsItsInputBits()
         {
             string configuration = WithParts("<PortExpander4>0x10</PortExpander4>", "<Component Class='MTBRTCtrlCan29PortExpander,MTBRTKernel' Name='Expander' DisplayName='Port expander' MTBId='MTBPortExpander' CANId='4'/>");
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 string id;
                 IMTBRTPortExpander expander = Start<IMTBRTPortExpander>(server, "MTBPortExpander", out id);
@@ -118,7 +118,7 @@ namespace MTB.Tests
               <Element Class='MTBCtrlChangerElement,MTBKernel' Name='P4' DisplayName='P4' Position='3'/>
             </ChangerElements>
           </Component>");
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 string id;
                 IMTBChanger changer = Start<IMTBChanger>(server, "MTBLSMChanger", out id);
@@ -131,7 +131,7 @@ namespace MTB.Tests
         public void StandAloneRelaisSwitches()
         {
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), Configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, Configuration)))
             {
                 var connection = new MTBConnection();
                 string id;
@@ -166,7 +166,7 @@ namespace MTB.Tests
           </Component>
         " + Configuration.Substring(end);
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
-            using (var server = new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration)))
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 var connection = new MTBConnection();
                 string id;

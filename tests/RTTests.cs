@@ -155,7 +155,7 @@ namespace MTB.Tests
 			</Device>
 		</Devices>");
 
-        static void WriteConfiguration(string root, string configuration)
+        internal static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
         }
