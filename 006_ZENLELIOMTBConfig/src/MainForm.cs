@@ -1614,6 +1614,17 @@ namespace ZENLELIO.MTB.Config
 			this.propertyPage.Size = size;
 			this.propertyPage.activate();
 			this.panel1.Controls.Add(this.propertyPage);
+
+			// A page whose controls reach beyond the panel scrolls to them: its group box, docked to
+			// fill the page, grows to hold every shown control placed on it.
+			Rectangle used = Rectangle.Empty;
+			foreach (Control control in this.propertyPage.Controls[0].Controls)
+			{
+				if (control.Visible && control.Dock == DockStyle.None)
+					used = Rectangle.Union(used, control.Bounds);
+			}
+			this.propertyPage.AutoScroll = true;
+			this.propertyPage.AutoScrollMinSize = new Size(used.Right + 10, used.Bottom + 10);
 		}
 
 		/// <summary>

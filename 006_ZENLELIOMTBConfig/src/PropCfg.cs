@@ -172,6 +172,16 @@ namespace ZENLELIO.MTB.Config
 		}
 
 		/// <summary>
+		/// Mono shows the panel's scroll bars, above the controls, only on a layout pass made once
+		/// the page's windows exist.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			this.panelCfgControls.PerformLayout();
+		}
+
+		/// <summary>
 		/// Leaving the page gives the port back; the settings must be read again.
 		/// </summary>
 		public override void deactivate()
