@@ -313,6 +313,25 @@ namespace MTB.Tests
                 parts[2].Controls.Add(shown = page);
                 AssertLaidOut(form, "MTBConfig-" + page.GetType().Name);
             }
+            // So do the device pages of stands, a stage, a laser module and scanners, the devices
+            // put in a slot of the second configuration as the Add button puts them. The scanner
+            // pages read the configuration's scanner component, which their catalogue templates
+            // lack: the test's catalogue gives them one.
+            foreach (XPathNavigator components in form.XMTBComponents.Select("/MTBComponents/Nodes/Node[@Name='RTLSM800' or @Name='RTLVDSLSM800' or @Name='RTMuSPIM']/Configuration/Device/Components").Cast<XPathNavigator>().Select(n => n.Clone()).ToList())
+                components.AppendChild("<Component Class='MTBRTCtrlScannerDevice,MTBRTKernel' Name='Scanner' DisplayName='Scanner' MTBId='MTBLsmScanHeadDevice'/>");
+            parts[2].Controls.Remove(shown);
+            TreeNode slot = tree.Nodes[2].Nodes[0];
+            foreach (string name in new[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAurora", "MTBCtrlDeviceITK", "RTLVDSLasermodule800", "RTLSM800", "RTLVDSLSM800", "RTMuSPIM" })
+            {
+                slot = form.ReplaceNode(slot, name);
+                Assert.Same(slot.Tag, parts[2].Controls.Cast<Control>().Last());
+                // the Z2 stand's administration page is left as the first commit lays it out: its
+                // login box starts 5 px above its panel and reaches into the settings below, a
+                // leftover "button1" lies beyond its user group, and the bounds of its start page
+                // and lamp buttons overlap in their rows
+                AssertLaidOut(form, "MTBConfig-" + slot.Tag.GetType().Name, name != "MTBCtrlDeviceAxioImagerZ2" ? new string[0] :
+                    new[] { "iM2Priviledges1", "button1", "radioButtonStartPageSelect", "radioButtonStartPageLast", "radioButtonLampOldState", "radioButtonLampFixed" });
+            }
             Assert.Equal("Configurations", tree.Nodes[0].Text);
             form.Dispose();
         }
@@ -320,14 +339,14 @@ namespace MTB.Tests
         /// <summary>
         /// Every shown control lies inside its parent, overlaps no shown sibling and has a text
         /// other than a control name; a screenshot of the window (in the temporary folder) is for
-        /// a look at it.
+        /// a look at it. The controls named last are left as the page's own design places them.
         /// </summary>
-        public static void AssertLaidOut(Control window, string shot)
+        public static void AssertLaidOut(Control window, string shot, params string[] designed)
         {
             Application.DoEvents();
             // a class name (one word of capitalised parts) is no title
             Assert.False(System.Text.RegularExpressions.Regex.IsMatch(window.Text, "^[A-Z][a-z]+([A-Z][a-z]+)+$"), window.Text);
-            AssertLaidOutChildren(window);
+            AssertLaidOutChildren(window, designed);
             using (var bitmap = new System.Drawing.Bitmap(window.Width, window.Height))
             {
                 using (var g = System.Drawing.Graphics.FromImage(bitmap))
@@ -336,13 +355,16 @@ namespace MTB.Tests
             }
         }
 
-        static void AssertLaidOutChildren(Control parent)
+        static void AssertLaidOutChildren(Control parent, string[] designed)
         {
-            var shown = parent.Controls.Cast<Control>().Where(c => c.Visible && !(c is Label && c.Text.Length == 0)).ToList();
-            // a scrolling panel shows what lies below by scrolling down, but it is no wider
+            var shown = parent.Controls.Cast<Control>().Where(c => c.Visible && !(c is Label && c.Text.Length == 0) && !designed.Contains(c.Name)).ToList();
+            // a scrolling panel shows what lies beyond it as far as a scroll bar it shows reaches
             System.Drawing.Rectangle area = parent.ClientRectangle;
-            if (parent is ScrollableControl && ((ScrollableControl)parent).AutoScroll)
-                area.Height = int.MaxValue;
+            ScrollableControl scrolling = parent as ScrollableControl;
+            if (scrolling != null && scrolling.AutoScroll && scrolling.HorizontalScroll.Visible)
+                area.Width = scrolling.DisplayRectangle.Width;
+            if (scrolling != null && scrolling.AutoScroll && scrolling.VerticalScroll.Visible)
+                area.Height = scrolling.DisplayRectangle.Height;
             foreach (Control control in shown)
             {
                 Assert.True(area.Contains(control.Bounds), control.Name + " " + control.Bounds + " outside " + parent.Name + " " + parent.ClientRectangle);
@@ -352,7 +374,7 @@ namespace MTB.Tests
                 foreach (Control other in shown)
                     Assert.True(control == other || !control.Bounds.IntersectsWith(other.Bounds), control.Name + control.GetType().Name + control.Bounds + " overlaps " + other.Name + other.GetType().Name + other.Bounds);
                 if (control is ContainerControl && !(control is UpDownBase) || control is Panel || control is GroupBox || control is TabControl)
-                    AssertLaidOutChildren(control);
+                    AssertLaidOutChildren(control, designed);
             }
         }
 
