@@ -194,6 +194,63 @@ namespace MTB.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 28: the stand's changers and stops, the ApoTome's focus and phase and the Aurox
+        /// unit's changers, each from its catalogue template as the editor adds it, move on their
+        /// own: each takes two values in turn while the others keep theirs, and a value out of its
+        /// range is refused.
+        /// </summary>
+        [Theory]
+        [InlineData("AxioPlanVert", "MTBFieldStop", "MTBCondenserApertureStop")]
+        [InlineData("Axiovert200", "MTBCondenserApertureStop")]
+        public void TemplatePartsMoveOnTheirOwn(string stand, params string[] stops)
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template(stand, 11), CanServerRun.Template("Can11ApoTome", 15), CanServerRun.Template("AuroxSD62", 14)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                string[] ids = { "MTBReflectorChanger", "MTBObjectiveChanger", "MTBOptovar", "MTBSideport", "MTBBaseport", "MTBRLRearport", "MTBCondenserContrastChanger", "MTBRLExtFilterWheel", "MTBLampChanger" };
+                IMTBChanger[] changers = Array.ConvertAll(ids, id => (IMTBChanger)root.GetComponent(id));
+                foreach (IMTBChanger changer in changers)
+                    Assert.True(changer.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous), changer.Name);
+                for (int i = 0; i < changers.Length; i++)
+                {
+                    Assert.True(changers[i].SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous), ids[i]);
+                    for (int j = 0; j < changers.Length; j++)
+                        Assert.True(changers[j].Position == (j <= i ? 3 : 2), ids[j] + " after " + ids[i]);
+                }
+                Assert.False(changers[3].SetPosition(clientID, (short)4, MTBCmdSetModes.Synchronous));
+
+                string[] servos = new string[stops.Length + 2];
+                stops.CopyTo(servos, 0);
+                servos[stops.Length] = "MTBApoTomeFocus";
+                servos[stops.Length + 1] = "MTBApoTomePhase";
+                IMTBContinual[] continuals = Array.ConvertAll(servos, id => (IMTBContinual)root.GetComponent(id));
+                foreach (IMTBContinual continual in continuals)
+                    Assert.True(continual.SetPosition(clientID, 30.0, "%", MTBCmdSetModes.Synchronous), continual.Name);
+                for (int i = 0; i < continuals.Length; i++)
+                {
+                    Assert.True(continuals[i].SetPosition(clientID, 80.0, "%", MTBCmdSetModes.Synchronous), servos[i]);
+                    for (int j = 0; j < continuals.Length; j++)
+                        Assert.True(Math.Round(continuals[j].GetPosition("%")) == (j <= i ? 80 : 30), servos[j] + " after " + servos[i] + ": " + continuals[j].GetPosition("%"));
+                }
+                Assert.False(continuals[0].SetPosition(clientID, 150.0, "%", MTBCmdSetModes.Synchronous));
+
+                // the Aurox unit's grid and filter changers: their last position, which 012 takes as
+                // undefined, is none of the template's
+                IMTBChanger grid = (IMTBChanger)root.GetComponent("MTBGridChanger");
+                IMTBChanger filter = (IMTBChanger)root.GetComponent("MTBFilterChanger");
+                Assert.True(grid.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.True(filter.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, grid.Position);
+                Assert.Equal(3, filter.Position);
+                Assert.True(grid.SetPosition(clientID, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, grid.Position);
+                Assert.Equal(3, filter.Position);
+                Assert.False(grid.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+            }
+        }
+
         [Fact]
         public void SerialStageControllerMovesItsAxis()
         {

@@ -25,6 +25,63 @@ namespace MTB.Tests
             });
         }
 
+        /// <summary>The server with the given devices (Template) in the active configuration.</summary>
+        public CanServerRun(params XmlNode[] devices)
+            : this(doc =>
+            {
+                XmlNode list = doc.SelectSingleNode("//MTBConfiguration/Devices");
+                list.InnerXml = "";
+                foreach (XmlNode device in devices)
+                    list.AppendChild(doc.ImportNode(device, true));
+            })
+        {
+        }
+
+        /// <summary>
+        /// A device template of the catalogue (CommonAppData/MTBComponents.xml and its include files)
+        /// added as the editor adds it (MainForm.InsertNode): its configuration element under its
+        /// Parent, then each child slot's Default, else the first template of the slot's type, the
+        /// same way; simulation on, on the given USB port.
+        /// </summary>
+        public static XmlNode Template(string name, int port)
+        {
+            string dir = Path.Combine(ServerRun.RepoRoot, "CommonAppData");
+            XmlDocument catalogue = new XmlDocument();
+            catalogue.Load(Path.Combine(dir, "MTBComponents.xml"));
+            foreach (XmlElement include in catalogue.SelectNodes("//MTBInclude"))
+            {
+                XmlDocument part = new XmlDocument();
+                part.Load(Path.Combine(dir, include.GetAttribute("File")));
+                foreach (XmlNode node in part.SelectNodes("/MTBComponents/Nodes/Node"))
+                    catalogue.DocumentElement["Nodes"].AppendChild(catalogue.ImportNode(node, true));
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<MTBConfiguration><Devices/></MTBConfiguration>");
+            XmlElement device = Insert(catalogue, doc.DocumentElement, name, "1", "");
+            device["SimulationMode"].InnerText = "true";
+            device.SetAttribute("PortNo", port.ToString());
+            return device;
+        }
+
+        static XmlElement Insert(XmlDocument catalogue, XmlNode destination, string name, string childId, string position)
+        {
+            XmlElement template = (XmlElement)catalogue.SelectSingleNode("//Node[@Name='" + name + "']");
+            XmlElement config = (XmlElement)template["Configuration"];
+            XmlElement added = (XmlElement)destination.SelectSingleNode(config.GetAttribute("Parent"))
+                .AppendChild(destination.OwnerDocument.ImportNode(config.FirstChild, true));
+            added.SetAttribute("MyChildId", childId);
+            if (position.Length != 0)
+                added.SetAttribute("Position", position);
+            foreach (XmlElement child in template.SelectNodes("Child[@Id]"))
+            {
+                XmlNode next = child.GetAttribute("Default").Length != 0 ? catalogue.SelectSingleNode("//Node[@Name='" + child.GetAttribute("Default") + "']")
+                    : catalogue.SelectSingleNode("//Node[@Type='" + child["Type"].InnerText + "']");
+                if (next != null)
+                    Insert(catalogue, added, next.Attributes["Name"].Value, child.GetAttribute("Id"), child.GetAttribute("Position"));
+            }
+            return added;
+        }
+
         /// <summary>The connection of the last client logged in.</summary>
         public MTBConnection Connection;
 
