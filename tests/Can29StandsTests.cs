@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using Xunit;
 using ZENLELIO.MTB.Api;
@@ -171,6 +172,93 @@ namespace MTB.Tests
                 Assert.Equal(MTBOnOff.On, led.GetOnOff());
                 Assert.Equal(40, led.GetPosition("%"), 1);
                 Assert.Equal(2, shutter.Position);
+            }
+        }
+
+        /// <summary>Moves each changer to 2 in turn (all start at 1): the ones moved read 2, the others still 1.</summary>
+        static void ChangersMoveOnTheirOwn(IMTBRoot root, string clientID, params string[] ids)
+        {
+            IMTBChanger[] changers = Array.ConvertAll(ids, id => (IMTBChanger)root.GetComponent(id));
+            for (int i = 0; i < changers.Length; i++)
+            {
+                Assert.True(changers[i].SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous), ids[i]);
+                for (int j = 0; j < changers.Length; j++)
+                    Assert.True(changers[j].Position == (j <= i ? 2 : 1), ids[j] + " after " + ids[i]);
+            }
+        }
+
+        /// <summary>
+        /// Issue 28: the Can29Stands parts, each from its catalogue template as the editor adds it:
+        /// the AxioImager D1's and Vario A2's changers move on their own and the D1 lamp switches on
+        /// and off, the Albireo's LED and shutter are set, the Axioscope Lab's lamps and focus take
+        /// their own values, the Pollux scanner offers its tray's slots.
+        /// </summary>
+        [Fact]
+        public void TemplatePartsAreSetOnTheirOwn()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceAxioImagerD1", 11), CanServerRun.Template("MTBCtrlDeviceAlbireo", 12)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                ChangersMoveOnTheirOwn(root, clientID, "MTBObjectiveChanger", "MTBReflectorChanger", "MTBTLShutter", "MTBRLShutter", "MTBTubeShutter", "MTBOptovarChanger",
+                    "MTBCondenserContrastChanger", "MTBCondenserFrontLensChanger", "MTBDICChanger", "MTBFLAttenuator", "MTBInfinitySpacePortChanger", "MTBLampChanger",
+                    "MTBRLFilterChanger1", "MTBRLFilterChanger2", "MTBTLFilterChanger1", "MTBTLFilterChanger2", "MTBRLPortLSMChanger", "MTBTLPortLSMChanger",
+                    "MTBRLVirtualFilterChanger", "MTBTLVirtualFilterChanger", "MTBChanger");
+                Assert.False(((IMTBChanger)root.GetComponent("MTBObjectiveChanger")).SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
+                IMTBLamp lamp = (IMTBLamp)root.GetComponent("MTBTLHalogenLamp");
+                Assert.True(lamp.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
+                Assert.Equal(MTBOnOff.On, lamp.GetOnOff());
+                Assert.True(lamp.SetOnOff(clientID, MTBOnOff.Off, MTBCmdSetModes.Synchronous));
+                Assert.Equal(MTBOnOff.Off, lamp.GetOnOff());
+
+                IMTBLamp led = (IMTBLamp)root.GetComponent("MTBFluorescenceLED");
+                IMTBChanger shutter = (IMTBChanger)root.GetComponent("MTBShutter");
+                // the shutter moves in fluorescence mode only (024)
+                Assert.True(((IMTBFluorescenceLEDControl)root.GetComponent("MTBFLLEDController")).SetOperationMode(clientID, MTBFluorescenceLEDOperationMode.Fluorescence, MTBFluorescenceLEDTriggerMode.OnOff, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Synchronous));
+                Assert.True(led.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(shutter.SetPosition(clientID, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(MTBOnOff.On, led.GetOnOff());
+                Assert.Equal(40, led.GetPosition("%"), 1);
+                Assert.Equal(2, shutter.Position);
+            }
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceAxioImagerVarioA2", 11)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                ChangersMoveOnTheirOwn(root, clientID, "MTBObjectiveChanger", "MTBReflectorChanger", "MTBRLShutter", "MTBOptovarChanger");
+                IMTBContinual lamp = (IMTBContinual)root.GetComponent("MTBTLHalogenLamp");
+                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.Equal(40, lamp.GetPosition("%"), 1);
+            }
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceAxioscopeLab", 11)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                ChangersMoveOnTheirOwn(root, clientID, "MTBObjectiveChanger", "MTBReflectorChanger", "MTBTubelensChanger", "MTBRLTLSwitch", "MTBFLLEDChanger", "MTBOSDStatusChanger", "MTBSleepStatusChanger");
+                IMTBContinual tl = (IMTBContinual)root.GetComponent("MTBLampTL");
+                IMTBContinual rl = (IMTBContinual)root.GetComponent("MTBLampRL");
+                IMTBContinual focus = (IMTBContinual)root.GetComponent("MTBFocus");
+                Assert.True(tl.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(rl.SetPosition(clientID, 70, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(focus.SetPosition(clientID, 25, "%", MTBCmdSetModes.Synchronous));
+                Assert.Equal(40, tl.GetPosition("%"), 1);
+                Assert.Equal(70, rl.GetPosition("%"), 1);
+                Assert.Equal(25, focus.GetPosition("%"), 1);
+                Assert.True(tl.SetPosition(clientID, 10, "%", MTBCmdSetModes.Synchronous));
+                Assert.True(focus.SetPosition(clientID, 60, "%", MTBCmdSetModes.Synchronous));
+                Assert.Equal(10, tl.GetPosition("%"), 1);
+                Assert.Equal(70, rl.GetPosition("%"), 1);
+                Assert.Equal(60, focus.GetPosition("%"), 1);
+                Assert.False(rl.SetPosition(clientID, 150, "%", MTBCmdSetModes.Synchronous));
+            }
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlMainDevicePollux", 11), CanServerRun.Template("MTBCtrlLoaderDevicePollux", 12)))
+            {
+                string clientID;
+                IMTBSlideScanner scanner = (IMTBSlideScanner)run.Login(out clientID).GetComponent("MTBSlideScanner");
+                Assert.Equal(25, scanner.NumberOfSlots);
+                Assert.True(scanner.LoadTray(25, MTBCmdSetModes.Synchronous));
+                Assert.Equal(25, scanner.SlotNumberOfLoadedTray);
             }
         }
 

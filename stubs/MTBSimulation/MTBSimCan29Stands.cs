@@ -223,9 +223,10 @@ namespace ZENLELIO.MTB.Simulation
 
 	/// <summary>
 	/// Servo or lamp of an AxioImager D1 (013, command number 0xA2): position (sub 1), maximum
-	/// (sub 5), typical and maximal deviation (sub 6), status (sub 7: bits 1-2 motorization, bit 10
-	/// moving), lamp on/off (sub 0x95), the units besides the native one (class 21, sub 8: none, the
-	/// end of the list alone); a move (class 0x19, sub 1) ends as the changer's does.
+	/// (sub 5), typical and maximal deviation (sub 6), status (sub 7: bits 1-2 motorization, bit 6
+	/// lamp on, bit 7 3200K, bit 10 moving), lamp mode (sub 0x95: 0 off, 1 on, 2 on at 3200K; a set
+	/// reports the status (0x07/4) before its completion), the units besides the native one (class
+	/// 21, sub 8: none, the end of the list alone); a move (class 0x19, sub 1) ends as the changer's does.
 	/// </summary>
 	public class MTBSimAxioImagerD1Servo : MTBSimCan29Component
 	{
@@ -245,7 +246,7 @@ namespace ZENLELIO.MTB.Simulation
 
 		private short Status
 		{
-			get { return (short)(((m_Motorization & 3) << 1) | (m_Moving ? 0x400 : 0)); }
+			get { return (short)(((m_Motorization & 3) << 1) | (m_OnOff != 0 ? 0x40 : 0) | (m_OnOff == 2 ? 0x80 : 0) | (m_Moving ? 0x400 : 0)); }
 		}
 
 		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
@@ -268,6 +269,7 @@ namespace ZENLELIO.MTB.Simulation
 			else if (cmdClass == 0x19 && subNr == 0x95 && data.Length >= 2)
 			{
 				m_OnOff = data[1];
+				Send(reply, node, host, 0x07, cmdNr, 4, 0, m_CanID, Status);
 				Send(reply, node, host, 0x09, cmdNr, subNr, pid, m_CanID, m_OnOff);
 			}
 			else if (cmdClass == 0x19 && subNr == 1 && data.Length >= 3)
