@@ -36,7 +36,9 @@ namespace MTB.Tests
 <Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""AuroraStand"" DisplayName=""Aurora"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""8"" PortBaudAddr=""0"" RTSCTS=""false""><SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPhoenix</SimulationClass>
 <Simulation><ApplicationName>AUR_MasterControl</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ApplicationDate>2026-12-01</ApplicationDate><BIOSName>AUR_BIOS</BIOSName><BIOSVersion>01.000</BIOSVersion><BIOSDate>2026-12-01</BIOSDate><Wheel Nr=""2"">2</Wheel>
 <Descriptor Id=""1410"" Entry=""17"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""14"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""15"" Format=""1"">-</Descriptor>
-<Descriptor Id=""1410"" Entry=""27"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">-</Descriptor></Simulation><Components/></Device></Devices></MTBConfiguration>
+<Descriptor Id=""1410"" Entry=""27"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">-</Descriptor></Simulation><Components/></Device>
+<Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""FocusUnit"" DisplayName=""Focus unit"" External=""false"" CanNode=""96"" PortType=""USB"" PortNo=""9"" PortBaudAddr=""0"" RTSCTS=""false""><SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29FocusStabilizer</SimulationClass>
+<Simulation><ApplicationName>AutoFocus</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ObjectiveListVersion>11</ObjectiveListVersion></Simulation><Components/></Device></Devices></MTBConfiguration>
 <MTBConfiguration Name=""Hardware""><Devices>" + Stand + @"<SimulationMode>false</SimulationMode><WriteConfig>WriteConfigAxioImager</WriteConfig><TechReport>ReportAxioImager</TechReport><Components>
 <Component Class=""MTBCtrlObjectiveChanger,MTBKernel"" Name=""PhxNosepiece"" DisplayName=""Nosepiece"" MTBId=""MTBObjectiveChanger"" MyChildId=""2""><Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions><WriteConfig>WriteConfigAxioImagerNosepiece</WriteConfig><ChangerElements>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan10x"" Position=""0"" MyChildId=""11""><Magnification>10</Magnification><Aperture>0.25</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
@@ -58,6 +60,8 @@ namespace MTB.Tests
 		string m_Password;
 		/// <summary>What the layout check found wrong on the login dialog.</summary>
 		string m_LoginLayout;
+		/// <summary>The file a file dialog is answered with.</summary>
+		string m_File;
 
 		public MTBConfigHardwareTests()
 		{
@@ -104,6 +108,13 @@ namespace MTB.Tests
 					}
 					Field<TextBox>(form, "textBoxPassword").Text = m_Password;
 					Field<Button>(form, "buttonLogin").PerformClick();
+				}
+				else if (form.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm" && form.Visible)
+				{
+					// Mono's own file dialog: the file typed into its name box, then Open
+					object owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+					Field<ComboBox>(owner, "fileNameComboBox").Text = m_File;
+					Field<Button>(owner, "openSaveButton").PerformClick();
 				}
 				else if (form != m_Form && form.Modal)
 				{
@@ -315,6 +326,48 @@ namespace MTB.Tests
 					Assert.Equal(list.OuterXml, gz.ReadToEnd());
 			}
 			Assert.True(File.Exists(Path.Combine(folder, "Temp", "UnzipComp.exe")));
+		}
+
+		/// <summary>
+		/// Issue 28: the auto-focus and Definite Focus 2 pages of the catalogue's templates, added as
+		/// the editor adds them and set to the simulated unit's port, download their files to the
+		/// unit without an error.
+		/// </summary>
+		[Fact]
+		public void FocusUnitPagesDownloadTheirFiles()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "MTBSimCan29FocusStabilizer9");
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+			TreeNode config = m_Form.AddNewConfiguration("Focus");
+			TreeNode autoFocus = m_Form.ReplaceNode(config.Nodes[0], "Can29AutoFocus");
+			TreeNode definiteFocus = m_Form.ReplaceNode(config.Nodes[1], "Can29DefiniteFocus");
+			foreach (TreeNode unit in new[] { autoFocus, definiteFocus })
+			{
+				XmlNode device = ((PropBase)unit.Tag).configurationXmlNode;
+				device.Attributes["PortNo"].Value = "9";
+				device["SimulationMode"].InnerText = "false";
+			}
+
+			Select(config);
+			Select(autoFocus);
+			Click(autoFocus.Tag, "CfgRead");
+			Click(autoFocus.Tag, "buttonUpdateObjectiveList");
+			Assert.True(m_Shown.Count == 1, string.Join("\n", m_Shown));
+			string objectives = m_Client.GetConfiguration(m_ClientID).ReadComponentsFile("AutoFocus_Objective_Data.xml");
+			Assert.Equal(objectives, File.ReadAllText(Path.Combine(folder, "AutoFocus", "AutoFocus_Objective_Data.xml")));
+
+			// a list newer than the unit's (version 11) is sent as its update program
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+			m_File = Path.Combine(m_Server.Root, "DF2ObjectiveList_12.zip");
+			byte[] list = new byte[1000];
+			new Random(12).NextBytes(list);
+			File.WriteAllBytes(m_File, list);
+			Select(config);
+			Select(definiteFocus);
+			Click(definiteFocus.Tag, "buttonUpdateObjectiveList");
+			Assert.True(m_Shown.Count == 2, string.Join("\n", m_Shown));
+			Assert.Equal(list, File.ReadAllBytes(Path.Combine(folder, "flashdisk", "update.exe")));
 		}
 
 		[Fact]

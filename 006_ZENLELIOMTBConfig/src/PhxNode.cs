@@ -53,8 +53,9 @@ namespace ZENLELIO.MTB.Config
 		ExtLampMirror = 50,
 		ExtFilter = 66,
 		Colibri = 80,
-		// No value source for these two: free numbers.
-		AutoFocus = 81,
+		// the auto-focus unit's node, as ReportAutoFocus reads it
+		AutoFocus = 0x60,
+		// no value source: a free number
 		WSBPiezoFocus = 82,
 	}
 }

@@ -5,6 +5,8 @@
 // and passes what is sent there to its components.
 using System;
 using System.Collections;
+using System.IO;
+using System.Text;
 using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
@@ -90,11 +92,15 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// A stand-alone CAN29 node: answers the identity requests (class 0x18, number 2) from the
 	/// <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
-	/// BIOSDate, CPUType), everything else goes to its components.
+	/// BIOSDate, CPUType), everything else goes to its components. A node of it that takes files
+	/// hands the requests of the file download to FileRequest.
 	/// </summary>
 	public class MTBSimCan29Device : MTBSimBase
 	{
 		private static readonly string[] s_Identity = { null, null, null, null, "CPUType", "BIOSVersion", "BIOSDate", "ApplicationVersion", "ApplicationDate", "ApplicationName", "BIOSName" };
+		/// <summary>The file being downloaded (null: none) and its device path.</summary>
+		private byte[] m_File;
+		private string m_FilePath;
 
 		public MTBSimCan29Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -111,6 +117,70 @@ namespace ZENLELIO.MTB.Simulation
 				return;
 			}
 			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+
+		/// <summary>
+		/// A request of the file download of MTBConfigCAN29FileDownload (006: class 0x19, number 22;
+		/// the values are chosen there) to the given node: open (path, length), block (offset,
+		/// bytes), close, execute (path), finish (an unclosed download is dropped); the answer is the
+		/// error code (1: no download open, 2: no such file). A reboot drops an unclosed download and
+		/// does not answer. The files are kept under their device paths in the folder
+		/// &lt;class name&gt;&lt;port number&gt; of the temporary folder. False: no such request.
+		/// </summary>
+		protected bool FileRequest(short host, short node, short cmdClass, short cmdNr, short subNr, short pid, byte[] d, CanReply reply)
+		{
+			if (cmdClass != 0x19 || cmdNr != 22)
+				return false;
+			int error = 0;
+			switch (subNr)
+			{
+				case 1:
+					m_FilePath = Encoding.ASCII.GetString(d, 0, Array.IndexOf(d, (byte)0));
+					m_File = new byte[Long(d, m_FilePath.Length + 1)];
+					break;
+				case 2:
+					if (m_File == null)
+						error = 1;
+					else
+						Array.Copy(d, 4, m_File, Long(d, 0), d.Length - 4);
+					break;
+				case 3:
+					if (m_File == null)
+					{
+						error = 1;
+						break;
+					}
+					Directory.CreateDirectory(Path.GetDirectoryName(HostPath(m_FilePath)));
+					File.WriteAllBytes(HostPath(m_FilePath), m_File);
+					m_File = null;
+					break;
+				case 4:
+					if (!File.Exists(HostPath(Encoding.ASCII.GetString(d).TrimEnd('\0'))))
+						error = 2;
+					break;
+				case 5:
+					m_File = null;
+					break;
+				case 6:
+					m_File = null;
+					return true;
+				default:
+					return true;
+			}
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 0x05, cmdNr, subNr, pid, new byte[] { (byte)(error >> 8), (byte)error });
+			return true;
+		}
+
+		private static int Long(byte[] d, int offset)
+		{
+			return (d[offset] << 24) | (d[offset + 1] << 16) | (d[offset + 2] << 8) | d[offset + 3];
+		}
+
+		/// <summary>Where a file of the device is kept: c:\flashdisk\a.exe as flashdisk/a.exe in its folder.</summary>
+		private string HostPath(string devicePath)
+		{
+			string path = devicePath.Substring(devicePath.IndexOf(':') + 1).TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
+			return Path.Combine(Path.Combine(Path.GetTempPath(), GetType().Name + m_PortNo), path);
 		}
 	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): stand-alone CAN29 nodes of
 // 004 whose components create no simulated component of their own, so the node answers for them:
-// the focus stabilizer (command number 0x30) and the FluoArc lamp (command number 0x51). Each keeps
-// the state the commands set and answers reads from it; identity requests go to MTBSimCan29Device.
+// the focus stabilizer (command number 0x30; it also takes the files the editor's auto-focus and
+// Definite Focus 2 pages download) and the FluoArc lamp (command number 0x51). Each keeps the state
+// the commands set and answers reads from it; identity requests go to MTBSimCan29Device.
 using System;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
@@ -11,7 +12,11 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// Focus stabilizer node (004 MTBCtrlCan29FocusStabilizer): keeps the monitoring registration
 	/// (class 0x19), answers the registration query (one part per registration, then the end) and
-	/// the status read (status and error: idle, none).
+	/// the status read (status and error: idle, none). The nodes the editor's pages send files to
+	/// take them (FileRequest): 0x60 (the auto-focus page, PhxNode.AutoFocus) and 0x16 (the
+	/// Definite Focus 2 page); the version of the objective list the unit holds (class 0x18,
+	/// number 0xB3, sub 0x41, as the Definite Focus 2 page reads it) is the <Simulation> node's
+	/// ObjectiveListVersion (0 where none).
 	/// </summary>
 	public class MTBSimCan29FocusStabilizer : MTBSimCan29Device
 	{
@@ -27,6 +32,15 @@ namespace ZENLELIO.MTB.Simulation
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
 			byte[] bytes = data as byte[];
+			if ((destAddr == 0x60 || destAddr == 0x16) && FileRequest(sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid, bytes, reply))
+				return;
+			if (cmdClass == 0x18 && cmdNr == 0xB3 && subNr == 0x41 && bytes != null && bytes.Length > 0)
+			{
+				int version = Setting("ObjectiveListVersion") == null ? 0 : Int32.Parse(Setting("ObjectiveListVersion"));
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid,
+					new byte[] { bytes[0], (byte)(version >> 24), (byte)(version >> 16), (byte)(version >> 8), (byte)version });
+				return;
+			}
 			if (cmdNr != (short)CommandClass.StabilizerCommand || bytes == null || bytes.Length == 0)
 			{
 				base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);

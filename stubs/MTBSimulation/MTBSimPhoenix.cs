@@ -4,9 +4,7 @@
 // entries (start values <Descriptor Id="hex" Entry="hex" Format="n">value</Descriptor>) that are
 // read and written, and grants admin rights when the login's password equals <AdminPassword>; all
 // from its <Simulation> node. Values go big-endian on the bus. Its BIOS node (21) takes the file
-// download of MTBConfigCAN29FileDownload (006; the values are chosen there): it keeps the files it
-// receives under their device paths in the folder MTBSimPhoenix<port number> of the temporary
-// folder, runs an execute request on a file it holds (answer 0, else 2) and reboots on request.
+// download (MTBSimCan29Device.FileRequest), into the folder MTBSimPhoenix<port number>.
 // The stand's parts, for the motorization query (0xa0/254: the Motorization attribute of the part
 // with that Nr, 0 where none),
 // are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
@@ -15,7 +13,6 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using System.IO;
 using System.Text;
 using System.Xml;
 using BelbeNia;
@@ -25,9 +22,6 @@ namespace ZENLELIO.MTB.Simulation
 	public class MTBSimPhoenix : MTBSimCan29Device
 	{
 		private Hashtable m_Descriptors = new Hashtable();
-		/// <summary>The file being downloaded (null: none) and its device path.</summary>
-		private byte[] m_File;
-		private string m_FilePath;
 
 		public MTBSimPhoenix(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -60,65 +54,6 @@ namespace ZENLELIO.MTB.Simulation
 			}
 		}
 
-		/// <summary>
-		/// A request of the file download: open (path, length), block (offset, bytes), close,
-		/// execute (path), finish (an unclosed download is dropped); the answer is the error code
-		/// (1: no download open, 2: no such file). A reboot drops an unclosed download and does not
-		/// answer.
-		/// </summary>
-		private byte[] FileRequest(short subNr, byte[] d)
-		{
-			int error = 0;
-			switch (subNr)
-			{
-				case 1:
-					m_FilePath = Encoding.ASCII.GetString(d, 0, Array.IndexOf(d, (byte)0));
-					m_File = new byte[Long(d, m_FilePath.Length + 1)];
-					break;
-				case 2:
-					if (m_File == null)
-						error = 1;
-					else
-						Array.Copy(d, 4, m_File, Long(d, 0), d.Length - 4);
-					break;
-				case 3:
-					if (m_File == null)
-					{
-						error = 1;
-						break;
-					}
-					Directory.CreateDirectory(Path.GetDirectoryName(HostPath(m_FilePath)));
-					File.WriteAllBytes(HostPath(m_FilePath), m_File);
-					m_File = null;
-					break;
-				case 4:
-					if (!File.Exists(HostPath(Encoding.ASCII.GetString(d).TrimEnd('\0'))))
-						error = 2;
-					break;
-				case 5:
-					m_File = null;
-					break;
-				case 6:
-					m_File = null;
-					return null;
-				default:
-					return null;
-			}
-			return new byte[] { (byte)(error >> 8), (byte)error };
-		}
-
-		private static int Long(byte[] d, int offset)
-		{
-			return (d[offset] << 24) | (d[offset + 1] << 16) | (d[offset + 2] << 8) | d[offset + 3];
-		}
-
-		/// <summary>Where a file of the stand is kept: c:\flashdisk\a.exe as flashdisk/a.exe in its folder.</summary>
-		private string HostPath(string devicePath)
-		{
-			string path = devicePath.Substring(devicePath.IndexOf(':') + 1).TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
-			return Path.Combine(Path.Combine(Path.GetTempPath(), "MTBSimPhoenix" + m_PortNo), path);
-		}
-
 		/// <summary>The part's number followed by the values, each of the given size.</summary>
 		private static byte[] Values(byte nr, int size, params int[] values)
 		{
@@ -137,13 +72,8 @@ namespace ZENLELIO.MTB.Simulation
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
-			if (destAddr == 21 && cmdClass == 0x19 && cmdNr == 22)
-			{
-				byte[] code = FileRequest(subNr, data as byte[]);
-				if (code != null)
-					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, code);
+			if (destAddr == 21 && FileRequest(sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid, data as byte[], reply))
 				return;
-			}
 			if (destAddr != 0x19)
 				return;
 			byte[] d = data as byte[];
