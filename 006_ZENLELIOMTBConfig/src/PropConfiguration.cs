@@ -99,7 +99,7 @@ namespace ZENLELIO.MTB.Config
             this.checkBoxSimulateAll.Name = "checkBoxSimulateAll";
             this.checkBoxSimulateAll.ThreeState = true;
             this.checkBoxSimulateAll.UseVisualStyleBackColor = true;
-            this.checkBoxSimulateAll.CheckedChanged += new System.EventHandler(this.checkBoxSimulateAll_CheckedChanged);
+            this.checkBoxSimulateAll.CheckStateChanged += new System.EventHandler(this.checkBoxSimulateAll_CheckedChanged);
             // 
             // PropConfiguration
             // 
@@ -181,7 +181,7 @@ namespace ZENLELIO.MTB.Config
             bool anyNonSimulated = configurationXmlNode.SelectNodes("//Device[not(@Active='false') and SimulationMode = 'false']").Count > 0;
             // The three-state box shows mixed for a mix, Checked when all are simulated, and
             // Unchecked when none are, including when there are no active devices. Setting
-            // CheckState here fires CheckedChanged, and the handler then writes the shown state
+            // CheckState here fires CheckStateChanged, and the handler then writes the shown state
             // back to the devices.
             if (anySimulated && anyNonSimulated)
             {
