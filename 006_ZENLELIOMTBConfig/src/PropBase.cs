@@ -164,8 +164,30 @@ namespace ZENLELIO.MTB.Config
 		{
 		}
 
+		/// <summary>
+		/// On a device the saved connection and simulation settings replace the catalogue's, as
+		/// PropDevice.initFromConfig does, with the simulated firmware's class and identity.
+		/// </summary>
 		public virtual void initFromConfig(XmlNode config)
 		{
+			if (configurationXmlNode.Name == "Device")
+			{
+				foreach (string name in new string[] { "PortType", "PortNo", "PortBaudAddr", "RTSCTS", "CANConnection" })
+				{
+					if (config.Attributes[name] != null)
+						MTBConfigUtil.SetAttribute(configurationXmlNode, name, config.Attributes[name].InnerText);
+				}
+				foreach (string name in new string[] { "SimulationMode", "SimulationClass", "Simulation" })
+				{
+					if (config[name] == null)
+						continue;
+					XmlNode copy = configurationXmlNode.OwnerDocument.ImportNode(config[name], true);
+					if (configurationXmlNode[name] != null)
+						configurationXmlNode.ReplaceChild(copy, configurationXmlNode[name]);
+					else
+						configurationXmlNode.InsertBefore(copy, configurationXmlNode["Components"]);
+				}
+			}
 		}
 
 		#endregion

@@ -145,33 +145,6 @@ namespace ZENLELIO.MTB.Config
 		}
 
 		/// <summary>
-		/// On a device (a stand's page) the saved connection and simulation settings replace the
-		/// catalogue's, as PropDevice.initFromConfig does, with the simulated firmware's class and identity.
-		/// </summary>
-		public override void initFromConfig(XmlNode config)
-		{
-			if (configurationXmlNode.Name == "Device")
-			{
-				foreach (string name in new string[] { "PortType", "PortNo", "PortBaudAddr", "RTSCTS", "CANConnection" })
-				{
-					if (config.Attributes[name] != null)
-						MTBConfigUtil.SetAttribute(configurationXmlNode, name, config.Attributes[name].InnerText);
-				}
-				foreach (string name in new string[] { "SimulationMode", "SimulationClass", "Simulation" })
-				{
-					if (config[name] == null)
-						continue;
-					XmlNode copy = configurationXmlNode.OwnerDocument.ImportNode(config[name], true);
-					if (configurationXmlNode[name] != null)
-						configurationXmlNode.ReplaceChild(copy, configurationXmlNode[name]);
-					else
-						configurationXmlNode.InsertBefore(copy, configurationXmlNode["Components"]);
-				}
-			}
-			base.initFromConfig(config);
-		}
-
-		/// <summary>
 		/// Leaving the page gives the port back; the settings must be read again.
 		/// </summary>
 		public override void deactivate()
