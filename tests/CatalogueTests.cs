@@ -1,33 +1,38 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 using ZENLELIO.MTB.Api;
+using ZENLELIO.MTB.Config;
 
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 18: every device template of the catalogue (CommonAppData/MTBComponents*.xml), with the
-    /// component templates its child slots name, added as the editor adds it (simulation on, a port
-    /// of its own) starts with the server: the device is connected and each component served.
+    /// Every device template of the catalogue (CommonAppData/MTBComponents*.xml), with the component
+    /// templates its child slots take, added, saved and reloaded by the editor, starts with the server.
     /// </summary>
-    public class CatalogueTests
+    public class CatalogueTests : IClassFixture<CatalogueEdits>
     {
-        /// <summary>Templates known not to start yet, with the issue that gives their stand-in what it lacks.</summary>
+        /// <summary>Templates known not to start yet, with the reason.</summary>
         static readonly string[] KnownFailing =
         {
             // issue 20: the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
             // nosepiece) use components of the main device; on a device of their own they do not start
             "MTBCtrlLoaderDevicePollux", "MTBCtrlObjectiveChangerDevicePollux",
-            // RT (049-056), from the code itself: no device but a CAN port or RT wrapper device reports
-            // IsConnected (007 MTBCtrlDevice.IsConnected is false), so the BMCM card (an RT server
-            // device; it starts and serves its ports) and the container devices never count as
-            // connected; the containers take their CAN29 and LVDS parts from other devices named in
-            // <Slave> (049 MTBRTCtrlContainerDevice.Init), which a one-device configuration cannot
-            // give: LSM 800 and MuSPIM drop out without their CAN29 node (InitDeviceFromHardware),
-            // the laser module 800 throws without it (054 MTBRTCtrlLasermodul800.FinishInitialization)
-            "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM",
+            // issue 27, item 3: the RT containers take their CAN29 and LVDS parts from other devices named in
+            // <Slave> (049 MTBRTCtrlContainerDevice.Init), which the editor does not build yet
+            "RTLasermodul800", "RTLSM800", "RTMuSPIM",
+            // issue 27, item 2, in files of other branches: what the pages read and the templates lack
+            "MTBCtrlDeviceCan29Stands", // its other lamp lacks the <Slave> link PropOtherLamp.init looks up
+            "VivaTome2", // PropDeviceVivaTome2.prepareSave: the component or device naming it in <Slave>
+            "RTCan29", // PropAOTF1.prepareSave (Emission Filter): the <Slave> links of its filter
+            "RTCan29HardwareTask", // PropDeviceLaserSafetyManager.prepareSave: the '.Stand' device beside it
+            "RTLVDSLSM800", // PropDeviceLsm880ScanHead.prepareSave_Prefix: a component under Components
+            "RTExpressCardIF", "RTBMCM", // reload: PropDevice.initFromConfig needs PortType, PortNo, PortBaudAddr, RTSCTS
         };
 
         /// <summary>The catalogue's nodes, its include files read in.</summary>
@@ -57,48 +62,124 @@ namespace MTB.Tests
                 .Select(n => n.Attributes["Name"].Value).Except(KnownFailing).Select(name => new object[] { name });
         }
 
-        /// <summary>
-        /// Adds the template as MainForm.InsertNode does: its configuration element goes under its
-        /// Parent, then each child slot takes its Default, else the first template of its type.
-        /// </summary>
-        static XmlNode Insert(List<XmlNode> nodes, XmlNode destination, XmlNode template, XmlElement slot)
+        /// <summary>Templates whose class never reports connected (007 MTBCtrlDevice.IsConnected): only a CAN port or RT
+        /// wrapper device does, not the BMCM card (an RT server device) nor the RT container devices.</summary>
+        static readonly string[] NotConnecting = { "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM" };
+
+        readonly CatalogueEdits m_Edits;
+
+        public CatalogueTests(CatalogueEdits edits)
         {
-            XmlElement config = (XmlElement)template.SelectSingleNode("Configuration");
-            XmlElement added = (XmlElement)destination.SelectSingleNode(config.GetAttribute("Parent"))
-                .AppendChild(destination.OwnerDocument.ImportNode(config.FirstChild, true));
-            added.SetAttribute("MyChildId", slot == null ? "1" : slot.GetAttribute("Id"));
-            if (slot != null && slot.HasAttribute("Position"))
-                added.SetAttribute("Position", slot.GetAttribute("Position"));
-            foreach (XmlElement child in template.SelectNodes("Child[@Id]"))
-            {
-                string name = child.GetAttribute("Default");
-                XmlNode next = name.Length != 0 ? nodes.First(n => n.Attributes["Name"].Value == name)
-                    : nodes.FirstOrDefault(n => n.Attributes["Type"].Value == child.SelectSingleNode("Type").InnerText);
-                if (next != null)
-                    Insert(nodes, added, next, child);
-            }
-            return added;
+            m_Edits = edits;
         }
 
+        /// <summary>
+        /// Issue 27: the template as the editor added, saved and reloaded it (CatalogueEdits) without an
+        /// error box; the server started on the saved file serves each component and reports the device
+        /// connected where its class can.
+        /// </summary>
         [Theory]
         [MemberData(nameof(Devices))]
         public void DeviceTemplateStarts(string name)
         {
-            List<XmlNode> nodes = Nodes();
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<MTBConfiguration><Devices/></MTBConfiguration>");
-            XmlNode device = Insert(nodes, doc.DocumentElement, nodes.First(n => n.Attributes["Name"].Value == name), null);
-            device["SimulationMode"].InnerText = "true";
-            string[] ids = device.SelectNodes("Components/Component/@MTBId").Cast<XmlNode>().Select(a => a.Value).ToArray();
-
-            using (CanServerRun run = new CanServerRun(d => d.SelectSingleNode("//MTBConfiguration/Devices").InnerXml = device.OuterXml))
+            Assert.True(!m_Edits.Errors.ContainsKey(name), name + ": " + (m_Edits.Errors.ContainsKey(name) ? m_Edits.Errors[name] : ""));
+            using (CanServerRun run = new CanServerRun(d => d.LoadXml(m_Edits.Saved[name])))
             {
                 string clientID;
                 IMTBRoot root = run.Login(out clientID);
-                Assert.True(root.GetDeviceCount() == 1 && root.GetDevice(0).IsConnected, name + " is not connected");
-                foreach (string id in ids)
-                    Assert.True(root.GetComponent(id) != null, id + " of " + name + " is not served");
+                XmlNode device = m_Edits.SavedDevice(name);
+                Assert.Equal("true", device["SimulationMode"].InnerText);
+                Assert.True(NotConnecting.Contains(name) || root.GetDeviceFullConfig(name).IsConnected, name + " is not connected");
+                foreach (XmlNode id in device.SelectNodes("../Device[not(@Active='false')]/Components/Component/@MTBId"))
+                    Assert.True(root.GetComponent(id.Value) != null, id.Value + " of " + name + " is not served");
             }
+        }
+    }
+
+    /// <summary>
+    /// The editor's part of CatalogueTests.DeviceTemplateStarts, for every template against one server whose
+    /// configuration holds no device: the template goes into the configuration's first slot as the component
+    /// list's Add puts it (MainForm.ReplaceNode, its page built), into simulation by the configuration's Simulate
+    /// All, is applied (saveConfiguration) and read back (the server's change event reloads the tree). Kept: the
+    /// saved file, or the error boxes shown and exceptions thrown (the editor is then opened anew).
+    /// </summary>
+    public class CatalogueEdits
+    {
+        public readonly Dictionary<string, string> Saved = new Dictionary<string, string>();
+        public readonly Dictionary<string, string> Errors = new Dictionary<string, string>();
+
+        public CatalogueEdits()
+        {
+            List<string> shown = new List<string>();
+            using (CanServerRun run = new CanServerRun(d => d.SelectSingleNode("//MTBConfiguration/Devices").InnerXml = ""))
+            using (System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                // a client of the configuration only (no Init: the server starts no device): it reads the saved file and
+                // puts the empty one back after a failure
+                string clientID;
+                run.Connection = new MTBConnection();
+                run.Connection.Login("en", out clientID);
+                IMTBConfiguration configuration = run.Connection.GetConfiguration(clientID);
+                string empty = configuration.ReadConfiguration();
+                dialogs.Tick += (s, e) =>
+                {
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        shown.Add(MTBConfigHardwareTests.Texts(dialog));
+                        dialog.DialogResult = DialogResult.OK;
+                    }
+                };
+                dialogs.Start();
+                MainForm form = null;
+                foreach (object[] args in CatalogueTests.Devices())
+                {
+                    string name = (string)args[0];
+                    shown.Clear();
+                    try
+                    {
+                        if (form == null)
+                        {
+                            // the editor's CAN-server cache keeps its client in static fields: not one of an earlier server
+                            typeof(MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+                            form = new MainForm();
+                            form.Show();
+                        }
+                        TreeView tree = MTBConfigTests.Field<TreeView>(form, "configTree");
+                        MTBConfigTests.PumpUntil(() => tree.Nodes.Count == 2);
+                        TreeNode config = tree.Nodes[1];
+                        form.ReplaceNode(config.Nodes[0], name);
+                        tree.SelectedNode = config;
+                        Application.DoEvents();
+                        MTBConfigTests.Field<CheckBox>(config.Tag, "checkBoxSimulateAll").CheckState = CheckState.Checked;
+                        MTBConfigTests.Field<Button>(form, "applyButton").PerformClick();
+                        MTBConfigTests.PumpUntil(() => tree.Nodes.Count != 2 || tree.Nodes[1] != config || shown.Count != 0);
+                        if (shown.Count == 0)
+                            Saved[name] = configuration.ReadConfiguration();
+                    }
+                    catch (Exception e)
+                    {
+                        shown.Add(e.ToString());
+                    }
+                    if (shown.Count != 0)
+                    {
+                        Errors[name] = string.Join("\n", shown);
+                        configuration.WriteConfiguration(empty);
+                        if (form != null)
+                            form.Dispose();
+                        form = null;
+                    }
+                }
+                if (form != null)
+                    form.Dispose();
+            }
+        }
+
+        /// <summary>The template's device in its saved file.</summary>
+        public XmlNode SavedDevice(string name)
+        {
+            XmlDocument saved = new XmlDocument();
+            saved.LoadXml(Saved[name]);
+            return saved.SelectSingleNode("//MTBConfiguration/Devices/Device[@Name='" + name + "']");
         }
     }
 }

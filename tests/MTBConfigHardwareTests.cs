@@ -43,7 +43,8 @@ namespace MTB.Tests
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan20x"" Position=""1"" MyChildId=""12""><Magnification>20</Magnification><Aperture>0.45</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan40x"" Position=""2"" MyChildId=""13""><Magnification>40</Magnification><Aperture>0.65</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
 </ChangerElements></Component></Components></Device></Devices></MTBConfiguration>
-<MTBConfiguration Name=""Phoenix""><Devices><Device Class=""MTBCtrlDevicePhoenix,MTBKernel"" Name=""MTBCtrlDevicePhoenix"" DisplayName=""Device"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""7"" PortBaudAddr=""0"" RTSCTS=""false"" MyChildId=""1""><SimulationMode>false</SimulationMode><Components/></Device></Devices></MTBConfiguration></MTBConfigurations>";
+<MTBConfiguration Name=""Phoenix""><Devices><Device Class=""MTBCtrlDevicePhoenix,MTBKernel"" Name=""MTBCtrlDevicePhoenix"" DisplayName=""Device"" External=""false"" CanNode=""25"" PortType=""USB"" PortNo=""7"" PortBaudAddr=""0"" RTSCTS=""false"" MyChildId=""1""><SimulationMode>false</SimulationMode><Components/></Device>
+<Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""Can29DefiniteFocus"" DisplayName=""Definite Focus"" External=""false"" CanNode=""96"" PortType=""USB"" PortNo=""5"" PortBaudAddr=""0"" RTSCTS=""false"" MyChildId=""101""><SimulationMode>false</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29FocusStabilizer</SimulationClass><Simulation><ApplicationName>DF2_Control</ApplicationName><ApplicationVersion>2.00</ApplicationVersion></Simulation><Components/></Device></Devices></MTBConfiguration></MTBConfigurations>";
 
 		readonly ServerRun m_Server;
 		/// <summary>A client using the microscope: while it is in, the kernel runs the simulated stand.</summary>
@@ -113,7 +114,7 @@ namespace MTB.Tests
 			}
 		}
 
-		static string Texts(Control control)
+		internal static string Texts(Control control)
 		{
 			string text = control.Text;
 			foreach (Control child in control.Controls)
@@ -206,8 +207,12 @@ namespace MTB.Tests
 			Assert.NotNull(doc.SelectSingleNode("//MTBConfiguration[@Name='Auto']//Component[@Name='PhxNosepiece']/ChangerElements/Element[@Name='Objective.Plan40x' and @Position='0']"));
 		}
 
+		/// <summary>
+		/// Apply keeps the saved connection, simulation and identity of a device: of the stand (PropCfg's page)
+		/// and of the Definite Focus 2 device (a page on PropBase), not the catalogue's.
+		/// </summary>
 		[Fact]
-		public void ApplyKeepsTheStandSimulated()
+		public void ApplyKeepsTheDevicesSettings()
 		{
 			Select(Node("Hardware"));
 			Field<TextBox>(Node("Hardware").Tag, "ConfigurationName").Text = "Renamed";
@@ -220,6 +225,10 @@ namespace MTB.Tests
 			Assert.Equal("true", stand["SimulationMode"].InnerText);
 			Assert.Equal("ZENLELIO.MTB.Simulation.MTBSimPhoenix", stand["SimulationClass"].InnerText);
 			Assert.Equal("phx-admin", stand["Simulation"]["AdminPassword"].InnerText);
+			XmlNode focus = doc.SelectSingleNode("//MTBConfiguration[@Name='Phoenix']/Devices/Device[@Name='Can29DefiniteFocus']");
+			Assert.Equal("5", focus.Attributes["PortNo"].Value);
+			Assert.Equal("false", focus["SimulationMode"].InnerText);
+			Assert.Equal("DF2_Control", focus["Simulation"]["ApplicationName"].InnerText);
 		}
 
 		[Fact]

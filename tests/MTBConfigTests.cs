@@ -69,7 +69,7 @@ namespace MTB.Tests
             return Process.Start(info);
         }
 
-        static T Field<T>(object form, string name)
+        internal static T Field<T>(object form, string name)
         {
             Type type = form.GetType();
             while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
@@ -77,7 +77,7 @@ namespace MTB.Tests
             return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
         }
 
-        static void PumpUntil(Func<bool> done)
+        internal static void PumpUntil(Func<bool> done)
         {
             DateTime end = DateTime.Now.AddSeconds(60);
             while (!done() && DateTime.Now < end)
@@ -303,7 +303,7 @@ namespace MTB.Tests
             foreach (string name in new[] { "MTBCtrlRLVirtualFilterChangerPhoenix", "MTBCtrlDeviceCan29Stands", "Can29AutoFocus", "MTBCtrlObjectiveChangerPhoenix",
                 "MTBCtrlWSB500Focus", "MTBCtrlIncubationAirHeaterChannelPeCon", "MTBCtrlStageAxioImagerZ2", "MTBCtrlMicroscopeManagerPhoenix", "MTBCtrlMicroscopeManagerAurora",
                 "MTBCtrlMicroscopeManagerAquila", "MTBCtrlFocusPhoenix", "MTBCtrlFocusAurora", "MTBCtrlFocusAxioImagerZ2", "MTBCtrlDevicePhoenix", "RTCan29",
-                "MTBCtrlDeviceSutterLambdaDG", "MTBCtrlFilterModuleMac", "MTBCtrlFilterChangerMac", "MTBCtrlReflectorChangerAxioImagerZ2" })
+                "MTBCtrlDeviceSutterLambdaDG", "MAC5000.FilterModule", "MTBCtrlFilterChangerMac", "MTBCtrlReflectorChangerAxioImagerZ2" })
             {
                 XmlDocument entry = new XmlDocument();
                 entry.LoadXml(form.XMTBComponents.SelectSingleNode("/MTBComponents/Nodes/Node[@Name='" + name + "']/Configuration/*").OuterXml);
@@ -376,6 +376,29 @@ namespace MTB.Tests
                     Assert.Equal(before, File.ReadAllText(ActiveFile));
             }
             Assert.Equal("true", LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Dummy Microscope']//Device[@Name='DummyMicroscope']/SimulationMode").InnerText);
+        }
+
+        /// <summary>
+        /// Simulate All, clicked on the configuration's page of a mix of simulated and real devices, goes on
+        /// (Mono's three-state box steps from mixed to checked) and Apply writes every active device simulated.
+        /// </summary>
+        [Fact]
+        public void SimulateAllPutsEveryDeviceIntoSimulation()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            PumpUntil(() => tree.Nodes.Count == 3);
+            tree.SelectedNode = tree.Nodes[1];
+            Application.DoEvents();
+            CheckBox simulateAll = Field<CheckBox>(tree.Nodes[1].Tag, "checkBoxSimulateAll");
+            Assert.Equal(CheckState.Indeterminate, simulateAll.CheckState);
+            typeof(CheckBox).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(simulateAll, new object[] { EventArgs.Empty });
+            Assert.Equal(CheckState.Checked, simulateAll.CheckState);
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Dummy Microscope']/Devices/Device[SimulationMode='false']") == null);
+            Assert.Equal(6, LoadActive().SelectNodes("//MTBConfiguration[@Name='Dummy Microscope']/Devices/Device[SimulationMode='true']").Count);
+            form.Dispose();
         }
 
         /// <summary>
