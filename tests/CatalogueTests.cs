@@ -27,7 +27,6 @@ namespace MTB.Tests
             // <Slave> (049 MTBRTCtrlContainerDevice.Init), which the editor does not build yet
             "RTLasermodul800", "RTLSM800", "RTMuSPIM",
             // issue 27, item 2, in files of other branches: what the pages read and the templates lack
-            "MTBCtrlDeviceCan29Stands", // its other lamp lacks the <Slave> link PropOtherLamp.init looks up
             "VivaTome2", // PropDeviceVivaTome2.prepareSave: the component or device naming it in <Slave>
             "RTCan29", // PropAOTF1.prepareSave (Emission Filter): the <Slave> links of its filter
             "RTCan29HardwareTask", // PropDeviceLaserSafetyManager.prepareSave: the '.Stand' device beside it
