@@ -332,6 +332,9 @@ namespace MTB.Tests
                 AssertLaidOut(form, "MTBConfig-" + slot.Tag.GetType().Name, name != "MTBCtrlDeviceAxioImagerZ2" ? new string[0] :
                     new[] { "iM2Priviledges1", "button1", "radioButtonStartPageSelect", "radioButtonStartPageLast", "radioButtonLampOldState", "radioButtonLampFixed" });
             }
+            // and the MAC stage's page, selected in the tree below its device
+            tree.SelectedNode = Find(form.ReplaceNode(slot, "MAC5000.Stage").Nodes, "MAC Stage");
+            AssertLaidOut(form, "MTBConfig-" + tree.SelectedNode.Tag.GetType().Name);
             Assert.Equal("Configurations", tree.Nodes[0].Text);
             form.Dispose();
         }
