@@ -39,7 +39,8 @@ namespace ZENLELIO.MTB.MicControl
             while (Request(0x18, 2, out answer, (byte)taskIdx, (byte)names.Count))
             {
                 known = true;
-                if (answer.Length < 3)
+                // the list ends on an answer without a name or one for another property
+                if (answer.Length < 3 || answer[1] != names.Count || answer[2] == 0)
                     break;
                 names.Add(MTBTool.ConvertCan29String(answer, 2));
             }
