@@ -166,9 +166,7 @@ namespace ZENLELIO.MTB.Config
             {
                 chckBxUsePiezo.Enabled = true;
 
-                // Throws when no MTBRTCtrlScannerDevice component exists. prepareSave_Piezo checks
-                // for null instead.
-                XmlNode ndUsePiezo = ndCtrlDevice.SelectSingleNode("descendant::UseZPiezoAxis");
+                XmlNode ndUsePiezo = ndCtrlDevice == null ? null : ndCtrlDevice.SelectSingleNode("descendant::UseZPiezoAxis");
                 if (ndUsePiezo != null)
                 {
                     bool val = false;
@@ -207,10 +205,12 @@ namespace ZENLELIO.MTB.Config
             XmlNode ndComponent = config.ParentNode.SelectSingleNode(".//Component[contains(@Class,'MTBRTCtrlScannerDevice')]");
 
             // The boxes are cleared first, so a missing element reads as false and overrides the
-            // stand defaults. A missing scanner component throws at the next lookup.
+            // stand defaults.
             chckBxExchangeXY.Checked = false;
             chckBxMirrorX.Checked = false;
             chckBxMirrorY.Checked = false;
+            if (ndComponent == null)
+                return;
 
             XmlNode ndExchangeXY = ndComponent.SelectSingleNode("descendant::ExchangeXY");
             if (ndExchangeXY != null)

@@ -166,7 +166,7 @@ namespace ZENLELIO.MTB.Config
             if (config.Attributes["Name"].Value.Contains("LSM800"))
             {
                 chckBxUsePiezo.Enabled = true;
-                XmlNode useZPiezoAxisNode = rtCtrlLSMDeviceNode.SelectSingleNode("descendant::UseZPiezoAxis");
+                XmlNode useZPiezoAxisNode = rtCtrlLSMDeviceNode == null ? null : rtCtrlLSMDeviceNode.SelectSingleNode("descendant::UseZPiezoAxis");
                 if (useZPiezoAxisNode != null)
                 {
                     bool checkBoxStatus = false;
@@ -231,6 +231,8 @@ namespace ZENLELIO.MTB.Config
             chckBxExchangeXY.Checked = false;
             chckBxMirrorX.Checked = false;
             chckBxMirrorY.Checked = false;
+            if (rtCtrlLSMDeviceNode == null)
+                return;
 
             XmlNode exchangeNode = rtCtrlLSMDeviceNode.SelectSingleNode("descendant::ExchangeXY");
             if (exchangeNode != null)

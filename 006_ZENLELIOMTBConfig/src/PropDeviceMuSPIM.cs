@@ -175,13 +175,11 @@ namespace ZENLELIO.MTB.Config
 
         private void initFromConfig_Piezo(XmlNode config)
         {
-            // The scanner is looked up before the LSM800 check, but it is only dereferenced inside
-            // it. For LSM800 configs a missing scanner component throws NullReferenceException.
             XmlNode xmlNo_Scanner = config.ParentNode.SelectSingleNode(".//Component[contains(@Class,'MTBRTCtrlScannerDevice')]");
             if (config.Attributes["Name"].Value.Contains("LSM800"))
             {
                 chckBxUsePiezo.Enabled = true;
-                XmlNode xmlNo_Propertie = xmlNo_Scanner.SelectSingleNode("descendant::UseZPiezoAxis");
+                XmlNode xmlNo_Propertie = xmlNo_Scanner == null ? null : xmlNo_Scanner.SelectSingleNode("descendant::UseZPiezoAxis");
                 if (xmlNo_Propertie != null)
                 {
                     bool useZPiezo_flag = false;
@@ -223,14 +221,14 @@ namespace ZENLELIO.MTB.Config
 
         private void initFromConfig_XChange(XmlNode config)
         {
-            // Unlike prepareSave_XChange, this does not check for null. A config without an
-            // MTBRTCtrlScannerDevice component throws at the first SelectSingleNode below.
             XmlNode xmlNo_Scanner = config.ParentNode.SelectSingleNode(".//Component[contains(@Class,'MTBRTCtrlScannerDevice')]");
             // The flags are reset first, so absent or unparsable elements read as false. This also
             // overrides the stand-based defaults the constructor set.
             chckBxExchangeXY.Checked = false;
             chckBxMirrorX.Checked = false;
             chckBxMirrorY.Checked = false;
+            if (xmlNo_Scanner == null)
+                return;
 
             XmlNode xmlNo_Propertie = xmlNo_Scanner.SelectSingleNode("descendant::ExchangeXY");
             if (xmlNo_Propertie != null)
