@@ -185,5 +185,47 @@ namespace MTB.Tests
                 Assert.Equal(1, laserShutter.Position);
             }
         }
+
+        [Fact]
+        public void ServerSurvivesClientsLeavingBesideTheTemplate()
+        {
+            // the template's attenuator moves at start; each client leaves while it may still move
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, RTTests.Added("RTCan29"))))
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var connection = new MTBConnection();
+                    string id;
+                    connection.Login("en-US", out id);
+                    Assert.True(connection.GetRoot(id).GetComponent("MTBLaserAttenuator") != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                    connection.Logout(id);
+                    connection.Close();
+                }
+                Assert.False(server.Process.HasExited, server.Output);
+            }
+        }
+
+        [Fact]
+        public void KoppelmodulMainShutterOpensAndClosesWhileTheLaserShutterIsOpen()
+        {
+            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, RTTests.Added("RTKoppelmodul"))))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                IMTBRoot root = connection.GetRoot(id);
+                IMTBShutter laserShutter = (IMTBShutter)root.GetComponent("MTBLaserShutter");
+                IMTBShutter shutter = (IMTBShutter)root.GetComponent("MTBRLShutter");
+                Assert.True(shutter != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
+                Assert.True(laserShutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+
+                Assert.Equal(1, shutter.Position);
+                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, shutter.Position);
+                Assert.True(shutter.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, shutter.Position);
+                Assert.Equal(2, laserShutter.Position);
+            }
+        }
     }
 }

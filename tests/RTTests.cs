@@ -145,19 +145,43 @@ namespace MTB.Tests
 	</MTBConfiguration>
 </MTBConfigurations>";
 
-        /// <summary>The laser module's configuration with a hardware-task node offering one task.</summary>
-        static readonly string HardwareTaskConfiguration = LaserModuleConfiguration.Replace("\t\t</Devices>", @"
-			<Device Class='MTBRTCtrlDeviceCan29HardwareTask,MTBRTKernel' Name='Drives' DisplayName='Drives' External='false' CanNode='44' PortType='USB' PortNo='17' PortBaudAddr='0' RTSCTS='false'>
-				<SimulationMode>true</SimulationMode>
-				<SimulationClass>ZENLELIO.MTB.Simulation.MTBRTSimHardwareTask</SimulationClass>
-				<Simulation><ApplicationName>Drives</ApplicationName><ApplicationVersion>1.00</ApplicationVersion><Task Name='Drive calibration'><Speed>10</Speed></Task></Simulation>
-				<Components/>
-			</Device>
-		</Devices>");
-
         internal static void WriteConfiguration(string root, string configuration)
         {
             File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration);
+        }
+
+        /// <summary>
+        /// A configuration of the RT catalogue templates named, one to a device slot, as the editor's
+        /// list adds them (MainForm.InsertNode): each element goes where its Parent points from the
+        /// element it is added to (a slave device beside its container, which names it in a Slave
+        /// link), and each child slot takes its default template.
+        /// </summary>
+        internal static string Added(params string[] templates)
+        {
+            XmlDocument catalogue = new XmlDocument();
+            catalogue.Load(Path.Combine(ServerRun.RepoRoot, "CommonAppData", "MTBComponents_RT.xml"));
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<MTBConfigurations Name='Active Configuration' SchemaVersion='1.0'><ActiveConfiguration>RT</ActiveConfiguration><MTBVersion>1.0.0.0</MTBVersion><MTBConfiguration Name='RT' DisplayName='RT'><Devices/></MTBConfiguration></MTBConfigurations>");
+            foreach (string template in templates)
+                Add(catalogue, doc.DocumentElement["MTBConfiguration"], template, "1");
+            return doc.OuterXml;
+        }
+
+        static void Add(XmlDocument catalogue, XmlNode destination, string template, string childId)
+        {
+            XmlElement configuration = (XmlElement)catalogue.SelectSingleNode("//Node[@Name='" + template + "']/Configuration");
+            if (configuration.GetAttribute("CreateSlaveLink") == "true")
+            {
+                XmlElement slave = destination.OwnerDocument.CreateElement("Slave");
+                slave.InnerText = template;
+                slave.SetAttribute("ChildId", childId);
+                destination.AppendChild(slave);
+            }
+            XmlElement added = (XmlElement)destination.SelectSingleNode(configuration.GetAttribute("Parent"))
+                .AppendChild(destination.OwnerDocument.ImportNode(configuration.FirstChild, true));
+            added.SetAttribute("MyChildId", childId);
+            foreach (XmlElement child in configuration.ParentNode.SelectNodes("Child"))
+                Add(catalogue, added, child.GetAttribute("Default"), child.GetAttribute("Id"));
         }
 
         [Fact]
@@ -235,7 +259,8 @@ namespace MTB.Tests
         [Fact]
         public void HardwareTaskRunsAndNotifies()
         {
-            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, HardwareTaskConfiguration)))
+            string configuration = Added("RTMicoIF", "RTLasermodul800", "RTCan29HardwareTask");
+            using (var server = new ServerRun(prepare: root => WriteConfiguration(root, configuration)))
             {
                 var connection = new MTBConnection();
                 string id;
@@ -270,9 +295,7 @@ namespace MTB.Tests
         [Fact]
         public void LaserLineCalibrationSentReadBackAndStored()
         {
-            string configuration = LaserModuleConfiguration.Replace("MTBRTSimCan29Device", "MTBRTSimLaserModule")
-                .Replace("</ApplicationVersion></Simulation>", "</ApplicationVersion><Section>Boot</Section><Section>LaserLinearisation</Section></Simulation>")
-                .Replace("<BeamID>MTBBeam488</BeamID><PortID>", "<CalibrationDirectory>Lines</CalibrationDirectory><BeamID>MTBBeam488</BeamID><PortID>");
+            string configuration = Added("RTMicoIF", "RTLasermodul800");
             string file = null;
             using (var server = new ServerRun(prepare: root =>
             {
@@ -283,7 +306,7 @@ namespace MTB.Tests
                     list.CalibrationDataList.Add(new MTBRTCalibrationListSimpleInOutValue(i < 100 ? i * 0.1 : i - 90, (i < 100 ? i * 0.1 : i - 90) / 2 + 1));
                 var stored = new MTBRTCalibrationAvailable();
                 stored.AvailableCalibrations.Add(new MTBRTCalibration { CalibrationList = new object[] { list } });
-                stored.StoreToFile(file = Path.Combine(root, "CommonAppData", "CalibrationFiles", "Lines", "MTBLaserLine488.xml"));
+                stored.StoreToFile(file = Path.Combine(root, "CommonAppData", "CalibrationFiles", "MTBLaserLine488.xml"));
             }))
             {
                 var connection = new MTBConnection();
