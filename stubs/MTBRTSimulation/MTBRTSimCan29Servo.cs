@@ -1,7 +1,7 @@
 // Stand-in for a servo of the simulated LSM CAN29 node (054 MTBRTCtrlStandAloneServoLSM: laser
-// attenuator, pinhole diameter; assembly MTBRTSimulation): the stand-alone servo of MTBSimulation
-// whose monitoring is on from power-up, its positioning states going to the host that talks to the
-// node, until the host subscribes (or unsubscribes) itself.
+// attenuator, pinhole diameter and axes; assembly MTBRTSimulation): the stand-alone servo of
+// MTBSimulation whose monitoring is on from power-up, its positioning states going to the host
+// that talks to the node, until the host subscribes (or unsubscribes) itself.
 using ZENLELIO.MTB.Api;
 using BelbeNia;
 using CZCOMServerLib;
