@@ -23,15 +23,8 @@ namespace MTB.Tests
             // issue 20: the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
             // nosepiece) use components of the main device; on a device of their own they do not start
             "MTBCtrlLoaderDevicePollux", "MTBCtrlObjectiveChangerDevicePollux",
-            // issue 27, item 3: the RT containers take their CAN29 and LVDS parts from other devices named in
-            // <Slave> (049 MTBRTCtrlContainerDevice.Init), which the editor does not build yet
-            "RTLasermodul800", "RTLSM800", "RTMuSPIM",
             // issue 27, item 2, in files of other branches: what the pages read and the templates lack
             "VivaTome2", // PropDeviceVivaTome2.prepareSave: the component or device naming it in <Slave>
-            "RTCan29", // PropAOTF1.prepareSave (Emission Filter): the <Slave> links of its filter
-            "RTCan29HardwareTask", // PropDeviceLaserSafetyManager.prepareSave: the '.Stand' device beside it
-            "RTLVDSLSM800", // PropDeviceLsm880ScanHead.prepareSave_Prefix: a component under Components
-            "RTExpressCardIF", "RTBMCM", // reload: PropDevice.initFromConfig needs PortType, PortNo, PortBaudAddr, RTSCTS
         };
 
         /// <summary>The catalogue's nodes, its include files read in.</summary>
