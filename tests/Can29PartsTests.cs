@@ -28,7 +28,6 @@ namespace MTB.Tests
     </Devices>
   </MTBConfiguration>
 </MTBConfigurations>";
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             return new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), configuration));
         }
 

@@ -130,7 +130,6 @@ namespace MTB.Tests
         [Fact]
         public void StandAloneRelaisSwitches()
         {
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, Configuration)))
             {
                 var connection = new MTBConnection();
@@ -165,7 +164,6 @@ namespace MTB.Tests
             </ChangerElements>
           </Component>
         " + Configuration.Substring(end);
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
             {
                 var connection = new MTBConnection();

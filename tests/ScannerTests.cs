@@ -54,8 +54,6 @@ namespace MTB.Tests
 
         static ServerRun Start()
         {
-            // a device exchange file left by a server that did not end cleanly holds stale allocations
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
             return new ServerRun(prepare: root => File.WriteAllText(Path.Combine(root, "CommonAppData", "Active Configuration.xml"), Configuration));
         }
 

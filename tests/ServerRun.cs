@@ -36,9 +36,8 @@ namespace MTB.Tests
             File.Copy(new Uri(typeof(ServerRun).Assembly.CodeBase).LocalPath, Path.Combine(Root, "bin", "MTB.Tests.dll"), true);
             if (prepare != null)
                 prepare(Root);
-            // The device exchange file of the ThreadMessaging stand-in outlives a server that did not
-            // end cleanly; one server runs at a time here, so an old one is stale.
-            File.Delete(Path.Combine(Path.GetTempPath(), "MTBServerExchanger.mmf"));
+            // The socket of a server that did not end cleanly; one server runs at a time here, so an
+            // old one is stale.
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0"));
             if (service)
                 Copy(DataDir, ServiceDataDir);

@@ -156,6 +156,33 @@ namespace MTB.Tests
         }
 
         [Fact]
+        public void ServerAfterAFailedStartStartsItsDevices()
+        {
+            // a device that cannot be made after the others were: the start fails and releases them
+            Action<string> broken = root =>
+            {
+                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("</Devices>", "<Device Class='MTBCtrlNoSuchDevice,MTBKernel' Name='Broken' DisplayName='Broken'/></Devices>"));
+            };
+            using (var failed = new ServerRun("", broken))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                Assert.Throws<MTBException>(() => connection.GetRoot(id));
+                connection.Logout(id);
+            }
+            using (var server = new ServerRun())
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                Assert.NotNull(connection.GetRoot(id).GetComponent("MTBFocus"));
+                connection.Logout(id);
+            }
+        }
+
+        [Fact]
         public void ServiceServesUntilStopped()
         {
             using (var service = new ServerRun(service: true))
