@@ -43,13 +43,20 @@ namespace ZENLELIO.MTB.Api
 			m_Server = (IMTBConnection)Activator.GetObject(typeof(IMTBConnection), "ipc://MTBServer_" + version + "/MTBServer");
 		}
 
+		/// <summary>
+		/// Subscribes the heartbeat sink before the login, holding its answer until the login has
+		/// given the client ID, so that a heartbeat in between does not drop the new client.
+		/// </summary>
 		public void Login(string culture, out string ID)
 		{
-			m_Server.Login(culture, out ID);
 			StopHeartbeat();
 			m_HeartbeatSink = new MTBClientHeartbeatSink();
-			m_HeartbeatSink.ClientID = ID;
-			((IMTBClientHeartbeat)m_Server).MTBClientHeartbeat += new MTBClientHeartbeatHandler(m_HeartbeatSink.OnMTBClientHeartbeat);
+			lock (m_HeartbeatSink)
+			{
+				((IMTBClientHeartbeat)m_Server).MTBClientHeartbeat += new MTBClientHeartbeatHandler(m_HeartbeatSink.OnMTBClientHeartbeat);
+				m_Server.Login(culture, out ID);
+				m_HeartbeatSink.ClientID = ID;
+			}
 		}
 
 		public void Logout(string ID)

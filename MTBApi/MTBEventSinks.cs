@@ -30,7 +30,9 @@ namespace ZENLELIO.MTB.Api
 	{
 		public void OnMTBClientHeartbeat(out string ID)
 		{
-			ID = ClientID;
+			// MTBConnection.Login holds the sink until it has the client ID
+			lock (this)
+				ID = ClientID;
 		}
 	}
 

@@ -116,10 +116,11 @@ namespace MTB.Tests
         [Fact]
         public void HeartbeatKeepsLiveClientsAndLogsOutDeadOnes()
         {
+            // every millisecond, so that one falls between a login and the client's answering the heartbeat
             Action<string> fastHeartbeat = root =>
             {
                 string config = Path.Combine(root, "bin", "MTBProviderConsole.exe.config");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ClientHeartbeatTime\" value=\"5000\"", "\"ClientHeartbeatTime\" value=\"300\""));
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ClientHeartbeatTime\" value=\"5000\"", "\"ClientHeartbeatTime\" value=\"1\""));
             };
             using (var server = new ServerRun("", fastHeartbeat))
             {
