@@ -23,10 +23,12 @@ namespace MTB.Tests
         string m_ServiceLock;
 
         /// <summary>
-        /// Where a service finds its data: Application.CommonAppDataPath, since its start-up path is
-        /// mono-service's own folder.
+        /// Where a service finds its data: Application.CommonAppDataPath (under this folder), since its
+        /// start-up path is mono-service's own folder. Every server on the machine reads that folder (a
+        /// console before its own CommonAppData/), so the servers of other runs would read the service's
+        /// configuration: the service gets a copy in Root, mounted there for it alone (unshare -m).
         /// </summary>
-        public static readonly string ServiceDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZENLELIO", "MTB", "1.0.0.0");
+        static readonly string ServiceData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZENLELIO");
 
         public ServerRun(string args = "", Action<string> prepare = null, bool service = false)
         {
@@ -40,11 +42,12 @@ namespace MTB.Tests
             // old one is stale.
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0"));
             if (service)
-                Copy(DataDir, ServiceDataDir);
+                Copy(DataDir, Path.Combine(Root, "ZENLELIO", "MTB", "1.0.0.0"));
             string bin = Path.Combine(Root, "bin");
             m_ServiceLock = service ? Path.Combine(Root, "service.lock") : null;
             var info = service
-                ? new ProcessStartInfo("mono-service", "-l:" + m_ServiceLock + " -d:. MTBService.exe")
+                ? new ProcessStartInfo("unshare", "-m --propagation private sh -c \"mkdir -p " + ServiceData + " && mount --bind " + Path.Combine(Root, "ZENLELIO") + " " + ServiceData +
+                    " && exec mono-service -l:" + m_ServiceLock + " -d:. MTBService.exe\"")
                 : new ProcessStartInfo("mono", "MTBProviderConsole.exe " + args);
             info.WorkingDirectory = bin;
             info.UseShellExecute = false;
@@ -90,8 +93,6 @@ namespace MTB.Tests
             if (!Stop())
                 Process.Kill();
             try { Directory.Delete(Root, true); } catch (IOException) { }
-            if (m_ServiceLock != null)
-                Directory.Delete(ServiceDataDir, true);
         }
 
         static string FindRoot()
