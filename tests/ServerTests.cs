@@ -116,10 +116,11 @@ namespace MTB.Tests
         [Fact]
         public void HeartbeatKeepsLiveClientsAndLogsOutDeadOnes()
         {
+            // every millisecond, so that one falls between a login and the client's answering the heartbeat
             Action<string> fastHeartbeat = root =>
             {
                 string config = Path.Combine(root, "bin", "MTBProviderConsole.exe.config");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ClientHeartbeatTime\" value=\"5000\"", "\"ClientHeartbeatTime\" value=\"300\""));
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ClientHeartbeatTime\" value=\"5000\"", "\"ClientHeartbeatTime\" value=\"1\""));
             };
             using (var server = new ServerRun("", fastHeartbeat))
             {
@@ -152,6 +153,33 @@ namespace MTB.Tests
                 Assert.True(server.Stop());
                 Assert.Contains("ShutDownMTB", File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
                 Assert.ThrowsAny<Exception>(() => connection.GetRoot(id));
+            }
+        }
+
+        [Fact]
+        public void ServerAfterAFailedStartStartsItsDevices()
+        {
+            // a device that cannot be made after the others were: the start fails and releases them
+            Action<string> broken = root =>
+            {
+                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("</Devices>", "<Device Class='MTBCtrlNoSuchDevice,MTBKernel' Name='Broken' DisplayName='Broken'/></Devices>"));
+            };
+            using (var failed = new ServerRun("", broken))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                Assert.Throws<MTBException>(() => connection.GetRoot(id));
+                connection.Logout(id);
+            }
+            using (var server = new ServerRun())
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                Assert.NotNull(connection.GetRoot(id).GetComponent("MTBFocus"));
+                connection.Logout(id);
             }
         }
 
