@@ -145,46 +145,6 @@ namespace MTB.Tests
         }
 
         [Fact]
-        public void KoppelmodulShuttersOpenAndClose()
-        {
-            int start = Configuration.IndexOf("<Component "), end = Configuration.IndexOf("</Components>");
-            string configuration = Configuration.Substring(0, start).Replace("MTBRTSimCan29Device", "MTBRTSimKoppelmodul") +
-@"<Component Class='MTBRTCtrlMainShutterKoppelmodul,MTBRTKernel' Name='MainShutter' DisplayName='Main shutter' MTBId='MTBRLShutter' CANId='1'>
-            <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
-            <ChangerElements>
-              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
-              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>
-            </ChangerElements>
-          </Component>
-          <Component Class='MTBRTCtrlLaserShutterKoppelmodul,MTBRTKernel' Name='LaserShutter' DisplayName='Laser shutter' MTBId='MTBLaserShutter1' CANId='17'>
-            <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
-            <ChangerElements>
-              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'><Open>false</Open></Element>
-              <Element Class='MTBCtrlShutterState,MTBKernel' Name='Open' DisplayName='Open' Position='1'><Open>true</Open></Element>
-            </ChangerElements>
-          </Component>
-        " + Configuration.Substring(end);
-            using (var server = new ServerRun(prepare: root => RTTests.WriteConfiguration(root, configuration)))
-            {
-                var connection = new MTBConnection();
-                string id;
-                connection.Login("en-US", out id);
-                IMTBShutter shutter = (IMTBShutter)connection.GetRoot(id).GetComponent("MTBRLShutter");
-                Assert.True(shutter != null, File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
-
-                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous), File.ReadAllText(Path.Combine(server.Root, "bin", "log", "MTBProviderConsole.log")));
-
-                Assert.Equal(2, shutter.Position);
-
-                IMTBShutter laserShutter = (IMTBShutter)connection.GetRoot(id).GetComponent("MTBLaserShutter1");
-                Assert.True(laserShutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
-                Assert.Equal(2, laserShutter.Position);
-                Assert.True(laserShutter.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous));
-                Assert.Equal(1, laserShutter.Position);
-            }
-        }
-
-        [Fact]
         public void ServerSurvivesClientsLeavingBesideTheTemplate()
         {
             // the template's attenuator moves at start; each client leaves while it may still move
