@@ -13,7 +13,8 @@ namespace MTB.Tests
 {
     /// <summary>
     /// Every device template of the catalogue (CommonAppData/MTBComponents*.xml), with the component
-    /// templates its child slots take, added, saved and reloaded by the editor, starts with the server.
+    /// templates its child slots take, and every template put on a port, added, saved and reloaded by the
+    /// editor, starts with the server.
     /// </summary>
     public class CatalogueTests : IClassFixture<CatalogueEdits>
     {
@@ -27,7 +28,6 @@ namespace MTB.Tests
             // <Slave> (049 MTBRTCtrlContainerDevice.Init), which the editor does not build yet
             "RTLasermodul800", "RTLSM800", "RTMuSPIM",
             // issue 27, item 2, in files of other branches: what the pages read and the templates lack
-            "VivaTome2", // PropDeviceVivaTome2.prepareSave: the component or device naming it in <Slave>
             "RTCan29", // PropAOTF1.prepareSave (Emission Filter): the <Slave> links of its filter
             "RTCan29HardwareTask", // PropDeviceLaserSafetyManager.prepareSave: the '.Stand' device beside it
             "RTLVDSLSM800", // PropDeviceLsm880ScanHead.prepareSave_Prefix: a component under Components
@@ -61,9 +61,36 @@ namespace MTB.Tests
                 .Select(n => n.Attributes["Name"].Value).Except(KnownFailing).Select(name => new object[] { name });
         }
 
+        /// <summary>
+        /// The templates put on a port, a child slot with a Prefix of a component (the editor links them to the
+        /// component as slaves, their pages read the prefix): those of the port's types but the empty port (an
+        /// inactive template), each with the device template holding the port's component by default and the prefix.
+        /// </summary>
+        public static Dictionary<string, string[]> Attachments()
+        {
+            List<XmlNode> nodes = Nodes();
+            Dictionary<string, string[]> attachments = new Dictionary<string, string[]>();
+            foreach (XmlElement port in nodes.SelectMany(n => n.SelectNodes("Child[@Prefix]").Cast<XmlElement>()))
+            {
+                string component = port.ParentNode.Attributes["Name"].Value;
+                XmlNode host = nodes.First(n => n.SelectSingleNode("self::*[Configuration/@Parent='Devices' and Child/@Default='" + component + "']") != null);
+                foreach (XmlElement type in port.SelectNodes("Type"))
+                    foreach (XmlElement attachment in nodes.Where(n => ((XmlElement)n).GetAttribute("Type") == type.InnerText && n.SelectSingleNode("Configuration/*[@Active='false']") == null))
+                        attachments[attachment.GetAttribute("Name")] = new[] { host.Attributes["Name"].Value, port.GetAttribute("Prefix") };
+            }
+            return attachments;
+        }
+
+        /// <summary>The device templates and the templates put on a port.</summary>
+        public static IEnumerable<object[]> Templates()
+        {
+            return Devices().Concat(Attachments().Keys.Except(KnownFailing).Select(name => new object[] { name }));
+        }
+
         /// <summary>Templates whose class never reports connected (007 MTBCtrlDevice.IsConnected): only a CAN port or RT
-        /// wrapper device does, not the BMCM card (an RT server device) nor the RT container devices.</summary>
-        static readonly string[] NotConnecting = { "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM" };
+        /// wrapper device does, not the BMCM card (an RT server device), the RT container devices nor the double camera
+        /// adapter (MTBCtrlDevice).</summary>
+        static readonly string[] NotConnecting = { "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM", "DoubleCameraAdapter" };
 
         readonly CatalogueEdits m_Edits;
 
@@ -75,10 +102,10 @@ namespace MTB.Tests
         /// <summary>
         /// Issue 27: the template as the editor added, saved and reloaded it (CatalogueEdits) without an
         /// error box; the server started on the saved file serves each component and reports the device
-        /// connected where its class can.
+        /// (of a component put on a port: the device holding it) connected where its class can.
         /// </summary>
         [Theory]
-        [MemberData(nameof(Devices))]
+        [MemberData(nameof(Templates))]
         public void DeviceTemplateStarts(string name)
         {
             Assert.True(!m_Edits.Errors.ContainsKey(name), name + ": " + (m_Edits.Errors.ContainsKey(name) ? m_Edits.Errors[name] : ""));
@@ -88,8 +115,8 @@ namespace MTB.Tests
                 IMTBRoot root = run.Login(out clientID);
                 XmlNode device = m_Edits.SavedDevice(name);
                 Assert.Equal("true", device["SimulationMode"].InnerText);
-                Assert.True(NotConnecting.Contains(name) || root.GetDeviceFullConfig(name).IsConnected, name + " is not connected");
-                foreach (XmlNode id in device.SelectNodes("../Device[not(@Active='false')]/Components/Component/@MTBId"))
+                Assert.True(NotConnecting.Contains(name) || root.GetDeviceFullConfig(device.Attributes["Name"].Value).IsConnected, name + " is not connected");
+                foreach (XmlNode id in device.SelectNodes("../Device[not(@Active='false')]/Components/Component[not(@Active='false')]/@MTBId"))
                     Assert.True(root.GetComponent(id.Value) != null, id.Value + " of " + name + " is not served");
             }
         }
@@ -98,7 +125,8 @@ namespace MTB.Tests
     /// <summary>
     /// The editor's part of CatalogueTests.DeviceTemplateStarts, for every template against one server whose
     /// configuration holds no device: the template goes into the configuration's first slot as the component
-    /// list's Add puts it (MainForm.ReplaceNode, its page built), into simulation by the configuration's Simulate
+    /// list's Add puts it (MainForm.ReplaceNode, its page built), a template put on a port into that port of its
+    /// device template in the first slot, into simulation by the configuration's Simulate
     /// All, is applied (saveConfiguration) and read back (the server's change event reloads the tree). Kept: the
     /// saved file, or the error boxes shown and exceptions thrown (the editor is then opened anew).
     /// </summary>
@@ -130,7 +158,8 @@ namespace MTB.Tests
                 };
                 dialogs.Start();
                 MainForm form = null;
-                foreach (object[] args in CatalogueTests.Devices())
+                Dictionary<string, string[]> attachments = CatalogueTests.Attachments();
+                foreach (object[] args in CatalogueTests.Templates())
                 {
                     string name = (string)args[0];
                     shown.Clear();
@@ -146,7 +175,11 @@ namespace MTB.Tests
                         TreeView tree = MTBConfigTests.Field<TreeView>(form, "configTree");
                         MTBConfigTests.PumpUntil(() => tree.Nodes.Count == 2);
                         TreeNode config = tree.Nodes[1];
-                        form.ReplaceNode(config.Nodes[0], name);
+                        string[] port;
+                        if (attachments.TryGetValue(name, out port))
+                            form.ReplaceNode(MTBConfigTests.Find(form.ReplaceNode(config.Nodes[0], port[0]).Nodes, port[1] + ": "), name);
+                        else
+                            form.ReplaceNode(config.Nodes[0], name);
                         tree.SelectedNode = config;
                         Application.DoEvents();
                         MTBConfigTests.Field<CheckBox>(config.Tag, "checkBoxSimulateAll").CheckState = CheckState.Checked;
@@ -173,12 +206,12 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>The template's device in its saved file.</summary>
+        /// <summary>The template's device in its saved file, or the device holding the template's component.</summary>
         public XmlNode SavedDevice(string name)
         {
             XmlDocument saved = new XmlDocument();
             saved.LoadXml(Saved[name]);
-            return saved.SelectSingleNode("//MTBConfiguration/Devices/Device[@Name='" + name + "']");
+            return saved.SelectSingleNode("//MTBConfiguration/Devices/Device[@Name='" + name + "' or Components/Component/@Name='" + name + "']");
         }
     }
 }

@@ -88,7 +88,7 @@ namespace MTB.Tests
             Assert.True(done());
         }
 
-        static TreeNode Find(TreeNodeCollection nodes, string text)
+        internal static TreeNode Find(TreeNodeCollection nodes, string text)
         {
             foreach (TreeNode node in nodes)
             {
