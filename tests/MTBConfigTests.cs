@@ -321,15 +321,18 @@ namespace MTB.Tests
                 components.AppendChild("<Component Class='MTBRTCtrlScannerDevice,MTBRTKernel' Name='Scanner' DisplayName='Scanner' MTBId='MTBLsmScanHeadDevice'/>");
             parts[2].Controls.Remove(shown);
             TreeNode slot = tree.Nodes[2].Nodes[0];
-            foreach (string name in new[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAurora", "MTBCtrlDeviceITK", "RTLVDSLasermodule800", "RTLSM800", "RTLVDSLSM800", "RTMuSPIM" })
+            // (the LVDS devices of the laser module and the LSM come with their container, as its slaves)
+            foreach (string name in new[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAurora", "MTBCtrlDeviceITK", "RTLasermodul800/LVDS Laser Module 800", "RTLSM800", "RTLSM800/LVDS LSM 800", "RTMuSPIM" })
             {
-                slot = form.ReplaceNode(slot, name);
-                Assert.Same(slot.Tag, parts[2].Controls.Cast<Control>().Last());
+                slot = form.ReplaceNode(slot, name.Split('/')[0]);
+                if (name.Contains("/"))
+                    tree.SelectedNode = Find(slot.Nodes, name.Split('/')[1]);
+                Assert.Same(name.Contains("/") ? tree.SelectedNode.Tag : slot.Tag, parts[2].Controls.Cast<Control>().Last());
                 // the Z2 stand's administration page is left as the first commit lays it out: its
                 // login box starts 5 px above its panel and reaches into the settings below, a
                 // leftover "button1" lies beyond its user group, and the bounds of its start page
                 // and lamp buttons overlap in their rows
-                AssertLaidOut(form, "MTBConfig-" + slot.Tag.GetType().Name, name != "MTBCtrlDeviceAxioImagerZ2" ? new string[0] :
+                AssertLaidOut(form, "MTBConfig-" + parts[2].Controls.Cast<Control>().Last().GetType().Name, name != "MTBCtrlDeviceAxioImagerZ2" ? new string[0] :
                     new[] { "iM2Priviledges1", "button1", "radioButtonStartPageSelect", "radioButtonStartPageLast", "radioButtonLampOldState", "radioButtonLampFixed" });
             }
             // and the MAC stage's page, selected in the tree below its device
