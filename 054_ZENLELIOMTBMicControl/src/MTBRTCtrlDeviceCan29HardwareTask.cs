@@ -138,5 +138,11 @@ namespace ZENLELIO.MTB.MicControl
             if (handler != null)
                 handler(data[0], (MTBRTCanTaskNotification)MTBTool.ConvertCan29ULong(data, 1), datas.ToArray());
         }
+
+        /// <summary>A notification that came in while a request was answered is passed on as well.</summary>
+        private void OnCanMessageReceivedSync(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
+        {
+            OnCanMessageReceived(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
+        }
     }
 }
