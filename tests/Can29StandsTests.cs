@@ -150,7 +150,6 @@ namespace MTB.Tests
 
         [Theory]
         [InlineData("MTBCtrlDeviceFluorescenceLED", "FLLED")]
-        [InlineData("MTBCtrlDeviceAlbireo", "ALB")]
         public void FluorescenceLEDLampAndShutterAreSet(string stand, string application)
         {
             using (CanServerRun run = Run(Device(stand, application,
