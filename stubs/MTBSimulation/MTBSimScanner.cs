@@ -1,12 +1,14 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): CAN29 nodes of the slide
-// scanner and stand parts (037, 042). One keeps a statistics log (records from its <Simulation>
-// node) and answers the log read (class 0x15, command 0xA0, list 96) with one answer per record
-// and a closing answer; one keeps the trigger mode a controller sets (class 25) and answers its
-// reads (class 24) from it (command 0x55, sub 0x60). A REO node (038) keeps positions and
-// monitoring per command number.
+// scanner and stand parts (037, 042) and the REO nodes (038, 043). One keeps a statistics log
+// (records from its <Simulation> node) and answers the log read (class 0x15, command 0xA0, list
+// 96) with one answer per record and a closing answer; one keeps the trigger mode a controller
+// sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60). A REO node
+// keeps monitoring per command number and the values its <Simulation> node lists, each by
+// command and sub-number.
 using System;
 using System.Collections;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
@@ -83,14 +85,20 @@ namespace ZENLELIO.MTB.Simulation
 	}
 
 	/// <summary>
-	/// REO node (038): its node states (<Simulation> NodeStates) and running state (0: ready); per
-	/// command number the monitoring byte a configuration (class 27) sets and the position a write
-	/// (class 25) sets, read back with class 24 and the read sub-number of <Component CmdNr Read>,
-	/// and reported as an event (class 7) with it.
+	/// REO node (038, 043): its node states (<Simulation> NodeStates) and running state (0: ready);
+	/// per command number the monitoring byte a configuration (class 27) sets; and the values its
+	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving>start</Value>, each kept in its
+	/// own Size bytes (big-endian, from the start number, else 0) under its command and read
+	/// sub-number. A read (class 24) of it is answered from it; a write (class 25) of its Set
+	/// sub-number sets it from the written bytes and reports it (class 7, the read sub-number). A
+	/// drive's value (Moving) is set when its move is done, 200 ms later, between the reports of its
+	/// moving state (class 7, sub-number 1): the Moving bits at the write, 0 when done. A value with
+	/// Select is kept in parts of the written length (the observation and illumination zoom): a write
+	/// sets each part whose bit the value of sub-number Select holds (1: first, 2: second).
 	/// </summary>
 	public class MTBSimREO : MTBSimCan29Device
 	{
-		private Hashtable m_Position = new Hashtable();
+		private Hashtable m_Values = new Hashtable();
 		private Hashtable m_Monitoring = new Hashtable();
 
 		public MTBSimREO(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
@@ -98,35 +106,80 @@ namespace ZENLELIO.MTB.Simulation
 		{
 		}
 
-		private short ReadSub(short cmdNr)
+		/// <summary>The listed value of the command whose attribute (Read or Set) is the sub-number; null: none.</summary>
+		private XmlElement Listed(short cmdNr, string attribute, short subNr)
 		{
-			XmlElement component = m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Component[@CmdNr='" + cmdNr + "']");
-			return component == null ? (short)-1 : Int16.Parse(component.GetAttribute("Read"));
+			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "']");
+		}
+
+		/// <summary>The bytes kept of a listed value, given its read sub-number.</summary>
+		private byte[] Kept(short cmdNr, short readSubNr)
+		{
+			string key = cmdNr + "/" + readSubNr;
+			if (!m_Values.ContainsKey(key))
+			{
+				XmlElement value = Listed(cmdNr, "Read", readSubNr);
+				byte[] bytes = new byte[Int32.Parse(value.GetAttribute("Size"))];
+				long start = value.InnerText.Length == 0 ? 0 : Int64.Parse(value.InnerText);
+				for (int i = 0; i < bytes.Length; i++)
+					bytes[i] = (byte)(start >> (8 * (bytes.Length - 1 - i)));
+				m_Values[key] = bytes;
+			}
+			return (byte[])m_Values[key];
+		}
+
+		/// <summary>Sets a listed value from the written bytes and reports it.</summary>
+		private void Set(XmlElement value, short host, short node, short cmdNr, short pid, byte[] bytes, CanReply reply)
+		{
+			short read = Int16.Parse(value.GetAttribute("Read"));
+			byte[] kept = Kept(cmdNr, read);
+			int length = Math.Min(bytes.Length, kept.Length);
+			int parts = value.HasAttribute("Select") ? Kept(cmdNr, Int16.Parse(value.GetAttribute("Select")))[0] : 1;
+			for (int part = 0; (part + 1) * length <= kept.Length; part++)
+				if ((parts >> part & 1) != 0)
+					Array.Copy(bytes, 0, kept, part * length, length);
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, kept.Clone());
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
 			byte[] bytes = data as byte[];
-			byte answer;
+			byte[] answer;
+			XmlElement value;
 			lock (this)
 			{
 				if (cmdClass == 0x20 && cmdNr == 1 && subNr == 2)
-					answer = Byte.Parse(Setting("NodeStates") ?? "0");
+					answer = new byte[] { Byte.Parse(Setting("NodeStates") ?? "0") };
 				else if (cmdClass == 0x20 && subNr == 2)
-					answer = 0;
+					answer = new byte[] { 0 };
 				else if (cmdClass == 0x20 && subNr == 3)
-					answer = m_Monitoring.ContainsKey(cmdNr) ? (byte)m_Monitoring[cmdNr] : (byte)0;
+					answer = new byte[] { m_Monitoring.ContainsKey(cmdNr) ? (byte)m_Monitoring[cmdNr] : (byte)0 };
 				else if (cmdClass == 0x1B && bytes != null && bytes.Length > 0)
 				{
 					m_Monitoring[cmdNr] = bytes[0];
 					return;
 				}
-				else if (cmdClass == 24 && subNr == ReadSub(cmdNr))
-					answer = m_Position.ContainsKey(cmdNr) ? (byte)m_Position[cmdNr] : (byte)0;
-				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && ReadSub(cmdNr) >= 0)
+				else if (cmdClass == 24 && Listed(cmdNr, "Read", subNr) != null)
+					answer = (byte[])Kept(cmdNr, subNr).Clone();
+				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && (value = Listed(cmdNr, "Set", subNr)) != null)
 				{
-					m_Position[cmdNr] = bytes[0];
-					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, ReadSub(cmdNr), pid, new byte[] { bytes[0] });
+					string moving = value.GetAttribute("Moving");
+					if (moving.Length == 0)
+					{
+						Set(value, sourceAddr, destAddr, cmdNr, pid, bytes, reply);
+						return;
+					}
+					// a drive: moving now, at the value and stopped when its move is done
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, 1, pid, new byte[] { Byte.Parse(moving) });
+					ThreadPool.QueueUserWorkItem(delegate
+					{
+						Thread.Sleep(200);
+						lock (this)
+						{
+							Set(value, sourceAddr, destAddr, cmdNr, pid, bytes, reply);
+							reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, 1, pid, new byte[] { 0 });
+						}
+					});
 					return;
 				}
 				else
@@ -135,7 +188,7 @@ namespace ZENLELIO.MTB.Simulation
 					return;
 				}
 			}
-			reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { answer });
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
 		}
 	}
 }
