@@ -11,7 +11,9 @@ namespace ZENLELIO.MTB.MicControl
 
 	internal enum MTBCtrlCmdNr
 	{
-		ZOOM = 0x01,
+		// the observation zoom's command number: MTBCtrlObservationZoomWEGA takes a message only
+		// when its command number is both this and the zoom's REO command (160)
+		ZOOM = 0xA0,
 		ECOXYCHANGER_PDR = 0x02,
 		UNISPOT = 0x03
 	}
