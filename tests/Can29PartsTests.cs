@@ -7,10 +7,11 @@ namespace MTB.Tests
     /// <summary>
     /// Issue 9: stand-alone CAN29 parts of 043 (DL450 contrast changer) and 044 (WSB500 piezo focus)
     /// in simulation mode, from the server's start: a client moves them and reads the result back.
+    /// Issue 37: the same for the REO, SyCop and WEGA parts (038, 043) from their templates.
     /// </summary>
     public class Can29PartsTests
     {
-        static ServerRun Start(string device, string application, string component, string simulationClass = "MTBSimCan29Device", string simulation = "")
+        static ServerRun Start(string device, string application, string component)
         {
             string configuration =
 @"<?xml version='1.0' encoding='utf-8'?>
@@ -21,8 +22,8 @@ namespace MTB.Tests
     <Devices>
       <Device Class='" + device + @",MTBKernel' Name='Part' DisplayName='Part' External='false' CanNode='41' PortType='USB' PortNo='13' PortBaudAddr='0' RTSCTS='false'>
         <SimulationMode>true</SimulationMode>
-        <SimulationClass>ZENLELIO.MTB.Simulation." + simulationClass + @"</SimulationClass>
-        <Simulation><ApplicationName>" + application + @"</ApplicationName><ApplicationVersion>1.00</ApplicationVersion>" + simulation + @"</Simulation>
+        <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29Device</SimulationClass>
+        <Simulation><ApplicationName>" + application + @"</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation>
         <Components>" + component + @"</Components>
       </Device>
     </Devices>
@@ -81,24 +82,107 @@ namespace MTB.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 37: the REO parts, each device from its catalogue template as the editor adds it, on
+        /// the REO node stand-in: the REO device's zooms, the nosepiece device's changers, the optics'
+        /// axis and zooms, the focus, both photo tubes and both electronic modules' cold light sources.
+        /// </summary>
         [Fact]
-        public void REOShutterOpens()
+        public void REOTemplatePartsAreSetAndReadBack()
         {
-            using (var server = Start("MTBCtrlDeviceREO", "REO",
-                @"<Component Class='MTBCtrlShutterREO,MTBKernel' Name='Shutter' DisplayName='Shutter' MTBId='MTBRLShutter' CANId='1'>
-                    <Motorization>1</Motorization><NumberOfPositions>2</NumberOfPositions>
-                    <ChangerElements>
-                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='Closed' DisplayName='Closed' Position='0'/>
-                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='Open' DisplayName='Open' Position='1'/>
-                    </ChangerElements>
-                  </Component>", "MTBSimREO", "<NodeStates>16</NodeStates><Component CmdNr='161' Read='3'/>"))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceREO", 11), CanServerRun.Template("MTBCtrlObjectiveChangerDeviceREO", 12),
+                CanServerRun.Template("MTBCtrlOpticsDeviceREO", 13), CanServerRun.Template("MTBCtrlFocusDeviceREO", 14),
+                CanServerRun.Template("MTBCtrlPhotoIntermediateTubeDeviceREO", 15), CanServerRun.Template("FlLEDIntermediateTubeREO", 16),
+                CanServerRun.Template("MTBCtrlElectronicModuleDeviceREO", 17), CanServerRun.Template("ElectronicModuleDeviceREO.3", 18)))
             {
                 string id;
-                IMTBShutter shutter = (IMTBShutter)Login(out id).GetComponent("MTBRLShutter");
+                IMTBRoot root = run.Login(out id);
+                Continual(root.GetDevice(0), id, "MTBObservationZoom", "MTBIlluminationZoom");
+                IMTBDevice nosepiece = root.GetDevice(1);
+                Changers(nosepiece, id, "MTBChanger", "MTBObjectiveChanger", "MTBZoomChanger", "MTBReflectorChanger", "MTBShutter");
+                // the observation mode takes the objective position (its class's table: 1-3 are mode 1)
+                IMTBChanger mode = (IMTBChanger)nosepiece.GetComponent("MTBObservationModeChanger");
+                Assert.True(mode.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, mode.Position);
+                Assert.Equal(2, ((IMTBChanger)nosepiece.GetComponent("MTBObjectiveChanger")).Position);
+                Assert.False(mode.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
+                Continual(root.GetDevice(2), id, "MTBAxis", "MTBObservationZoom", "MTBObservationZoomCoupled", "MTBIlluminationZoom", "MTBZoom");
+                Continual(root.GetDevice(3), id, "MTBFocus");
+                Changers(root.GetDevice(4), id, "MTBPhotoIntermediateTubeChanger");
+                Changers(root.GetDevice(5), id, "MTBPhotoIntermediateTubeChanger");
+                Continual(root.GetDevice(6), id, "MTBColdLightSource");
+                Continual(root.GetDevice(7), id, "MTBColdLightSource");
+            }
+        }
 
-                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+        /// <summary>Issue 37: the SyCop lamp, the analyzer tube and the three CLX000 LEDs from their templates.</summary>
+        [Fact]
+        public void SyCopTemplatePartsAreSetAndReadBack()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlSyCopDeviceREO", 11), CanServerRun.Template("MTBCtrlAnalyzerIntermediateTubeDeviceREO", 12),
+                CanServerRun.Template("MTBCtrlCLX000LEDDeviceREO", 13), CanServerRun.Template("CLX000LEDDeviceREO.3", 14), CanServerRun.Template("CLX000LEDDeviceREO.2", 15)))
+            {
+                string id;
+                IMTBRoot root = run.Login(out id);
+                Continual(root.GetDevice(0), id, "MTBLamp");
+                Changers(root.GetDevice(1), id, "MTBAnalyzerIntermediateTubeChanger");
+                for (int i = 2; i < 5; i++)
+                    Continual(root.GetDevice(i), id, "MTBCLX000LEDLamp");
+            }
+        }
 
-                Assert.Equal(2, shutter.Position);
+        /// <summary>Issue 37: the WEGA optics' nosepiece, observation zoom and aperture stop from its template.</summary>
+        [Fact]
+        public void WEGATemplatePartsAreSetAndReadBack()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlOpticsDeviceWEGA", 11)))
+            {
+                string id;
+                IMTBDevice optics = run.Login(out id).GetDevice(0);
+                Changers(optics, id, "MTBObjectiveChanger");
+                Continual(optics, id, "MTBObservationZoom");
+                // the aperture stop's move ends with the answer to it, which only an asynchronous set awaits
+                IMTBContinual stop = (IMTBContinual)optics.GetComponent("MTBApertureStop");
+                ContinualEventSink sink = new ContinualEventSink();
+                sink.ClientID = id;
+                stop.MTBPositionSettledEvent += new MTBContinualPositionSettledHandler(sink.OnPositionSettled);
+                foreach (double percent in new[] { 40.0, 60.0 })
+                {
+                    Assert.True(stop.SetPosition(id, percent, "%", MTBCmdSetModes.Async));
+                    Assert.True(sink.Settled.WaitOne(5000));
+                    Assert.Equal(percent, stop.GetPosition("%"), 1);
+                }
+                Assert.False(stop.SetPosition(id, 150, "%", MTBCmdSetModes.Async));
+            }
+        }
+
+        /// <summary>Each changer of the device is set to 2 and 1 and read back, and refuses 3.</summary>
+        static void Changers(IMTBDevice device, string id, params string[] mtbIds)
+        {
+            foreach (string mtbId in mtbIds)
+            {
+                IMTBChanger changer = (IMTBChanger)device.GetComponent(mtbId);
+                foreach (short position in new short[] { 2, 1 })
+                {
+                    Assert.True(changer.SetPosition(id, position, MTBCmdSetModes.Synchronous), mtbId);
+                    Assert.Equal(position, changer.Position);
+                }
+                Assert.False(changer.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous), mtbId);
+            }
+        }
+
+        /// <summary>Each continual part of the device is set to 40 and 60 % and read back, and refuses 150 %.</summary>
+        static void Continual(IMTBDevice device, string id, params string[] mtbIds)
+        {
+            foreach (string mtbId in mtbIds)
+            {
+                IMTBContinual part = (IMTBContinual)device.GetComponent(mtbId);
+                foreach (double percent in new[] { 40.0, 60.0 })
+                {
+                    Assert.True(part.SetPosition(id, percent, "%", MTBCmdSetModes.Synchronous), mtbId);
+                    Assert.Equal(percent, part.GetPosition("%"), 1);
+                }
+                Assert.False(part.SetPosition(id, 150, "%", MTBCmdSetModes.Synchronous), mtbId);
             }
         }
     }

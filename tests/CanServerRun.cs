@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Threading;
 using System.Xml;
@@ -130,6 +131,17 @@ namespace MTB.Tests
         {
             if (onOff == MTBOnOff.On)
                 On.Set();
+        }
+    }
+
+    /// <summary>Client sink for continual events: set when the position settles.</summary>
+    public class ContinualEventSink : MTBEventSinkBase
+    {
+        public readonly AutoResetEvent Settled = new AutoResetEvent(false);
+
+        public void OnPositionSettled(Hashtable positions)
+        {
+            Settled.Set();
         }
     }
 
