@@ -79,26 +79,43 @@ namespace MTB.Tests
             }
         }
 
-        const string PeCon =
-            "<Device Class='MTBCtrlDevicePeCon,MTBKernel' Name='PeCon' DisplayName='Incubation' External='false' CanNode='40' PortType='USB' PortNo='3' PortBaudAddr='0' RTSCTS='false'>" +
-            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPeCon</SimulationClass>" +
-            "<Simulation><ApplicationName>PeCon TempModule</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
-            "<Component Class='MTBCtrlIncubationTemperatureChannelPeCon,MTBKernel' Name='PeConTemp' DisplayName='Temperature' MTBId='MTBIncubationTemperatureChannel1' CANId='1'><Motorization>2</Motorization>" +
-            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='°C' Min='0' Max='100'/></PositionScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the PeCon incubation from its template as added: each channel's and sensor's set
+        /// value and each fan's speed set to two values and read back, one past the scale refused; the
+        /// channels and the humidity sensor switched on and off; the temperature switch moved.
+        /// </summary>
         [Fact]
-        public void PeConIncubationTemperatureIsSet()
+        public void PeConUnitsAreSetAndReadBack()
         {
-            using (CanServerRun run = Run(PeCon))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDevicePeCon", 3)))
             {
                 string clientID;
-                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBIncubationTemperatureChannel1", out clientID);
-
-                temperature.SetPosition(clientID, 37.0, "°C", MTBCmdSetModes.Synchronous);
-
-                Assert.Equal(37.0, temperature.GetTargetPosition("°C"), 1);
-                Assert.Equal(37.0, temperature.GetPosition("°C"), 1);
+                IMTBRoot root = run.Login(out clientID);
+                foreach (string id in new[] { "MTBIncubationTemperatureChannel1", "MTBIncubationCO2Channel", "MTBIncubationO2Channel", "MTBIncubationAirHeaterChannel",
+                    "MTBIncubationCirculatorChannel", "MTBIncubationHumiditySensor", "MTBIncubationCalibrationSensor", "MTBIncubationCO2Fan", "MTBIncubationAirHeaterFan" })
+                {
+                    IMTBContinual unit = (IMTBContinual)root.GetComponent(id);
+                    string scale = id == "MTBIncubationTemperatureChannel1" ? "°C" : "%";
+                    foreach (double value in new[] { 20.0, 60.0 })
+                    {
+                        Assert.True(unit.SetPosition(clientID, value, scale, MTBCmdSetModes.Synchronous), id);
+                        Assert.Equal(value, unit.GetPosition(scale), 1);
+                    }
+                    Assert.False(unit.SetPosition(clientID, 120, scale, MTBCmdSetModes.Synchronous), id);
+                    IMTBIncubationChannel channel = unit as IMTBIncubationChannel;
+                    foreach (MTBOnOff onOff in channel == null ? new MTBOnOff[0] : new[] { MTBOnOff.On, MTBOnOff.Off })
+                    {
+                        Assert.True(channel.SetOnOff(clientID, onOff, MTBCmdSetModes.Synchronous), id);
+                        Assert.Equal(onOff, channel.GetOnOff());
+                    }
+                }
+                IMTBChanger temperatureSwitch = (IMTBChanger)root.GetComponent("MTBIncubationTemperatureSwitch");
+                foreach (short position in new short[] { 2, 1 })
+                {
+                    Assert.True(temperatureSwitch.SetPosition(clientID, position, MTBCmdSetModes.Synchronous));
+                    Assert.Equal(position, temperatureSwitch.Position);
+                }
+                Assert.False(temperatureSwitch.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
             }
         }
 

@@ -92,7 +92,8 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// A stand-alone CAN29 node: answers the identity requests (class 0x18, number 2) from the
 	/// <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
-	/// BIOSDate, CPUType), everything else goes to its components. A node of it that takes files
+	/// BIOSDate, CPUType), those to another node of the port from its <Unit CanNode="node"> child,
+	/// everything else goes to its components. A node of it that takes files
 	/// hands the requests of the file download to FileRequest.
 	/// </summary>
 	public class MTBSimCan29Device : MTBSimBase
@@ -111,7 +112,9 @@ namespace ZENLELIO.MTB.Simulation
 		{
 			if (cmdClass == 0x18 && cmdNr == 2)
 			{
-				string value = (subNr >= 0 && subNr < s_Identity.Length && s_Identity[subNr] != null) ? Setting(s_Identity[subNr]) : null;
+				XmlNode unit = m_Settings == null ? null : m_Settings.SelectSingleNode("Unit[@CanNode='" + destAddr + "']");
+				string name = (subNr >= 0 && subNr < s_Identity.Length) ? s_Identity[subNr] : null;
+				string value = name == null ? null : unit == null ? Setting(name) : unit[name] == null ? null : unit[name].InnerText;
 				if (value != null)
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
 				return;
