@@ -25,25 +25,29 @@ namespace MTB.Tests
             return component;
         }
 
-        const string Linkam =
-            "<Device Class='MTBCtrlDeviceLinkam,MTBKernel' Name='Linkam' DisplayName='Linkam' External='false' PortType='RS232' PortNo='1'>" +
-            "<SimulationMode>true</SimulationMode><Components>" +
-            "<Component Class='MTBCtrlIncubationTemperatureChannelLinkam,MTBKernel' Name='LinkamTemp' DisplayName='Temperature' MTBId='MTBSampleTempering' CANId='1'>" +
-            "<Motorization>2</Motorization>" +
-            "<PositionScales><ADRange Min='-196000' Max='420000' MaxDeviation='100' TypDeviation='50'/><ScaledRange Unit='°C' Min='-196' Max='420'/></PositionScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the Linkam from its template as added: the stage temperature is set, the vacuum
+        /// limit (mbar, rescaled to the controller's limits) set to two values and read back, one past
+        /// the limits refused.
+        /// </summary>
         [Fact]
-        public void LinkamStageTemperatureIsSet()
+        public void LinkamTemperatureAndVacuumAreSet()
         {
-            using (CanServerRun run = Run(Linkam))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceLinkam", 1)))
             {
                 string clientID;
-                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBSampleTempering", out clientID);
+                IMTBRoot root = run.Login(out clientID);
+                IMTBContinual temperature = (IMTBContinual)root.GetComponent("MTBSampleTempering");
+                IMTBContinual vacuum = (IMTBContinual)root.GetComponent("MTBSampleVacuum");
 
                 temperature.SetPosition(clientID, 37.5, "°C", MTBCmdSetModes.Synchronous);
-
                 Assert.Equal(37.5, temperature.GetTargetPosition("°C"), 1);
+                foreach (double limit in new[] { 200.0, 500.0 })
+                {
+                    Assert.True(vacuum.SetPosition(clientID, limit, "mBar", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(limit, vacuum.GetTargetPosition("mBar"), 1);
+                }
+                Assert.False(vacuum.SetPosition(clientID, 1200, "mBar", MTBCmdSetModes.Synchronous));
             }
         }
 
