@@ -187,26 +187,36 @@ namespace MTB.Tests
             }
         }
 
-        const string XCite =
-            "<Device Class='MTBCtrlDeviceXCiteExacte,MTBKernel' Name='XCite' DisplayName='X-Cite' External='false' CanNode='0' PortType='RS232' PortNo='6' PortBaudAddr='19200' RTSCTS='false'>" +
-            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimXCite</SimulationClass><Components>" +
-            "<Component Class='MTBCtrlLampXCiteExacte,MTBKernel' Name='XCiteLamp' DisplayName='Lamp' MTBId='MTBRLHalogenLamp' CANId='1'><Motorization>2</Motorization>" +
-            "<LightPathLocation>Reflected</LightPathLocation>" +
-            "<PositionScales><ADRange Min='0' Max='100' MaxDeviation='0' TypDeviation='0'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
-            "<SpeedScales><ADRange Min='-100' Max='100'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the X-Cite from its template as added: the lamp's intensity (the iris opening)
+        /// set to two values and read back, one past the scale refused; every changer it brings moves.
+        /// </summary>
         [Fact]
-        public void XCiteLampIntensityIsSet()
+        public void XCitePartsAct()
         {
-            using (CanServerRun run = Run(XCite))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceXCiteExacte", 6)))
             {
                 string clientID;
-                IMTBLamp lamp = (IMTBLamp)Component(run, "MTBRLHalogenLamp", out clientID);
+                IMTBRoot root = run.Login(out clientID);
+                IMTBLamp lamp = (IMTBLamp)root.GetComponent("MTBRLHalogenLamp");
+                foreach (double value in new[] { 40.0, 70.0 })
+                {
+                    Assert.True(lamp.SetPosition(clientID, value, "%", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(value, lamp.GetPosition("%"), 1);
+                }
+                Assert.False(lamp.SetPosition(clientID, 120, "%", MTBCmdSetModes.Synchronous));
 
-                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
-
-                Assert.Equal(40, lamp.GetPosition("%"), 1);
+                IMTBDevice device = root.GetDevice(0);
+                for (int i = 0; i < device.GetComponentCount(); i++)
+                {
+                    IMTBChanger changer = device.GetComponent(i) as IMTBChanger;
+                    foreach (short position in changer == null ? new short[0] : new short[] { 2, 1 })
+                    {
+                        // a synchronous X-Cite move answers False once it has switched (030)
+                        changer.SetPosition(clientID, position, MTBCmdSetModes.Synchronous);
+                        Assert.Equal(position, changer.Position);
+                    }
+                }
             }
         }
 
