@@ -101,5 +101,31 @@ namespace MTB.Tests
                 Assert.Equal(2, shutter.Position);
             }
         }
+
+        /// <summary>
+        /// Issue 36: the focus stabilizer of the Autofocus and Definite Focus templates as added keeps
+        /// its period and exclusive mode and stabilizes once.
+        /// </summary>
+        [Fact]
+        public void FocusStabilizerKeepsPeriodAndExclusiveModeAndStabilizes()
+        {
+            foreach (string template in new[] { "Can29AutoFocus", "Can29DefiniteFocus" })
+                using (CanServerRun run = new CanServerRun(CanServerRun.Template(template, 13)))
+                {
+                    string id;
+                    IMTBFocusStabilizer stabilizer = (IMTBFocusStabilizer)run.Login(out id).GetComponent("MTBFocusStabilizer");
+                    foreach (uint period in new uint[] { 3000, 7000 })
+                    {
+                        stabilizer.Period = period;
+                        Assert.Equal(period, stabilizer.Period);
+                    }
+                    foreach (MTBOnOff mode in new[] { MTBOnOff.On, MTBOnOff.Off })
+                    {
+                        Assert.True(stabilizer.SetExclusiveMode(id, mode));
+                        Assert.Equal(mode, stabilizer.GetExclusiveModeOnOff());
+                    }
+                    Assert.True(stabilizer.StabilizeNow(MTBCmdSetModes.Synchronous));
+                }
+        }
     }
 }

@@ -12,7 +12,10 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// Focus stabilizer node (004 MTBCtrlCan29FocusStabilizer): keeps the monitoring registration
 	/// (class 0x19), answers the registration query (one part per registration, then the end) and
-	/// the status read (status and error: idle, none). The nodes the editor's pages send files to
+	/// the status read (status and error: idle, none); keeps the period and the exclusive mode it is
+	/// set to (class 0x19), answers their reads (class 0x18) and, while monitoring is registered,
+	/// reports them to the registering port (monitoring event, class 2); acknowledges a
+	/// stabilization (class 0x1A, answer class 1: no error). The nodes the editor's pages send files to
 	/// take them (FileRequest): 0x60 (the auto-focus page, PhxNode.AutoFocus) and 0x16 (the
 	/// Definite Focus 2 page); the version of the objective list the unit holds (class 0x18,
 	/// number 0xB3, sub 0x41, as the Definite Focus 2 page reads it) is the <Simulation> node's
@@ -21,8 +24,11 @@ namespace ZENLELIO.MTB.Simulation
 	public class MTBSimCan29FocusStabilizer : MTBSimCan29Device
 	{
 		private byte[] m_Registration;
+		private CanReply m_Monitor;
 		private ushort m_Status;
 		private ushort m_Error;
+		private byte[] m_Period = new byte[4];
+		private byte m_ExclusiveMode;
 
 		public MTBSimCan29FocusStabilizer(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -47,7 +53,10 @@ namespace ZENLELIO.MTB.Simulation
 				return;
 			}
 			if (cmdClass == (short)CanAddresses.CZCFS && subNr == (short)FcsCommandID.MonitoringRegistration)
+			{
 				m_Registration = bytes;
+				m_Monitor = reply;
+			}
 			else if (cmdClass == (short)CanAddresses.CZCFS && subNr == (short)FcsCommandID.MonitoringDeregistration)
 				m_Registration = null;
 			else if (cmdClass == (short)CommandClass.MonitoringCommand)
@@ -59,6 +68,33 @@ namespace ZENLELIO.MTB.Simulation
 			else if (cmdClass == (short)CanAddresses.CZCFM && subNr == (short)FcsStatID.CtrlBusyStatus)
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x07, cmdNr, subNr, pid,
 					new byte[] { bytes[0], (byte)(m_Status >> 8), (byte)m_Status, (byte)(m_Error >> 8), (byte)m_Error });
+			else if (cmdClass == (short)CanAddresses.CZCFS && (subNr == (short)FcsCommandID.SetPeriod || subNr == (short)FcsCommandID.SetPeriodLk) && bytes.Length >= 5)
+			{
+				Array.Copy(bytes, 1, m_Period, 0, 4);
+				Report(sourceAddr, destAddr, bytes[0], FcsStatID.Period, m_Period);
+			}
+			else if (cmdClass == (short)CanAddresses.CZCFS && (subNr == (short)FcsCommandID.SetExclusiveMode || subNr == (short)FcsCommandID.SetExclusiveModeLk) && bytes.Length >= 2)
+			{
+				m_ExclusiveMode = bytes[1];
+				Report(sourceAddr, destAddr, bytes[0], FcsStatID.ExclusiveMode, m_ExclusiveMode);
+			}
+			else if (cmdClass == (short)CanAddresses.CZCFM && subNr == (short)FcsCommandID.Period)
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x07, cmdNr, subNr, pid, new byte[] { bytes[0], m_Period[0], m_Period[1], m_Period[2], m_Period[3] });
+			else if (cmdClass == (short)CanAddresses.CZCFM && subNr == (short)FcsCommandID.ExclusiveMode)
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x07, cmdNr, subNr, pid, new byte[] { bytes[0], m_ExclusiveMode });
+			else if (cmdClass == (short)CanAddresses.CZCFZ && (subNr == (short)FcsCommandID.StabilizeNow || subNr == (short)FcsCommandID.StabilizeNowLk))
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, (short)FcsStatQueryID.CommandAcknowledge, cmdNr, subNr, pid, new byte[] { bytes[0], 0, 0 });
+		}
+
+		/// <summary>A monitoring event with the new value, while monitoring is registered.</summary>
+		private void Report(short host, short node, byte canID, FcsStatID stat, params byte[] value)
+		{
+			if (m_Registration == null)
+				return;
+			byte[] data = new byte[value.Length + 1];
+			data[0] = canID;
+			value.CopyTo(data, 1);
+			m_Monitor(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, (short)FcsStatQueryID.MonitoringEvent, (short)CommandClass.StabilizerCommand, (short)stat, 0, data);
 		}
 	}
 
