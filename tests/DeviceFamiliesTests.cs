@@ -25,25 +25,29 @@ namespace MTB.Tests
             return component;
         }
 
-        const string Linkam =
-            "<Device Class='MTBCtrlDeviceLinkam,MTBKernel' Name='Linkam' DisplayName='Linkam' External='false' PortType='RS232' PortNo='1'>" +
-            "<SimulationMode>true</SimulationMode><Components>" +
-            "<Component Class='MTBCtrlIncubationTemperatureChannelLinkam,MTBKernel' Name='LinkamTemp' DisplayName='Temperature' MTBId='MTBSampleTempering' CANId='1'>" +
-            "<Motorization>2</Motorization>" +
-            "<PositionScales><ADRange Min='-196000' Max='420000' MaxDeviation='100' TypDeviation='50'/><ScaledRange Unit='°C' Min='-196' Max='420'/></PositionScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the Linkam from its template as added: the stage temperature is set, the vacuum
+        /// limit (mbar, rescaled to the controller's limits) set to two values and read back, one past
+        /// the limits refused.
+        /// </summary>
         [Fact]
-        public void LinkamStageTemperatureIsSet()
+        public void LinkamTemperatureAndVacuumAreSet()
         {
-            using (CanServerRun run = Run(Linkam))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceLinkam", 1)))
             {
                 string clientID;
-                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBSampleTempering", out clientID);
+                IMTBRoot root = run.Login(out clientID);
+                IMTBContinual temperature = (IMTBContinual)root.GetComponent("MTBSampleTempering");
+                IMTBContinual vacuum = (IMTBContinual)root.GetComponent("MTBSampleVacuum");
 
                 temperature.SetPosition(clientID, 37.5, "°C", MTBCmdSetModes.Synchronous);
-
                 Assert.Equal(37.5, temperature.GetTargetPosition("°C"), 1);
+                foreach (double limit in new[] { 200.0, 500.0 })
+                {
+                    Assert.True(vacuum.SetPosition(clientID, limit, "mBar", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(limit, vacuum.GetTargetPosition("mBar"), 1);
+                }
+                Assert.False(vacuum.SetPosition(clientID, 1200, "mBar", MTBCmdSetModes.Synchronous));
             }
         }
 
@@ -79,26 +83,43 @@ namespace MTB.Tests
             }
         }
 
-        const string PeCon =
-            "<Device Class='MTBCtrlDevicePeCon,MTBKernel' Name='PeCon' DisplayName='Incubation' External='false' CanNode='40' PortType='USB' PortNo='3' PortBaudAddr='0' RTSCTS='false'>" +
-            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPeCon</SimulationClass>" +
-            "<Simulation><ApplicationName>PeCon TempModule</ApplicationName><ApplicationVersion>1.00</ApplicationVersion></Simulation><Components>" +
-            "<Component Class='MTBCtrlIncubationTemperatureChannelPeCon,MTBKernel' Name='PeConTemp' DisplayName='Temperature' MTBId='MTBIncubationTemperatureChannel1' CANId='1'><Motorization>2</Motorization>" +
-            "<PositionScales><ADRange Min='0' Max='1000' MaxDeviation='2' TypDeviation='1'/><ScaledRange Unit='°C' Min='0' Max='100'/></PositionScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the PeCon incubation from its template as added: each channel's and sensor's set
+        /// value and each fan's speed set to two values and read back, one past the scale refused; the
+        /// channels and the humidity sensor switched on and off; the temperature switch moved.
+        /// </summary>
         [Fact]
-        public void PeConIncubationTemperatureIsSet()
+        public void PeConUnitsAreSetAndReadBack()
         {
-            using (CanServerRun run = Run(PeCon))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDevicePeCon", 3)))
             {
                 string clientID;
-                IMTBContinual temperature = (IMTBContinual)Component(run, "MTBIncubationTemperatureChannel1", out clientID);
-
-                temperature.SetPosition(clientID, 37.0, "°C", MTBCmdSetModes.Synchronous);
-
-                Assert.Equal(37.0, temperature.GetTargetPosition("°C"), 1);
-                Assert.Equal(37.0, temperature.GetPosition("°C"), 1);
+                IMTBRoot root = run.Login(out clientID);
+                foreach (string id in new[] { "MTBIncubationTemperatureChannel1", "MTBIncubationCO2Channel", "MTBIncubationO2Channel", "MTBIncubationAirHeaterChannel",
+                    "MTBIncubationCirculatorChannel", "MTBIncubationHumiditySensor", "MTBIncubationCalibrationSensor", "MTBIncubationCO2Fan", "MTBIncubationAirHeaterFan" })
+                {
+                    IMTBContinual unit = (IMTBContinual)root.GetComponent(id);
+                    string scale = id == "MTBIncubationTemperatureChannel1" ? "°C" : "%";
+                    foreach (double value in new[] { 20.0, 60.0 })
+                    {
+                        Assert.True(unit.SetPosition(clientID, value, scale, MTBCmdSetModes.Synchronous), id);
+                        Assert.Equal(value, unit.GetPosition(scale), 1);
+                    }
+                    Assert.False(unit.SetPosition(clientID, 120, scale, MTBCmdSetModes.Synchronous), id);
+                    IMTBIncubationChannel channel = unit as IMTBIncubationChannel;
+                    foreach (MTBOnOff onOff in channel == null ? new MTBOnOff[0] : new[] { MTBOnOff.On, MTBOnOff.Off })
+                    {
+                        Assert.True(channel.SetOnOff(clientID, onOff, MTBCmdSetModes.Synchronous), id);
+                        Assert.Equal(onOff, channel.GetOnOff());
+                    }
+                }
+                IMTBChanger temperatureSwitch = (IMTBChanger)root.GetComponent("MTBIncubationTemperatureSwitch");
+                foreach (short position in new short[] { 2, 1 })
+                {
+                    Assert.True(temperatureSwitch.SetPosition(clientID, position, MTBCmdSetModes.Synchronous));
+                    Assert.Equal(position, temperatureSwitch.Position);
+                }
+                Assert.False(temperatureSwitch.SetPosition(clientID, (short)3, MTBCmdSetModes.Synchronous));
             }
         }
 
@@ -166,26 +187,36 @@ namespace MTB.Tests
             }
         }
 
-        const string XCite =
-            "<Device Class='MTBCtrlDeviceXCiteExacte,MTBKernel' Name='XCite' DisplayName='X-Cite' External='false' CanNode='0' PortType='RS232' PortNo='6' PortBaudAddr='19200' RTSCTS='false'>" +
-            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimXCite</SimulationClass><Components>" +
-            "<Component Class='MTBCtrlLampXCiteExacte,MTBKernel' Name='XCiteLamp' DisplayName='Lamp' MTBId='MTBRLHalogenLamp' CANId='1'><Motorization>2</Motorization>" +
-            "<LightPathLocation>Reflected</LightPathLocation>" +
-            "<PositionScales><ADRange Min='0' Max='100' MaxDeviation='0' TypDeviation='0'/><ScaledRange Unit='%' Min='0' Max='100'/></PositionScales>" +
-            "<SpeedScales><ADRange Min='-100' Max='100'/><ScaledRange Unit='%/s' Min='-100' Max='100'/></SpeedScales>" +
-            "</Component></Components></Device>";
-
+        /// <summary>
+        /// Issue 36: the X-Cite from its template as added: the lamp's intensity (the iris opening)
+        /// set to two values and read back, one past the scale refused; every changer it brings moves.
+        /// </summary>
         [Fact]
-        public void XCiteLampIntensityIsSet()
+        public void XCitePartsAct()
         {
-            using (CanServerRun run = Run(XCite))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceXCiteExacte", 6)))
             {
                 string clientID;
-                IMTBLamp lamp = (IMTBLamp)Component(run, "MTBRLHalogenLamp", out clientID);
+                IMTBRoot root = run.Login(out clientID);
+                IMTBLamp lamp = (IMTBLamp)root.GetComponent("MTBRLHalogenLamp");
+                foreach (double value in new[] { 40.0, 70.0 })
+                {
+                    Assert.True(lamp.SetPosition(clientID, value, "%", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(value, lamp.GetPosition("%"), 1);
+                }
+                Assert.False(lamp.SetPosition(clientID, 120, "%", MTBCmdSetModes.Synchronous));
 
-                Assert.True(lamp.SetPosition(clientID, 40, "%", MTBCmdSetModes.Synchronous));
-
-                Assert.Equal(40, lamp.GetPosition("%"), 1);
+                IMTBDevice device = root.GetDevice(0);
+                for (int i = 0; i < device.GetComponentCount(); i++)
+                {
+                    IMTBChanger changer = device.GetComponent(i) as IMTBChanger;
+                    foreach (short position in changer == null ? new short[0] : new short[] { 2, 1 })
+                    {
+                        // a synchronous X-Cite move answers False once it has switched (030)
+                        changer.SetPosition(clientID, position, MTBCmdSetModes.Synchronous);
+                        Assert.Equal(position, changer.Position);
+                    }
+                }
             }
         }
 
