@@ -5,6 +5,7 @@
 // and passes what is sent there to its components.
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -92,8 +93,17 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// A stand-alone CAN29 node: answers the identity requests (class 0x18, number 2) from the
 	/// <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
-	/// BIOSDate, CPUType), everything else goes to its components. A node of it that takes files
-	/// hands the requests of the file download to FileRequest.
+	/// BIOSDate, CPUType) and keeps the node's descriptor entries (004 MTBCtrlCan29Device and 006
+	/// MTBConfigIOCAN29: number 21; read class 0x18 sub 4, the working value sub 6; write class 0x19
+	/// sub 0x10, the working value sub 5, answered 0 (done); lock class 0x19 sub 0x20, answered with
+	/// the lock state; update sub 0x1F, which ends the lock, answered 0). Both kinds of entry are one value here. A read
+	/// is answered with the descriptor id, entry number, format and value, format 0 (no data) for
+	/// an entry never set; start values from <Descriptor Id="hex" Entry="hex" Format="n">value
+	/// </Descriptor> of the <Simulation> node. Values go big-endian on the bus. It answers them at
+	/// whatever node they are sent to, as its components do; a subclass holding several nodes
+	/// passes on only what its descriptor node gets (MTBSimPhoenix: 0x19). Everything else goes
+	/// to its components. A node of it that takes files hands the requests of the file download to
+	/// FileRequest.
 	/// </summary>
 	public class MTBSimCan29Device : MTBSimBase
 	{
@@ -101,10 +111,49 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>The file being downloaded (null: none) and its device path.</summary>
 		private byte[] m_File;
 		private string m_FilePath;
+		/// <summary>Descriptor entries (key: id and entry number): format byte, then the value.</summary>
+		private Hashtable m_Descriptors = new Hashtable();
+		private byte m_DescriptorLock;
 
 		public MTBSimCan29Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
+		}
+
+		public override void InitFromXML(XmlNode node)
+		{
+			base.InitFromXML(node);
+			foreach (XmlNode entry in node.SelectNodes("Descriptor"))
+				SetDescriptor(Int32.Parse(entry.Attributes["Id"].Value, NumberStyles.HexNumber), Int32.Parse(entry.Attributes["Entry"].Value, NumberStyles.HexNumber),
+					Byte.Parse(entry.Attributes["Format"].Value), entry.InnerText);
+		}
+
+		/// <summary>
+		/// Sets a descriptor entry of the node: format 1 text, 2/3 (signed/unsigned) byte, 4/5 short,
+		/// 6/7 long, 16 float, 17 double.
+		/// </summary>
+		public void SetDescriptor(int id, int entry, byte format, string value)
+		{
+			byte[] bytes;
+			if (format == 1)
+				bytes = Encoding.ASCII.GetBytes(value + "\0");
+			else if (format >= 16)
+			{
+				bytes = format == 16 ? BitConverter.GetBytes(Single.Parse(value, CultureInfo.InvariantCulture)) : BitConverter.GetBytes(Double.Parse(value, CultureInfo.InvariantCulture));
+				if (BitConverter.IsLittleEndian)
+					Array.Reverse(bytes);
+			}
+			else
+			{
+				long v = Int64.Parse(value, CultureInfo.InvariantCulture);
+				bytes = new byte[format < 4 ? 1 : format < 6 ? 2 : 4];
+				for (int i = 0; i < bytes.Length; i++)
+					bytes[i] = (byte)(v >> (8 * (bytes.Length - 1 - i)));
+			}
+			byte[] stored = new byte[bytes.Length + 1];
+			stored[0] = format;
+			bytes.CopyTo(stored, 1);
+			m_Descriptors[(id << 8) | entry] = stored;
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -116,7 +165,42 @@ namespace ZENLELIO.MTB.Simulation
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
 				return;
 			}
-			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+			byte[] answer = cmdNr == 21 ? DescriptorRequest(cmdClass, subNr, data as byte[]) : null;
+			if (answer != null)
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
+			else
+				base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+
+		/// <summary>The answer to a descriptor request (command number 21); null: no such request.</summary>
+		private byte[] DescriptorRequest(short cmdClass, short subNr, byte[] d)
+		{
+			if (cmdClass == 0x18 && (subNr == 4 || subNr == 6) && d != null && d.Length >= 3)
+			{
+				byte[] stored = (byte[])m_Descriptors[(d[0] << 16) | (d[1] << 8) | d[2]] ?? new byte[] { 0 };
+				byte[] answer = new byte[3 + stored.Length];
+				Array.Copy(d, answer, 3);
+				stored.CopyTo(answer, 3);
+				return answer;
+			}
+			if (cmdClass == 0x19 && (subNr == 0x10 || subNr == 5) && d != null && d.Length >= 4)
+			{
+				byte[] stored = new byte[d.Length - 3];
+				Array.Copy(d, 3, stored, 0, stored.Length);
+				m_Descriptors[(d[0] << 16) | (d[1] << 8) | d[2]] = stored;
+				return new byte[] { 0, 0 };
+			}
+			if (cmdClass == 0x19 && subNr == 0x20 && d != null && d.Length >= 1)
+			{
+				m_DescriptorLock = d[0];
+				return new byte[] { m_DescriptorLock };
+			}
+			if (cmdClass == 0x19 && subNr == 0x1F)
+			{
+				m_DescriptorLock = 0;
+				return new byte[] { 0 };
+			}
+			return null;
 		}
 
 		/// <summary>

@@ -1,18 +1,16 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the master control of a
 // CAN29 stand (node 0x19). It answers the connection check, the identity (MTBSimCan29Device) and
-// the number of positions of a wheel (<Wheel Nr="..">positions</Wheel>), keeps the descriptor
-// entries (start values <Descriptor Id="hex" Entry="hex" Format="n">value</Descriptor>) that are
-// read and written, and grants admin rights when the login's password equals <AdminPassword>; all
-// from its <Simulation> node. Values go big-endian on the bus. Its BIOS node (21) takes the file
-// download (MTBSimCan29Device.FileRequest), into the folder MTBSimPhoenix<port number>.
+// the number of positions of a wheel (<Wheel Nr="..">positions</Wheel>), the descriptor entries
+// (MTBSimCan29Device: at node 0x19 only) and grants admin rights when the login's password
+// equals <AdminPassword>; all from its <Simulation> node. Values go big-endian on the bus. Its
+// BIOS node (21) takes the file download (MTBSimCan29Device.FileRequest), into the folder
+// MTBSimPhoenix<port number>.
 // The stand's parts, for the motorization query (0xa0/254: the Motorization attribute of the part
 // with that Nr, 0 where none),
 // are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
 // </Servo> (0xa2: 5 positions, 6 deviations) and <Axis Nr=".." Motorization=".." TypDeviation=".."
 // MaxDeviation=".."/> (0xa3/6 deviations).
 using System;
-using System.Collections;
-using System.Globalization;
 using System.Text;
 using System.Xml;
 using BelbeNia;
@@ -21,37 +19,9 @@ namespace ZENLELIO.MTB.Simulation
 {
 	public class MTBSimPhoenix : MTBSimCan29Device
 	{
-		private Hashtable m_Descriptors = new Hashtable();
-
 		public MTBSimPhoenix(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
-		}
-
-		public override void InitFromXML(XmlNode node)
-		{
-			base.InitFromXML(node);
-			foreach (XmlNode entry in node.SelectNodes("Descriptor"))
-			{
-				byte format = Byte.Parse(entry.Attributes["Format"].Value);
-				byte[] value;
-				if (format == 1)
-				{
-					value = Encoding.ASCII.GetBytes(entry.InnerText + "\0");
-				}
-				else
-				{
-					int size = format < 4 ? 1 : format < 6 ? 2 : 4;
-					long v = Int64.Parse(entry.InnerText);
-					value = new byte[size];
-					for (int i = 0; i < size; i++)
-						value[i] = (byte)(v >> (8 * (size - 1 - i)));
-				}
-				byte[] stored = new byte[value.Length + 1];
-				stored[0] = format;
-				value.CopyTo(stored, 1);
-				m_Descriptors[Key(UInt16.Parse(entry.Attributes["Id"].Value, NumberStyles.HexNumber), Byte.Parse(entry.Attributes["Entry"].Value, NumberStyles.HexNumber))] = stored;
-			}
 		}
 
 		/// <summary>The part's number followed by the values, each of the given size.</summary>
@@ -63,11 +33,6 @@ namespace ZENLELIO.MTB.Simulation
 				for (int i = 0; i < size; i++)
 					answer[1 + v * size + i] = (byte)(values[v] >> (8 * (size - 1 - i)));
 			return answer;
-		}
-
-		private static int Key(int id, int entry)
-		{
-			return (id << 8) | entry;
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -104,24 +69,6 @@ namespace ZENLELIO.MTB.Simulation
 					answer = Values(d[0], size, Int32.Parse(part.InnerText));
 				else if (part != null)
 					answer = Values(d[0], size, Int32.Parse(part.Attributes["TypDeviation"].Value), Int32.Parse(part.Attributes["MaxDeviation"].Value));
-			}
-			else if (cmdClass == 0x18 && cmdNr == 21 && subNr == 4)
-			{
-				byte[] stored = (byte[])m_Descriptors[Key((d[0] << 8) | d[1], d[2])] ?? new byte[] { 0 };
-				answer = new byte[3 + stored.Length];
-				Array.Copy(d, answer, 3);
-				stored.CopyTo(answer, 3);
-			}
-			else if (cmdClass == 0x19 && cmdNr == 21 && subNr == 0x10)
-			{
-				byte[] stored = new byte[d.Length - 3];
-				Array.Copy(d, 3, stored, 0, stored.Length);
-				m_Descriptors[Key((d[0] << 8) | d[1], d[2])] = stored;
-				answer = new byte[] { 0, 0 };
-			}
-			else if (cmdClass == 0x19 && cmdNr == 21 && (subNr == 0x20 || subNr == 0x1F))
-			{
-				answer = new byte[] { 0 };
 			}
 			else if (cmdClass == 25 && cmdNr == 160 && subNr == 128)
 			{
