@@ -261,6 +261,75 @@ namespace MTB.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 39: each part of a stand's template, as added, set to two values (a changer to 2
+        /// and back to 1, a continual part to a quarter and three quarters of its range) and read
+        /// back, then once beyond its range, which a changer, servo or lamp refuses and an axis
+        /// answers at its end (023); the other parts keep their positions (changers on one CAN id
+        /// are one part). A halogen lamp the RL/TL switch has made inactive is set once the switch
+        /// is turned to it. The manager's parfocal correction on and off.
+        /// </summary>
+        [Theory]
+        [InlineData("MTBCtrlDevicePhoenix")]
+        [InlineData("MTBCtrlDeviceAquila")]
+        [InlineData("MTBCtrlDeviceAurora")]
+        [InlineData("MTBCtrlDeviceAxioImagerZ2")]
+        [InlineData("MTBCtrlDeviceCan29Stands")]
+        [InlineData("PhxStand")]
+        public void StandTemplatePartsAreSetOnTheirOwn(string stand)
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template(stand, 11)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBDevice device = root.GetDevice(0);
+                var parts = new System.Collections.Generic.List<IMTBComponent>();
+                for (int i = 0; i < device.GetComponentCount(); i++)
+                    if (device.GetComponent(i) is IMTBChanger || device.GetComponent(i) is IMTBContinual)
+                        parts.Add(device.GetComponent(i));
+                // the changers first: the RL/TL switch turns while the lamps are all at their start
+                parts.Sort((a, b) => (b is IMTBChanger).CompareTo(a is IMTBChanger));
+                IMTBChanger rltl = (IMTBChanger)root.GetComponent("MTBRLTLSwitch");
+                foreach (IMTBComponent part in parts)
+                {
+                    IMTBChanger changer = part as IMTBChanger;
+                    IMTBContinual continual = part as IMTBContinual;
+                    if (part is IMTBLamp && !((IMTBLamp)part).IsActive)
+                        Assert.True(rltl.SetPosition(clientID, (short)(3 - rltl.Position), MTBCmdSetModes.Synchronous));
+                    string unit = continual == null ? null : continual.GetPositionUnit(0);
+                    double min = continual == null ? 1 : continual.GetMinPosition(unit), max = continual == null ? changer.MaxPosition : continual.GetMaxPosition(unit);
+                    double[] values = changer != null ? new double[] { 2, 1, max + 1 } : new[] { min + (max - min) / 4, min + (max - min) * 3 / 4, max + (max - min) };
+                    double[] before = Positions(parts);
+                    for (int k = 0; k < 3; k++)
+                    {
+                        bool set = changer != null ? changer.SetPosition(clientID, (short)values[k], MTBCmdSetModes.Synchronous) : continual.SetPosition(clientID, values[k], unit, MTBCmdSetModes.Synchronous);
+                        Assert.True(set == (k < 2 || part is IMTBAxis), part.ID + " to " + values[k] + ": " + set);
+                        double value = k < 2 ? values[k] : part is IMTBAxis ? max : values[1];
+                        double[] after = Positions(parts);
+                        // NaN: a lamp made inactive, which answers no position
+                        for (int j = 0; j < parts.Count; j++)
+                            Assert.False(Math.Abs((parts[j] == part || (changer != null && parts[j] is IMTBChanger && parts[j].CanID == part.CanID) ? value : before[j]) - after[j]) > (max - min) / 100,
+                                parts[j].ID + " after " + part.ID + " to " + values[k] + ": " + after[j]);
+                    }
+                }
+                IMTBMicroscopeManager manager = root.GetComponent("MTBMicroscopeManager") as IMTBMicroscopeManager;
+                if (manager != null)
+                {
+                    manager.ParfocalCorrection = MTBOnOff.On;
+                    Assert.Equal(MTBOnOff.On, manager.ParfocalCorrection);
+                    manager.ParfocalCorrection = MTBOnOff.Off;
+                    Assert.Equal(MTBOnOff.Off, manager.ParfocalCorrection);
+                }
+            }
+        }
+
+        /// <summary>The positions of the parts: a changer's, a continual part's in its first unit, NaN for a lamp made inactive (it answers none).</summary>
+        static double[] Positions(System.Collections.Generic.List<IMTBComponent> parts)
+        {
+            return parts.ConvertAll(p => p is IMTBChanger ? ((IMTBChanger)p).Position : p is IMTBLamp && !((IMTBLamp)p).IsActive ? double.NaN
+                : ((IMTBContinual)p).GetPosition(((IMTBContinual)p).GetPositionUnit(0))).ToArray();
+        }
+
         /// <summary>An axis component with the AD range -500000..500000 as -50000..50000 µm.</summary>
         static string Axis(string cls, string mtbId, int canId)
         {
