@@ -233,6 +233,48 @@ namespace MTB.Tests
             form.Dispose();
         }
 
+        /// <summary>
+        /// Issue 35: the component list keeps one entry per text, so each slot of the catalogue offers
+        /// its templates under texts of their own (as MainForm.UpdateComponentList makes them); the
+        /// CSU's own changer, hidden behind the Axio Imager D1's "Changer" before, is put back into
+        /// its slot through the list's Add and served.
+        /// </summary>
+        [Fact]
+        public void ComponentListOffersEveryTemplateOfASlot()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            ListView list = Field<ListView>(form, "compList");
+            PumpUntil(() => tree.Nodes.Count == 3);
+
+            foreach (string types in form.XMTBComponents.Select("//Node/Child").Cast<XPathNavigator>().Select(c => string.Join(" or ", c.Select("Type").Cast<XPathNavigator>().Select(t => "@Type='" + t.Value + "'"))).Distinct())
+            {
+                string[] texts = form.XMTBComponents.Select("/MTBComponents/Nodes/Node[" + types + "]").Cast<XPathNavigator>().Select(node =>
+                    ZENLELIO.MTB.Config.MTBConfigResource.GetComponentName(node.SelectSingleNode("Configuration/child::node()[@Name='" + node.GetAttribute("Name", "") + "']"), node)).ToArray();
+                Assert.True(texts.Distinct().Count() == texts.Length, types + ": " + string.Join(", ", texts));
+            }
+
+            // the CSU in the active configuration, another family's changer in its changer slot
+            TreeNode csu = form.ReplaceNode(tree.Nodes[1].Nodes[5], "MTBCtrlDeviceCSU");
+            form.ReplaceNode(csu.Nodes[0], "MTBCtrlChangerAxioImagerD1");
+            Application.DoEvents();
+            ListViewItem own = list.Items.Cast<ListViewItem>().Single(item => ((ZENLELIO.MTB.Config.MTBConfigCompListTag)item.Tag).Id == "MTBCtrlChangerCSU");
+            own.Selected = true;
+            Field<Button>(form, "addComp").PerformClick();
+            TreeNode active = tree.Nodes[1];
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//Device[@Name='MTBCtrlDeviceCSU']/Components/Component[@Class='MTBCtrlChangerCSU,MTBKernel']") != null);
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            connection.Init(id);
+            Assert.Equal(own.Text, connection.GetRoot(id).GetComponent("MTBChanger").Name);
+            connection.Logout(id);
+            PumpUntil(() => tree.Nodes.Count == 3 && tree.Nodes[1] != active);
+            form.Dispose();
+        }
+
         [Fact]
         public void UserComponentDialogsAddEntries()
         {
