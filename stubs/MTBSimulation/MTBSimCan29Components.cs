@@ -38,10 +38,7 @@ namespace ZENLELIO.MTB.Simulation
 		{
 			if (data == null || data.Length == 0 || data[0] != m_CanID)
 				return;
-			lock (this)
-			{
-				Handle(node, host, cmdClass, cmdNr, subNr, pid, data, reply);
-			}
+			Handle(node, host, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 
 		protected abstract void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply);
@@ -72,7 +69,11 @@ namespace ZENLELIO.MTB.Simulation
 			return v;
 		}
 
-		/// <summary>Moves to the target: busy for a time that grows with the distance, then done.</summary>
+		/// <summary>
+		/// Moves to the target: busy for a time that grows with the distance, then done. No lock is
+		/// held while a message goes out: the kernel handles a monitoring message or a late reply at
+		/// once and may ask the node again from there (020 ProcessStatus reads the position back).
+		/// </summary>
 		protected void Move(int target, ThreadStart done)
 		{
 			m_Moving = true;
@@ -80,12 +81,9 @@ namespace ZENLELIO.MTB.Simulation
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				Thread.Sleep(duration);
-				lock (this)
-				{
-					m_Position = target;
-					m_Moving = false;
-					done();
-				}
+				m_Position = target;
+				m_Moving = false;
+				done();
 			});
 		}
 	}
