@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 using ZENLELIO.MTB.Api;
@@ -5,7 +6,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 9: stand-alone CAN29 parts of 043 (DL450 contrast changer) and 044 (WSB500 piezo focus)
+    /// Issue 9: stand-alone CAN29 parts of 043 (DL450) and 044 (WSB500 piezo focus)
     /// in simulation mode, from the server's start: a client moves them and reads the result back.
     /// </summary>
     public class Can29PartsTests
@@ -38,26 +39,41 @@ namespace MTB.Tests
             return connection.GetRoot(id);
         }
 
+        /// <summary>
+        /// Issue 38: the DL450's five parts from its catalogue template as added, each on a CAN id of its
+        /// own: each changer takes 2 while the others keep theirs, the lamp and the servo take two values,
+        /// a position past the changer's last is refused, and the server answers after the moves.
+        /// </summary>
         [Fact]
-        public void DL450ContrastChangerMovesToPosition2()
+        public void DL450PartsFromTheTemplateAreSetOnTheirOwn()
         {
-            using (var server = Start("MTBCtrlDL450Device", "AZO",
-                @"<Component Class='MTBCtrlDL450ContrastChanger,MTBKernel' Name='Contrast' DisplayName='Contrast' MTBId='MTBContrastChanger' CANId='1'>
-                    <Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions>
-                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29MultipleClientChanger</SimulationClass>
-                    <ChangerElements>
-                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='BF' DisplayName='BF' Position='0'/>
-                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='DF' DisplayName='DF' Position='1'/>
-                      <Element Class='MTBCtrlChangerElement,MTBKernel' Name='Pol' DisplayName='Pol' Position='2'/>
-                    </ChangerElements>
-                  </Component>"))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDL450Device", 13)))
             {
                 string id;
-                IMTBChanger changer = (IMTBChanger)Login(out id).GetComponent("MTBContrastChanger");
-
-                Assert.True(changer.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
-
-                Assert.Equal(2, changer.Position);
+                IMTBRoot root = run.Login(out id);
+                string[] ids = { "MTBDL450BestModeOnOffChanger", "MTBDL450ContrastChanger", "MTBDL450Shutter" };
+                IMTBChanger[] changers = Array.ConvertAll(ids, c => (IMTBChanger)root.GetComponent(c));
+                IMTBContinual lamp = (IMTBContinual)root.GetComponent("MTBDL450ColdLightSource");
+                IMTBContinual servo = (IMTBContinual)root.GetComponent("MTBDL450ContrastAdjust");
+                for (int i = 0; i < changers.Length; i++)
+                {
+                    Assert.True(changers[i].SetPosition(id, (short)2, MTBCmdSetModes.Synchronous), ids[i]);
+                    for (int j = 0; j < changers.Length; j++)
+                        Assert.True(changers[j].Position == (j <= i ? 2 : 1), ids[j] + " after " + ids[i]);
+                }
+                foreach (IMTBChanger changer in changers)
+                {
+                    Assert.True(changer.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous), changer.Name);
+                    Assert.Equal(1, changer.Position);
+                }
+                Assert.False(changers[1].SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
+                foreach (int value in new[] { 30, 80 })
+                {
+                    Assert.True(lamp.SetPosition(id, value, "%", MTBCmdSetModes.Synchronous));
+                    Assert.True(servo.SetPosition(id, 110 - value, "%", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(value, lamp.GetPosition("%"), 1);
+                    Assert.Equal(110 - value, servo.GetPosition("%"), 1);
+                }
             }
         }
 
