@@ -174,29 +174,26 @@ namespace MTB.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 38: the MiniMot stage from its catalogue template as added: each axis (channel 1 and 2,
+        /// each with the software limits it reads) takes two positions while the other keeps its own,
+        /// and a target past the axis's range is refused.
+        /// </summary>
         [Fact]
-        public void MiniMotStageXMovesTo500()
+        public void MiniMotStageFromTheTemplateMovesEachAxis()
         {
-            string axis = "<Motorization>2</Motorization><SettleWaitTime>100</SettleWaitTime><PositionScales><ADRange Min='-100000' Max='100000' MaxDeviation='1' TypDeviation='1'/><ScaledRange Unit='µm' Min='-100000' Max='100000'/></PositionScales><SpeedScales><ADRange Min='-1000' Max='1000'/><ScaledRange Unit='µm/s' Min='-1000' Max='1000'/></SpeedScales><PositionAccelerationScales><ADRange Min='1' Max='100'/><ScaledRange Unit='%' Min='1' Max='100'/></PositionAccelerationScales>";
-            using (var server = Start(
-                @"<Device Class='MTBCtrlDeviceMiniMot,MTBKernel' Name='MiniMot' DisplayName='MiniMot' External='false' CanNode='' PortType='RS232' PortNo='26' PortBaudAddr='9600' RTSCTS='false'>
-                    <SimulationMode>true</SimulationMode>
-                    <SimulationClass>ZENLELIO.MTB.Simulation.MTBSimMiniMot</SimulationClass>
-                    <Simulation><ApplicationVersion>60.0</ApplicationVersion><State Key='1l5'>FFFE7960</State><State Key='1l6'>000186A0</State></Simulation>
-                    <Components>
-                      <Component Class='MTBCtrlStageMiniMot,MTBKernel' Name='Stage' DisplayName='Stage' MTBId='MTBStage' CANId='0'>
-                        <XAxis Class='MTBCtrlStageMiniMotAxis,MTBKernel' Name='X' DisplayName='X' MTBId='MTBStageAxisX' CANId='1'>" + axis + @"</XAxis>
-                        <YAxis Class='MTBCtrlStageMiniMotAxis,MTBKernel' Name='Y' DisplayName='Y' MTBId='MTBStageAxisY' CANId='2'>" + axis + @"</YAxis>
-                      </Component>
-                    </Components>
-                  </Device>"))
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceMiniMot", 26)))
             {
                 string id;
-                IMTBStageAxis x = ((IMTBStage)Component(server, "MTBStage", out id)).XAxis;
+                IMTBStage stage = (IMTBStage)run.Login(out id).GetComponent("MTBStage");
 
-                Assert.True(x.SetPosition(id, 500.0, "µm", MTBCmdSetModes.Synchronous));
-
-                Assert.True(Eventually(() => x.GetPosition("µm") == 500));
+                foreach (double y in new[] { -40000.0, 40000.0 })
+                {
+                    Assert.True(stage.YAxis.SetPosition(id, y, "µm", MTBCmdSetModes.Synchronous));
+                    Assert.True(stage.XAxis.SetPosition(id, y / 2, "µm", MTBCmdSetModes.Synchronous));
+                    Assert.True(Eventually(() => stage.YAxis.GetPosition("µm") == y && stage.XAxis.GetPosition("µm") == y / 2), y.ToString());
+                }
+                Assert.False(stage.YAxis.SetPosition(id, 150000.0, "µm", MTBCmdSetModes.Synchronous));
             }
         }
     }
