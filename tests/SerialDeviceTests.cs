@@ -196,5 +196,28 @@ namespace MTB.Tests
                 Assert.False(stage.YAxis.SetPosition(id, 150000.0, "µm", MTBCmdSetModes.Synchronous));
             }
         }
+
+        /// <summary>
+        /// Issue 38: the CSU's shutter from the device template as added opens and closes ("SHO" and
+        /// "SHC", read as "SH ?") and refuses a third position; the template has no slot for the plain
+        /// CSU changer, which has no command.
+        /// </summary>
+        [Fact]
+        public void CSUShutterFromTheTemplateOpensAndCloses()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceCSU", 21)))
+            {
+                string id;
+                IMTBRoot root = run.Login(out id);
+                IMTBShutter shutter = (IMTBShutter)root.GetComponent("MTBShutter");
+
+                Assert.True(shutter.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous));
+                Assert.Equal(2, shutter.Position);
+                Assert.True(shutter.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous));
+                Assert.Equal(1, shutter.Position);
+                Assert.False(shutter.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
+                Assert.Null(root.GetComponent("MTBChanger"));
+            }
+        }
     }
 }

@@ -10,7 +10,8 @@ namespace ZENLELIO.MTB.Simulation
 {
 	/// <summary>
 	/// Spinning-disk unit (046): text lines "KEY [args] value" set a value, "KEY [args] ?" read it;
-	/// answers are the value, CR, status ('A' done, 'N' error) and the prompt '>'.
+	/// the shutter's "SHO" and "SHC" set "SH" to OPEN and CLOSED. Answers are the value, CR, status
+	/// ('A' done, 'N' error) and the prompt '>'.
 	/// </summary>
 	public class MTBSimCSU : MTBSimBase
 	{
@@ -32,6 +33,8 @@ namespace ZENLELIO.MTB.Simulation
 		protected override object Request(CZCom_MessageType type, object data)
 		{
 			string line = Convert.ToString(data).TrimEnd('\r');
+			if (line == "SHO" || line == "SHC")
+				line = "SH " + (line == "SHO" ? "OPEN" : "CLOSED");
 			int split = line.LastIndexOf(' ');
 			if (split < 0)
 				return "\rN>";
