@@ -127,5 +127,29 @@ namespace MTB.Tests
                 Assert.Equal(MTBTriggerMode.focusTrigger, trigger.GetTriggerMode());
             }
         }
+
+        /// <summary>
+        /// Issue 38: the Vitro's focus mode from the templates of its interface, focus and Z positioning
+        /// devices as added, its elements of the focus mode class it reads (coarse first, as 042 starts
+        /// it): the stand's focus mode key is answered, in coarse mode without a switch (042), and the
+        /// server answers after it.
+        /// </summary>
+        [Fact]
+        public void VitroFocusModeFromTheTemplatesAnswersItsKey()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlInterfaceDeviceVitro", 13),
+                CanServerRun.Template("MTBCtrlFocusDeviceVitro", 14), CanServerRun.Template("MTBCtrlZPositioningDeviceVitro", 15)))
+            {
+                string id;
+                IMTBRoot root = run.Login(out id);
+                IMTBChanger mode = (IMTBChanger)root.GetComponent("MTBFocusModeChanger");
+                IMTBMicroscopeManager manager = (IMTBMicroscopeManager)root.GetComponent("MTBMicroscopeManager");
+
+                Assert.True(manager.KeyFunctions.ExecuteVirtualKey(0, MTBCmdSetModes.Synchronous));
+                Assert.True(manager.WaitReady(5000));
+
+                Assert.Equal(1, mode.Position);
+            }
+        }
     }
 }
