@@ -236,7 +236,7 @@ namespace MTB.Tests
         /// <summary>
         /// Issue 35: the component list keeps one entry per text, so each slot of the catalogue offers
         /// its templates under texts of their own (as MainForm.UpdateComponentList makes them); the
-        /// CSU's own changer, hidden behind the Axio Imager D1's "Changer" before, is put back into
+        /// CSU's own emission filter changer, hidden behind the Pollux one before, is put back into
         /// its slot through the list's Add and served.
         /// </summary>
         [Fact]
@@ -255,21 +255,21 @@ namespace MTB.Tests
                 Assert.True(texts.Distinct().Count() == texts.Length, types + ": " + string.Join(", ", texts));
             }
 
-            // the CSU in the active configuration, another family's changer in its changer slot
+            // the CSU in the active configuration, the Pollux emission filter changer in its emission filter slot
             TreeNode csu = form.ReplaceNode(tree.Nodes[1].Nodes[5], "MTBCtrlDeviceCSU");
-            form.ReplaceNode(csu.Nodes[0], "MTBCtrlChangerAxioImagerD1");
+            form.ReplaceNode(Find(csu.Nodes, "CSU Emission Filter Changer"), "MTBCtrlEmissionFilterChangerPollux");
             Application.DoEvents();
-            ListViewItem own = list.Items.Cast<ListViewItem>().Single(item => ((ZENLELIO.MTB.Config.MTBConfigCompListTag)item.Tag).Id == "MTBCtrlChangerCSU");
+            ListViewItem own = list.Items.Cast<ListViewItem>().Single(item => ((ZENLELIO.MTB.Config.MTBConfigCompListTag)item.Tag).Id == "MTBCtrlEmissionFilterChangerCSU");
             own.Selected = true;
             Field<Button>(form, "addComp").PerformClick();
             TreeNode active = tree.Nodes[1];
             Field<Button>(form, "applyButton").PerformClick();
-            PumpUntil(() => LoadActive().SelectSingleNode("//Device[@Name='MTBCtrlDeviceCSU']/Components/Component[@Class='MTBCtrlChangerCSU,MTBKernel']") != null);
+            PumpUntil(() => LoadActive().SelectSingleNode("//Device[@Name='MTBCtrlDeviceCSU']/Components/Component[@Class='MTBCtrlEmissionFilterChangerCSU,MTBKernel']") != null);
             var connection = new ZENLELIO.MTB.Api.MTBConnection();
             string id;
             connection.Login("en", out id);
             connection.Init(id);
-            Assert.Equal(own.Text, connection.GetRoot(id).GetComponent("MTBChanger").Name);
+            Assert.Equal(own.Text, connection.GetRoot(id).GetComponent("MTBEmissionFilterChanger").Name);
             connection.Logout(id);
             PumpUntil(() => tree.Nodes.Count == 3 && tree.Nodes[1] != active);
             form.Dispose();
