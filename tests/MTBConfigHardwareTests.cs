@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.Config;
 using Xunit;
 
@@ -416,6 +417,152 @@ namespace MTB.Tests
 			Click(admin, "buttonLogin");
 			Assert.True(admin.HasAdminPriviledges());
 			Assert.True(Field<Panel>(stand.Tag, "panelStandVersion").Enabled);
+		}
+	}
+
+	/// <summary>
+	/// Issue 34: the editor's pages that talk to their device, each on the catalogue template as the list's
+	/// Add puts it in the active configuration, simulated (Simulate All) and applied, with a client in, so
+	/// the server runs the saved configuration's simulated devices.
+	/// </summary>
+	[Collection("MTBServer")]
+	public class MTBConfigOnlinePagesTests
+	{
+		/// <summary>
+		/// The template added, the element of the configuration carrying the page (its Name) and the
+		/// control changed (null: none, a button: pressed).
+		/// </summary>
+		public static IEnumerable<object[]> Pages()
+		{
+			return new[]
+			{
+				new object[] { "Can29AutoFocus", "Can29AutoFocus", "buttonUpdateObjectiveList" },
+				new object[] { "PhxStand", "PhxStand", "checkBox_DazzleProtection" },
+			};
+		}
+
+		/// <summary>Read fills the page without an error box; the setting changed, saved and read again shows the change.</summary>
+		[Theory]
+		[MemberData(nameof(Pages))]
+		public void PageReadsSavesAndReadsBack(string template, string element, string setting)
+		{
+			List<string> errors = new List<string>();
+			List<string> asked = new List<string>();
+			using (CanServerRun run = new CanServerRun(d => d.SelectSingleNode("//MTBConfiguration/Devices").InnerXml = ""))
+			using (System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				dialogs.Tick += (s, e) =>
+				{
+					List<Form> modal = new List<Form>();
+					foreach (Form form in Application.OpenForms)
+						if (form.Modal)
+							modal.Add(form);
+					foreach (Form form in modal)
+					{
+						(form.GetType().Name == "MessageBoxForm" ? asked : errors).Add(MTBConfigHardwareTests.Texts(form));
+						form.DialogResult = DialogResult.Yes;
+					}
+				};
+				dialogs.Start();
+				// the editor's CAN-server cache keeps its client in static fields: not one of an earlier server
+				typeof(MTBConfigCanServerCache).GetField("m_ClientID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+				using (MainForm editor = new MainForm())
+				{
+					editor.Show();
+					TreeView tree = MTBConfigTests.Field<TreeView>(editor, "configTree");
+					MTBConfigTests.PumpUntil(() => tree.Nodes.Count == 2);
+					TreeNode config = tree.Nodes[1];
+					editor.ReplaceNode(config.Nodes[0], template);
+					tree.SelectedNode = config;
+					Application.DoEvents();
+					MTBConfigTests.Field<CheckBox>(config.Tag, "checkBoxSimulateAll").CheckState = CheckState.Checked;
+					MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
+					MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
+					Assert.True(errors.Count == 0, string.Join("\n", errors));
+					string clientID;
+					run.Login(out clientID);
+
+					TreeNode node = Element(tree.Nodes, element);
+					tree.SelectedNode = node;
+					Application.DoEvents();
+					Control page = (Control)node.Tag;
+					MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
+					Application.DoEvents();
+					Assert.True(errors.Count == 0, string.Join("\n", errors));
+					if (setting == null)
+						return;
+					Control control = page.Controls.Find(setting, true)[0];
+					if (control is Button)
+					{
+						((Button)control).PerformClick();
+						Application.DoEvents();
+						Assert.True(errors.Count == 0, string.Join("\n", errors));
+						return;
+					}
+					object read = Value(control);
+					object changed = Change(control);
+					MTBConfigTests.Field<Button>(page, "CfgSave").PerformClick();
+					Application.DoEvents();
+					Assert.True(errors.Count == 0 && asked.Count == 1, string.Join("\n", errors));
+					Set(control, read);
+					MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
+					Application.DoEvents();
+					Assert.True(errors.Count == 0, string.Join("\n", errors));
+					Assert.Equal(changed, Value(control));
+				}
+			}
+		}
+
+		/// <summary>The tree node of the configuration element of that name.</summary>
+		static TreeNode Element(TreeNodeCollection nodes, string name)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				XmlNode element = node.Tag is PropBase ? ((PropBase)node.Tag).configurationXmlNode : null;
+				if (element != null && element.Attributes["Name"] != null && element.Attributes["Name"].Value == name)
+					return node;
+				TreeNode found = Element(node.Nodes, name);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		static object Value(Control control)
+		{
+			if (control is CheckBox)
+				return ((CheckBox)control).Checked;
+			if (control is RadioButton)
+				return ((RadioButton)control).Checked;
+			if (control is TrackBar)
+				return ((TrackBar)control).Value;
+			return ((NumericUpDown)control).Value;
+		}
+
+		static void Set(Control control, object value)
+		{
+			if (control is CheckBox)
+				((CheckBox)control).Checked = (bool)value;
+			else if (control is RadioButton)
+				((RadioButton)control).Checked = (bool)value;
+			else if (control is TrackBar)
+				((TrackBar)control).Value = (int)value;
+			else
+				((NumericUpDown)control).Value = (decimal)value;
+		}
+
+		/// <summary>Sets another value (a radio button: checked; a range: its other end) and returns it.</summary>
+		static object Change(Control control)
+		{
+			if (control is CheckBox)
+				Set(control, !((CheckBox)control).Checked);
+			else if (control is RadioButton)
+				Set(control, true);
+			else if (control is TrackBar)
+				Set(control, ((TrackBar)control).Value == ((TrackBar)control).Minimum ? ((TrackBar)control).Maximum : ((TrackBar)control).Minimum);
+			else
+				Set(control, ((NumericUpDown)control).Value == ((NumericUpDown)control).Minimum ? ((NumericUpDown)control).Maximum : ((NumericUpDown)control).Minimum);
+			return Value(control);
 		}
 	}
 }
