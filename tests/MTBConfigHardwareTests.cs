@@ -438,6 +438,23 @@ namespace MTB.Tests
 			{
 				new object[] { "Can29AutoFocus", "Can29AutoFocus", "buttonUpdateObjectiveList" },
 				new object[] { "PhxStand", "PhxStand", "checkBox_DazzleProtection" },
+				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlMicroscopeManagerPhoenix", "ButtonSettingsUser" },
+				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlFocusPhoenix", "checkBoxQuickdrop" },
+				new object[] { "MTBCtrlDeviceAurora", "MTBCtrlDeviceAurora", "radioButtonLMOn" },
+				new object[] { "MTBCtrlDeviceAurora", "MTBCtrlMicroscopeManagerAurora", "ButtonSettingsUser" },
+				new object[] { "MTBCtrlDeviceAurora", "MTBCtrlFocusAurora", "checkBoxParfocal" },
+				new object[] { "MTBCtrlDeviceAquila", "MTBCtrlMicroscopeManagerAquila", "ButtonSettingsUser" },
+				new object[] { "MTBCtrlDeviceAquila", "MTBCtrlObjectiveChangerAquila", "radioButtonRevolver" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAxioImagerZ2", null },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlReflectorChangerAxioImagerZ2", "radioButtonLeft1" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlFocusAxioImagerZ2", "checkBoxParfocal" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlStageAxioImagerZ2", "numericUpDownSpeed" },
+				new object[] { "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceCan29Stands", "trackBar1" },
+				new object[] { "MTBCtrlWSB500Device", "MTBCtrlWSB500Focus", "radioButtonInverse" },
+				new object[] { "AxioPlanVert", "AxioPlanVert.Focus", "checkBoxHandwheel" },
+				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationTemperatureChannelPeCon", "numericParameterSet" },
+				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationO2ChannelPeCon", "numericParameterSet" },
+				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationAirHeaterChannelPeCon", "trackBarFanSpeed" },
 			};
 		}
 

@@ -1,18 +1,18 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): a simulated CAN11 stand
 // (text protocol of 018). The stand answers its identity requests from the <Simulation> node
 // (ApplicationName, ApplicationVersion, ApplicationDate, BIOSVersion, BIOSDate, CPUType), status
-// bytes ("Sb<n>") as 0 (no key, nothing pending) and keeps a parameter table (block "AX0,<n>",
-// entry "AX1,<n>", value "AX<value>", read "Ax"); its changers keep motorization, position and
-// number of positions, move on "CR<id>,<pos>" (shutters "CK<id>,<pos>") and report position 0
-// while they turn. Lamps keep their values in two register tables: "CV<n>,<v>" / "Cv<n>"
-// (intensity, levels) and "CT<n>,<v>" / "Ct<n>" (lamp mode 10: bit 0 off, bit 1 remote, bit 2
-// 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20). Chosen here: those single reads as
-// the bits of register 10, and a lamp starts switched off at level 1.
-// Servos keep their position ("CS<id>,<pos>", read "Cs<id>,1"; motorization "Cs<id>,0").
-// The ApoTome control unit (008 MTBCtrlCan11ApoTome) keeps its operation state ("Cb9"), trigger
-// wait ("Cb8") and hardware trigger channel and edge, set by "CB9,<channel>" / "CB10,<edge>" and
-// read as "Cb10" / "Cb11". Chosen here: it starts running (state 2), not waiting, channel 0,
-// rising edge (1).
+// bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending) and keeps a parameter
+// table (block "AX0,<n>", entry "AX1,<n>", value "AX<value>", read "Ax"; "Ax1,<n>" reads the entry
+// selected; start values <Param Block=".." Entry="..">value</Param>); its changers keep
+// motorization, position and number of positions, move on "CR<id>,<pos>" (shutters "CK<id>,<pos>")
+// and report position 0 while they turn. Lamps keep their values in two register tables:
+// "CV<n>,<v>" / "Cv<n>" (intensity, levels) and "CT<n>,<v>" / "Ct<n>" (lamp mode 10: bit 0 off, bit
+// 1 remote, bit 2 3200K, read singly as "Ct8", "Ct6", "Ct7"; level 20). Chosen here: those single
+// reads as the bits of register 10, and a lamp starts switched off at level 1. Servos keep their
+// position ("CS<id>,<pos>", read "Cs<id>,1"; motorization "Cs<id>,0"). The ApoTome control unit
+// (008 MTBCtrlCan11ApoTome) keeps its operation state ("Cb9"), trigger wait ("Cb8") and hardware
+// trigger channel and edge, set by "CB9,<channel>" / "CB10,<edge>" and read as "Cb10" / "Cb11".
+// Chosen here: it starts running (state 2), not waiting, channel 0, rising edge (1).
 using System;
 using System.Collections;
 using System.Threading;
@@ -40,6 +40,13 @@ namespace ZENLELIO.MTB.Simulation
 			m_ApoTome["Cb8"] = "0";
 			m_ApoTome["Cb10"] = "0";
 			m_ApoTome["Cb11"] = "1";
+		}
+
+		public override void InitFromXML(XmlNode node)
+		{
+			base.InitFromXML(node);
+			foreach (XmlElement param in node.SelectNodes("Param"))
+				m_Params[param.GetAttribute("Block") + "," + param.GetAttribute("Entry")] = param.InnerText;
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -71,8 +78,10 @@ namespace ZENLELIO.MTB.Simulation
 				case "Ct6": case "Ct7": case "Ct8":
 					return ((Int32.Parse((string)m_Lamp["T10"]) >> (cmd == "Ct8" ? 0 : cmd == "Ct6" ? 1 : 2)) & 1).ToString();
 			}
-			if (cmd.StartsWith("Sb"))
+			if (cmd.StartsWith("Sb") || cmd.StartsWith("Tn"))
 				return "0";
+			if (cmd.StartsWith("Ax1,"))
+				return m_Entry;
 			if (m_ApoTome.ContainsKey(cmd))
 				return (string)m_ApoTome[cmd];
 			if (cmd.StartsWith("CB9,") || cmd.StartsWith("CB10,"))

@@ -3,12 +3,14 @@
 // "Z", positions travel as six hex digits (24-bit two's complement). It keeps the position ("Zp";
 // "ZT<hex>" moves to a target, "ZB<hex>" by an offset, which takes a while; "ZS" stops), the
 // speed ("ZV"/"Zv") and acceleration ("ZA"/"Za") in decimal, origin ("ZO"/"Zo") and software
-// limits ("ZU"/"Zu", "ZL"/"Zl") in hex, the flags ("ZF+<hex>", "ZF-<hex>", read "ZFc") and the
-// work state ("ZWU" work 1, "ZWD" load 4, read "Zw"). News are kept until read: "NO" (reporting
-// on) answers FF, "NR" (off) answers 0 and drops them, "Nr" hands the oldest ("-" for none): a
-// move reports status "a" (work state 11, moving: the layout MTBCtrlFocusAxioPlanVert reads) when
-// it starts, and "g<position>" and status "a" (work state) when it stands. Chosen here: the drive
-// starts at 0 in the work state, values not yet set read 0.
+// limits ("ZU"/"Zu", "ZL"/"Zl") in hex, the mode registers ("ZM<n>,<v>"/"Zm<n>", 006
+// PropCfgFocus_Axioplan2: handwheel, software limits, parfocality) in decimal, the flags
+// ("ZF+<hex>", "ZF-<hex>", read "ZFc") and the work state ("ZWU" work 1, "ZWD" load 4, read
+// "Zw"). News are kept until read: "NO" (reporting on) answers FF, "NR" (off) answers 0 and drops
+// them, "Nr" hands the oldest ("-" for none): a move reports status "a" (work state 11, moving:
+// the layout MTBCtrlFocusAxioPlanVert reads) when it starts, and "g<position>" and status "a"
+// (work state) when it stands. Chosen here: the drive starts at 0 in the work state, values not
+// yet set read 0.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -68,8 +70,12 @@ namespace ZENLELIO.MTB.Simulation
 				string arg = cmd.Substring(2);
 				if ("vaoul".IndexOf(c) >= 0 && arg.Length == 0)
 					return (string)m_Values[c] ?? (c == 'v' || c == 'a' ? "0" : Hex(0));
+				if (c == 'm')
+					return (string)m_Values["m" + arg] ?? "0";
 				if ("VAOUL".IndexOf(c) >= 0 && arg.Length > 0)
 					m_Values[Char.ToLower(c)] = arg;
+				else if (c == 'M' && arg.IndexOf(',') > 0)
+					m_Values["m" + arg.Substring(0, arg.IndexOf(','))] = arg.Substring(arg.IndexOf(',') + 1);
 				else if (c == 'F' && arg.Length > 1)
 					m_Flags = arg[0] == '+' ? m_Flags | Int32.Parse(arg.Substring(1), NumberStyles.AllowHexSpecifier) : m_Flags & ~Int32.Parse(arg.Substring(1), NumberStyles.AllowHexSpecifier);
 				else if ((c == 'T' || c == 'B') && arg.Length == 6)
