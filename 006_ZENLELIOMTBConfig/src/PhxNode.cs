@@ -55,7 +55,7 @@ namespace ZENLELIO.MTB.Config
 		Colibri = 80,
 		// the auto-focus unit's node, as ReportAutoFocus reads it
 		AutoFocus = 0x60,
-		// no value source: a free number
-		WSBPiezoFocus = 82,
+		// the piezo focus node PropCfgWSBPiezoFocus reads its descriptor from
+		WSBPiezoFocus = 95,
 	}
 }
