@@ -430,7 +430,7 @@ namespace MTB.Tests
 	{
 		/// <summary>
 		/// The template added, the element of the configuration carrying the page (its Name) and the
-		/// control changed (null: none, a button: pressed).
+		/// control changed (its name, within the control named before a dot; null: none, a button: pressed).
 		/// </summary>
 		public static IEnumerable<object[]> Pages()
 		{
@@ -446,7 +446,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceAquila", "MTBCtrlMicroscopeManagerAquila", "ButtonSettingsUser" },
 				new object[] { "MTBCtrlDeviceAquila", "MTBCtrlObjectiveChangerAquila", "radioButtonRevolver" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlDeviceAxioImagerZ2", null },
-				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlReflectorChangerAxioImagerZ2", "radioButtonLeft1" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlReflectorChangerAxioImagerZ2", "ucReflectorSettings1.radioButtonLeft1" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlFocusAxioImagerZ2", "checkBoxParfocal" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlStageAxioImagerZ2", "numericUpDownSpeed" },
 				new object[] { "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceCan29Stands", "trackBar1" },
@@ -508,7 +508,9 @@ namespace MTB.Tests
 					Assert.True(errors.Count == 0, string.Join("\n", errors));
 					if (setting == null)
 						return;
-					Control control = page.Controls.Find(setting, true)[0];
+					Control control = page;
+					foreach (string name in setting.Split('.'))
+						control = control.Controls.Find(name, true)[0];
 					if (control is Button)
 					{
 						((Button)control).PerformClick();

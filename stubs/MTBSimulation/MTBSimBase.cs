@@ -91,8 +91,8 @@ namespace ZENLELIO.MTB.Simulation
 	}
 
 	/// <summary>
-	/// A stand-alone CAN29 node: answers the identity requests (class 0x18, number 2) from the
-	/// <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
+	/// A stand-alone CAN29 node: answers the connection check (class 0x18, number 1, sub 1: node
+	/// state 0, ready) and the identity requests (class 0x18, number 2) from the <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
 	/// BIOSDate, CPUType) and keeps the node's descriptor entries (004 MTBCtrlCan29Device and 006
 	/// MTBConfigIOCAN29: number 21; read class 0x18 sub 4, the working value sub 6; write class 0x19
 	/// sub 0x10, the working value sub 5, answered 0 (done); lock class 0x19 sub 0x20, answered with
@@ -165,7 +165,7 @@ namespace ZENLELIO.MTB.Simulation
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
 				return;
 			}
-			byte[] answer = cmdNr == 21 ? DescriptorRequest(cmdClass, subNr, data as byte[]) : null;
+			byte[] answer = cmdClass == 0x18 && cmdNr == 1 && subNr == 1 ? new byte[] { 0 } : cmdNr == 21 ? DescriptorRequest(cmdClass, subNr, data as byte[]) : null;
 			if (answer != null)
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
 			else

@@ -1,16 +1,21 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the master control of a
-// CAN29 stand (node 0x19). It answers the connection check, the identity (MTBSimCan29Device) and
-// the number of positions of a wheel (<Wheel Nr="..">positions</Wheel>), the descriptor entries
-// (MTBSimCan29Device: at node 0x19 only) and grants admin rights when the login's password
-// equals <AdminPassword>; all from its <Simulation> node. Values go big-endian on the bus. Its
-// BIOS node (21) takes the file download (MTBSimCan29Device.FileRequest), into the folder
-// MTBSimPhoenix<port number>.
+// CAN29 stand (node 0x19). It answers the connection check, the identity and the descriptor
+// entries (MTBSimCan29Device: at node 0x19 only), the number of positions of a wheel (<Wheel
+// Nr="..">positions</Wheel>), the default function of a key of its key pads (0xa0/130, 006
+// PropCfgButtons_*: key n of <Key Nr="n">function</Key>) and grants admin rights when the login's
+// password equals <AdminPassword>; all from its <Simulation> node. Values go big-endian on the
+// bus. Its BIOS node (21) takes the file download (MTBSimCan29Device.FileRequest), into the folder
+// MTBSimPhoenix<port number>. Its stage axes are nodes of their own (38 and 39, 006 PhxNode, where
+// <Axis Nr=".."/> names them): they answer the connection check and the descriptor entries as
+// node 0x19 does (one table) and keep their handwheel step (0x5f/80, 006
+// PropCfgStage_WheelResolution; 0 until set).
 // The stand's parts, for the motorization query (0xa0/254: the Motorization attribute of the part
 // with that Nr, 0 where none),
 // are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
 // </Servo> (0xa2: 5 positions, 6 deviations) and <Axis Nr=".." Motorization=".." TypDeviation=".."
 // MaxDeviation=".."/> (0xa3/6 deviations).
 using System;
+using System.Collections;
 using System.Text;
 using System.Xml;
 using BelbeNia;
@@ -19,6 +24,9 @@ namespace ZENLELIO.MTB.Simulation
 {
 	public class MTBSimPhoenix : MTBSimCan29Device
 	{
+		/// <summary>The handwheel step of each stage axis node.</summary>
+		private Hashtable m_HandwheelStep = new Hashtable();
+
 		public MTBSimPhoenix(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
@@ -39,13 +47,32 @@ namespace ZENLELIO.MTB.Simulation
 		{
 			if (destAddr == 21 && FileRequest(sourceAddr, destAddr, cmdClass, cmdNr, subNr, pid, data as byte[], reply))
 				return;
-			if (destAddr != 0x19)
-				return;
 			byte[] d = data as byte[];
 			byte[] answer = null;
-			if (cmdClass == 0x18 && cmdNr == 1 && subNr == 1)
+			if ((destAddr == 38 || destAddr == 39) && m_Settings.SelectSingleNode("Axis[@Nr='" + destAddr + "']") != null)
 			{
-				answer = new byte[] { 0 };
+				if (cmdNr == 0x5f && subNr == 80 && (cmdClass == 0x18 || cmdClass == 0x19) && d != null && d.Length >= 1)
+				{
+					if (cmdClass == 0x19 && d.Length >= 3)
+						m_HandwheelStep[destAddr] = (d[1] << 8) | d[2];
+					int step = m_HandwheelStep.ContainsKey(destAddr) ? (int)m_HandwheelStep[destAddr] : 0;
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { d[0], (byte)(step >> 8), (byte)step });
+				}
+				else
+					base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+				return;
+			}
+			if (destAddr != 0x19)
+				return;
+			if (cmdClass == 0x18 && cmdNr == 160 && subNr == 130 && d != null && d.Length >= 3)
+			{
+				XmlNode key = m_Settings.SelectSingleNode("Key[@Nr='" + d[2] + "']");
+				if (key != null)
+				{
+					answer = new byte[key.InnerText.Length + 2];
+					answer[0] = d[2];
+					Encoding.ASCII.GetBytes(key.InnerText).CopyTo(answer, 1);
+				}
 			}
 			else if (cmdClass == 0x18 && cmdNr == 161 && subNr == 5)
 			{
