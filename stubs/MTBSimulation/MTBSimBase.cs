@@ -92,11 +92,13 @@ namespace ZENLELIO.MTB.Simulation
 
 	/// <summary>
 	/// A stand-alone CAN29 node: answers the connection check (class 0x18, number 1, sub 1: node
-	/// state 0, ready) and the identity requests (class 0x18, number 2) from the <Simulation> node (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion,
-	/// BIOSDate, CPUType) and keeps the node's descriptor entries (004 MTBCtrlCan29Device and 006
-	/// MTBConfigIOCAN29: number 21; read class 0x18 sub 4, the working value sub 6; write class 0x19
-	/// sub 0x10, the working value sub 5, answered 0 (done); lock class 0x19 sub 0x20, answered with
-	/// the lock state; update sub 0x1F, which ends the lock, answered 0). Both kinds of entry are one value here. A read
+	/// state 0, ready) and the identity requests (class 0x18, number 2) from the <Simulation> node
+	/// (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion, BIOSDate,
+	/// CPUType), those to another node of the port from its <Unit CanNode="node"> child, and keeps
+	/// the node's descriptor entries (004 MTBCtrlCan29Device and 006 MTBConfigIOCAN29: number 21;
+	/// read class 0x18 sub 4, the working value sub 6; write class 0x19 sub 0x10, the working value
+	/// sub 5, answered 0 (done); lock class 0x19 sub 0x20, answered with the lock state; update sub
+	/// 0x1F, which ends the lock, answered 0). Both kinds of entry are one value here. A read
 	/// is answered with the descriptor id, entry number, format and value, format 0 (no data) for
 	/// an entry never set; start values from <Descriptor Id="hex" Entry="hex" Format="n">value
 	/// </Descriptor> of the <Simulation> node. Values go big-endian on the bus. It answers them at
@@ -160,7 +162,9 @@ namespace ZENLELIO.MTB.Simulation
 		{
 			if (cmdClass == 0x18 && cmdNr == 2)
 			{
-				string value = (subNr >= 0 && subNr < s_Identity.Length && s_Identity[subNr] != null) ? Setting(s_Identity[subNr]) : null;
+				XmlNode unit = m_Settings == null ? null : m_Settings.SelectSingleNode("Unit[@CanNode='" + destAddr + "']");
+				string name = (subNr >= 0 && subNr < s_Identity.Length) ? s_Identity[subNr] : null;
+				string value = name == null ? null : unit == null ? Setting(name) : unit[name] == null ? null : unit[name].InnerText;
 				if (value != null)
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
 				return;
