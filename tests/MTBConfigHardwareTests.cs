@@ -430,7 +430,7 @@ namespace MTB.Tests
 	{
 		/// <summary>
 		/// The template added, the element of the configuration carrying the page (its Name) and the
-		/// control changed (its name, within the control named before a dot; null: none, a button: pressed).
+		/// control changed (its name or field, within the control named before a dot; null: none, a button: pressed).
 		/// </summary>
 		public static IEnumerable<object[]> Pages()
 		{
@@ -452,8 +452,8 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceCan29Stands", "trackBar1" },
 				new object[] { "MTBCtrlWSB500Device", "MTBCtrlWSB500Focus", "radioButtonInverse" },
 				new object[] { "AxioPlanVert", "AxioPlanVert.Focus", "checkBoxHandwheel" },
-				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationTemperatureChannelPeCon", "numericParameterSet" },
-				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationO2ChannelPeCon", "numericParameterSet" },
+				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationTemperatureChannelPeCon", "ucPeconParameterSet1.numericParameterSet" },
+				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationO2ChannelPeCon", "ucPeconParameterSet1.numericParameterSet" },
 				new object[] { "MTBCtrlDevicePeCon", "MTBCtrlIncubationAirHeaterChannelPeCon", "trackBarFanSpeed" },
 			};
 		}
@@ -510,7 +510,7 @@ namespace MTB.Tests
 						return;
 					Control control = page;
 					foreach (string name in setting.Split('.'))
-						control = control.Controls.Find(name, true)[0];
+						control = control.Controls.Find(name, true).Length != 0 ? control.Controls.Find(name, true)[0] : MTBConfigTests.Field<Control>(control, name);
 					if (control is Button)
 					{
 						((Button)control).PerformClick();
