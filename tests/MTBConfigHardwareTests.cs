@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
-using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.Config;
 using Xunit;
 
@@ -430,7 +429,8 @@ namespace MTB.Tests
 	{
 		/// <summary>
 		/// The template added, the element of the configuration carrying the page (its Name) and the
-		/// control changed (its name or field, within the control named before a dot; null: none, a button: pressed).
+		/// control changed (its name or field, within the control named before a dot; a button: pressed;
+		/// null: none, the Z2 administration page's Save writes nothing).
 		/// </summary>
 		public static IEnumerable<object[]> Pages()
 		{
@@ -506,11 +506,9 @@ namespace MTB.Tests
 					MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
 					Application.DoEvents();
 					Assert.True(errors.Count == 0, string.Join("\n", errors));
-					if (setting == null)
-						return;
-					Control control = page;
-					foreach (string name in setting.Split('.'))
-						control = control.Controls.Find(name, true).Length != 0 ? control.Controls.Find(name, true)[0] : MTBConfigTests.Field<Control>(control, name);
+					Control control = setting == null ? null : page;
+					foreach (string name in (setting ?? "").Split('.'))
+						control = control == null ? null : control.Controls.Find(name, true).Length != 0 ? control.Controls.Find(name, true)[0] : MTBConfigTests.Field<Control>(control, name);
 					if (control is Button)
 					{
 						((Button)control).PerformClick();
@@ -549,6 +547,8 @@ namespace MTB.Tests
 
 		static object Value(Control control)
 		{
+			if (control == null)
+				return null;
 			if (control is CheckBox)
 				return ((CheckBox)control).Checked;
 			if (control is RadioButton)
@@ -560,6 +560,8 @@ namespace MTB.Tests
 
 		static void Set(Control control, object value)
 		{
+			if (control == null)
+				return;
 			if (control is CheckBox)
 				((CheckBox)control).Checked = (bool)value;
 			else if (control is RadioButton)
@@ -573,6 +575,8 @@ namespace MTB.Tests
 		/// <summary>Sets another value (a radio button: checked; a range: its other end) and returns it.</summary>
 		static object Change(Control control)
 		{
+			if (control == null)
+				return null;
 			if (control is CheckBox)
 				Set(control, !((CheckBox)control).Checked);
 			else if (control is RadioButton)
