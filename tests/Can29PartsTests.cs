@@ -102,6 +102,7 @@ namespace MTB.Tests
         /// Issue 37: the REO parts, each device from its catalogue template as the editor adds it, on
         /// the REO node stand-in: the REO device's zooms, the nosepiece device's changers, the optics'
         /// axis and zooms, the focus, both photo tubes and both electronic modules' cold light sources.
+        /// Issue 42: the cold light sources also switch off and on.
         /// </summary>
         [Fact]
         public void REOTemplatePartsAreSetAndReadBack()
@@ -128,10 +129,12 @@ namespace MTB.Tests
                 Changers(root.GetDevice(5), id, "MTBPhotoIntermediateTubeChanger");
                 Continual(root.GetDevice(6), id, "MTBColdLightSource");
                 Continual(root.GetDevice(7), id, "MTBColdLightSource");
+                OnOff(root.GetDevice(6), id, "MTBColdLightSource");
+                OnOff(root.GetDevice(7), id, "MTBColdLightSource");
             }
         }
 
-        /// <summary>Issue 37: the SyCop lamp, the analyzer tube and the three CLX000 LEDs from their templates.</summary>
+        /// <summary>Issue 37: the SyCop lamp, the analyzer tube and the three CLX000 LEDs from their templates; issue 42: the lamp switches off and on.</summary>
         [Fact]
         public void SyCopTemplatePartsAreSetAndReadBack()
         {
@@ -141,6 +144,7 @@ namespace MTB.Tests
                 string id;
                 IMTBRoot root = run.Login(out id);
                 Continual(root.GetDevice(0), id, "MTBLamp");
+                OnOff(root.GetDevice(0), id, "MTBLamp");
                 Changers(root.GetDevice(1), id, "MTBAnalyzerIntermediateTubeChanger");
                 for (int i = 2; i < 5; i++)
                     Continual(root.GetDevice(i), id, "MTBCLX000LEDLamp");
@@ -199,6 +203,29 @@ namespace MTB.Tests
                     Assert.Equal(percent, part.GetPosition("%"), 1);
                 }
                 Assert.False(part.SetPosition(id, 150, "%", MTBCmdSetModes.Synchronous), mtbId);
+            }
+        }
+
+        /// <summary>
+        /// The lamp of the device is switched off and on twice (asynchronously, its only mode), reads
+        /// Off and On back when its report is in, and comes back on at the brightness it had.
+        /// </summary>
+        static void OnOff(IMTBDevice device, string id, string mtbId)
+        {
+            IMTBLamp lamp = (IMTBLamp)device.GetComponent(mtbId);
+            ContinualEventSink sink = new ContinualEventSink();
+            sink.ClientID = id;
+            lamp.MTBPositionSettledEvent += new MTBContinualPositionSettledHandler(sink.OnPositionSettled);
+            double brightness = lamp.GetPosition("%");
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async), mtbId);
+                Assert.True(sink.Settled.WaitOne(5000), mtbId);
+                Assert.Equal(MTBOnOff.Off, lamp.GetOnOff());
+                Assert.True(lamp.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Async), mtbId);
+                Assert.True(sink.Settled.WaitOne(5000), mtbId);
+                Assert.Equal(MTBOnOff.On, lamp.GetOnOff());
+                Assert.Equal(brightness, lamp.GetPosition("%"), 1);
             }
         }
 

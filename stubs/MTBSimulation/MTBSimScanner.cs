@@ -90,7 +90,8 @@ namespace ZENLELIO.MTB.Simulation
 	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving>start</Value>, each kept in its
 	/// own Size bytes (big-endian, from the start number, else 0) under its command and read
 	/// sub-number. A read (class 24) of it is answered from it; a write (class 25) of its Set
-	/// sub-number sets it from the written bytes and reports it (class 7, the read sub-number). A
+	/// sub-number sets it from the written bytes, is answered (class 9, the Set sub-number, the value
+	/// set; the answer to the device's queued write) and reports it (class 7, the read sub-number). A
 	/// drive's value (Moving) is set when its move is done, 200 ms later, between the reports of its
 	/// moving state (class 7, sub-number 1): the Moving bits at the write, 0 when done. A value with
 	/// Select is kept in parts of the written length (the observation and illumination zoom): a write
@@ -128,7 +129,7 @@ namespace ZENLELIO.MTB.Simulation
 			return (byte[])m_Values[key];
 		}
 
-		/// <summary>Sets a listed value from the written bytes and reports it.</summary>
+		/// <summary>Sets a listed value from the written bytes, answers the write and reports the value.</summary>
 		private void Set(XmlElement value, short host, short node, short cmdNr, short pid, byte[] bytes, CanReply reply)
 		{
 			short read = Int16.Parse(value.GetAttribute("Read"));
@@ -138,6 +139,7 @@ namespace ZENLELIO.MTB.Simulation
 			for (int part = 0; (part + 1) * length <= kept.Length; part++)
 				if ((parts >> part & 1) != 0)
 					Array.Copy(bytes, 0, kept, part * length, length);
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, kept.Clone());
 			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, kept.Clone());
 		}
 
