@@ -143,7 +143,17 @@ namespace MTB.Tests
                 Continual(root.GetDevice(0), id, "MTBLamp");
                 Changers(root.GetDevice(1), id, "MTBAnalyzerIntermediateTubeChanger");
                 for (int i = 2; i < 5; i++)
+                {
                     Continual(root.GetDevice(i), id, "MTBCLX000LEDLamp");
+                    // issue 42: each LED switched off and on reads it back, its brightness kept
+                    IMTBLamp led = (IMTBLamp)root.GetDevice(i).GetComponent("MTBCLX000LEDLamp");
+                    foreach (MTBOnOff onOff in new[] { MTBOnOff.Off, MTBOnOff.On })
+                    {
+                        Assert.True(led.SetOnOff(id, onOff, MTBCmdSetModes.Synchronous));
+                        Assert.Equal(onOff, led.GetOnOff());
+                        Assert.Equal(60, led.GetPosition("%"), 1);
+                    }
+                }
             }
         }
 
