@@ -449,6 +449,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlReflectorChangerAxioImagerZ2", "ucReflectorSettings1.radioButtonLeft1" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlFocusAxioImagerZ2", "checkBoxParfocal" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlStageAxioImagerZ2", "numericUpDownSpeed" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "MTBCtrlStageAxioImagerZ2", "numericUpDownAcceleration" },
 				new object[] { "MTBCtrlDeviceCan29Stands", "MTBCtrlDeviceCan29Stands", "trackBar1" },
 				new object[] { "MTBCtrlWSB500Device", "MTBCtrlWSB500Focus", "radioButtonInverse" },
 				new object[] { "AxioPlanVert", "AxioPlanVert.Focus", "checkBoxHandwheel" },
@@ -518,6 +519,7 @@ namespace MTB.Tests
 					}
 					object read = Value(control);
 					object changed = Change(control);
+					Assert.False(control != null && Equals(read, changed), setting + " reads " + read + ", its only value");
 					MTBConfigTests.Field<Button>(page, "CfgSave").PerformClick();
 					Application.DoEvents();
 					Assert.True(errors.Count == 0 && asked.Count == 1, string.Join("\n", errors));
