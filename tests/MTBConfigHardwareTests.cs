@@ -13,9 +13,10 @@ namespace MTB.Tests
 {
 	/// <summary>
 	/// The configuration editor's hardware jobs against a server whose active configuration runs a
-	/// simulated CAN29 stand (firmware MTBSimPhoenix on USB port 7); the configuration "Hardware"
-	/// holds the same stand as real hardware, so the editor's ports reach the simulated firmware; so
-	/// does the configuration "Phoenix" with the stand's device page.
+	/// simulated CAN29 stand (firmware MTBSimPhoenix on USB port 7) and a CSU (MTBSimCSU on RS232
+	/// port 1); the configuration "Hardware" holds the same stand as real hardware, so the editor's
+	/// ports reach the simulated firmware; so does the configuration "Phoenix" with the stand's
+	/// device page.
 	/// </summary>
 	[Collection("MTBServer")]
 	public class MTBConfigHardwareTests : IDisposable
@@ -38,7 +39,9 @@ namespace MTB.Tests
 <Descriptor Id=""1410"" Entry=""17"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""14"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""15"" Format=""1"">-</Descriptor>
 <Descriptor Id=""1410"" Entry=""27"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""24"" Format=""1"">-</Descriptor><Descriptor Id=""1410"" Entry=""25"" Format=""1"">-</Descriptor></Simulation><Components/></Device>
 <Device Class=""MTBCtrlCan29Device,MTBKernel"" Name=""FocusUnit"" DisplayName=""Focus unit"" External=""false"" CanNode=""96"" PortType=""USB"" PortNo=""9"" PortBaudAddr=""0"" RTSCTS=""false""><SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCan29FocusStabilizer</SimulationClass>
-<Simulation><ApplicationName>AutoFocus</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ObjectiveListVersion>11</ObjectiveListVersion></Simulation><Components/></Device></Devices></MTBConfiguration>
+<Simulation><ApplicationName>AutoFocus</ApplicationName><ApplicationVersion>01.000</ApplicationVersion><ObjectiveListVersion>11</ObjectiveListVersion></Simulation><Components/></Device>
+<Device Class=""MTBCtrlDeviceCSU,MTBKernel"" Name=""CSU"" DisplayName=""CSU"" External=""false"" CanNode=""0"" PortType=""RS232"" PortNo=""1"" PortBaudAddr=""115200"" RTSCTS=""false""><SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimCSU</SimulationClass>
+<Simulation><State Key=""SYSTEM"">CSU=1</State><State Key=""VER"">1.00</State></Simulation><Components/></Device></Devices></MTBConfiguration>
 <MTBConfiguration Name=""Hardware""><Devices>" + Stand + @"<SimulationMode>false</SimulationMode><WriteConfig>WriteConfigAxioImager</WriteConfig><TechReport>ReportAxioImager</TechReport><Components>
 <Component Class=""MTBCtrlObjectiveChanger,MTBKernel"" Name=""PhxNosepiece"" DisplayName=""Nosepiece"" MTBId=""MTBObjectiveChanger"" MyChildId=""2""><Motorization>1</Motorization><NumberOfPositions>3</NumberOfPositions><WriteConfig>WriteConfigAxioImagerNosepiece</WriteConfig><ChangerElements>
 <Element Class=""MTBCtrlObjective,MTBKernel"" Name=""Objective.Plan10x"" Position=""0"" MyChildId=""11""><Magnification>10</Magnification><Aperture>0.25</Aperture><Immersion>Air</Immersion><Contrast>BF</Contrast></Element>
@@ -216,6 +219,22 @@ namespace MTB.Tests
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
 			Assert.NotNull(doc.SelectSingleNode("//MTBConfiguration[@Name='Auto']//Component[@Name='PhxNosepiece']/ChangerElements/Element[@Name='Objective.Plan40x' and @Position='0']"));
+		}
+
+		/// <summary>
+		/// Issue 42: on a CSU added as the editor adds it, simulation off, the auto-configuration finds the
+		/// simulated CSU by the device class its spinning disc slot names and fills in the port it answered on.
+		/// </summary>
+		[Fact]
+		public void AutoConfigurationFindsTheCSU()
+		{
+			TreeNode csu = Select(m_Form.ReplaceNode(m_Form.AddNewConfiguration("CSU").Nodes[0], "MTBCtrlDeviceCSU"));
+			XmlNode device = ((PropBase)csu.Tag).configurationXmlNode;
+			device["SimulationMode"].InnerText = "false";
+			Field<MenuItem>(m_Form, "AutoConfig").PerformClick();
+			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
+			XmlNode disc = device.SelectSingleNode("Components/Component[@Name='MTBCtrlSpinningDiscCSU']");
+			Assert.Equal("RS232 1 115200", disc.Attributes["PortType"].Value + " " + disc.Attributes["PortNo"].Value + " " + disc.Attributes["PortBaudAddr"].Value);
 		}
 
 		/// <summary>
