@@ -222,22 +222,6 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 42: on a CSU added as the editor adds it, simulation off, the auto-configuration finds the
-		/// simulated CSU by the device class its spinning disc slot names and fills in the port it answered on.
-		/// </summary>
-		[Fact]
-		public void AutoConfigurationFindsTheCSU()
-		{
-			TreeNode csu = Select(m_Form.ReplaceNode(m_Form.AddNewConfiguration("CSU").Nodes[0], "MTBCtrlDeviceCSU"));
-			XmlNode device = ((PropBase)csu.Tag).configurationXmlNode;
-			device["SimulationMode"].InnerText = "false";
-			Field<MenuItem>(m_Form, "AutoConfig").PerformClick();
-			Assert.True(m_Shown.Count == 0, string.Join("\n", m_Shown));
-			XmlNode disc = device.SelectSingleNode("Components/Component[@Name='MTBCtrlSpinningDiscCSU']");
-			Assert.Equal("RS232 1 115200", disc.Attributes["PortType"].Value + " " + disc.Attributes["PortNo"].Value + " " + disc.Attributes["PortBaudAddr"].Value);
-		}
-
-		/// <summary>
 		/// Apply keeps the saved connection, simulation and identity of a device: of the stand (PropCfg's page)
 		/// and of the Definite Focus 2 device (a page on PropBase), not the catalogue's.
 		/// </summary>
@@ -478,10 +462,51 @@ namespace MTB.Tests
 			};
 		}
 
-		/// <summary>Read fills the page without an error box; the setting changed, saved and read again shows the change.</summary>
+		/// <summary>
+		/// Issue 45: auto-configuration on each template whose slots name an AutoConfigClass: the template, the
+		/// element selected (its Name) and what the scan puts under the device (an XPath from it).
+		/// </summary>
+		public static IEnumerable<object[]> AutoConfigurations()
+		{
+			return new[]
+			{
+				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+			};
+		}
+
+		/// <summary>
+		/// The template's device, simulated by the server, taken as hardware in the editor: Auto Config on the
+		/// element shows no box and puts the part found into the device; Apply keeps it.
+		/// </summary>
 		[Theory]
-		[MemberData(nameof(Pages))]
-		public void PageReadsSavesAndReadsBack(string template, string element, string setting)
+		[MemberData(nameof(AutoConfigurations))]
+		public void AutoConfigurationFindsTheParts(string template, string element, string found)
+		{
+			InEditor(template, (run, editor, tree, errors, asked) =>
+			{
+				TreeNode node = Element(tree.Nodes, element);
+				XmlNode device = ((PropBase)node.Tag).configurationXmlNode.SelectSingleNode("ancestor-or-self::Device");
+				device["SimulationMode"].InnerText = "false";
+				tree.SelectedNode = node;
+				Application.DoEvents();
+				MTBConfigTests.Field<MenuItem>(editor, "AutoConfig").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				Assert.True(device.SelectSingleNode(found) != null, device.OuterXml);
+				// applied, the configuration the editor reads back holds it
+				TreeNode config = tree.Nodes[1];
+				MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
+				MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
+				XmlNode saved = MTBConfigTests.Field<XmlDocument>(editor, "XmlConfiguration").SelectSingleNode("//Device[@Name='" + device.Attributes["Name"].Value + "']");
+				Assert.True(saved.SelectSingleNode(found) != null, saved.OuterXml);
+			});
+		}
+
+		/// <summary>
+		/// The template added to the active configuration as the list's Add puts it, Simulate All, Apply, a
+		/// client in; then the job, with the boxes shown (message boxes: asked; others: errors), each answered Yes.
+		/// </summary>
+		static void InEditor(string template, Action<CanServerRun, MainForm, TreeView, List<string>, List<string>> job)
 		{
 			List<string> errors = new List<string>();
 			List<string> asked = new List<string>();
@@ -518,37 +543,47 @@ namespace MTB.Tests
 					Assert.True(errors.Count == 0, string.Join("\n", errors));
 					string clientID;
 					run.Login(out clientID);
-
-					TreeNode node = Element(tree.Nodes, element);
-					tree.SelectedNode = node;
-					Application.DoEvents();
-					Control page = (Control)node.Tag;
-					MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
-					Application.DoEvents();
-					Assert.True(errors.Count == 0, string.Join("\n", errors));
-					Control control = setting == null ? null : page;
-					foreach (string name in (setting ?? "").Split('.'))
-						control = control == null ? null : control.Controls.Find(name, true).Length != 0 ? control.Controls.Find(name, true)[0] : MTBConfigTests.Field<Control>(control, name);
-					if (control is Button)
-					{
-						((Button)control).PerformClick();
-						Application.DoEvents();
-						Assert.True(errors.Count == 0, string.Join("\n", errors));
-						return;
-					}
-					object read = Value(control);
-					object changed = Change(control);
-					Assert.False(control != null && Equals(read, changed), setting + " reads " + read + ", its only value");
-					MTBConfigTests.Field<Button>(page, "CfgSave").PerformClick();
-					Application.DoEvents();
-					Assert.True(errors.Count == 0 && asked.Count == 1, string.Join("\n", errors));
-					Set(control, read);
-					MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
-					Application.DoEvents();
-					Assert.True(errors.Count == 0, string.Join("\n", errors));
-					Assert.Equal(changed, Value(control));
+					job(run, editor, tree, errors, asked);
 				}
 			}
+		}
+
+		/// <summary>Read fills the page without an error box; the setting changed, saved and read again shows the change.</summary>
+		[Theory]
+		[MemberData(nameof(Pages))]
+		public void PageReadsSavesAndReadsBack(string template, string element, string setting)
+		{
+			InEditor(template, (run, editor, tree, errors, asked) =>
+			{
+				TreeNode node = Element(tree.Nodes, element);
+				tree.SelectedNode = node;
+				Application.DoEvents();
+				Control page = (Control)node.Tag;
+				MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0, string.Join("\n", errors));
+				Control control = setting == null ? null : page;
+				foreach (string name in (setting ?? "").Split('.'))
+					control = control == null ? null : control.Controls.Find(name, true).Length != 0 ? control.Controls.Find(name, true)[0] : MTBConfigTests.Field<Control>(control, name);
+				if (control is Button)
+				{
+					((Button)control).PerformClick();
+					Application.DoEvents();
+					Assert.True(errors.Count == 0, string.Join("\n", errors));
+					return;
+				}
+				object read = Value(control);
+				object changed = Change(control);
+				Assert.False(control != null && Equals(read, changed), setting + " reads " + read + ", its only value");
+				MTBConfigTests.Field<Button>(page, "CfgSave").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 1, string.Join("\n", errors));
+				Set(control, read);
+				MTBConfigTests.Field<Button>(page, "CfgRead").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0, string.Join("\n", errors));
+				Assert.Equal(changed, Value(control));
+			});
 		}
 
 		/// <summary>The tree node of the configuration element of that name.</summary>
