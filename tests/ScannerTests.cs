@@ -151,5 +151,23 @@ namespace MTB.Tests
                 Assert.Equal(1, mode.Position);
             }
         }
+
+        /// <summary>
+        /// Issue 46: the Vitro trigger from its template as added: its Firefly mode's registers are
+        /// written to the node and read back from it.
+        /// </summary>
+        [Fact]
+        public void VitroTriggerModeFromTheTemplateIsSet()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlTriggerDeviceVitro", 16)))
+            {
+                string id;
+                IMTBToposcopeTrigger trigger = (IMTBToposcopeTrigger)run.Login(out id).GetComponent("MTBTrigger");
+
+                Assert.True(trigger.SetMode(id, MTBToposcopeTriggerMode.Firefly));
+
+                Assert.Equal(MTBToposcopeTriggerMode.Firefly, trigger.TriggerMode);
+            }
+        }
     }
 }

@@ -105,7 +105,9 @@ namespace ZENLELIO.MTB.Simulation
 	/// whatever node they are sent to, as its components do; a subclass holding several nodes
 	/// passes on only what its descriptor node gets (MTBSimPhoenix: 0x19). Everything else goes
 	/// to its components. A node of it that takes files hands the requests of the file download to
-	/// FileRequest.
+	/// FileRequest. It keeps the registers written to it (042 MTBCtrlTriggerToposcope: number 192,
+	/// sub 128; write class 0x19 category, address, value, read class 0x18 category, address),
+	/// answered with the register's value, 0 for one never written.
 	/// </summary>
 	public class MTBSimCan29Device : MTBSimBase
 	{
@@ -116,6 +118,8 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>Descriptor entries (key: id and entry number): format byte, then the value.</summary>
 		private Hashtable m_Descriptors = new Hashtable();
 		private byte m_DescriptorLock;
+		/// <summary>Registers (key: category and address): their values.</summary>
+		private Hashtable m_Registers = new Hashtable();
 
 		public MTBSimCan29Device(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -169,7 +173,7 @@ namespace ZENLELIO.MTB.Simulation
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, System.Text.Encoding.ASCII.GetBytes(value));
 				return;
 			}
-			byte[] answer = cmdClass == 0x18 && cmdNr == 1 && subNr == 1 ? new byte[] { 0 } : cmdNr == 21 ? DescriptorRequest(cmdClass, subNr, data as byte[]) : null;
+			byte[] answer = cmdClass == 0x18 && cmdNr == 1 && subNr == 1 ? new byte[] { 0 } : cmdNr == 21 ? DescriptorRequest(cmdClass, subNr, data as byte[]) : cmdNr == 192 && subNr == 128 ? RegisterRequest(cmdClass, data as byte[]) : null;
 			if (answer != null)
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
 			else
@@ -205,6 +209,17 @@ namespace ZENLELIO.MTB.Simulation
 				return new byte[] { 0 };
 			}
 			return null;
+		}
+
+		/// <summary>The answer to a register request (command number 192, sub 128); null: no such request.</summary>
+		private byte[] RegisterRequest(short cmdClass, byte[] d)
+		{
+			if ((cmdClass != 0x18 && cmdClass != 0x19) || d == null || d.Length < 3)
+				return null;
+			int key = (d[0] << 16) | (d[1] << 8) | d[2];
+			if (cmdClass == 0x19 && d.Length >= 4)
+				m_Registers[key] = d[3];
+			return new byte[] { (byte)(m_Registers[key] ?? (byte)0) };
 		}
 
 		/// <summary>
