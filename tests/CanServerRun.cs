@@ -134,6 +134,19 @@ namespace MTB.Tests
         }
     }
 
+    /// <summary>Client sink for key function events: set when a key is reported executed.</summary>
+    public class KeyEventSink : MTBEventSinkBase
+    {
+        public readonly ManualResetEvent Executed = new ManualResetEvent(false);
+        public int Key = -1;
+
+        public void OnExecute(int keyIndex)
+        {
+            Key = keyIndex;
+            Executed.Set();
+        }
+    }
+
     /// <summary>Client sink for continual events: set when the position settles.</summary>
     public class ContinualEventSink : MTBEventSinkBase
     {

@@ -151,5 +151,45 @@ namespace MTB.Tests
                 Assert.Equal(1, mode.Position);
             }
         }
+
+        /// <summary>
+        /// Issue 46: the Pollux's virtual key (the main and loader devices from their templates) is
+        /// acknowledged and reported: True, and the key event raised.
+        /// </summary>
+        [Fact]
+        public void PolluxVirtualKeyIsAcknowledgedAndReported()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlMainDevicePollux", 11), CanServerRun.Template("MTBCtrlLoaderDevicePollux", 12)))
+            {
+                string id;
+                IMTBKeyFunctions keys = ((IMTBMicroscopeManager)run.Login(out id).GetComponent("MTBMicroscopeManager")).KeyFunctions;
+                KeyEventSink sink = new KeyEventSink();
+                sink.ClientID = id;
+                keys.MTBKeyFunctionsExecuteEvent += new MTBKeyFunctionsExecuteHandler(sink.OnExecute);
+
+                Assert.True(keys.ExecuteVirtualKey(0, MTBCmdSetModes.Synchronous, 5000));
+
+                Assert.True(sink.Executed.WaitOne(5000));
+                Assert.Equal(0, sink.Key);
+            }
+        }
+
+        /// <summary>Issue 46: a Pollux pulse generator's definition (reflector device template) reads back as set.</summary>
+        [Fact]
+        public void PolluxPulseGeneratorDefinitionReadsBack()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlReflectorDevicePollux", 11)))
+            {
+                string id;
+                IMTBPulseGenerator generator = (IMTBPulseGenerator)run.Login(out id).GetComponent("MTBPulseGenerator");
+                uint interval, duration;
+                ushort count;
+
+                generator.SetPulseGeneratorDefinition(0, 2000, 300, 7);
+                generator.GetPulseGeneratorDefinition(0, out interval, out duration, out count);
+
+                Assert.Equal(new uint[] { 2000, 300, 7 }, new uint[] { interval, duration, count });
+            }
+        }
     }
 }

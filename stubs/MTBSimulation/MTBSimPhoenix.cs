@@ -14,6 +14,8 @@
 // are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
 // </Servo> (0xa2: 5 positions, 6 deviations) and <Axis Nr=".." Motorization=".." TypDeviation=".."
 // MaxDeviation=".."/> (0xa3/6 deviations).
+// A virtual key pressed (25/160/0x54: key, 0) is acknowledged (class 9: key, 0, error 0) and
+// reported (class 7: key, 0).
 using System;
 using System.Collections;
 using System.Text;
@@ -101,6 +103,12 @@ namespace ZENLELIO.MTB.Simulation
 			{
 				string password = Encoding.ASCII.GetString(d, 2, d.Length - 2).TrimEnd('\0');
 				answer = new byte[] { d[1], (byte)(password == Setting("AdminPassword") ? 1 : 0) };
+			}
+			else if (cmdClass == 25 && cmdNr == 160 && subNr == 0x54 && d != null && d.Length >= 2)
+			{
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 9, cmdNr, subNr, pid, new byte[] { d[0], d[1], 0 });
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, subNr, pid, new byte[] { d[0], d[1] });
+				return;
 			}
 			if (answer != null)
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);

@@ -2,7 +2,8 @@
 // scanner and stand parts (037, 042) and the REO nodes (038, 043). One keeps a statistics log
 // (records from its <Simulation> node) and answers the log read (class 0x15, command 0xA0, list
 // 96) with one answer per record and a closing answer; one keeps the trigger mode a controller
-// sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60). A REO node
+// sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60); one keeps the
+// definition of each of its pulse generators (command 160, sub 97) and answers its reads. A REO node
 // keeps monitoring per command number and the values its <Simulation> node lists, each by
 // command and sub-number.
 using System;
@@ -78,6 +79,39 @@ namespace ZENLELIO.MTB.Simulation
 				if (cmdClass == 25 && bytes != null && bytes.Length > 0)
 					m_TriggerMode = bytes[0];
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { m_TriggerMode });
+				return;
+			}
+			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+		}
+	}
+
+	/// <summary>
+	/// Pollux reflector node (037 MTBCtrlPulseGeneratorPollux): keeps the definition of each pulse
+	/// generator a write (25/160/97: port, interval, duration, count) sets and answers its read
+	/// (24/160/97 with the port) with the port and the definition (all 0 until set).
+	/// </summary>
+	public class MTBSimCan29PulseGeneratorDevice : MTBSimCan29Device
+	{
+		private Hashtable m_Definitions = new Hashtable();
+
+		public MTBSimCan29PulseGeneratorDevice(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
+		{
+			byte[] bytes = data as byte[];
+			if (cmdNr == 160 && subNr == 97 && bytes != null && bytes.Length > 0 && (cmdClass == 24 || cmdClass == 25))
+			{
+				if (cmdClass == 25)
+					m_Definitions[bytes[0]] = bytes.Clone();
+				else
+				{
+					byte[] answer = (byte[])m_Definitions[bytes[0]] ?? new byte[11];
+					answer[0] = bytes[0];
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer.Clone());
+				}
 				return;
 			}
 			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
