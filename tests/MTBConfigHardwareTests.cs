@@ -471,6 +471,9 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "MS2000", "MS2000", "Components/Component[@Name='MS2000.Stage']" },
+				new object[] { "MTBCtrlDeviceMac", "MTBCtrlDeviceMac", "Components[Component[@Name='MAC5000.FilterModule'] and Component[@Name='MTBCtrlStageMac']]" },
+				new object[] { "MTBCtrlDeviceSCD5", "MTBCtrlDeviceSCD5", "Components/Component[@Name='MTBCtrlStageSCD5']" },
 			};
 		}
 

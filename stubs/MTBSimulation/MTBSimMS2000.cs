@@ -1,5 +1,5 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the XY stage controller of
-// 010 on the MAC protocol. High level text: "N" name, "V" version, "CD" date (from <Simulation>),
+// 010 on the MAC protocol. High level text: "N" and "WHO" name, "V" version, "CD" date (from <Simulation>),
 // "MC X+|-" motor on/off, "<CMD> X=<v> Y=<v>" stores values, "<CMD> X? Y?" answers "X=<v> Y=<v>".
 // Low level frames {address, code, length, data (low byte first), ':'} to axis 24 (X) or 25 (Y):
 // 84 moves to a 24-bit position, 97 position, 108 position and status, 126 status (0x01 moving,
@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.Simulation
 
 		private string HighLevel(string cmd)
 		{
-			if (cmd == "N")
+			if (cmd == "N" || cmd == "WHO")
 				return Setting("ApplicationName");
 			if (cmd == "V")
 				return Setting("ApplicationVersion");
