@@ -471,6 +471,7 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlDevicePhoenix", "Components[Component[@Name='MTBCtrlObjectiveChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Objective.Plan40x'] and Element[@Position='1' and @Name='Objective.Plan10x']] and Component[@Name='MTBCtrlReflectorChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Reflector.GFP'] and Element[@Position='1' and @Name='Reflector.DAPI']]]" },
 			};
 		}
 
