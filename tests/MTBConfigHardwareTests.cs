@@ -474,6 +474,7 @@ namespace MTB.Tests
 				new object[] { "MS2000", "MS2000", "Components/Component[@Name='MS2000.Stage']" },
 				new object[] { "MTBCtrlDeviceMac", "MTBCtrlDeviceMac", "Components[Component[@Name='MAC5000.FilterModule'] and Component[@Name='MTBCtrlStageMac']]" },
 				new object[] { "MTBCtrlDeviceSCD5", "MTBCtrlDeviceSCD5", "Components/Component[@Name='MTBCtrlStageSCD5']" },
+				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlDevicePhoenix", "Components[Component[@Name='MTBCtrlObjectiveChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Objective.Plan40x'] and Element[@Position='1' and @Name='Objective.Plan10x']] and Component[@Name='MTBCtrlReflectorChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Reflector.GFP'] and Element[@Position='1' and @Name='Reflector.DAPI']]]" },
 			};
 		}
 
