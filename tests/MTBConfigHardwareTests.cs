@@ -471,6 +471,8 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "AuroxSD62", "AuroxSD62", "Components/Component[@Name='FilterChangerAuroxSD62' and @PortType='USBHID' and @PortNo='14']" },
+				new object[] { "Can29Servos", "Can29Servos", "Components/Component[@Name='StandAloneServo' and @PortType='USB' and @PortNo='1']" },
 			};
 		}
 

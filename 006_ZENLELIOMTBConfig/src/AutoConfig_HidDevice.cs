@@ -34,8 +34,10 @@ namespace ZENLELIO.MTB.Config
                 AutoConfigConnection conn = connections[i];
 
                 // For HID connections the address/baud field holds the vendor ID and the port
-                // number holds the product ID.
-                if (conn.PortType == CZCom_PortType.CZCom_PortType_HID && (short)conn.AddrBaudrate == vendorId && conn.PortNr == productId)
+                // number holds the product ID; a connection given open (the editor's device ports,
+                // whose fields are not set) is taken by its port's type and number.
+                if (conn.PortType == CZCom_PortType.CZCom_PortType_HID && (short)conn.AddrBaudrate == vendorId && conn.PortNr == productId
+                    || conn.IsConnected && conn.Port.PortType == CZCom_PortType.CZCom_PortType_HID && conn.Port.PortNumber == productId)
                 {
                     if (!conn.IsConnected)
                     {

@@ -7,6 +7,7 @@
 // Received (raw data, as the MDS devices read them). CAN11 and serial text requests go the same way
 // with the text as data (message types CAN11, String, MAC_HIGH), MAC low level frames, USB-HID
 // reports and raw bytes as bytes (MAC_LOW, HID, Raw). Other requests answer false (nobody answers).
+// The USB device search finds the simulated devices on USB ports, a port's number as product ID.
 using System;
 using System.Collections;
 
@@ -188,10 +189,19 @@ namespace BelbeNia
 		}
 		public bool SendReadCan29Subbus(short SubbusAddr, object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }
 		public bool SendReadCan29MsgSubbus(short SubbusAddr, short DestAddr, short SourceAddr, short CmdClass, short CmdNbr, short sSubNr, object vData, out object pReadData, short sPID, int lTimeOut) { return SendReadCan29Msg(DestAddr, SourceAddr, CmdClass, CmdNbr, sSubNr, vData, out pReadData, sPID, lTimeOut); }
-		public int SearchUSBDevices() { return 0; }
+		/// <summary>The USB devices present: the simulated devices attached to a USB port, whose number is their product ID.</summary>
+		public int SearchUSBDevices() { return SimulatedBus.Ports(CZCom_PortType.CZCom_PortType_USB).Length; }
 		public bool UpdateUsedProperties() { return false; }
 		public bool SendReadString(string SendData, out string pReadData, short sPID, int lTimeOut) { return SendReadText(CZCom_MessageType.CZCom_MessageType_String, 0, 0, SendData, out pReadData, sPID); }
-		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber) { pPoductId = 0; pName = null; pSerialNumber = null; return false; }
+		/// <summary>The product ID (its port number) of the Number-th USB device SearchUSBDevices found; no name or serial number.</summary>
+		public bool GetUSBDeviceProperties(int Number, out short pPoductId, out string pName, out string pSerialNumber)
+		{
+			int[] ports = SimulatedBus.Ports(CZCom_PortType.CZCom_PortType_USB);
+			pPoductId = Number < ports.Length ? (short)ports[Number] : (short)0;
+			pName = "";
+			pSerialNumber = "";
+			return Number < ports.Length;
+		}
 		public bool SendSyncOutCan11(string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan11Msg(short DestAddr, short SourceAddr, string SendData, short sPID) { return false; }
 		public bool SendSyncOutCan29(object vData, short sPID) { return false; }

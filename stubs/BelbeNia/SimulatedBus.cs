@@ -50,6 +50,18 @@ namespace BelbeNia
 			return (ISimulatedNode)s_Nodes[portType + ":" + portNo];
 		}
 
+		/// <summary>The numbers of the ports of that type a simulated device is attached to, in ascending order.</summary>
+		internal static int[] Ports(CZCom_PortType portType)
+		{
+			ArrayList ports = new ArrayList();
+			lock (s_Nodes.SyncRoot)
+				foreach (string key in s_Nodes.Keys)
+					if (key.StartsWith(portType + ":"))
+						ports.Add(int.Parse(key.Substring(key.IndexOf(':') + 1)));
+			ports.Sort();
+			return (int[])ports.ToArray(typeof(int));
+		}
+
 		internal static void AddMonitor(MonitorClass monitor)
 		{
 			s_Monitors.Add(monitor);
