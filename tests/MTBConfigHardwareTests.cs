@@ -475,6 +475,8 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceMac", "MTBCtrlDeviceMac", "Components[Component[@Name='MAC5000.FilterModule'] and Component[@Name='MTBCtrlStageMac']]" },
 				new object[] { "MTBCtrlDeviceSCD5", "MTBCtrlDeviceSCD5", "Components/Component[@Name='MTBCtrlStageSCD5']" },
 				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlDevicePhoenix", "Components[Component[@Name='MTBCtrlObjectiveChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Objective.Plan40x'] and Element[@Position='1' and @Name='Objective.Plan10x']] and Component[@Name='MTBCtrlReflectorChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Reflector.GFP'] and Element[@Position='1' and @Name='Reflector.DAPI']]]" },
+				new object[] { "AuroxSD62", "AuroxSD62", "Components/Component[@Name='FilterChangerAuroxSD62' and @PortType='USBHID' and @PortNo='14']" },
+				new object[] { "Can29Servos", "Can29Servos", "Components/Component[@Name='StandAloneServo' and @PortType='USB' and @PortNo='1']" },
 			};
 		}
 
