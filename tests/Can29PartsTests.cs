@@ -161,6 +161,27 @@ namespace MTB.Tests
             }
         }
 
+        /// <summary>Issue 46: the REO device's coupled zoom couples off, on and off, and moves its observation zoom.</summary>
+        [Fact]
+        public void REOCoupledZoomCouplesAndMovesItsObservationZoom()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceREO", 11)))
+            {
+                string id;
+                IMTBCoupledZoom zoom = (IMTBCoupledZoom)run.Login(out id).GetDevice(0).GetComponent("MTBCoupledZoom");
+                foreach (MTBOnOff onOff in new[] { MTBOnOff.Off, MTBOnOff.On, MTBOnOff.Off })
+                {
+                    Assert.True(zoom.SetZoomCoupling(id, onOff, MTBCmdSetModes.Synchronous));
+                    Assert.Equal(onOff, zoom.GetZoomCoupling());
+                }
+                foreach (double percent in new[] { 30.0, 70.0 })
+                {
+                    Assert.True(zoom.ObservationZoom.SetPosition(id, percent, "%", MTBCmdSetModes.Synchronous));
+                    Assert.Equal(percent, zoom.ObservationZoom.GetPosition("%"), 1);
+                }
+            }
+        }
+
         /// <summary>Issue 37: the WEGA optics' nosepiece, observation zoom and aperture stop from its template.</summary>
         [Fact]
         public void WEGATemplatePartsAreSetAndReadBack()

@@ -87,11 +87,12 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// REO node (038, 043): its node states (<Simulation> NodeStates) and running state (0: ready);
 	/// per command number the monitoring byte a configuration (class 27) sets; and the values its
-	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving>start</Value>, each kept in its
+	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving Answer>start</Value>, each kept in its
 	/// own Size bytes (big-endian, from the start number, else 0) under its command and read
 	/// sub-number. A read (class 24) of it is answered from it; a write (class 25) of its Set
-	/// sub-number sets it from the written bytes, is answered (class 9, the Set sub-number, the value
-	/// set; the answer to the device's queued write) and reports it (class 7, the read sub-number). A
+	/// sub-number sets it from the written bytes, is answered (class 9, the Set sub-number: the value
+	/// set, or with Answer="Status" its status, 0: done, as the zoom selection is; the answer to the
+	/// device's write) and reports it (class 7, the read sub-number). A
 	/// drive's value (Moving) is set when its move is done, 200 ms later, between the reports of its
 	/// moving state (class 7, sub-number 1): the Moving bits at the write, 0 when done. A value with
 	/// Select is kept in parts of the written length (the observation and illumination zoom): a write
@@ -139,7 +140,7 @@ namespace ZENLELIO.MTB.Simulation
 			for (int part = 0; (part + 1) * length <= kept.Length; part++)
 				if ((parts >> part & 1) != 0)
 					Array.Copy(bytes, 0, kept, part * length, length);
-			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, kept.Clone());
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, value.GetAttribute("Answer") == "Status" ? new byte[] { 0 } : kept.Clone());
 			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, kept.Clone());
 		}
 
