@@ -471,6 +471,9 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "MTBCtrlDeviceREO", "MTBCtrlDeviceREO", "self::Device[@PortType='USB' and @PortNo='1']/Components/Component[@Name='MTBCtrlCoupledZoomREO']" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlObjectiveChangerDeviceREO", "Components/Component[@Name='MTBCtrlObjectiveChangerSDocREO']" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlReflectorChangerREO", "Components/Component[@Name='MTBCtrlReflectorChangerREO']/ChangerElements[Element[@Name='Filter Set 38 HE' and @Position='0'] and Element[@Name='Filter Set 43 HE' and @Position='1']]" },
 			};
 		}
 

@@ -4,7 +4,7 @@
 // 96) with one answer per record and a closing answer; one keeps the trigger mode a controller
 // sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60). A REO node
 // keeps monitoring per command number and the values its <Simulation> node lists, each by
-// command and sub-number.
+// command and sub-number (and index, for the reads that send one).
 using System;
 using System.Collections;
 using System.Text;
@@ -97,6 +97,9 @@ namespace ZENLELIO.MTB.Simulation
 	/// moving state (class 7, sub-number 1): the Moving bits at the write, 0 when done. A value with
 	/// Select is kept in parts of the written length (the observation and illumination zoom): a write
 	/// sets each part whose bit the value of sub-number Select holds (1: first, 2: second).
+	/// A value with Index is one of a table read with that index as its data (a reflector
+	/// position's filter index, a filter's name; without Size the text): the read is answered with
+	/// the index and the value (class 8, as the microscope manager takes it).
 	/// </summary>
 	public class MTBSimREO : MTBSimCan29Device
 	{
@@ -111,7 +114,21 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>The listed value of the command whose attribute (Read or Set) is the sub-number; null: none.</summary>
 		private XmlElement Listed(short cmdNr, string attribute, short subNr)
 		{
-			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "']");
+			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "' and not(@Index)]");
+		}
+
+		/// <summary>The answer to a read of a table value (the index, then the value); null: none listed.</summary>
+		private byte[] Indexed(short cmdNr, short subNr, byte[] bytes)
+		{
+			XmlElement value = m_Settings == null || bytes == null || bytes.Length == 0 ? null
+				: (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @Read='" + subNr + "' and @Index='" + bytes[0] + "']");
+			if (value == null)
+				return null;
+			byte[] kept = Start(value);
+			byte[] answer = new byte[1 + kept.Length];
+			answer[0] = bytes[0];
+			kept.CopyTo(answer, 1);
+			return answer;
 		}
 
 		/// <summary>The bytes kept of a listed value, given its read sub-number.</summary>
@@ -120,14 +137,21 @@ namespace ZENLELIO.MTB.Simulation
 			string key = cmdNr + "/" + readSubNr;
 			if (!m_Values.ContainsKey(key))
 			{
-				XmlElement value = Listed(cmdNr, "Read", readSubNr);
-				byte[] bytes = new byte[Int32.Parse(value.GetAttribute("Size"))];
-				long start = value.InnerText.Length == 0 ? 0 : Int64.Parse(value.InnerText);
-				for (int i = 0; i < bytes.Length; i++)
-					bytes[i] = (byte)(start >> (8 * (bytes.Length - 1 - i)));
-				m_Values[key] = bytes;
+				m_Values[key] = Start(Listed(cmdNr, "Read", readSubNr));
 			}
 			return (byte[])m_Values[key];
+		}
+
+		/// <summary>A listed value's start: its Size bytes (big-endian, from the start number, else 0); without Size its text.</summary>
+		private static byte[] Start(XmlElement value)
+		{
+			if (!value.HasAttribute("Size"))
+				return Encoding.ASCII.GetBytes(value.InnerText);
+			byte[] bytes = new byte[Int32.Parse(value.GetAttribute("Size"))];
+			long start = value.InnerText.Length == 0 ? 0 : Int64.Parse(value.InnerText);
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = (byte)(start >> (8 * (bytes.Length - 1 - i)));
+			return bytes;
 		}
 
 		/// <summary>Sets a listed value from the written bytes, answers the write and reports the value.</summary>
@@ -146,7 +170,8 @@ namespace ZENLELIO.MTB.Simulation
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
-			byte[] bytes = data as byte[];
+			// an index may come as one byte (the editor's REO auto-configuration sends it so)
+			byte[] bytes = data is byte ? new byte[] { (byte)data } : data as byte[];
 			byte[] answer;
 			XmlElement value;
 			lock (this)
@@ -164,6 +189,11 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				else if (cmdClass == 24 && Listed(cmdNr, "Read", subNr) != null)
 					answer = (byte[])Kept(cmdNr, subNr).Clone();
+				else if (cmdClass == 24 && (answer = Indexed(cmdNr, subNr, bytes)) != null)
+				{
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 8, cmdNr, subNr, pid, answer);
+					return;
+				}
 				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && (value = Listed(cmdNr, "Set", subNr)) != null)
 				{
 					string moving = value.GetAttribute("Moving");
