@@ -477,6 +477,9 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDevicePhoenix", "MTBCtrlDevicePhoenix", "Components[Component[@Name='MTBCtrlObjectiveChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Objective.Plan40x'] and Element[@Position='1' and @Name='Objective.Plan10x']] and Component[@Name='MTBCtrlReflectorChangerPhoenix']/ChangerElements[Element[@Position='0' and @Name='Reflector.GFP'] and Element[@Position='1' and @Name='Reflector.DAPI']]]" },
 				new object[] { "AuroxSD62", "AuroxSD62", "Components/Component[@Name='FilterChangerAuroxSD62' and @PortType='USBHID' and @PortNo='14']" },
 				new object[] { "Can29Servos", "Can29Servos", "Components/Component[@Name='StandAloneServo' and @PortType='USB' and @PortNo='1']" },
+				new object[] { "MTBCtrlDeviceREO", "MTBCtrlDeviceREO", "self::Device[@PortType='USB' and @PortNo='1']/Components/Component[@Name='MTBCtrlCoupledZoomREO']" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlObjectiveChangerDeviceREO", "Components/Component[@Name='MTBCtrlObjectiveChangerSDocREO']" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlReflectorChangerREO", "Components/Component[@Name='MTBCtrlReflectorChangerREO']/ChangerElements[Element[@Name='Filter Set 38 HE' and @Position='0'] and Element[@Name='Filter Set 43 HE' and @Position='1']]" },
 			};
 		}
 
