@@ -470,7 +470,7 @@ namespace MTB.Tests
 		{
 			return new[]
 			{
-				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "self::Device[@PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']/Components/Component[@Name='MTBCtrlSpinningDiscCSU' and not(@PortType)]" },
 			};
 		}
 

@@ -143,10 +143,11 @@ namespace ZENLELIO.MTB.Config
         protected static void ConfigureDevice(TreeNode n, IPort port)
         {
             // A null node is ignored. The node's Tag must be an IPropertyPage, otherwise the cast
-            // throws.
+            // throws. The port goes on the node's device (the class is named on a part's slot),
+            // where the kernel and the editor read it.
             if (n != null)
             {
-                XmlNode xnode = ((IPropertyPage)n.Tag).configurationXmlNode;
+                XmlNode xnode = ((IPropertyPage)n.Tag).configurationXmlNode.SelectSingleNode("ancestor-or-self::Device");
                 ConfigureNode(xnode, port);
 
                 // if is is a composite properties device, also configure its slaves
