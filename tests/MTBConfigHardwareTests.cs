@@ -471,6 +471,9 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "self::Device[@PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']/Components/Component[@Name='MTBCtrlSpinningDiscCSU' and not(@PortType)]" },
+				new object[] { "MTBCtrlDeviceSutter", "MTBCtrlDeviceSutter", "self::Device[@PortType='RS232' and @PortNo='1' and @PortBaudAddr='9600']/Components/Component[@Name='MTBCtrlChangerSutter' and not(@PortType)]" },
+				new object[] { "MTBCtrlDeviceTIRF", "MTBCtrlDeviceTIRF", "self::Device[@PortType='RS232' and @PortNo='1' and @PortBaudAddr='38400']/Components/Component[@Name='MTBCtrlAngularAdjustTIRF' and not(@PortType)]" },
+				new object[] { "MTBCtrlWSB500Device", "MTBCtrlWSB500Device", "self::Device[@PortType='USB' and @PortNo='1']/Components/Component[@Name='MTBCtrlWSB500Focus' and not(@PortType)]" },
 			};
 		}
 
@@ -482,24 +485,41 @@ namespace MTB.Tests
 		[MemberData(nameof(AutoConfigurations))]
 		public void AutoConfigurationFindsTheParts(string template, string element, string found)
 		{
-			InEditor(template, (run, editor, tree, errors, asked) =>
+			InEditor(template, (run, editor, tree, errors, asked) => AutoConfigure(editor, tree, errors, asked, element, found));
+		}
+
+		/// <summary>
+		/// Issue 45: a CSU whose shutter slot holds another shutter: Auto Config puts the CSU's motorised shutter
+		/// back (its inquiry answered with a digit above 0: "mot"); Apply keeps it.
+		/// </summary>
+		[Fact]
+		public void AutoConfigurationFindsTheCSUShutter()
+		{
+			InEditor("MTBCtrlDeviceCSU", (run, editor, tree, errors, asked) =>
 			{
-				TreeNode node = Element(tree.Nodes, element);
-				XmlNode device = ((PropBase)node.Tag).configurationXmlNode.SelectSingleNode("ancestor-or-self::Device");
-				device["SimulationMode"].InnerText = "false";
-				tree.SelectedNode = node;
-				Application.DoEvents();
-				MTBConfigTests.Field<MenuItem>(editor, "AutoConfig").PerformClick();
-				Application.DoEvents();
-				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
-				Assert.True(device.SelectSingleNode(found) != null, device.OuterXml);
-				// applied, the configuration the editor reads back holds it
-				TreeNode config = tree.Nodes[1];
-				MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
-				MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
-				XmlNode saved = MTBConfigTests.Field<XmlDocument>(editor, "XmlConfiguration").SelectSingleNode("//Device[@Name='" + device.Attributes["Name"].Value + "']");
-				Assert.True(saved.SelectSingleNode(found) != null, saved.OuterXml);
+				editor.ReplaceNode(Element(tree.Nodes, "MTBCtrlShutterCSU"), "MTBCtrlShutterUniblitz");
+				AutoConfigure(editor, tree, errors, asked, "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlShutterCSU']");
 			});
+		}
+
+		/// <summary>Auto Config on the element: no box, the XPath found from its device, and after Apply.</summary>
+		static void AutoConfigure(MainForm editor, TreeView tree, List<string> errors, List<string> asked, string element, string found)
+		{
+			TreeNode node = Element(tree.Nodes, element);
+			XmlNode device = ((PropBase)node.Tag).configurationXmlNode.SelectSingleNode("ancestor-or-self::Device");
+			device["SimulationMode"].InnerText = "false";
+			tree.SelectedNode = node;
+			Application.DoEvents();
+			MTBConfigTests.Field<MenuItem>(editor, "AutoConfig").PerformClick();
+			Application.DoEvents();
+			Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+			Assert.True(device.SelectSingleNode(found) != null, device.OuterXml);
+			// applied, the configuration the editor reads back holds it
+			TreeNode config = tree.Nodes[1];
+			MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
+			MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
+			XmlNode saved = MTBConfigTests.Field<XmlDocument>(editor, "XmlConfiguration").SelectSingleNode("//Device[@Name='" + device.Attributes["Name"].Value + "']");
+			Assert.True(saved.SelectSingleNode(found) != null, saved.OuterXml);
 		}
 
 		/// <summary>

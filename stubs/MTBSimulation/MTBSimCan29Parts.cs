@@ -2,8 +2,11 @@
 // 004 whose components create no simulated component of their own, so the node answers for them:
 // the focus stabilizer (command number 0x30; it also takes the files the editor's auto-focus and
 // Definite Focus 2 pages download) and the FluoArc lamp (command number 0x51). Each keeps the state
-// the commands set and answers reads from it; identity requests go to MTBSimCan29Device.
+// the commands set and answers reads from it; identity requests go to MTBSimCan29Device. And the
+// WSB500 piezo focus node of 044, which also takes bracketed text reads.
 using System;
+using System.Collections;
+using System.Xml;
 using BelbeNia;
 using ZENLELIO.MTB.Api;
 
@@ -156,6 +159,39 @@ namespace ZENLELIO.MTB.Simulation
 		private void Answer(CanReply reply, short host, short node, short subNr, short pid, byte slot, short value)
 		{
 			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 0x07, 0x51, subNr, pid, new byte[] { slot, (byte)(value >> 8), (byte)value });
+		}
+	}
+
+	/// <summary>
+	/// WSB500 piezo focus node (044 MTBCtrlWSB500Device): a CAN29 node that also answers the
+	/// bracketed text reads of its string interface (006 AutoConfig_WSBDevice sends 0x12, the node
+	/// and "[0VN]"; ReportWSB05 "[0VN]") with "[" command "!" value "]", the value from
+	/// <State Key='command'> of the <Simulation> node.
+	/// </summary>
+	public class MTBSimWSB500 : MTBSimCan29Device
+	{
+		private Hashtable m_State = new Hashtable();
+
+		public MTBSimWSB500(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
+			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
+		{
+		}
+
+		public override void InitFromXML(XmlNode node)
+		{
+			base.InitFromXML(node);
+			foreach (XmlElement state in node.SelectNodes("State"))
+				m_State[state.GetAttribute("Key")] = state.InnerText;
+		}
+
+		protected override object Request(CZCom_MessageType type, object data)
+		{
+			string frame = data as string;
+			int open = frame == null ? -1 : frame.IndexOf('[');
+			if (open < 0)
+				return null;
+			string command = frame.Substring(open + 1).TrimEnd(']');
+			return m_State.ContainsKey(command) ? "[" + command + "!" + m_State[command] + "]" : null;
 		}
 	}
 }

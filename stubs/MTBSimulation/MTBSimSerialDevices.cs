@@ -53,7 +53,7 @@ namespace ZENLELIO.MTB.Simulation
 	}
 
 	/// <summary>
-	/// Angle adjuster (040): SOH + command + ETX; answers SOH, a type char ('!' done, '?' error,
+	/// Angle adjuster (040): SOH + command + ETX; answers STX, a type char ('!' done, '?' error,
 	/// then 'C' unknown command), the payload and ETX. "V" version (hex), "I" range ("max angle
 	/// volt" from <Simulation> Range), "P" position, "Gs<n>" moves to n.
 	/// </summary>
@@ -85,7 +85,7 @@ namespace ZENLELIO.MTB.Simulation
 					answer = "";
 				}
 			}
-			return answer == null ? "\x01?C\x03" : "\x01!" + answer + "\x03";
+			return answer == null ? "\x02?C\x03" : "\x02!" + answer + "\x03";
 		}
 	}
 
