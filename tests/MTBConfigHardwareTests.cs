@@ -471,6 +471,8 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlSpinningDiscCSU' and @PortType='RS232' and @PortNo='1' and @PortBaudAddr='115200']" },
+				new object[] { "Axiovert200", "Axiovert200", "Components/Component[@Name='Axiovert200.ReflectorChanger']" },
+				new object[] { "AxioPlanVert", "AxioPlanVert", "Components/Component[@Name='AxioPlanVert.ObjectiveChanger' and @PortType='USB' and @PortNo='11']" },
 			};
 		}
 

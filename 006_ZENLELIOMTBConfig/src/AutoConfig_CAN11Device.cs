@@ -99,15 +99,15 @@ namespace ZENLELIO.MTB.Config
         }
 
         /// <summary>
-        /// Only ports whose format filter is Manual or CAN11 are queried. parameters[0] must be a
+        /// Only ports whose format filter is Manual, CAN11 or CAN are queried. parameters[0] must be a
         /// number in Int16 range, otherwise Parse throws. The first two characters of the reply are
         /// returned, and a reply shorter than two characters throws.
         /// </summary>
         private static String ScanPort(IPort port, Int16 procId, String[] parameters)
         {
-            // only scan this port if its format filter is manual or CAN11
+            // only scan this port if its format filter is manual or passes CAN11 (CAN11 or CAN, as the editor opens a device's port)
             if (port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Nothing ||
-                port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Can11)
+                port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Can11 || port.FormatFilter == CZCom_FormatFilter.CZCom_FormatFilter_Can)
             {
                 // scan
                 Int16 id = Int16.Parse(parameters[0], CultureInfo.InvariantCulture);

@@ -1,7 +1,9 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): a simulated CAN11 stand
 // (text protocol of 018). The stand answers its identity requests from the <Simulation> node
 // (ApplicationName, ApplicationVersion, ApplicationDate, BIOSVersion, BIOSDate, CPUType), status
-// bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending) and keeps a parameter
+// bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending); a message sent as plain text
+// ("HPAX0,3": destination and source as letters, A for 1, then the command) it takes as that command, and
+// answers it in the same form. It keeps a parameter
 // table (block "AX0,<n>", entry "AX1,<n>", value "AX<value>", read "Ax"; "Ax1,<n>" reads the entry
 // selected; start values <Param Block=".." Entry="..">value</Param>); its changers keep
 // motorization, position and number of positions, move on "CR<id>,<pos>" (shutters "CK<id>,<pos>")
@@ -52,15 +54,16 @@ namespace ZENLELIO.MTB.Simulation
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
 			string cmd = data as string;
-			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN11 || cmd == null)
+			if (cmd == null || msgType != CZCom_MessageType.CZCom_MessageType_CAN11 && (msgType != CZCom_MessageType.CZCom_MessageType_String || cmd.Length < 2))
 				return;
 			string answer;
 			lock (this)
 			{
-				answer = Answer(cmd);
+				// a plain text is the message in its text form: destination and source letter, then the command
+				answer = Answer(msgType == CZCom_MessageType.CZCom_MessageType_String ? cmd.Substring(2) : cmd);
 			}
 			if (answer != null)
-				reply(msgType, sourceAddr, destAddr, 0, 0, 0, pid, answer);
+				reply(msgType, sourceAddr, destAddr, 0, 0, 0, pid, msgType == CZCom_MessageType.CZCom_MessageType_String ? cmd.Substring(1, 1) + cmd.Substring(0, 1) + answer : answer);
 		}
 
 		private string Answer(string cmd)
