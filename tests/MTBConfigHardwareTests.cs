@@ -483,6 +483,8 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceREO", "MTBCtrlDeviceREO", "self::Device[@PortType='USB' and @PortNo='1']/Components/Component[@Name='MTBCtrlCoupledZoomREO']" },
 				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlObjectiveChangerDeviceREO", "Components/Component[@Name='MTBCtrlObjectiveChangerSDocREO']" },
 				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlReflectorChangerREO", "Components/Component[@Name='MTBCtrlReflectorChangerREO']/ChangerElements[Element[@Name='Filter Set 38 HE' and @Position='0'] and Element[@Name='Filter Set 43 HE' and @Position='1']]" },
+				new object[] { "Axiovert200", "Axiovert200", "Components/Component[@Name='Axiovert200.ReflectorChanger']" },
+				new object[] { "AxioPlanVert", "AxioPlanVert", "self::Device[@PortType='USB' and @PortNo='11']/Components/Component[@Name='AxioPlanVert.ObjectiveChanger' and not(@PortType)]" },
 			};
 		}
 
