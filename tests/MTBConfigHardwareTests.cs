@@ -474,6 +474,7 @@ namespace MTB.Tests
 				new object[] { "MS2000", "MS2000", "Components/Component[@Name='MS2000.Stage']" },
 				new object[] { "MTBCtrlDeviceMac", "MTBCtrlDeviceMac", "Components[Component[@Name='MAC5000.FilterModule'] and Component[@Name='MTBCtrlStageMac']]" },
 				new object[] { "MTBCtrlDeviceSCD5", "MTBCtrlDeviceSCD5", "Components/Component[@Name='MTBCtrlStageSCD5']" },
+				new object[] { "MTBCtrlDeviceMDS", "MTBCtrlDeviceMDS", "Components/Component[@Name='MTBCtrlMDSController']" },
 			};
 		}
 

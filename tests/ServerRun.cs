@@ -43,6 +43,9 @@ namespace MTB.Tests
             File.Delete(Path.Combine(Path.GetTempPath(), "MTBServer_1.0.0.0"));
             if (service)
                 Copy(DataDir, Path.Combine(Root, "ZENLELIO", "MTB", "1.0.0.0"));
+            // Mono's registry (the MDS stand-in's port entries): the server's and the editor's of these tests,
+            // in the temporary folder, not the machine's
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "mtb-registry"));
             string bin = Path.Combine(Root, "bin");
             m_ServiceLock = service ? Path.Combine(Root, "service.lock") : null;
             var info = service

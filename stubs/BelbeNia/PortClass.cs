@@ -9,6 +9,7 @@
 // reports and raw bytes as bytes (MAC_LOW, HID, Raw). Other requests answer false (nobody answers).
 using System;
 using System.Collections;
+using System.Text;
 
 namespace BelbeNia
 {
@@ -166,14 +167,14 @@ namespace BelbeNia
 		public bool SendReadCan11Subbus(short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11(SendData, out pReadData, sPID); }
 		public bool SendReadCan11MsgSubbus(short DestAddr, short SourceAddr, short SubbusAddr, string SendData, out string pReadData, short sPID) { return SendReadCan11Msg(DestAddr, SourceAddr, SendData, out pReadData, sPID); }
 
-		/// <summary>A text request (CAN11 or serial string): the first answer is the read result.</summary>
+		/// <summary>A text request (CAN11 or serial string): the first answer is the read result (bytes as ASCII text).</summary>
 		private bool SendReadText(CZCom_MessageType msgType, short destAddr, short sourceAddr, string data, out string answer, short pid)
 		{
 			ArrayList answers = new ArrayList();
 			answer = null;
 			if (!Deliver(msgType, destAddr, sourceAddr, 0, 0, 0, pid, data, answers) || answers.Count == 0)
 				return false;
-			answer = answers[0] as string;
+			answer = answers[0] is byte[] ? Encoding.ASCII.GetString((byte[])answers[0]) : answers[0] as string;
 			return true;
 		}
 		public bool SendReadCan29(object vData, out object pReadData, short sPID, int lTimeOut) { pReadData = null; return false; }

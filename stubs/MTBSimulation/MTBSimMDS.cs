@@ -4,10 +4,14 @@
 // ("Q<SerialNumber>"), "i0"/"i1" the control mode ("IMode --> 0|1"). It keeps frequency, power and
 // on/off of the channels 1-8; "L<ch>" reads a channel, "L<ch>" followed by F<freq>, D<power> and
 // O<0|1> (any of them) sets it; both answer "l<ch>F<freq>P<power>S<0|1>".
+// Running, it is plugged in as the USB MDS is: the registry entries of its driver name its port
+// (read by the editor's MTBConfigIOMDS.GetMDSPorts).
 using System;
 using System.Globalization;
+using System.Security;
 using System.Text;
 using BelbeNia;
+using Microsoft.Win32;
 
 namespace ZENLELIO.MTB.Simulation
 {
@@ -21,6 +25,52 @@ namespace ZENLELIO.MTB.Simulation
 		public MTBSimMDS(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
 		{
+		}
+
+		public override void StartSimulation()
+		{
+			base.StartSimulation();
+			Plug(true);
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			Plug(false);
+		}
+
+		/// <summary>
+		/// Plugged in or out: the driver's port (HARDWARE\DEVICEMAP\SERIALCOMM) and the device's instance
+		/// under its USB ids with the Control key of a present device. Not seen where the registry may not
+		/// be written (under Mono /etc/mono/registry, or MONO_REGISTRY_PATH, for a user other than root).
+		/// </summary>
+		private void Plug(bool present)
+		{
+			try
+			{
+				using (RegistryKey serialComm = Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM"))
+				using (RegistryKey usb = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_04D8&PID_000A\MDS" + m_PortNo))
+				{
+					if (present)
+					{
+						serialComm.SetValue(@"\Device\thcdcacom" + m_PortNo, "COM" + m_PortNo);
+						usb.SetValue("Class", "Ports");
+						usb.SetValue("ClassGUID", "{4D36E978-E325-11CE-BFC1-08002BE10318}");
+						usb.SetValue("PortName", "COM" + m_PortNo);
+						usb.CreateSubKey("Control").Close();
+					}
+					else
+					{
+						serialComm.DeleteValue(@"\Device\thcdcacom" + m_PortNo, false);
+						usb.DeleteSubKey("Control", false);
+					}
+					serialComm.Flush();
+					usb.Flush();
+				}
+			}
+			catch (SecurityException)
+			{
+			}
 		}
 
 		protected override object Request(CZCom_MessageType type, object data)
