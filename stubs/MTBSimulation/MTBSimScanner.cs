@@ -5,7 +5,7 @@
 // sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60); one keeps the
 // definition of each of its pulse generators (command 160, sub 97) and answers its reads. A REO node
 // keeps monitoring per command number and the values its <Simulation> node lists, each by
-// command and sub-number.
+// command and sub-number (and index, for the reads that send one).
 using System;
 using System.Collections;
 using System.Text;
@@ -121,15 +121,19 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// REO node (038, 043): its node states (<Simulation> NodeStates) and running state (0: ready);
 	/// per command number the monitoring byte a configuration (class 27) sets; and the values its
-	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving>start</Value>, each kept in its
+	/// <Simulation> lists as <Value CmdNr Read Size Set Select Moving Answer>start</Value>, each kept in its
 	/// own Size bytes (big-endian, from the start number, else 0) under its command and read
 	/// sub-number. A read (class 24) of it is answered from it; a write (class 25) of its Set
-	/// sub-number sets it from the written bytes, is answered (class 9, the Set sub-number, the value
-	/// set; the answer to the device's queued write) and reports it (class 7, the read sub-number). A
+	/// sub-number sets it from the written bytes, is answered (class 9, the Set sub-number: the value
+	/// set, or with Answer="Status" its status, 0: done, as the zoom selection is; the answer to the
+	/// device's write) and reports it (class 7, the read sub-number). A
 	/// drive's value (Moving) is set when its move is done, 200 ms later, between the reports of its
 	/// moving state (class 7, sub-number 1): the Moving bits at the write, 0 when done. A value with
 	/// Select is kept in parts of the written length (the observation and illumination zoom): a write
 	/// sets each part whose bit the value of sub-number Select holds (1: first, 2: second).
+	/// A value with Index is one of a table read with that index as its data (a reflector
+	/// position's filter index, a filter's name; without Size the text): the read is answered with
+	/// the index and the value (class 8, as the microscope manager takes it).
 	/// </summary>
 	public class MTBSimREO : MTBSimCan29Device
 	{
@@ -144,7 +148,21 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>The listed value of the command whose attribute (Read or Set) is the sub-number; null: none.</summary>
 		private XmlElement Listed(short cmdNr, string attribute, short subNr)
 		{
-			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "']");
+			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "' and not(@Index)]");
+		}
+
+		/// <summary>The answer to a read of a table value (the index, then the value); null: none listed.</summary>
+		private byte[] Indexed(short cmdNr, short subNr, byte[] bytes)
+		{
+			XmlElement value = m_Settings == null || bytes == null || bytes.Length == 0 ? null
+				: (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @Read='" + subNr + "' and @Index='" + bytes[0] + "']");
+			if (value == null)
+				return null;
+			byte[] kept = Start(value);
+			byte[] answer = new byte[1 + kept.Length];
+			answer[0] = bytes[0];
+			kept.CopyTo(answer, 1);
+			return answer;
 		}
 
 		/// <summary>The bytes kept of a listed value, given its read sub-number.</summary>
@@ -153,14 +171,21 @@ namespace ZENLELIO.MTB.Simulation
 			string key = cmdNr + "/" + readSubNr;
 			if (!m_Values.ContainsKey(key))
 			{
-				XmlElement value = Listed(cmdNr, "Read", readSubNr);
-				byte[] bytes = new byte[Int32.Parse(value.GetAttribute("Size"))];
-				long start = value.InnerText.Length == 0 ? 0 : Int64.Parse(value.InnerText);
-				for (int i = 0; i < bytes.Length; i++)
-					bytes[i] = (byte)(start >> (8 * (bytes.Length - 1 - i)));
-				m_Values[key] = bytes;
+				m_Values[key] = Start(Listed(cmdNr, "Read", readSubNr));
 			}
 			return (byte[])m_Values[key];
+		}
+
+		/// <summary>A listed value's start: its Size bytes (big-endian, from the start number, else 0); without Size its text.</summary>
+		private static byte[] Start(XmlElement value)
+		{
+			if (!value.HasAttribute("Size"))
+				return Encoding.ASCII.GetBytes(value.InnerText);
+			byte[] bytes = new byte[Int32.Parse(value.GetAttribute("Size"))];
+			long start = value.InnerText.Length == 0 ? 0 : Int64.Parse(value.InnerText);
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = (byte)(start >> (8 * (bytes.Length - 1 - i)));
+			return bytes;
 		}
 
 		/// <summary>Sets a listed value from the written bytes, answers the write and reports the value.</summary>
@@ -173,13 +198,14 @@ namespace ZENLELIO.MTB.Simulation
 			for (int part = 0; (part + 1) * length <= kept.Length; part++)
 				if ((parts >> part & 1) != 0)
 					Array.Copy(bytes, 0, kept, part * length, length);
-			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, kept.Clone());
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, value.GetAttribute("Answer") == "Status" ? new byte[] { 0 } : kept.Clone());
 			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, kept.Clone());
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
 		{
-			byte[] bytes = data as byte[];
+			// an index may come as one byte (the editor's REO auto-configuration sends it so)
+			byte[] bytes = data is byte ? new byte[] { (byte)data } : data as byte[];
 			byte[] answer;
 			XmlElement value;
 			lock (this)
@@ -197,6 +223,11 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				else if (cmdClass == 24 && Listed(cmdNr, "Read", subNr) != null)
 					answer = (byte[])Kept(cmdNr, subNr).Clone();
+				else if (cmdClass == 24 && (answer = Indexed(cmdNr, subNr, bytes)) != null)
+				{
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 8, cmdNr, subNr, pid, answer);
+					return;
+				}
 				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && (value = Listed(cmdNr, "Set", subNr)) != null)
 				{
 					string moving = value.GetAttribute("Moving");
