@@ -485,6 +485,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "MTBCtrlReflectorChangerREO", "Components/Component[@Name='MTBCtrlReflectorChangerREO']/ChangerElements[Element[@Name='Filter Set 38 HE' and @Position='0'] and Element[@Name='Filter Set 43 HE' and @Position='1']]" },
 				new object[] { "Axiovert200", "Axiovert200", "Components/Component[@Name='Axiovert200.ReflectorChanger']" },
 				new object[] { "AxioPlanVert", "AxioPlanVert", "self::Device[@PortType='USB' and @PortNo='11']/Components/Component[@Name='AxioPlanVert.ObjectiveChanger' and not(@PortType)]" },
+				new object[] { "MTBCtrlDeviceMDS", "MTBCtrlDeviceMDS", "self::Device[@PortType='RS232' and @PortNo='15' and @PortBaudAddr='19200']/Components/Component[@Name='MTBCtrlMDSController' and not(@PortType)]" },
 			};
 		}
 
