@@ -497,7 +497,7 @@ namespace MTB.Tests
 		[MemberData(nameof(AutoConfigurations))]
 		public void AutoConfigurationFindsTheParts(string template, string element, string found)
 		{
-			InEditor(template, (run, editor, tree, errors, asked) => AutoConfigure(editor, tree, errors, asked, element, found));
+			InEditor(template, (editor, tree, errors, asked) => AutoConfigure(editor, tree, errors, asked, element, found));
 		}
 
 		/// <summary>
@@ -507,7 +507,7 @@ namespace MTB.Tests
 		[Fact]
 		public void AutoConfigurationFindsTheCSUShutter()
 		{
-			InEditor("MTBCtrlDeviceCSU", (run, editor, tree, errors, asked) =>
+			InEditor("MTBCtrlDeviceCSU", (editor, tree, errors, asked) =>
 			{
 				editor.ReplaceNode(Element(tree.Nodes, "MTBCtrlShutterCSU"), "MTBCtrlShutterUniblitz");
 				AutoConfigure(editor, tree, errors, asked, "MTBCtrlDeviceCSU", "Components/Component[@Name='MTBCtrlShutterCSU']");
@@ -538,7 +538,7 @@ namespace MTB.Tests
 		/// The template added to the active configuration as the list's Add puts it, Simulate All, Apply, a
 		/// client in; then the job, with the boxes shown (message boxes: asked; others: errors), each answered Yes.
 		/// </summary>
-		static void InEditor(string template, Action<CanServerRun, MainForm, TreeView, List<string>, List<string>> job)
+		static void InEditor(string template, Action<MainForm, TreeView, List<string>, List<string>> job)
 		{
 			List<string> errors = new List<string>();
 			List<string> asked = new List<string>();
@@ -575,7 +575,7 @@ namespace MTB.Tests
 					Assert.True(errors.Count == 0, string.Join("\n", errors));
 					string clientID;
 					run.Login(out clientID);
-					job(run, editor, tree, errors, asked);
+					job(editor, tree, errors, asked);
 				}
 			}
 		}
@@ -585,7 +585,7 @@ namespace MTB.Tests
 		[MemberData(nameof(Pages))]
 		public void PageReadsSavesAndReadsBack(string template, string element, string setting)
 		{
-			InEditor(template, (run, editor, tree, errors, asked) =>
+			InEditor(template, (editor, tree, errors, asked) =>
 			{
 				TreeNode node = Element(tree.Nodes, element);
 				tree.SelectedNode = node;
