@@ -514,6 +514,57 @@ namespace MTB.Tests
 			});
 		}
 
+		/// <summary>
+		/// Issue 49: the configuration page's Create Report, then Write Configuration To Hardware, on each template
+		/// that names a report or a writer: the template, what the report holds ('|' between) and what a report
+		/// holds after the write (null: the template names no writer).
+		/// </summary>
+		public static IEnumerable<object[]> Reports()
+		{
+			return new[]
+			{
+				new object[] { "Axiovert200", "D e v i c e", "D e v i c e" },
+			};
+		}
+
+		/// <summary>
+		/// The template's devices taken as hardware: Create Report shows no box and reads no error, the report
+		/// holds what the row gives; Write Configuration To Hardware shows no box, and a report then holds what
+		/// was written.
+		/// </summary>
+		[Theory]
+		[MemberData(nameof(Reports))]
+		public void ReportAndWriteConfiguration(string template, string reported, string written)
+		{
+			InEditor(template, (editor, tree, errors, asked) =>
+			{
+				TreeNode config = tree.Nodes[1];
+				foreach (XmlNode simulation in ((PropBase)config.Tag).configurationXmlNode.SelectNodes("Devices/Device/SimulationMode"))
+					simulation.InnerText = "false";
+				tree.SelectedNode = config;
+				Application.DoEvents();
+				Report(config, errors, asked, reported);
+				if (written == null)
+					return;
+				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				Report(config, errors, asked, written);
+			});
+		}
+
+		/// <summary>Create Report: no box, no read error, and the report holds each part given.</summary>
+		static void Report(TreeNode config, List<string> errors, List<string> asked, string holds)
+		{
+			MTBConfigTests.Field<Button>(config.Tag, "buttonCreateReport").PerformClick();
+			Application.DoEvents();
+			Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+			string report = File.ReadAllText(Path.GetTempPath() + "MTB2011TechReport.txt");
+			Assert.DoesNotContain("Error reading", report);
+			foreach (string part in holds.Split('|'))
+				Assert.True(report.Contains(part), part + " is not in the report:\n" + report);
+		}
+
 		/// <summary>Auto Config on the element: no box, the XPath found from its device, and after Apply.</summary>
 		static void AutoConfigure(MainForm editor, TreeView tree, List<string> errors, List<string> asked, string element, string found)
 		{
