@@ -523,7 +523,15 @@ namespace MTB.Tests
 		{
 			return new[]
 			{
-				new object[] { "Axiovert200", "D e v i c e", "D e v i c e" },
+				new object[] { "Axiovert200", "|Main               | AV_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|||Focus              | ZM_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", "|Main               | AV_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|||Focus              | ZM_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|" },
+				new object[] { "Axiovert200Focus", "|Focus              | ZM_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "Can11TubeShutter", "|TubeShutter        | VS_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "Can11ExtShutter", "|ExtCAN11Shutter    | ES_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "FluoArc", "|FluoArc            | FA_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "Can11ApoTome", "|ApoTome            | AT_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "MS2000", "Device type:      -MS2000|Firmware version: 8.5|Firmware Date:    2026-12-01", null },
+				new object[] { "MTBCtrlWSB500Device", "Firmware version: NM 01.200|Firmware sub version: NM 00.001|Inputs/Modes:     00", null },
+				new object[] { "RTAOTF", "Firmware   Name: MDS   Version: 3.1", null },
 			};
 		}
 

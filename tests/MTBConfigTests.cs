@@ -570,5 +570,32 @@ namespace MTB.Tests
             }
             return null;
         }
+
+        /// <summary>A Debug build shows the Debug Only menu; its Check MTBIds opens the MTB ids of the catalogue.</summary>
+        [Fact]
+        public void DebugOnlyMenuOpensItsDialog()
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            PumpUntil(() => Field<TreeView>(form, "configTree").Nodes.Count == 3);
+            MenuItem debug = form.Menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == "Debug Only");
+            Assert.True(debug.Visible);
+            string shown = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f is ZENLELIO.MTB.Config.CheckMTBIds).ToList())
+                {
+                    ListViewItem row = Find(Field<ListView>(dialog, "listViewResult").Items, "MTBObjectiveChanger");
+                    shown = row == null ? "" : row.SubItems[1].Text;
+                    dialog.Close();
+                }
+            };
+            timer.Start();
+            debug.MenuItems.Cast<MenuItem>().Single(item => item.Text == "Check MTBIds").PerformClick();
+            timer.Dispose();
+            Assert.Matches("^[1-9][0-9]*$", shown ?? "not shown");
+            form.Dispose();
+        }
     }
 }

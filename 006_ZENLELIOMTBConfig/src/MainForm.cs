@@ -149,6 +149,7 @@ namespace ZENLELIO.MTB.Config
 			m_ConfigTreeSettings = null;
 
 			this.Text += " " + Application.ProductVersion;
+			ShowDebugOnlyMenu();
 		}
 
 		/// <summary>

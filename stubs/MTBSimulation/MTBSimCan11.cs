@@ -1,7 +1,9 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): a simulated CAN11 stand
 // (text protocol of 018). The stand answers its identity requests from the <Simulation> node
-// (ApplicationName, ApplicationVersion, ApplicationDate, BIOSVersion, BIOSDate, CPUType), status
-// bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending); a message sent as plain text
+// (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion, BIOSDate, CPUType;
+// "Tv" and "Tv1" as "<two letters of the name>_V<version, '_' for '.'>", as 006 ReportCan11Base
+// and 018 MTBCtrlCan11Device read them), those sent to another node from its <Unit CanNode="node">
+// child, status bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending); a message sent as plain text
 // ("HPAX0,3": destination and source as letters, A for 1, then the command) it takes as that command, and
 // answers it in the same form. It keeps a parameter
 // table (block "AX0,<n>", entry "AX1,<n>", value "AX<value>", read "Ax"; "Ax1,<n>" reads the entry
@@ -60,23 +62,30 @@ namespace ZENLELIO.MTB.Simulation
 			lock (this)
 			{
 				// a plain text is the message in its text form: destination and source letter, then the command
-				answer = Answer(msgType == CZCom_MessageType.CZCom_MessageType_String ? cmd.Substring(2) : cmd);
+				answer = msgType == CZCom_MessageType.CZCom_MessageType_String ? Answer(cmd.Substring(2), (short)(cmd[0] - 'A' + 1)) : Answer(cmd, destAddr);
 			}
 			if (answer != null)
 				reply(msgType, sourceAddr, destAddr, 0, 0, 0, pid, msgType == CZCom_MessageType.CZCom_MessageType_String ? cmd.Substring(1, 1) + cmd.Substring(0, 1) + answer : answer);
 		}
 
-		private string Answer(string cmd)
+		/// <summary>A value of the <Simulation> node, of its <Unit> for the node where it has one; null if none.</summary>
+		private string Setting(string name, short node)
+		{
+			XmlNode unit = m_Settings == null ? null : m_Settings.SelectSingleNode("Unit[@CanNode='" + node + "']");
+			return unit == null ? Setting(name) : unit[name] == null ? null : unit[name].InnerText;
+		}
+
+		private string Answer(string cmd, short node)
 		{
 			switch (cmd)
 			{
 				case "Tv":
-					return (Setting("ApplicationName") + "  ").Substring(0, 2) + "_V" + (Setting("ApplicationVersion") ?? "1.00").Replace('.', '_');
-				case "Tv1": return Setting("BIOSVersion") ?? "";
-				case "Ty1": return Setting("BIOSDate") ?? "";
-				case "Ty2": return Setting("ApplicationDate") ?? "";
+					return (Setting("ApplicationName", node) + "  ").Substring(0, 2) + "_V" + (Setting("ApplicationVersion", node) ?? "1.00").Replace('.', '_');
+				case "Tv1": return Setting("BIOSVersion", node) == null ? "" : (Setting("BIOSName", node) + "  ").Substring(0, 2) + "_V" + Setting("BIOSVersion", node).Replace('.', '_');
+				case "Ty1": return Setting("BIOSDate", node) ?? "";
+				case "Ty2": return Setting("ApplicationDate", node) ?? "";
 				case "Ty7":
-				case "Ty30": return Setting("CPUType") ?? "";
+				case "Ty30": return Setting("CPUType", node) ?? "";
 				case "Ax": return (string)m_Params[m_Block + "," + m_Entry] ?? "00";
 				case "Ct6": case "Ct7": case "Ct8":
 					return ((Int32.Parse((string)m_Lamp["T10"]) >> (cmd == "Ct8" ? 0 : cmd == "Ct6" ? 1 : 2)) & 1).ToString();

@@ -1,5 +1,6 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the XY stage controller of
-// 010 on the MAC protocol. High level text: "N" and "WHO" name, "V" version, "CD" date (from <Simulation>),
+// 010 on the MAC protocol. High level text: "N" and "WHO" name, "V" ":A Version: " and the version (006
+// ReportASI_MS2000 cuts those 12 characters), "CD" date (from <Simulation>),
 // "MC X+|-" motor on/off, "<CMD> X=<v> Y=<v>" stores values, "<CMD> X? Y?" answers "X=<v> Y=<v>".
 // Low level frames {address, code, length, data (low byte first), ':'} to axis 24 (X) or 25 (Y):
 // 84 moves to a 24-bit position, 97 position, 108 position and status, 126 status (0x01 moving,
@@ -44,7 +45,7 @@ namespace ZENLELIO.MTB.Simulation
 			if (cmd == "N" || cmd == "WHO")
 				return Setting("ApplicationName");
 			if (cmd == "V")
-				return Setting("ApplicationVersion");
+				return ":A Version: " + Setting("ApplicationVersion");
 			if (cmd == "CD")
 				return Setting("ApplicationDate") ?? "";
 			string[] args = cmd.Split(' ');
