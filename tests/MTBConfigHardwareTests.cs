@@ -726,5 +726,84 @@ namespace MTB.Tests
 				Set(control, ((NumericUpDown)control).Value == ((NumericUpDown)control).Minimum ? ((NumericUpDown)control).Maximum : ((NumericUpDown)control).Minimum);
 			return Value(control);
 		}
+
+		/// <summary>
+		/// Issue 51: the Axio Imager (Phoenix) added as the editor adds it and applied: a client walking the light
+		/// path nodes of a branch from its first part reaches the stand's parts of that branch in the order light
+		/// passes them.
+		/// </summary>
+		[Fact]
+		public void ObservationPathLinksTheStandsParts()
+		{
+			LightPath("MTBCtrlDevicePhoenix", "Observation", "MTBObjectiveChanger|MTBInfinitySpacePortChanger|MTBReflectorChanger|MTBOptovarChanger|MTBTubeShutter|MTB2TVVisualCameraChanger|MTB2TVCamerasChanger");
+		}
+
+		[Fact]
+		public void TransmittedLightPathLinksTheStandsParts()
+		{
+			LightPath("MTBCtrlDevicePhoenix", "TransmittedLight", "MTBTLHalogenLamp|MTBTLLEDLamp|MTBTLPortLSMChanger|MTBTLFilterChanger1|MTBTLFilterChanger2|MTBTLVirtualFilterChanger|MTBTLAttenuator|MTBTLShutter|MTBTLFieldStop|MTBApertureChanger|MTBCondenserFrontLensChanger|MTBCondenserApertureStop|MTBCondenserContrastChanger|MTBDICChanger");
+		}
+
+		[Fact]
+		public void ReflectedLightPathLinksTheStandsParts()
+		{
+			LightPath("MTBCtrlDevicePhoenix", "ReflectedLight", "MTBRLHalogenLamp|MTBRLLEDLamp|MTBLampChanger|MTBRLPortLSMChanger|MTBRLExtFilterWheelChanger|MTBRLFilterChanger1|MTBRLFilterChanger2|MTBRLVirtualFilterChanger|MTBRLAttenuator|MTBFLAttenuator|MTBRLShutter|MTBRLApertureStop|MTBRLFieldStop|MTBReflectorChanger|MTBObjectiveChanger");
+		}
+
+		/// <summary>Issue 51: per light path of a family (but the Axio Imager's, above): the template, the branch, its parts in order.</summary>
+		public static IEnumerable<object[]> LightPaths()
+		{
+			return new[]
+			{
+				new object[] { "MTBCtrlDeviceAquila", "Observation", "MTBObjectiveChanger|MTBInfinitySpacePortChanger|MTBReflectorChanger|MTBEmissionFilterChangerObserver|MTBOptovarChanger|MTBTubeShutter|MTBSideportChanger|MTBBaseportChanger" },
+				new object[] { "MTBCtrlDeviceAurora", "TransmittedLight", "MTBTLHalogenLamp|MTBTLLEDLamp|MTBTLShutter|MTBTLFieldStop|MTBCondenserFocus" },
+				new object[] { "MTBCtrlDeviceAxioscopeLab", "ReflectedLight", "MTBLampRL|MTBFLLEDChanger|MTBReflectorChanger|MTBObjectiveChanger" },
+				new object[] { "MTBCtrlDeviceCan29Stands", "ReflectedLight", "MTBOtherLamp|MTBShutter|MTBReflectorChanger|MTBObjectiveChanger" },
+				new object[] { "Axiovert200", "Observation", "MTBObjectiveChanger|MTBReflectorChanger|MTBOptovar|MTBSideport|MTBBaseport" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "Observation", "MTBObjectiveChanger|MTBZoomChanger|MTBObservationModeChanger|MTBReflectorChanger" },
+				new object[] { "MTBCtrlOpticsDeviceWEGA", "ReflectedLight", "MTBColdLightSource|MTBFLShutter|MTBRLFieldStop|MTBApertureStop|MTBReflectorChanger|MTBObservationZoom|MTBObjectiveChanger" },
+				new object[] { "MTBCtrlCameraChangerDevicePollux", "Observation", "MTBEmissionFilterChanger|MTBBeamsplitterChanger|MTBCameraChanger" },
+				new object[] { "DummyMicroscope", "Observation", "MTBObjectiveChanger|MTBReflectorChanger" },
+			};
+		}
+
+		[Theory]
+		[MemberData(nameof(LightPaths))]
+		public void LightPathLinksTheFamilysParts(string template, string branch, string parts)
+		{
+			LightPath(template, branch, parts);
+		}
+
+		/// <summary>
+		/// The template added and applied (InEditor), a client in: from the first part given (no predecessor) the
+		/// successors of the branch's light path nodes are the parts given, one after the other, and no more.
+		/// </summary>
+		static void LightPath(string template, string branch, string parts)
+		{
+			InEditor(template, (editor, tree, errors, asked) =>
+			{
+				ZENLELIO.MTB.Api.MTBConnection client = new ZENLELIO.MTB.Api.MTBConnection();
+				string id;
+				client.Login("en", out id);
+				client.Init(id);
+				ZENLELIO.MTB.Api.IMTBComponent part = client.GetRoot(id).GetComponentFullConfig(parts.Split('|')[0]);
+				Assert.Null(Node(part, branch).Predecessor);
+				List<string> walked = new List<string>();
+				while (part != null)
+				{
+					walked.Add(part.ID);
+					ZENLELIO.MTB.Api.IMTBComponent[] next = Node(part, branch).Successors;
+					Assert.True(next.Length <= 1, part.ID + " has " + next.Length + " successors");
+					part = next.Length == 0 ? null : next[0];
+				}
+				Assert.Equal(parts, string.Join("|", walked));
+				client.Logout(id);
+			});
+		}
+
+		static ZENLELIO.MTB.Api.IMTBLightPathNode Node(ZENLELIO.MTB.Api.IMTBComponent part, string branch)
+		{
+			return branch == "Observation" ? part.ObservationPathNode : branch == "TransmittedLight" ? part.TransmittedLightPathNode : part.ReflectedLightPathNode;
+		}
 	}
 }
