@@ -524,6 +524,17 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "Axiovert200", "D e v i c e", "D e v i c e" },
+				new object[] { "MTBCtrlDeviceAquila", "D e v i c e: Aquila", "25/1410/17=Pos.1|25/1490/11=Pos.1" },
+				new object[] { "MTBCtrlDeviceAxioVertA1", "D e v i c e: Axio Vert A1", "D e v i c e: Axio Vert A1" },
+				new object[] { "MTBCtrlDeviceAurora", "D e v i c e: Aurora", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "D e v i c e: Axio Imager Z2", "D e v i c e: Axio Imager Z2" },
+				new object[] { "MTBCtrlDeviceAxioscopeLab", "D e v i c e: Axioscope Lab", "25/1410/17=Pos.1|25/1501/11=Pos.1" },
+				new object[] { "AxioScope57", "D e v i c e: Axioscope 5/7", "25/1410/17=Pos.1|25/1501/11=Pos.1" },
+				new object[] { "Aquarius", "D e v i c e: Colibri (Aquarius)", "D e v i c e: Colibri (Aquarius)" },
+				new object[] { "MTBCtrlMainDevicePollux", "D e v i c e: Pollux Main Device", "25/1410/17=Pos.1|25/1410/67=Pos.6" },
+				new object[] { "MTBCtrlDeviceREO", "D e v i c e: REO", "D e v i c e: REO" },
+				new object[] { "MTBCtrlOpticsDeviceWEGA", "D e v i c e: WEGA Optics Device", "25/1400/10=Pos.1|25/1400/30=Pos.2" },
+				new object[] { "PhxStand", "D e v i c e: Axio Imager", "D e v i c e: Axio Imager" },
 			};
 		}
 
@@ -541,19 +552,26 @@ namespace MTB.Tests
 				TreeNode config = tree.Nodes[1];
 				foreach (XmlNode simulation in ((PropBase)config.Tag).configurationXmlNode.SelectNodes("Devices/Device/SimulationMode"))
 					simulation.InnerText = "false";
+				// the page enables Write Configuration as it opens: opened anew, after its devices were set
+				tree.SelectedNode = config.Nodes[0];
 				tree.SelectedNode = config;
 				Application.DoEvents();
 				Report(config, errors, asked, reported);
 				if (written == null)
 					return;
-				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
+				Button write = MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig");
+				Assert.True(write.Enabled);
+				write.PerformClick();
 				Application.DoEvents();
 				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
 				Report(config, errors, asked, written);
 			});
 		}
 
-		/// <summary>Create Report: no box, no read error, and the report holds each part given.</summary>
+		/// <summary>
+		/// Create Report: no box, no read error, and the report holds each part given; a part "node/id/entry=text"
+		/// (id and entry hexadecimal) is a descriptor text entry the editor reads over the device's port instead.
+		/// </summary>
 		static void Report(TreeNode config, List<string> errors, List<string> asked, string holds)
 		{
 			MTBConfigTests.Field<Button>(config.Tag, "buttonCreateReport").PerformClick();
@@ -562,7 +580,29 @@ namespace MTB.Tests
 			string report = File.ReadAllText(Path.GetTempPath() + "MTB2011TechReport.txt");
 			Assert.DoesNotContain("Error reading", report);
 			foreach (string part in holds.Split('|'))
-				Assert.True(report.Contains(part), part + " is not in the report:\n" + report);
+			{
+				string[] entry = part.Split('/', '=');
+				if (entry.Length == 4)
+					Assert.Equal(entry[3], Descriptor(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), short.Parse(entry[0]), Convert.ToUInt16(entry[1], 16), Convert.ToByte(entry[2], 16)));
+				else
+					Assert.True(report.Contains(part), part + " is not in the report:\n" + report);
+			}
+		}
+
+		/// <summary>A descriptor text entry of the device's node, read as the editor's pages read it.</summary>
+		static string Descriptor(XmlNode device, short node, ushort id, byte entry)
+		{
+			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+			short procId;
+			BelbeNia.IPort port = cache.GetPort(device, out procId);
+			try
+			{
+				return new MTBConfigIOCAN29(port, procId).ReadTextDescriptorEntry(node, id, entry);
+			}
+			finally
+			{
+				cache.ReleasePort(port);
+			}
 		}
 
 		/// <summary>Auto Config on the element: no box, the XPath found from its device, and after Apply.</summary>

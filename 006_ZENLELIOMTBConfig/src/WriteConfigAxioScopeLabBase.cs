@@ -61,7 +61,7 @@ namespace ZENLELIO.MTB.Config
             {
                 // The controller's product id must equal the application name given by the
                 // subclass. Any other device is rejected before anything is written to it.
-                string prod_id = m_io.ReadString(25, 0x18, 2, 4 + 5, null, 50 + 150, 1, -1);
+                string prod_id = m_io.ReadString(25, 0x18, 2, 4 + 5, null, 50 + 150, 0, -1);
                 if (prod_id != m_applicationName)
                     throw new Exception(string.Format(
                         CultureInfo.InvariantCulture,

@@ -46,11 +46,11 @@ namespace ZENLELIO.MTB.Config
                         if (mtbNode != null)
                         {
                             statusName = mtbNode.GetAttribute("AutoConfigID", "");
-                        }
 
-                        // A wavelength that fails to parse leaves 0, since TryParse sets the
-                        // output to zero on failure.
-                        UInt16.TryParse(MTBConfigUtil.GetInnerText(mtbNode, ".//Wavelength"), out wavelength);
+                            // A wavelength that fails to parse leaves 0, since TryParse sets the
+                            // output to zero on failure.
+                            UInt16.TryParse(MTBConfigUtil.GetInnerText(mtbNode, ".//Wavelength"), out wavelength);
+                        }
                     }
 
                     // Each position occupies a 16-entry block: position 2 uses entries 48 and 49.

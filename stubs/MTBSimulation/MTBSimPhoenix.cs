@@ -16,6 +16,9 @@
 // MaxDeviation=".."/> (0xa3/6 deviations).
 // A virtual key pressed (25/160/0x54: key, 0) is acknowledged (class 9: key, 0, error 0) and
 // reported (class 7: key, 0).
+// The stand's changer nodes (006 PhxNode, AquNode: e.g. 1 reflector, 2 nosepiece, 68 combi wheel)
+// answer the number of positions of a wheel (0x18/80/8: wheel, then the count) from <Changer
+// Node=".." Nr="..">positions</Changer>, as the configuration writers ask it.
 using System;
 using System.Collections;
 using System.Text;
@@ -62,6 +65,16 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				else
 					base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+				return;
+			}
+			if (destAddr != 0x19 && cmdClass == 0x18 && cmdNr == 80 && subNr == 8 && d != null && d.Length >= 1)
+			{
+				XmlNode changer = m_Settings.SelectSingleNode("Changer[@Node='" + destAddr + "' and @Nr='" + d[0] + "']");
+				if (changer != null)
+				{
+					short n = Int16.Parse(changer.InnerText);
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { d[0], (byte)(n >> 8), (byte)n });
+				}
 				return;
 			}
 			if (destAddr != 0x19)
