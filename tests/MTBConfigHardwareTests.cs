@@ -726,5 +726,62 @@ namespace MTB.Tests
 				Set(control, ((NumericUpDown)control).Value == ((NumericUpDown)control).Minimum ? ((NumericUpDown)control).Maximum : ((NumericUpDown)control).Minimum);
 			return Value(control);
 		}
+
+		/// <summary>
+		/// Issue 54: the changer element classes on the positions of the catalogue's changers: the template added,
+		/// the catalogue element put on a position slot by the list's Replace ("element=node", or null), and what a
+		/// client reads of a position through the element's interface ("MTBId/index:Interface.Property=value", ';'
+		/// between).
+		/// </summary>
+		public static IEnumerable<object[]> Elements()
+		{
+			return new[]
+			{
+				new object[] { "MTBCtrlDevicePhoenix", null, "MTBLampChanger/1:IMTBMirror.SuccessorID=MTBFluorescenceLamp;MTBCondenserFrontLensChanger/1:IMTBFrontLens.SwungIn=True;MTBApertureChanger/0:IMTBAperture.Diameter=0.5" },
+				new object[] { "MTBCtrlDeviceAxioscopeLab", null, "MTBFLLEDChanger/1:IMTBLEDModule.Wavelength=470;MTBSleepStatusChanger/1:IMTBOnOffSwitchState.State=On" },
+				new object[] { "MTBCtrlDeviceAxioVertA1", null, "MTBImmersionChangerObserver/1:IMTBImmersionState.ImmersionState=0" },
+				new object[] { "MTBCtrlObjectiveChangerDeviceREO", null, "MTBObservationModeChanger/1:IMTBObservationMode.Mode=Auto" },
+				new object[] { "MTBCtrlCameraChangerDevicePollux", null, "MTBCameraChanger/0:IMTBMirror.SuccessorID=MTBCameraAdapter_MTBCameraChanger_Left;MTBDoorChanger/1:IMTBOpenClosedState.OpenClosed=True" },
+				new object[] { "MTBCtrlDeviceLyra", null, "MTBCalibrationTargetChanger/1:IMTBInOutState.InOut=True" },
+				new object[] { "DummyMicroscope", "Objective.Plan10x=Objective.CorrPlan40x", "MTBObjectiveChanger/0:IMTBCorrObjective.CorrectionServo1ID=MTBObjectiveCorrection" },
+			};
+		}
+
+		/// <summary>
+		/// The template added (the element placed), Simulate All, Apply: the server serves each changer, and its
+		/// position reads, through the element's interface, as the catalogue gives it.
+		/// </summary>
+		[Theory]
+		[MemberData(nameof(Elements))]
+		public void ChangerPositionsReadThroughTheirElements(string template, string place, string reads)
+		{
+			InEditor(template, (editor, tree, errors, asked) =>
+			{
+				if (place != null)
+				{
+					editor.ReplaceNode(Element(tree.Nodes, place.Split('=')[0]), place.Split('=')[1]);
+					TreeNode config = tree.Nodes[1];
+					MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
+					MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
+					Assert.True(errors.Count == 0, string.Join("\n", errors));
+				}
+				ZENLELIO.MTB.Api.MTBConnection client = new ZENLELIO.MTB.Api.MTBConnection();
+				string clientID;
+				client.Login("en", out clientID);
+				client.Init(clientID);
+				ZENLELIO.MTB.Api.IMTBRoot root = client.GetRoot(clientID);
+				foreach (string read in reads.Split(';'))
+				{
+					string[] parts = read.Split(':', '=');
+					ZENLELIO.MTB.Api.IMTBChanger changer = (ZENLELIO.MTB.Api.IMTBChanger)root.GetComponent(parts[0].Split('/')[0]);
+					Assert.True(changer != null, parts[0] + " is not served");
+					object element = changer.GetElement(int.Parse(parts[0].Split('/')[1]));
+					Type type = typeof(ZENLELIO.MTB.Api.IMTBRoot).Assembly.GetType("ZENLELIO.MTB.Api." + parts[1].Split('.')[0]);
+					Assert.True(type.IsInstanceOfType(element), read + ": " + ((ZENLELIO.MTB.Api.IMTBChangerElement)element).ElementType);
+					Assert.Equal(parts[2], Convert.ToString(type.GetProperty(parts[1].Split('.')[1]).GetValue(element, null), System.Globalization.CultureInfo.InvariantCulture));
+				}
+				client.Logout(clientID);
+			});
+		}
 	}
 }
