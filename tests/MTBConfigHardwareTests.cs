@@ -730,8 +730,8 @@ namespace MTB.Tests
 		/// <summary>
 		/// Issue 54: the changer element classes on the positions of the catalogue's changers: the template added,
 		/// the catalogue element put on a position slot by the list's Replace ("element=node", or null), and what a
-		/// client reads of a position through the element's interface ("MTBId/index:Interface.Property=value", ';'
-		/// between).
+		/// client reads of a position through the element's interface ("MTBId/index:Interface.Property=value", a method
+		/// "Interface.Method()=value", ';' between).
 		/// </summary>
 		public static IEnumerable<object[]> Elements()
 		{
@@ -778,7 +778,9 @@ namespace MTB.Tests
 					object element = changer.GetElement(int.Parse(parts[0].Split('/')[1]));
 					Type type = typeof(ZENLELIO.MTB.Api.IMTBRoot).Assembly.GetType("ZENLELIO.MTB.Api." + parts[1].Split('.')[0]);
 					Assert.True(type.IsInstanceOfType(element), read + ": " + ((ZENLELIO.MTB.Api.IMTBChangerElement)element).ElementType);
-					Assert.Equal(parts[2], Convert.ToString(type.GetProperty(parts[1].Split('.')[1]).GetValue(element, null), System.Globalization.CultureInfo.InvariantCulture));
+					string member = parts[1].Split('.')[1];
+					object value = member.EndsWith("()") ? type.GetMethod(member.TrimEnd('(', ')')).Invoke(element, null) : type.GetProperty(member).GetValue(element, null);
+					Assert.Equal(parts[2], Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				client.Logout(clientID);
 			});
