@@ -729,9 +729,9 @@ namespace MTB.Tests
 
 		/// <summary>
 		/// Issue 54: the changer element classes on the positions of the catalogue's changers: the template added,
-		/// the catalogue element put on a position slot by the list's Replace ("element=node", or null), and what a
-		/// client reads of a position through the element's interface ("MTBId/index:Interface.Property=value", a method
-		/// "Interface.Method()=value", ';' between).
+		/// the catalogue element put on a position slot by the list's Replace ("element=node", the element found within
+		/// those named before it, '/' between; or null), and what a client reads of a position through the element's
+		/// interface ("MTBId/index:Interface.Property=value", a method "Interface.Method()=value", ';' between).
 		/// </summary>
 		public static IEnumerable<object[]> Elements()
 		{
@@ -759,7 +759,10 @@ namespace MTB.Tests
 			{
 				if (place != null)
 				{
-					editor.ReplaceNode(Element(tree.Nodes, place.Split('=')[0]), place.Split('=')[1]);
+					TreeNode slot = tree.Nodes[1];
+					foreach (string name in place.Split('=')[0].Split('/'))
+						slot = Element(slot.Nodes, name);
+					editor.ReplaceNode(slot, place.Split('=')[1]);
 					TreeNode config = tree.Nodes[1];
 					MTBConfigTests.Field<Button>(editor, "applyButton").PerformClick();
 					MTBConfigTests.PumpUntil(() => tree.Nodes[1] != config || errors.Count != 0);
