@@ -368,5 +368,89 @@ namespace MTB.Tests
                 Assert.Equal(3, scanner.SlotNumberOfLoadedTray);
             }
         }
+
+        /// <summary>
+        /// Issue 52: a client writes a text and a number into the Axio Imager's descriptors (its
+        /// template as added) in a write session and reads both back; the device reports each write.
+        /// </summary>
+        [Fact]
+        public void DescriptorsWrittenInASessionReadBack()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("PhxStand", 11)))
+            {
+                string clientID;
+                IMTBDescriptorIO stand = (IMTBDescriptorIO)run.Login(out clientID).GetDevice(0);
+                DescriptorEventSink sink = new DescriptorEventSink();
+                sink.ClientID = clientID;
+                stand.MTBDescriptorChangedEvent += new MTBDescriptorIODescriptorChangedHandler(sink.OnDescriptorChanged);
+
+                Assert.True(stand.BeginWriteSession(clientID));
+                Assert.True(stand.WriteDescriptor(clientID, true, 0x1410, 0x17, "Objective.Plan40x"));
+                Assert.True(stand.WriteDescriptor(clientID, true, 0x1000, 0x16, (ushort)3));
+                Assert.True(stand.EndWriteSession(clientID));
+
+                Assert.Equal("Objective.Plan40x", stand.ReadDescriptor(true, 0x1410, 0x17));
+                Assert.Equal((ushort)3, stand.ReadDescriptor(true, 0x1000, 0x16));
+                for (int i = 0; i < 50 && sink.Written.Count < 2; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal(new[] { "1410/17=Objective.Plan40x", "1000/16=3" }, sink.Written);
+            }
+        }
+
+        /// <summary>
+        /// Issue 52: the Pollux's parfocal and parcentral values of an objective, set through its
+        /// microscope manager (the templates as added), read back as set.
+        /// </summary>
+        [Fact]
+        public void PolluxParfocalValuesAreWritten()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlMainDevicePollux", 11), CanServerRun.Template("MTBCtrlLoaderDevicePollux", 12)))
+            {
+                string clientID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBParfocalParcentralValues values = ((IMTBMicroscopeManager)root.GetComponent("MTBMicroscopeManager")).ParfocalParcentralValues;
+                string z = ((IMTBContinual)root.GetComponent("MTBFocus")).GetPositionUnit(0);
+                string x = ((IMTBContinual)root.GetComponent("MTBStageAxisX")).GetPositionUnit(0);
+                string y = ((IMTBContinual)root.GetComponent("MTBStageAxisY")).GetPositionUnit(0);
+
+                Assert.True(values.SetValues(clientID, new[] { 2 }, new double[] { 12, 3, 4 }, z, x, y));
+
+                double[] read = values.GetValues(new[] { 2 }, z, x, y);
+                Assert.Equal(12, read[0], 1);
+                Assert.Equal(3, read[1], 1);
+                Assert.Equal(4, read[2], 1);
+            }
+        }
+
+        /// <summary>
+        /// Issue 52: the Axioscope Lab (its template as added, with its manager and nosepiece) with
+        /// its simulation off, on the port of a simulated device whose firmware holds the stand's
+        /// descriptors and the nosepiece: the objective changer takes its objectives from the
+        /// nosepiece descriptor (0x1410).
+        /// </summary>
+        [Fact]
+        public void AxioscopeLabObjectivesComeFromTheNosepieceDescriptor()
+        {
+            XmlElement stand = (XmlElement)CanServerRun.Template("MTBCtrlDeviceAxioscopeLab", 11);
+            stand["SimulationMode"].InnerText = "false";
+            foreach (XmlNode part in stand.SelectNodes("Components/Component[@MTBId!='MTBMicroscopeManager' and @MTBId!='MTBObjectiveChanger']"))
+                part.ParentNode.RemoveChild(part);
+            string descriptors = "<Descriptor Id='1410' Entry='14' Format='1'>Air</Descriptor><Descriptor Id='1410' Entry='15' Format='1'>BF</Descriptor>" +
+                "<Descriptor Id='1410' Entry='17' Format='1'>Objective.Plan10x</Descriptor><Descriptor Id='1410' Entry='24' Format='1'>Air</Descriptor>" +
+                "<Descriptor Id='1410' Entry='25' Format='1'>BF</Descriptor><Descriptor Id='1410' Entry='27' Format='1'>Objective.Plan40x</Descriptor>";
+            foreach (XmlNode entry in stand.SelectNodes("Simulation/Descriptor"))
+                descriptors += entry.OuterXml;
+            XmlDocument firmware = new XmlDocument();
+            firmware.LoadXml(Device("MTBCtrlCan29Device", "GEM", Changer("MTBCtrlCan29StandAloneChanger", "MTBChanger", 2, "MTBSimCan29MultipleClientChanger", 2), descriptors, "MTBSimPhoenix")
+                .Replace("Name='Stand'", "Name='Firmware'").Replace("CanNode='8'", "CanNode='25'"));
+            using (CanServerRun run = new CanServerRun(firmware.DocumentElement, stand))
+            {
+                string clientID;
+                IMTBChanger nosepiece = (IMTBChanger)run.Login(out clientID).GetComponent("MTBObjectiveChanger");
+
+                Assert.Equal("Objective.Plan10x", nosepiece.GetElement(0).UniqueName);
+                Assert.Equal("Objective.Plan40x", nosepiece.GetElement(1).UniqueName);
+            }
+        }
     }
 }

@@ -172,4 +172,16 @@ namespace MTB.Tests
                 Received.Set();
         }
     }
+
+    /// <summary>Client sink for descriptor events: the writes reported, as "block/entry=value".</summary>
+    public class DescriptorEventSink : MTBEventSinkBase
+    {
+        public readonly System.Collections.Generic.List<string> Written = new System.Collections.Generic.List<string>();
+
+        public void OnDescriptorChanged(bool permanent, ushort blockID, ushort entryID, object data)
+        {
+            lock (Written)
+                Written.Add(blockID.ToString("X") + "/" + entryID.ToString("X") + "=" + data);
+        }
+    }
 }

@@ -300,6 +300,29 @@ namespace ZENLELIO.MTB.MicControl
 
 			return true;
 		}
+
+		protected override bool BeginWriteSessionCmd(string clientID)
+		{
+			return LockDescriptor(true);
+		}
+
+		protected override bool EndWriteSessionCmd(string clientID)
+		{
+			return UpdateDescriptor();
+		}
+
+		public override bool WriteDescriptorCmd(bool permanent, ushort blockID, ushort entryID, object data)
+		{
+			WriteDescriptor(permanent, (short)blockID, (byte)entryID, data.GetType(), data);
+			return true;
+		}
+
+		/// <summary>The entry's value, of the type its type byte gives.</summary>
+		public override object ReadDescriptorCmd(bool permanent, ushort blockID, ushort entryID)
+		{
+			byte[] data = (byte[])ReadDescriptor(permanent, (short)blockID, (byte)entryID, null);
+			return MTBTool.ConvertCan29Data(data, 4, new MTBCan29Descriptor(data).DataSystemType);
+		}
 		
 		public override void InitFromXML		(	XmlNode node, MTBCtrlIdent toCompare	)
 		{
@@ -730,7 +753,8 @@ namespace ZENLELIO.MTB.MicControl
 						return typeof( uint);
 					case DescriptorDataType.FloatD:
 						return typeof( float);
-					// DoubleD falls into the default and reports object.
+					case DescriptorDataType.DoubleD:
+						return typeof( double);
 					default:
 						return typeof( object);
 				}

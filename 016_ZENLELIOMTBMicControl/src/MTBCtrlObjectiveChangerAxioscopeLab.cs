@@ -298,17 +298,17 @@ namespace ZENLELIO.MTB.MicControl
                         // followed by 52 and 53. The byte cast keeps this layout valid only while
                         // i * 16 + 29 stays at or below 255.
                         int index = (23 + (i * 16));
-                        byte[] result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (ushort)(byte)index);
+                        byte[] result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)0x1410, (byte)index, null);
                         m_DescriptorEntries[index] = new MTBCan29Descriptor(result);
 
                         string id = MTBTool.ConvertCan29String(result, 4);
 
                         index = (20 + (i * 16));
-                        result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (ushort)(byte)index);
+                        result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)0x1410, (byte)index, null);
                         m_DescriptorEntries[index] = new MTBCan29Descriptor(result);
 
                         index = (21 + (i * 16));
-                        result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (ushort)(byte)index);
+                        result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)0x1410, (byte)index, null);
                         m_DescriptorEntries[index] = new MTBCan29Descriptor(result);
 
                         // If no element could be built from the configuration file, the remaining
@@ -325,7 +325,7 @@ namespace ZENLELIO.MTB.MicControl
 								else
 								{
 									index = (i * 16) + j;
-									result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptorCmd(true, (ushort)0x1410, (ushort)(byte)index);
+									result = (byte[])((MTBCtrlCan29Device)m_MicroscopeManager.Device).ReadDescriptor(true, (short)0x1410, (byte)index, null);
 									m_DescriptorEntries[index] = new MTBCan29Descriptor(result);
 								}
 							}

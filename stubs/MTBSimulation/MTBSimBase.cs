@@ -97,10 +97,11 @@ namespace ZENLELIO.MTB.Simulation
 	/// CPUType), those to another node of the port from its <Unit CanNode="node"> child, and keeps
 	/// the node's descriptor entries (004 MTBCtrlCan29Device and 006 MTBConfigIOCAN29: number 21;
 	/// read class 0x18 sub 4, the working value sub 6; write class 0x19 sub 0x10, the working value
-	/// sub 5, answered 0 (done); lock class 0x19 sub 0x20, answered with the lock state; update sub
-	/// 0x1F, which ends the lock, answered 0). Both kinds of entry are one value here. A read
-	/// is answered with the descriptor id, entry number, format and value, format 0 (no data) for
-	/// an entry never set; start values from <Descriptor Id="hex" Entry="hex" Format="n">value
+	/// sub 5, answered 0 (done), then reported as changed (class 7 sub 4: id, entry number, format,
+	/// value); lock class 0x19 sub 0x20, answered with the lock state; update sub 0x1F, which ends
+	/// the lock, answered 0, in class 0x1B (004) not answered). Both kinds of entry are one value
+	/// here. A read is answered with the descriptor id, entry number, format and value, format 0
+	/// (no data) for an entry never set; start values from <Descriptor Id="hex" Entry="hex" Format="n">value
 	/// </Descriptor> of the <Simulation> node. Values go big-endian on the bus. It answers them at
 	/// whatever node they are sent to, as its components do; a subclass holding several nodes
 	/// passes on only what its descriptor node gets (MTBSimPhoenix: 0x19). Everything else goes
@@ -178,6 +179,8 @@ namespace ZENLELIO.MTB.Simulation
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
 			else
 				base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
+			if (answer != null && cmdNr == 21 && cmdClass == 0x19 && (subNr == 0x10 || subNr == 5))
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x07, cmdNr, 4, pid, data);
 		}
 
 		/// <summary>The answer to a descriptor request (command number 21); null: no such request.</summary>
@@ -203,10 +206,10 @@ namespace ZENLELIO.MTB.Simulation
 				m_DescriptorLock = d[0];
 				return new byte[] { m_DescriptorLock };
 			}
-			if (cmdClass == 0x19 && subNr == 0x1F)
+			if ((cmdClass == 0x19 || cmdClass == 0x1B) && subNr == 0x1F)
 			{
 				m_DescriptorLock = 0;
-				return new byte[] { 0 };
+				return cmdClass == 0x19 ? new byte[] { 0 } : null;
 			}
 			return null;
 		}
