@@ -452,5 +452,40 @@ namespace MTB.Tests
                 Assert.Equal("Objective.Plan40x", nosepiece.GetElement(1).UniqueName);
             }
         }
+
+        /// <summary>
+        /// Issue 53: the Aquila's microscope manager (its template as added) offers immersion
+        /// handling; a client creates an immersion and primes it, each synchronously, and reads
+        /// both back with the working state idle again; the changes and completions are reported.
+        /// </summary>
+        [Fact]
+        public void AquilaImmersionIsCreatedAndPrimed()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceAquila", 11)))
+            {
+                string clientID;
+                IMTBImmersionHandling immersion = ((IMTBMicroscopeManager)run.Login(out clientID).GetComponent("MTBMicroscopeManager")).ImmersionHandling;
+                ImmersionEventSink sink = new ImmersionEventSink();
+                sink.ClientID = clientID;
+                immersion.MTBImmersionAvailableChangedEvent += new MTBImmersionAvailableChangedHandler(sink.OnAvailableChanged);
+                immersion.MTBImmersionPrimingChangedEvent += new MTBImmersionPrimingChangedHandler(sink.OnPrimingChanged);
+                immersion.MTBImmersionWorkingStateChangedEvent += new MTBImmersionWorkingStateChangedHandler(sink.OnWorkingStateChanged);
+                Assert.True(immersion.HasImmersionCreation);
+                Assert.True(immersion.HasImmersionPriming);
+                Assert.False(immersion.ImmersionAvailable);
+
+                Assert.True(immersion.CreateImmersion(clientID, MTBCmdSetModes.Synchronous));
+                Assert.True(immersion.PrimeImmersion(clientID, MTBCmdSetModes.Synchronous));
+
+                Assert.True(immersion.ImmersionAvailable);
+                Assert.True(immersion.ImmersionPrimed);
+                Assert.Equal(MTBImmersionWorkingState.Idle, immersion.ImmersionWorkingState);
+                for (int i = 0; i < 50 && sink.Reported.Count < 6; i++)
+                    System.Threading.Thread.Sleep(100);
+                lock (sink.Reported)
+                    sink.Reported.Sort(StringComparer.Ordinal);
+                Assert.Equal(new[] { "Available=True", "Creating", "Idle", "Idle", "Primed=True", "Priming" }, sink.Reported);
+            }
+        }
     }
 }

@@ -184,4 +184,28 @@ namespace MTB.Tests
                 Written.Add(blockID.ToString("X") + "/" + entryID.ToString("X") + "=" + data);
         }
     }
+
+    /// <summary>Client sink for immersion events: what was reported, as "Available=..", "Primed=.." or the working state.</summary>
+    public class ImmersionEventSink : MTBEventSinkBase
+    {
+        public readonly System.Collections.Generic.List<string> Reported = new System.Collections.Generic.List<string>();
+
+        public void OnAvailableChanged(bool available)
+        {
+            lock (Reported)
+                Reported.Add("Available=" + available);
+        }
+
+        public void OnPrimingChanged(bool primed)
+        {
+            lock (Reported)
+                Reported.Add("Primed=" + primed);
+        }
+
+        public void OnWorkingStateChanged(MTBImmersionWorkingState workingState)
+        {
+            lock (Reported)
+                Reported.Add(workingState.ToString());
+        }
+    }
 }

@@ -180,7 +180,7 @@ namespace ZENLELIO.MTB.MicControl
 				writeData = new byte[1] { 0x00 };
 			}
  
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x71, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage(COMMAND_CLASS.CMD_CLASS_SET, 0xa0, 0x71, canPID, writeData))
 			{
 				// A failed send undoes everything set above: the state goes back to Idle, the ID
 				// is released and the busy flag is cleared.
@@ -211,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			object objVal;
 			byte[] writeData = new byte[1] { 0x00 };
-			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x71, writeData, out objVal))
+			if (!m_OwnerMicroscopeManager.SendReadMessage(COMMAND_CLASS.CMD_CLASS_REQ, 0xa0, 0x71, writeData, out objVal))
 			{
 				return false;
 			}
@@ -223,7 +223,7 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			object objVal;
 			byte[] writeData = new byte[1] { 0x00 };
-			if (!m_OwnerMicroscopeManager.SendReadMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, writeData, out objVal))
+			if (!m_OwnerMicroscopeManager.SendReadMessage(COMMAND_CLASS.CMD_CLASS_REQ, 0xa0, 0x72, writeData, out objVal))
 			{
 				return false;
 			}
@@ -244,7 +244,7 @@ namespace ZENLELIO.MTB.MicControl
 			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(60000, OnImmersionCompleted, m_OwnerMicroscopeManager.ID, null);
 			// Byte 1 set to 0x01 starts priming, and 0x00 (used when stopping) ends it.
 			byte[] writeData = new byte[2] { 0x00, 0x01 };
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage(COMMAND_CLASS.CMD_CLASS_SET, 0xa0, 0x72, canPID, writeData))
 			{
 				UpdateImmersionWorkingState(MTBImmersionWorkingState.Idle);
 				m_OwnerMicroscopeManager.Device.CanProcIDs.ReleaseID(canPID);
@@ -275,7 +275,7 @@ namespace ZENLELIO.MTB.MicControl
 
 			short canPID = m_OwnerMicroscopeManager.Device.CanProcIDs.RequestID(timeout, OnImmersionCompleted, m_OwnerMicroscopeManager.ID, null);
 			byte[] writeData = new byte[2] { 0x00, 0x00 };
-			if (!m_OwnerMicroscopeManager.SendMessage((short)CZCom_MessageType.CZCom_MessageType_CAN29, 0xa0, 0x72, canPID, writeData))
+			if (!m_OwnerMicroscopeManager.SendMessage(COMMAND_CLASS.CMD_CLASS_SET, 0xa0, 0x72, canPID, writeData))
 			{
 				m_OwnerMicroscopeManager.Device.CanProcIDs.ReleaseID(canPID);
 				return false;

@@ -1,4 +1,5 @@
 using System.Collections;
+using BelbeNia;
 using ZENLELIO.MTB.MicControl;
 
 namespace ZENLELIO.MTB.MicControl
@@ -316,6 +317,27 @@ namespace ZENLELIO.MTB.MicControl
             : base(device)
         { }
 
+        protected override void AnalyseMessage(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short cmdSubNr, short PID, object message)
+        {
+            base.AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
+            if (m_ImmersionHandling != null)
+            {
+                ((MTBImmersionHandlingObserver)m_ImmersionHandling).AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
+            }
+        }
+
+        /// <summary>
+        /// Create the immersion handling and assign it to the m_ImmersionHandling member.
+        /// </summary>
+        protected override bool CreateImmersion()
+        {
+            if (m_ImmersionHandling == null)
+            {
+                m_ImmersionHandling = new MTBImmersionHandlingObserver(this);
+            }
+
+            return true;
+        }
     }
     #endregion
 

@@ -16,6 +16,10 @@
 // MaxDeviation=".."/> (0xa3/6 deviations).
 // A virtual key pressed (25/160/0x54: key, 0) is acknowledged (class 9: key, 0, error 0) and
 // reported (class 7: key, 0).
+// Its immersion module (0xa0, 009 MTBImmersionHandlingObserver: sub 0x71 the immersion, 0x72 its
+// priming) is made (0x19/0x71, a renewal too) or primed (0x19/0x72: byte 1, 1 starts and 0 stops
+// the priming), each reported (class 7: 0, state) and done at once (class 9: 0, 0, 0, error code 0,
+// error 0); read (0x18) as 0, state. Neither at power-up.
 using System;
 using System.Collections;
 using System.Text;
@@ -28,6 +32,8 @@ namespace ZENLELIO.MTB.Simulation
 	{
 		/// <summary>The handwheel step of each stage axis node.</summary>
 		private Hashtable m_HandwheelStep = new Hashtable();
+		/// <summary>The immersion: there (0x71) and primed (0x72), 0 or 1.</summary>
+		private byte[] m_Immersion = new byte[2];
 
 		public MTBSimPhoenix(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 			: base(portType, portNo, portBaud, rtscts, portAddr, dataBits, parity, stopBits)
@@ -109,6 +115,18 @@ namespace ZENLELIO.MTB.Simulation
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 9, cmdNr, subNr, pid, new byte[] { d[0], d[1], 0 });
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, subNr, pid, new byte[] { d[0], d[1] });
 				return;
+			}
+			else if ((cmdClass == 0x18 || cmdClass == 0x19) && cmdNr == 160 && (subNr == 0x71 || subNr == 0x72) && d != null && d.Length >= 1)
+			{
+				if (cmdClass == 0x18)
+					answer = new byte[] { d[0], m_Immersion[subNr - 0x71] };
+				else
+				{
+					m_Immersion[subNr - 0x71] = subNr == 0x71 ? (byte)1 : d.Length >= 2 ? d[1] : (byte)0;
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 7, cmdNr, subNr, pid, new byte[] { d[0], m_Immersion[subNr - 0x71] });
+					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 9, cmdNr, subNr, pid, new byte[] { d[0], 0, 0, 0, 0 });
+					return;
+				}
 			}
 			if (answer != null)
 				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, answer);
