@@ -524,6 +524,20 @@ namespace MTB.Tests
 			return new[]
 			{
 				new object[] { "Axiovert200", "D e v i c e", "D e v i c e" },
+				new object[] { "Can29HXP120V", "LEJ_Motorst HXP120 V|2013-06-28|LEJ_BIOS|2012-11-05|Lamp operating hours: 120", null },
+				new object[] { "Can29DefiniteFocus", "FocusStabilizer_BIOS|2013-06-28|2012-11-05", null },
+				new object[] { "MTBCtrlOpticsDeviceREO", "Sycop_BIOS|2013-06-28|2012-11-05|Optics Unit:   available|Light Zoom:    available", null },
+				new object[] { "MTBCtrlFocusDeviceREO", "Sycop_BIOS|Focus Electronic: available|Focus:            available", null },
+				new object[] { "MTBCtrlElectronicModuleDeviceREO", "Sycop_BIOS|Electronic Module: available|RL Lamp Control:   available", null },
+				new object[] { "MTBCtrlPhotoIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
+				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
+				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
+				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               available|Focus Foot Switch: available", null },
+				new object[] { "MTBCtrlOpticsDeviceWEGA", "WGA_BIOS|Optics Unit:   available|Nosepiece:     available", null },
+				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
+				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
+				new object[] { "PhxStand", "PHX_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
 			};
 		}
 
