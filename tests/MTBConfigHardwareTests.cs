@@ -538,6 +538,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
 				new object[] { "PhxStand", "PHX_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
+				new object[] { "MTBCtrlDeviceAxioscopeLab", "GEM_Interface|GEM_Focus|GEM_BIOS|2013-06-28", null },
 			};
 		}
 

@@ -8,7 +8,8 @@
 // MTBSimPhoenix<port number>. Its stage axes are nodes of their own (38 and 39, 006 PhxNode, where
 // <Axis Nr=".."/> names them): they answer the connection check and the descriptor entries as
 // node 0x19 does (one table) and keep their handwheel step (0x5f/80, 006
-// PropCfgStage_WheelResolution; 0 until set).
+// PropCfgStage_WheelResolution; 0 until set). Another node of the stand that its <Unit CanNode="..">
+// names (the BIOS node, an interface) answers the connection check and its identity from there.
 // The stand's parts, for the motorization query (0xa0/254: the Motorization attribute of the part
 // with that Nr, 0 where none),
 // are its wheels and <Servo Nr=".." Motorization=".." TypDeviation=".." MaxDeviation="..">positions
@@ -65,7 +66,11 @@ namespace ZENLELIO.MTB.Simulation
 				return;
 			}
 			if (destAddr != 0x19)
+			{
+				if (cmdClass == 0x18 && (cmdNr == 1 || cmdNr == 2) && m_Settings.SelectSingleNode("Unit[@CanNode='" + destAddr + "']") != null)
+					base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
 				return;
+			}
 			if (cmdClass == 0x18 && cmdNr == 160 && subNr == 130 && d != null && d.Length >= 3)
 			{
 				XmlNode key = m_Settings.SelectSingleNode("Key[@Nr='" + d[2] + "']");
