@@ -526,6 +526,7 @@ namespace MTB.Tests
 				new object[] { "Axiovert200", "D e v i c e", "D e v i c e" },
 				new object[] { "Can29HXP120V", "LEJ_Motorst HXP120 V|2013-06-28|LEJ_BIOS|2012-11-05|Lamp operating hours: 120", null },
 				new object[] { "Can29DefiniteFocus", "FocusStabilizer_BIOS|2013-06-28|2012-11-05", null },
+				new object[] { "PeCon.O2", "PeCon_O2|PeCon_BIOS|2013-06-28|2012-11-05", null },
 				new object[] { "MTBCtrlOpticsDeviceREO", "Sycop_BIOS|2013-06-28|2012-11-05|Optics Unit:   available|Light Zoom:    available", null },
 				new object[] { "MTBCtrlFocusDeviceREO", "Sycop_BIOS|Focus Electronic: available|Focus:            available", null },
 				new object[] { "MTBCtrlElectronicModuleDeviceREO", "Sycop_BIOS|Electronic Module: available|RL Lamp Control:   available", null },
