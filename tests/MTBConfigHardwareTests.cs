@@ -533,7 +533,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlPhotoIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
 				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
 				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
-				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               available|Focus Foot Switch: available", null },
+				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               not available|Focus Foot Switch: not available", null },
 				new object[] { "MTBCtrlOpticsDeviceWEGA", "WGA_BIOS|Optics Unit:   available|Nosepiece:     available", null },
 				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
 				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", null },
