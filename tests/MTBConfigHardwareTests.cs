@@ -532,17 +532,27 @@ namespace MTB.Tests
 				new object[] { "MS2000", "Device type:      -MS2000|Firmware version: 8.5|Firmware Date:    2026-12-01", null },
 				new object[] { "MTBCtrlWSB500Device", "Firmware version: NM 01.200|Firmware sub version: NM 00.001|Inputs/Modes:     00", null },
 				new object[] { "RTAOTF", "Firmware   Name: MDS   Version: 3.1", null },
-				new object[] { "MTBCtrlDeviceAquila", "D e v i c e: Aquila", "25/1410/17=Pos.1|25/1490/11=Pos.1" },
+				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1490/11=Pos.1" },
 				new object[] { "MTBCtrlDeviceAxioVertA1", "D e v i c e: Axio Vert A1", "D e v i c e: Axio Vert A1" },
-				new object[] { "MTBCtrlDeviceAurora", "D e v i c e: Aurora", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
-				new object[] { "MTBCtrlDeviceAxioImagerZ2", "D e v i c e: Axio Imager Z2", "D e v i c e: Axio Imager Z2" },
-				new object[] { "MTBCtrlDeviceAxioscopeLab", "D e v i c e: Axioscope Lab", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=none" },
-				new object[] { "AxioScope57", "D e v i c e: Axioscope 5/7", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=none" },
+				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
+				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", "D e v i c e: Axio Imager Z2" },
+				new object[] { "MTBCtrlDeviceAxioscopeLab", "GEM_Interface|GEM_Focus|GEM_BIOS|2013-06-28", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
+				new object[] { "AxioScope57", "D e v i c e: Axioscope 5/7", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
 				new object[] { "Aquarius", "D e v i c e: Colibri (Aquarius)", "D e v i c e: Colibri (Aquarius)" },
 				new object[] { "MTBCtrlMainDevicePollux", "D e v i c e: Pollux Main Device", "25/1410/17=Pos.1|25/1410/67=Pos.6" },
 				new object[] { "MTBCtrlDeviceREO", "D e v i c e: REO", "D e v i c e: REO" },
-				new object[] { "MTBCtrlOpticsDeviceWEGA", "D e v i c e: WEGA Optics Device", "25/1400/10=Pos.1|25/1400/30=Pos.2" },
-				new object[] { "PhxStand", "D e v i c e: Axio Imager", "D e v i c e: Axio Imager" },
+				new object[] { "MTBCtrlOpticsDeviceWEGA", "WGA_BIOS|Optics Unit:   available|Nosepiece:     available", "25/1400/10=Pos.1|25/1400/30=Pos.2" },
+				new object[] { "PhxStand", "PHX_BIOS|2013-06-28|2012-11-05| Motorized  ", "D e v i c e: Axio Imager" },
+				new object[] { "Can29HXP120V", "LEJ_Motorst HXP120 V|2013-06-28|LEJ_BIOS|2012-11-05|Lamp operating hours: 120", null },
+				new object[] { "Can29DefiniteFocus", "FocusStabilizer_BIOS|2013-06-28|2012-11-05", null },
+				new object[] { "PeCon.O2", "PeCon_O2|PeCon_BIOS|2013-06-28|2012-11-05", null },
+				new object[] { "MTBCtrlOpticsDeviceREO", "Sycop_BIOS|2013-06-28|2012-11-05|Optics Unit:   available|Light Zoom:    available", null },
+				new object[] { "MTBCtrlFocusDeviceREO", "Sycop_BIOS|Focus Electronic: available|Focus:            available", null },
+				new object[] { "MTBCtrlElectronicModuleDeviceREO", "Sycop_BIOS|Electronic Module: available|RL Lamp Control:   available", null },
+				new object[] { "MTBCtrlPhotoIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
+				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
+				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
+				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               not available|Focus Foot Switch: not available", null },
 			};
 		}
 
@@ -864,7 +874,7 @@ namespace MTB.Tests
 		{
 			return new[]
 			{
-				new object[] { "MTBCtrlDevicePhoenix", null, "MTBLampChanger/1:IMTBMirror.SuccessorID=MTBFluorescenceLamp;MTBCondenserFrontLensChanger/1:IMTBFrontLens.SwungIn=True;MTBApertureChanger/0:IMTBAperture.Diameter=0.5" },
+				new object[] { "MTBCtrlDevicePhoenix", null, "MTBLampChanger/1:IMTBMirror.SuccessorID=MTBRLPortLSMChanger;MTBCondenserFrontLensChanger/1:IMTBFrontLens.SwungIn=True;MTBApertureChanger/0:IMTBAperture.Diameter=0.5" },
 				new object[] { "MTBCtrlDeviceAxioscopeLab", null, "MTBFLLEDChanger/1:IMTBLEDModule.Wavelength=470;MTBSleepStatusChanger/1:IMTBOnOffSwitchState.State=On" },
 				new object[] { "MTBCtrlDeviceAxioVertA1", null, "MTBImmersionChangerObserver/1:IMTBImmersionState.ImmersionState=0" },
 				new object[] { "MTBCtrlObjectiveChangerDeviceREO", null, "MTBObservationModeChanger/1:IMTBObservationMode.Mode=Auto" },
