@@ -570,5 +570,125 @@ namespace MTB.Tests
             }
             return null;
         }
+
+        /// <summary>
+        /// Issue 50: a user component made in its Options dialog (the menu handler, the index of its type in the
+        /// dialog or -1, no handler: a catalogue entry), put on the slot of a changer position of a device
+        /// template (the configuration's only device, put on the 2TV tube's back port where named), the
+        /// slot's child id, the MTBId serving it, and what a client reads of it ({0}: the user component's name, {1}: its name shown).
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<object[]> UserComponentSlots()
+        {
+            return new[]
+            {
+                new object[] { "optionsUserReflectors_Click", 1, "MTBCtrlDevicePhoenix", "VivaTome2", 50018, "MTBFilterChangerVivaTome2", "{1}" },
+                new object[] { "OptionsUserExcEmFilters_Click", 0, "MTBCtrlDeviceAquila", null, 50055, "MTBExcitationFilterChangerObserver", "450-490" },
+                new object[] { "OptionsUserExcEmFilters_Click", 1, "MTBCtrlDeviceFluorescenceLED", null, 50113, "MTBFluorescenceLED", "{0} 450-490" },
+                new object[] { "OptionsUserExcEmFilters_Click", 2, "MTBCtrlDeviceAquila", null, 50053, "MTBEmissionFilterChangerObserver", "450-490" },
+                new object[] { "OptionsUserExcEmFilters_Click", 3, "MTBCtrlDeviceCSU", null, 50130, "MTBEmissionFilterChanger", "450-490" },
+                new object[] { "OptionsUserSpectralInfluencers_Click", 0, "MTBCtrlDeviceCSU", null, 50126, "MTBDichroicBeamSplitterChanger", "influencer {1}" },
+                new object[] { "optionsUserDualCameraSplitter_Click", 0, "MTBCtrlDevicePhoenix", null, 50036, "MTB2TVCamerasChanger", "MTBCameraPortStraight" },
+                new object[] { "optionsUserDualCameraSplitter_Click", 1, "MTBCtrlDeviceCSU", null, 50128, "MTBPortChanger", "MTBCSULeftEmissionFilterChanger" },
+                new object[] { "optionsUserGreyFilter_Click", 0, "MTBCtrlDeviceAquila", null, 50057, "MTBFLAttenuator", "{1} 100" },
+                new object[] { "OptionsUserAuroxFilterSet_Click", 0, "AuroxSD62", null, 50015, "MTBFilterChanger", "{1}" },
+                new object[] { "optionsUserPiezoFocus_Click", -1, "MTBCtrlDevicePhoenix", null, 50040, "MTBPiezoFocus", "{1}" },
+                new object[] { null, -1, "MTBCtrlDeviceAquila", null, 50059, "MTBObjectiveChanger", "40" },
+            };
+        }
+
+        [Theory]
+        [MemberData(nameof(UserComponentSlots))]
+        public void UserComponentIsPlacedOnItsSlotAndRead(string options, int type, string device, string port, int childId, string mtbId, string read)
+        {
+            var form = new ZENLELIO.MTB.Config.MainForm();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "configTree");
+            ListView list = Field<ListView>(form, "compList");
+            PumpUntil(() => tree.Nodes.Count == 3);
+
+            // the Options dialog: its type, New (the wavelengths of a filter typed in), OK
+            string name = "Objective.Plan40x";
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                for (Type t = dialog.GetType(); type >= 0; t = t.BaseType)
+                {
+                    FieldInfo combo = t.GetField("comboBoxType", BindingFlags.NonPublic | BindingFlags.Instance) ?? t.GetField("comboBoxFilterType", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (combo == null)
+                        continue;
+                    ((ComboBox)combo.GetValue(dialog)).SelectedIndex = type;
+                    break;
+                }
+                Field<Button>(dialog, "buttonNew").PerformClick();
+                if (dialog.GetType().GetField("EmmLo1", BindingFlags.NonPublic | BindingFlags.Instance) != null)
+                {
+                    Field<TextBox>(dialog, "EmmLo1").Text = "450";
+                    Field<TextBox>(dialog, "EmmHi1").Text = "490";
+                }
+                name = "User." + Field<TextBox>(dialog, "textBoxName").Text;
+                Field<Button>(dialog, "buttonOK").PerformClick();
+            };
+            if (options != null)
+            {
+                timer.Start();
+                typeof(ZENLELIO.MTB.Config.MainForm).GetMethod(options, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            timer.Dispose();
+
+            // the device alone in the configuration (and on the port), the component from the list onto the position's slot
+            TreeNode host = form.ReplaceNode(tree.Nodes[1].Nodes[0], device);
+            for (int i = 1; i < 6; i++)
+                form.ReplaceNode(tree.Nodes[1].Nodes[i], "Device.none");
+            Func<TreeNodeCollection, int, TreeNode> bySlot = null;
+            bySlot = (nodes, id) => nodes.Cast<TreeNode>().Select(n => ((ZENLELIO.MTB.Config.IHierarchy)n.Tag).myChildId == id ? n : bySlot(n.Nodes, id)).FirstOrDefault(n => n != null);
+            if (port != null)
+                form.ReplaceNode(bySlot(host.Nodes, 10161), port);
+            tree.SelectedNode = bySlot(tree.Nodes[1].Nodes, childId);
+            Application.DoEvents();
+            list.Items.Cast<ListViewItem>().Single(item => ((ZENLELIO.MTB.Config.MTBConfigCompListTag)item.Tag).Id == name).Selected = true;
+            Field<Button>(form, "addComp").PerformClick();
+            TreeNode active = tree.Nodes[1];
+            tree.SelectedNode = active;
+            Application.DoEvents();
+            Field<CheckBox>(active.Tag, "checkBoxSimulateAll").CheckState = CheckState.Checked;
+            Field<Button>(form, "applyButton").PerformClick();
+            PumpUntil(() => LoadActive().SelectSingleNode("//MTBConfiguration[@Name='Dummy Microscope']//*[@Name='" + name + "' and @MyChildId='" + childId + "']") != null);
+
+            var connection = new ZENLELIO.MTB.Api.MTBConnection();
+            string id;
+            connection.Login("en", out id);
+            connection.Init(id);
+            var component = connection.GetRoot(id).GetComponent(mtbId);
+            string shown = component.Name;
+            object element = component;
+            if (component is ZENLELIO.MTB.Api.IMTBChanger changer)
+            {
+                element = Enumerable.Range(0, changer.GetElementCount()).Select(i => changer.GetElement(i)).Single(e => e.Position == 0);
+                shown = ((ZENLELIO.MTB.Api.IMTBChangerElement)element).Name;
+            }
+            string value = element is ZENLELIO.MTB.Api.IMTBExcitationFilter x ? x.GetWavelengthArea(0).ExcitationLow + "-" + x.GetWavelengthArea(0).ExcitationHigh
+                : element is ZENLELIO.MTB.Api.IMTBEmissionFilter m ? m.GetWavelengthArea(0).EmissionLow + "-" + m.GetWavelengthArea(0).EmissionHigh
+                : element is ZENLELIO.MTB.Api.IMTBColorBeamSplitter c ? c.Successor1ID
+                : element is ZENLELIO.MTB.Api.IMTBSpectralInfluencer b ? "influencer " + b.Name
+                : element is ZENLELIO.MTB.Api.IMTBFilter g ? g.Name + " " + g.Transmission.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                : element is ZENLELIO.MTB.Api.IMTBReflector r ? r.LongName
+                : element is ZENLELIO.MTB.Api.IMTBObjective o ? o.Magnification.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                : shown;
+            if (element is ZENLELIO.MTB.Api.IMTBFluorescenceLED led)
+            {
+                string filter;
+                short low, high;
+                led.GetExcitationFilter(out filter, out low, out high);
+                value = filter + " " + low + "-" + high;
+            }
+            Assert.Equal(string.Format(read, name, name.Substring(name.IndexOf('.') + 1)), value);
+            connection.Logout(id);
+            PumpUntil(() => tree.Nodes.Count == 3 && tree.Nodes[1] != active);
+            form.Dispose();
+        }
     }
 }

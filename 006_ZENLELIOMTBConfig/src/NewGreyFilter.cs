@@ -22,7 +22,7 @@ namespace ZENLELIO.MTB.Config
 		{
 			return "<Node Name='User." + name + "' Type='GreyFilter' DisplayName='" + name + "' UserDefined='true' Version='2.0'>" +
 				"<Configuration Parent='.//ChangerElements'><Element Class='MTBCtrlFilter,MTBKernel' Name='User." + name +
-				"' DisplayName='" + name + "'/></Configuration><Icon>ExcitationFilter</Icon></Node>";
+				"' DisplayName='" + name + "'><Transmission>100</Transmission></Element></Configuration><Icon>ExcitationFilter</Icon></Node>";
 		}
 
 		protected override string GetNewName()
