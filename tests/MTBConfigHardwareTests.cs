@@ -881,6 +881,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlCameraChangerDevicePollux", null, "MTBCameraChanger/0:IMTBMirror.SuccessorID=MTBCameraAdapter_MTBCameraChanger_Left;MTBDoorChanger/1:IMTBOpenClosedState.OpenClosed=True" },
 				new object[] { "MTBCtrlDeviceLyra", null, "MTBCalibrationTargetChanger/1:IMTBInOutState.InOut=True" },
 				new object[] { "DummyMicroscope", "Objective.Plan10x=Objective.CorrPlan40x", "MTBObjectiveChanger/0:IMTBCorrObjective.CorrectionServo1ID=MTBObjectiveCorrection" },
+				new object[] { "MTBCtrlDeviceCSU", "MTBCtrlDichroicBeamSplitterChangerCSU/Pos.2=WelbetorDichroic.RDFT 488/568", "MTBDichroicBeamSplitterChanger/1:IMTBDichroicBeamSplitter.GetWavelengthCount()=2" },
 			};
 		}
 
