@@ -435,11 +435,12 @@ namespace MTB.Tests
             stand["SimulationMode"].InnerText = "false";
             foreach (XmlNode part in stand.SelectNodes("Components/Component[@MTBId!='MTBMicroscopeManager' and @MTBId!='MTBObjectiveChanger']"))
                 part.ParentNode.RemoveChild(part);
-            string descriptors = "<Descriptor Id='1410' Entry='14' Format='1'>Air</Descriptor><Descriptor Id='1410' Entry='15' Format='1'>BF</Descriptor>" +
-                "<Descriptor Id='1410' Entry='17' Format='1'>Objective.Plan10x</Descriptor><Descriptor Id='1410' Entry='24' Format='1'>Air</Descriptor>" +
-                "<Descriptor Id='1410' Entry='25' Format='1'>BF</Descriptor><Descriptor Id='1410' Entry='27' Format='1'>Objective.Plan40x</Descriptor>";
+            string descriptors = "";
             foreach (XmlNode entry in stand.SelectNodes("Simulation/Descriptor"))
                 descriptors += entry.OuterXml;
+            descriptors += "<Descriptor Id='1410' Entry='14' Format='1'>Air</Descriptor><Descriptor Id='1410' Entry='15' Format='1'>BF</Descriptor>" +
+                "<Descriptor Id='1410' Entry='17' Format='1'>Objective.Plan10x</Descriptor><Descriptor Id='1410' Entry='24' Format='1'>Air</Descriptor>" +
+                "<Descriptor Id='1410' Entry='25' Format='1'>BF</Descriptor><Descriptor Id='1410' Entry='27' Format='1'>Objective.Plan40x</Descriptor>";
             XmlDocument firmware = new XmlDocument();
             firmware.LoadXml(Device("MTBCtrlCan29Device", "GEM", Changer("MTBCtrlCan29StandAloneChanger", "MTBChanger", 2, "MTBSimCan29MultipleClientChanger", 2), descriptors, "MTBSimPhoenix")
                 .Replace("Name='Stand'", "Name='Firmware'").Replace("CanNode='8'", "CanNode='25'"));
