@@ -263,5 +263,27 @@ namespace MTB.Tests
                 Assert.Equal(-1234.5, x.GetPosition("µm"), 1);
             }
         }
+
+        /// <summary>
+        /// Issue 54: the AttoArc lamp, picked in the lamp slot of the FluoArc device template as added,
+        /// at its first level, takes two intensities in turn; each reads back.
+        /// </summary>
+        [Fact]
+        public void AttoArcLampTakesItsIntensityAndReadsBack()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("FluoArc", 16, "Can11.AttoArcLamp")))
+            {
+                string clientID;
+                IMTBFluorescenceLamp lamp = (IMTBFluorescenceLamp)run.Login(out clientID).GetComponent("MTBFluorescenceLamp");
+
+                Assert.Equal("AttoArc Lamp", lamp.Name);
+                Assert.Equal(1, lamp.GetLevel());
+                foreach (double percent in new[] { 37.0, 80.0 })
+                {
+                    Assert.True(lamp.SetPosition(clientID, percent, "%", MTBCmdSetModes.Synchronous), percent.ToString());
+                    Assert.Equal(percent, lamp.GetPosition("%"), 0);
+                }
+            }
+        }
     }
 }

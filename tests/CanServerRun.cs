@@ -42,9 +42,10 @@ namespace MTB.Tests
         /// A device template of the catalogue (CommonAppData/MTBComponents.xml and its include files)
         /// added as the editor adds it (MainForm.InsertNode): its configuration element under its
         /// Parent, then each child slot's Default, else the first template of the slot's type, the
-        /// same way; simulation on, on the given USB port.
+        /// same way; simulation on, on the given USB port. A slot whose types take one of the templates
+        /// chosen holds that one instead, as when it is picked there from the component list.
         /// </summary>
-        public static XmlNode Template(string name, int port)
+        public static XmlNode Template(string name, int port, params string[] chosen)
         {
             string dir = Path.Combine(ServerRun.RepoRoot, "CommonAppData");
             XmlDocument catalogue = new XmlDocument();
@@ -58,13 +59,13 @@ namespace MTB.Tests
             }
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<MTBConfiguration><Devices/></MTBConfiguration>");
-            XmlElement device = Insert(catalogue, doc.DocumentElement, name, "1", "");
+            XmlElement device = Insert(catalogue, doc.DocumentElement, name, "1", "", chosen);
             device["SimulationMode"].InnerText = "true";
             device.SetAttribute("PortNo", port.ToString());
             return device;
         }
 
-        static XmlElement Insert(XmlDocument catalogue, XmlNode destination, string name, string childId, string position)
+        static XmlElement Insert(XmlDocument catalogue, XmlNode destination, string name, string childId, string position, string[] chosen)
         {
             XmlElement template = (XmlElement)catalogue.SelectSingleNode("//Node[@Name='" + name + "']");
             XmlElement config = (XmlElement)template["Configuration"];
@@ -75,10 +76,12 @@ namespace MTB.Tests
                 added.SetAttribute("Position", position);
             foreach (XmlElement child in template.SelectNodes("Child[@Id]"))
             {
-                XmlNode next = child.GetAttribute("Default").Length != 0 ? catalogue.SelectSingleNode("//Node[@Name='" + child.GetAttribute("Default") + "']")
-                    : catalogue.SelectSingleNode("//Node[@Type='" + child["Type"].InnerText + "']");
+                XmlNode next = Array.Find(Array.ConvertAll(chosen, c => catalogue.SelectSingleNode("//Node[@Name='" + c + "']")), n => child.SelectSingleNode("Type[.='" + n.Attributes["Type"].Value + "']") != null);
+                if (next == null)
+                    next = child.GetAttribute("Default").Length != 0 ? catalogue.SelectSingleNode("//Node[@Name='" + child.GetAttribute("Default") + "']")
+                        : catalogue.SelectSingleNode("//Node[@Type='" + child["Type"].InnerText + "']");
                 if (next != null)
-                    Insert(catalogue, added, next.Attributes["Name"].Value, child.GetAttribute("Id"), child.GetAttribute("Position"));
+                    Insert(catalogue, added, next.Attributes["Name"].Value, child.GetAttribute("Id"), child.GetAttribute("Position"), chosen);
             }
             return added;
         }

@@ -219,5 +219,30 @@ namespace MTB.Tests
                 Assert.Null(root.GetComponent("MTBChanger"));
             }
         }
+
+        /// <summary>
+        /// Issue 54: the batch commander of the Lambda 10-3 from its device template as added sets the
+        /// controller's wheel and shutter at once (start of batch, each one's byte, end of batch); each
+        /// reads its new position, a part given no position keeps its own.
+        /// </summary>
+        [Fact]
+        public void SutterBatchCommanderSetsTheWheelsAtOnce()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("MTBCtrlDeviceSutterLambda10_3", 27)))
+            {
+                string id;
+                IMTBRoot root = run.Login(out id);
+                IMTBBatchCommander batch = (IMTBBatchCommander)root.GetComponent("MTBBatchCommander");
+                IMTBChanger wheel = (IMTBChanger)root.GetComponent("MTBFilterChanger");
+                IMTBChanger shutter = (IMTBChanger)root.GetComponent("MTBShutter");
+                IMTBChanger changer = (IMTBChanger)root.GetComponent("MTBChanger");
+                short unchanged = changer.Position;
+                short[] targets = System.Array.ConvertAll(batch.BatchComponents, part => part == wheel.ID ? (short)7 : part == shutter.ID ? (short)2 : (short)0);
+
+                Assert.True(batch.SetPosition(id, targets, MTBCmdSetModes.Synchronous));
+                Assert.True(Eventually(() => wheel.Position == 7 && shutter.Position == 2), wheel.Position + " " + shutter.Position);
+                Assert.Equal(unchanged, changer.Position);
+            }
+        }
     }
 }

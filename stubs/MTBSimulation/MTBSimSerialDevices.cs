@@ -152,7 +152,7 @@ namespace ZENLELIO.MTB.Simulation
 	/// request (0xFD) is answered with the echo, the <Simulation> Identity (a 10-3 controller's
 	/// configuration string) and CR, or with CR alone, as a controller without identity (10-2)
 	/// does; the status request (0xCC) with the echo, wheels A and B, 0xFC, wheel C, shutters A
-	/// and B, and CR.
+	/// and B, and CR. The start and end of a batch (0xBD, 0xBE) are only echoed.
 	/// </summary>
 	public class MTBSimSutter : MTBSimBase
 	{
@@ -175,6 +175,8 @@ namespace ZENLELIO.MTB.Simulation
 				return System.Text.Encoding.GetEncoding(28591).GetBytes("\xFD" + identity + "\r");
 			if (command == 0xCC)
 				return new byte[] { command, m_Wheel[0], m_Wheel[1], 0xFC, m_Wheel[2], m_Shutter[0], m_Shutter[1], 0x0D };
+			if (command == 0xBD || command == 0xBE)
+				return new byte[] { command, 0x0D };	// start and end of a batch (10-3)
 			if (command < 0xC0 && (command & 0x0F) > 9)
 				m_Shutter[(command >> 4) & 1] = command;
 			else if (command < 0xC0)
