@@ -42,7 +42,7 @@ namespace MTB.Tests
         /// A device template of the catalogue (CommonAppData/MTBComponents.xml and its include files)
         /// added as the editor adds it (MainForm.InsertNode): its configuration element under its
         /// Parent, then each child slot's Default, else the first template of the slot's type, the
-        /// same way; simulation on, on the given USB port. A slot whose types take one of the templates
+        /// same way; simulation on, on the given USB port. The first slot whose types take a template
         /// chosen holds that one instead, as when it is picked there from the component list.
         /// </summary>
         public static XmlNode Template(string name, int port, params string[] chosen)
@@ -76,7 +76,10 @@ namespace MTB.Tests
                 added.SetAttribute("Position", position);
             foreach (XmlElement child in template.SelectNodes("Child[@Id]"))
             {
-                XmlNode next = Array.Find(Array.ConvertAll(chosen, c => catalogue.SelectSingleNode("//Node[@Name='" + c + "']")), n => child.SelectSingleNode("Type[.='" + n.Attributes["Type"].Value + "']") != null);
+                int pick = Array.FindIndex(chosen, c => c != null && child.SelectSingleNode("Type[.=//Node[@Name='" + c + "']/@Type]") != null);
+                XmlNode next = pick < 0 ? null : catalogue.SelectSingleNode("//Node[@Name='" + chosen[pick] + "']");
+                if (pick >= 0)
+                    chosen[pick] = null;
                 if (next == null)
                     next = child.GetAttribute("Default").Length != 0 ? catalogue.SelectSingleNode("//Node[@Name='" + child.GetAttribute("Default") + "']")
                         : catalogue.SelectSingleNode("//Node[@Type='" + child["Type"].InnerText + "']");

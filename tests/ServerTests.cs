@@ -199,5 +199,35 @@ namespace MTB.Tests
                 Assert.ThrowsAny<Exception>(() => connection.GetRoot(id));
             }
         }
+
+        /// <summary>
+        /// Issue 54: the manual parts of the dummy microscope's template and a Digiport on the Axio
+        /// Imager's camera port, each as the editor adds it: the changers take the position they are set
+        /// to by hand (the optovar's elements its optovars), the beam combiner, camera info and Digiport
+        /// read as configured, the object is served.
+        /// </summary>
+        [Fact]
+        public void ManualPartsAndTheDigiportAreSetAndRead()
+        {
+            using (CanServerRun run = new CanServerRun(CanServerRun.Template("DummyMicroscope", 1), CanServerRun.Template("MTBCtrlDevicePhoenix", 12, "CameraAdapter.Digiport")))
+            {
+                string id;
+                IMTBRoot root = run.Login(out id);
+                IMTBDevice manual = root.GetDeviceFullConfig("DummyMicroscope");
+                foreach (string changerId in new[] { "MTBOptovarChanger", "MTB2TVCamerasChanger", "MTBSideportChanger", "MTBBaseportChanger", "MTBLampChanger" })
+                {
+                    IMTBChanger changer = (IMTBChanger)manual.GetComponent(changerId);
+                    changer.SetPosition(id, (short)2, MTBCmdSetModes.Synchronous);
+                    Assert.Equal(2, changer.Position);
+                }
+                IMTBOptovarChanger optovars = (IMTBOptovarChanger)manual.GetComponent("MTBOptovarChanger");
+                Assert.Equal(1.6, ((IMTBOptovar)optovars.GetElement(1)).Magnification);
+                Assert.IsAssignableFrom<IMTBLampChanger>(manual.GetComponent("MTBLampChanger"));
+                Assert.Equal(488, ((IMTBBeamCombiner)manual.GetComponent("MTBBeamCombiner")).Wavelength);
+                Assert.Equal("Camera 1", ((IMTBCameraInfo)manual.GetComponent("MTBCameraInfo")).CameraName);
+                Assert.IsAssignableFrom<IMTBObject>(manual.GetComponent("MTBObject"));
+                Assert.Equal(200.0, ((IMTBDigiport)root.GetComponent("MTBCameraAdapter")).FocalLength);
+            }
+        }
     }
 }
