@@ -209,5 +209,32 @@ namespace MTB.Tests
                 Assert.Equal(new uint[] { 2000, 300, 7 }, new uint[] { interval, duration, count });
             }
         }
+
+        /// <summary>
+        /// Issue 54: the 3Dx joystick picked in the slot of the Vitro stage device's template as added,
+        /// with the Vitro focus: the simulated joystick plugged in beside the stage device is found,
+        /// its cap pushed along z (report 1, Tz 300) for half a second moves the focus up, let go
+        /// (centred) stops it there.
+        /// </summary>
+        [Fact]
+        public void Vitro3DxJoystickMovesTheFocus()
+        {
+            System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrl3DXJoystick");
+            stage.SelectSingleNode("Simulation/HID").InnerXml += "<Report Count='5'>01 00 00 00 00 2C 01</Report><Report>01 00 00 00 00 00 00</Report>";
+            using (CanServerRun run = new CanServerRun(stage, CanServerRun.Template("MTBCtrlFocusDeviceVitro", 18)))
+            {
+                string id;
+                IMTBContinual focus = (IMTBContinual)run.Login(out id).GetComponent("MTBFocus");
+                double[] positions = new double[2];
+                for (int i = 0; i < 50 && (positions[0] == 0 || positions[0] != positions[1]); i++)
+                {
+                    positions[0] = positions[1];
+                    System.Threading.Thread.Sleep(300);
+                    positions[1] = focus.GetPosition("%");
+                }
+
+                Assert.True(positions[1] > 0 && positions[0] == positions[1], positions[0] + " " + positions[1]);
+            }
+        }
     }
 }

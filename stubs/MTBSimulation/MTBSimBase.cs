@@ -2,7 +2,9 @@
 // here. A simulated device keeps its port settings, its identity from the configuration's
 // <Simulation> node and the simulated components the kernel hands it; while the simulation runs
 // it sits on the CAN-server stand-in's bus (BelbeNia.SimulatedBus) at its port type and number,
-// and passes what is sent there to its components.
+// and passes what is sent there to its components. USB-HID devices plugged in beside it (a
+// joystick at the stand: <HID Class="MTBSimHIDJoystick" VendorID="hex" ProductID="hex"> of its
+// <Simulation>, their own settings inside) are on the bus from when it is made until it ends.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -23,6 +25,7 @@ namespace ZENLELIO.MTB.Simulation
 		protected string m_PortAddr;
 		protected ArrayList m_Components = new ArrayList();
 		protected bool m_Running;
+		private ArrayList m_Plugged = new ArrayList();
 
 		public MTBSimBase(CZCom_PortType portType, int portNo, int portBaud, bool rtscts, string portAddr, int dataBits, int parity, int stopBits)
 		{
@@ -39,6 +42,15 @@ namespace ZENLELIO.MTB.Simulation
 		public virtual void InitFromXML(XmlNode node)
 		{
 			m_Settings = node;
+			if (m_Settings != null)
+				foreach (XmlElement hid in m_Settings.SelectNodes("HID"))
+				{
+					MTBSimBase device = (MTBSimBase)Activator.CreateInstance(Type.GetType("ZENLELIO.MTB.Simulation." + hid.GetAttribute("Class")), CZCom_PortType.CZCom_PortType_HID,
+						Int32.Parse(hid.GetAttribute("ProductID"), NumberStyles.HexNumber), 0, false, hid.GetAttribute("VendorID"), 8, 0, 1);
+					device.InitFromXML(hid);
+					device.StartSimulation();
+					m_Plugged.Add(device);
+				}
 		}
 
 		/// <summary>A value of the <Simulation> node, null if it has none.</summary>
@@ -87,6 +99,9 @@ namespace ZENLELIO.MTB.Simulation
 			m_Running = false;
 			SimulatedBus.Detach(m_PortType, m_PortNo, this);
 			m_Components.Clear();
+			foreach (MTBSimBase device in m_Plugged)
+				device.Dispose();
+			m_Plugged.Clear();
 		}
 	}
 

@@ -157,7 +157,8 @@ namespace ZENLELIO.MTB.Simulation
 		}
 	}
 
-	/// <summary>Stand-alone axis (protocol of 019: command number 0x5F), focus or stage axis.</summary>
+	/// <summary>Stand-alone axis (protocol of 019: command number 0x5F), focus or stage axis; it moves to a
+	/// target, or continually (the joystick) at a speed until stopped.</summary>
 	public class MTBSimCan29Axis : MTBSimCan29Component
 	{
 		private int m_Min;
@@ -180,6 +181,22 @@ namespace ZENLELIO.MTB.Simulation
 			get { return m_Moving ? 0x04 : 0; }
 		}
 
+		private Timer m_Drive;
+
+		/// <summary>Moves at the speed, a tenth of it every 100 ms, within the software limits; 0 stops.</summary>
+		private void Drive(int speed)
+		{
+			lock (this)
+			{
+				if (m_Drive != null)
+					m_Drive.Dispose();
+				m_Drive = null;
+				m_Moving = speed != 0;
+				if (speed != 0)
+					m_Drive = new Timer(delegate { lock (this) m_Position = Math.Max(m_LowerSWLimit, Math.Min(m_UpperSWLimit, m_Position + speed / 10)); }, null, 100, 100);
+			}
+		}
+
 		protected override void Handle(short node, short host, short cmdClass, short cmdNr, short subNr, short pid, byte[] data, CanReply reply)
 		{
 			if (cmdNr != 0x5F)
@@ -200,6 +217,12 @@ namespace ZENLELIO.MTB.Simulation
 			else if (cmdClass == 0x1B && subNr == 0x1F && data.Length > 1)
 			{
 				m_Monitor = (data[1] == 0) ? null : reply;
+			}
+			else if ((cmdClass == 0x19 || cmdClass == 0x1B) && (subNr == 0x04 || subNr == 0x14) && data.Length >= 6)
+			{
+				// continual move (019 MoveCmd): 8 and a speed, AD steps per second (chosen here),
+				// runs to the software limits; 0 stops
+				Drive(data[1] == 8 ? Value(data, 2, 4) : 0);
 			}
 			else if (cmdClass == 0x19 && data.Length > 1)
 			{
