@@ -236,5 +236,34 @@ namespace MTB.Tests
                 Assert.True(positions[1] > 0 && positions[0] == positions[1], positions[0] + " " + positions[1]);
             }
         }
+
+        /// <summary>
+        /// Issue 54: the Megatron joystick (TRY10) picked in the slot of the Vitro stage device's template as
+        /// added, a simulated one plugged in: its stick pushed along x for half a second moves the stage's X
+        /// axis, let go (centred) stops it there; Y stays.
+        /// </summary>
+        [Fact]
+        public void VitroMegatronJoystickMovesTheStage()
+        {
+            System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrlMegatronJoystick");
+            stage.SelectSingleNode("Simulation").InnerXml += "<HID Class='MTBSimHIDJoystick' VendorID='68E' ProductID='E9'><UsagePage>1</UsagePage><Usage>4</Usage>"
+                + "<Report Count='5'>00 E0 80 00</Report><Report>00 80 80 00</Report></HID>";
+            using (CanServerRun run = new CanServerRun(stage))
+            {
+                string id;
+                IMTBStage xy = (IMTBStage)run.Login(out id).GetComponent("MTBStage");
+                double y = xy.YAxis.GetPosition("µm");
+                double[] positions = new double[2];
+                for (int i = 0; i < 50 && (positions[0] == 0 || positions[0] != positions[1]); i++)
+                {
+                    positions[0] = positions[1];
+                    System.Threading.Thread.Sleep(300);
+                    positions[1] = xy.XAxis.GetPosition("µm");
+                }
+
+                Assert.True(positions[1] > 0 && positions[0] == positions[1], positions[0] + " " + positions[1]);
+                Assert.Equal(y, xy.YAxis.GetPosition("µm"));
+            }
+        }
     }
 }
