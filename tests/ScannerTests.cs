@@ -209,5 +209,61 @@ namespace MTB.Tests
                 Assert.Equal(new uint[] { 2000, 300, 7 }, new uint[] { interval, duration, count });
             }
         }
+
+        /// <summary>
+        /// Issue 54: the 3Dx joystick picked in the slot of the Vitro stage device's template as added,
+        /// with the Vitro focus: the simulated joystick plugged in beside the stage device is found,
+        /// its cap pushed along z (report 1, Tz 300) for half a second moves the focus up, let go
+        /// (centred) stops it there.
+        /// </summary>
+        [Fact]
+        public void Vitro3DxJoystickMovesTheFocus()
+        {
+            System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrl3DXJoystick");
+            stage.SelectSingleNode("Simulation/HID").InnerXml += "<Report Count='5'>01 00 00 00 00 2C 01</Report><Report>01 00 00 00 00 00 00</Report>";
+            using (CanServerRun run = new CanServerRun(stage, CanServerRun.Template("MTBCtrlFocusDeviceVitro", 18)))
+            {
+                string id;
+                IMTBContinual focus = (IMTBContinual)run.Login(out id).GetComponent("MTBFocus");
+                double[] positions = new double[2];
+                for (int i = 0; i < 50 && (positions[0] == 0 || positions[0] != positions[1]); i++)
+                {
+                    positions[0] = positions[1];
+                    System.Threading.Thread.Sleep(300);
+                    positions[1] = focus.GetPosition("%");
+                }
+
+                Assert.True(positions[1] > 0 && positions[0] == positions[1], positions[0] + " " + positions[1]);
+            }
+        }
+
+        /// <summary>
+        /// Issue 54: the Megatron joystick (TRY10) picked in the slot of the Vitro stage device's template as
+        /// added, a simulated one plugged in: its stick pushed along x for half a second moves the stage's X
+        /// axis, let go (centred) stops it there; Y stays.
+        /// </summary>
+        [Fact]
+        public void VitroMegatronJoystickMovesTheStage()
+        {
+            System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrlMegatronJoystick");
+            stage.SelectSingleNode("Simulation").InnerXml += "<HID Class='MTBSimHIDJoystick' VendorID='68E' ProductID='E9'><UsagePage>1</UsagePage><Usage>4</Usage>"
+                + "<Report Count='5'>00 E0 80 00</Report><Report>00 80 80 00</Report></HID>";
+            using (CanServerRun run = new CanServerRun(stage))
+            {
+                string id;
+                IMTBStage xy = (IMTBStage)run.Login(out id).GetComponent("MTBStage");
+                double y = xy.YAxis.GetPosition("µm");
+                double[] positions = new double[2];
+                for (int i = 0; i < 50 && (positions[0] == 0 || positions[0] != positions[1]); i++)
+                {
+                    positions[0] = positions[1];
+                    System.Threading.Thread.Sleep(300);
+                    positions[1] = xy.XAxis.GetPosition("µm");
+                }
+
+                Assert.True(positions[1] > 0 && positions[0] == positions[1], positions[0] + " " + positions[1]);
+                Assert.Equal(y, xy.YAxis.GetPosition("µm"));
+            }
+        }
     }
 }
