@@ -212,16 +212,16 @@ namespace MTB.Tests
 
         /// <summary>
         /// Issue 54: the 3Dx joystick picked in the slot of the Vitro stage device's template as added,
-        /// with the Vitro focus: the simulated joystick plugged in beside the stage device is found,
-        /// its cap pushed along z (report 1, Tz 300) for half a second moves the focus up, let go
-        /// (centred) stops it there.
+        /// with the Vitro focus and its interface device, whose focus mode changer switches the joystick's
+        /// LED: the simulated joystick plugged in beside the stage device is found, its cap pushed along z
+        /// (report 1, Tz 300) for half a second moves the focus up, let go (centred) stops it there.
         /// </summary>
         [Fact]
         public void Vitro3DxJoystickMovesTheFocus()
         {
             System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrl3DXJoystick");
             stage.SelectSingleNode("Simulation/HID").InnerXml += "<Report Count='5'>01 00 00 00 00 2C 01</Report><Report>01 00 00 00 00 00 00</Report>";
-            using (CanServerRun run = new CanServerRun(stage, CanServerRun.Template("MTBCtrlFocusDeviceVitro", 18)))
+            using (CanServerRun run = new CanServerRun(stage, CanServerRun.Template("MTBCtrlFocusDeviceVitro", 18), CanServerRun.Template("MTBCtrlInterfaceDeviceVitro", 19), CanServerRun.Template("MTBCtrlZPositioningDeviceVitro", 20)))
             {
                 string id;
                 IMTBContinual focus = (IMTBContinual)run.Login(out id).GetComponent("MTBFocus");

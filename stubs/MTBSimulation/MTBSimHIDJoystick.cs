@@ -7,7 +7,8 @@
 // reads its next input report: answered with 1 and the report once it has one. Its reports are
 // those a hand on it makes, the <Report> entries (hex bytes, the report ID first) in turn, each
 // sent Count times (default once), one every 100 ms, the report interval; after the last it
-// sends none, as a joystick left alone.
+// sends none, as a joystick left alone. An output report {2, report} (the 3Dx's LED, written
+// through the stand-in of the Win32 file calls) is taken; nothing it answers depends on it.
 using System;
 using System.Collections;
 using System.Globalization;
