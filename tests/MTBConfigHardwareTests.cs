@@ -821,7 +821,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlObjectiveChangerDeviceREO", "Observation", "MTBObjectiveChanger|MTBZoomChanger|MTBObservationModeChanger|MTBReflectorChanger" },
 				new object[] { "MTBCtrlOpticsDeviceWEGA", "ReflectedLight", "MTBColdLightSource|MTBFLShutter|MTBRLFieldStop|MTBApertureStop|MTBReflectorChanger|MTBObservationZoom|MTBObjectiveChanger" },
 				new object[] { "MTBCtrlCameraChangerDevicePollux", "Observation", "MTBEmissionFilterChanger|MTBBeamsplitterChanger|MTBCameraChanger" },
-				new object[] { "DummyMicroscope", "Observation", "MTBObjectiveChanger|MTBReflectorChanger" },
+				new object[] { "DummyMicroscope", "Observation", "MTBObject|MTBObjectiveChanger|MTBReflectorChanger|MTBOptovarChanger|MTBSideportChanger|MTBBaseportChanger|MTB2TVCamerasChanger" },
 			};
 		}
 
