@@ -753,8 +753,7 @@ namespace ZENLELIO.MTB.MicControl
 						return typeof( uint);
 					case DescriptorDataType.FloatD:
 						return typeof( float);
-					case DescriptorDataType.DoubleD:
-						return typeof( double);
+					// DoubleD falls into the default and reports object.
 					default:
 						return typeof( object);
 				}
