@@ -532,7 +532,7 @@ namespace MTB.Tests
 				new object[] { "MS2000", "Device type:      -MS2000|Firmware version: 8.5|Firmware Date:    2026-12-01", null },
 				new object[] { "MTBCtrlWSB500Device", "Firmware version: NM 01.200|Firmware sub version: NM 00.001|Inputs/Modes:     00", null },
 				new object[] { "RTAOTF", "Firmware   Name: MDS   Version: 3.1", null },
-				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1490/11=Pos.1" },
+				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1490/11=Pos.1|25/1490/12=Pos.1|25/1490/22=Pos.2" },
 				new object[] { "MTBCtrlDeviceAxioVertA1", "D e v i c e: Axio Vert A1", "D e v i c e: Axio Vert A1" },
 				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", "D e v i c e: Axio Imager Z2" },
@@ -813,7 +813,7 @@ namespace MTB.Tests
 		{
 			return new[]
 			{
-				new object[] { "MTBCtrlDeviceAquila", "Observation", "MTBObjectiveChanger|MTBInfinitySpacePortChanger|MTBReflectorChanger|MTBEmissionFilterChangerObserver|MTBOptovarChanger|MTBTubeShutter|MTBSideportChanger|MTBBaseportChanger" },
+				new object[] { "MTBCtrlDeviceAquila", "Observation", "MTBObjectiveChanger|MTBInfinitySpacePortChanger|MTBReflectorChanger|MTBEmissionFilterChangerObserver|MTBOptovarChanger|MTBBeamsplitterChangerObserver|MTBTubeShutter|MTBSideportChanger|MTBBaseportChanger" },
 				new object[] { "MTBCtrlDeviceAurora", "TransmittedLight", "MTBTLHalogenLamp|MTBTLLEDLamp|MTBTLShutter|MTBTLFieldStop|MTBCondenserFocus" },
 				new object[] { "MTBCtrlDeviceAxioscopeLab", "ReflectedLight", "MTBLampRL|MTBFLLEDChanger|MTBReflectorChanger|MTBObjectiveChanger" },
 				new object[] { "MTBCtrlDeviceCan29Stands", "ReflectedLight", "MTBOtherLamp|MTBShutter|MTBReflectorChanger|MTBObjectiveChanger" },
@@ -924,6 +924,38 @@ namespace MTB.Tests
 					Assert.Equal(parts[2], Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				client.Logout(clientID);
+			});
+		}
+
+		/// <summary>
+		/// Issue 57: the Aquila as added holds its lamp changer on lamp mirror 1 (slot 13160): Write Configuration To
+		/// Hardware gives the lamp mirror (light manager entry 46, a byte the editor's CAN29 IO reads back) 2.
+		/// </summary>
+		[Fact]
+		public void AquilaWritesTheLampMirrorOfItsLampChanger()
+		{
+			InEditor("MTBCtrlDeviceAquila", (editor, tree, errors, asked) =>
+			{
+				TreeNode config = tree.Nodes[1];
+				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
+				device["SimulationMode"].InnerText = "false";
+				tree.SelectedNode = config.Nodes[0];
+				tree.SelectedNode = config;
+				Application.DoEvents();
+				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+				short procId;
+				BelbeNia.IPort port = cache.GetPort(device, out procId);
+				try
+				{
+					Assert.Equal(2, new MTBConfigIOCAN29(port, procId).ReadByteDescriptorEntry(25, 0x1200, 46));
+				}
+				finally
+				{
+					cache.ReleasePort(port);
+				}
 			});
 		}
 	}
