@@ -926,5 +926,31 @@ namespace MTB.Tests
 				client.Logout(clientID);
 			});
 		}
+
+		/// <summary>
+		/// Issue 57: parts placed on the Aquila's slots that its writers read by id, a camera adapter of magnification
+		/// 1.6 on the left sideport (13133) and a DIC 2 on the condenser's first position (13180): Write Configuration
+		/// To Hardware writes "1.6x" to the ports descriptor (entry 113) and the firmware's "TL_Dic2" to the condenser's (53).
+		/// </summary>
+		[Fact]
+		public void AquilaWritesThePartsOnItsPortAndCondenserSlots()
+		{
+			InEditor("MTBCtrlDeviceAquila", (editor, tree, errors, asked) =>
+			{
+				TreeNode config = tree.Nodes[1];
+				TreeNode adapter = editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlSideportChangerAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
+				((PropBase)adapter.Tag).configurationXmlNode["Magnification"].InnerText = "1.6";
+				editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlCondenserContrastChangerAquila").Nodes, "Pos.1"), "AquilaContrast.DIC2");
+				foreach (XmlNode simulation in ((PropBase)config.Tag).configurationXmlNode.SelectNodes("Devices/Device/SimulationMode"))
+					simulation.InnerText = "false";
+				tree.SelectedNode = config.Nodes[0];
+				tree.SelectedNode = config;
+				Application.DoEvents();
+				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				Report(config, errors, asked, "25/1450/71=1.6x|25/1470/35=TL_Dic2");
+			});
+		}
 	}
 }
