@@ -928,15 +928,20 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 57: the Aquila as added holds its lamp changer on lamp mirror 1 (slot 13160): Write Configuration To
-		/// Hardware gives the lamp mirror (light manager entry 46, a byte the editor's CAN29 IO reads back) 2.
+/// Issue 57: parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
+		/// a camera adapter of magnification 1.6 placed on the left sideport (13133) and a DIC 2 on the condenser's
+		/// first position (13180). Write Configuration To Hardware gives the lamp mirror (light manager entry 46, a
+		/// byte) 2, writes "1.6x" to the ports descriptor (entry 113) and the firmware's "TL_Dic2" to the condenser's (53).
 		/// </summary>
 		[Fact]
-		public void AquilaWritesTheLampMirrorOfItsLampChanger()
+		public void AquilaWritesThePartsOnItsSlots()
 		{
 			InEditor("MTBCtrlDeviceAquila", (editor, tree, errors, asked) =>
 			{
 				TreeNode config = tree.Nodes[1];
+				TreeNode adapter = editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlSideportChangerAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
+				((PropBase)adapter.Tag).configurationXmlNode["Magnification"].InnerText = "1.6";
+				editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlCondenserContrastChangerAquila").Nodes, "Pos.1"), "AquilaContrast.DIC2");
 				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
 				device["SimulationMode"].InnerText = "false";
 				tree.SelectedNode = config.Nodes[0];
@@ -945,6 +950,7 @@ namespace MTB.Tests
 				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
 				Application.DoEvents();
 				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				Report(config, errors, asked, "25/1450/71=1.6x|25/1470/35=TL_Dic2");
 				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
 				short procId;
 				BelbeNia.IPort port = cache.GetPort(device, out procId);
