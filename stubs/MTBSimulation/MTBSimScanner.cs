@@ -88,7 +88,9 @@ namespace ZENLELIO.MTB.Simulation
 	/// <summary>
 	/// Pollux reflector node (037 MTBCtrlPulseGeneratorPollux): keeps the definition of each pulse
 	/// generator a write (25/160/97: port, interval, duration, count) sets and answers its read
-	/// (24/160/97 with the port) with the port and the definition (all 0 until set).
+	/// (24/160/97 with the port) with the port and the definition (all 0 until set). Its changer
+	/// nodes answer the number of positions of a wheel (0x18/80/8: wheel, then the count) from
+	/// <Changer Node=".." Nr="..">positions</Changer>, as the reflector turret's writer asks it.
 	/// </summary>
 	public class MTBSimCan29PulseGeneratorDevice : MTBSimCan29Device
 	{
@@ -114,6 +116,14 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				return;
 			}
+			XmlNode changer = cmdClass == 0x18 && cmdNr == 80 && subNr == 8 && bytes != null && bytes.Length > 0 && m_Settings != null
+				? m_Settings.SelectSingleNode("Changer[@Node='" + destAddr + "' and @Nr='" + bytes[0] + "']") : null;
+			if (changer != null)
+			{
+				short n = Int16.Parse(changer.InnerText);
+				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { bytes[0], (byte)(n >> 8), (byte)n });
+				return;
+			}
 			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
@@ -133,7 +143,9 @@ namespace ZENLELIO.MTB.Simulation
 	/// sets each part whose bit the value of sub-number Select holds (1: first, 2: second).
 	/// A value with Index is one of a table read with that index as its data (a reflector
 	/// position's filter index, a filter's name; without Size the text): the read is answered with
-	/// the index and the value (class 8, as the microscope manager takes it).
+	/// the index and the value (class 8, as the microscope manager takes it). A write of its Set
+	/// sub-number (the index, then the value: a nosepiece slot's label index, 006
+	/// WriteConfigREONosepiece) sets it, answered and reported as above, the report with the index.
 	/// </summary>
 	public class MTBSimREO : MTBSimCan29Device
 	{
@@ -151,14 +163,20 @@ namespace ZENLELIO.MTB.Simulation
 			return m_Settings == null ? null : (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "' and not(@Index)]");
 		}
 
+		/// <summary>The listed table value of the command whose attribute (Read or Set) is the sub-number, at the index the data starts with; null: none.</summary>
+		private XmlElement Entry(short cmdNr, string attribute, short subNr, byte[] bytes)
+		{
+			return m_Settings == null || bytes == null || bytes.Length == 0 ? null
+				: (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @" + attribute + "='" + subNr + "' and @Index='" + bytes[0] + "']");
+		}
+
 		/// <summary>The answer to a read of a table value (the index, then the value); null: none listed.</summary>
 		private byte[] Indexed(short cmdNr, short subNr, byte[] bytes)
 		{
-			XmlElement value = m_Settings == null || bytes == null || bytes.Length == 0 ? null
-				: (XmlElement)m_Settings.SelectSingleNode("Value[@CmdNr='" + cmdNr + "' and @Read='" + subNr + "' and @Index='" + bytes[0] + "']");
+			XmlElement value = Entry(cmdNr, "Read", subNr, bytes);
 			if (value == null)
 				return null;
-			byte[] kept = Start(value);
+			byte[] kept = Kept(value);
 			byte[] answer = new byte[1 + kept.Length];
 			answer[0] = bytes[0];
 			kept.CopyTo(answer, 1);
@@ -168,10 +186,16 @@ namespace ZENLELIO.MTB.Simulation
 		/// <summary>The bytes kept of a listed value, given its read sub-number.</summary>
 		private byte[] Kept(short cmdNr, short readSubNr)
 		{
-			string key = cmdNr + "/" + readSubNr;
+			return Kept(Listed(cmdNr, "Read", readSubNr));
+		}
+
+		/// <summary>The bytes kept of a listed value (a table value's by its index).</summary>
+		private byte[] Kept(XmlElement value)
+		{
+			string key = value.GetAttribute("CmdNr") + "/" + value.GetAttribute("Read") + "/" + value.GetAttribute("Index");
 			if (!m_Values.ContainsKey(key))
 			{
-				m_Values[key] = Start(Listed(cmdNr, "Read", readSubNr));
+				m_Values[key] = Start(value);
 			}
 			return (byte[])m_Values[key];
 		}
@@ -192,14 +216,16 @@ namespace ZENLELIO.MTB.Simulation
 		private void Set(XmlElement value, short host, short node, short cmdNr, short pid, byte[] bytes, CanReply reply)
 		{
 			short read = Int16.Parse(value.GetAttribute("Read"));
-			byte[] kept = Kept(cmdNr, read);
-			int length = Math.Min(bytes.Length, kept.Length);
+			byte[] kept = Kept(value);
+			// a table value: the index, then the value
+			int skip = value.HasAttribute("Index") ? 1 : 0;
+			int length = Math.Min(bytes.Length - skip, kept.Length);
 			int parts = value.HasAttribute("Select") ? Kept(cmdNr, Int16.Parse(value.GetAttribute("Select")))[0] : 1;
 			for (int part = 0; (part + 1) * length <= kept.Length; part++)
 				if ((parts >> part & 1) != 0)
-					Array.Copy(bytes, 0, kept, part * length, length);
+					Array.Copy(bytes, skip, kept, part * length, length);
 			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 9, cmdNr, Int16.Parse(value.GetAttribute("Set")), pid, value.GetAttribute("Answer") == "Status" ? new byte[] { 0 } : kept.Clone());
-			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, kept.Clone());
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, host, node, 7, cmdNr, read, pid, skip == 0 ? kept.Clone() : Indexed(cmdNr, read, bytes));
 		}
 
 		public override void Receive(CZCom_MessageType msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, object data, CanReply reply)
@@ -228,7 +254,7 @@ namespace ZENLELIO.MTB.Simulation
 					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 8, cmdNr, subNr, pid, answer);
 					return;
 				}
-				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && (value = Listed(cmdNr, "Set", subNr)) != null)
+				else if (cmdClass == 25 && bytes != null && bytes.Length > 0 && (value = Listed(cmdNr, "Set", subNr) ?? Entry(cmdNr, "Set", subNr, bytes)) != null)
 				{
 					string moving = value.GetAttribute("Moving");
 					if (moving.Length == 0)
