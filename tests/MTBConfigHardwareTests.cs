@@ -549,10 +549,11 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlOpticsDeviceREO", "Sycop_BIOS|2013-06-28|2012-11-05|Optics Unit:   available|Light Zoom:    available", null },
 				new object[] { "MTBCtrlFocusDeviceREO", "Sycop_BIOS|Focus Electronic: available|Focus:            available", null },
 				new object[] { "MTBCtrlElectronicModuleDeviceREO", "Sycop_BIOS|Electronic Module: available|RL Lamp Control:   available", null },
-				new object[] { "MTBCtrlPhotoIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
+				new object[] { "MTBCtrlPhotoIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", "44/24/208/63=100" },
 				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
-				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
+				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", "44/24/208/63=100" },
 				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               not available|Focus Foot Switch: not available", null },
+				new object[] { "MTBCtrlReflectorDevicePollux", "AMP_BIOS|2013-06-28|2012-11-05", "25/1501/11=Pos.1|25/1506/11=Pos.6" },
 			};
 		}
 
@@ -588,7 +589,8 @@ namespace MTB.Tests
 
 		/// <summary>
 		/// Create Report: no box, no read error, and the report holds each part given; a part "node/id/entry=text"
-		/// (id and entry hexadecimal) is a descriptor text entry the editor reads over the device's port instead.
+		/// (id and entry hexadecimal) is a descriptor text entry the editor reads over the device's port instead, a part
+		/// "node/class/command/sub=number" (decimal) the value of that read, its answer as a big-endian number.
 		/// </summary>
 		static void Report(TreeNode config, List<string> errors, List<string> asked, string holds)
 		{
@@ -602,8 +604,29 @@ namespace MTB.Tests
 				string[] entry = part.Split('/', '=');
 				if (entry.Length == 4)
 					Assert.Equal(entry[3], Descriptor(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), short.Parse(entry[0]), Convert.ToUInt16(entry[1], 16), Convert.ToByte(entry[2], 16)));
+				else if (entry.Length == 5)
+					Assert.Equal(entry[4], Read(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), short.Parse(entry[0]), short.Parse(entry[1]), short.Parse(entry[2]), short.Parse(entry[3])));
 				else
 					Assert.True(report.Contains(part), part + " is not in the report:\n" + report);
+			}
+		}
+
+		/// <summary>A value of the device's node (its answer as a big-endian number), read through the editor's CAN29 IO.</summary>
+		static string Read(XmlNode device, short node, short cmdClass, short cmdNr, short subNr)
+		{
+			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+			short procId;
+			BelbeNia.IPort port = cache.GetPort(device, out procId);
+			try
+			{
+				long value = 0;
+				foreach (byte b in new MTBConfigIOCAN29(port, procId).SendRead(node, cmdClass, cmdNr, subNr, null, 0, -1))
+					value = (value << 8) | b;
+				return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			}
+			finally
+			{
+				cache.ReleasePort(port);
 			}
 		}
 
@@ -924,6 +947,47 @@ namespace MTB.Tests
 					Assert.Equal(parts[2], Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				client.Logout(clientID);
+			});
+		}
+
+		/// <summary>
+		/// Issue 57: the REO nosepiece (MTBCtrlObjectiveChangerREO) on the objective changer device, a plan 10x on its
+		/// second position: Write Configuration To Hardware sets each slot of the SyCop (node 44, 208/51) to the index
+		/// of the objective label (208/54) naming its objective, "EMPTY" for a plain position.
+		/// </summary>
+		[Fact]
+		public void REONosepieceWritesItsObjectiveLabels()
+		{
+			InEditor("MTBCtrlObjectiveChangerDeviceREO", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(tree.Nodes, "MTBCtrlObjectiveChangerSDocREO"), "MTBCtrlObjectiveChangerREO");
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlObjectiveChangerREO").Nodes, "Pos.2"), "Objective.Plan10x");
+				TreeNode config = tree.Nodes[1];
+				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
+				device["SimulationMode"].InnerText = "false";
+				tree.SelectedNode = config.Nodes[0];
+				tree.SelectedNode = config;
+				Application.DoEvents();
+				Button write = MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig");
+				Assert.True(write.Enabled);
+				write.PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+				short procId;
+				BelbeNia.IPort port = cache.GetPort(device, out procId);
+				try
+				{
+					MTBConfigIOCAN29 io = new MTBConfigIOCAN29(port, procId);
+					string[] names = new string[2];
+					for (byte slot = 1; slot <= 2; slot++)
+						names[slot - 1] = io.ReadString(44, 24, 208, 54, new[] { io.ReadByte(44, 24, 208, 51, new[] { slot }, 200, 1, -1) }, 200, 1, -1);
+					Assert.Equal(new[] { "EMPTY", "Objective.Plan10x" }, names);
+				}
+				finally
+				{
+					cache.ReleasePort(port);
+				}
 			});
 		}
 	}
