@@ -3,9 +3,10 @@
 // (records from its <Simulation> node) and answers the log read (class 0x15, command 0xA0, list
 // 96) with one answer per record and a closing answer; one keeps the trigger mode a controller
 // sets (class 25) and answers its reads (class 24) from it (command 0x55, sub 0x60); one keeps the
-// definition of each of its pulse generators (command 160, sub 97) and answers its reads. A REO node
-// keeps monitoring per command number and the values its <Simulation> node lists, each by
-// command and sub-number (and index, for the reads that send one).
+// definition of each of its pulse generators (command 160, sub 97) and answers its reads (and its
+// reflector wheel's number of positions). A REO node keeps monitoring per command number and the
+// values its <Simulation> node lists, each by command and sub-number (and index, for the reads and
+// writes that send one).
 using System;
 using System.Collections;
 using System.Text;
