@@ -553,6 +553,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
 				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
 				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               not available|Focus Foot Switch: not available", null },
+				new object[] { "MTBCtrlDevicePhoenix", "PHX_MasterControl|PHX_BIOS|2013-06-28|2012-11-05", "25/1501/11=Reflector.DAPI|25/1501/10=DAPI|25/1502/11=Reflector.GFP|25/1000/35=" },
 			};
 		}
 
