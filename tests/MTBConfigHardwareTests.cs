@@ -553,6 +553,7 @@ namespace MTB.Tests
 				new object[] { "MTBCtrlAnalyzerIntermediateTubeDeviceREO", "Sycop_BIOS|Changer:       available", null },
 				new object[] { "FlLEDIntermediateTubeREO", "Sycop_BIOS|Serial Number: 01E1AF040000|Order Number: 423052-9130-000|Wavelength [nm]: 470|Checksum: 0", null },
 				new object[] { "Sycop3.EMS3", "WGA_BIOS|KL1:               available|KL2:               not available|Focus Foot Switch: not available", null },
+				new object[] { "MTBCtrlDevicePhoenix", "PHX_BIOS|2013-06-28|2012-11-05", "25/1490/8=Filterwheel.RL.Phx|25/1490/62=ND 0.3|25/1490/22=ND 0.6|25/14A0/8=Filterwheel.TL.Phx|25/1000/33=dichroitic|25/1000/34=dichroitic" },
 			};
 		}
 

@@ -614,7 +614,7 @@ namespace MTB.Tests
                 new object[] { "OptionsUserExcEmFilters_Click", 2, "MTBCtrlDeviceAquila", null, 50053, "MTBEmissionFilterChangerObserver", "450-490" },
                 new object[] { "OptionsUserExcEmFilters_Click", 3, "MTBCtrlDeviceCSU", null, 50130, "MTBEmissionFilterChanger", "450-490" },
                 new object[] { "OptionsUserSpectralInfluencers_Click", 0, "MTBCtrlDeviceCSU", null, 50126, "MTBDichroicBeamSplitterChanger", "influencer {1}" },
-                new object[] { "optionsUserDualCameraSplitter_Click", 0, "MTBCtrlDevicePhoenix", null, 50036, "MTB2TVCamerasChanger", "MTBCameraPortStraight" },
+                new object[] { "optionsUserDualCameraSplitter_Click", 0, "MTBCtrlDevicePhoenix", null, 10163, "MTB2TVCamerasChanger", "MTBCameraPortStraight" },
                 new object[] { "optionsUserDualCameraSplitter_Click", 1, "MTBCtrlDeviceCSU", null, 50128, "MTBPortChanger", "MTBCSULeftEmissionFilterChanger" },
                 new object[] { "optionsUserGreyFilter_Click", 0, "MTBCtrlDeviceAquila", null, 50057, "MTBFLAttenuator", "{1} 100" },
                 new object[] { "OptionsUserAuroxFilterSet_Click", 0, "AuroxSD62", null, 50015, "MTBFilterChanger", "{1}" },
