@@ -527,14 +527,14 @@ namespace MTB.Tests
 				new object[] { "Axiovert200Focus", "|Focus              | ZM_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "Can11TubeShutter", "|TubeShutter        | VS_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "Can11ExtShutter", "|ExtCAN11Shutter    | ES_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
-				new object[] { "FluoArc", "|FluoArc            | FA_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "FluoArc", "|FluoArc            | FA_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01||Lamp operation hours: 350", null },
 				new object[] { "Can11ApoTome", "|ApoTome            | AT_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "MS2000", "Device type:      -MS2000|Firmware version: 8.5|Firmware Date:    2026-12-01", null },
 				new object[] { "MTBCtrlWSB500Device", "Firmware version: NM 01.200|Firmware sub version: NM 00.001|Inputs/Modes:     00", null },
 				new object[] { "RTAOTF", "Firmware   Name: MDS   Version: 3.1", null },
 				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1490/11=Pos.1" },
 				new object[] { "MTBCtrlDeviceAxioVertA1", "D e v i c e: Axio Vert A1", "D e v i c e: Axio Vert A1" },
-				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
+				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2|25/1000/33=dichroitic|25/1000/34=dichroitic" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", "D e v i c e: Axio Imager Z2" },
 				new object[] { "MTBCtrlDeviceAxioscopeLab", "GEM_Interface|GEM_Focus|GEM_BIOS|2013-06-28", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
 				new object[] { "AxioScope57", "D e v i c e: Axioscope 5/7", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
@@ -924,6 +924,39 @@ namespace MTB.Tests
 					Assert.Equal(parts[2], Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				client.Logout(clientID);
+			});
+		}
+
+		/// <summary>
+		/// Issue 57: a lamp changer put on the Aurora's right lamp mirror (15046; the left, 15026, holds the stand's
+		/// own, neither manual): Write Configuration To Hardware sends the lamp mirror value 1 (right).
+		/// </summary>
+		[Fact]
+		public void AuroraLampChangerOnTheRightMirrorIsWritten()
+		{
+			InEditor("MTBCtrlDeviceAurora", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(tree.Nodes, "LampChanger.none"), "LampChanger.Manual2");
+				TreeNode config = tree.Nodes[1];
+				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
+				device["SimulationMode"].InnerText = "false";
+				tree.SelectedNode = config.Nodes[0];
+				tree.SelectedNode = config;
+				Application.DoEvents();
+				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
+				Application.DoEvents();
+				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
+				short procId;
+				BelbeNia.IPort port = cache.GetPort(device, out procId);
+				try
+				{
+					Assert.Equal(1, new MTBConfigIOCAN29(port, procId).ReadByteDescriptorEntry(25, 0x1200, 46));
+				}
+				finally
+				{
+					cache.ReleasePort(port);
+				}
 			});
 		}
 	}

@@ -3,7 +3,8 @@
 // (ApplicationName, ApplicationVersion, ApplicationDate, BIOSName, BIOSVersion, BIOSDate, CPUType;
 // "Tv" and "Tv1" as "<two letters of the name>_V<version, '_' for '.'>", as 006 ReportCan11Base
 // and 018 MTBCtrlCan11Device read them), those sent to another node from its <Unit CanNode="node">
-// child, status bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending); a message sent as plain text
+// child, the lamp operation hours ("Ch20", 018 MTBCtrlCan11FluorescenceLamp, 006 ReportFluoArc) from its
+// <LampHours>, status bytes ("Sb<n>") and the node query ("Tn<n>") as 0 (no key, nothing pending); a message sent as plain text
 // ("HPAX0,3": destination and source as letters, A for 1, then the command) it takes as that command, and
 // answers it in the same form. It keeps a parameter
 // table (block "AX0,<n>", entry "AX1,<n>", value "AX<value>", read "Ax"; "Ax1,<n>" reads the entry
@@ -86,6 +87,7 @@ namespace ZENLELIO.MTB.Simulation
 				case "Ty2": return Setting("ApplicationDate", node) ?? "";
 				case "Ty7":
 				case "Ty30": return Setting("CPUType", node) ?? "";
+				case "Ch20": return Setting("LampHours", node);
 				case "Ax": return (string)m_Params[m_Block + "," + m_Entry] ?? "00";
 				case "Ct6": case "Ct7": case "Ct8":
 					return ((Int32.Parse((string)m_Lamp["T10"]) >> (cmd == "Ct8" ? 0 : cmd == "Ct6" ? 1 : 2)) & 1).ToString();
