@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -527,14 +528,14 @@ namespace MTB.Tests
 				new object[] { "Axiovert200Focus", "|Focus              | ZM_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "Can11TubeShutter", "|TubeShutter        | VS_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "Can11ExtShutter", "|ExtCAN11Shutter    | ES_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
-				new object[] { "FluoArc", "|FluoArc            | FA_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
+				new object[] { "FluoArc", "|FluoArc            | FA_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01||Lamp operation hours: 350", null },
 				new object[] { "Can11ApoTome", "|ApoTome            | AT_V1_20            | 1_20  |2026-12-01| BI_V1_00            | 1_00  |2026-12-01|", null },
 				new object[] { "MS2000", "Device type:      -MS2000|Firmware version: 8.5|Firmware Date:    2026-12-01", null },
 				new object[] { "MTBCtrlWSB500Device", "Firmware version: NM 01.200|Firmware sub version: NM 00.001|Inputs/Modes:     00", null },
 				new object[] { "RTAOTF", "Firmware   Name: MDS   Version: 3.1", null },
 				new object[] { "MTBCtrlDeviceAquila", "AQU_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1490/11=Pos.1|25/1490/12=Pos.1|25/1490/22=Pos.2" },
 				new object[] { "MTBCtrlDeviceAxioVertA1", "D e v i c e: Axio Vert A1", "D e v i c e: Axio Vert A1" },
-				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2" },
+				new object[] { "MTBCtrlDeviceAurora", "AUR_BIOS|2013-06-28|2012-11-05| Motorized  ", "25/1410/17=Pos.1|25/1410/27=Pos.2|25/1000/33=dichroitic|25/1000/34=dichroitic" },
 				new object[] { "MTBCtrlDeviceAxioImagerZ2", "IM2_BIOS|2013-06-28|2012-11-05| Motorized  ", "D e v i c e: Axio Imager Z2" },
 				new object[] { "MTBCtrlDeviceAxioscopeLab", "GEM_Interface|GEM_Focus|GEM_BIOS|2013-06-28", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
 				new object[] { "AxioScope57", "D e v i c e: Axioscope 5/7", "25/1410/17=Pos.1|25/1501/11=Pos.1|25/1480/10=LEDModule.385" },
@@ -569,23 +570,35 @@ namespace MTB.Tests
 		{
 			InEditor(template, (editor, tree, errors, asked) =>
 			{
-				TreeNode config = tree.Nodes[1];
-				foreach (XmlNode simulation in ((PropBase)config.Tag).configurationXmlNode.SelectNodes("Devices/Device/SimulationMode"))
-					simulation.InnerText = "false";
-				// the page enables Write Configuration as it opens: opened anew, after its devices were set
-				tree.SelectedNode = config.Nodes[0];
-				tree.SelectedNode = config;
-				Application.DoEvents();
+				TreeNode config = TakeAsHardware(tree);
 				Report(config, errors, asked, reported);
 				if (written == null)
 					return;
-				Button write = MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig");
-				Assert.True(write.Enabled);
-				write.PerformClick();
-				Application.DoEvents();
-				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				Write(config, errors, asked);
 				Report(config, errors, asked, written);
 			});
+		}
+
+		/// <summary>The configuration's devices taken as hardware; its page opened anew, as it enables Write Configuration as it opens.</summary>
+		static TreeNode TakeAsHardware(TreeView tree)
+		{
+			TreeNode config = tree.Nodes[1];
+			foreach (XmlNode simulation in ((PropBase)config.Tag).configurationXmlNode.SelectNodes("Devices/Device/SimulationMode"))
+				simulation.InnerText = "false";
+			tree.SelectedNode = config.Nodes[0];
+			tree.SelectedNode = config;
+			Application.DoEvents();
+			return config;
+		}
+
+		/// <summary>Write Configuration To Hardware: the button enabled, and no box.</summary>
+		static void Write(TreeNode config, List<string> errors, List<string> asked)
+		{
+			Button write = MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig");
+			Assert.True(write.Enabled);
+			write.PerformClick();
+			Application.DoEvents();
+			Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
 		}
 
 		/// <summary>
@@ -615,31 +628,27 @@ namespace MTB.Tests
 		/// <summary>A value of the device's node (its answer as a big-endian number), read through the editor's CAN29 IO.</summary>
 		static string Read(XmlNode device, short node, short cmdClass, short cmdNr, short subNr)
 		{
-			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
-			short procId;
-			BelbeNia.IPort port = cache.GetPort(device, out procId);
-			try
-			{
-				long value = 0;
-				foreach (byte b in new MTBConfigIOCAN29(port, procId).SendRead(node, cmdClass, cmdNr, subNr, null, 0, -1))
-					value = (value << 8) | b;
-				return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-			}
-			finally
-			{
-				cache.ReleasePort(port);
-			}
+			long value = 0;
+			foreach (byte b in OnPort(device, io => io.SendRead(node, cmdClass, cmdNr, subNr, null, 0, -1)))
+				value = (value << 8) | b;
+			return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>A descriptor text entry of the device's node, read as the editor's pages read it.</summary>
 		static string Descriptor(XmlNode device, short node, ushort id, byte entry)
+		{
+			return OnPort(device, io => io.ReadTextDescriptorEntry(node, id, entry));
+		}
+
+		/// <summary>A read through the editor's CAN29 IO on the device's port.</summary>
+		static T OnPort<T>(XmlNode device, Func<MTBConfigIOCAN29, T> read)
 		{
 			MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
 			short procId;
 			BelbeNia.IPort port = cache.GetPort(device, out procId);
 			try
 			{
-				return new MTBConfigIOCAN29(port, procId).ReadTextDescriptorEntry(node, id, entry);
+				return read(new MTBConfigIOCAN29(port, procId));
 			}
 			finally
 			{
@@ -952,7 +961,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-/// Issue 57: parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
+		/// Issue 57: parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
 		/// a camera adapter of magnification 1.6 placed on the left sideport (13133) and a DIC 2 on the condenser's
 		/// first position (13180). Write Configuration To Hardware gives the lamp mirror (light manager entry 46, a
 		/// byte) 2, writes "1.6x" to the ports descriptor (entry 113) and the firmware's "TL_Dic2" to the condenser's (53).
@@ -962,30 +971,13 @@ namespace MTB.Tests
 		{
 			InEditor("MTBCtrlDeviceAquila", (editor, tree, errors, asked) =>
 			{
-				TreeNode config = tree.Nodes[1];
-				TreeNode adapter = editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlSideportChangerAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
+				TreeNode adapter = editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlSideportChangerAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
 				((PropBase)adapter.Tag).configurationXmlNode["Magnification"].InnerText = "1.6";
-				editor.ReplaceNode(Element(Element(config.Nodes, "MTBCtrlCondenserContrastChangerAquila").Nodes, "Pos.1"), "AquilaContrast.DIC2");
-				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
-				device["SimulationMode"].InnerText = "false";
-				tree.SelectedNode = config.Nodes[0];
-				tree.SelectedNode = config;
-				Application.DoEvents();
-				MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig").PerformClick();
-				Application.DoEvents();
-				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlCondenserContrastChangerAquila").Nodes, "Pos.1"), "AquilaContrast.DIC2");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
 				Report(config, errors, asked, "25/1450/71=1.6x|25/1470/35=TL_Dic2");
-				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
-				short procId;
-				BelbeNia.IPort port = cache.GetPort(device, out procId);
-				try
-				{
-					Assert.Equal(2, new MTBConfigIOCAN29(port, procId).ReadByteDescriptorEntry(25, 0x1200, 46));
-				}
-				finally
-				{
-					cache.ReleasePort(port);
-				}
+				Assert.Equal(2, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadByteDescriptorEntry(25, 0x1200, 46)));
 			});
 		}
 
@@ -1001,32 +993,27 @@ namespace MTB.Tests
 			{
 				editor.ReplaceNode(Element(tree.Nodes, "MTBCtrlObjectiveChangerSDocREO"), "MTBCtrlObjectiveChangerREO");
 				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlObjectiveChangerREO").Nodes, "Pos.2"), "Objective.Plan10x");
-				TreeNode config = tree.Nodes[1];
-				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
-				device["SimulationMode"].InnerText = "false";
-				tree.SelectedNode = config.Nodes[0];
-				tree.SelectedNode = config;
-				Application.DoEvents();
-				Button write = MTBConfigTests.Field<Button>(config.Tag, "buttonWriteConfig");
-				Assert.True(write.Enabled);
-				write.PerformClick();
-				Application.DoEvents();
-				Assert.True(errors.Count == 0 && asked.Count == 0, string.Join("\n", errors) + string.Join("\n", asked));
-				MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
-				short procId;
-				BelbeNia.IPort port = cache.GetPort(device, out procId);
-				try
-				{
-					MTBConfigIOCAN29 io = new MTBConfigIOCAN29(port, procId);
-					string[] names = new string[2];
-					for (byte slot = 1; slot <= 2; slot++)
-						names[slot - 1] = io.ReadString(44, 24, 208, 54, new[] { io.ReadByte(44, 24, 208, 51, new[] { slot }, 200, 1, -1) }, 200, 1, -1);
-					Assert.Equal(new[] { "EMPTY", "Objective.Plan10x" }, names);
-				}
-				finally
-				{
-					cache.ReleasePort(port);
-				}
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				string[] names = OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => new byte[] { 1, 2 }.Select(slot =>
+					io.ReadString(44, 24, 208, 54, new[] { io.ReadByte(44, 24, 208, 51, new[] { slot }, 200, 1, -1) }, 200, 1, -1)).ToArray());
+				Assert.Equal(new[] { "EMPTY", "Objective.Plan10x" }, names);
+			});
+		}
+
+		/// <summary>
+		/// Issue 57: a lamp changer put on the Aurora's right lamp mirror (15046; the left, 15026, holds the stand's
+		/// own, neither manual): Write Configuration To Hardware sends the lamp mirror value 1 (right).
+		/// </summary>
+		[Fact]
+		public void AuroraLampChangerOnTheRightMirrorIsWritten()
+		{
+			InEditor("MTBCtrlDeviceAurora", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(tree.Nodes, "LampChanger.none"), "LampChanger.Manual2");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				Assert.Equal(1, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadByteDescriptorEntry(25, 0x1200, 46)));
 			});
 		}
 	}

@@ -151,6 +151,21 @@ namespace ZENLELIO.MTB.Simulation
 		}
 
 		/// <summary>
+		/// Answers the read of a changer node's number of positions (0x18/80/8: the wheel, then the count) from
+		/// <Changer Node=".." Nr="..">positions</Changer>; false: no such read, or the changer is not listed.
+		/// </summary>
+		protected bool AnswerPositions(short destAddr, short sourceAddr, short cmdClass, short cmdNr, short subNr, short pid, byte[] d, CanReply reply)
+		{
+			XmlNode changer = cmdClass == 0x18 && cmdNr == 80 && subNr == 8 && d != null && d.Length > 0 && m_Settings != null
+				? m_Settings.SelectSingleNode("Changer[@Node='" + destAddr + "' and @Nr='" + d[0] + "']") : null;
+			if (changer == null)
+				return false;
+			short n = Int16.Parse(changer.InnerText);
+			reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { d[0], (byte)(n >> 8), (byte)n });
+			return true;
+		}
+
+		/// <summary>
 		/// Sets a descriptor entry of the node: format 1 text, 2/3 (signed/unsigned) byte, 4/5 short,
 		/// 6/7 long, 16 float, 17 double.
 		/// </summary>

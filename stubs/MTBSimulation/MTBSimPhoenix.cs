@@ -76,12 +76,7 @@ namespace ZENLELIO.MTB.Simulation
 			}
 			if (destAddr != 0x19 && cmdClass == 0x18 && cmdNr == 80 && subNr == 8 && d != null && d.Length >= 1)
 			{
-				XmlNode changer = m_Settings.SelectSingleNode("Changer[@Node='" + destAddr + "' and @Nr='" + d[0] + "']");
-				if (changer != null)
-				{
-					short n = Int16.Parse(changer.InnerText);
-					reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { d[0], (byte)(n >> 8), (byte)n });
-				}
+				AnswerPositions(destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, d, reply);
 				return;
 			}
 			if (destAddr != 0x19)

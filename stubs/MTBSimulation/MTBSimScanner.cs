@@ -117,14 +117,8 @@ namespace ZENLELIO.MTB.Simulation
 				}
 				return;
 			}
-			XmlNode changer = cmdClass == 0x18 && cmdNr == 80 && subNr == 8 && bytes != null && bytes.Length > 0 && m_Settings != null
-				? m_Settings.SelectSingleNode("Changer[@Node='" + destAddr + "' and @Nr='" + bytes[0] + "']") : null;
-			if (changer != null)
-			{
-				short n = Int16.Parse(changer.InnerText);
-				reply(CZCom_MessageType.CZCom_MessageType_CAN29, sourceAddr, destAddr, 0x05, cmdNr, subNr, pid, new byte[] { bytes[0], (byte)(n >> 8), (byte)n });
+			if (AnswerPositions(destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, bytes, reply))
 				return;
-			}
 			base.Receive(msgType, destAddr, sourceAddr, cmdClass, cmdNr, subNr, pid, data, reply);
 		}
 	}
