@@ -1002,11 +1002,12 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 57: a lamp changer put on the Aurora's right lamp mirror (15046; the left, 15026, holds the stand's
-		/// own, neither manual): Write Configuration To Hardware sends the lamp mirror value 1 (right).
+		/// Issue 57: parts on the Aurora's slots that its writers read by id: a lamp changer put on the right lamp mirror
+		/// (15046; the left, 15026, holds the stand's own, neither manual) and the eyepiece on its 2TV tube's port (10160):
+		/// Write Configuration To Hardware sends the lamp mirror value 1 (right) and the eyepiece's field of view, 23.
 		/// </summary>
 		[Fact]
-		public void AuroraLampChangerOnTheRightMirrorIsWritten()
+		public void AuroraWritesThePartsOnItsSlots()
 		{
 			InEditor("MTBCtrlDeviceAurora", (editor, tree, errors, asked) =>
 			{
@@ -1014,6 +1015,7 @@ namespace MTB.Tests
 				TreeNode config = TakeAsHardware(tree);
 				Write(config, errors, asked);
 				Assert.Equal(1, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadByteDescriptorEntry(25, 0x1200, 46)));
+				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
 			});
 		}
 	}
