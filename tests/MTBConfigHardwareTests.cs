@@ -1018,5 +1018,27 @@ namespace MTB.Tests
 				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
 			});
 		}
+
+		/// <summary>
+		/// Issue 60: the REO photo intermediate tube's changer with the eyepiece put on its eyepiece port (14270):
+		/// Write Configuration To Hardware sends the index of the eyepiece's AutoConfigID among the labels its node 44
+		/// holds as the active label, which names the eyepiece.
+		/// </summary>
+		[Fact]
+		public void REOTubeWritesItsEyepieceLabel()
+		{
+			InEditor("MTBCtrlPhotoIntermediateTubeDeviceREO", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(tree.Nodes, "Eyepiece.10x"), "Eyepiece.10x");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				string label = OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io =>
+				{
+					byte index = io.ReadByte(44, 24, 208, 52, null, 200, 0, 1);
+					return index + "=" + io.ReadString(44, 24, 208, 55, new[] { index }, 200, 1, -1);
+				});
+				Assert.Equal("1=Eyepiece.10x", label);
+			});
+		}
 	}
 }
