@@ -963,8 +963,9 @@ namespace MTB.Tests
 		/// <summary>
 		/// Issue 57: parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
 		/// a camera adapter of magnification 1.6 placed on the left sideport (13133) and a DIC 2 on the condenser's
-		/// first position (13180). Write Configuration To Hardware gives the lamp mirror (light manager entry 46, a
-		/// byte) 2, writes "1.6x" to the ports descriptor (entry 113) and the firmware's "TL_Dic2" to the condenser's (53).
+		/// first position (13180), and (issue 60) the tube camera port adapter on its tube's camera port (13150). Write
+		/// Configuration To Hardware gives the lamp mirror (light manager entry 46, a byte) 2, writes "1.6x" to the ports
+		/// descriptor (entry 113), the adapter's "0.5x" to it (entry 117) and the firmware's "TL_Dic2" to the condenser's (53).
 		/// </summary>
 		[Fact]
 		public void AquilaWritesThePartsOnItsSlots()
@@ -974,9 +975,10 @@ namespace MTB.Tests
 				TreeNode adapter = editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlSideportChangerAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
 				((PropBase)adapter.Tag).configurationXmlNode["Magnification"].InnerText = "1.6";
 				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlCondenserContrastChangerAquila").Nodes, "Pos.1"), "AquilaContrast.DIC2");
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlTubeShutterAquila").Nodes, "CameraAdapter.none"), "CameraAdapter.TubeCameraport");
 				TreeNode config = TakeAsHardware(tree);
 				Write(config, errors, asked);
-				Report(config, errors, asked, "25/1450/71=1.6x|25/1470/35=TL_Dic2");
+				Report(config, errors, asked, "25/1450/71=1.6x|25/1470/35=TL_Dic2|25/1450/75=0.5x");
 				Assert.Equal(2, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadByteDescriptorEntry(25, 0x1200, 46)));
 			});
 		}
