@@ -81,8 +81,8 @@ namespace MTB.Tests
 
         /// <summary>Templates whose class never reports connected (007 MTBCtrlDevice.IsConnected): only a CAN port or RT
         /// wrapper device does, not the BMCM card (an RT server device), the RT container devices nor the double camera
-        /// adapter (MTBCtrlDevice).</summary>
-        static readonly string[] NotConnecting = { "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM", "DoubleCameraAdapter" };
+        /// adapter and the Axioscope Lab's LED outputs (MTBCtrlDevice).</summary>
+        static readonly string[] NotConnecting = { "RTBMCM", "RTLasermodul800", "RTLSM800", "RTMuSPIM", "DoubleCameraAdapter", "LEDOutput.385", "PowerLEDOutput.470" };
 
         readonly CatalogueEdits m_Edits;
 

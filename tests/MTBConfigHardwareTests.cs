@@ -1018,5 +1018,28 @@ namespace MTB.Tests
 				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
 			});
 		}
+
+		/// <summary>
+		/// Issue 60: parts on the Axioscope Lab's slots that its writers read through their links: the tube camera port
+		/// adapter (0.5x) on its tube lens changer's camera port (16020), beside the eyepiece on its eyepiece port (16010),
+		/// and an LED output device of 385 nm on its RL lamp's LED output (16030): Write Configuration To Hardware writes
+		/// "0.5x" to the root descriptor's entry 68, the eyepiece's field of view, 23, to entry 67 and the wavelength,
+		/// 385, to the light manager descriptor (4608) at pad 44.
+		/// </summary>
+		[Fact]
+		public void AxioscopeLabWritesThePartsOnItsSlots()
+		{
+			InEditor("MTBCtrlDeviceAxioscopeLab", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlTubelensChangerAxioscopeLab").Nodes, "CameraAdapter.none"), "CameraAdapter.TubeCameraport");
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlLampRLAxioscopeLab").Nodes, "LEDOutput.none"), "LEDOutput.385");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				Report(config, errors, asked, "25/1000/44=0.5x");
+				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
+				Assert.Equal(23f, OnPort(device, io => io.ReadFloatDescriptorEntry(25, 0x1000, 67)));
+				Assert.Equal(385, OnPort(device, io => io.ReadUShortDescriptorEntry(25, 4608, 44)));
+			});
+		}
 	}
 }
