@@ -1018,5 +1018,28 @@ namespace MTB.Tests
 				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
 			});
 		}
+
+		/// <summary>
+		/// Issue 60: the Aurora's eyepiece moved from its 2TV tube's port (10160, then none) to the sideport changer's
+		/// eyepiece port (15170), the tube camera port adapter (magnification 0.5) put on its camera port (15171): Write
+		/// Configuration To Hardware (WriteConfigAuroraTube, the 2TV tube's writer finding no field of view) sends the
+		/// eyepiece's field of view, 23, to root entry 67 and "0.5x" to the ports descriptor (entry 117).
+		/// </summary>
+		[Fact]
+		public void AuroraTubeWritesItsEyepieceAndCameraPortAdapter()
+		{
+			InEditor("MTBCtrlDeviceAurora", (editor, tree, errors, asked) =>
+			{
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlRearportPortChangerAurora").Nodes, "Eyepiece.10x"), "Eyepiece.none");
+				TreeNode sideport = Element(tree.Nodes, "MTBCtrlSideportPortChangerAurora");
+				editor.ReplaceNode(Element(sideport.Nodes, "Eyepiece.none"), "Eyepiece.10x");
+				editor.ReplaceNode(Element(sideport.Nodes, "CameraAdapter.none"), "CameraAdapter.TubeCameraport");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				XmlNode device = ((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device");
+				Assert.Equal(23f, OnPort(device, io => io.ReadFloatDescriptorEntry(25, 0x1000, 67)));
+				Assert.Equal("0.5x", Descriptor(device, 25, 0x1450, 117));
+			});
+		}
 	}
 }
