@@ -1018,5 +1018,29 @@ namespace MTB.Tests
 				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
 			});
 		}
+
+		/// <summary>
+		/// Issue 60: parts on the Axio Imager's (Phoenix) slots that its tube and side port writers read through their
+		/// links: the tube camera port adapter (0.5x) on the tube shutter's camera port (10166), the eyepiece moved from
+		/// the 2TV tube's port (10160) to the tube shutter's (10165; a stand serves one eyepiece) and a camera adapter 1x
+		/// on the side port (10167): Write Configuration To Hardware writes "0.5x" (root entry 0x44), the eyepiece's
+		/// field of view 23 (0x43) and "1.0x" (0x32).
+		/// </summary>
+		[Fact]
+		public void AxioImagerWritesThePartsOnItsSlots()
+		{
+			InEditor("MTBCtrlDevicePhoenix", (editor, tree, errors, asked) =>
+			{
+				TreeNode tube = Element(tree.Nodes, "MTBCtrlTubeShutterPhoenix");
+				editor.ReplaceNode(Element(tube.Nodes, "CameraAdapter.none"), "CameraAdapter.TubeCameraport");
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrl2TVCamerasChangerPhoenix").Nodes, "Eyepiece.10x"), "Eyepiece.none");
+				editor.ReplaceNode(Element(tube.Nodes, "Eyepiece.none"), "Eyepiece.10x");
+				editor.ReplaceNode(Element(Element(tree.Nodes, "MTBCtrlInfinitySpacePortChangerPhoenix").Nodes, "CameraAdapter.none"), "CameraAdapter.1x");
+				TreeNode config = TakeAsHardware(tree);
+				Write(config, errors, asked);
+				Report(config, errors, asked, "25/1000/44=0.5x|25/1000/32=1.0x");
+				Assert.Equal(23f, OnPort(((PropBase)config.Tag).configurationXmlNode.SelectSingleNode("Devices/Device"), io => io.ReadFloatDescriptorEntry(25, 0x1000, 0x43)));
+			});
+		}
 	}
 }
