@@ -372,6 +372,7 @@ namespace MTB.Tests
         /// <summary>
         /// Issue 52: a client writes a text and a number into the Axio Imager's descriptors (its
         /// template as added) in a write session and reads both back; the device reports each write.
+        /// A double written outside a session reads back too.
         /// </summary>
         [Fact]
         public void DescriptorsWrittenInASessionReadBack()
@@ -394,6 +395,10 @@ namespace MTB.Tests
                 for (int i = 0; i < 50 && sink.Written.Count < 2; i++)
                     System.Threading.Thread.Sleep(100);
                 Assert.Equal(new[] { "1410/17=Objective.Plan40x", "1000/16=3" }, sink.Written);
+
+                // a double, written outside a session
+                Assert.True(stand.WriteDescriptor(clientID, false, 0x1000, 0x17, 2.5));
+                Assert.Equal(2.5, stand.ReadDescriptor(false, 0x1000, 0x17));
             }
         }
 

@@ -753,7 +753,8 @@ namespace ZENLELIO.MTB.MicControl
 						return typeof( uint);
 					case DescriptorDataType.FloatD:
 						return typeof( float);
-					// DoubleD falls into the default and reports object.
+					case DescriptorDataType.DoubleD:
+						return typeof( double);
 					default:
 						return typeof( object);
 				}
@@ -795,8 +796,8 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				else if ( value == typeof( double))
 				{
-					// A double type is stored as FloatD.
-					m_DataType = DescriptorDataType.FloatD;
+					// A double type is stored as DoubleD.
+					m_DataType = DescriptorDataType.DoubleD;
 				}
 				else m_DataType = DescriptorDataType.NothingD;
 			}
