@@ -664,8 +664,8 @@ namespace ZENLELIO.MTB.MicControl
                 m_LevelPositions[level - 1] = position;
 			}
 
-            // Returns false even when the command succeeds.
-            return false;
+            // Returns true once the command was sent and completed.
+            return true;
         }
 
         protected override int ReadLevelPosition(int level)
