@@ -127,6 +127,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				sendData = MTBTool.ConvertCan29Data((byte)m_CanID, (byte)data.Length, data);
 			}
+			m_CompletionData = noData;
 			m_SettledEvent.Reset();
 			if (!this.SendMessage((short)CanAddresses.CZCFZ,
 							(short)CommandClass.StabilizerCommand,
@@ -135,8 +136,8 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				return noData;
 			}
-			// The result of DoSynchronous is ignored here. In asynchronous mode m_CompletionData
-			// may still hold the data from an earlier acknowledge.
+			// The result of DoSynchronous is ignored here. m_CompletionData is cleared before the
+			// send, so it holds only data from this command's acknowledge.
 			this.DoSynchronous(mode, timeout);
 			if ((((int)mode) & (int)MTBCmdSetModes.Synchronous) == (int)MTBCmdSetModes.Synchronous && m_Error != 0)
 			{
@@ -291,8 +292,8 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			if (MTBConnectionCenter.MTBTraceSwitch.TraceVerbose) Trace.WriteLine("Lock ID " + clientID, "MTBCtrlCan29FocusStabilizer");
 			// This flag stays set while the lock state changes, so that the Locking event echoed
-			// back by the device does not call Lock or Unlock again. Note that the early returns
-			// and the throws below leave it set to true.
+			// back by the device does not call Lock or Unlock again. The early returns and the
+			// throws below clear it again.
 			m_LockingChanging = true; // suppress lock commands received through event
 
 			// "MainCtrl" marks a lock state reported by the device itself. It only updates local
@@ -302,6 +303,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Check if already locked
 			if (IsLocked)
 			{
+				m_LockingChanging = false;
 				if (mainCtrl)
 				{
 					// Already locked, Ok
@@ -319,7 +321,10 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
             if (!mainCtrl && !MTBClientMgr.Contains(clientID))
+			{
+				m_LockingChanging = false;
 				throw new MTBException(MTBResource.Instance.GetResString("errClientNotAvailable"), MTBExceptionCode.ClientNotAvailable, clientID);
+			}
 
 			if (!mainCtrl)
 			{
@@ -349,6 +354,7 @@ namespace ZENLELIO.MTB.MicControl
 			// Only the holder of the lock, or MainCtrl, may unlock.
 			if (!mainCtrl && !IsLockedForClient(clientID))
 			{
+				m_LockingChanging = false;
 				return false;
 			}
 			if(!mainCtrl)
