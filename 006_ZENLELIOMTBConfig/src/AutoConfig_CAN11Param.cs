@@ -100,9 +100,8 @@ namespace ZENLELIO.MTB.Config
             if (parameters.Length > 5)
             {
                 // The optional element parameter picks one character of the result; the new
-                // builder is created with that character's code as its capacity, so it starts
-                // empty.
-                result = new System.Text.StringBuilder((int)result[int.Parse(parameters[5], CultureInfo.InvariantCulture)]);
+                // builder holds just that character.
+                result = new System.Text.StringBuilder(result[int.Parse(parameters[5], CultureInfo.InvariantCulture)].ToString());
             }
             return result.ToString();
         }
