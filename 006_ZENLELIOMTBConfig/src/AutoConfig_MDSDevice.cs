@@ -391,9 +391,9 @@ namespace ZENLELIO.MTB.Config
             }
 
             // The digit right after the lowercase 'l' must equal the requested channel; a reply
-            // ending in 'l' makes Substring throw.
+            // ending in 'l' is rejected.
             i = respS.IndexOf('l');
-            if (i < 0)
+            if ((i < 0) || (i + 1 >= respS.Length))
             {
                 return false;
             }
@@ -440,7 +440,7 @@ namespace ZENLELIO.MTB.Config
                 }
                 int tempInt = -1;
                 // The character right after 'S' must be a digit.
-                if (!int.TryParse(respS.Substring(u + 1, 1), out tempInt))
+                if ((u + 1 >= respS.Length) || !int.TryParse(respS.Substring(u + 1, 1), out tempInt))
                 {
                     return false;
                 }
