@@ -183,7 +183,9 @@ namespace ZENLELIO.MTB.Config
                                     // V20". Minor 16 gives "Wega V16", and minor 12 gives "REO
                                     // V12". If the revision query fails, the clutch name itself is
                                     // returned.
-                                    if (minor / major > 18)
+                                    if (major == 0)
+                                        reoname = "REO V12";
+                                    else if (minor / major > 18)
                                         reoname = "REO V20";
                                     else if (minor / major > 14)
                                         reoname = "Wega V16";
