@@ -50,9 +50,20 @@ namespace ZENLELIO.MTB.Config
         else if (requestedConnection.PortNr == port && requestedConnection.PortType == CZCom_PortType.CZCom_PortType_USB)
         {
           MTBConfigCanServerCache cache = new MTBConfigCanServerCache();
-          Int16 procId;
-          requestedConnection.Port = cache.GetPort(requestedConnection.PortType, requestedConnection.PortNr, requestedConnection.AddrBaudrate, false,
-                                                  out procId, "");
+          Int16 procId = 0;
+          try
+          {
+            requestedConnection.Port = cache.GetPort(requestedConnection.PortType, requestedConnection.PortNr, requestedConnection.AddrBaudrate, false,
+                                                    out procId, "");
+          }
+          catch (Exception)
+          {
+            requestedConnection.Port = null;
+          }
+          if (requestedConnection.Port == null)
+          {
+            continue;
+          }
           requestedConnection.ProcID = procId;
           requestedConnection.IsConnected = true;
           connectionUsed = j;
