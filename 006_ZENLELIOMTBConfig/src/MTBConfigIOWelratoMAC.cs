@@ -51,7 +51,7 @@ namespace ZENLELIO.MTB.Config
             }
 
             // parse string
-            string[] strWords = strAnswer.Split();
+            string[] strWords = strAnswer.Split(new char[] { ' ', '\t', '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries);
             // The answer only counts when it contains the word "Version"; otherwise the name stays
             // empty and the method returns false.
             if (Array.IndexOf(strWords, "Version") >= 0)
