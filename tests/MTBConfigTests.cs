@@ -298,6 +298,8 @@ namespace MTB.Tests
                 Form dialog = make();
                 dialog.Show();
                 AssertLaidOut(dialog, "MTBConfig-" + dialog.GetType().Name);
+                // none of the type yet: Delete removes nothing
+                Field<Button>(dialog, "buttonDelete").PerformClick();
                 Field<Button>(dialog, "buttonNew").PerformClick();
                 Field<Button>(dialog, "buttonOK").PerformClick();
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);

@@ -474,7 +474,7 @@ namespace ZENLELIO.MTB.Config
 			DefaultName=MTBConfigResource.GetComponentName("New Filter");
 			sName=DefaultName;
 			index=1;
-			while (listBoxReflectors.FindStringExact(sName)!=-1)
+			while (listBoxReflectors.FindStringExact(sName)!=-1 || XmlUserComponents.SelectSingleNode("//Node[@Name='User."+sName+"']")!=null)
 			{
 				sName=DefaultName+index;
 				index++;
@@ -686,7 +686,12 @@ namespace ZENLELIO.MTB.Config
 		{
 			if (m_CurrentFilterType.GetNumAreas() >=2)
 			{
-				foreach(XmlNode area in CurrentReflector.SelectNodes("Configuration/Element/Area"))
+				List<XmlNode> areas = new List<XmlNode>();
+				foreach(XmlNode node in CurrentReflector.SelectNodes("Configuration/Element/Area"))
+				{
+					areas.Add(node);
+				}
+				foreach(XmlNode area in areas)
 				{
 					if (area[m_CurrentFilterType.Lo].InnerText.Length==0 && area[m_CurrentFilterType.Hi].InnerText.Length==0)
 					{
@@ -753,6 +758,7 @@ namespace ZENLELIO.MTB.Config
 			else
 			{
 				this.groupBox1.Enabled = false;
+				this.buttonDelete.Enabled = false;
 				CurrentReflector=null;
 				CurrentReflectorElement=null;
 				CurrentArea1=CurrentArea2=CurrentArea3=CurrentArea4=null;
