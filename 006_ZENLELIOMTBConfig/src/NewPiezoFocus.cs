@@ -93,6 +93,7 @@ namespace ZENLELIO.MTB.Config
 			else
 			{
 				groupBox1.Enabled				= false;
+				buttonDelete.Enabled			= false;
 				CurrentPiezoFocusNode			= null;
 				CurrentPiezoFocusComponent		= null;
 			}
