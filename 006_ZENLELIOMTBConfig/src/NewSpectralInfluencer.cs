@@ -826,8 +826,10 @@ namespace ZENLELIO.MTB.Config
 
 		private void buttonDelete_Click(object sender, System.EventArgs e)
 		{
-			// This assumes an entry is selected. Afterwards the first remaining entry is selected,
+			// Nothing is done when no entry is selected. Afterwards the first remaining entry is selected,
 			// or the editor is emptied and disabled when none remain.
+			if (CurrentReflector == null)
+				return;
 			XmlUserComponents["UserComponents"]["Nodes"].RemoveChild(CurrentReflector);
 			listBoxReflectors.Items.Remove(listBoxReflectors.SelectedItem);
 
