@@ -199,9 +199,9 @@ namespace ZENLELIO.MTB.Config
             if (numObjectivesProgram > 1) // valid objective program id
             {
                 m_numObjectives = ioHelper.ReadShort(PhxNode.Main, 0x18, 0xa1, 0x05, xfer, 0, 1, 3);
-                // More than 7 is rejected, so the eighth panel is never shown and m_speeds indices
-                // stay below 7.
-                if (m_numObjectives > 7)
+                // More than 8 is rejected, so m_speeds indices
+                // stay below 8.
+                if (m_numObjectives > 8)
                 {
                     throw new Exception(string.Format(CultureInfo.InvariantCulture, MTBConfigResource.GetResString("Exception.InvalidChangerPos"), MTBConfigResource.GetResString("Comp.Nosepiece")));
                 }
