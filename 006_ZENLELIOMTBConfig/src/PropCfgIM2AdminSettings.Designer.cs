@@ -31,6 +31,10 @@ namespace ZENLELIO.MTB.Config
         {
             this.iM2Priviledges1 = new ZENLELIO.MTB.Config.IM2Priviledges();
             this.panelAdminSettings = new System.Windows.Forms.Panel();
+            this.panelLanguage = new System.Windows.Forms.Panel();
+            this.panelStartPage = new System.Windows.Forms.Panel();
+            this.panelAcr = new System.Windows.Forms.Panel();
+            this.panelLamp = new System.Windows.Forms.Panel();
             this.buttonRestore = new System.Windows.Forms.Button();
             this.buttonSave = new System.Windows.Forms.Button();
             this.radioButton5 = new System.Windows.Forms.RadioButton();
@@ -86,18 +90,15 @@ namespace ZENLELIO.MTB.Config
             // 
             this.panelAdminSettings.Controls.Add(this.buttonRestore);
             this.panelAdminSettings.Controls.Add(this.buttonSave);
-            this.panelAdminSettings.Controls.Add(this.radioButton5);
-            this.panelAdminSettings.Controls.Add(this.radioButton6);
+            this.panelAdminSettings.Controls.Add(this.panelAcr);
             this.panelAdminSettings.Controls.Add(this.label4);
             this.panelAdminSettings.Controls.Add(this.panelLampSettings);
             this.panelAdminSettings.Controls.Add(this.radioButtonLampFixed);
             this.panelAdminSettings.Controls.Add(this.radioButtonLampOldState);
             this.panelAdminSettings.Controls.Add(this.label3);
-            this.panelAdminSettings.Controls.Add(this.radioButtonStartPageLast);
-            this.panelAdminSettings.Controls.Add(this.radioButtonStartPageSelect);
+            this.panelAdminSettings.Controls.Add(this.panelStartPage);
             this.panelAdminSettings.Controls.Add(this.label2);
-            this.panelAdminSettings.Controls.Add(this.radioButtonDe);
-            this.panelAdminSettings.Controls.Add(this.radioButtonEn);
+            this.panelAdminSettings.Controls.Add(this.panelLanguage);
             this.panelAdminSettings.Controls.Add(this.label1);
             this.panelAdminSettings.Controls.Add(this.groupBoxUser);
             this.panelAdminSettings.Location = new System.Drawing.Point(0, 32);
@@ -125,10 +126,37 @@ namespace ZENLELIO.MTB.Config
             this.buttonSave.UseVisualStyleBackColor = true;
             this.buttonSave.Click += new System.EventHandler(this.buttonSave_Click);
             // 
+            // panelAcr
+            // 
+            this.panelAcr.Controls.Add(this.radioButton5);
+            this.panelAcr.Controls.Add(this.radioButton6);
+            this.panelAcr.Location = new System.Drawing.Point(137, 290);
+            this.panelAcr.Name = "panelAcr";
+            this.panelAcr.Size = new System.Drawing.Size(160, 21);
+            this.panelAcr.TabIndex = 12;
+            // 
+            // panelStartPage
+            // 
+            this.panelStartPage.Controls.Add(this.radioButtonStartPageLast);
+            this.panelStartPage.Controls.Add(this.radioButtonStartPageSelect);
+            this.panelStartPage.Location = new System.Drawing.Point(137, 204);
+            this.panelStartPage.Name = "panelStartPage";
+            this.panelStartPage.Size = new System.Drawing.Size(305, 21);
+            this.panelStartPage.TabIndex = 5;
+            // 
+            // panelLanguage
+            // 
+            this.panelLanguage.Controls.Add(this.radioButtonDe);
+            this.panelLanguage.Controls.Add(this.radioButtonEn);
+            this.panelLanguage.Location = new System.Drawing.Point(137, 181);
+            this.panelLanguage.Name = "panelLanguage";
+            this.panelLanguage.Size = new System.Drawing.Size(190, 21);
+            this.panelLanguage.TabIndex = 2;
+            // 
             // radioButton5
             // 
             this.radioButton5.AutoSize = true;
-            this.radioButton5.Location = new System.Drawing.Point(243, 290);
+            this.radioButton5.Location = new System.Drawing.Point(106, 0);
             this.radioButton5.Name = "radioButton5";
             this.radioButton5.Size = new System.Drawing.Size(50, 21);
             this.radioButton5.TabIndex = 13;
@@ -139,7 +167,7 @@ namespace ZENLELIO.MTB.Config
             // radioButton6
             // 
             this.radioButton6.AutoSize = true;
-            this.radioButton6.Location = new System.Drawing.Point(137, 290);
+            this.radioButton6.Location = new System.Drawing.Point(0, 0);
             this.radioButton6.Name = "radioButton6";
             this.radioButton6.Size = new System.Drawing.Size(47, 21);
             this.radioButton6.TabIndex = 12;
@@ -161,12 +189,20 @@ namespace ZENLELIO.MTB.Config
             this.panelLampSettings.Controls.Add(this.radioButton3200);
             this.panelLampSettings.Controls.Add(this.radioButtonOn);
             this.panelLampSettings.Controls.Add(this.radioButtonOff);
-            this.panelLampSettings.Controls.Add(this.radioButtonTL);
-            this.panelLampSettings.Controls.Add(this.radioButtonRL);
-            this.panelLampSettings.Location = new System.Drawing.Point(343, 219);
+            this.panelLampSettings.Controls.Add(this.panelLamp);
+            this.panelLampSettings.Location = new System.Drawing.Point(343, 225);
             this.panelLampSettings.Name = "panelLampSettings";
             this.panelLampSettings.Size = new System.Drawing.Size(337, 64);
             this.panelLampSettings.TabIndex = 10;
+            // 
+            // panelLamp
+            // 
+            this.panelLamp.Controls.Add(this.radioButtonTL);
+            this.panelLamp.Controls.Add(this.radioButtonRL);
+            this.panelLamp.Location = new System.Drawing.Point(32, 9);
+            this.panelLamp.Name = "panelLamp";
+            this.panelLamp.Size = new System.Drawing.Size(160, 21);
+            this.panelLamp.TabIndex = 4;
             // 
             // radioButton3200
             // 
@@ -204,7 +240,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonTL
             // 
             this.radioButtonTL.AutoSize = true;
-            this.radioButtonTL.Location = new System.Drawing.Point(138, 9);
+            this.radioButtonTL.Location = new System.Drawing.Point(106, 0);
             this.radioButtonTL.Name = "radioButtonTL";
             this.radioButtonTL.Size = new System.Drawing.Size(46, 21);
             this.radioButtonTL.TabIndex = 5;
@@ -215,7 +251,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonRL
             // 
             this.radioButtonRL.AutoSize = true;
-            this.radioButtonRL.Location = new System.Drawing.Point(32, 9);
+            this.radioButtonRL.Location = new System.Drawing.Point(0, 0);
             this.radioButtonRL.Name = "radioButtonRL";
             this.radioButtonRL.Size = new System.Drawing.Size(47, 21);
             this.radioButtonRL.TabIndex = 4;
@@ -259,7 +295,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonStartPageLast
             // 
             this.radioButtonStartPageLast.AutoSize = true;
-            this.radioButtonStartPageLast.Location = new System.Drawing.Point(243, 204);
+            this.radioButtonStartPageLast.Location = new System.Drawing.Point(106, 0);
             this.radioButtonStartPageLast.Name = "radioButtonStartPageLast";
             this.radioButtonStartPageLast.Size = new System.Drawing.Size(196, 21);
             this.radioButtonStartPageLast.TabIndex = 6;
@@ -270,7 +306,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonStartPageSelect
             // 
             this.radioButtonStartPageSelect.AutoSize = true;
-            this.radioButtonStartPageSelect.Location = new System.Drawing.Point(137, 204);
+            this.radioButtonStartPageSelect.Location = new System.Drawing.Point(0, 0);
             this.radioButtonStartPageSelect.Name = "radioButtonStartPageSelect";
             this.radioButtonStartPageSelect.Size = new System.Drawing.Size(112, 21);
             this.radioButtonStartPageSelect.TabIndex = 5;
@@ -290,7 +326,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonDe
             // 
             this.radioButtonDe.AutoSize = true;
-            this.radioButtonDe.Location = new System.Drawing.Point(243, 181);
+            this.radioButtonDe.Location = new System.Drawing.Point(106, 0);
             this.radioButtonDe.Name = "radioButtonDe";
             this.radioButtonDe.Size = new System.Drawing.Size(80, 21);
             this.radioButtonDe.TabIndex = 3;
@@ -301,7 +337,7 @@ namespace ZENLELIO.MTB.Config
             // radioButtonEn
             // 
             this.radioButtonEn.AutoSize = true;
-            this.radioButtonEn.Location = new System.Drawing.Point(137, 181);
+            this.radioButtonEn.Location = new System.Drawing.Point(0, 0);
             this.radioButtonEn.Name = "radioButtonEn";
             this.radioButtonEn.Size = new System.Drawing.Size(75, 21);
             this.radioButtonEn.TabIndex = 2;
@@ -440,6 +476,10 @@ namespace ZENLELIO.MTB.Config
         #endregion
 
         private System.Windows.Forms.Panel panelAdminSettings;
+        private System.Windows.Forms.Panel panelLanguage;
+        private System.Windows.Forms.Panel panelStartPage;
+        private System.Windows.Forms.Panel panelAcr;
+        private System.Windows.Forms.Panel panelLamp;
         private System.Windows.Forms.GroupBox groupBoxUser;
         private System.Windows.Forms.ListBox listBoxUser;
         private System.Windows.Forms.Button buttonPassword;
