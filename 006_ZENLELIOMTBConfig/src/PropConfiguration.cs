@@ -174,11 +174,11 @@ namespace ZENLELIO.MTB.Config
             }
 
             // SimulateAll
-            bool anySimulated = configurationXmlNode.SelectNodes("//Device[not(@Active='false') and SimulationMode = 'true']").Count > 0;
-            // These queries start with "//", so they match Device elements anywhere in the
-            // document, not only in this configuration. A device without SimulationMode matches
+            bool anySimulated = configurationXmlNode.SelectNodes("Devices/Device[not(@Active='false') and SimulationMode = 'true']").Count > 0;
+            // These queries match only this configuration's own Devices/Device children. A device
+            // without SimulationMode matches
             // neither query, although the loop above counts it as simulated.
-            bool anyNonSimulated = configurationXmlNode.SelectNodes("//Device[not(@Active='false') and SimulationMode = 'false']").Count > 0;
+            bool anyNonSimulated = configurationXmlNode.SelectNodes("Devices/Device[not(@Active='false') and SimulationMode = 'false']").Count > 0;
             // The three-state box shows mixed for a mix, Checked when all are simulated, and
             // Unchecked when none are, including when there are no active devices. Setting
             // CheckState here fires CheckStateChanged, and the handler then writes the shown state
