@@ -817,9 +817,12 @@ namespace ZENLELIO.MTB.Config
          // C.
          while (s.Length>0)
          {
-            connectedTo = configurationXmlNode.SelectSingleNode("../Device[@Name='"+s+"']");
-            if (connectedTo != null)
+            XmlNode next = configurationXmlNode.SelectSingleNode("../Device[@Name='"+s+"']");
+            if (next != null)
+            {
+               connectedTo = next;
                s=MTBConfigUtil.GetInnerText(connectedTo.Attributes["CANConnection"]);
+            }
             else 
                s="";
          }
