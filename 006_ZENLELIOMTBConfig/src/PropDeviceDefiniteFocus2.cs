@@ -98,7 +98,13 @@ namespace ZENLELIO.MTB.Config
 
         // The version comes from the file name, e.g. "DF2ObjectiveList_12.zip" gives 12. Content
         // is not inspected.
-        int versionOfNewFile = int.Parse(versionRegex.Matches(openFileDialog1.FileName)[0].Groups[1].Value);
+        Match versionMatch = versionRegex.Match(openFileDialog1.FileName);
+        if (!versionMatch.Success)
+        {
+          System.Windows.Forms.MessageBox.Show(MTBConfigResource.GetResString(@"Exception.DF2ObjectiveListNotNew"), ((System.Windows.Forms.Button)sender).Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+          return;
+        }
+        int versionOfNewFile = int.Parse(versionMatch.Groups[1].Value);
         MTBConfigCAN29FileDownload hDCan29Download = null;
         MTBConfigCanServerCache can = null;
         IPort porttoAccess = null;
