@@ -275,22 +275,22 @@ namespace ZENLELIO.MTB.Config {
 
                 // get customized triggers parameter
                 double value;
-                // A cell that does not parse leaves the stored value untouched; parsing and
-                // writing both use the invariant culture so "0.5" round-trips regardless of the
-                // user's locale.
-                if (double.TryParse(row.Cells[1].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value)) {
+                // A cell that does not parse leaves the stored value untouched; the grid text is
+                // parsed in the user's culture it was formatted with, and written with the
+                // invariant culture so the stored value is locale independent.
+                if (double.TryParse(row.Cells[1].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out value)) {
                     trigger.Attributes["TriggerPulseLength"].InnerText = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // Any type text other than exactly "Pixel", including an empty cell, is stored as
                 // "false", meaning seconds.
                 trigger.Attributes["TriggerPulseLengthInPixel"].InnerText = ((row.Cells[2].FormattedValue as string) == "Pixel") ? "true" : "false";
 
-                if (double.TryParse(row.Cells[3].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value)) {
+                if (double.TryParse(row.Cells[3].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out value)) {
                     trigger.Attributes["TriggerMinSpacing"].InnerText = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 trigger.Attributes["TriggerMinSpacingInPixel"].InnerText = ((row.Cells[4].FormattedValue as string) == "Pixel") ? "true" : "false";
 
-                if (double.TryParse(row.Cells[5].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value)) {
+                if (double.TryParse(row.Cells[5].FormattedValue as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out value)) {
                     trigger.Attributes["PositionToFirstPixel"].InnerText = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
