@@ -107,12 +107,12 @@ namespace ZENLELIO.MTB.Config
             if (node.Name == "Slave")
             {
                string slaveDeviceName = node.InnerText;
-               string slaveChildId = node.Attributes["ChildId"].Value;
+               string slaveChildId = node.Attributes["ChildId"] != null ? node.Attributes["ChildId"].Value : null;
                XmlNode grabberSlaveNode = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name=" + ToXPathLiteral(slaveDeviceName) + "]");
 
                // The slave is tagged only when its MyChildId matches the ChildId given on the
                // Slave entry, so a device of the same name under another link is left alone.
-               if (grabberSlaveNode != null && grabberSlaveNode.Attributes["MyChildId"].Value == slaveChildId)
+               if (grabberSlaveNode != null && grabberSlaveNode.Attributes["MyChildId"] != null && grabberSlaveNode.Attributes["MyChildId"].Value == slaveChildId)
                {
                   SetPrefixToAllChildNodes(grabberSlaveNode, namePrefix);
                }
@@ -216,7 +216,7 @@ namespace ZENLELIO.MTB.Config
                      // Matches with contains on DisplayName, so the first device whose name
                      // includes this text is updated.
                      XmlNode devceNode = this.configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName," + ToXPathLiteral(nameWithoutLabel) + ")]");
-                     if (devceNode != null)
+                     if (devceNode != null && devceNode["SimulationMode"] != null)
                      {
                         devceNode["SimulationMode"].InnerText = (elem as CheckBox).Checked.ToString();
                      }
