@@ -277,8 +277,12 @@ namespace ZENLELIO.MTB.Config
       }
       if (SerialScanheadPinhole != string.Empty)
       {
-        // The pinhole is searched only by the raw reference, unlike in prepareSave.
+        // The pinhole is searched by the raw reference first, then with the prefix, as in prepareSave.
         XmlNode scanheadPinhole = config.SelectSingleNode("ancestor::MTBConfiguration//Component[@MTBId='" + SerialScanheadPinhole + "']");
+        if (scanheadPinhole == null)
+        {
+          scanheadPinhole = config.SelectSingleNode("ancestor::MTBConfiguration//Component[@MTBId='" + SerialScanheadPinhole + prefix + "']");
+        }
 
         if (scanheadPinhole != null)
         {
