@@ -55,9 +55,14 @@ namespace ZENLELIO.MTB.Config
 			// still copied when the component entry is absent.
 			if (deviceTPmtNode != null && deviceLVDSNode != null)
 			{
-				// Both lookups here run without null checks, so a device entry lacking a
-				// SimulationMode child throws a NullReferenceException during save.
-				deviceLVDSNode["SimulationMode"].InnerText = deviceTPmtNode["SimulationMode"].InnerText;
+				// The mode is copied only when both device entries already have a
+				// SimulationMode element; no element is ever created here.
+				XmlNode lvdsSimulationNode = deviceLVDSNode["SimulationMode"];
+				XmlNode tpmtSimulationNode = deviceTPmtNode["SimulationMode"];
+				if (lvdsSimulationNode != null && tpmtSimulationNode != null)
+				{
+					lvdsSimulationNode.InnerText = tpmtSimulationNode.InnerText;
+				}
 
 			}
 		} // public override void prepareSave()
