@@ -154,7 +154,7 @@ namespace ZENLELIO.MTB.Config
 			for (int i = 1; i < slaves.Length; i++)
 			{
 				XmlNode sim = slaves[i]["SimulationMode"];
-				if (sim != null)
+				if (sim != null && slaves[0]["SimulationMode"] != null)
 				{
 					sim.InnerText = slaves[0]["SimulationMode"].InnerText;
 				}
