@@ -102,7 +102,7 @@ namespace ZENLELIO.MTB.Config
             if (high == "4095nm")
                 high = "oo";
             if (n.Attributes["Efficiency"] != null)
-                efficiency = double.Parse(n.Attributes["Efficiency"].InnerText) * 100;
+                efficiency = double.Parse(n.Attributes["Efficiency"].InnerText, System.Globalization.CultureInfo.InvariantCulture) * 100;
 
             return string.Format("{0} - {1} ({2}%)", low, high, efficiency);
         }
