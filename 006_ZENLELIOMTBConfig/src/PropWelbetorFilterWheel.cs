@@ -56,8 +56,13 @@ namespace ZENLELIO.MTB.Config
 
         private void comboBoxSpeed_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Requires a SpeedMode element in configurationXmlNode.
-            configurationXmlNode["SpeedMode"].InnerText = comboBoxSpeed.SelectedIndex.ToString();
+            // Adds a SpeedMode element to configurationXmlNode when it has none.
+            XmlNode speedModeNode = configurationXmlNode["SpeedMode"];
+            if (speedModeNode == null)
+            {
+                speedModeNode = configurationXmlNode.AppendChild(configurationXmlNode.OwnerDocument.CreateElement("SpeedMode"));
+            }
+            speedModeNode.InnerText = comboBoxSpeed.SelectedIndex.ToString();
         }
 
         protected override void Dispose(bool disposing)
