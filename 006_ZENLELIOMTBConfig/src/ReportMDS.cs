@@ -422,6 +422,8 @@ namespace ZENLELIO.MTB.Config
             }
             catch (Exception ex)
             {
+                if (Channels == null)
+                    Channels = new System.Collections.SortedList();
                 return false;
             }
 
