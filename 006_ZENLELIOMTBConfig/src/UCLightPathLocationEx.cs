@@ -113,7 +113,13 @@ namespace ZENLELIO.MTB.Config
                 XmlNode node = this.configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration/.//Component[@Name='" + item.Components[i].Name + "']");
                 if (node != null)
                 {
-                    node.Attributes["MTBId"].InnerText = item.Components[i].MTBId;
+                    XmlAttribute attr = node.Attributes["MTBId"];
+                    if (attr == null)
+                    {
+                        attr = node.OwnerDocument.CreateAttribute("MTBId");
+                        node.Attributes.Append(attr);
+                    }
+                    attr.InnerText = item.Components[i].MTBId;
                 }
             }
         }
