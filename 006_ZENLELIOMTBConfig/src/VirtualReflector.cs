@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 
 namespace ZENLELIO.MTB.Config
 {
@@ -16,6 +17,8 @@ namespace ZENLELIO.MTB.Config
         /// </summary>
         public string GetNewFilter(string newNodeName, string newShortName2)
         {
+            newNodeName = SecurityElement.Escape(newNodeName);
+            newShortName2 = SecurityElement.Escape(newShortName2);
             return "<Node Name='User." + newNodeName +
                                  "' Type='" + GetMTBType() +
                                  "' AutoConfigID='User." + newNodeName +
