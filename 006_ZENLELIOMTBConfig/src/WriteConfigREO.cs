@@ -71,6 +71,8 @@ namespace ZENLELIO.MTB.Config
             ///////////////////////////////////////////////////////////////////////
             // write slave-specific settings
 
+            try
+            {
             foreach (XmlNode childNode in node.SelectNodes("Components/Component"))
             {
                 string writeConfig = MTBConfigUtil.GetInnerText(childNode["WriteConfig"]);
@@ -95,11 +97,15 @@ namespace ZENLELIO.MTB.Config
                 }
             }
 
-            ///////////////////////////////////////////////////////////////////////
-            // close port
-            if (m_port != null)
+            }
+            finally
             {
-                portCache.ReleasePort(m_port);
+                ///////////////////////////////////////////////////////////////////////
+                // close port
+                if (m_port != null)
+                {
+                    portCache.ReleasePort(m_port);
+                }
             }
             ///////////////////////////////////////////////////////////////////////
 
