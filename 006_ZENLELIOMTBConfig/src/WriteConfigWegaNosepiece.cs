@@ -25,8 +25,8 @@ namespace ZENLELIO.MTB.Config
                 io.LockDescriptor(25);
 
                 // Each position uses a block of 32 entries in descriptor 0x1400. Position 0 starts
-                // at 16 and position 1 starts at 48. The result is cast to byte, so it wraps once
-                // i is 8 or more.
+                // at 16 and position 1 starts at 48. Offsets that would pass 255 are not written,
+                // so the centering entries 42 and 43 are skipped once i is 7 or more.
                 for (int i = 0; i < numPos; ++i)
                 {
                     var xmlNode = node.SelectSingleNode("ChangerElements/Element[@Position='" + i.ToString(CultureInfo.InvariantCulture) + "']");
@@ -88,10 +88,13 @@ namespace ZENLELIO.MTB.Config
                         io.WriteDescriptorEntry(25, 0x1400, (byte)(16 + i * 32), Can29DescriptorEntryDataFormat.Text, orderNo);
 
                         //centering unit descriptor entries  from index 42-43.
+                        if (43 + i * 32 <= byte.MaxValue)
+                        {
                         io.WriteDescriptorEntry(25, 0x1400, (byte)(43 + i * 32), Can29DescriptorEntryDataFormat.ULong, offOneHalf);
                         // Offsets 42 and 43 fall outside the 16..25 range above and are written
                         // after the marker entry.
                         io.WriteDescriptorEntry(25, 0x1400, (byte)(42 + i * 32), Can29DescriptorEntryDataFormat.Float, carFac);
+                        }
                     }
                 }
                 // The commit happens only after every position has been written. If a failure
