@@ -65,6 +65,12 @@ namespace ZENLELIO.MTB.MicControl {
 			if (m_OwnerChanger.IsLocked)
 				throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
 
+			return SendTriggerPositionList(list);
+		}
+		/// <summary>
+		/// Applies the truncation and end-marker rules and sends the list.
+		/// </summary>
+		private bool SendTriggerPositionList(short[] list) {
 			int idx;
 			short[] usedList = new short[list.Length];
 			for (idx = 0; idx < Math.Min(list.Length, m_MaxTriggerPositionListLength); idx++) {
@@ -73,16 +79,17 @@ namespace ZENLELIO.MTB.MicControl {
 					break;
 			}
 			// Add an end, if the whole list is not used.
-			if (list.Length < m_MaxTriggerPositionListLength) {
+			if (idx < m_MaxTriggerPositionListLength) {
 				Array.Resize(ref usedList, idx + 1);
 				usedList[idx] = Int16.MinValue;
-			}
+			} else
+				Array.Resize(ref usedList, idx);
 
 			return SetTriggerPositionListCmd(usedList);
 		}
 		/// <summary>
-		/// Checks the client lock and then delegates to the server overload, which also refuses
-		/// when any lock is held, including this client's own lock.
+		/// Checks the client lock and then sends the list with the same rules as the server
+		/// overload, so this client's own lock does not refuse it.
 		/// </summary>
 		public bool SetTriggerPositionList(string clientID, short[] list) {
 			if ((m_OwnerChanger.Accessibility & AccessRights.readOnly) == 0)
@@ -90,7 +97,7 @@ namespace ZENLELIO.MTB.MicControl {
 			if (m_OwnerChanger.IsLockedForOtherClient(clientID))
 				throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
 
-			return SetTriggerPositionList(list);
+			return SendTriggerPositionList(list);
 		}
 
 		public short GetTriggerPositionListEntry(int index) {
