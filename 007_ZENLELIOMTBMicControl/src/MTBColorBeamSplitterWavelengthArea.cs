@@ -88,7 +88,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public override bool Equals(object obj)
 		{
-			if (obj == null)
+			if (!(obj is MTBColorBeamSplitterWavelengthArea))
 				return false;
 
 			MTBColorBeamSplitterWavelengthArea cmp = (MTBColorBeamSplitterWavelengthArea)obj;
