@@ -129,10 +129,10 @@ namespace ZENLELIO.MTB.MicControl {
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
             int[] unscaledValues;
             int idx;
-            unscaledValues = new int[list.Length];
+            unscaledValues = new int[Math.Min(list.Length, m_MaxTriggerPositionListLength)];
             // Example with a maximum of 10 and a list of 3 values without the sentinel: idx ends
             // at 3, the array grows to 4, and index 3 gets the sentinel. If the list holds 12
-            // values, it stays 12 long and entries 10 and 11 remain 0.
+            // values, only the first 10 are kept.
             for(idx = 0; idx < Math.Min(list.Length, m_MaxTriggerPositionListLength); idx ++) {
                 // Übersetzen von double nach int
                 unscaledValues[idx] = m_OwnerContinual.PositionScales[unit].GetADValue(list[idx]);
@@ -363,7 +363,7 @@ namespace ZENLELIO.MTB.MicControl {
 
             int[] unscaledValues;
             int idx;
-            unscaledValues = new int[list.Length];
+            unscaledValues = new int[Math.Min(list.Length, m_MaxTriggerPositionListLength)];
             for (idx = 0; idx < Math.Min(list.Length, m_MaxTriggerPositionListLength); idx++) {
                 // Translate double to int
                 unscaledValues[idx] = m_OwnerContinual.PositionScales[unit].GetADValue(list[idx]);
