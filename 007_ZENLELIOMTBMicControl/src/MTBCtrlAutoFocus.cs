@@ -30,9 +30,9 @@ namespace ZENLELIO.MTB.MicControl
             m_AvailableCmdSetModes["SETFOCUSPOSITIONOFFSET"] = MTBCmdSetModes.SyncInSim;
             m_AvailableCmdSetModes["STOP"] = MTBCmdSetModes.SyncInSim;
 
-            // 255 marks "not read yet": the SignalQuality getter asks the hardware only while the
-            // field still holds 255, then returns the cached value on every later call. A real
-            // reading must therefore stay below 255, or every access will read the hardware again.
+            // 255 marks "not read yet": while monitoring, the SignalQuality getter asks the hardware
+            // only while the field still holds 255, then returns the cached value. A real reading
+            // must therefore stay below 255, or every access will read the hardware again.
             m_SignalQuality = 255;  //Initialize with a value above the allowed range.
         }
 
@@ -573,9 +573,9 @@ namespace ZENLELIO.MTB.MicControl
                     throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
                 }
 
-                // This is read once and cached afterwards. Later values arrive only if other code
-                // overwrites m_SignalQuality.
-                if (m_SignalQuality == 255)
+                // While monitoring, this is read once and cached afterwards, and later values arrive
+                // only if other code overwrites m_SignalQuality.
+                if (!IsMonitoring || m_SignalQuality == 255)
                 {
                     //Request value by using cmd "get". Send throw a exception of type MTBException if an error occur.
                     m_SignalQuality = ReadSignalQuality();
