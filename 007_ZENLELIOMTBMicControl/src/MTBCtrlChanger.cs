@@ -91,10 +91,12 @@ namespace ZENLELIO.MTB.MicControl
                     try
                     {
                         AsyncHelper.FireAndForget(m_UniqueName, handler, new object[] { targetPosition });
-                        // This throws for handlers whose target is not a remoting proxy or
-                        // MarshalByRefObject, and the catch then drops that handler. Such a
-                        // handler has already been fired once before the throw.
-                        RemotingServices.GetObjRefForProxy((MarshalByRefObject)handler.Target);
+                        // Only handlers whose target is a remoting proxy are checked here; if the
+                        // check throws, the catch then drops that handler.
+                        if (RemotingServices.IsTransparentProxy(handler.Target))
+                        {
+                            RemotingServices.GetObjRefForProxy((MarshalByRefObject)handler.Target);
+                        }
                     }
                     catch (Exception ex)
                     {
