@@ -23,8 +23,8 @@ namespace ZENLELIO.MTB.MicControl
         protected MTBCtrlServo m_ObservationZoom;
         protected MTBCtrlServo m_IlluminationZoom;
         /// <summary>
-        /// Cached coupling state; it starts as Off and is only replaced by GetZoomCoupling when
-        /// monitoring is inactive.
+        /// Cached coupling state; it starts as Off and is replaced whenever OnZoomCouplingChanged
+        /// reports a new state.
         /// </summary>
         protected MTBOnOff m_Coupled;
 
@@ -44,6 +44,7 @@ namespace ZENLELIO.MTB.MicControl
             // Listeners are notified only on a real change; repeating the cached state fires
             // nothing.
             if (onOff == m_Coupled) return;
+            m_Coupled = onOff;
 
             if (MTBZoomCouplingChangedEvent != null)
             {
