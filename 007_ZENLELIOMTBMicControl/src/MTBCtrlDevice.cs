@@ -256,10 +256,8 @@ namespace ZENLELIO.MTB.MicControl
                 if (((MTBCtrlComponent)entry.Value).ConfigurationHasChanged)
                     ConfigurationHasChanged = true;
             }
-            // When any component reports a changed configuration the busy array is not created and
-            // the busy methods must not be used.
-            if (!ConfigurationHasChanged)
-                m_ComponentIsBusy = new BusyState[m_Components.Count];
+            // The busy array is created whether or not a component reports a changed configuration.
+            m_ComponentIsBusy = new BusyState[m_Components.Count];
         }
 
         public void UpdateComponentIsBusy(string ID, BusyState isBusy)
@@ -271,7 +269,7 @@ namespace ZENLELIO.MTB.MicControl
                 return;
 
             // Precondition: Init must have created m_ComponentIsBusy, otherwise this lock throws;
-            // Init only creates it when the configuration has not changed.
+            // Init creates it in every case.
             lock (m_ComponentIsBusy.SyncRoot)
             {
                 BusyState oldState = m_ComponentIsBusy[index];
@@ -448,16 +446,17 @@ namespace ZENLELIO.MTB.MicControl
             {
                 if (m_Components.Count > 0)
                 {
-                    bool allChanged = true;
+                    bool anyChanged = false;
                     foreach (DictionaryEntry entry in m_Components)
                     {
                         ((MTBCtrlComponent)entry.Value).InitFromHardware();
-                        if (!((MTBCtrlComponent)entry.Value).ConfigurationHasChanged)
-                            allChanged = false;
+                        if (((MTBCtrlComponent)entry.Value).ConfigurationHasChanged)
+                            anyChanged = true;
                     }
-                    // The device is flagged changed only if every component reports a change; a
-                    // single unchanged component keeps the device configuration unchanged.
-                    ConfigurationHasChanged = allChanged;
+                    // The device is flagged changed if any component reports a change; an earlier
+                    // change flag is kept.
+                    if (anyChanged)
+                        ConfigurationHasChanged = true;
                 }
             }
         }
