@@ -79,7 +79,7 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlDichroicBeamSplitter configDCM = (MTBCtrlDichroicBeamSplitter)toCompare;
 				// A count difference marks the change before the element-wise loop, which relies
 				// on equal lengths.
-				if(m_Wavelengths.Length != configDCM.m_Wavelengths.Length)
+				if(configDCM.m_Wavelengths == null || m_Wavelengths.Length != configDCM.m_Wavelengths.Length)
 				{
 					ConfigurationHasChanged = true;
 					return;
