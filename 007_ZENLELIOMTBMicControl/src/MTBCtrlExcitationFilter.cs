@@ -126,7 +126,7 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlExcitationFilter configMTF = (MTBCtrlExcitationFilter)toCompare;
 				// A count difference already marks the change; the element-wise loop below relies
 				// on equal lengths.
-				if (m_WavelengthAreas.Length != configMTF.m_WavelengthAreas.Length )
+				if (configMTF.m_WavelengthAreas == null || m_WavelengthAreas.Length != configMTF.m_WavelengthAreas.Length )
 				{
 					ConfigurationHasChanged = true;
 					return;
