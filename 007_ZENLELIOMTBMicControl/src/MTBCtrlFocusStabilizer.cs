@@ -127,10 +127,15 @@ namespace ZENLELIO.MTB.MicControl
             }
             return m_Period;
          }
-         // Neither the accessibility check nor the lock check is applied here, and the setter does
-         // not update m_Period; the cached value changes only on the next read.
+         // The setter does not update m_Period; the cached value changes only on the next read.
          set
          {
+            // check configured accessibility
+            if ( ( (int)m_Accessibility & 6 ) == 0 )
+               throw new MTBException( MTBResource.Instance.GetResString( "errNotControllable" ), (MTBExceptionCode)ZEISSDEF.MTB_E_NOTCONTROLLABLE );
+
+            if ( IsLocked )
+               throw new MTBException( MTBResource.Instance.GetResString( "errLocked" ), (MTBExceptionCode)ZEISSDEF.MTB_E_LOCKED );
             SetPeriodCmd( value );
          }
       }
