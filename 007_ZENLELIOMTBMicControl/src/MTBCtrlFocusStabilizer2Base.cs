@@ -19,7 +19,7 @@ namespace ZENLELIO.MTB.MicControl
         /// <summary>
         /// Quality of reflection [0..100]
         /// </summary>
-        protected byte m_SignalQuality;
+        protected byte m_SignalQuality = 255;
 
         /// <summary>
         /// operation mode for stabilizing focus
