@@ -265,5 +265,30 @@ namespace MTB.Tests
                 Assert.Equal(y, xy.YAxis.GetPosition("µm"));
             }
         }
+
+        /// <summary>Issue 63: the Megatron joystick's stick pushed along x, let go, and pushed the same way again moves the X axis again.</summary>
+        [Fact]
+        public void VitroMegatronJoystickMovesTheStageAgainAfterALetGo()
+        {
+            System.Xml.XmlNode stage = CanServerRun.Template("MTBCtrlStageDeviceVitro", 17, "MTBCtrlMegatronJoystick");
+            stage.SelectSingleNode("Simulation").InnerXml += "<HID Class='MTBSimHIDJoystick' VendorID='68E' ProductID='E9'><UsagePage>1</UsagePage><Usage>4</Usage>"
+                + "<Report Count='5'>00 E0 80 00</Report><Report Count='30'>00 80 80 00</Report><Report Count='5'>00 E0 80 00</Report><Report>00 80 80 00</Report></HID>";
+            using (CanServerRun run = new CanServerRun(stage))
+            {
+                string id;
+                IMTBStage xy = (IMTBStage)run.Login(out id).GetComponent("MTBStage");
+                double[] positions = new double[2];
+                for (int i = 0; i < 50 && (positions[0] == 0 || positions[0] != positions[1]); i++)
+                {
+                    positions[0] = positions[1];
+                    System.Threading.Thread.Sleep(300);
+                    positions[1] = xy.XAxis.GetPosition("µm");
+                }
+                for (int i = 0; i < 30 && xy.XAxis.GetPosition("µm") == positions[1]; i++)
+                    System.Threading.Thread.Sleep(300);
+
+                Assert.True(positions[1] > 0 && xy.XAxis.GetPosition("µm") > positions[1], positions[1] + " " + xy.XAxis.GetPosition("µm"));
+            }
+        }
     }
 }

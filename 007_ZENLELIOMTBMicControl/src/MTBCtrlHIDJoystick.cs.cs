@@ -613,6 +613,7 @@ namespace ZENLELIO.MTB.MicControl
                 m_HIDJoystick.OpenDevice();
                 m_HIDJoystick.Inserted += m_HIDJoystick_Inserted;
                 m_HIDJoystick.Removed += m_HIDJoystick_Removed;
+                m_HIDJoystickAttached = true;
                 m_HIDJoystick.MonitorDeviceEvents = true;
                 // ReadReport is asynchronous. Each report handler arms the next read, so there is
                 // one read outstanding at a time.
@@ -632,10 +633,14 @@ namespace ZENLELIO.MTB.MicControl
 
         private void m_HIDJoystick_Inserted()
         {
+            bool wasAttached = m_HIDJoystickAttached;
             m_HIDJoystickAttached = true;
             // Reading resumes on reinsertion, because the chain of reads stops while the device is
             // detached.
-            m_HIDJoystick.ReadReport(OnHIDJoystickReport);
+            if (!wasAttached)
+            {
+                m_HIDJoystick.ReadReport(OnHIDJoystickReport);
+            }
         }
 
         private void m_HIDJoystick_Removed()
@@ -826,6 +831,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 MTBMonitor.Instance.SendMessage(string.Format("{0}-Speed: {1}", axis.Name, 0));
                 axis.MoveCmdRaw(0);
+                lastSpeed = 0;
                 bHandled = true;
             }
             else if (Interlocked.Exchange(ref commandGate, 0) == 1)
