@@ -61,11 +61,18 @@ namespace MTB.Tests
         [Fact]
         public void ConfigurationIsReadAndWrittenWithTheChangedEvent()
         {
-            using (var server = new ServerRun())
+            // the DAPI reflector starts without its area, which the written configuration gives it (issue 63)
+            const string area = "<Area><ExcitationLow>335</ExcitationLow><ExcitationHigh>383</ExcitationHigh><Beamsplitter>395</Beamsplitter><EmissionLow>420</EmissionLow><EmissionHigh>470</EmissionHigh></Area>";
+            using (var server = new ServerRun(prepare: root =>
+            {
+                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace(area, ""));
+            }))
             {
                 var connection = new MTBConnection();
                 string id;
                 connection.Login("en-US", out id);
+                connection.GetRoot(id);
                 IMTBConfiguration configuration = connection.GetConfiguration(id);
                 var sink = new MTBConfigurationEventSink { ClientID = id };
                 var raised = new ManualResetEvent(false);
@@ -79,11 +86,45 @@ namespace MTB.Tests
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(configuration.ReadConfiguration());
                 ((XmlElement)doc.SelectSingleNode("//MTBConfiguration")).SetAttribute("DisplayName", "Renamed Microscope");
+                doc.SelectSingleNode("//Element[@Name='Reflector.DAPI']").InnerXml += area;
                 configuration.WriteConfiguration(doc.OuterXml);
                 configuration.ConfigChanged();
 
                 Assert.True(raised.WaitOne(10000));
                 Assert.Contains("Renamed Microscope", File.ReadAllText(Path.Combine(server.DataDir, "Active Configuration.xml")));
+                connection.Logout(id);
+                connection.Close();
+            }
+        }
+
+        [Fact]
+        public void ReflectorGivenAnAreaIsReloaded()
+        {
+            // the DAPI reflector starts without its area, which the written configuration gives it
+            const string area = "<Area><ExcitationLow>335</ExcitationLow><ExcitationHigh>383</ExcitationHigh><Beamsplitter>395</Beamsplitter><EmissionLow>420</EmissionLow><EmissionHigh>470</EmissionHigh></Area>";
+            using (var server = new ServerRun(prepare: root =>
+            {
+                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace(area, ""));
+            }))
+            {
+                var connection = new MTBConnection();
+                string id;
+                connection.Login("en-US", out id);
+                connection.GetRoot(id);
+                IMTBConfiguration configuration = connection.GetConfiguration(id);
+                var sink = new MTBConfigurationEventSink { ClientID = id };
+                var raised = new ManualResetEvent(false);
+                sink.ConfigChangedEvent += () => raised.Set();
+                configuration.ConfigChangedEvent += new MTBConfigChangedEventHandler(sink.OnConfigChangedEvent);
+
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(configuration.ReadConfiguration());
+                doc.SelectSingleNode("//Element[@Name='Reflector.DAPI']").InnerXml += area;
+                configuration.WriteConfiguration(doc.OuterXml);
+                configuration.ConfigChanged();
+
+                Assert.True(raised.WaitOne(10000));
                 connection.Logout(id);
                 connection.Close();
             }

@@ -147,9 +147,9 @@ namespace ZENLELIO.MTB.MicControl
 			if (toCompare != null && !ConfigurationHasChanged)
 			{
 				MTBCtrlReflector re = (MTBCtrlReflector) toCompare;
-				// Both arrays must be non-null here; a reflector with no areas on either side
-				// leaves its array null.
-				if (m_WavelengthAreas.Length != re.m_WavelengthAreas.Length)
+				// The new array is non-null here; a reflector with no areas on either side
+				// leaves its array null, which counts as a change on the old side.
+				if (re.m_WavelengthAreas == null || m_WavelengthAreas.Length != re.m_WavelengthAreas.Length)
 				{
 					ConfigurationHasChanged = true;
 					return;
