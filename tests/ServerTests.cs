@@ -61,18 +61,21 @@ namespace MTB.Tests
         [Fact]
         public void ConfigurationIsReadAndWrittenWithTheChangedEvent()
         {
-            // the DAPI reflector starts without its area, which the written configuration gives it (issue 63)
-            const string area = "<Area><ExcitationLow>335</ExcitationLow><ExcitationHigh>383</ExcitationHigh><Beamsplitter>395</Beamsplitter><EmissionLow>420</EmissionLow><EmissionHigh>470</EmissionHigh></Area>";
-            using (var server = new ServerRun(prepare: root =>
+            // a reflector as a spectral influencer without areas, which the running root compares
+            // with the reloaded one
+            Action<string> elements = root =>
             {
-                string file = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
-                File.WriteAllText(file, File.ReadAllText(file).Replace(area, ""));
-            }))
+                string path = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
+                File.WriteAllText(path, File.ReadAllText(path)
+                    .Replace("\"MTBCtrlReflector,MTBKernel\" Name=\"Reflector.GFP\"", "\"MTBCtrlSpectralInfluencer,MTBKernel\" Name=\"Reflector.GFP\"")
+                    .Replace("<LongName>GFP</LongName>", "<LongName>GFP</LongName><OrderNo/>"));
+            };
+            using (var server = new ServerRun("", elements))
             {
                 var connection = new MTBConnection();
                 string id;
                 connection.Login("en-US", out id);
-                connection.GetRoot(id);
+                Assert.NotNull(connection.GetRoot(id));
                 IMTBConfiguration configuration = connection.GetConfiguration(id);
                 var sink = new MTBConfigurationEventSink { ClientID = id };
                 var raised = new ManualResetEvent(false);
@@ -86,7 +89,6 @@ namespace MTB.Tests
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(configuration.ReadConfiguration());
                 ((XmlElement)doc.SelectSingleNode("//MTBConfiguration")).SetAttribute("DisplayName", "Renamed Microscope");
-                doc.SelectSingleNode("//Element[@Name='Reflector.DAPI']").InnerXml += area;
                 configuration.WriteConfiguration(doc.OuterXml);
                 configuration.ConfigChanged();
 

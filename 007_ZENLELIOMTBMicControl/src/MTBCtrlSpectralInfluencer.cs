@@ -318,9 +318,9 @@ namespace ZENLELIO.MTB.MicControl
 				// A count difference in any group, a different feature value or a different order
 				// number marks the change; string != compares text, so two null order numbers are
 				// equal.
-				if (m_TransmissionWavelengthAreas.Length != configMAC.m_TransmissionWavelengthAreas.Length
-					|| m_ReflectionWavelengthAreas.Length != configMAC.m_ReflectionWavelengthAreas.Length
-					|| m_BlockWavelengthAreas.Length != configMAC.m_BlockWavelengthAreas.Length
+				if (GetTransmissionWavelengthAreaCount() != configMAC.GetTransmissionWavelengthAreaCount()
+					|| GetReflectionWavelengthAreaCount() != configMAC.GetReflectionWavelengthAreaCount()
+					|| GetBlockWavelengthAreaCount() != configMAC.GetBlockWavelengthAreaCount()
 					|| m_Features != configMAC.m_Features
 					|| m_OrderNumber != configMAC.m_OrderNumber)
 				{
@@ -330,7 +330,7 @@ namespace ZENLELIO.MTB.MicControl
 				// just the current loop, and the flag skips the remaining ones.
 				if (ConfigurationHasChanged == false)
 				{
-					for (int i = 0; i < m_TransmissionWavelengthAreas.Length; i++)
+					for (int i = 0; i < GetTransmissionWavelengthAreaCount(); i++)
 					{
 						// No casts here, so != binds to the operator available for the static type
 						// MTBTransmissionWavelengthArea.
@@ -343,7 +343,7 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				if (ConfigurationHasChanged == false)
 				{
-					for (int i = 0; i < m_ReflectionWavelengthAreas.Length; i++)
+					for (int i = 0; i < GetReflectionWavelengthAreaCount(); i++)
 					{
 						if (m_ReflectionWavelengthAreas[i] != configMAC.m_ReflectionWavelengthAreas[i])
 						{
@@ -354,7 +354,7 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				if (ConfigurationHasChanged == false)
 				{
-					for (int i = 0; i < m_BlockWavelengthAreas.Length; i++)
+					for (int i = 0; i < GetBlockWavelengthAreaCount(); i++)
 					{
 						if (m_BlockWavelengthAreas[i] != configMAC.m_BlockWavelengthAreas[i])
 						{
