@@ -61,12 +61,13 @@ namespace MTB.Tests
         [Fact]
         public void ConfigurationIsReadAndWrittenWithTheChangedEvent()
         {
-            // a reflector as a spectral influencer without areas, which the running root compares
-            // with the reloaded one
+            // the reflectors as a virtual reflector and a spectral influencer without areas, which
+            // the running root compares with the reloaded ones
             Action<string> elements = root =>
             {
                 string path = Path.Combine(root, "CommonAppData", "Active Configuration.xml");
                 File.WriteAllText(path, File.ReadAllText(path)
+                    .Replace("\"MTBCtrlReflector,MTBKernel\" Name=\"Reflector.DAPI\"", "\"MTBCtrlVirtualReflector,MTBKernel\" Name=\"Reflector.DAPI\"")
                     .Replace("\"MTBCtrlReflector,MTBKernel\" Name=\"Reflector.GFP\"", "\"MTBCtrlSpectralInfluencer,MTBKernel\" Name=\"Reflector.GFP\"")
                     .Replace("<LongName>GFP</LongName>", "<LongName>GFP</LongName><OrderNo/>"));
             };

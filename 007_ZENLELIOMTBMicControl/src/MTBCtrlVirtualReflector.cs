@@ -31,9 +31,9 @@ namespace ZENLELIO.MTB.MicControl
             base.InitFromXML(node, toCompare);
 
 
-            // The cast throws InvalidCastException if toCompare is not an MTBCtrlFilter, even
-            // though nothing is compared afterwards.
-            if (toCompare != null && ConfigurationHasChanged == false) { MTBCtrlFilter comparer = (MTBCtrlFilter)toCompare; }
+            // The conversion yields null if toCompare is not an MTBCtrlFilter; nothing is
+            // compared afterwards.
+            if (toCompare != null && ConfigurationHasChanged == false) { MTBCtrlFilter comparer = toCompare as MTBCtrlFilter; }
         }
 
 
