@@ -319,6 +319,8 @@ namespace ZENLELIO.MTB.MicControl
                 // Setting is silently ignored, not rejected, when auto immersion is unsupported.
                 if (!m_HasAutoImmersion)
                     return;
+                if (m_OwnerMicroscopeManager.IsLocked)
+                    throw new MTBException(MTBResource.Instance.GetResString("errLocked"), MTBExceptionCode.Locked);
                 // The field is not assigned here; the cached value changes only through
                 // UpdateAutoImmersion, so a setter call alone does not raise the change event.
                 SetAutoImmersionOnOffCmd(value);
