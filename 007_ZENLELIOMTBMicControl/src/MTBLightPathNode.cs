@@ -77,6 +77,7 @@ namespace ZENLELIO.MTB.MicControl
 		public void AddSuccessor(NodeInfo nodeInfo)
 		{
 			m_Successors.Add(nodeInfo);
+			m_SuccessorIsInLight.Add(false);
 		}
 
 		/// <summary>
@@ -87,19 +88,30 @@ namespace ZENLELIO.MTB.MicControl
 			// Splices this node out: its successors move to the predecessor's list and point back
 			// at the predecessor. This node's own lists are left as they are.
 			ArrayList lds=null;
+			ArrayList ldl=null;
 			if(m_Predecessor.LightPathNode != null)
 			{
 				lds= m_Predecessor.LightPathNode.m_Successors;
-				// ArrayList.Remove matches NodeInfo by struct value equality, comparing both
+				ldl= m_Predecessor.LightPathNode.m_SuccessorIsInLight;
+				// ArrayList.IndexOf matches NodeInfo by struct value equality, comparing both
 				// fields.
-				lds.Remove(m_NodeInfo);
+				int idx= lds.IndexOf(m_NodeInfo);
+				if(idx >= 0)
+				{
+					lds.RemoveAt(idx);
+					if(idx < ldl.Count)
+						ldl.RemoveAt(idx);
+				}
 			}
 			for(int i= 0; i<m_Successors.Count; ++i)
 			{
 				// With no predecessor, the successors become roots; their predecessor is set to
 				// the empty NodeInfo.
 				if (lds != null) 
+				{
 					lds.Add((NodeInfo)m_Successors[i]);
+					ldl.Add(i < m_SuccessorIsInLight.Count ? m_SuccessorIsInLight[i] : false);
+				}
 				if(((NodeInfo)m_Successors[i]).LightPathNode != null)
 				{
 					((NodeInfo)m_Successors[i]).LightPathNode.m_Predecessor=m_Predecessor;
@@ -119,8 +131,7 @@ namespace ZENLELIO.MTB.MicControl
 																	  }
 																   }
         /// <summary>
-        /// Nothing in this class adds to m_SuccessorIsInLight, so this array is empty unless filled
-        /// elsewhere; its length may differ from Successors.
+        /// AddSuccessor adds one flag per successor, so this array matches Successors by index.
         /// </summary>
         public bool[]      SuccessorIsInLight { get { return (bool[])m_SuccessorIsInLight.ToArray(System.Type.GetType("System.Boolean")); } }
 		#endregion
