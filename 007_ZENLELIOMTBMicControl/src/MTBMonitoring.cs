@@ -145,7 +145,14 @@ namespace ZENLELIO.MTB.MicControl
                                 MonitorInfo mi = (MonitorInfo)kvp.Value;
                                 if (mi.Active)
                                 {
-                                    mi.Monitor();
+                                    try
+                                    {
+                                        mi.Monitor();
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        log.Error("Monitor " + mi.ID + " failed", ex);
+                                    }
                                     Thread.Sleep(m_CommandSleep);
                                 }
                                 if (m_SyncState == ThreadSyncState.End)
