@@ -85,7 +85,9 @@ namespace ZENLELIO.MTB.MicControl
             if (obj == null)
                 return false;
 
-            MTBReflectorWavelengthArea other = (MTBReflectorWavelengthArea)obj;
+            MTBReflectorWavelengthArea other = obj as MTBReflectorWavelengthArea;
+            if ((object)other == null)
+                return false;
 
             if (m_ExcitationLow == other.m_ExcitationLow &&
             m_ExcitationHigh == other.m_ExcitationHigh &&
