@@ -131,12 +131,12 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // CAN 2.0 -j1939 - only one byte meant
                 m_Bytes[firstByteIx] = newBytes[0];
-                // The loop runs i from firstByteIx+1 up to newBytes.Length-2, so how much is
-                // copied depends on both the index and the length.
+                // The loop runs i from firstByteIx+1 up to firstByteIx+newBytes.Length-2, so the
+                // copied count depends only on the length.
                 if (newBytes.Length > 1)
                 {
                     // copy rest (only real data)
-                    for (int i = firstByteIx + 1; i < newBytes.Length - 1; i++)
+                    for (int i = firstByteIx + 1; i < firstByteIx + newBytes.Length - 1; i++)
                     {
                         m_Bytes[i] = newBytes[i - firstByteIx];
                     }
