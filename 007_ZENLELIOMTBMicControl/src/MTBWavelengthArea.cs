@@ -82,7 +82,9 @@ namespace ZENLELIO.MTB.MicControl
       if(obj == null)
         return false;
 
-      MTBWavelengthArea toCompare = (MTBWavelengthArea)obj;
+      MTBWavelengthArea toCompare = obj as MTBWavelengthArea;
+      if (object.Equals(toCompare, null))
+        return false;
       // All three fields must match exactly, so equal bounds with different or unknown efficiency
       // count as different areas.
       if (m_LowValue == toCompare.m_LowValue && m_HighValue == toCompare.m_HighValue && m_Efficiency == toCompare.m_Efficiency)
