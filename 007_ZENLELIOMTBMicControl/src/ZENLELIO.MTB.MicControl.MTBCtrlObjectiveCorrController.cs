@@ -167,6 +167,8 @@ namespace ZENLELIO.MTB.MicControl
             mp.CurrentValue = value;
 
             OnParameterValueChanged(mp.ID, value);
+
+            OnWorkingDistanceChanged(m_ModeStorage[m_CurrentModeID].GetWorkingDistance());
         }
 
         protected void UpdateIsApplied(bool isApplied)
