@@ -591,17 +591,18 @@ namespace ZENLELIO.MTB.ClientLayer {
 
 			// Waits for a pending asynchronous start so that the root is not released halfway
 			// through initialisation. EndInvoke rethrows any exception raised by StartMTB.
+			while (this.m_StartMTBAsync != null && ! this.m_StartMTBAsyncResult.IsCompleted) 
+            {
+				lock (this) Monitor.Wait(this, 10);
+			}
 			if (this.m_StartMTBAsync != null) 
             {
-				while (! this.m_StartMTBAsyncResult.IsCompleted) 
-                {
-					Thread.Sleep(10);
-				}
-				if (! this.m_StartMTBAsync.EndInvoke(this.m_StartMTBAsyncResult)) 
+				StartMTBAsyncDelegate startMTBAsync = this.m_StartMTBAsync;
+				this.m_StartMTBAsync = null;
+				if (! startMTBAsync.EndInvoke(this.m_StartMTBAsyncResult)) 
                 {
 					this.m_MTBRoot = null;
 				}
-				this.m_StartMTBAsync = null;
 			}
 
             lock (this.m_MTBClientMgr.SyncRoot)
@@ -707,12 +708,12 @@ namespace ZENLELIO.MTB.ClientLayer {
 
 			try 
             {
+				while (this.m_StartMTBAsync != null && ! this.m_StartMTBAsyncResult.IsCompleted) 
+                {
+					lock (this) Monitor.Wait(this, 10);
+				}
 				if (this.m_StartMTBAsync != null) 
                 {
-					while (! this.m_StartMTBAsyncResult.IsCompleted) 
-                    {
-						Thread.Sleep(10);
-					}
 					if (!(mtbInstant = this.m_StartMTBAsync.EndInvoke(this.m_StartMTBAsyncResult))) 
                     {
 						this.m_MTBRoot = null;
