@@ -629,6 +629,7 @@ namespace ZENLELIO.MTB.ConfigControl
 				return null;
 			}
 
+			int visitedCount = m_ComponentFilesAlreadyRead.Count;
 			m_ComponentFilesAlreadyRead.Add(filePath);
 
 			XmlNode retNode = null;
@@ -694,6 +695,7 @@ namespace ZENLELIO.MTB.ConfigControl
 						string previousAutoConfigID = MTBResource.Instance.ReadCompatibilityEntry(autoConfigID);
 						if (previousAutoConfigID != null)
 						{
+							m_ComponentFilesAlreadyRead.RemoveRange(visitedCount, m_ComponentFilesAlreadyRead.Count - visitedCount);
 							retNode = ReadXMLComponentsNode_(configFileName, type, previousAutoConfigID);
 						}
 					}
