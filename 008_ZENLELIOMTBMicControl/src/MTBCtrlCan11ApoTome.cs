@@ -116,7 +116,7 @@ namespace ZENLELIO.MTB.MicControl
       if (
         !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
                                       (short) 16, (short) 0, (short) 0, (short) 0, ((MTBCtrlCanPortDevice) m_Device).CanProcID,
-                                      "CB9," + channel))
+                                      "CB10," + channel))
       {
         return false;
       }
@@ -127,7 +127,7 @@ namespace ZENLELIO.MTB.MicControl
       if (
         !((MTBCtrlCanPortDevice) m_Device).CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN11, (short) ((MTBCtrlCanPortDevice) m_Device).CanNodeAddress,
                                       (short) 16, (short) 0, (short) 0, (short) 0, ((MTBCtrlCanPortDevice) m_Device).CanProcID,
-                                      "CB10," + edge))
+                                      "CB11," + edge))
       {
         return false;
       }

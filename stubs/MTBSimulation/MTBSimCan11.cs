@@ -16,7 +16,7 @@
 // reads as the bits of register 10, and a lamp starts switched off at level 1. Servos keep their
 // position ("CS<id>,<pos>", read "Cs<id>,1"; motorization "Cs<id>,0"). The ApoTome control unit
 // (008 MTBCtrlCan11ApoTome) keeps its operation state ("Cb9"), trigger wait ("Cb8") and hardware
-// trigger channel and edge, set by "CB9,<channel>" / "CB10,<edge>" and read as "Cb10" / "Cb11".
+// trigger channel and edge, set by "CB10,<channel>" / "CB11,<edge>" and read as "Cb10" / "Cb11".
 // Chosen here: it starts running (state 2), not waiting, channel 0, rising edge (1).
 using System;
 using System.Collections;
@@ -98,8 +98,8 @@ namespace ZENLELIO.MTB.Simulation
 				return m_Entry;
 			if (m_ApoTome.ContainsKey(cmd))
 				return (string)m_ApoTome[cmd];
-			if (cmd.StartsWith("CB9,") || cmd.StartsWith("CB10,"))
-				m_ApoTome[cmd.StartsWith("CB9,") ? "Cb10" : "Cb11"] = cmd.Substring(cmd.IndexOf(',') + 1);
+			if (cmd.StartsWith("CB10,") || cmd.StartsWith("CB11,"))
+				m_ApoTome[cmd.StartsWith("CB10,") ? "Cb10" : "Cb11"] = cmd.Substring(cmd.IndexOf(',') + 1);
 			else if (cmd.StartsWith("AX0,"))
 				m_Block = cmd.Substring(4);
 			else if (cmd.StartsWith("AX1,"))
