@@ -18,9 +18,9 @@ namespace ZENLELIO.MTB.MicControl
 		{
 			// Status: Bit 0: Servo Error Bit 1: Ref state Bit 2: Position state Bit 3: Fast Fault Overheat Bit 4: Fault Overheat Bit 5:No Battery
 			m_PositionStatusByte = 2;
-			// Position state is taken from bit 1 of status byte 2, the Ref state bit in the layout
+			// Position state is taken from bit 2 of status byte 2, the Position state bit in the layout
 			// above.
-			m_PositionStatusBit = 1;
+			m_PositionStatusBit = 2;
 
 			// for phase wobble
 			m_PhaseWobbleSpeed = 0;
