@@ -203,6 +203,10 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override bool CreateImmersionCmd(MTBCmdSetModes mode)
 		{
+			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.Busy)
+			{
+				return false;
+			}
 			UpdateImmersionWorkingState(MTBImmersionWorkingState.Creating);
 			return CreateImmersionCmd(mode, 0);
 		}
@@ -293,6 +297,10 @@ namespace ZENLELIO.MTB.MicControl
 
 		protected override bool RenewImmersionCmd(MTBCmdSetModes mode)
 		{
+			if (m_OwnerMicroscopeManager.IsBusyState == BusyState.Busy)
+			{
+				return false;
+			}
 			UpdateImmersionWorkingState(MTBImmersionWorkingState.Renewal);
 			return CreateImmersionCmd(mode, 1);
 		}
