@@ -105,9 +105,9 @@ namespace ZENLELIO.MTB.MicControl
             StringBuilder stVersion = new StringBuilder();
             Boolean isSeperator = false;
             double d;
-            // Collects the first run of digits with at most one dot. A second dot, or a non-digit
-            // after something was collected, ends the run.
-            for (int i = 0; i < s.Length; i++)
+            // Collects the first run of digits with at most one dot after the model prefix that ends
+            // at the first '_'. A second dot, or a non-digit after something was collected, ends the run.
+            for (int i = s.IndexOf('_') + 1; i < s.Length; i++)
             {
                 if (s[i] == '.')
                 {
@@ -176,9 +176,11 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             DateTime dtDate;
-            // Only the text before the first ':' is parsed. The result is stored as an invariant
+            // The text after the time of day is parsed. The result is stored as an invariant
             // short date.
-            if (DateTime.TryParse(answer[0], out dtDate))
+            string datePart = answer[answer.Length - 1].Trim();
+            int space = answer.Length > 1 ? datePart.IndexOf(' ') : -1;
+            if (DateTime.TryParse(space >= 0 ? datePart.Substring(space) : datePart, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out dtDate))
             {
                 m_ApplicationDateString = dtDate.ToString("d", System.Globalization.DateTimeFormatInfo.InvariantInfo);
             }
