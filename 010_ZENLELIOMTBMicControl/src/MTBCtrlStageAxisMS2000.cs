@@ -984,9 +984,9 @@ namespace ZENLELIO.MTB.MicControl
 
             try
             {
-                // Sets the start phase. If the value was already 1, another calibration is
-                // starting and this request returns false.
-                if (Interlocked.Exchange(ref m_Calibrating, 1) == 1)
+                // Sets the start phase. If another calibration is already starting or
+                // running, this request returns false.
+                if (Interlocked.CompareExchange(ref m_Calibrating, 1, 0) != 0)
                 {
                     return false;
                 }
