@@ -73,7 +73,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (small_range)
                 {
                     ((MTBCtrlDeviceMS2000)m_Device).HighLevelSendCommand(
-                        String.Format("E X={0} Y={0}", 0.2));
+                        String.Format(System.Globalization.CultureInfo.InvariantCulture, "E X={0} Y={0}", 0.2));
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace ZENLELIO.MTB.MicControl
                 if (small_range)
                 {
                     ((MTBCtrlDeviceMS2000)m_Device).HighLevelSendCommand(
-                        String.Format("PC X={0} Y={0}", 0.05));
+                        String.Format(System.Globalization.CultureInfo.InvariantCulture, "PC X={0} Y={0}", 0.05));
                 }
                 else
                 {
