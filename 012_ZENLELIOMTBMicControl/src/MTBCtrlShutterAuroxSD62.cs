@@ -69,8 +69,8 @@ namespace ZENLELIO.MTB.MicControl
                 }
                 
                 // Closes to whichever of 1 or 2 is not the open position. The close result is
-                // ignored and true is returned.
-                SetPositionCmd((m_OpenPos == 1)? 2 : 1, mode, timeout);
+                // returned.
+                return SetPositionCmd((m_OpenPos == 1)? 2 : 1, mode, timeout);
             }
             else
             {
