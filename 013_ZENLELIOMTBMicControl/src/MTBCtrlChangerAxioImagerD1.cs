@@ -259,8 +259,8 @@ namespace ZENLELIO.MTB.MicControl
 			// Position out of range.
 			if(targetPosition <= 0  || targetPosition > MaxPosition)
 				return false;
-			// If current position equals target position, do not send this position to the device!
-			if(targetPosition == currentPos)
+			// If the pending target (or, with none pending, the current position) equals target position, do not send this position to the device!
+			if(targetPosition == ((m_TargetPosition != int.MinValue) ? m_TargetPosition : currentPos))
 				return false;
 
 			// The target is recorded and announced before sending, so the next relative command
