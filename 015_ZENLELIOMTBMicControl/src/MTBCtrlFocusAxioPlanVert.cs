@@ -311,8 +311,8 @@ namespace ZENLELIO.MTB.MicControl
 					if (m_LoadWorkType != MTBLoadWorkPosition.LOAD)
 					{
 						m_SettledEvent.Set();
-						lwpos = MTBLoadWorkPosition.LOAD;
                     }
+					lwpos = MTBLoadWorkPosition.LOAD;
 					break;
 				case ZmWorkState.ZMWS_GOLOAD:
 				case ZmWorkState.ZMWS_GOWORK:
