@@ -61,6 +61,8 @@ namespace ZENLELIO.MTB.MicControl
 			if (state == m_OilStopActive)
 				return;
 
+			m_OilStopActive = state;
+
 			if (MTBOilStopChangedEvent != null)
 			{
 				// Each subscriber is dispatched on its own, so one failing dispatch does not stop
