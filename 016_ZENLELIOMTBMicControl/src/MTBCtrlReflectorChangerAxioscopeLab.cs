@@ -91,9 +91,10 @@ namespace ZENLELIO.MTB.MicControl
 			// The second pass in InitFromHardware relies on this.
 			if (id != null)
 			{
-				// Both placeholder IDs are looked up under the empty ID rather than under their
+				// The placeholder IDs are looked up under the empty ID rather than under their
 				// own text.
 				if ((id == "Reflector.000000-0000-000")
+					|| (id == "Reflector.000000-0000.000")
 					|| (id == "Reflector.none"))
 				{
 					id = String.Empty;
