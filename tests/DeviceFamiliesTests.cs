@@ -365,6 +365,9 @@ namespace MTB.Tests
                     stage.GetPosition(out x, out y, "µm");
                 Assert.Equal(1000.0, x, 1);
                 Assert.Equal(-2000.0, y, 1);
+
+                // a configuration change compares the axes with the running ones
+                run.Connection.GetConfiguration(clientID).ConfigChanged();
             }
         }
     }

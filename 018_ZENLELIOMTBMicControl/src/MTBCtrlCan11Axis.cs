@@ -66,9 +66,9 @@ namespace ZENLELIO.MTB.MicControl
 			// compare with component information from persistent configuration
 			if (toCompare != null)
 			{
-				// toCompare must be an MTBCtrlCan11Focus, otherwise the cast throws outside the
+				// toCompare must be an MTBCtrlCan11Axis, otherwise the cast throws outside the
 				// try block.
-				MTBCtrlCan11Focus other = (MTBCtrlCan11Focus)toCompare;
+				MTBCtrlCan11Axis other = (MTBCtrlCan11Axis)toCompare;
 
 				if (m_StepSize != other.m_StepSize)
 					ConfigurationHasChanged = true;
