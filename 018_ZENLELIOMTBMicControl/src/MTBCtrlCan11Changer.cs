@@ -255,6 +255,10 @@ namespace ZENLELIO.MTB.MicControl
         // Any exception here, including a parse failure inside ReadPosition, is swallowed so
         // monitoring keeps running.
         int position = ReadPosition();
+        if (position == -1)
+        {
+          return;
+        }
         int oldPosition = m_Position;
         UpdatePosition(position);
 
