@@ -78,7 +78,7 @@ namespace ZENLELIO.MTB.MicControl
 			if (!SendReadMessage(0, 0, 0, "Sb3", out obj))
 				return false;
 
-			return int.Parse((string)obj) == 0;
+			return int.Parse((string)obj, System.Globalization.NumberStyles.AllowHexSpecifier) == 0;
 		}
 
 		#endregion - hardware access methods -
@@ -434,14 +434,16 @@ namespace ZENLELIO.MTB.MicControl
 				else if (MTBTool.IsOutRange(position, actual, m_MaxADDeviation))
 				{
 					// Movement without a target also starts settling.
-					if (m_SettledTimer == null)
+					if (m_SettledTimer == null && m_SettleWaitTime <= 0)
+						OnSettledTimer(this, null); // handle as timer elapsed
+					else if (m_SettledTimer == null)
 					{
 						m_SettledTimer = new Timer(m_SettleWaitTime);
 						m_SettledTimer.AutoReset = false;
 						m_SettledTimer.Enabled = true;
 						m_SettledTimer.Elapsed += new ElapsedEventHandler(OnSettledTimer);
 					}
-					if (m_SettledTimer.Enabled)
+					if (m_SettledTimer != null && m_SettledTimer.Enabled)
 						m_SettledTimer.Interval = m_SettleWaitTime; // restart timer
 				}
 
