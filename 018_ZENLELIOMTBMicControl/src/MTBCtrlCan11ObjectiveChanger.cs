@@ -34,6 +34,7 @@ namespace ZENLELIO.MTB.MicControl
     /// <param name="state"></param>
     public void OnOilStopChanged(bool state)
     {
+      m_OilStopActive = state;
       if (null != MTBOilStopChangedEvent)
       {
         // Each subscriber is fired separately, and one that throws is unsubscribed without
