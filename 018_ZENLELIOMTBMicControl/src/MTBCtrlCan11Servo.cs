@@ -392,7 +392,9 @@ namespace ZENLELIO.MTB.MicControl
 					m_VelocityMoveForced = false; // prevents setting to PosChgSettled again (because there have be a position change after velocity move, there will be no position change after settling)
 
 					// out of range detection only if drive has not been started by speed
-					if (m_SettledTimer == null)
+					if (m_SettleWaitTime <= 0)
+						OnSettledTimer(this, null); // handle as timer elapsed
+					else if (m_SettledTimer == null)
 					{
 						// The timer is created once, and continued movement keeps restarting it
 						// while it runs.
@@ -401,7 +403,7 @@ namespace ZENLELIO.MTB.MicControl
 						m_SettledTimer.Enabled = true;
 						m_SettledTimer.Elapsed += new ElapsedEventHandler(OnSettledTimer);
 					}
-					if (m_SettledTimer.Enabled)
+					if (m_SettledTimer != null && m_SettledTimer.Enabled)
 						m_SettledTimer.Interval = m_SettleWaitTime; // restart timer
 				}
 			}
