@@ -784,10 +784,14 @@ namespace ZENLELIO.MTB.MicControl
                     m_CalibrationMode = MTBCalibrationModes.MTB_CAL_USER_REF;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                log.Error("CalibrateCmd", ex);
                 if (IsLockedForClient("MTBServer"))
                     Unlock("MTBServer");
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+                Interlocked.Exchange(ref m_Calibrating, 0);
+                res = false;
             }
 
             return res;
@@ -863,7 +867,7 @@ namespace ZENLELIO.MTB.MicControl
                 limit = ((upper) ? m_UpperSWLimit : m_LowerSWLimit);
             else
             {
-                limit = ((upper) ? m_MaxPositionADValue : m_MinPositionADValue);
+                limit = UseOffset(((upper) ? m_MaxPositionADValue : m_MinPositionADValue), MTBCtrlContinual.UseOffsetReturn.UserValue);
                 if (upper)
                     m_SWLimitDisabling = MTBLimits.Upper;
                 else
