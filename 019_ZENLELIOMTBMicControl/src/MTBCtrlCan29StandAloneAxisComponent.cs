@@ -303,7 +303,7 @@ namespace ZENLELIO.MTB.MicControl
             #region Axis
             if (m_MTBCtrlComponent is MTBCtrlAxis)
             {
-                MTBCtrlCan29StandAloneAxis ctrlAxis = (MTBCtrlCan29StandAloneAxis)m_MTBCtrlComponent;
+                MTBCtrlAxis ctrlAxis = (MTBCtrlAxis)m_MTBCtrlComponent;
                 #region SW limits
                 // Bit 5 is the upper and bit 4 the lower software limit, handled the same way as
                 // the hardware limits.
