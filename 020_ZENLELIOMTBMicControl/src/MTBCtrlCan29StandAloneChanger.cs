@@ -368,6 +368,8 @@ namespace ZENLELIO.MTB.MicControl
 				// possibly still moving current position, so chained relative commands accumulate.
 				if (m_TargetPosition != int.MinValue)
 					pos = m_TargetPosition + position;
+				else if (currentPosition < 0)
+					return false;
 				else
 					pos = currentPosition + position;
 
@@ -392,6 +394,7 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
+			int previousTarget = m_TargetPosition;
 			m_TargetPosition = pos;
 			OnTargetPositionChanged((Int16)pos);
 
@@ -426,6 +429,7 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				// Releases the ID so no timeout callback fires for a command that was never sent.
 				m_Device.CanProcIDs.ReleaseID(procID);
+				m_TargetPosition = previousTarget;
 				return false;
 			}
 
