@@ -389,7 +389,11 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Get status
-            UpdatePosition(base.ReadPosition());
+            int position = ReadPosition();
+            if (position != -1)
+            {
+                UpdatePosition(position);
+            }
             UInt16 status;
             if (!m_BaseCan29StandAloneComponent.ReadStatus(out status))
             {
