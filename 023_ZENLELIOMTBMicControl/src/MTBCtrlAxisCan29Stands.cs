@@ -728,6 +728,8 @@ namespace ZENLELIO.MTB.MicControl
             {
                 if (IsLockedForClient("MTBServer"))
                     Unlock("MTBServer");
+                this.m_Device.UpdateComponentIsBusy(this.m_ID, BusyState.NotBusy);
+                result = false;
                 Interlocked.Exchange(ref m_Calibrating, 0);
             }
             return result;
