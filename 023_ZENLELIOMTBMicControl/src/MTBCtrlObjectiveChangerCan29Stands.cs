@@ -291,17 +291,17 @@ namespace ZENLELIO.MTB.MicControl
 						{
 							// read all available descriptors (number 16 to 29)
 							m_DescriptorEntries.Clear();
-							m_DescriptorEntries[23] = new MTBCan29Descriptor(descBytes);	// descriptor ObjectiveName, need for all newer devices to be able to decide which device it is
+							m_DescriptorEntries[23 + position * 16] = new MTBCan29Descriptor(descBytes);	// descriptor ObjectiveName, need for all newer devices to be able to decide which device it is
 							// This reads offsets 0 to 13 of the block, which are descriptors 16 to
-							// 29, and skips offset 7. The keys are stored without the position
-							// offset.
+							// 29, and skips offset 7. The keys keep the position offset, as
+							// MTBCtrlObjectiveCan29Stands reads them.
 							for (int i = 0; i <= 13; i++)
 							{
 								if (i != 7)	// not the aperture descriptor
 								{	// needed for all devices
 									canSubinstance = 16 + position * 16 + i;
 									descBytes = (byte[])(m_Device as MTBCtrlCan29Device).ReadDescriptor(true, (short)0x1410, (byte)canSubinstance, null);
-									m_DescriptorEntries[16 + i] = new MTBCan29Descriptor(descBytes);
+									m_DescriptorEntries[canSubinstance] = new MTBCan29Descriptor(descBytes);
 								}
 							}
 							if (!CreateObjectiveType(null, m_DescriptorEntries, position))
