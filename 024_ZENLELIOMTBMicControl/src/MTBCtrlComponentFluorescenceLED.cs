@@ -80,6 +80,8 @@ namespace ZENLELIO.MTB.MicControl
                 log.Debug("Lock ID " + clientID);
             }
             this.m_LockingChanging = true;
+            try
+            {
 
             // "MainCtrl" is the internal client used when following the hardware lock signal. It
             // skips the client registry check and sends no bus command, because the hardware
@@ -150,8 +152,12 @@ namespace ZENLELIO.MTB.MicControl
             this.m_MTBCtrlComponent.LockerClientID = clientID;
             this.m_MTBCtrlComponent.IsLocked = true;
             this.m_MTBCtrlComponent.OnMTBLockingChanged(true);
-            this.m_LockingChanging = false;
             return true;
+            }
+            finally
+            {
+                this.m_LockingChanging = false;
+            }
         }
 
 
@@ -168,6 +174,8 @@ namespace ZENLELIO.MTB.MicControl
                 log.Debug("Unlock ID " + clientID);
             }
             this.m_LockingChanging = true;
+            try
+            {
 
             Boolean isMTBRunning = (clientID == "MainCtrl");
 
@@ -212,9 +220,13 @@ namespace ZENLELIO.MTB.MicControl
             this.m_MTBCtrlComponent.LockerClientID = "";
             this.m_MTBCtrlComponent.IsLocked = false;
             this.m_MTBCtrlComponent.OnMTBLockingChanged(false);
-            this.m_LockingChanging = false;
 
             return true;
+            }
+            finally
+            {
+                this.m_LockingChanging = false;
+            }
         }
 
         /// <summary>
