@@ -307,6 +307,12 @@ namespace ZENLELIO.MTB.MicControl
             // The locked subcommand is reached only through the clientID overloads, since the
             // other overloads throw when the component is locked.
             bool ok = base.SendMessage(CMDCLS_COMMAND, CMD_FLUORESCENCELED, this.IsLocked ? SUBCMD_OPMODE_LOCKED : SUBCMD_OPMODE, data);
+            if (!ok)
+            {
+                m_OperationModeChanging = false;
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+                return false;
+            }
 
             ok = this.DoSynchronous(cmdSetMode, timeout);
             if (!ok)
