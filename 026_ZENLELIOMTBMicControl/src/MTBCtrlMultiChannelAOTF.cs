@@ -875,7 +875,7 @@ namespace ZENLELIO.MTB.MicControl
 
 					if (toCompare != null)
 					{
-						MTBCtrlLaserLineMDS ll = compareWith.m_LaserLines[count_index];
+						MTBCtrlLaserLineMDS ll = count_index < compareWith.m_LaserLines.Length ? compareWith.m_LaserLines[count_index] : null;
 						cmpWith = ll;
 						if (ll == null)
 						{
@@ -918,7 +918,7 @@ namespace ZENLELIO.MTB.MicControl
 
                         if (toCompare != null)
                         {
-                            compWith = compareWith.m_Channels[iChannelIndex];
+                            compWith = iChannelIndex < compareWith.m_Channels.Length ? compareWith.m_Channels[iChannelIndex] : null;
                             if (compWith == null)
                             {
                                 ConfigurationHasChanged = true;
