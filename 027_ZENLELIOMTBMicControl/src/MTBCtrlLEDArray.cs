@@ -370,11 +370,11 @@ namespace ZENLELIO.MTB.MicControl
                                     UInt64 state = 0;
                                     if (data[0] == 0)
                                     {
-                                        state = (m_BaseLEDArrayComponent.Status & 0x1111111100000000UL) | MTBTool.ConvertCan29ULong(data, 1);
+                                        state = (m_BaseLEDArrayComponent.Status & 0xFFFFFFFF00000000UL) | MTBTool.ConvertCan29ULong(data, 1);
                                     }
                                     else if (data[0] == 1)
                                     {
-                                        state = (m_BaseLEDArrayComponent.Status & 0x11111111UL) | MTBTool.ConvertCan29ULong(data, 1);
+                                        state = (m_BaseLEDArrayComponent.Status & 0xFFFFFFFFUL) | ((UInt64)MTBTool.ConvertCan29ULong(data, 1) << 32);
                                     }
                                     m_BaseLEDArrayComponent.ProcessStatus(state);
                                     break;
@@ -699,6 +699,12 @@ namespace ZENLELIO.MTB.MicControl
                 (short)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SET_PATTERN,
                 msg);
 
+            if (!returnValue)
+            {
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+                return false;
+            }
+
             returnValue = DoSynchronous(cmdSetMode, timeout);
 
             if (returnValue == false)
@@ -899,6 +905,12 @@ namespace ZENLELIO.MTB.MicControl
                 (short)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_GROUP,
                 (short)MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SET_USER_DEFINED_PATTERN,
                 msg);
+
+            if (!returnValue)
+            {
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+                return false;
+            }
 
             returnValue = DoSynchronous(cmdSetMode, timeout);
 
@@ -1150,6 +1162,13 @@ namespace ZENLELIO.MTB.MicControl
                 (Int16)(IsLocked ? MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SET_OPERATING_MODE_XMTB_MODE : MTBTool.Can29CmdEnum.MTB_CMD_LEDARRAY_SET_OPERATING_MODE),
                 msg);
 
+            if (!returnValue)
+            {
+                m_OperationModeChanging = false;
+                m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+                return false;
+            }
+
             returnValue = DoSynchronous(cmdSetMode, timeout);
 
             if (returnValue == false)
@@ -1238,8 +1257,8 @@ namespace ZENLELIO.MTB.MicControl
             {
                 return false;
             }
-            // Reply layout: sub-pattern at byte 1, brightness at bytes 3-4, duration at bytes 5-8.
-            subPatternNumber = ((Byte[])respondMessage)[1];
+            // Reply layout: entry number at byte 1, sub-pattern at byte 2, brightness at bytes 3-4, duration at bytes 5-8.
+            subPatternNumber = ((Byte[])respondMessage)[2];
             brightnessNative = MTBTool.ConvertCan29Short((byte[])respondMessage, 3);
             duration = MTBTool.ConvertCan29ULong((byte[])respondMessage, 5);
             return true;
