@@ -479,6 +479,7 @@ namespace ZENLELIO.MTB.MicControl
 
       UInt32 res;
       m_LinkamSynchronizer.Reset();
+      m_ConnectionCount = 0;
       bool connected = true;
       do
       {
