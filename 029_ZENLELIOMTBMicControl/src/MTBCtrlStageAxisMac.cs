@@ -1378,7 +1378,7 @@ public class MTBCtrlStageAxisMac :
 				oldPosition += moveCalibrationOffset;
 			}
 
-			Job.m_CalibrationSucceeded = true;
+			Job.m_CalibrationSucceeded = calSucceeded;
 		}
 
 		// When aborted after zeroing, the axis stays at the limit and no return move is made.
@@ -1960,9 +1960,9 @@ public class MTBCtrlStageAxisMac :
 
 			// Switch bit 0x10 swaps the lower and upper limit bits chosen by the application name.
 			if ((m_Switches & 0x10) != 0)
-				m_RawStatus.SetLimitMask(lowerLimitMask, upperLimitMask);
-			else
 				m_RawStatus.SetLimitMask(upperLimitMask, lowerLimitMask);
+			else
+				m_RawStatus.SetLimitMask(lowerLimitMask, upperLimitMask);
 
 			// init speed profile
 			if (m_DefaultSpeedProfile.IsValid)
