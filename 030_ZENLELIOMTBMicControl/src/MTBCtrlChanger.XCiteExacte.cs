@@ -190,10 +190,16 @@
             string strCmd = GetSetPositionCmdString(targetPos);
             
             if (strCmd == String.Empty)
+            {
+                m_TargetPosition = Int32.MinValue;
                 return false;
+            }
 
             if (!((MTBCtrlDeviceXCiteExacte)m_Device).Send(strCmd))
+            {
+                m_TargetPosition = Int32.MinValue;
                 return false;
+            }
 
             // Lower priority during the move; OnSettled sets it back to HIGH.
             base.ChangePositionMonitoring(MTBMonitoringPriorities.Normal);
