@@ -310,9 +310,12 @@ namespace ZENLELIO.MTB.MicControl
 			{
 				m_Device.UpdateComponentIsBusy(m_ID,BusyState.Busy);
 				// Sets the current position as zero on this axis only. The busy state is set
-				// before sending, but it is not cleared again if the send fails.
+				// before sending and is cleared again if the send fails.
 				if (!m_Device.Send(m_CanID == 1 ? "MX0" : "MY0"))
+				{
+					m_Device.UpdateComponentIsBusy(m_ID,BusyState.NotBusy);
 					return false;
+				}
 				// Gives the controller time to apply the zero before the calibration change is
 				// reported and positions are read against it.
 				Thread.Sleep(200);
