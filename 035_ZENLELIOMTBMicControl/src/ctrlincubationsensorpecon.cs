@@ -997,7 +997,7 @@ namespace ZENLELIO.MTB.MicControl {
                 this.m_SaturationType = MTBSaturationType.Purge;
                 return;
           }
-          if (position == 65036) {
+          if ((position & 0xFFFF) == 65036) {
                 this.OnSaturationTypeChanged(MTBSaturationType.Overdose);
                 this.m_SaturationType = MTBSaturationType.Overdose;
                 return;
@@ -1119,10 +1119,12 @@ namespace ZENLELIO.MTB.MicControl {
                 return;
             }
             // The base UpdatePosition checks the error values again and raises the
-            // available-changed event a second time with the same value. This is harmless because
-            // the flag stays true on the normal path.
-            this.OnSensorAvailableChanged(true);
-            this.m_SensorIsAvailable = true;
+            // available-changed event a second time with the same value. Error values are left
+            // to the base, so no false 'available' event is raised for them.
+            if (position != this.m_SensorErrorValue && position != this.m_SensorNotAvailableValue) {
+                this.OnSensorAvailableChanged(true);
+                this.m_SensorIsAvailable = true;
+            }
             // On a warming-up value the method returns early, so the last position stays unchanged
             // while the sensor reports unavailable.
             base.UpdatePosition(position);
