@@ -50,6 +50,7 @@ namespace ZENLELIO.MTB.MicControl
          // Nothing is fired when the reported state equals the stored one.
          if (state == m_OilStopActive)
             return;
+         m_OilStopActive = state;
 
          if (MTBOilStopChangedEvent != null)
          {
