@@ -362,6 +362,7 @@ namespace ZENLELIO.MTB.MicControl {
 		/// </summary>
 		private bool IsCalibrationToStop(int oldSpeed) {
 			if (m_CalibrationIsToStop == true) {
+				m_ContinualSpeed = oldSpeed;
 				SetContinualSpeedCmd(oldSpeed, MTBCmdSetModes.WaitForMessage);
 				Interlocked.Exchange(ref m_CalibrationRunning, 0);
 				m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
@@ -704,6 +705,8 @@ namespace ZENLELIO.MTB.MicControl {
 
 			// Byte 0 of the reply is the enable mode; the limit value starts at byte 1.
 			int result = MTBTool.ConvertCan29Long((byte[])returnValue, 1);
+			if (m_Device.ApplicationVersion < 3.0)
+				result = (int)System.Math.Round((double)result / 2.8935);
 			return result;
 		}
 
