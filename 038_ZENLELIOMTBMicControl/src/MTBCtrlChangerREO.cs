@@ -216,6 +216,11 @@ namespace ZENLELIO.MTB.MicControl
 				}
 				else
 				{
+					// A failed read (-1) gives no base for a relative move.
+					if (m_curPos == -1)
+					{
+						return false;
+					}
 					m_posCmd = m_curPos+position;
 				}
 
