@@ -118,6 +118,8 @@ namespace ZENLELIO.MTB.MicControl
     public void ProcessStatus(int status, bool alsoSettled)
     { // ProcessStatus
 
+      m_Status = status;
+
       // A component can be both changer and continual; each matching branch runs.
       if (m_MTBCtrlComponent is MTBCtrlChanger)
       {  // Component ist Changer
