@@ -51,8 +51,8 @@ namespace ZENLELIO.MTB.MicControl
 			m_MessageThread.Start();
 
 			m_CompletionEvent = new ManualResetEvent(false);
-			// Starts with every monitoring bit set.
-			m_MonitoringByte = (byte)0xFF;
+			// Starts with no monitoring bit set.
+			m_MonitoringByte = (byte)0x00;
 		}
 		#endregion
 
