@@ -473,6 +473,7 @@ namespace ZENLELIO.MTB.MicControl {
 		public bool StartReadFilters (int numOfFilters) {
 				// The reply chain runs in AnalyseMessage. This call only starts it at position 1
 				// and then blocks for up to 10 s.
+				m_FilterNamesReadEvent.Reset();
 				StartReadFilterIndex(1);
 				if (m_FilterNamesReadEvent.WaitOne(10000, false) == true) {    // Status for the REO filter reading completed
 					// Reset after success so the next read waits for its own completion signal.
