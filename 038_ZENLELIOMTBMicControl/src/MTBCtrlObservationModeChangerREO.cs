@@ -125,8 +125,13 @@ namespace ZENLELIO.MTB.MicControl
 						case 6:
 							if (cmdSubNr != m_ReadPositionCmd)	// is telegram for us?
 								break;
+							if (msgData == null || msgData.Length == 0)
+								break;
 							//apply offset and translate to observation position
-							int posi = ObservationModePositions[msgData[0] + m_PositionOffset];
+							int nodeIdx = msgData[0] + m_PositionOffset;
+							if (nodeIdx < 0 || nodeIdx >= ObservationModePositions.Length)
+								break;
+							int posi = ObservationModePositions[nodeIdx];
 							if (posi == 0)
 							{
 								m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
