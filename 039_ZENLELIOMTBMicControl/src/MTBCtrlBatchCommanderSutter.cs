@@ -229,7 +229,7 @@ namespace ZENLELIO.MTB.MicControl
       // reported settled at its own target.
       foreach (MTBCtrlChangerSutter comp in lcParam.BusyComponents)
       {
-        if (comp.IsBusy || comp.TargetPosition != Int32.MinValue)
+        if (comp.TargetPosition != Int32.MinValue)
           comp.OnSettled(comp.TargetPosition);
       }
       // This releases the device-wide busy state set before sending. It runs at the end of every
