@@ -75,6 +75,9 @@ namespace ZENLELIO.MTB.MicControl
       MTBCmdSetModes mode = (MTBCmdSetModes)((object[])param)[1];
       int timeout = (int)((object[])param)[2];
 
+      // One exposure at a time uses the shared timer and wait handle.
+      lock (m_ExposeTimer)
+      {
       // wait for some time before closing the shutter
       m_ExposeTimer.Change(iInSyncMode, Timeout.Infinite);
       // Blocks until the timer fires. In sync mode the time counts from after the open move
@@ -88,6 +91,7 @@ namespace ZENLELIO.MTB.MicControl
 
       // return the shutter to the not-open position
       SetPositionCmd(m_OpenPos == 1 ? 2 : 1, mode, timeout);
+      }
     }
 
     /// <summary>
