@@ -16,6 +16,7 @@ namespace ZENLELIO.MTB.MicControl
         private short m_OpenPos;
         private readonly Timer m_ExposeTimer;
         private readonly EventWaitHandle m_ExposeTimeWaitHandle;
+        private readonly object m_ExposeLock = new object();
         private int m_ExposeThreadID;
 
         public MTBCtrlShutterSutterDG(MTBCtrlDevice device)
@@ -103,9 +104,12 @@ namespace ZENLELIO.MTB.MicControl
             MTBCmdSetModes Mode = (MTBCmdSetModes)((object[])param)[1];
             int CmdTimeout = (int)((object[])param)[2];
             // Fuer die Dauer der Belichtungszeit bleibt der Shutter offen
-            m_ExposeTimer.Change(ExposeTime, Timeout.Infinite);
-            // Warten bis Belichtungszeit ohne busy abgelaufen ist
-            m_ExposeTimeWaitHandle.WaitOne();
+            lock (m_ExposeLock)
+            {
+                m_ExposeTimer.Change(ExposeTime, Timeout.Infinite);
+                // Warten bis Belichtungszeit ohne busy abgelaufen ist
+                m_ExposeTimeWaitHandle.WaitOne();
+            }
             // warte bis Device not busy, dann sofort closed !!
             while (IsBusy) 
             {
