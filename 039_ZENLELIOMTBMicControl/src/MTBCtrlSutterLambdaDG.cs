@@ -439,8 +439,12 @@ namespace ZENLELIO.MTB.MicControl
       // during hardware initialisation.
       m_TurboBlanking = MtbApi.MTBOnOff.Off;
 
-      // The result of this send is not checked; m_Position is set to 0 either way.
-      SendPositionCommand(0);
+      // m_Position is set to 0 only after the device accepted the close command.
+      if (!SendPositionCommand(0))
+      {
+        ConfigurationHasChanged = true;
+        return false;
+      }
       m_Position = 0;
 
       /* Init subcomponents on -device */
