@@ -145,9 +145,11 @@ namespace ZENLELIO.MTB.MicControl
             }
             // The target is stored and announced before the byte goes out, so the settle callback
             // reports this target.
+            var oldTarget = m_TargetPosition;
             m_TargetPosition = newPos;
             OnTargetPositionChanged((short)newPos);
             if (!((MTBCtrlDeviceUniblitz)m_Device).Send((byte)(m_SetPositionBase + newPos))) {
+                m_TargetPosition = oldTarget;
                 return false;
             }
 
