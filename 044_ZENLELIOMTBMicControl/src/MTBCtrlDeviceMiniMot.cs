@@ -111,7 +111,11 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             // Drops the first three characters of the parameter; a parameter shorter than that
-            // throws.
+            // gives an empty string.
+            if (readParam.Length < 3)
+            {
+                return "";
+            }
             this.m_ApplicationVersionString = readParam.Remove(0, 3);
 
             return this.m_ApplicationVersionString;
