@@ -1054,6 +1054,7 @@ namespace ZENLELIO.MTB.MicControl
 			catch
 			{
 				Interlocked.Exchange(ref m_Calibrating, 0);
+				return false;
 			}
 			return true;
 		} // CalibrateCmd
