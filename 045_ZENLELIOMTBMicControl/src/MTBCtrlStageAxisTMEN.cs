@@ -93,7 +93,10 @@ namespace ZENLELIO.MTB.MicControl
 			    m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
                 string val;
                 if (!m_Device.SendRead(m_CanID == 1 ? "101" : "102", out val))
+                {
+                    m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                     return false;
+                }
 
 				//  Natural calibration has been done. There is 
 				// no need of referencing.
