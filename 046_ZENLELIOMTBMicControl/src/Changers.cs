@@ -167,6 +167,10 @@ namespace ZENLELIO.MTB.MicControl
             try
             {
                 Int32 newPos = ReadPosition();
+                if (newPos == -1)
+                {
+                    return;
+                }
                 // The old position is captured before UpdatePosition overwrites it, so
                 // HandlePositionMonitoring can compare old and new.
                 Int32 oldPos = m_Position;
