@@ -41,7 +41,7 @@ namespace ZENLELIO.MTB.MicControl
             {
                 sum += mVArray[i];
             }
-            return sum / m_MeanValuesQueue.Count;
+            return (double)sum / n;
         }
     }
 }
