@@ -146,10 +146,13 @@ namespace ZENLELIO.MTB.MicControl
                 if( speedY < m_MaxPositionADValue )
                 {
                     // A diff of zero at 4 decimals means speedY is whole, and the loop exits
-                    // keeping that exact value.
+                    // with speedY rounded to that whole value.
                     double diff = Math.Abs( Math.Round( speedY ) - Math.Round( speedY, 4 ) );
                     if( Math.Round( diff, 4 ) == 0 )
+                    {
+                        speedY = Math.Round( speedY );
                         break;
+                    }
 
                     if( speedY <= m_MinPositionADValue )
                     {
