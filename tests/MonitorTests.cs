@@ -298,6 +298,10 @@ namespace MTB.Tests
 
                     monitor.WaitForLine(Time + @" \(0042\)<- 21 10 .* AB");
                     monitor.WaitForLine(Time + @" \(0042\)-> 10 21 .* AB");
+                    // a text payload shows as sent in colour, braces and backslash too
+                    monitor.Form.Invoke(new Action(delegate { monitor.Field<CheckBox>("checkBoxColored").Checked = true; }));
+                    Assert.True(port.SendMessage(CZCom_MessageType.CZCom_MessageType_String, 0, 0, 0, 0, 0, 1, @"SET {1} C:\"));
+                    monitor.WaitForLine(Time + @" \(0042\)<-SET \{1} C:\\");
                     Assert.DoesNotContain("( MTB)", monitor.Text);
                 }
             }

@@ -301,6 +301,16 @@ namespace ZENLELIO.MTB.MTBMonitor
 
             return true;
         }
+
+        /// <summary>
+        /// returns the text with the RTF special characters backslash and braces escaped
+        /// </summary>
+        private static string RtfEscape(string text)
+        {
+            if (text == null)
+                return null;
+            return text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
+        }
         #endregion // helper functions
 
         /// <summary>
@@ -392,7 +402,7 @@ namespace ZENLELIO.MTB.MTBMonitor
                         sb.Append((char)(m_SourceAddr + 65 - 1));
 
                         sb.AppendFormat("\\highlight{0} ", (int)CharAttribType.IdxTime);
-                        sb.Append(m_Data);
+                        sb.Append(RtfEscape(m_Data));
                         break;
                     }
 
@@ -410,7 +420,7 @@ namespace ZENLELIO.MTB.MTBMonitor
                         sb.Append(m_MTBFunction);
 
                         sb.AppendFormat("\\highlight{0} ", (int)CharAttribType.IdxTime);
-                        sb.Append(m_Data);
+                        sb.Append(RtfEscape(m_Data));
                         break;
                     }
 
@@ -419,7 +429,7 @@ namespace ZENLELIO.MTB.MTBMonitor
                 case ZENLELIO.MTB.MTBMonitor.MessageType.CZCom_MessageType_Palm:
                 case ZENLELIO.MTB.MTBMonitor.MessageType.CZCom_MessageType_HID:
                 case ZENLELIO.MTB.MTBMonitor.MessageType.MTB_Info:
-                    sb.Append(m_Data);
+                    sb.Append(RtfEscape(m_Data));
                     break;
 
                  case ZENLELIO.MTB.MTBMonitor.MessageType.Heartbeat:
