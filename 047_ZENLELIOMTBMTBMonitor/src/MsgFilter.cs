@@ -493,6 +493,8 @@ namespace ZENLELIO.MTB.MTBMonitor
                         exclude = true;
                         match = match.Remove(0, 1);
                     }
+                    else if (match.StartsWith("+"))
+                        match = match.Remove(0, 1);
 
                     what[j] = Int16.Parse(match, NumberStyles.HexNumber);
                     if (exclude)
