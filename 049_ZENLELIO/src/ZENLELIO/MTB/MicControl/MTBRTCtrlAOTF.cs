@@ -1395,6 +1395,10 @@ namespace ZENLELIO.MTB.MicControl
         {
           m_AOTFAttenuator.Uninitialize();
         }
+        if (m_AOTFOnOffSwitch != null)
+        {
+          m_AOTFOnOffSwitch.Uninitialize();
+        }
         if (m_AOTFLaserLines != null)
         {
           for (Int32 i = 0; i < m_AOTFLaserLines.Count; i++)
@@ -1423,6 +1427,7 @@ namespace ZENLELIO.MTB.MicControl
         m_AOTFLaserLines = null;
         m_AOTFChannels = null;
         m_AOTFAttenuator = null;
+        m_AOTFOnOffSwitch = null;
         m_fixedChannelAllocation = null;
       }
     }
