@@ -119,6 +119,7 @@ namespace ZENLELIO.MTB.MicControl
 					{
 						m_Position = ReadPosition();
 						m_Port.ValueChanged += new MTBRTPort.ValueChangedHandler(PortValueChanged);
+						retVal = true;
 					}
 					else
 					{
