@@ -530,14 +530,13 @@ namespace ZENLELIO.MTB.MicControl
 			// set the intermediate position
 			line.OnTargetPositionChanged(adValue);
 
-			// The queue result is not checked; this method returns true once the request has
-			// passed the checks, even if validation or the wait failed.
-			QueueCommand(setting, mode, timeout);
+			// The queue result is returned, so a failed validation or wait is reported as false.
+			bool success = QueueCommand(setting, mode, timeout);
 
 			if (log.IsDebugEnabled)
 				log.Debug("SetLinePosition(" + line.ID + ") Intensity = " + intensity.ToString() + " queued");
 
-			return (true);
+			return (success);
 		}
 
 		public virtual bool SetLaserOnOff(MTBRTCtrlLaser laser, string clientID,
