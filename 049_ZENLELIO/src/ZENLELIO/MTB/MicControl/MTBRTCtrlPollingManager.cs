@@ -183,6 +183,10 @@ namespace ZENLELIO.MTB.MicControl
         if (wait)
         {
           this.m_PollThread.Abort();
+          lock (this.criticalSection)
+          {
+            this.m_IsRunning = false;
+          }
         }
         this.m_PollThread = null;
 
