@@ -508,7 +508,10 @@ namespace ZENLELIO.MTB.MicControl
             if (!ConfigurationHasChanged)
             {
                 // Add all RTIo-Objects
-                AddRtIoObjectsConfigXML(RtObjectsNode);
+                if (RtObjectsNode != null)
+                {
+                    AddRtIoObjectsConfigXML(RtObjectsNode);
+                }
                 AddRtObjectsToRtWrapperManager();
             }
         }
