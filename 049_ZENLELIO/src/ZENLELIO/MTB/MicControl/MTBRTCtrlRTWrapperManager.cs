@@ -2904,37 +2904,6 @@ namespace ZENLELIO.MTB.MicControl
                             }
                         }
                     }
-                    // INITIALIZE RTADCS
-                    i = 0;
-                    foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
-                    {
-                        MTBRTCtrlRTWrapperManager.RtIoAdc rtIoAdc = rtObjEntry.Value as MTBRTCtrlRTWrapperManager.RtIoAdc;
-                        if (rtIoAdc != null)
-                        {
-                            try
-                            {
-                                uint interfaceBoardIndex;
-                                uint linkIndex;
-                                if (GetInterfaceBoardIndexAndLinkIndex(rtIoAdc.InterfaceBoardNumber, rtIoAdc.LinkNumber, out interfaceBoardIndex, out linkIndex))
-                                {
-                                    MTBRTCtrlRTWrapperManager.RtIoSwitch rtSwitch = GetRtIoObject(rtIoAdc.EnableSwitchRtId) as MTBRTCtrlRTWrapperManager.RtIoSwitch;
-                                    Log.Debug("Adding adc: Index: " + i + "; interfaceBoardIndex: " + interfaceBoardIndex + "; linkIndex: " + linkIndex + "; adc.DeviceAddress: " + UInt32ToHexString(rtIoAdc.DeviceAddress) + "; adc.MinValue: " + rtIoAdc.MinValue + "; adc.MaxValue: " + rtIoAdc.MaxValue + "; adc.AdcMode: " + rtIoAdc.AdcMode + "; SwitchIndex: " + (null == rtSwitch ? "none" : rtSwitch.Index.ToString()) + "; RtId: \"" + rtIoAdc.RtId + "\"");
-                                    RTHardwareTree.RtAdcsAddAdc(i, (int)interfaceBoardIndex, (int)linkIndex, (int)rtIoAdc.DeviceAddress, rtIoAdc.MinValue, rtIoAdc.MaxValue, rtIoAdc.AdcMode, (int)(null == rtSwitch ? 0 : rtSwitch.Index));
-                                    rtIoAdc.Index = (uint)i;
-                                    rtIoAdc.AsynchCtrl = AsynchCtrl;
-                                    i++;
-                                }
-                                else
-                                {
-                                    Log.Debug("..FAIL");
-                                }
-                            }
-                            catch (Exception e)
-                            {
-                                Log.Debug("..FAIL:" + e);
-                            }
-                        }
-                    }
                     // INITIALIZE RTSWITCHES
                     i = 0;
                     foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
@@ -2967,6 +2936,37 @@ namespace ZENLELIO.MTB.MicControl
                         }
                     }
 
+                    // INITIALIZE RTADCS
+                    i = 0;
+                    foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
+                    {
+                        MTBRTCtrlRTWrapperManager.RtIoAdc rtIoAdc = rtObjEntry.Value as MTBRTCtrlRTWrapperManager.RtIoAdc;
+                        if (rtIoAdc != null)
+                        {
+                            try
+                            {
+                                uint interfaceBoardIndex;
+                                uint linkIndex;
+                                if (GetInterfaceBoardIndexAndLinkIndex(rtIoAdc.InterfaceBoardNumber, rtIoAdc.LinkNumber, out interfaceBoardIndex, out linkIndex))
+                                {
+                                    MTBRTCtrlRTWrapperManager.RtIoSwitch rtSwitch = GetRtIoObject(rtIoAdc.EnableSwitchRtId) as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+                                    Log.Debug("Adding adc: Index: " + i + "; interfaceBoardIndex: " + interfaceBoardIndex + "; linkIndex: " + linkIndex + "; adc.DeviceAddress: " + UInt32ToHexString(rtIoAdc.DeviceAddress) + "; adc.MinValue: " + rtIoAdc.MinValue + "; adc.MaxValue: " + rtIoAdc.MaxValue + "; adc.AdcMode: " + rtIoAdc.AdcMode + "; SwitchIndex: " + (null == rtSwitch ? "none" : rtSwitch.Index.ToString()) + "; RtId: \"" + rtIoAdc.RtId + "\"");
+                                    RTHardwareTree.RtAdcsAddAdc(i, (int)interfaceBoardIndex, (int)linkIndex, (int)rtIoAdc.DeviceAddress, rtIoAdc.MinValue, rtIoAdc.MaxValue, rtIoAdc.AdcMode, (null == rtSwitch ? -1 : (int)rtSwitch.Index));
+                                    rtIoAdc.Index = (uint)i;
+                                    rtIoAdc.AsynchCtrl = AsynchCtrl;
+                                    i++;
+                                }
+                                else
+                                {
+                                    Log.Debug("..FAIL");
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Debug("..FAIL:" + e);
+                            }
+                        }
+                    }
                     // INITIALIZE RTINTEGRATORS
                     i = 0;
                     foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
@@ -2988,37 +2988,6 @@ namespace ZENLELIO.MTB.MicControl
                                 RTHardwareTree.RtIntegratorsAddIntegrator(i, (enumRtIntegratorType)rtIoIntegrator.Type, (null != ioPort ? (int)ioPort.Index : -1), rtIoIntegrator.IoPortTimeConstIndex, rtIoIntegrator.DacTimeConstIndex, (null != rtSwitch ? (int)rtSwitch.Index : -1));
                                 rtIoIntegrator.Index = (uint)i;
                                 rtIoIntegrator.AsynchCtrl = AsynchCtrl;
-                                i++;
-                            }
-                            catch (Exception e)
-                            {
-                                Log.Debug("..FAIL:" + e);
-                            }
-                        }
-                    }
-                    // INITIALIZE RT SCANNERS
-                    i = 0;
-                    foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
-                    {
-                        //RtIoScanner can be galvo or resonant scanner
-                        MTBRTCtrlRTWrapperManager.RtIoScanner rtScanner = rtObjEntry.Value as MTBRTCtrlRTWrapperManager.RtIoScanner;
-                        if (rtScanner != null)
-                        {
-                            try
-                            {
-                                MTBRTCtrlRTWrapperManager.RtIoSwitch rtSwitch = GetRtIoObject(rtScanner.EnableSwitchId) as MTBRTCtrlRTWrapperManager.RtIoSwitch;
-                                MTBRTCtrlRTWrapperManager.RtIoDac rtScannerDac = GetRtIoObject(rtScanner.ScannerDacId) as MTBRTCtrlRTWrapperManager.RtIoDac;
-                                MTBRTCtrlRTWrapperManager.RtIoDetector scannerReadbackDetector = GetRtIoObject(rtScanner.ReadbackDetectorId) as MTBRTCtrlRTWrapperManager.RtIoDetector;
-                                Log.Debug("Adding scanner: Index: " + i + "; SwitchIndex: " + (null == rtSwitch ? "none" : rtSwitch.Index.ToString()) + "; ScannerDacIndex: " + (null == rtScannerDac ? "none" : rtScannerDac.Index.ToString()) + "; ReadbackDetectorIndex: " + (null == scannerReadbackDetector ? "none" : scannerReadbackDetector.Index.ToString()) + "; RtId: \"" + rtScanner.RtId + "\"");
-                                RTHardwareTree.RtScannersAddScanner(
-                                    i,
-                                    (null != rtScannerDac ? (int)rtScannerDac.Index : -1),
-                                    (null != rtSwitch ? (int)rtSwitch.Index : -1),
-                                    (null != scannerReadbackDetector ? (int)scannerReadbackDetector.Index : -1),
-                                    (int)rtScanner.ScannerType);
-                                rtScanner.Index = (uint)i;
-                                rtScanner.AsynchCtrl = AsynchCtrl;
-                                rtScanner.HardwareTree = RTHardwareTree;
                                 i++;
                             }
                             catch (Exception e)
@@ -3110,6 +3079,37 @@ namespace ZENLELIO.MTB.MicControl
                                 rtDetector.SetOffsetDac(rtOffsetDac);
                                 rtDetector.SetHvGainDac(rtHVGainDac);
                                 rtDetector.SetEnableSwitch(rtSwitch);
+                                i++;
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Debug("..FAIL:" + e);
+                            }
+                        }
+                    }
+                    // INITIALIZE RT SCANNERS
+                    i = 0;
+                    foreach (KeyValuePair<string, MTBRTCtrlRTWrapperManager.RtIoObject> rtObjEntry in m_RtIoObjects)
+                    {
+                        //RtIoScanner can be galvo or resonant scanner
+                        MTBRTCtrlRTWrapperManager.RtIoScanner rtScanner = rtObjEntry.Value as MTBRTCtrlRTWrapperManager.RtIoScanner;
+                        if (rtScanner != null)
+                        {
+                            try
+                            {
+                                MTBRTCtrlRTWrapperManager.RtIoSwitch rtSwitch = GetRtIoObject(rtScanner.EnableSwitchId) as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+                                MTBRTCtrlRTWrapperManager.RtIoDac rtScannerDac = GetRtIoObject(rtScanner.ScannerDacId) as MTBRTCtrlRTWrapperManager.RtIoDac;
+                                MTBRTCtrlRTWrapperManager.RtIoDetector scannerReadbackDetector = GetRtIoObject(rtScanner.ReadbackDetectorId) as MTBRTCtrlRTWrapperManager.RtIoDetector;
+                                Log.Debug("Adding scanner: Index: " + i + "; SwitchIndex: " + (null == rtSwitch ? "none" : rtSwitch.Index.ToString()) + "; ScannerDacIndex: " + (null == rtScannerDac ? "none" : rtScannerDac.Index.ToString()) + "; ReadbackDetectorIndex: " + (null == scannerReadbackDetector ? "none" : scannerReadbackDetector.Index.ToString()) + "; RtId: \"" + rtScanner.RtId + "\"");
+                                RTHardwareTree.RtScannersAddScanner(
+                                    i,
+                                    (null != rtScannerDac ? (int)rtScannerDac.Index : -1),
+                                    (null != rtSwitch ? (int)rtSwitch.Index : -1),
+                                    (null != scannerReadbackDetector ? (int)scannerReadbackDetector.Index : -1),
+                                    (int)rtScanner.ScannerType);
+                                rtScanner.Index = (uint)i;
+                                rtScanner.AsynchCtrl = AsynchCtrl;
+                                rtScanner.HardwareTree = RTHardwareTree;
                                 i++;
                             }
                             catch (Exception e)
