@@ -1490,9 +1490,8 @@ namespace ZENLELIO.MTB.MicControl
 
         foreach (LvdsLink link in this.lvdsLinks)
         {
-          // Skips the link whose Index is 0. On ExpressCard and MicoIF that is the internal link,
-          // but on MicoIF HS it is the first external link.
-          if (0 != link.Index)
+          // Skips the internal link, which is always the first entry in lvdsLinks.
+          if (!ReferenceEquals(link, this.lvdsLinks[0]))
           {
             writer.WriteStartElement("LvdsLink");
             link.Serialize(writer);
