@@ -81,13 +81,13 @@ namespace ZENLELIO.MTB.MicControl
                 || cmdNr != 84 || range[0] != this.CanID)
                 return;
             // Only cmdClass 7 with sub-number 1 (state) or 31 (monitoring event) carries a status;
-            // the value is read from byte 0 on, which includes the id byte.
+            // the value is read from byte 1 on, after the id byte.
             switch (cmdClass)
             {
                 case 7:
                     if (cmdSubNr == 1 || cmdSubNr == 31)
                     {
-                        uint stateValue = BitConverter.ToUInt32(range, 0);
+                        uint stateValue = BitConverter.ToUInt32(range, 1);
                         OnStatusChanged(stateValue);
                     }
                     break;
