@@ -134,9 +134,11 @@ namespace ZENLELIO.MTB.MicControl
     /// <returns>Returns the current hardware control unit position normalized to unit.</returns>
     public override double GetPosition(string unit)
     {
-      // Reads the hardware on every call instead of returning the cached position, then scales the
-      // result for the requested unit.
-      UpdatePosition(ReadPosition());
+      // Reads the hardware on every call and keeps the cached position if the read fails, then
+      // scales the result for the requested unit.
+      int position = ReadPosition();
+      if (position != -1)
+        UpdatePosition(position);
       return (m_PositionScales[unit].GetScaledValue(m_Position));
     }
 
@@ -166,8 +168,9 @@ namespace ZENLELIO.MTB.MicControl
         return true;
       }
 
-      // error reading position ?
-      UpdateSettled(ReadPosition());
+      // error reading position ? The cached position is kept if the read fails too.
+      int readPosition = ReadPosition();
+      UpdateSettled(readPosition != -1 ? readPosition : m_Position);
       return false;
     }
 
