@@ -124,6 +124,9 @@ namespace MTB.Tests
                 IMTBChanger changer = Start<IMTBChanger>(server, "MTBLSMChanger", out id);
                 Assert.True(changer.SetPosition(id, (short)3, MTBCmdSetModes.Synchronous));
                 Assert.Equal(3, changer.Position);
+                // a step of one from there
+                Assert.True(changer.SetPosition(id, (short)1, MTBCmdSetModes.Synchronous | MTBCmdSetModes.Direction));
+                Assert.Equal(4, changer.Position);
             }
         }
 

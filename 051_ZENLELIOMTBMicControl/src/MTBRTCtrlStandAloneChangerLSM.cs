@@ -529,6 +529,7 @@ namespace ZENLELIO.MTB.MicControl
             m_StatusMotorMovingClearedEvent.Reset();
 
             // Send SetPos command as a request to the changer
+            steps = (targetPosition - 1) * m_StepsPerPosition + (m_HasOffset ? m_PositionOffset : 0);
             var canData = MTBTool.ConvertCan29Data((byte)m_CanID, (short)steps);
             if (!Device.CanPort.SendMessage(CZCom_MessageType.CZCom_MessageType_CAN29, (short)Device.CanNodeAddress,
                                         (short)CAN29_Commands.CMD_CLASS_Motor,
