@@ -24,23 +24,23 @@ namespace ZENLELIO.MTB.MicControl
         public override bool Disconnect()
         {
             // Set open-switches for all deactivated lines to their default state
-            MTBRTCtrlRTWrapperManager.RtIoSwitch ch7RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel1") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+            MTBRTCtrlRTWrapperManager.RtIoSwitch ch7RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel7") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
             // A lookup that returns no object, or a non-switch object, is skipped without error.
             if (ch7RtIoToBlank != null)
             {
                 ch7RtIoToBlank.Value = false;
             }
-            MTBRTCtrlRTWrapperManager.RtIoSwitch ch6RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel1") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+            MTBRTCtrlRTWrapperManager.RtIoSwitch ch6RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel6") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
             if (ch6RtIoToBlank != null)
             {
                 ch6RtIoToBlank.Value = false;
             }
-            MTBRTCtrlRTWrapperManager.RtIoSwitch ch5RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel1") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+            MTBRTCtrlRTWrapperManager.RtIoSwitch ch5RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel5") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
             if (ch5RtIoToBlank != null)
             {
                 ch5RtIoToBlank.Value = false;
             }
-            MTBRTCtrlRTWrapperManager.RtIoSwitch ch4RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel1") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
+            MTBRTCtrlRTWrapperManager.RtIoSwitch ch4RtIoToBlank = RTWrapperManager.GetRtIoObject("YngLsrLineBlankingChannel4") as MTBRTCtrlRTWrapperManager.RtIoSwitch;
             if (ch4RtIoToBlank != null)
             {
                 ch4RtIoToBlank.Value = false;
