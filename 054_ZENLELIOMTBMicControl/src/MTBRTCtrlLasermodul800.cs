@@ -174,6 +174,7 @@ namespace ZENLELIO.MTB.MicControl
     protected override bool ExecuteSetting(MTBRTLaserModuleSetting targetSetting)
     {
       bool ok = false;
+      bool aotfOk = true;
       try
       {
 
@@ -224,7 +225,7 @@ namespace ZENLELIO.MTB.MicControl
         {
           if (!m_CtrlAOTFs[0].Execute(targetSetting.AOTFSettings[0]))
           {
-            ok = false;
+            aotfOk = false;
           }
         }
 
@@ -286,7 +287,7 @@ namespace ZENLELIO.MTB.MicControl
 
         #endregion line intensities/OnOff
 
-        ok = true;
+        ok = aotfOk;
 
       }
       catch (Exception e)
