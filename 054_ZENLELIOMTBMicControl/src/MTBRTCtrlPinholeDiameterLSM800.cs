@@ -88,7 +88,7 @@ namespace ZENLELIO.MTB.MicControl
             for (int i = 0; i < count; i++)
             {
                 IMTBDevice device = Device.GetRoot().GetDeviceFullConfig(i);
-                for (int j = 0; j < device.GetComponentCount(); j++)
+                for (int j = 0; j < device.GetComponentCountFullConfig(); j++)
                 {
                     IMTBComponent comp = device.GetComponentFullConfig(j);
                     if (comp.ID == this.m_parentPinholeId)
