@@ -307,9 +307,9 @@ namespace ZENLELIO.MTB.MicControl
           string steps = this.m_XAxisServo.GetPositionUnit(0);
           double minPos = this.m_XAxisServo.GetMinPosition(steps);
           double maxPos = this.m_XAxisServo.GetMaxPosition(steps);
-          // Half of the reported range in the servo's own position unit (index 0), so limits and
+          // Midpoint of the reported range in the servo's own position unit (index 0), so limits and
           // target share one unit. For example, limits 0 and 1000 give 500.
-          double currentPos = (maxPos - minPos) / 2;
+          double currentPos = minPos + (maxPos - minPos) / 2;
           this.m_XAxisServo.SetPosition(currentPos, steps, 0);
         }
         else
@@ -336,7 +336,7 @@ namespace ZENLELIO.MTB.MicControl
           string steps = this.m_YAxisServo.GetPositionUnit(0);
           double minPos = this.m_YAxisServo.GetMinPosition(steps);
           double maxPos = this.m_YAxisServo.GetMaxPosition(steps);
-          double currentPos = (maxPos - minPos) / 2;
+          double currentPos = minPos + (maxPos - minPos) / 2;
           this.m_YAxisServo.SetPosition(currentPos, steps, 0);
         }
         else
