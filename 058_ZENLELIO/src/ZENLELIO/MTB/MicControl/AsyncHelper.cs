@@ -36,6 +36,7 @@ namespace ZENLELIO.MTB.MicControl
         {
             public Delegate D;
             public ManualResetEvent FinishEvent;
+            public string ClientID;
 
             public EndInvokeInformation(Delegate d, ManualResetEvent finishEvent)
             {
@@ -106,7 +107,7 @@ namespace ZENLELIO.MTB.MicControl
                         DelegateDescription dd = Dequeue();
                         if (dd != null)
                         {
-                            AsyncHelper.FireAndForgetRaw(dd.d, dd.args);
+                            AsyncHelper.FireQueued(m_TargetClientID, dd.d, dd.args);
                         }
                         Thread.Sleep(0);
 
@@ -234,6 +235,19 @@ namespace ZENLELIO.MTB.MicControl
             }
         }
 
+        static private void FireQueued(string clientID, Delegate toInvoke, Object[] args)
+        {
+            try
+            {
+                EndInvokeInformation invokeInfo = new EndInvokeInformation(toInvoke, null);
+                invokeInfo.ClientID = clientID;
+                new DynamicInvokeShimProc(AsyncHelper.DynamicInvokeShim).BeginInvoke(toInvoke, args, new AsyncCallback(AsyncHelper.DynamicInvokeDone), invokeInfo);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         static public void FireAndForget(string uniqueName, Delegate toInvoke, params Object[] args) {
             // Records the caller's name for the remote URI so the monitor can show which client a
             // proxy belongs to.
@@ -308,11 +322,15 @@ namespace ZENLELIO.MTB.MicControl
                 // The wait handle is closed right after EndInvoke so the handle is not left open
                 // until finalization.
                 ar.AsyncWaitHandle.Close();
-                lock (ClientEventQueues.SyncRoot)
+                EndInvokeInformation info = (EndInvokeInformation)ar.AsyncState;
+                string sinkName = info.ClientID;
+                if (sinkName == null)
                 {
                     int id;
-                    string sinkName = GetTargetClientID(((EndInvokeInformation)ar.AsyncState).D, out id);
-
+                    sinkName = GetTargetClientID(info.D, out id);
+                }
+                lock (ClientEventQueues.SyncRoot)
+                {
                     if (ClientEventQueues.ContainsKey(sinkName))
                     {
                         ((QueuedEvents)ClientEventQueues[sinkName]).EventCompleted();
@@ -345,11 +363,17 @@ namespace ZENLELIO.MTB.MicControl
 
         static public void DisposeClient(string clientID)
         {
+            QueuedEvents queue;
             lock (ClientEventQueues.SyncRoot)
             {
-                // Only the table entry is removed; the queue's thread stops only when the queue is
-                // disposed or finalized.
+                // The table entry is removed here; the queue's thread stops when the queue is
+                // disposed below.
+                queue = (QueuedEvents)ClientEventQueues[clientID];
                 ClientEventQueues.Remove(clientID);
+            }
+            if (queue != null)
+            {
+                queue.Dispose();
             }
         }
 
