@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Xml; 
 using System.Globalization;
+using System.Security;
 using ZENLELIO.MTB.Api;
 
 namespace ZENLELIO.MTB.MicControl
@@ -29,12 +30,10 @@ namespace ZENLELIO.MTB.MicControl
             StringBuilder sb = new StringBuilder();
 
             // Builds one REO_Reflector node as a single XML string, and the Name value is written
-            // into both Name and AutoConfigID. The value is placed into the markup exactly as
-            // given, so a Name that holds a quote or angle bracket gives a node that LoadXml in
-            // AddToUserComponentsFile will reject.
-            sb.AppendFormat("<Node Name='{0}' Type='REO_Reflector' AutoConfigID='{0}' AutoDefined='true' Version='1.2'>", getEntries.Name);
+            // into both Name and AutoConfigID, escaped for the markup.
+            sb.AppendFormat("<Node Name='{0}' Type='REO_Reflector' AutoConfigID='{0}' AutoDefined='true' Version='1.2'>", EscapeXml(getEntries.Name));
             sb.AppendFormat("<Configuration Parent='.//ChangerElements'>", new object[0]);
-            sb.AppendFormat("<Element Class='MTBCtrlChangerElement,MTBKernel' Name='{0}' Position='0'/>", getEntries.Name);
+            sb.AppendFormat("<Element Class='MTBCtrlChangerElement,MTBKernel' Name='{0}' Position='0'/>", EscapeXml(getEntries.Name));
             sb.AppendFormat("</Configuration>", new object[0]);
             sb.AppendFormat("<Icon>Reflector</Icon>", new object[0]);
             sb.AppendFormat("<PropertyClass>ZENLELIO.MTB.Config.PropReflector</PropertyClass>", new object[0]);
@@ -108,9 +107,9 @@ namespace ZENLELIO.MTB.MicControl
             // From here the node follows the order Configuration/Element, then Icon, then
             // PropertyClass. Inside the Element, the type-specific values come first, then the ACR
             // fields, then the names, then the transmission and reflection values.
-            sb.AppendFormat("<Node Name='{0}' Type='Reflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getReflEntries.x11_ID, displayName);
+            sb.AppendFormat("<Node Name='{0}' Type='Reflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", EscapeXml(getReflEntries.x11_ID), EscapeXml(displayName));
             sb.AppendFormat("<Configuration Parent='.//ChangerElements'>", new object[0]);
-                sb.AppendFormat("<Element Class='{0},MTBKernel' Name='{1}' Position='0'>", type, getReflEntries.x11_ID);
+                sb.AppendFormat("<Element Class='{0},MTBKernel' Name='{1}' Position='0'>", type, EscapeXml(getReflEntries.x11_ID));
                 sb.AppendFormat("<Usage>{0}</Usage>", getReflEntries.x12_Usage);
                 // Magnification is written with the invariant culture so the decimal separator is
                 // always a dot. The other numeric fields below use AppendFormat's current culture.
@@ -135,9 +134,9 @@ namespace ZENLELIO.MTB.MicControl
                 if (rt != RefModuleType.Fluorochrome)
                 {
                     sb.AppendFormat("<OrderNo>{0}</OrderNo>", getReflEntries.x14_Ordernumber);
-                    sb.AppendFormat("<ShortName1>{0}</ShortName1>", getReflEntries.x15_ShortName1);
-                    sb.AppendFormat("<ShortName2>{0}</ShortName2>", getReflEntries.x16_ShortName2);
-                    sb.AppendFormat("<LongName>{0}</LongName>", getReflEntries.x10_LongName);
+                    sb.AppendFormat("<ShortName1>{0}</ShortName1>", EscapeXml(getReflEntries.x15_ShortName1));
+                    sb.AppendFormat("<ShortName2>{0}</ShortName2>", EscapeXml(getReflEntries.x16_ShortName2));
+                    sb.AppendFormat("<LongName>{0}</LongName>", EscapeXml(getReflEntries.x10_LongName));
                 }
                 if (rt == RefModuleType.Beamsplitter)
                 {
@@ -182,6 +181,11 @@ namespace ZENLELIO.MTB.MicControl
             }
             return sb.ToString();
         }
+
+        private static string EscapeXml(object value)
+        {
+            return SecurityElement.Escape(Convert.ToString(value));
+        }
 	    /// <summary>
 	    /// Creates component node for objective 
 	    /// </summary>
@@ -191,9 +195,9 @@ namespace ZENLELIO.MTB.MicControl
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.AppendFormat("<Node Name='{0}' Type='Objective' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getObjEntries.xn7_ID, getObjEntries.xn0_Name);
+            sb.AppendFormat("<Node Name='{0}' Type='Objective' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", EscapeXml(getObjEntries.xn7_ID), EscapeXml(getObjEntries.xn0_Name));
                 sb.AppendFormat("<Configuration Parent='ChangerElements'>", new object[0]);
-                    sb.AppendFormat("<Element Class='MTBCtrlObjective,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", getObjEntries.xn7_ID, getObjEntries.xn0_Name);
+                    sb.AppendFormat("<Element Class='MTBCtrlObjective,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", EscapeXml(getObjEntries.xn7_ID), EscapeXml(getObjEntries.xn0_Name));
                         sb.AppendFormat("<Magnification>{0}</Magnification>", getObjEntries.xn2_Magnification.ToString(CultureInfo.InvariantCulture));
                         sb.AppendFormat("<Aperture>{0}</Aperture>", getObjEntries.xn3_Aperture.ToString(CultureInfo.InvariantCulture));
                         // The Immersion value is always written with "Air," in front of the
@@ -207,7 +211,7 @@ namespace ZENLELIO.MTB.MicControl
                         sb.AppendFormat("<ACRVersion>1</ACRVersion>", new object[0]);
                         sb.AppendFormat("<ACRChip>0</ACRChip>", new object[0]);
                         sb.AppendFormat("<Category>{0}</Category>", getObjEntries.xn9_Category);
-                        sb.AppendFormat("<LongName>{0}</LongName>", getObjEntries.xn0_Name);
+                        sb.AppendFormat("<LongName>{0}</LongName>", EscapeXml(getObjEntries.xn0_Name));
                         // The cover-slip minimum is read from the B entry and the maximum from the
                         // A entry.
                         sb.AppendFormat("<CoverSlipMin>{0}</CoverSlipMin>", getObjEntries.xnB_CoverSlipThicknessMin.ToString(CultureInfo.InvariantCulture));
@@ -233,17 +237,17 @@ namespace ZENLELIO.MTB.MicControl
 
             // Uses the element-ID field as the node name and AutoConfigID, and the long name as
             // the DisplayName of both the node and the Element.
-            sb.AppendFormat("<Node Name='{0}' Type='AquilaVirtualReflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getVirtualReflEntries.x13_ID, getVirtualReflEntries.x10_LongName);
+            sb.AppendFormat("<Node Name='{0}' Type='AquilaVirtualReflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", EscapeXml(getVirtualReflEntries.x13_ID), EscapeXml(getVirtualReflEntries.x10_LongName));
                 sb.AppendFormat("<Configuration Parent='.//ChangerElements'>", new object[0]);
-                    sb.AppendFormat("<Element Class='MTBCtrlVirtualReflector,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", getVirtualReflEntries.x13_ID, getVirtualReflEntries.x10_LongName);
-                        sb.AppendFormat("<LongName>{0}</LongName>", getVirtualReflEntries.x10_LongName);
-                        sb.AppendFormat("<ShortName1>{0}</ShortName1>", getVirtualReflEntries.x11_ShortName1);
-                        sb.AppendFormat("<ShortName2>{0}</ShortName2>", getVirtualReflEntries.x12_ShortName2);
-                        sb.AppendFormat("<ExtExcitationFilter>{0}</ExtExcitationFilter>", getVirtualReflEntries.x17_ExternalExcitationChangerElementID);
-                        sb.AppendFormat("<ExcitationFilter>{0}</ExcitationFilter>", getVirtualReflEntries.x16_InternalExcitationChangerElementID);
-                        sb.AppendFormat("<Beamsplitter>{0}</Beamsplitter>", getVirtualReflEntries.x15_BeamsplitterChangerElementID);
-                        sb.AppendFormat("<EmissionFilter>{0}</EmissionFilter>", getVirtualReflEntries.x14_EmissionChangerElementID);
-                        sb.AppendFormat("<Reflector>{0}</Reflector>", getVirtualReflEntries.x18_ReflectorChangerElementID);
+                    sb.AppendFormat("<Element Class='MTBCtrlVirtualReflector,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", EscapeXml(getVirtualReflEntries.x13_ID), EscapeXml(getVirtualReflEntries.x10_LongName));
+                        sb.AppendFormat("<LongName>{0}</LongName>", EscapeXml(getVirtualReflEntries.x10_LongName));
+                        sb.AppendFormat("<ShortName1>{0}</ShortName1>", EscapeXml(getVirtualReflEntries.x11_ShortName1));
+                        sb.AppendFormat("<ShortName2>{0}</ShortName2>", EscapeXml(getVirtualReflEntries.x12_ShortName2));
+                        sb.AppendFormat("<ExtExcitationFilter>{0}</ExtExcitationFilter>", EscapeXml(getVirtualReflEntries.x17_ExternalExcitationChangerElementID));
+                        sb.AppendFormat("<ExcitationFilter>{0}</ExcitationFilter>", EscapeXml(getVirtualReflEntries.x16_InternalExcitationChangerElementID));
+                        sb.AppendFormat("<Beamsplitter>{0}</Beamsplitter>", EscapeXml(getVirtualReflEntries.x15_BeamsplitterChangerElementID));
+                        sb.AppendFormat("<EmissionFilter>{0}</EmissionFilter>", EscapeXml(getVirtualReflEntries.x14_EmissionChangerElementID));
+                        sb.AppendFormat("<Reflector>{0}</Reflector>", EscapeXml(getVirtualReflEntries.x18_ReflectorChangerElementID));
                     sb.AppendFormat("</Element>", new object[0]);
                 sb.AppendFormat("</Configuration>", new object[0]);
                 sb.AppendFormat("<Icon>Reflector</Icon>", new object[0]);
@@ -272,10 +276,12 @@ namespace ZENLELIO.MTB.MicControl
 
             if(attrName != null)
             {
-                // The name is placed inside the XPath literal unescaped, so a name that contains a
-                // single quote makes SelectSingleNode throw. Only the first node with a matching
-                // name is removed before the new one is added.
-                XmlNode nodeExisting = doc.SelectSingleNode("/UserComponents/Nodes/Node[@Name='" + attrName.InnerText + "']");
+                // The names are compared outside XPath, so a name that contains a quote matches too.
+                // Only the first node with a matching name is removed before the new one is added.
+                XmlNode nodeExisting = null;
+                foreach (XmlNode node in doc.SelectNodes("/UserComponents/Nodes/Node[@Name]"))
+                    if (nodeExisting == null && node.Attributes["Name"].Value == attrName.InnerText)
+                        nodeExisting = node;
                 if(nodeExisting != null)
                     nodeExisting.ParentNode.RemoveChild(nodeExisting);
             }
