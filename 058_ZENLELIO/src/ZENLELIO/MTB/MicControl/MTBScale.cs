@@ -258,6 +258,10 @@ namespace ZENLELIO.MTB.MicControl
 					m_IsLinear = false;
 					m_Interpolation = null;
 				}
+				else if (m_Interpolation == null)
+				{
+					m_IsLinear = true;
+				}
 			}
 		}
 
@@ -371,6 +375,7 @@ namespace ZENLELIO.MTB.MicControl
             if (m_CustomScale != null)
             {
                 m_CustomScale.SetRange(m_MinADValue, maxAD, m_MinScaledValue, m_MaxScaledValue);
+                CustomScale = m_CustomScale;
                 return;
             }
 
@@ -378,7 +383,8 @@ namespace ZENLELIO.MTB.MicControl
             {
                 // The scaled endpoints are kept, so the slope changes. Scaled 0..50 over AD
                 // 0..1000 with a new maximum of 2000 gives a factor of 0.025.
-                SetScale(m_MinADValue, maxAD, m_MinScaledValue, m_MaxScaledValue, false);
+                SetScale(m_MinADValue, maxAD, m_MinScaledValue, m_MaxScaledValue,
+                    m_ScaleFac * (m_MaxScaledValue - m_MinScaledValue) * ((double)m_MaxADValue - m_MinADValue) < 0);
                 return;
             }
 
