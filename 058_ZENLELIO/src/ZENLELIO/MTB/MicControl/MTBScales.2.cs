@@ -203,7 +203,7 @@ namespace ZENLELIO.MTB.MicControl
                     {
                         // Two extra slots hold the AD range ends. For example, three samples with
                         // ADRange 0..4095 give five columns: 0, the three samples, 4095.
-                        int sampleCount = rDef.ChildNodes.Count + 2;
+                        int sampleCount = rDef.SelectNodes("Sample").Count + 2;
 
                         double[,] table = new double[2, sampleCount];
 
