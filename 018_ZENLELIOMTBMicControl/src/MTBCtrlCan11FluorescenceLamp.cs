@@ -401,6 +401,8 @@ namespace ZENLELIO.MTB.MicControl
 					return;
 
 				int position = this.ReadPosition();
+				if (position == -1)
+					return;
 				// The previous position is kept so that movement since the last poll can be
 				// detected.
 				int actual = m_Position;
