@@ -344,6 +344,8 @@ namespace ZENLELIO.MTB.MicControl
 			try
 			{
 				int position = this.ReadPosition();
+				if (position == -1)
+					return;
 				// The previous position is kept to detect movement since the last poll.
 				int actual = m_Position;
 				UpdatePosition(position);
