@@ -488,7 +488,9 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 
 			// update our position
-			UpdatePosition(ReadPosition());
+			int position = ReadPosition();
+			if (position != -1)
+				UpdatePosition(position);
 
 			// update status
 			UInt16 status;
