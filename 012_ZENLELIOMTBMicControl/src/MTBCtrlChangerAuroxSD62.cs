@@ -230,6 +230,8 @@ namespace ZENLELIO.MTB.MicControl
 			try
 			{
 				int newPosition = ReadPosition();
+				if (newPosition == -1)
+					return;
 				// Captured before UpdatePosition overwrites m_Position, so the handler sees the
 				// change.
 				int oldPos = m_Position;
