@@ -306,6 +306,8 @@ namespace ZENLELIO.MTB.MicControl
 			try
 			{
 				int position = ReadPosition();
+				if (position == -1)
+					return;
 				
 				// Captured before UpdatePosition so that a change can be detected afterwards.
 				int oldPos = m_Position;
