@@ -68,6 +68,8 @@ namespace ZENLELIO.MTB.MicControl
             // Set while the lock state changes so ProcessStatus ignores device status that arrives
             // meanwhile.
             this.m_LockingChanging = true;
+            try
+            {
             bool isMainCtrl = (clientID == "MainCtrl");
 
             // On a second lock, MainCtrl always succeeds, the current holder gets false, and any
@@ -126,9 +128,13 @@ namespace ZENLELIO.MTB.MicControl
 
             // start the state event
             this.m_MTBCtrlComponent.OnMTBLockingChanged(true);
-            this.m_LockingChanging = false;
 
             return true;
+            }
+            finally
+            {
+                this.m_LockingChanging = false;
+            }
         }
 
         /// <summary>
@@ -143,6 +149,8 @@ namespace ZENLELIO.MTB.MicControl
             }
 
             this.m_LockingChanging = true;
+            try
+            {
             // MainCtrl may unlock whoever holds the lock. Other clients get false when
             // IsLockedForClient is false, and the lock is left unchanged.
             bool isMainCtrl = (clientID == "MainCtrl");
@@ -183,8 +191,12 @@ namespace ZENLELIO.MTB.MicControl
 
             // start the state event
             this.m_MTBCtrlComponent.OnMTBLockingChanged(false);
-            this.m_LockingChanging = false;
             return true;
+            }
+            finally
+            {
+                this.m_LockingChanging = false;
+            }
         }
 
         /// <summary>
