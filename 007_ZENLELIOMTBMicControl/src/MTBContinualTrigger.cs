@@ -142,7 +142,7 @@ namespace ZENLELIO.MTB.MicControl {
                     break;
             }
             // Hinzufügen eines Endes, falls nicht die volle Liste genutzt wird.
-            if (list.Length < m_MaxTriggerPositionListLength) {
+            if (idx < m_MaxTriggerPositionListLength) {
                 // A break leaves idx on the sentinel entry, so the resize keeps that slot for the
                 // end marker. When the loop runs to completion, it adds one slot.
                 Array.Resize(ref unscaledValues, idx + 1);
@@ -371,7 +371,7 @@ namespace ZENLELIO.MTB.MicControl {
                     break;
             }
             // Add an end, if the whole list is not used.
-            if (list.Length < m_MaxTriggerPositionListLength) {
+            if (idx < m_MaxTriggerPositionListLength) {
                 Array.Resize(ref unscaledValues, idx + 1);
                 unscaledValues[idx] = m_UndefinedListValue;
             }
