@@ -237,9 +237,9 @@ namespace ZENLELIO.MTB.MicControl
                     throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
 
                 // 255 lies outside the valid range 0 to 100 and is treated as "not read yet";
-                // after the first successful read the value stays cached until something resets it
+                // while monitoring, the first read value stays cached until something resets it
                 // to 255.
-                if (m_SignalQuality == 255)
+                if (!IsMonitoring || m_SignalQuality == 255)
                     m_SignalQuality = ReadSignalQuality();
 
                 return m_SignalQuality;
