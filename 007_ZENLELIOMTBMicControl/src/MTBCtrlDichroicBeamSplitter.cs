@@ -44,12 +44,9 @@ namespace ZENLELIO.MTB.MicControl
 			try
 			{
 				XmlNodeList nodeList = node.SelectNodes("Area");
-				// Without Area children the method returns here, before the comparison with the
-				// cached model.
-				if (nodeList.Count == 0)
-					return;
-
-				m_Wavelengths = new MTBDichroicBeamSplitterWavelength[nodeList.Count];
+				// Without Area children the array is set to null and the comparison with the
+				// cached model still runs.
+				m_Wavelengths = (nodeList.Count == 0) ? null : new MTBDichroicBeamSplitterWavelength[nodeList.Count];
 
 				int i = 0;
 				foreach (XmlNode child in nodeList)
@@ -79,13 +76,13 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlDichroicBeamSplitter configDCM = (MTBCtrlDichroicBeamSplitter)toCompare;
 				// A count difference marks the change before the element-wise loop, which relies
 				// on equal lengths.
-				if(configDCM.m_Wavelengths == null || m_Wavelengths.Length != configDCM.m_Wavelengths.Length)
+				if(GetWavelengthCount() != configDCM.GetWavelengthCount())
 				{
 					ConfigurationHasChanged = true;
 					return;
 				}
 
-				for(int i=0; i < m_Wavelengths.Length; i++)
+				for(int i=0; i < GetWavelengthCount(); i++)
 				{
 					// Without casts, != binds to the operator available for the static type
 					// MTBDichroicBeamSplitterWavelength; if none is declared in its hierarchy,
