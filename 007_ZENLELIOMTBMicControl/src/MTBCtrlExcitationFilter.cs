@@ -82,12 +82,9 @@ namespace ZENLELIO.MTB.MicControl
 			try
 			{
 				XmlNodeList nodeList = node.SelectNodes("Area");
-				// Without Area children the method returns here, before the cached-model
-				// comparison, so the array keeps its earlier value, null on a new instance.
-				if (nodeList.Count == 0)
-					return;
-
-				m_WavelengthAreas = new MTBExcitationWavelengthArea[nodeList.Count];
+				// Without Area children the array is set to null and the cached-model comparison
+				// still runs.
+				m_WavelengthAreas = (nodeList.Count == 0) ? null : new MTBExcitationWavelengthArea[nodeList.Count];
 
 				int i = 0;
 				foreach (XmlNode child in nodeList)
@@ -126,13 +123,13 @@ namespace ZENLELIO.MTB.MicControl
 				MTBCtrlExcitationFilter configMTF = (MTBCtrlExcitationFilter)toCompare;
 				// A count difference already marks the change; the element-wise loop below relies
 				// on equal lengths.
-				if (configMTF.m_WavelengthAreas == null || m_WavelengthAreas.Length != configMTF.m_WavelengthAreas.Length )
+				if (GetWavelengthAreaCount() != configMTF.GetWavelengthAreaCount() )
 				{
 					ConfigurationHasChanged = true;
 					return;
 				}
 
-                for(int i=0; i < m_WavelengthAreas.Length; i++)
+                for(int i=0; i < GetWavelengthAreaCount(); i++)
                 {
                     // Operators are chosen by static type, so the casts make != use the inequality
                     // of MTBWavelengthArea.
