@@ -99,13 +99,9 @@ namespace ZENLELIO.MTB.MicControl
 				BuildName();
 
 				XmlNodeList xNL = node.SelectNodes("Area");
-				// With no Area nodes the method returns before the comparison below, so a
-				// reflector whose areas were all removed is not flagged as changed here.
-				if (xNL.Count == 0)
-				{
-					return;
-				}
-				m_WavelengthAreas = new MTBReflectorWavelengthArea[xNL.Count];
+				// With no Area nodes the array is set to null and the comparison below still
+				// runs.
+				m_WavelengthAreas = (xNL.Count == 0) ? null : new MTBReflectorWavelengthArea[xNL.Count];
 
 				int i = 0;
 				foreach ( XmlNode x in xNL )
@@ -147,14 +143,13 @@ namespace ZENLELIO.MTB.MicControl
 			if (toCompare != null && !ConfigurationHasChanged)
 			{
 				MTBCtrlReflector re = (MTBCtrlReflector) toCompare;
-				// The new array is non-null here; a reflector with no areas on either side
-				// leaves its array null, which counts as a change on the old side.
-				if (re.m_WavelengthAreas == null || m_WavelengthAreas.Length != re.m_WavelengthAreas.Length)
+				// A reflector with no areas leaves its array null and counts 0 areas.
+				if (GetWavelengthAreaCount() != re.GetWavelengthAreaCount())
 				{
 					ConfigurationHasChanged = true;
 					return;
 				}
-				for (int i = 0; i < m_WavelengthAreas.Length; i++)
+				for (int i = 0; i < GetWavelengthAreaCount(); i++)
 				{
 					// This uses the != operator of the area type; without an overload it compares
 					// references, so two freshly parsed areas always differ.
