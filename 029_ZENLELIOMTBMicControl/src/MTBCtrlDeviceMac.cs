@@ -89,9 +89,9 @@ namespace ZENLELIO.MTB.MicControl
 
             if (m_CanPort.IsConnected && m_CanPort.SendReadMacHighLevel("VER", out reply, CanProcID))
             {
-                // Split() with no arguments splits on whitespace. The model is recognized only
+                // Split on whitespace and commas. The model is recognized only
                 // when "Version" and a model name appear as separate words.
-                String[] answers = reply.Split();
+                String[] answers = reply.Split(new char[] { ' ', '\t', '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 if (Array.IndexOf(answers, "Version") >= 0)
                 {
                     if (Array.IndexOf(answers, "MAC6000") >= 0)
