@@ -63,9 +63,9 @@ namespace ZENLELIO.MTB.Config
       if (focus > 1)
       {
         m_numObjectives = io.ReadShort(AurNode.Main, 24, 0xA1, 5, offset, 0, 1, 3);
-        // Counts above 7 are rejected as an invalid nosepiece position, so at most seven speed
+        // Counts above 8 are rejected as an invalid nosepiece position, so at most eight speed
         // sliders are ever filled.
-        if (m_numObjectives > 7)
+        if (m_numObjectives > 8)
         {
           throw new Exception(string.Format(CultureInfo.InvariantCulture, MTBConfigResource.GetResString("Exception.InvalidChangerPos"), MTBConfigResource.GetResString("Comp.Nosepiece")));
         }
