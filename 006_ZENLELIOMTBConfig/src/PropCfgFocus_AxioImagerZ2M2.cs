@@ -74,8 +74,8 @@ namespace ZENLELIO.MTB.Config
                 //read number of objectiv positions
                 m_numObjectives = configIO.ReadShort(PhxNode.Main, 24, 161, 5, descriptorDimension, 0, 1, 3);
 
-                // Only seven positions pass this check, so the eighth panel never becomes visible.
-                if (m_numObjectives > 7)
+                // Eight positions pass this check, one per speed panel.
+                if (m_numObjectives > 8)
                     throw new Exception(String.Format(CultureInfo.InvariantCulture, MTBConfigResource.GetResString("Exception.InvalidChangerPos"), MTBConfigResource.GetResString("Comp.Nosepiece")));
             }
 
