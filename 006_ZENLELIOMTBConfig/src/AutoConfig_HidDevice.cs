@@ -41,11 +41,22 @@ namespace ZENLELIO.MTB.Config
                 {
                     if (!conn.IsConnected)
                     {
-                        short procID2;
+                        short procID2 = 0;
                         MTBConfigCanServerCache serverCache = new MTBConfigCanServerCache();
 
                         // The port is opened only on a match and stays held by the connection.
-                        conn.Port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID2, "", CZCom_FormatFilter.CZCom_FormatFilter_HID, 0);
+                        try
+                        {
+                            conn.Port = serverCache.GetPort(conn.PortType, conn.PortNr, conn.AddrBaudrate, false, out procID2, "", CZCom_FormatFilter.CZCom_FormatFilter_HID, 0);
+                        }
+                        catch (System.Exception)
+                        {
+                            conn.Port = null;
+                        }
+                        if (conn.Port == null)
+                        {
+                            continue;
+                        }
                         conn.ProcID = procID2;
                         conn.IsConnected = true;
                     }
