@@ -387,6 +387,8 @@ namespace ZENLELIO.MTB.MicControl
             try
             {
                 int newPos = ReadPosition();
+                if( newPos == -1 )
+                    return;
                 int oldPos = m_Position;
 
                 UpdatePosition( newPos );
