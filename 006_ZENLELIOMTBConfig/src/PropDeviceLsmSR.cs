@@ -109,10 +109,10 @@ namespace ZENLELIO.MTB.Config
         if (childNode.Name == "Slave")
         {
           string slaveDevice = childNode.InnerText;
-          string childIdValue = childNode.Attributes["ChildId"].Value;
+          string childIdValue = childNode.Attributes["ChildId"] != null ? childNode.Attributes["ChildId"].Value : null;
           XmlNode myDeviceNode = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name='" + slaveDevice + "']");
           // check, if slave node is a direct child node from the selected META_SR_LSM node
-          if (myDeviceNode != null && myDeviceNode.Attributes["MyChildId"].Value == childIdValue)
+          if (myDeviceNode != null && myDeviceNode.Attributes["MyChildId"] != null && myDeviceNode.Attributes["MyChildId"].Value == childIdValue)
           {
             SetPrefixToAllChildNodes(myDeviceNode, prefix);
           }
@@ -346,7 +346,7 @@ namespace ZENLELIO.MTB.Config
               // Substring match on DisplayName; a name contained in another can select the wrong
               // device.
               XmlNode DevNodeOfCheckBox = configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName,'" + devName + "')]");
-              if (DevNodeOfCheckBox != null)
+              if (DevNodeOfCheckBox != null && DevNodeOfCheckBox["SimulationMode"] != null)
               {
                 DevNodeOfCheckBox["SimulationMode"].InnerText = (ctrl as CheckBox).Checked.ToString();
               }
