@@ -111,12 +111,12 @@ namespace ZENLELIO.MTB.Config
         if (childNode.Name == "Slave")
         {
           string slaveDevice = childNode.InnerText;
-          string childIdValue = childNode.Attributes["ChildId"].Value;
+          string childIdValue = childNode.Attributes["ChildId"] != null ? childNode.Attributes["ChildId"].Value : null;
           // The slave name goes straight into the XPath literal, so a name containing a single
           // quote breaks the query.
           XmlNode myDeviceNode = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name='" + slaveDevice + "']");
           // check, if slave node is a direct child node from the selected META_SR_LSM880 node
-          if (myDeviceNode != null && myDeviceNode.Attributes["MyChildId"].Value == childIdValue)
+          if (myDeviceNode != null && myDeviceNode.Attributes["MyChildId"] != null && myDeviceNode.Attributes["MyChildId"].Value == childIdValue)
           {
             SetPrefixToAllChildNodes(myDeviceNode, prefix);
           }
@@ -217,7 +217,7 @@ namespace ZENLELIO.MTB.Config
               // Matches by substring of DisplayName, so one name contained in another can select
               // the wrong device.
               XmlNode DevNodeOfCheckBox = configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName,'" + devName + "')]");
-              if (DevNodeOfCheckBox != null)
+              if (DevNodeOfCheckBox != null && DevNodeOfCheckBox["SimulationMode"] != null)
               {
                 // Writes "True" or "False"; a matched device lacking a SimulationMode element
                 // throws here.
