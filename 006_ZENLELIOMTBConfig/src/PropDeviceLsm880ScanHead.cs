@@ -268,7 +268,7 @@ namespace ZENLELIO.MTB.Config
                                     // contains, so a name that is part of another device's
                                     // DisplayName can hit the wrong device.
                                     XmlNode nd = configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName,'" + nodeName + "')]");
-                                    if (nd != null)
+                                    if (nd != null && nd["SimulationMode"] != null)
                                     {
                                         nd["SimulationMode"].InnerText = (ct as CheckBox).Checked.ToString();
                                     }
@@ -391,14 +391,14 @@ namespace ZENLELIO.MTB.Config
                 if (nd.Name == "Slave")
                 {
                     string devName = nd.InnerText;
-                    string rPlusChildId = nd.Attributes["ChildId"].Value;
+                    string rPlusChildId = nd.Attributes["ChildId"] != null ? nd.Attributes["ChildId"].Value : null;
 
                     // Looks up the slave device by name across the whole MTBConfiguration, not
                     // only under this node.
                     XmlNode ndDevice = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name='" + devName + "']");
                     // The Device is re-linked only if its MyChildId equals this Slave's ChildId. A
                     // matching Device without a MyChildId attribute throws here.
-                    if ((ndDevice != null) && (ndDevice.Attributes["MyChildId"].Value == rPlusChildId))
+                    if ((ndDevice != null) && ndDevice.Attributes["MyChildId"] != null && (ndDevice.Attributes["MyChildId"].Value == rPlusChildId))
                     {
                         SetPrefixToAllChildNodes(ndDevice, lightSource);
                     }
