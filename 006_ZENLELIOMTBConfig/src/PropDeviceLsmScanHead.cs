@@ -313,7 +313,7 @@ namespace ZENLELIO.MTB.Config
                                     // The lookup uses contains(), so the first device whose
                                     // DisplayName includes this text is updated.
                                     XmlNode canNodeSimulationMode = configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName,'" + displayName + "')]");
-                                    if (canNodeSimulationMode != null)
+                                    if (canNodeSimulationMode != null && canNodeSimulationMode["SimulationMode"] != null)
                                     {
                                         canNodeSimulationMode["SimulationMode"].InnerText = (ctrl as CheckBox).Checked.ToString();
                                     }
@@ -442,13 +442,13 @@ namespace ZENLELIO.MTB.Config
                 if (node.Name == "Slave")
                 {
                     string ChildName = node.InnerText;
-                    string ChildId = node.Attributes["ChildId"].Value;
+                    string ChildId = node.Attributes["ChildId"] != null ? node.Attributes["ChildId"].Value : null;
 
                     // A Slave entry only counts when a device with that Name also carries the
                     // matching MyChildId. Otherwise the device is not tagged.
                     XmlNode child = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name='" + ChildName + "']");
 
-                    if (child != null && child.Attributes["MyChildId"].Value == ChildId)
+                    if (child != null && child.Attributes["MyChildId"] != null && child.Attributes["MyChildId"].Value == ChildId)
                     {
                         SetPrefixToAllChildNodes(child, prefix);
                     }
