@@ -279,7 +279,7 @@ namespace ZENLELIO.MTB.Config
                             // substring of another device's name can hit that device instead. The
                             // first match in document order wins.
                             XmlNode xmlNo_Dev = configurationXmlNode.ParentNode.SelectSingleNode(".//Device[contains(@DisplayName,'" + devname + "')]");
-                            if (xmlNo_Dev != null)
+                            if (xmlNo_Dev != null && xmlNo_Dev["SimulationMode"] != null)
                             {
                                 xmlNo_Dev["SimulationMode"].InnerText = (control as CheckBox).Checked.ToString();
                             }
@@ -404,13 +404,13 @@ namespace ZENLELIO.MTB.Config
                 if (childNode.Name == "Slave")
                 {
                     string slavename = childNode.InnerText;
-                    string chidlId = childNode.Attributes["ChildId"].Value;
+                    string chidlId = childNode.Attributes["ChildId"] != null ? childNode.Attributes["ChildId"].Value : null;
                     // A slave is followed to its Device only when that device's MyChildId equals
                     // the slave's ChildId. This ties the prefixing to the device actually owned by
                     // this module. The lookup by Name alone could hit a device of the same name
                     // wired elsewhere.
                     XmlNode xmlNo_Can29Dev = configurationXmlNode.SelectSingleNode("ancestor::MTBConfiguration//Device[@Name='" + slavename + "']");
-                    if (xmlNo_Can29Dev != null && xmlNo_Can29Dev.Attributes["MyChildId"].Value == chidlId)
+                    if (xmlNo_Can29Dev != null && xmlNo_Can29Dev.Attributes["MyChildId"] != null && xmlNo_Can29Dev.Attributes["MyChildId"].Value == chidlId)
                     {
                         // Check childId
                         SetPrefixToAllChildNodes(xmlNo_Can29Dev, prefix);
