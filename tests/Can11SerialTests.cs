@@ -6,7 +6,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 7: a CAN11 stand (017 on 015/018), the serial text circulator (025), a USB-HID disk
+    /// A CAN11 stand (017 on 015/018), the serial text circulator (025), a USB-HID disk
     /// unit (012) and a serial stage controller (010) in simulation mode, served by the CAN-server
     /// and firmware stand-ins, driven from a client.
     /// </summary>
@@ -195,7 +195,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 28: the stand's changers and stops, the ApoTome's focus and phase and the Aurox
+        /// The stand's changers and stops, the ApoTome's focus and phase and the Aurox
         /// unit's changers, each from its catalogue template as the editor adds it, move on their
         /// own: each takes two values in turn while the others keep theirs, and a value out of its
         /// range is refused.
@@ -265,7 +265,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 54: the AttoArc lamp, picked in the lamp slot of the FluoArc device template as added,
+        /// The AttoArc lamp, picked in the lamp slot of the FluoArc device template as added,
         /// at its first level, takes two intensities in turn; each reads back.
         /// </summary>
         [Fact]

@@ -6,9 +6,9 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 9: stand-alone CAN29 parts of 043 (DL450) and 044 (WSB500 piezo focus)
+    /// Stand-alone CAN29 parts of 043 (DL450) and 044 (WSB500 piezo focus)
     /// in simulation mode, from the server's start: a client moves them and reads the result back.
-    /// Issue 37: the same for the REO, SyCop and WEGA parts (038, 043) from their templates.
+    /// The same for the REO, SyCop and WEGA parts (038, 043) from their templates.
     /// </summary>
     public class Can29PartsTests
     {
@@ -41,7 +41,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 38: the DL450's five parts from its catalogue template as added, each on a CAN id of its
+        /// The DL450's five parts from its catalogue template as added, each on a CAN id of its
         /// own: each changer takes 2 while the others keep theirs, the lamp and the servo take two values,
         /// a position past the changer's last is refused, and the server answers after the moves.
         /// </summary>
@@ -99,10 +99,10 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 37: the REO parts, each device from its catalogue template as the editor adds it, on
+        /// The REO parts, each device from its catalogue template as the editor adds it, on
         /// the REO node stand-in: the REO device's zooms, the nosepiece device's changers, the optics'
         /// axis and zooms, the focus, both photo tubes and both electronic modules' cold light sources.
-        /// Issue 42: the cold light sources also switch off and on.
+        /// The cold light sources also switch off and on.
         /// </summary>
         [Fact]
         public void REOTemplatePartsAreSetAndReadBack()
@@ -134,7 +134,7 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>Issue 37: the SyCop lamp, the analyzer tube and the three CLX000 LEDs from their templates; issue 42: the lamp switches off and on.</summary>
+        /// <summary>The SyCop lamp, the analyzer tube and the three CLX000 LEDs from their templates; the lamp switches off and on.</summary>
         [Fact]
         public void SyCopTemplatePartsAreSetAndReadBack()
         {
@@ -149,7 +149,7 @@ namespace MTB.Tests
                 for (int i = 2; i < 5; i++)
                 {
                     Continual(root.GetDevice(i), id, "MTBCLX000LEDLamp");
-                    // issue 42: each LED switched off and on reads it back, its brightness kept
+                    // each LED switched off and on reads it back, its brightness kept
                     IMTBLamp led = (IMTBLamp)root.GetDevice(i).GetComponent("MTBCLX000LEDLamp");
                     foreach (MTBOnOff onOff in new[] { MTBOnOff.Off, MTBOnOff.On })
                     {
@@ -161,7 +161,7 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>Issue 46: the REO device's coupled zoom couples off, on and off, and moves its observation zoom.</summary>
+        /// <summary>The REO device's coupled zoom couples off, on and off, and moves its observation zoom.</summary>
         [Fact]
         public void REOCoupledZoomCouplesAndMovesItsObservationZoom()
         {
@@ -182,7 +182,7 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>Issue 37: the WEGA optics' nosepiece, observation zoom and aperture stop from its template.</summary>
+        /// <summary>The WEGA optics' nosepiece, observation zoom and aperture stop from its template.</summary>
         [Fact]
         public void WEGATemplatePartsAreSetAndReadBack()
         {
@@ -261,7 +261,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 36: the focus stabilizer of the Autofocus and Definite Focus templates as added keeps
+        /// The focus stabilizer of the Autofocus and Definite Focus templates as added keeps
         /// its period and exclusive mode and stabilizes once.
         /// </summary>
         [Fact]

@@ -6,8 +6,8 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 6: a stand of the Can29Stands family (014, on 023) in simulation mode comes up with the
-    /// server, and a client moves its objective changer and its focus. Issue 20: the other stands
+    /// A stand of the Can29Stands family (014, on 023) in simulation mode comes up with the
+    /// server, and a client moves its objective changer and its focus. The other stands
     /// (008, 013, 016, 024, 037) likewise.
     /// </summary>
     [Collection("MTB server")]
@@ -187,7 +187,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 28: the Can29Stands parts, each from its catalogue template as the editor adds it:
+        /// The Can29Stands parts, each from its catalogue template as the editor adds it:
         /// the AxioImager D1's and Vario A2's changers move on their own and the D1 lamp switches on
         /// and off, the Albireo's LED and shutter are set, the Axioscope Lab's lamps and focus take
         /// their own values, the Pollux scanner offers its tray's slots.
@@ -262,7 +262,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 39: each part of a stand's template, as added, set to two values (a changer to 2
+        /// Each part of a stand's template, as added, set to two values (a changer to 2
         /// and back to 1, a continual part to a quarter and three quarters of its range) and read
         /// back, then once beyond its range, which a changer, servo or lamp refuses and an axis
         /// answers at its end (023); the other parts keep their positions (changers on one CAN id
@@ -370,7 +370,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 52: a client writes a text and a number into the Axio Imager's descriptors (its
+        /// A client writes a text and a number into the Axio Imager's descriptors (its
         /// template as added) in a write session and reads both back; the device reports each write.
         /// A double written outside a session reads back too.
         /// </summary>
@@ -403,7 +403,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 52: the Pollux's parfocal and parcentral values of an objective, set through its
+        /// The Pollux's parfocal and parcentral values of an objective, set through its
         /// microscope manager (the templates as added), read back as set.
         /// </summary>
         [Fact]
@@ -428,7 +428,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 52: the Axioscope Lab (its template as added, with its manager and nosepiece) with
+        /// The Axioscope Lab (its template as added, with its manager and nosepiece) with
         /// its simulation off, on the port of a simulated device whose firmware holds the stand's
         /// descriptors and the nosepiece: the objective changer takes its objectives from the
         /// nosepiece descriptor (0x1410).
@@ -460,7 +460,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 53: the Aquila's microscope manager (its template as added) offers immersion
+        /// The Aquila's microscope manager (its template as added) offers immersion
         /// handling; a client creates an immersion and primes it, each synchronously, and reads
         /// both back with the working state idle again; the changes and completions are reported.
         /// </summary>

@@ -7,7 +7,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 5: the CAN29 devices of the shipped configuration run in simulation on the CAN-server
+    /// The CAN29 devices of the shipped configuration run in simulation on the CAN-server
     /// and firmware stand-ins, driven from a client in another process.
     /// </summary>
     [Collection("MTB server")]

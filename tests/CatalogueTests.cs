@@ -21,7 +21,7 @@ namespace MTB.Tests
         /// <summary>Templates known not to start yet, with the reason.</summary>
         static readonly string[] KnownFailing =
         {
-            // issue 20: the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
+            // the Pollux objective changer (037 Init: the stage) and slide scanner (FinishInitialization: the
             // nosepiece) use components of the main device; on a device of their own they do not start
             "MTBCtrlLoaderDevicePollux", "MTBCtrlObjectiveChangerDevicePollux",
         };
@@ -92,7 +92,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 27: the template as the editor added, saved and reloaded it (CatalogueEdits) without an
+        /// The template as the editor added, saved and reloaded it (CatalogueEdits) without an
         /// error box; the server started on the saved file serves each component and reports the device
         /// (of a component put on a port: the device holding it) connected where its class can.
         /// </summary>

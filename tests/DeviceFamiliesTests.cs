@@ -6,7 +6,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 8: each device family of 026-036 comes up in simulation from the server's start (the
+    /// Each device family of 026-036 comes up in simulation from the server's start (the
     /// configuration holds only that device) and a client performs its main action and reads the
     /// result back.
     /// </summary>
@@ -26,7 +26,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 36: the Linkam from its template as added: the stage temperature is set, the vacuum
+        /// The Linkam from its template as added: the stage temperature is set, the vacuum
         /// limit (mbar, rescaled to the controller's limits) set to two values and read back, one past
         /// the limits refused.
         /// </summary>
@@ -84,7 +84,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 36: the PeCon incubation from its template as added: each channel's and sensor's set
+        /// The PeCon incubation from its template as added: each channel's and sensor's set
         /// value and each fan's speed set to two values and read back, one past the scale refused; the
         /// channels and the humidity sensor switched on and off; the temperature switch moved.
         /// </summary>
@@ -188,7 +188,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 36: the X-Cite from its template as added: the lamp's intensity (the iris opening)
+        /// The X-Cite from its template as added: the lamp's intensity (the iris opening)
         /// set to two values and read back, one past the scale refused; every changer it brings moves.
         /// </summary>
         [Fact]

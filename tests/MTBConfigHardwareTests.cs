@@ -286,7 +286,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 18: the Aurora stand of the catalogue, added as the editor adds it and set to the
+		/// The Aurora stand of the catalogue, added as the editor adds it and set to the
 		/// simulated stand's port, shows its page, writes and reports through the classes its entry names.
 		/// </summary>
 		[Fact]
@@ -342,7 +342,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 28: the auto-focus and Definite Focus 2 pages of the catalogue's templates, added as
+		/// The auto-focus and Definite Focus 2 pages of the catalogue's templates, added as
 		/// the editor adds them and set to the simulated unit's port, download their files to the
 		/// unit without an error.
 		/// </summary>
@@ -424,7 +424,7 @@ namespace MTB.Tests
 	}
 
 	/// <summary>
-	/// Issue 34: the editor's pages that talk to their device, each on the catalogue template as the list's
+	/// The editor's pages that talk to their device, each on the catalogue template as the list's
 	/// Add puts it in the active configuration, simulated (Simulate All) and applied, with a client in, so
 	/// the server runs the saved configuration's simulated devices.
 	/// </summary>
@@ -464,7 +464,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 45: auto-configuration on each template whose slots name an AutoConfigClass: the template, the
+		/// Auto-configuration on each template whose slots name an AutoConfigClass: the template, the
 		/// element selected (its Name) and what the scan puts under the device (an XPath from it).
 		/// </summary>
 		public static IEnumerable<object[]> AutoConfigurations()
@@ -502,7 +502,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 45: a CSU whose shutter slot holds another shutter: Auto Config puts the CSU's motorised shutter
+		/// A CSU whose shutter slot holds another shutter: Auto Config puts the CSU's motorised shutter
 		/// back (its inquiry answered with a digit above 0: "mot"); Apply keeps it.
 		/// </summary>
 		[Fact]
@@ -516,7 +516,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 49: the configuration page's Create Report, then Write Configuration To Hardware, on each template
+		/// The configuration page's Create Report, then Write Configuration To Hardware, on each template
 		/// that names a report or a writer: the template, what the report holds ('|' between) and what a report
 		/// holds after the write (null: the template names no writer).
 		/// </summary>
@@ -819,7 +819,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 51: the Axio Imager (Phoenix) added as the editor adds it and applied: a client walking the light
+		/// The Axio Imager (Phoenix) added as the editor adds it and applied: a client walking the light
 		/// path nodes of a branch from its first part reaches the stand's parts of that branch in the order light
 		/// passes them.
 		/// </summary>
@@ -841,7 +841,7 @@ namespace MTB.Tests
 			LightPath("MTBCtrlDevicePhoenix", "ReflectedLight", "MTBRLHalogenLamp|MTBRLLEDLamp|MTBLampChanger|MTBRLPortLSMChanger|MTBRLExtFilterWheelChanger|MTBRLFilterChanger1|MTBRLFilterChanger2|MTBRLVirtualFilterChanger|MTBRLAttenuator|MTBFLAttenuator|MTBRLShutter|MTBRLApertureStop|MTBRLFieldStop|MTBReflectorChanger|MTBObjectiveChanger");
 		}
 
-		/// <summary>Issue 51: per light path of a family (but the Axio Imager's, above): the template, the branch, its parts in order.</summary>
+		/// <summary>Per light path of a family (but the Axio Imager's, above): the template, the branch, its parts in order.</summary>
 		public static IEnumerable<object[]> LightPaths()
 		{
 			return new[]
@@ -898,7 +898,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 54: the changer element classes on the positions of the catalogue's changers: the template added,
+		/// The changer element classes on the positions of the catalogue's changers: the template added,
 		/// the catalogue element put on a position slot by the list's Replace ("element=node", the element found within
 		/// those named before it, '/' between; or null), and what a client reads of a position through the element's
 		/// interface ("MTBId/index:Interface.Property=value", a method "Interface.Method()=value", ';' between).
@@ -961,9 +961,9 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 57: parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
+		/// Parts on the Aquila's slots that its writers read by id: its lamp changer on lamp mirror 1 (13160),
 		/// a camera adapter of magnification 1.6 placed on the left sideport (13133) and a DIC 2 on the condenser's
-		/// first position (13180), and (issue 60) the tube camera port adapter on its tube's camera port (13150). Write
+		/// first position (13180), and the tube camera port adapter on its tube's camera port (13150). Write
 		/// Configuration To Hardware gives the lamp mirror (light manager entry 46, a byte) 2, writes "1.6x" to the ports
 		/// descriptor (entry 113), the adapter's "0.5x" to it (entry 117) and the firmware's "TL_Dic2" to the condenser's (53).
 		/// </summary>
@@ -984,7 +984,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 57: the REO nosepiece (MTBCtrlObjectiveChangerREO) on the objective changer device, a plan 10x on its
+		/// The REO nosepiece (MTBCtrlObjectiveChangerREO) on the objective changer device, a plan 10x on its
 		/// second position: Write Configuration To Hardware sets each slot of the SyCop (node 44, 208/51) to the index
 		/// of the objective label (208/54) naming its objective, "EMPTY" for a plain position.
 		/// </summary>
@@ -1004,7 +1004,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 57: parts on the Aurora's slots that its writers read by id: a lamp changer put on the right lamp mirror
+		/// Parts on the Aurora's slots that its writers read by id: a lamp changer put on the right lamp mirror
 		/// (15046; the left, 15026, holds the stand's own, neither manual) and the eyepiece on its 2TV tube's port (10160):
 		/// Write Configuration To Hardware sends the lamp mirror value 1 (right) and the eyepiece's field of view, 23.
 		/// </summary>
@@ -1022,7 +1022,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 60: the REO photo intermediate tube's changer with the eyepiece put on its eyepiece port (14270):
+		/// The REO photo intermediate tube's changer with the eyepiece put on its eyepiece port (14270):
 		/// Write Configuration To Hardware sends the index of the eyepiece's AutoConfigID among the labels its node 44
 		/// holds as the active label, which names the eyepiece.
 		/// </summary>
@@ -1044,7 +1044,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 60: parts on the Axioscope Lab's slots that its writers read through their links: the tube camera port
+		/// Parts on the Axioscope Lab's slots that its writers read through their links: the tube camera port
 		/// adapter (0.5x) on its tube lens changer's camera port (16020), beside the eyepiece on its eyepiece port (16010),
 		/// and an LED output device of 385 nm on its RL lamp's LED output (16030): Write Configuration To Hardware writes
 		/// "0.5x" to the root descriptor's entry 68, the eyepiece's field of view, 23, to entry 67 and the wavelength,
@@ -1067,7 +1067,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 60: the Aurora's eyepiece moved from its 2TV tube's port (10160, then none) to the sideport changer's
+		/// The Aurora's eyepiece moved from its 2TV tube's port (10160, then none) to the sideport changer's
 		/// eyepiece port (15170), the tube camera port adapter (magnification 0.5) put on its camera port (15171): Write
 		/// Configuration To Hardware (WriteConfigAuroraTube, the 2TV tube's writer finding no field of view) sends the
 		/// eyepiece's field of view, 23, to root entry 67 and "0.5x" to the ports descriptor (entry 117).
@@ -1090,7 +1090,7 @@ namespace MTB.Tests
 		}
 
 		/// <summary>
-		/// Issue 60: parts on the Axio Imager's (Phoenix) slots that its tube and side port writers read through their
+		/// Parts on the Axio Imager's (Phoenix) slots that its tube and side port writers read through their
 		/// links: the tube camera port adapter (0.5x) on the tube shutter's camera port (10166), the eyepiece moved from
 		/// the 2TV tube's port (10160) to the tube shutter's (10165; a stand serves one eyepiece) and a camera adapter 1x
 		/// on the side port (10167): Write Configuration To Hardware writes "0.5x" (root entry 0x44), the eyepiece's

@@ -234,7 +234,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 35: the component list keeps one entry per text, so each slot of the catalogue offers
+        /// The component list keeps one entry per text, so each slot of the catalogue offers
         /// its templates under texts of their own (as MainForm.UpdateComponentList makes them); the
         /// CSU's own emission filter changer, hidden behind the Pollux one before, is put back into
         /// its slot through the list's Add and served.
@@ -601,7 +601,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 50: a user component made in its Options dialog (the menu handler, the index of its type in the
+        /// A user component made in its Options dialog (the menu handler, the index of its type in the
         /// dialog or -1, no handler: a catalogue entry), put on the slot of a changer position of a device
         /// template (the configuration's only device, put on the 2TV tube's back port where named), the
         /// slot's child id, the MTBId serving it, and what a client reads of it ({0}: the user component's name, {1}: its name shown).

@@ -141,7 +141,7 @@ namespace MTB.Tests
     }
 
     /// <summary>
-    /// Issue 12: the monitor GUI (047), each job from the program's start, against the server of
+    /// The monitor GUI (047), each job from the program's start, against the server of
     /// tests/ServerRun.cs (or, for NOMTB, the CAN-server stand-in in this process).
     /// </summary>
     public class MonitorTests

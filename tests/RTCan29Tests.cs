@@ -5,7 +5,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 9: a CAN29 device of the real-time family (051, in MTBRTKernel) in simulation mode,
+    /// A CAN29 device of the real-time family (051, in MTBRTKernel) in simulation mode,
     /// from the server's start: a client switches its stand-alone relais and reads it back.
     /// </summary>
     public class RTCan29Tests

@@ -6,7 +6,7 @@ using ZENLELIO.MTB.MicControl;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 9: CAN29 devices of the stand and slide-scanner parts (042, 037) in simulation mode,
+    /// CAN29 devices of the stand and slide-scanner parts (042, 037) in simulation mode,
     /// from the server's start: the statistics log of a stand's interface device is read, and a
     /// trigger controller's mode is set and read back.
     /// </summary>
@@ -129,7 +129,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 38: the Vitro's focus mode from the templates of its interface, focus and Z positioning
+        /// The Vitro's focus mode from the templates of its interface, focus and Z positioning
         /// devices as added, its elements of the focus mode class it reads (coarse first, as 042 starts
         /// it): the stand's focus mode key is answered, in coarse mode without a switch (042), and the
         /// server answers after it.
@@ -153,7 +153,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 46: the Vitro trigger from its template as added: its Firefly mode's registers are
+        /// The Vitro trigger from its template as added: its Firefly mode's registers are
         /// written to the node and read back from it.
         /// </summary>
         [Fact]
@@ -171,7 +171,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 46: the Pollux's virtual key (the main and loader devices from their templates) is
+        /// The Pollux's virtual key (the main and loader devices from their templates) is
         /// acknowledged and reported: True, and the key event raised.
         /// </summary>
         [Fact]
@@ -192,7 +192,7 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>Issue 46: a Pollux pulse generator's definition (reflector device template) reads back as set.</summary>
+        /// <summary>A Pollux pulse generator's definition (reflector device template) reads back as set.</summary>
         [Fact]
         public void PolluxPulseGeneratorDefinitionReadsBack()
         {
@@ -211,7 +211,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 54: the 3Dx joystick picked in the slot of the Vitro stage device's template as added,
+        /// The 3Dx joystick picked in the slot of the Vitro stage device's template as added,
         /// with the Vitro focus and its interface device, whose focus mode changer switches the joystick's
         /// LED: the simulated joystick plugged in beside the stage device is found, its cap pushed along z
         /// (report 1, Tz 300) for half a second moves the focus up, let go (centred) stops it there.
@@ -238,7 +238,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 54: the Megatron joystick (TRY10) picked in the slot of the Vitro stage device's template as
+        /// The Megatron joystick (TRY10) picked in the slot of the Vitro stage device's template as
         /// added, a simulated one plugged in: its stick pushed along x for half a second moves the stage's X
         /// axis, let go (centred) stops it there; Y stays.
         /// </summary>
@@ -266,7 +266,7 @@ namespace MTB.Tests
             }
         }
 
-        /// <summary>Issue 63: the Megatron joystick's stick pushed along x, let go, and pushed the same way again moves the X axis again.</summary>
+        /// <summary>The Megatron joystick's stick pushed along x, let go, and pushed the same way again moves the X axis again.</summary>
         [Fact]
         public void VitroMegatronJoystickMovesTheStageAgainAfterALetGo()
         {

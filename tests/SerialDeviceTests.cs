@@ -5,7 +5,7 @@ using ZENLELIO.MTB.Api;
 namespace MTB.Tests
 {
     /// <summary>
-    /// Issue 9: the serial devices of 039-046 in simulation mode, from the server's start (the
+    /// The serial devices of 039-046 in simulation mode, from the server's start (the
     /// configuration holds only that device): a client performs the main action and reads it back.
     /// </summary>
     public class SerialDeviceTests
@@ -175,7 +175,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 38: the MiniMot stage from its catalogue template as added: each axis (channel 1 and 2,
+        /// The MiniMot stage from its catalogue template as added: each axis (channel 1 and 2,
         /// each with the software limits it reads) takes two positions while the other keeps its own,
         /// and a target past the axis's range is refused.
         /// </summary>
@@ -198,7 +198,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 38: the CSU's shutter from the device template as added opens and closes ("SHO" and
+        /// The CSU's shutter from the device template as added opens and closes ("SHO" and
         /// "SHC", read as "SH ?") and refuses a third position; the template has no slot for the plain
         /// CSU changer, which has no command.
         /// </summary>
@@ -221,7 +221,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 54: the batch commander of the Lambda 10-3 from its device template as added sets the
+        /// The batch commander of the Lambda 10-3 from its device template as added sets the
         /// controller's wheel and shutter at once (start of batch, each one's byte, end of batch); each
         /// reads its new position, a part given no position keeps its own.
         /// </summary>

@@ -245,7 +245,7 @@ namespace MTB.Tests
         }
 
         /// <summary>
-        /// Issue 54: the manual parts of the dummy microscope's template and a Digiport on the Axio
+        /// The manual parts of the dummy microscope's template and a Digiport on the Axio
         /// Imager's camera port, each as the editor adds it: the changers take the position they are set
         /// to by hand (the optovar's elements its optovars), the beam combiner, camera info and Digiport
         /// read as configured, the object is served.
