@@ -1,5 +1,5 @@
 // Stand-in for the CAN communication server's port coclass BelbeNia.PortClass (COM server, not
-// available here; its [ComImport] declaration is 005 Interop.BelbeNia.PortClass.cs). The port keeps the
+// available here; its [ComImport] declaration is projects/Interop.BelbeNia/BelbeNia/Interop.BelbeNia.PortClass.cs). The port keeps the
 // settings it is given and hands out process IDs; it opens when a simulated device is attached to
 // its port type and number on the in-process bus (SimulatedBus.cs). CAN29 messages go to that
 // device, its answers come back as the read result or as ReceivedCANMessageSync (answers during

@@ -1,5 +1,5 @@
 // Stand-in for the CAN communication server's simulation coclass BelbeNia.SimulationClass (COM
-// server, not available here; its [ComImport] declaration is in 005 BelbeNia.cs). It keeps the
+// server, not available here; its [ComImport] declaration is in projects/Interop.BelbeNia/BelbeNia/BelbeNia.cs). It keeps the
 // simulation mode it is given; Connect succeeds when a simulated device is attached to the port
 // on the in-process bus (SimulatedBus.cs). HID devices are not simulated.
 using System;

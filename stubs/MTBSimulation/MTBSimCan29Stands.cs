@@ -1,6 +1,6 @@
 // Stand-in for the simulated device firmware (assembly MTBSimulation): the components of a
 // simulated CAN29 stand (the Can29Stands family of 023). All sit on the stand's node and are told
-// apart by command number and CAN ID; the numbers are those of 023/MTBCan29StandsConstants.cs
+// apart by command number and CAN ID; the numbers are those of projects/MTBKernel/ZENLELIO/MTB/MicControl/MTBCan29StandsConstants.cs
 // (the changers of the AxioImager D1 and Vario A2 of 013: command number 161).
 // The stand monitors always (it reports monitoring on): reads are answered with class 0x05, moves
 // report position and settle on the bus (class 0x07) and end with the completion the kernel waits for.

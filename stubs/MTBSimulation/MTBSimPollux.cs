@@ -1,5 +1,5 @@
 // Stand-in for the simulated firmware (assembly MTBSimulation): the slide loader of a Pollux slide
-// scanner (037), on command number 0xA1 of 037's PolluxScannerProtocol.cs. It keeps the scan
+// scanner (037), on command number 0xA1 of 037's projects/MTBKernel/ZENLELIO/MTB/MicControl/PolluxScannerProtocol.cs. It keeps the scan
 // position (sub 4), the slot of the tray loaded (sub 5 loads, sub 6 unloads; 0: none), the slots'
 // LED states (sub 3), the system working state (sub 2) and the access lock (sub 1). Reads
 // (class 0x18) are answered with class 7; commands (class 0x19) report the new state with class 7
