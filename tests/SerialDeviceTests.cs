@@ -194,6 +194,8 @@ namespace MTB.Tests
                     Assert.True(Eventually(() => stage.YAxis.GetPosition("µm") == y && stage.XAxis.GetPosition("µm") == y / 2), y.ToString());
                 }
                 Assert.False(stage.YAxis.SetPosition(id, 150000.0, "µm", MTBCmdSetModes.Synchronous));
+                // the stage refuses a move that one of its axes refuses
+                Assert.False(stage.SetPosition(id, 150000.0, 0.0, "µm", MTBCmdSetModes.Synchronous));
             }
         }
 

@@ -281,8 +281,9 @@ namespace ZENLELIO.MTB.MicControl
             // Both axes are started asynchronously so they move at the same time, and the
             // synchronous wait, if any, is done once for the whole stage.
             bool result = m_XAxis.SetPositionCmd(xPosition, MTBCmdSetModes.Async, timeout);
-            // The |= here means the result is true if either axis accepted the command.
-            result |= m_YAxis.SetPositionCmd(yPosition, MTBCmdSetModes.Async, timeout);
+            // The &= here means the result is true only if both axes accepted the command; the
+            // y axis is sent its command even if the x axis refused.
+            result &= m_YAxis.SetPositionCmd(yPosition, MTBCmdSetModes.Async, timeout);
 
             // wait for axis synced ?
             bool syncFinished = true;
