@@ -366,6 +366,9 @@ namespace MTB.Tests
                 Assert.Equal(1000.0, x, 1);
                 Assert.Equal(-2000.0, y, 1);
 
+                // a synchronous move given 1 ms reports that the stage has not arrived yet
+                Assert.False(stage.SetPosition(-1000.0, 2000.0, "µm", MTBCmdSetModes.Synchronous, 1));
+
                 // a configuration change compares the axes with the running ones
                 run.Connection.GetConfiguration(clientID).ConfigChanged();
             }

@@ -415,9 +415,9 @@ namespace ZENLELIO.MTB.MicControl
             int xPos = m_XAxis.GetPositionADValue(xPosition, unit, mode);
             int yPos = m_YAxis.GetPositionADValue(yPosition, unit, mode);
 
-            // The timeout argument is not passed on, and -1 is sent instead. SetPositionCmd then
-            // falls back to m_SyncTimeout.
-            return SetPositionCmd(xPos, yPos, mode, -1);
+            // The timeout argument is passed on; a value below zero makes SetPositionCmd fall back
+            // to m_SyncTimeout.
+            return SetPositionCmd(xPos, yPos, mode, timeout);
         }
         /// <summary>
         /// Sets the XY-stage position in the given unit
@@ -465,9 +465,8 @@ namespace ZENLELIO.MTB.MicControl
             int xPos = m_XAxis.GetPositionADValue(xPosition, unit, mode);
             int yPos = m_YAxis.GetPositionADValue(yPosition, unit, mode);
 
-            // The timeout argument is not passed on, and -1 is sent instead, as in the other
-            // overloads.
-            return SetPositionCmd(xPos, yPos, mode, -1);
+            // The timeout argument is passed on, as in the overload without a client ID.
+            return SetPositionCmd(xPos, yPos, mode, timeout);
         }
         /// <summary>
         /// Sets the XY-stage position in the given unit
