@@ -30,11 +30,12 @@ namespace ZENLELIO.MTB.MicControl
         /// <param name="state">Oilstop state.</param>
         public void OnOilStopChanged(bool state)
         {
-            // An unchanged state raises no event, and m_OilStopActive is never written here.
+            // An unchanged state raises no event; a new one is kept for the next report.
             if (state == m_OilStopActive)
             {
                 return;
             }
+            m_OilStopActive = state;
 
             // Invoke event
             if (MTBOilStopChangedEvent != null)
