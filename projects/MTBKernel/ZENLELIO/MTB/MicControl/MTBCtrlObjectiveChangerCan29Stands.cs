@@ -64,10 +64,10 @@ namespace ZENLELIO.MTB.MicControl
 		/// </param>
 		public void OnOilStopChanged(bool state)
 		{
-			// Calls with an unchanged state fire no event. m_OilStopActive is only changed through
-			// the OilStopActive setter.
+			// Calls with an unchanged state fire no event; a new state is kept for the next call.
 			if (state == m_OilStopActive)
 				return;
+			m_OilStopActive = state;
 
 			if (MTBOilStopChangedHandler != null)
 			{
