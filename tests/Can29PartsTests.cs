@@ -239,7 +239,8 @@ namespace MTB.Tests
 
         /// <summary>
         /// The lamp of the device is switched off and on twice (asynchronously, its only mode), reads
-        /// Off and On back when its report is in, and comes back on at the brightness it had.
+        /// Off and On back when its report is in, and comes back on at the brightness it had, also
+        /// after it was switched off again while off.
         /// </summary>
         static void OnOff(IMTBDevice device, string id, string mtbId)
         {
@@ -258,6 +259,13 @@ namespace MTB.Tests
                 Assert.Equal(MTBOnOff.On, lamp.GetOnOff());
                 Assert.Equal(brightness, lamp.GetPosition("%"), 1);
             }
+            // switched off once more while off, it still comes back on at its brightness
+            Assert.True(lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async), mtbId);
+            Assert.True(sink.Settled.WaitOne(5000), mtbId);
+            lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async);
+            Assert.True(lamp.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Async), mtbId);
+            Assert.True(sink.Settled.WaitOne(5000), mtbId);
+            Assert.Equal(brightness, lamp.GetPosition("%"), 1);
         }
 
         /// <summary>

@@ -288,9 +288,10 @@ namespace ZENLELIO.MTB.MicControl
 			if (onOff == MTBOnOff.Off)
 			{
 				value = 0;
-				// Stores the brightness before switching off so that switching on can restore it;
-				// turning on with nothing stored fails.
-				if (m_Position >= 0)
+				// Stores the brightness before switching off so that switching on can restore it; a
+				// lamp already off (brightness 0) keeps the stored one. Turning on with nothing
+				// stored fails.
+				if (m_Position > 0)
 					m_LastPosition = m_Position;
 			} 
 			else if (m_LastPosition >= 0)
