@@ -277,7 +277,7 @@ namespace MTB.Tests
 
         static readonly string Palm =
             "<Device Class='MTBCtrlDevicePalm,MTBKernel' Name='Palm' DisplayName='Palm Stage' External='false' CanNode='0' PortType='RS232' PortNo='9' PortBaudAddr='9600' RTSCTS='false'>" +
-            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPalm</SimulationClass><Components>" +
+            "<SimulationMode>true</SimulationMode><SimulationClass>ZENLELIO.MTB.Simulation.MTBSimPalm</SimulationClass><Simulation><Travel>400000</Travel></Simulation><Components>" +
             "<Component Class='MTBCtrlStagePalm,MTBKernel' Name='PalmStage' DisplayName='Stage' MTBId='MTBStage'><Motorization>2</Motorization>" +
             SerialAxis("Palm", "X", 50000) + SerialAxis("Palm", "Y", 50000) + "</Component></Components></Device>";
 
@@ -285,6 +285,18 @@ namespace MTB.Tests
         public void PalmStageMovesToXY()
         {
             StageMovesToXY(Palm);
+            // X driven onto its lower limit switch (at -40000 µm) and 10000 µm back is off it again
+            using (CanServerRun run = Run(Palm))
+            {
+                string clientID;
+                IMTBContinual x = (IMTBContinual)Component(run, "MTBStageAxisX", out clientID);
+                x.SetPosition(clientID, -45000.0, "µm", MTBCmdSetModes.Synchronous);
+                for (int i = 0; i < 50 && x.IsOnHWLimit == MTBLimits.None; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal(MTBLimits.Lower, x.IsOnHWLimit);
+                Assert.True(x.SetPosition(clientID, -30000.0, "µm", MTBCmdSetModes.Synchronous));
+                Assert.Equal(MTBLimits.None, x.IsOnHWLimit);
+            }
         }
 
         static readonly string SCD5 =

@@ -2,7 +2,9 @@
 // serial port: text commands ending in '#'. Reads ("RR#", "0STAT#", "0RP#", "RS#") are answered
 // at once; other commands answer later as Palm messages (bytes): the move mode, the speed, and
 // at the end of a positioning ("0PXY#x,y,speed,mode") the reached position ("0RE").
-// The stage keeps its position and speed and is initialized and calibrated.
+// The stage keeps its position and speed and is initialized and calibrated. With a <Simulation>
+// Travel, its limit switches sit at -Travel and +Travel: a move stops there and, after the "0RE",
+// reports the switch ("0LHWX,L", R for the upper one).
 using System;
 using System.Threading;
 using BelbeNia;
@@ -31,8 +33,8 @@ namespace ZENLELIO.MTB.Simulation
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				string palm = Request(msgType, data) as string;
-				if (palm != null)
-					reply(CZCom_MessageType.CZCom_MessageType_Palm, sourceAddr, destAddr, 0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes(palm));
+				foreach (string message in palm == null ? new string[0] : palm.Split('\n'))
+					reply(CZCom_MessageType.CZCom_MessageType_Palm, sourceAddr, destAddr, 0, 0, 0, 0, System.Text.Encoding.ASCII.GetBytes(message));
 			});
 		}
 
@@ -64,9 +66,20 @@ namespace ZENLELIO.MTB.Simulation
 					Thread.Sleep(100);	// the move takes its time
 					m_X = Int32.Parse(args[0]);
 					m_Y = Int32.Parse(args[1]);
-					return "0RE" + m_X + "," + m_Y;
+					string switches = Limit("X", ref m_X) + Limit("Y", ref m_Y);
+					return "0RE" + m_X + "," + m_Y + switches;
 			}
 			return null;
+		}
+
+		// Stops the axis at the limit switch it would pass and returns the switch's report.
+		private string Limit(string axis, ref int position)
+		{
+			int travel = Int32.Parse(Setting("Travel") ?? Int32.MaxValue.ToString());
+			if (Math.Abs(position) < travel)
+				return "";
+			position = Math.Sign(position) * travel;
+			return "\n0LHW" + axis + "," + (position < 0 ? "L" : "R");
 		}
 	}
 }

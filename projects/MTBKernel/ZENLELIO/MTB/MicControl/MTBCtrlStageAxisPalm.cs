@@ -466,16 +466,16 @@ namespace ZENLELIO.MTB.MicControl
             {
                 case MTBLimits.Lower:
                     // The lower hardware limit counts as left only after moving HWLIMITDISTANCE
-                    // away from where it was hit, e.g. hit at 0 clears at -10000 or below; this
+                    // away from where it was hit, e.g. hit at 0 clears at 10000 or above; this
                     // hysteresis stops the state toggling near the switch.
-                    if (m_Position <= m_HWLimitPosition - HWLIMITDISTANCE)
+                    if (m_Position >= m_HWLimitPosition + HWLIMITDISTANCE)
                     {
                         OnHWLimitReached(false, m_IsOnLimit);
                         m_IsOnLimit = MTBLimits.None;
                     }
                     break;
                 case MTBLimits.Upper:
-                    if (m_Position >= m_HWLimitPosition + HWLIMITDISTANCE)
+                    if (m_Position <= m_HWLimitPosition - HWLIMITDISTANCE)
                     {
                         OnHWLimitReached(false, m_IsOnLimit);
                         m_IsOnLimit = MTBLimits.None;
@@ -486,14 +486,14 @@ namespace ZENLELIO.MTB.MicControl
             {
                 case MTBLimits.Lower:
                     // Same hysteresis for software limits with a fixed 2000 step.
-                    if (m_Position <= m_SWLimitPosition - 2000)
+                    if (m_Position >= m_SWLimitPosition + 2000)
                     {
                         OnSWLimitReached(false, m_IsOnSWLimit);
                         m_IsOnSWLimit = MTBLimits.None;
                     }
                     break;
                 case MTBLimits.Upper:
-                    if (m_Position >= m_SWLimitPosition + 2000)
+                    if (m_Position <= m_SWLimitPosition - 2000)
                     {
                         OnSWLimitReached(false, m_IsOnSWLimit);
                         m_IsOnSWLimit = MTBLimits.None;
