@@ -51,7 +51,7 @@ namespace ZENLELIO.MTB.MicControl
         // caution: necessity that there is an event from can server which
         // informs that ringbuffermode is finished after receiving
         // 'last' position in strobe !
-        private AutoResetEvent                m_StopRingbufferCompletedEvent;
+        private ManualResetEvent              m_StopRingbufferCompletedEvent;
 
 
         // DG4 strobes
@@ -95,7 +95,7 @@ namespace ZENLELIO.MTB.MicControl
             Array.Clear( m_AttenuatorPositionList, 0, maxTriggerPositionListLength );
             Array.Clear( m_ExcitationPositionList, 0, maxTriggerPositionListLength );
 
-            m_StopRingbufferCompletedEvent = new AutoResetEvent(false);
+            m_StopRingbufferCompletedEvent = new ManualResetEvent(false);
 
             m_PortsController = null;
             m_PortsControllerType = null;
@@ -630,15 +630,17 @@ namespace ZENLELIO.MTB.MicControl
                     // an earlier stop cannot satisfy these waits. The timeout worker is queued on
                     // every stop. In sync mode the caller also waits; timeout <= 0 means 10000 ms.
                     ThreadPool.QueueUserWorkItem(new WaitCallback(WaitStopTriggerBufferMode), null);
-
-                    // in synchronous mode wait until ringbuffer mode is finished
-                    if ((cmdSetMode & ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous) == ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous)
-                    {
-                        // catching timed out waithandles is done in the thread
-                        m_StopRingbufferCompletedEvent.WaitOne(
-                                timeout <= 0 ? 10000 : timeout);
-                    }
                 }
+            }
+
+            // in synchronous mode wait until ringbuffer mode is finished; the wait is outside the
+            // lock, which FinishStopTriggerBufferMode takes to complete the stop
+            if (triggerMode == ZENLELIO.MTB.Api.MTBTriggerMode.Undefined &&
+                (cmdSetMode & ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous) == ZENLELIO.MTB.Api.MTBCmdSetModes.Synchronous)
+            {
+                // catching timed out waithandles is done in the thread
+                m_StopRingbufferCompletedEvent.WaitOne(
+                        timeout <= 0 ? 10000 : timeout);
             }
 
             // For a stop, this only reports whether 242 was sent. m_TriggerMode stays RingBuffer
