@@ -308,6 +308,8 @@ namespace MTB.Tests
             user.Load(Path.Combine(m_Server.DataDir, "UserComponents.xml"));
             foreach (string type in new[] { "Reflector", "ExcitationFilter", "Beamsplitter", "DoubleCameraSplitter", "GreyFilter", "UserPiezofocus" })
                 Assert.NotNull(user.SelectSingleNode("/UserComponents/Nodes/Node[@Type='" + type + "']"));
+            // the new piezo focus opens again as the objective type it was made with
+            Assert.Equal(0, Field<ComboBox>(new ZENLELIO.MTB.Config.NewPiezoFocus(configuration, doc), "comboBoxType").SelectedIndex);
             connection.Logout(id);
         }
 

@@ -46,8 +46,8 @@ namespace ZENLELIO.MTB.Config
 		private System.Windows.Forms.NumericUpDown numericUpDownSettleTime;
 		private XmlDocument m_XmlConfiguration;
 		/// <summary>
-		/// Written into PiezoFocusType. On loading, only an exact "Objective" maps to combo index
-		/// 0; any other text, including the template's "ObjectivePiezo", maps to index 1.
+		/// Written into PiezoFocusType, the new entry's template included. On loading, only an
+		/// exact "Objective" maps to combo index 0; any other text maps to index 1.
 		/// </summary>
 		const string TypeObjective  = "Objective";
 		const string TypeStage		= "Stage";
@@ -468,7 +468,7 @@ namespace ZENLELIO.MTB.Config
 				@" DisplayName='" + sComponentName + "'" +
 				@" MTBId='MTBPiezoFocus'" +
 				@" CANId='00'>" +
-				@"<PiezoFocusType>ObjectivePiezo</PiezoFocusType>" +
+				@"<PiezoFocusType>" + TypeObjective + "</PiezoFocusType>" +
 				@"<TravelRange>100</TravelRange>" +
 				@"<VoltageMin>0.0</VoltageMin>" +
 				@"<VoltageMax>10.0</VoltageMax>" +
