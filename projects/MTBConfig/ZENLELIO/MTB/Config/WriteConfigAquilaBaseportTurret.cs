@@ -24,9 +24,9 @@ namespace ZENLELIO.MTB.Config
 
                 // Anzahl Positionen
                 int cfgItemCount = int.Parse(MTBConfigUtil.GetInnerText(node["NumberOfPositions"]), CultureInfo.InvariantCulture);
-                // Uses the same changer index as the sideport, so both compare against the same
-                // position count.
-                byte[] index = MTBTool.ConvertCan29Data(new object[] { (byte)20 });
+                // Index 22 selects the baseport changer in the stand's count query, as in the
+                // technical report (Address.Indices.baseportchanger).
+                byte[] index = MTBTool.ConvertCan29Data(new object[] { (byte)22 });
                 int confItemCount = io.ReadShort(AquNode.Main, 24, 161, 5, index, 500, 1, 3);
 
                 if (cfgItemCount != confItemCount)

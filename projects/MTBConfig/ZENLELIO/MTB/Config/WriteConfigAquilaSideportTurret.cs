@@ -24,8 +24,7 @@ namespace ZENLELIO.MTB.Config
 
                 // Anzahl Positionen
                 int cfgItemCount = int.Parse(MTBConfigUtil.GetInnerText(node["NumberOfPositions"]), CultureInfo.InvariantCulture);
-                // Index 20 selects the port changer in the stand's count query. The baseport
-                // writer uses the same index.
+                // Index 20 selects the sideport changer in the stand's count query.
                 byte[] index = MTBTool.ConvertCan29Data(new object[] { (byte)20 });
                 int confItemCount = io.ReadShort(AquNode.Main, 24, 161, 5, index, 500, 1, 3);
 
