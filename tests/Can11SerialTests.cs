@@ -139,6 +139,10 @@ namespace MTB.Tests
             {
                 string clientID;
                 IMTBRoot root = run.Login(out clientID);
+                // 3200K and on/off are bits of one lamp register: setting one keeps the other
+                IMTBLamp halogen = (IMTBLamp)root.GetComponent("MTBTLHalogenLamp");
+                Assert.True(halogen.Set3200K(clientID, MTBOnOff.On, MTBCmdSetModes.Async));
+                Assert.Equal(MTBOnOff.Off, halogen.GetOnOff());
                 foreach (string id in new string[] { "MTBTLHalogenLamp", "MTBFluorescenceLamp" })
                 {
                     IMTBContinual lamp = (IMTBContinual)root.GetComponent(id);

@@ -163,8 +163,13 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns> True if it succeeds, false if it fails. </returns>
 		protected override bool Set3200KCmd(ZENLELIO.MTB.Api.MTBOnOff onOff, ZENLELIO.MTB.Api.MTBCmdSetModes mode, int timeout)
 		{
-			// Writes the same register as on/off and remote. Bit 2 (value 4) selects 3200K.
-			string message = "CT10," + (onOff == MTBOnOff.On ? "4" : "0");
+			// Writes the same register as on/off and remote, so it is read first and only bit 2
+			// (value 4), which selects 3200K, is changed.
+			object result;
+			if (!SendReadMessage(0, 0, 0, "Ct10", out result, 0))
+				return false;
+			short s = short.Parse((string)result);
+			string message = "CT10," + (onOff == MTBOnOff.On ? s | 0x0004 : s & ~0x0004);
             m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (!SendMessage(0, 0, 0, message))
