@@ -143,6 +143,8 @@ namespace MTB.Tests
                 IMTBLamp halogen = (IMTBLamp)root.GetComponent("MTBTLHalogenLamp");
                 Assert.True(halogen.Set3200K(clientID, MTBOnOff.On, MTBCmdSetModes.Async));
                 Assert.Equal(MTBOnOff.Off, halogen.GetOnOff());
+                Assert.True(halogen.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Async));
+                Assert.Equal(MTBOnOff.On, halogen.Get3200K());
                 foreach (string id in new string[] { "MTBTLHalogenLamp", "MTBFluorescenceLamp" })
                 {
                     IMTBContinual lamp = (IMTBContinual)root.GetComponent(id);

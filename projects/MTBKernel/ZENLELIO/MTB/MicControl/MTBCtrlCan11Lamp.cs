@@ -195,8 +195,13 @@ namespace ZENLELIO.MTB.MicControl
 			if (onOff == currOnOff)
 				return false;
 
-			// Inverted like bit 0 of the status mask: "0" switches on and "1" switches off.
-			string message = "CT10," + (onOff == MTBOnOff.On ? "0" : "1");
+			// Only bit 0 of the register read is changed, inverted like in the status mask: clear
+			// switches on and set switches off.
+			object result;
+			if (!SendReadMessage(0, 0, 0, "Ct10", out result, 0))
+				return false;
+			short s = short.Parse((string)result);
+			string message = "CT10," + (onOff == MTBOnOff.On ? s & ~0x0001 : s | 0x0001);
             m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
             if (!SendMessage(0, 0, 0, message))
