@@ -220,7 +220,12 @@ namespace ZENLELIO.MTB.MicControl
 		/// <returns> True if it succeeds, false if it fails. </returns>
 		protected override bool SetRemoteCmd(ZENLELIO.MTB.Api.MTBOnOff onOff)
 		{
-			string message = "CT10," + (onOff == MTBOnOff.On ? "2" : "0");
+			// Only bit 1 of the register read is changed, keeping on/off and 3200K.
+			object result;
+			if (!SendReadMessage(0, 0, 0, "Ct10", out result, 0))
+				return false;
+			short s = short.Parse((string)result);
+			string message = "CT10," + (onOff == MTBOnOff.On ? s | 0x0002 : s & ~0x0002);
 
             m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
