@@ -74,7 +74,7 @@ namespace ZENLELIO.MTB.MicControl
 		protected bool ReadIntensityReached()
 		{
 			object obj;
-			// A failed read counts as not reached, so OnSettledTimer keeps polling.
+			// A failed read counts as not reached, so OnSettledTimer keeps polling until its limit.
 			if (!SendReadMessage(0, 0, 0, "Sb3", out obj))
 				return false;
 
@@ -467,9 +467,11 @@ namespace ZENLELIO.MTB.MicControl
 		/// <param name="e">EventArgs</param>
 		private void OnSettledTimer(object source, ElapsedEventArgs e)
 		{
-			// Blocks the calling thread in 10 ms steps until hardware reports intensity reached.
-			// When called directly from monitoring, this blocks monitoring too.
-			while (!ReadIntensityReached())
+			// Blocks the calling thread in 10 ms steps until hardware reports intensity reached,
+			// at most m_SyncTimeout, since it may never come after a failed read or a target set
+			// without level. When called directly from monitoring, this blocks monitoring too.
+			int startTime = Environment.TickCount;
+			while (!ReadIntensityReached() && (Environment.TickCount - startTime) < m_SyncTimeout)
 				System.Threading.Thread.Sleep(10);
 
 			// raise event, with current position
