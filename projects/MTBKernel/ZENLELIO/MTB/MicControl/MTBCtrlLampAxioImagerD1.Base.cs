@@ -47,7 +47,7 @@ namespace ZENLELIO.MTB.MicControl
 				case 7:
 					switch (cmdSubNr)
 					{
-						case 1: //position reached
+						case 1: //busy
 							//Update BusyState							
 							m_Device.UpdateComponentIsBusy(m_ID, m_IsBusy | BusyState.Busy);							
 							break;
