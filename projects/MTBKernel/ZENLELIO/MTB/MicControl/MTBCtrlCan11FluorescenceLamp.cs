@@ -381,6 +381,8 @@ namespace ZENLELIO.MTB.MicControl
 					return;
 
 				int level = this.ReadLevel();
+				if (level == -1)
+					return;
 				this.OnFluorescenceLampLevelChanged(level);
 				m_ActualLevel = level;
 			}
