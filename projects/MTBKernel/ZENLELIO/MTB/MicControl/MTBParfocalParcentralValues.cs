@@ -495,33 +495,12 @@ namespace ZENLELIO.MTB.MicControl
         {
             if ((m_OwnerMicroscopeManager.Accessibility & (MTBAccessibility.Available | MTBAccessibility.Simulated)) == 0)
                 throw new MTBException(MTBResource.Instance.GetResString("errNotControllable"), MTBExceptionCode.NotControllable);
-            // This overload only rejects a lock held by a different client. It converts the values
-            // itself, as the overload above would refuse the lock holder too.
+            // This overload only rejects a lock held by a different client, then passes the call
+            // to the overload above.
             if (m_OwnerMicroscopeManager.IsLockedForOtherClient(clientID))
                 throw new MTBException(MTBResource.Instance.GetResString("errWrongLockingID"), MTBExceptionCode.WrongLockingID);
-            if (componentPositions == null || componentPositions.Length < 1 || values == null || values.Length < 1)
-                return false;
-            int[] intValues = new int[3];
-            if (m_Focus != null)
-            {
-                if (string.IsNullOrEmpty(focusUnit))
-                    focusUnit = m_Focus.GetPositionUnit(0);
-                intValues[0] = m_Focus.PositionScales[focusUnit].GetADValue(values[0]);
-            }
-            if (m_XAxis != null && values.Length >= 2)
-            {
-                if (string.IsNullOrEmpty(xAxisUnit))
-                    xAxisUnit = m_XAxis.GetPositionUnit(0);
-                intValues[1] = m_XAxis.PositionScales[xAxisUnit].GetADValue(values[1]);
-            }
-            if (m_YAxis != null && values.Length >= 3)
-            {
-                if (string.IsNullOrEmpty(yAxisUnit))
-                    yAxisUnit = m_YAxis.GetPositionUnit(0);
-                intValues[2] = m_YAxis.PositionScales[yAxisUnit].GetADValue(values[2]);
-            }
 
-            return SetValuesCmd(componentPositions, intValues);
+            return SetValues(componentPositions, values, focusUnit, xAxisUnit, yAxisUnit);
         }
 
         #endregion
