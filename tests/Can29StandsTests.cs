@@ -392,9 +392,11 @@ namespace MTB.Tests
 
                 Assert.Equal("Objective.Plan40x", stand.ReadDescriptor(true, 0x1410, 0x17));
                 Assert.Equal((ushort)3, stand.ReadDescriptor(true, 0x1000, 0x16));
-                for (int i = 0; i < 50 && sink.Written.Count < 2; i++)
+                for (int i = 0; i < 50 && !sink.Written.Contains("1000/16=3"); i++)
                     System.Threading.Thread.Sleep(100);
-                Assert.Equal(new[] { "1410/17=Objective.Plan40x", "1000/16=3" }, sink.Written);
+                // a client's event still queued is replaced by the newer one of the same handler,
+                // so the first write may be reported only through the second
+                Assert.Equal("1000/16=3", sink.Written[sink.Written.Count - 1]);
 
                 // a double, written outside a session
                 Assert.True(stand.WriteDescriptor(clientID, false, 0x1000, 0x17, 2.5));
@@ -488,9 +490,11 @@ namespace MTB.Tests
                 Assert.Equal(MTBImmersionWorkingState.Idle, immersion.ImmersionWorkingState);
                 for (int i = 0; i < 50 && sink.Reported.Count < 6; i++)
                     System.Threading.Thread.Sleep(100);
-                lock (sink.Reported)
-                    sink.Reported.Sort(StringComparer.Ordinal);
-                Assert.Equal(new[] { "Available=True", "Creating", "Idle", "Idle", "Primed=True", "Priming" }, sink.Reported);
+                // a working state still queued is replaced by the newer one, so Creating or
+                // Priming may be reported only through the Idle after it
+                Assert.Contains("Available=True", sink.Reported);
+                Assert.Contains("Primed=True", sink.Reported);
+                Assert.Equal("Idle", sink.Reported.FindLast(s => !s.Contains("=")));
             }
         }
     }
