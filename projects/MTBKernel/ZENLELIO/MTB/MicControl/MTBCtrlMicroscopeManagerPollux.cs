@@ -128,7 +128,7 @@ namespace ZENLELIO.MTB.MicControl
 			}
 
 			// Only descriptor events sent from this node's own CAN address are handled. Everything
-			// else is left for the nested component further down.
+			// else is ignored, by the values component further down too.
 			if (msgType != CZCom_MessageType.CZCom_MessageType_CAN29 || sourceAddr != (short)((MTBCtrlCanPortDevice)m_Device).CanNodeAddress)
 			{
 				return;
@@ -263,8 +263,8 @@ namespace ZENLELIO.MTB.MicControl
 					break;
 			}
 
-			// The parfocal/parcentral values component sees every message, including ones filtered
-			// out above, because the early returns only skip this class's own handling.
+			// The parfocal/parcentral values component sees the messages that passed the checks
+			// above; it takes no others, as its own checks are the same.
 			if (m_ParfocalParcentralValues != null)
 			{
 				((MTBParfocalParcentralValuesPollux)m_ParfocalParcentralValues).AnalyseMessage(msgType, destAddr, sourceAddr, cmdClass, cmdNr, cmdSubNr, PID, message);
