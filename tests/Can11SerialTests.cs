@@ -145,6 +145,8 @@ namespace MTB.Tests
                 Assert.Equal(MTBOnOff.Off, halogen.GetOnOff());
                 Assert.True(halogen.SetOnOff(clientID, MTBOnOff.On, MTBCmdSetModes.Async));
                 Assert.Equal(MTBOnOff.On, halogen.Get3200K());
+                // the lamp has no settle wait: a synchronous switch settles at once
+                Assert.True(halogen.SetOnOff(clientID, MTBOnOff.Off, MTBCmdSetModes.Synchronous));
                 foreach (string id in new string[] { "MTBTLHalogenLamp", "MTBFluorescenceLamp" })
                 {
                     IMTBContinual lamp = (IMTBContinual)root.GetComponent(id);

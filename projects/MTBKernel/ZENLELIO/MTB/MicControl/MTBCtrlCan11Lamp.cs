@@ -364,7 +364,9 @@ namespace ZENLELIO.MTB.MicControl
 				// after receiving a error result on target position change or if component is not BusyState.None
 				else if (MTBTool.IsOutRange(position, oldPos, m_MaxADDeviation) || IsBusyState == BusyState.Busy)
                 {
-                    if (m_SettledTimer == null)
+                    if (m_SettleWaitTime <= 0)
+                        OnSettledTimer(this, null); // fire immediately
+                    else if (m_SettledTimer == null)
                     {
                         m_SettledTimer = new System.Timers.Timer(m_SettleWaitTime);
                         m_SettledTimer.AutoReset = false;
@@ -372,7 +374,7 @@ namespace ZENLELIO.MTB.MicControl
                         m_SettledTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnSettledTimer);
                     }
                     // A timer that has already fired is not restarted.
-                    if (m_SettledTimer.Enabled)     // delay only if it is active
+                    if (m_SettledTimer != null && m_SettledTimer.Enabled)     // delay only if it is active
                         m_SettledTimer.Interval = m_SettleWaitTime; // restart delay processing
                 }
 			}
