@@ -240,11 +240,16 @@ namespace MTB.Tests
         /// <summary>
         /// The lamp of the device is switched off and on twice (asynchronously, its only mode), reads
         /// Off and On back when its report is in, and comes back on at the brightness it had, also
-        /// after it was switched off again while off.
+        /// after it was switched off again while off. Before, with no brightness stored, 3200K off and
+        /// switching on fail and leave its device not busy.
         /// </summary>
         static void OnOff(IMTBDevice device, string id, string mtbId)
         {
             IMTBLamp lamp = (IMTBLamp)device.GetComponent(mtbId);
+            Assert.False(lamp.Set3200K(id, MTBOnOff.Off, MTBCmdSetModes.Async), mtbId);
+            Assert.False(device.IsBusy, mtbId);
+            Assert.False(lamp.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Async), mtbId);
+            Assert.False(device.IsBusy, mtbId);
             ContinualEventSink sink = new ContinualEventSink();
             sink.ClientID = id;
             lamp.MTBPositionSettledEvent += new MTBContinualPositionSettledHandler(sink.OnPositionSettled);
@@ -262,7 +267,8 @@ namespace MTB.Tests
             // switched off once more while off, it still comes back on at its brightness
             Assert.True(lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async), mtbId);
             Assert.True(sink.Settled.WaitOne(5000), mtbId);
-            lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async);
+            Assert.False(lamp.SetOnOff(id, MTBOnOff.Off, MTBCmdSetModes.Async), mtbId);
+            Assert.False(device.IsBusy, mtbId);
             Assert.True(lamp.SetOnOff(id, MTBOnOff.On, MTBCmdSetModes.Async), mtbId);
             Assert.True(sink.Settled.WaitOne(5000), mtbId);
             Assert.Equal(brightness, lamp.GetPosition("%"), 1);

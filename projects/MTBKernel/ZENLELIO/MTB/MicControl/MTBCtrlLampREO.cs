@@ -255,10 +255,6 @@ namespace ZENLELIO.MTB.MicControl
 		protected override bool Set3200KCmd(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
 		{
 			int value = 0;
-			// The state is set to pending before the position command, so the next position reply
-			// clears it.
-			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (onOff == MTBOnOff.On)
 			{
@@ -276,14 +272,20 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
-			return SetPositionCmd(value, mode, timeout);
+			// The state is set to pending before the position command, so the next position reply
+			// clears it; if the command fails, no reply may follow, so it is cleared here.
+			m_SettledEvent.Reset();
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
+			if (SetPositionCmd(value, mode, timeout))
+				return true;
+			m_SettledEvent.Set();
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+			return false;
 		}
 
 		protected override bool SetOnOffCmd(MTBOnOff onOff, MTBCmdSetModes mode, int timeout)
 		{
 			int value = 0;
-			m_SettledEvent.Reset();
-			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
 
 			if (onOff == MTBOnOff.Off)
 			{
@@ -303,7 +305,14 @@ namespace ZENLELIO.MTB.MicControl
 				return false;
 			}
 
-			return SetPositionCmd(value, MTBCmdSetModes.Async, 0);
+			// As for 3200K: pending until the next position reply, cleared here if the command fails.
+			m_SettledEvent.Reset();
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.Busy);
+			if (SetPositionCmd(value, MTBCmdSetModes.Async, 0))
+				return true;
+			m_SettledEvent.Set();
+			m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
+			return false;
 		}
 
 		/// <summary>
