@@ -297,6 +297,23 @@ namespace MTB.Tests
                 Assert.True(x.SetPosition(clientID, -30000.0, "µm", MTBCmdSetModes.Synchronous));
                 Assert.Equal(MTBLimits.None, x.IsOnHWLimit);
             }
+            // Moveable axes of stage type 1, where 50 and 60 µm/s are one velocity range and 500 another:
+            // X's speed changed within its range stops Y for the shared range, and Y is sent its speed again
+            using (CanServerRun run = Run(Palm.Replace("MTBId='MTBStage'>", "MTBId='MTBStage'><TypeCode>1</TypeCode>").Replace("2</Motorization><Pos", "7</Motorization><Pos")))
+            {
+                string clientID, instanceID;
+                IMTBRoot root = run.Login(out clientID);
+                IMTBMove x = (IMTBMove)root.GetComponent("MTBStageAxisX"), y = (IMTBMove)root.GetComponent("MTBStageAxisY");
+                SentSink sink = new SentSink();
+                sink.ClientID = clientID;
+                IMTBConfiguration configuration = run.Connection.GetConfiguration(clientID);
+                configuration.MonitorMessageEvent += new MTBMonitorMessageEventHandler(sink.OnMonitorMessage);
+                Assert.NotNull(configuration.GetCanServerMonitor(clientID, out instanceID));
+                Assert.True(x.Move(clientID, 50, "µm/s") && y.Move(clientID, 500, "µm/s") && x.Move(clientID, 60, "µm/s"));
+                for (int i = 0; i < 30 && sink.Count("0G#Y+,500") < 2; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal(2, sink.Count("0G#Y+,500"));
+            }
         }
 
         static readonly string SCD5 =
@@ -384,6 +401,25 @@ namespace MTB.Tests
                 // a configuration change compares the axes with the running ones
                 run.Connection.GetConfiguration(clientID).ConfigChanged();
             }
+        }
+    }
+
+    /// <summary>Client sink for the bus monitor: the commands sent, as text.</summary>
+    public class SentSink : MTBEventSinkBase
+    {
+        readonly System.Collections.Generic.List<string> m_Sent = new System.Collections.Generic.List<string>();
+
+        public void OnMonitorMessage(object monMode, short portNbr, string stTime, object msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short cmdSubNbr, short sPID, object vData)
+        {
+            if (monMode.ToString().Contains("SendMsg"))
+                lock (m_Sent)
+                    m_Sent.Add(Convert.ToString(vData));
+        }
+
+        public int Count(string message)
+        {
+            lock (m_Sent)
+                return m_Sent.FindAll(m => m == message).Count;
         }
     }
 }

@@ -59,6 +59,8 @@ namespace ZENLELIO.MTB.Simulation
 				case "0MN":
 				case "0MZ":
 					return name + "#XY";
+				case "0MC":	// continuous mode of one axis (and its velocity range): "0MCX,3"
+					return name + String.Join(",", args);
 				case "0VB":
 					m_Speed = Int32.Parse(args[0]);
 					return "0VB" + m_Speed;

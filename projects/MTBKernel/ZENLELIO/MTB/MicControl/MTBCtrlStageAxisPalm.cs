@@ -345,10 +345,10 @@ namespace ZENLELIO.MTB.MicControl
 
                 stopped = CheckMoveMode(mode, velRange);
 
-                // Nothing is sent when mode and range already match, so the result is false even
-                // if CheckMoveMode stopped something.
+                // Nothing is sent when mode and range already match; the result still tells
+                // whether CheckMoveMode stopped the other axis, so the caller restarts it.
                 if (mode == m_MoveMode && velRange == m_MoveModeVelRange)
-                    return false;
+                    return stopped;
 
                 message = string.Format("0MC#{0},{1}", m_AxisChar, velRange);
 
@@ -572,8 +572,8 @@ namespace ZENLELIO.MTB.MicControl
             lock (m_SynchronizeThis)
             {
                 
-                // The other axis' speed is saved so it can be restarted if PrepareMove stopped the
-                // whole stage.
+                // The other axis' speed is saved so it can be restarted if PrepareMove stopped it,
+                // alone or with the whole stage.
                 int otherSpeed = 0;
 
                 if (m_OtherAxis.Speed != 0)
