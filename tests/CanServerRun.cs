@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Xml;
@@ -169,13 +170,25 @@ namespace MTB.Tests
     {
         public readonly ManualResetEvent Sent = new ManualResetEvent(false);
         public readonly ManualResetEvent Received = new ManualResetEvent(false);
+        readonly List<string> m_Sent = new List<string>();
 
         public void OnMonitorMessage(object monMode, short portNbr, string stTime, object msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short cmdSubNbr, short sPID, object vData)
         {
             if (monMode.ToString().Contains("SendMsg"))
+            {
+                lock (m_Sent)
+                    m_Sent.Add(Convert.ToString(vData));
                 Sent.Set();
+            }
             if (monMode.ToString().Contains("ReceiveMsg"))
                 Received.Set();
+        }
+
+        /// <summary>How often the text was sent.</summary>
+        public int Count(string message)
+        {
+            lock (m_Sent)
+                return m_Sent.FindAll(m => m == message).Count;
         }
     }
 

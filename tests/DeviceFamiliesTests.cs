@@ -304,7 +304,7 @@ namespace MTB.Tests
                 string clientID, instanceID;
                 IMTBRoot root = run.Login(out clientID);
                 IMTBMove x = (IMTBMove)root.GetComponent("MTBStageAxisX"), y = (IMTBMove)root.GetComponent("MTBStageAxisY");
-                SentSink sink = new SentSink();
+                CanMonitorSink sink = new CanMonitorSink();
                 sink.ClientID = clientID;
                 IMTBConfiguration configuration = run.Connection.GetConfiguration(clientID);
                 configuration.MonitorMessageEvent += new MTBMonitorMessageEventHandler(sink.OnMonitorMessage);
@@ -401,25 +401,6 @@ namespace MTB.Tests
                 // a configuration change compares the axes with the running ones
                 run.Connection.GetConfiguration(clientID).ConfigChanged();
             }
-        }
-    }
-
-    /// <summary>Client sink for the bus monitor: the commands sent, as text.</summary>
-    public class SentSink : MTBEventSinkBase
-    {
-        readonly System.Collections.Generic.List<string> m_Sent = new System.Collections.Generic.List<string>();
-
-        public void OnMonitorMessage(object monMode, short portNbr, string stTime, object msgType, short destAddr, short sourceAddr, short cmdClass, short cmdNbr, short cmdSubNbr, short sPID, object vData)
-        {
-            if (monMode.ToString().Contains("SendMsg"))
-                lock (m_Sent)
-                    m_Sent.Add(Convert.ToString(vData));
-        }
-
-        public int Count(string message)
-        {
-            lock (m_Sent)
-                return m_Sent.FindAll(m => m == message).Count;
         }
     }
 }
