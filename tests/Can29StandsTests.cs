@@ -426,6 +426,10 @@ namespace MTB.Tests
                 Assert.Equal(12, read[0], 1);
                 Assert.Equal(3, read[1], 1);
                 Assert.Equal(4, read[2], 1);
+
+                // while monitoring, a key not in the cache (only single positions are read) gives zeros
+                Assert.True(((IMTBMicroscopeManager)root.GetComponent("MTBMicroscopeManager")).StartMonitoring(clientID));
+                Assert.Equal(new double[3], values.GetValues(new[] { 2, 1 }, z, x, y));
             }
         }
 

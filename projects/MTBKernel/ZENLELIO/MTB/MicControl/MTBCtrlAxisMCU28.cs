@@ -272,6 +272,7 @@ namespace ZENLELIO.MTB.MicControl
             // drive away from limit
             if (!SetPositionCmd(m_Position + invertDirection * (int)(3000 / m_StepSize), MTBCmdSetModes.Synchronous, 20000))
             {
+                m_ContinualSpeed = contSpeed;
                 m_CalibrationPending = false;
                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
@@ -283,6 +284,7 @@ namespace ZENLELIO.MTB.MicControl
             // drive slowly to limit
             if (!MoveCmd(invertDirection * 2000 * 10000))
             {
+                m_ContinualSpeed = contSpeed;
                 m_CalibrationPending = false;
                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;
@@ -301,6 +303,8 @@ namespace ZENLELIO.MTB.MicControl
             // drive away from limit
             if (!SetPositionCmd(m_Position + invertDirection * (int)(1000 / m_StepSize), MTBCmdSetModes.Synchronous, 20000))
             {
+                m_StoreCalibrationPosition = false;
+                m_ContinualSpeed = contSpeed;
                 m_CalibrationPending = false;
                 m_Device.UpdateComponentIsBusy(m_ID, BusyState.NotBusy);
                 return;

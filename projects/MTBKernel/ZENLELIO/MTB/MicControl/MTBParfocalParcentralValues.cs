@@ -405,8 +405,9 @@ namespace ZENLELIO.MTB.MicControl
                 return ret;
 
             ValuesKey key = new ValuesKey(componentPositions);
-            // While the manager is monitoring, the cached entry is used with no hardware read. The
-            // hardware is read and the cache refreshed only when monitoring is off.
+            // While the manager is monitoring, the cached entry is used with no hardware read; a key
+            // not in the cache gives zeros. The hardware is read and the cache refreshed only when
+            // monitoring is off.
             if (!m_OwnerMicroscopeManager.IsMonitoring)
             {
                 int[] values = null;
@@ -420,6 +421,8 @@ namespace ZENLELIO.MTB.MicControl
                 OnParcentralYValueChangedEvent(componentPositions, values[2]);
                 this.m_Values[key] = values;
             }
+            if (!m_Values.ContainsKey(key))
+                return ret;
             if (m_Focus != null)
                 ret[0] = m_Focus.PositionScales[focusUnit].GetScaledValue(m_Values[key][0]);
             if (m_XAxis != null)
