@@ -492,13 +492,12 @@ namespace MTB.Tests
                 Assert.True(immersion.ImmersionAvailable);
                 Assert.True(immersion.ImmersionPrimed);
                 Assert.Equal(MTBImmersionWorkingState.Idle, immersion.ImmersionWorkingState);
-                for (int i = 0; i < 50 && sink.Reported.Count < 6; i++)
+                // each change is reported on a thread of its own, so in no fixed order
+                string[] expected = { "Creating", "Available=True", "Priming", "Primed=True", "Idle" };
+                for (int i = 0; i < 50 && !Array.TrueForAll(expected, sink.Reported.Contains); i++)
                     System.Threading.Thread.Sleep(100);
-                // a working state still queued is replaced by the newer one, so Creating or
-                // Priming may be reported only through the Idle after it
-                Assert.Contains("Available=True", sink.Reported);
-                Assert.Contains("Primed=True", sink.Reported);
-                Assert.Equal("Idle", sink.Reported.FindLast(s => !s.Contains("=")));
+                lock (sink.Reported)
+                    Assert.Subset(new System.Collections.Generic.HashSet<string>(sink.Reported), new System.Collections.Generic.HashSet<string>(expected));
             }
         }
     }
